@@ -1,0 +1,9 @@
+ 
+namespace DalmeTo
+{
+    public interface IRouteWith
+    {
+        
+        public IRouteItem RouteItem { get; set; } 
+    }
+}

@@ -1,0 +1,8 @@
+using System.Net.NetworkInformation;
+
+namespace Debugger.Model
+{
+    public static partial class API
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Windows;
+
+namespace Debugger.Modules.ScriptEditor
+{
+    /// <summary>
+    /// Carries no data beyond EventArgs.
+    /// </summary>
+    public class AppExitEventArgs : EventArgs
+    {
+        public AppExitEventArgs()
+        {
+
+        }
+    }
+}

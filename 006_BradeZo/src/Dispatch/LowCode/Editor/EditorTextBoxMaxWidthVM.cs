@@ -1,0 +1,21 @@
+using BradeZo.Dispatch.LowCode.Controls.Editor;
+using System;
+
+namespace BradeZo.Dispatch.LowCode.Editor
+{
+    /// <summary>
+    /// Only the view type is set here, so the value type and JSON handling stay as EndpointEditor
+    /// declares them.
+    /// </summary>
+    public class EditorTextBoxMaxWidthVM : EndpointEditor
+    {
+        private static Type viewType = typeof(EditorTextBoxMaxWidth);
+        public override Type ViewType
+        {
+            get
+            {
+                return viewType;
+            }
+        }
+    }
+}

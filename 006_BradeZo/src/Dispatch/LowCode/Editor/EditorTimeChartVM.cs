@@ -1,0 +1,21 @@
+using BradeZo.Dispatch.LowCode.Controls.Editor;
+using System;
+
+namespace BradeZo.Dispatch.LowCode.Editor
+{
+    /// <summary>
+    /// Only the view type is set here, so the value type and JSON handling stay as EndpointEditor
+    /// declares them.
+    /// </summary>
+    public class EditorTimeChartVM : EndpointEditor
+    {
+        private static Type viewType = typeof(EditorTimeChart);
+        public override Type ViewType
+        {
+            get
+            {
+                return viewType;
+            }
+        }
+    }
+}

@@ -1,0 +1,373 @@
+using System;
+using System.Collections.Generic;
+using NModbus;
+using System.Threading.Tasks;
+using System.Collections.Concurrent;
+using System.Threading;
+using BradeZo.PublicAPI;
+
+namespace BradeZo.Model
+{
+    public static partial class API
+    {
+        /// <summary>
+        /// One cached connection per (Mode, IP, Port, SlaveID). Equals compares exactly these four
+        /// fields, and the lookups below match on the same four. Lock lets reads share the
+        /// connection and makes writes exclusive.
+        /// </summary>
+        class ModbusCommu
+        {
+            public string IP;
+            public int Port = 502;
+            public byte SlaveID;
+            public ModBusModeEnum Mode;
+            public IModbusMaster ModBus;
+            public ReaderWriterLock Lock;
+
+            public override bool Equals(object? obj)
+            {
+                var m = obj as ModbusCommu;
+                return m != null && m.Mode == Mode && m.IP == IP && m.Port == Port && m.SlaveID == SlaveID;
+            }
+        }
+        /// <summary>
+        /// Shared cache of connections. Every lookup and every add happens under ModbusCommusLock.
+        /// Doing find-or-create inside one lock means two callers with the same key get the same
+        /// entry.
+        /// </summary>
+        static List<ModbusCommu> ModbusCommus = new();
+        static object ModbusCommusLock= new();
+        //超时重试  
+        public static void WriteMultipleRegistersTimeoutRetry(ModBusModeEnum mode, string ip, int port, byte slaveID, ushort addr, ushort[] value
+             , Action<string>? errorCallback = null, Action? writeCallback = null)
+        {
+            // Writes registers without blocking the caller. The continuation reports success
+            // through writeCallback. Failures are only traced, and errorCallback is never called
+            // here.
+            ModbusCommu? exist;
+            lock(ModbusCommusLock)
+            {
+                exist = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                if (exist == null)
+                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+            }
+            // Taken before the background write. On the normal path it is released at the end of
+            // the continuation.
+            exist.Lock.AcquireWriterLock(Timeout.Infinite);
+            Task.Run(() => {
+                    exist.ModBus.WriteMultipleRegisters(addr, value);
+            }).ContinueWith(t => {
+                ModbusCommu? g;
+                lock (ModbusCommusLock)
+                    g = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                // Retries only while the entry is still cached, the connection reports
+                // disconnected, and ReadTimeout is below 10000. Each retry adds 1000 ms. Starting
+                // from 3000 that gives seven retries, the last at 10000. The raised timeout stays
+                // on the shared connection for later calls.
+                if (g!=null &&   exist.ModBus.Transport.ReadTimeout < 10000&&g.ModBus?.ConnectStatus == false)
+                {
+                    exist.ModBus.Transport.ReadTimeout += 1000;
+                    WriteMultipleRegistersTimeoutRetry(mode, ip, port, slaveID, addr, value, errorCallback, writeCallback);
+                        return;
+                }
+                if (t.Exception != null)
+                {
+                    Tools.trace(t.Exception.Message, (int)LogType.ZiDingYi);
+                }
+                else
+                {
+                    // Caught so a throwing callback cannot skip the lock release that follows.
+                    try
+                    {
+                        writeCallback?.Invoke();
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                    }
+                }
+                exist.Lock.ReleaseWriterLock();
+
+            });
+        }
+        /// <summary>
+        /// The write is attempted at most 1 + retryCnt times. Each time the connection reports
+        /// disconnected, it reconnects and waits 2000 ms.
+        /// </summary>
+        static void WriteMultipleRegistersRetry(ModBusModeEnum mode, string ip, int port, byte slaveID, ushort addr, ushort[] value, Action<string>? errorCallback = null, Action? writeCallback = null)
+        {
+            ModbusCommu? exist;
+            int retryCnt = 5;
+            lock(ModbusCommusLock)
+            {
+                exist = ModbusCommus.Find(x=>x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                if (exist == null)
+                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+            }
+            exist.Lock.AcquireWriterLock(Timeout.Infinite);
+            bool retry = false;
+            try {
+                do
+                {
+                    retry = false;
+                    Task.Run(() => {
+                        exist.ModBus.WriteMultipleRegisters(addr, value);
+                    }).ContinueWith(t => {
+                        // Retry branch. It is used only while the connection reports disconnected
+                        // and retryCnt (starting at 5) is above zero.
+                        if (exist?.ModBus?.ConnectStatus == false && retryCnt>0)
+                        {
+                            exist?.Reconnect();
+                            Task.Delay(2000).Wait(2000);
+                            retry = true;
+                            retryCnt--;
+                        }
+                        else
+                        {
+                            // With retries used up and still disconnected, errorCallback gets
+                            // "Connection abort". The write's own result is then still traced or
+                            // reported below.
+                            if (exist?.ModBus?.ConnectStatus == false)
+                            {
+                                try
+                                {
+                                    errorCallback?.Invoke("Connection abort");
+                                }
+                                catch (Exception ex)
+                                {
+                                    Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                                }
+                            }
+                            if (t.Exception != null)
+                            {
+                                Tools.trace(t.Exception.Message, 0);
+                                
+                            }
+                            else
+                            {
+                                try
+                                {
+                                    writeCallback?.Invoke();
+                                }
+                                catch(Exception ex)
+                                {
+                                    Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                                }
+                            }
+                        }
+                    });
+                }
+                while (retry);
+            }
+            finally
+            {
+                exist.Lock.ReleaseWriterLock();
+            }
+        }
+        /// <summary>
+        /// Read counterpart of WriteMultipleRegistersRetry. It shares the same five-attempt
+        /// reconnect rule, and readCallback receives the registers.
+        /// </summary>
+        static void ReadHoldingRegistersRetry(ModBusModeEnum mode, string ip, int port, byte slaveID, ushort addr, ushort regLen, Action<string>? errorCallback = null, Action<ushort[]>? readCallback = null)
+        {
+            ModbusCommu exist;
+            lock (ModbusCommusLock)
+            {
+                exist = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                if(exist==null)
+                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+            }
+            // A reader lock, so several reads can run on one connection at the same time, but not
+            // while a write holds it.
+            exist.Lock.AcquireReaderLock(Timeout.Infinite);
+            int retryCnt = 5;
+            bool retry = false;
+            try
+            {
+                do
+                {
+                    retry = false;
+                    Task.Run(() => {
+                        return exist.ModBus.ReadHoldingRegisters(addr, regLen);
+                    }).ContinueWith(t => {
+
+                        if (exist.ModBus?.ConnectStatus == false && retryCnt > 0)
+                        {
+                            exist?.Reconnect();
+                            // Sleeps on the thread-pool thread running the continuation.
+                            Thread.Sleep(2000);
+                            retry = true;
+                            retryCnt--;
+                        }
+                        else
+                        {
+                            if (exist.ModBus?.ConnectStatus == false)
+                            {
+                                try
+                                {
+                                    errorCallback?.Invoke("Connection abort");
+                                }
+                                catch (Exception ex)
+                                {
+                                    Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                                }
+                            }
+                            if (t.Exception != null)
+                            {
+                                Tools.trace(t.Exception.Message, (int)LogType.ZiDingYi);
+                            }
+                            else
+                            {
+                                try
+                                {
+                                    readCallback?.Invoke(t.Result);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                                }
+                            }
+                        }
+                    });
+                }
+                while (retry);
+            }
+            finally
+            {
+                exist.Lock.ReleaseReaderLock();
+            }
+        }
+        /// <summary>
+        /// Same timeout-growth retry as the write version. Here errorCallback receives the
+        /// exception message.
+        /// </summary>
+        public static void ReadHoldingRegistersTimeoutRetry(ModBusModeEnum mode, string ip, int port, byte slaveID, ushort addr, ushort regLen, Action<string>? errorCallback = null, Action<ushort[]>? readCallback = null)
+        {
+            ModbusCommu? exist;
+            lock (ModbusCommusLock)
+            {
+                exist = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                if (exist == null)
+                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+            }
+            exist.Lock.AcquireReaderLock(Timeout.Infinite);
+            Task.Run(() => {
+                return exist.ModBus.ReadHoldingRegisters(addr, regLen);
+            }).ContinueWith(t => {
+                ModbusCommu? g;
+                lock (ModbusCommusLock)
+                    g = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+
+                // Applies the same rule as the write path: the entry must still be cached, the
+                // timeout below 10000, and the connection disconnected. Each retry adds 1000 ms.
+                if (g != null && exist.ModBus.Transport.ReadTimeout < 10000&&g.ModBus?.ConnectStatus == false)
+                {
+                    exist.ModBus.Transport.ReadTimeout += 1000;
+                    ReadHoldingRegistersTimeoutRetry(mode, ip, port, slaveID, addr, regLen, errorCallback, readCallback);
+                    return ;
+                }
+                if (t.Exception != null)
+                {
+                    try
+                    {
+                        errorCallback?.Invoke(t.Exception.Message);
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                    }
+                }
+                else
+                {
+                    try
+                    {
+                        readCallback?.Invoke(t.Result);
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                    }
+                }
+                exist.Lock.ReleaseReaderLock();
+            });
+        }
+        /// <summary>
+        /// A single attempt with no retry. The reader lock is released after the callbacks run.
+        /// </summary>
+        public static void ReadHoldingRegisters(ModBusModeEnum mode, string ip, int port, byte slaveID, ushort addr, ushort regLen, Action<string>? errorCallback = null, Action<ushort[]>? readCallback = null)
+        {
+            ModbusCommu? exist;
+            lock (ModbusCommusLock)
+            {
+                exist = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                if (exist == null)
+                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+            }
+            exist.Lock.AcquireReaderLock(Timeout.Infinite);
+            Task.Run(() => {
+                return exist.ModBus.ReadHoldingRegisters(addr, regLen);
+            }).ContinueWith(t => {
+                if (t.Exception != null)
+                {
+                    try
+                    {
+                        errorCallback?.Invoke(t.Exception.Message);
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                    }
+                }
+                else
+                {
+                    try
+                    {
+                        readCallback?.Invoke(t.Result);
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                    }
+                }
+                exist.Lock.ReleaseReaderLock();
+            });
+        }
+        /// <summary>
+        /// A single attempt with no retry. Failures are only traced, and errorCallback is never
+        /// called.
+        /// </summary>
+        public static void WriteMultipleRegisters(ModBusModeEnum mode, string ip, int port, byte slaveID, ushort addr, ushort[] value
+        , Action<string>? errorCallback = null, Action? writeCallback = null)
+        {
+            ModbusCommu? exist;
+            lock (ModbusCommusLock)
+            {
+                exist = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                if (exist == null)
+                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+            }
+            exist.Lock.AcquireWriterLock(Timeout.Infinite);
+            Task.Run(() => {
+                exist.ModBus.WriteMultipleRegisters(addr, value);
+            }).ContinueWith(t => {
+                if (t.Exception != null)
+                {
+                    Tools.trace(t.Exception.Message, (int)LogType.ZiDingYi);
+                }
+                else
+                {
+                    try
+                    {
+                        writeCallback?.Invoke();
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                    }
+                }
+                exist.Lock.ReleaseWriterLock();
+
+            });
+        }
+    }
+}

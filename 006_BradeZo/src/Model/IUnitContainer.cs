@@ -1,0 +1,17 @@
+using Newtonsoft.Json.Linq;
+using BradeZo.Items;
+using BradeZo.Model.Global;
+using BradeZo.Model.Interface;
+using BradeZo.Viewer.View;
+
+namespace BradeZo.Model
+{
+    public interface IUnitContainer
+    {
+        /// <summary>
+        /// An index taken from GetDefaultIdx and used on Units must lie in 0 to Count-1.
+        /// </summary>
+        SafeList<FrameUnit> Units { get; set; }
+        int GetDefaultIdx();
+    }
+}

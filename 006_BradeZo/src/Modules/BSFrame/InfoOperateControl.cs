@@ -1,0 +1,5 @@
+namespace BradeZo.Modules.BSFrame
+{
+    public enum InfoOperateControl
+    { Button, TextBox}
+}

@@ -1,0 +1,21 @@
+using Newtonsoft.Json.Linq;
+using BradeZo.Model.Global;
+using BradeZo.Modules.ScriptEditor;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace BradeZo.Modules.Castle
+{
+    /// <summary>
+    /// Only the removed relation is carried, without its former index.
+    /// </summary>
+    public class ParaRelationsRemovedEventArgs : EventArgs
+    {
+        public ParaRelationsRemovedEventArgs(IParaRelation removed)
+        {
+            Removed = removed;
+        }
+
+        public IParaRelation Removed { get; }
+    }
+}

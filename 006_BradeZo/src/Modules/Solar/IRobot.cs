@@ -1,0 +1,12 @@
+using System;
+
+namespace BradeZo.Modules.Solar
+{
+    public interface IRobot
+    {
+        /// <summary>
+        /// Identified by Guid, like the other Solar items.
+        /// </summary>
+        Guid ID { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using BradeZo.Tools.DP;
+
+namespace BradeZo.PublicAPI
+{
+    public interface DPInterface
+    {
+        event DPPropertyChanged DPPropertyChanged;
+        void OnDPPropertyChanged(object value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = "");
+        /// <summary>
+        /// A long, not a System.Guid.
+        /// </summary>
+        long GUID { get; }
+    }
+}

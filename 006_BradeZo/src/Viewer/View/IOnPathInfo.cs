@@ -1,0 +1,46 @@
+using BradeZo.Items;
+using BradeZo.Model.Interface;
+
+namespace BradeZo.Viewer.View
+{
+    /// <summary>
+    /// 站点位于路径上的信息
+    /// </summary>
+    public interface IOnPathInfo
+    {
+        /// <summary>
+        /// 路径
+        /// </summary>
+        IPath Path { get; set; }
+
+        /// <summary>
+        /// 路径模型
+        /// </summary>
+        IItem PathModel { get; }
+
+        /// <summary>
+        /// 关系类型
+        /// </summary>
+        RelationTypeEnum RelationType { get; set; }
+
+        /// <summary>
+        /// 入站点
+        /// </summary>
+        IStation InStation { get; }
+
+        /// <summary>
+        /// 出站点(如果是参训点)
+        /// </summary>
+        IStation OutStation { get; }
+
+        /// <summary>
+        /// 入角度
+        /// </summary>
+        double InAngle { get; }
+
+        /// <summary>
+        /// 出角度
+        /// </summary>
+        double OutAngle { get; }
+    }
+}

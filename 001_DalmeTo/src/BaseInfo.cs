@@ -1,6 +1,5 @@
 using DalmeTo;
 using static DalmeTo.GeometryHelper;
-using DalmeTo.Helper;
 
 namespace DalmeTo
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using static DalmeTo.GeometryHelper;
 using System.Linq;
 using System;
-using DalmeTo.Helper;
 
 namespace DalmeTo
 {

@@ -1,4 +1,3 @@
-using Ink2dKernel;
 using Newtonsoft.Json.Linq;
 using ProtoBuf;
 using CommonStruct;

@@ -1,4 +1,3 @@
-using Melmebex.Util;
 
 namespace DalmeTo
 {
@@ -14,17 +13,19 @@ namespace DalmeTo
         Rotate,//转向
         PalletRotate,//货叉转动
         Waiting,//等待
-        Action//动作
+        Action,//动作
+        Move = Go, Wait = Waiting, DoSomething = Action, Pallet = PalletRotate, ACTION2 = Rotate
     };
 
 
 
-    public enum BranchMode { Unknown, MaybeLeft, MaybeMiddle, MaybeRight };
+    public enum BranchMode { Unknown, MaybeLeft, MaybeMiddle, MaybeRight, None = Unknown, Left = MaybeLeft, BranchLeft = MaybeLeft, Center = MaybeMiddle, Through = MaybeMiddle, BranchRight = MaybeRight };
 
 
     public enum ControlAreaTypeEnum
     {
-        Normal, Collision, Parking
+        Normal, Collision, Parking,
+        车辆导航控制 = Normal
     }
 
     /// <summary>
@@ -35,13 +36,15 @@ namespace DalmeTo
     {
         Both,
         StartToEnd,
-        EndToStart
+        EndToStart,
+        BOTH = Both, Positive = StartToEnd, IN = StartToEnd, Negative = EndToStart, OUT = EndToStart
     }
 
     public enum GoToRule
     {
         HighestEfficiency,
-        ShortestDistance
+        ShortestDistance,
+        MustReach
     }
 
     /// <summary>
@@ -64,6 +67,7 @@ namespace DalmeTo
         /// <summary>
         /// 主动结束
         /// </summary>
-        Kill
+        Kill,
+        Killed = Kill, Arrived = Success
     }
 }

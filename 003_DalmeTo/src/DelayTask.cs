@@ -38,7 +38,11 @@ namespace DalmeTo
             {
                 // When Application.Current is null, the action is dropped.
                 if (IsUIThread)
+#if WINDOWS
                     Application.Current?.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, action);
+#else
+                    { } // the net8.0 build has no WPF Application: Application.Current would be null
+#endif
                 else
                 {
                     try

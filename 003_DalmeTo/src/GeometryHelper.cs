@@ -1492,7 +1492,7 @@ namespace DalmeTo
         /// </summary>
         /// <param name="areas"></param>
         /// <returns></returns>
-        public static HashSet<(int, int)> SimpleAreas(HashSet<(int, int)> areas)
+        public static HashSet<(int, int)> SimpleAreas(this HashSet<(int, int)> areas)
         {
             // Keeps only the extreme cells: the top and bottom cell of each column, and the
             // leftmost and rightmost of each row. The result is a subset of the input, and an
@@ -1513,7 +1513,7 @@ namespace DalmeTo
             }
             return res;
         }
-        public static List<(int, int)> SimpleAreas(List<(int, int)> areas)
+        public static List<(int, int)> SimpleAreas(this List<(int, int)> areas)
         {
             // Duplicates in the list collapse first, and the output order follows the HashSet, not
             // the input.
@@ -1698,6 +1698,8 @@ namespace DalmeTo
             Anticlockwise_Left = 1,
             NoRotate = 2,
             Clockwise_Right = 3,
+            C = NoRotate, Equal = NoRotate, CCW = Anticlockwise_Left, Left = Anticlockwise_Left, Small = Anticlockwise_Left,
+            Big = Clockwise_Right, CurrentAngleBasedMap = Clockwise_Right,
         }
     }
 }

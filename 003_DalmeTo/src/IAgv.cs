@@ -1,14 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ProtoBuf;
-using Melmebex.Util;
-using Melmebex.Network.Const;
 using DalmeTo.Core;
-using DalmeTo.Name;
-using DalmeTo.Name.Agv;
-using DalmeTo.Name.Map;
-using DalmeTo.Name.Route;
-using DalmeTo.Name.Task;
 
 namespace DalmeTo
 {

@@ -1,6 +1,3 @@
-using Melmebex.Util;
-using Melmebex.Util.Geometry;
-using DalmeTo.Name.Map;
 using JsonObject = Newtonsoft.Json.Linq.JObject;
 
 namespace DalmeTo

@@ -1,7 +1,3 @@
-using Melmebex.Network.Const;
-using DalmeTo.Name;
-using DalmeTo.Name.Map.Cargo;
-using DalmeTo.Name.Map;
 using JsonObject = Newtonsoft.Json.Linq.JObject;
 
 namespace DalmeTo

@@ -5,7 +5,6 @@ using Newtonsoft.Json.Linq;
 using System.Collections.Concurrent;
 using System.Geometry;
 using ProtoBuf;
-using Matrix = System.Windows.Media.Matrix;
 using Point = System.Windows.Point;
 
 namespace DalmeTo

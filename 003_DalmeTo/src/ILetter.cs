@@ -1,4 +1,3 @@
-using CommonHelper;
 using System;
 
 

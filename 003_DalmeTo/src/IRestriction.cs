@@ -8,7 +8,7 @@ namespace DalmeTo
     /// True means the path is reserved for this case, false means it is not used, and null means no
     /// decision.
     /// </summary>
-    public delegate bool? TestRoutingEventHandler(string sourceMark, string destMark, string prevMark, string curMark, string prevPath, string curPath, IAgv agv, double angle); //返回 True 专用， false 不用
+    public delegate bool? TestRoutingEventHandler(object sender, TestRoutingEventArgs e); //返回 True 专用， false 不用
 
     public interface IRestriction : INotifyPropertyChanged
     {

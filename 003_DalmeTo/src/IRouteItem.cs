@@ -1,4 +1,3 @@
-using CommonHelper;
 using ProtoBuf;
 using System;
 using System.Collections.Generic;

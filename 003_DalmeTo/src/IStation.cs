@@ -1,11 +1,8 @@
-using CommonHelper;
 using System;
 using System.Collections.Generic;
 using System.Geometry;
 using System.Windows;
 using ProtoBuf;
-using System.Windows.Media;
-using Matrix = System.Geometry.Matrix;
 using Point = System.Windows.Point;
 
 namespace DalmeTo

@@ -1,6 +1,4 @@
 using System.Windows;
-using Algorithm;
-using ProcessComponent;
 using static DalmeTo.GeometryHelper;
 
 namespace DalmeTo

@@ -1,4 +1,3 @@
-using ProcessComponent;
 using System.Collections.Generic;
 using System.Windows;
 

@@ -1,5 +1,3 @@
-using Algorithm;
-using ProcessComponent;
 using System;
 using System.Collections.Generic;
 using System.Linq;

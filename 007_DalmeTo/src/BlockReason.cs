@@ -463,6 +463,11 @@ namespace DalmeTo
             { Suppose.TrafficControl, "流量管制" },
             { Suppose.ManualControl, "手动交管" },
             { Suppose.IgnoreWayBreak , "由于绕路必经点" },
+            { Suppose.None, "" },
+            { Suppose.CaseBypassStation, "避让站点" },
+            { Suppose.CrossTrackLimit, "交叉轨道限制" },
+            { Suppose.FinalResPointLock, "终点资源点占用" },
+            { Suppose.FinalResPointNotRoute, "终点资源点无路径" },
         };
 
     }

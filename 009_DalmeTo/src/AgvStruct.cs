@@ -2,7 +2,6 @@ using CommonStruct;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ProtoBuf;
-using Shuttle.Model;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -14,9 +13,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using DalmeTo.Core;
-using DalmeTo.Data;
-using DalmeTo.Server;
-using DalmeTo.Store;
 
 namespace DalmeTo
 {

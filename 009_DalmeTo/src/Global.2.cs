@@ -4,9 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ProtoBuf;
-using DalmeTo.Serialize.Protobuf;
-using DalmeTo.Serialize.Protobuf.Converter;
-using DalmeTo.Serialize.Protobuf.ProtoConverter;
 using CommonStruct;
 
 namespace DalmeTo
@@ -79,6 +76,7 @@ namespace DalmeTo
             Model.Instance.EnableSameDirectionRatio = info.Model.EnableSameDirectionRatio;
             Model.Instance.EnableResPoint = info.Model.EnableResPoint;
             Model.Instance.EnableFlowControl = info.Model.EnableFlowControl;
+            Model.Instance.CollisionAreaSize = info.Model.CollisionAreaSize;
             Model.Instance.Networks.AddRange(info.Networks.ToList());
             foreach (Network item in info.Networks)
             {

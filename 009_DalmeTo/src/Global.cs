@@ -4,9 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ProtoBuf;
-using DalmeTo.Serialize.Protobuf;
-using DalmeTo.Serialize.Protobuf.Converter;
-using DalmeTo.Serialize.Protobuf.ProtoConverter;
 using CommonStruct;
 
 namespace DalmeTo

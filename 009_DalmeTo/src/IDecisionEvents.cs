@@ -1,5 +1,4 @@
 using System;
-using Shuttle.Model;
 using DalmeTo.Core;
 
 namespace DalmeTo

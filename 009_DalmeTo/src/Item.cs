@@ -4,32 +4,10 @@ using System.Windows;
 using System.Threading.Tasks;
 using System.Numerics;
 
-using DalmeTo.Establishment.DeCushion;
-using DalmeTo.TimeSpaceResource;
-using DalmeTo.AGV;
-using DalmeTo.Algorithm;
 using Newtonsoft.Json;
-using DalmeTo.TaskCall;
-using DalmeTo.FlexiableAlgorithm;
-using DalmeTo.ControlStrategy;
-using RestPointFlow;
-using DalmeTo.HardWareInfo;
 
 namespace DalmeTo
 {
-    //================================EventArgs===========================//
-    public class DecisionRestrictionEventArgs : EventArgs
-    {
-        public IBaseInfo DecisionInfo { get; set; }
-
-        public string RestrictionName { get; set; }
-    }
-
-    public class CreateDecisionEventArgs : EventArgs
-    {
-        public IDecision CurrentDecision { get; set; }
-    }
-
     //================================Item=================================//
     [ProtoContract, JsonObject(MemberSerialization = MemberSerialization.OptIn)]
     [ProtoInclude(10, typeof(StationStruct))]

@@ -4,8 +4,6 @@ using System.Windows;
 using System;
 using System.Collections.Generic;
 
-using DalmeTo.Establishment.DeCushion;
-using DalmeTo.AGV;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DalmeTo.Test;

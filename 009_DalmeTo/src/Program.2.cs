@@ -5,8 +5,6 @@ using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
 using System.Timers;
 using DalmeTo;
-using Container;
-using CargoArea;
 using System.Reflection.Emit;
 
 namespace DalmeTo
@@ -51,7 +49,7 @@ namespace DalmeTo
                         // Convert.ChangeType can parse from a string under the current culture.
                         // For example, "3.5" becomes 3.5 for T = double. A null Value becomes
                         // default for reference types and throws for value types.
-                        var o = (T)Convert.ChangeType(retInfo.Value, typeof(T));
+                        var o = (T)Convert.ChangeType(retInfo.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                         return o;
                     }
                 }
@@ -110,7 +108,7 @@ namespace DalmeTo
                         var type = Type.GetType(retInfo.TypeFullName);
                         // The same conversion rules as the global overload apply: a string Value
                         // is parsed into T.
-                        var o = (T)Convert.ChangeType(retInfo.Value, typeof(T));
+                        var o = (T)Convert.ChangeType(retInfo.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                         return o;
                     }
                 }

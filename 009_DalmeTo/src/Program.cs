@@ -1170,8 +1170,8 @@ namespace DalmeTo
             if (string.IsNullOrEmpty(LogDirPathName))
             {
                 LogDirPathName = DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".log";
-                LogDirPathPath = AppDomain.CurrentDomain.BaseDirectory + "\\log\\" + LogDirPathName;
-                if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\log\\")) Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "\\log\\");
+                LogDirPathPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log", LogDirPathName);
+                if (!Directory.Exists(System.IO.Path.GetDirectoryName(LogDirPathPath))) Directory.CreateDirectory(System.IO.Path.GetDirectoryName(LogDirPathPath));
             }
             if (!TestLog)
             {
@@ -1187,7 +1187,7 @@ namespace DalmeTo
                         double minStart = duration.TotalMinutes;
                         Model.Instance.EnablePush = AccessHelper.GetProperty<bool>(nameof(Model.Instance.EnablePush));
                         Model.Instance.CollisionOnlyByPlan = AccessHelper.GetProperty<bool>(nameof(Model.Instance.CollisionOnlyByPlan));
-                        Model.Instance.Scale = AccessHelper.GetProperty<double>(nameof(Model.Instance.Scale));
+                        Model.Instance.Scale = AccessHelper.GetProperty<double>(nameof(Model.Instance.Scale)) * 0.01;
                         Model.Instance.DontRoutingTest = AccessHelper.GetProperty<bool>(nameof(Model.Instance.DontRoutingTest));
                         Model.Instance.UseHardwareAcc = AccessHelper.GetProperty<bool>(nameof(Model.Instance.UseHardwareAcc));
                         Model.Instance.EnablePocketLine = AccessHelper.GetProperty<bool>(nameof(Model.Instance.EnablePocketLine));
@@ -1428,6 +1428,7 @@ namespace DalmeTo
                         if (agv.Location.OnStation.AgvOns?.IndexOf(agv) == -1) agv.Location.OnStation.AgvOns?.Add(agv);
                     }
                     Model.Instance.Agvs.Add(agv);
+                    Model.Instance.Items.Add(agv);
                     agv.Init();
                 }
                 catch
@@ -1757,12 +1758,12 @@ namespace DalmeTo
                     var info = Model.Instance.ContainerInfos.Where(x => x.Name == containerName).FirstOrDefault();
                     if (cargoArea != null && info != null)
                     {
-                        var exist = CargoHelper.GetAllChildren(cargoArea).Where(x => x is Container && (x as Container).Info.Name == containerName).FirstOrDefault() as Cargo;
+                        var exist = CargoHelper.GetAllChildren(cargoArea).Where(x => x is Container && (x as Container).Info.Name == containerName).FirstOrDefault() as Container;
                         if (type == AccessHelper.ChangeCargoTypeEnum.Add)
                         {
                             if (exist == null)
                             {
-                                Container container = new Container() { Info = info, ParentContainer = cargoArea };
+                                Container container = new Container() { Info = info, ParentContainer = cargoArea, Children = new SmartArray<IChild>() };
                                 cargoArea.Children.Add(container);
                             }
                             return true;

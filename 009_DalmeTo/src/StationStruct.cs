@@ -1,13 +1,9 @@
 using ProtoBuf;
-using DalmeTo.AGV;
-using DalmeTo.Establishment.DeCushion;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-using DalmeTo.TimeSpaceResource;
-using DalmeTo.ControlStrategy;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

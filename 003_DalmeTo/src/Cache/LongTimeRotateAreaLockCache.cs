@@ -71,7 +71,7 @@ namespace DalmeTo.Cache
         public void Add(IStation station, int startAngle, int rotateAngle, string agvType, bool haveCargo, (bool,List<(int, int)>, List<IAreaLockCollection>) areas)
         {
             // Turns the cell list into a set before storing, so duplicate cells fold into one.
-            var hash = HelpStruct.GeometryHelper.SimpleAreasHash(areas.Item2);
+            var hash = GeometryHelper.SimpleAreasHash(areas.Item2);
             Add(station, startAngle, rotateAngle, agvType, haveCargo, (areas.Item1, hash, areas.Item3));
         }
 

@@ -67,7 +67,7 @@ namespace DalmeTo.Cache
         public void Add(IPath path, IStation inStation, int agvAngle, int radianWork, string agvType, (bool,List<(int, int)>, List<IAreaLockCollection>) areas)
         {
             // Turns the cell list into the stored set form before delegating to the set overload.
-            var hash = HelpStruct.GeometryHelper.SimpleAreasHash(areas.Item2);
+            var hash = GeometryHelper.SimpleAreasHash(areas.Item2);
             Add(path, inStation, agvAngle, radianWork, agvType, (areas.Item1, hash, areas.Item3));
         }
 

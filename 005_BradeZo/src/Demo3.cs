@@ -1,22 +1,15 @@
-using BradeZo.Dispatch.API;
-using BradeZo.Dispatch.BLL.Navigation;
-using BradeZo.Dispatch.BLL.Store;
-using BradeZo.Dispatch.BLL.TrafficControl;
 using BradeZo.Dispatch.PPT;
-using BradeZo.Dispatch.PPT.PropertyDetail;
+using static BradeZo.Dispatch.PPT.PropertyDetail;
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Model.TaskInfo;
-using BradeZo.Model.TaskInfo.TaskEntity;
+using static BradeZo.Model.TaskInfo.TaskEntity;
 using BradeZo.Modules.Property;
 using BradeZo.Modules.ScriptEditor;
-using BradeZo.Modules.WMS;
 using BradeZo.PublicAPI;
-using BradeZo.PublicUI;
-using BradeZo.Viewer.Action;
 using BradeZo.Viewer.View;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,11 +18,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Animation;
-using static BradeZo.Dispatch.PPT.PropertyDetail.Statistics;
 using static BradeZo.Model.API;
-using static BradeZo.Model.Interface.IProperty;
-using static BradeZo.Viewer.View.MessageBoxEx;
-using static BradeZo.Viewer.View.ProgressDialog;
 
 namespace BradeZo
 {

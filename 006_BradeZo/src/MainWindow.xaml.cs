@@ -21,11 +21,8 @@ using BradeZo.UControl;
 using System.Windows.Threading;
 using Color = System.Windows.Media.Color;
 using Window = System.Windows.Window;
-using BradeZo.View.Base.Controls;
 using System.Collections.Specialized;
-using BradeZo.Modules.Logs;
 using System.Threading.Tasks;
-using BradeZo.View.Input;
 using BradeZo.Modules.ScriptEditor;
 
 namespace BradeZo

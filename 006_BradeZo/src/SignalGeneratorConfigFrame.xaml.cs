@@ -1,5 +1,5 @@
 using LiveChartsCore.Defaults;
-using BradeZo.Items.SignalGenerator;
+using static BradeZo.Items.SignalGenerator;
 using BradeZo.Model;
 using System;
 using System.Windows;

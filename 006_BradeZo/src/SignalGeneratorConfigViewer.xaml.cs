@@ -1,4 +1,4 @@
-using BradeZo.Items.SignalGenerator;
+using static BradeZo.Items.SignalGenerator;
 using BradeZo.Model;
 using System.Windows;
 using System.Windows.Controls;

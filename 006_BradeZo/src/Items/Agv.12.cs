@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Threading;
 using DalmeTo;
-using static BradeZo.Items.ControlAreaMaker;
 
 namespace BradeZo.Items;
 

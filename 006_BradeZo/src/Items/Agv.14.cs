@@ -7,22 +7,14 @@ using BradeZo.Model.Commu;
 using BradeZo.Model.Interface;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Modules.Database;
-using BradeZo.Modules.Monitor;
 using BradeZo.Modules.Property;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Modules.Recorder;
-using BradeZo.Modules.Robot.ModbusClient;
-using BradeZo.Modules.Robot.ModbusServer;
-using BradeZo.Modules.VirtualPLC;
-using BradeZo.UILogic.Windows;
-using BradeZo.UILogic.Windows.Control;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
-using static BradeZo.Modules.GPath.GPath;
 
 namespace BradeZo.Items
 {
-    using BradeZo.Modules.GeomortyAgv;
     using BradeZo.Modules.Solar;
     using System.Linq.Expressions;
     using System.Net.Sockets;

@@ -7,10 +7,7 @@ using System.Text.Json;
 
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Recoder;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Cargo;
-using BradeZo.Modules.ModuleAssist;
 using BradeZo.Viewer.View;
 using BradeZo.Modules.Property;
 
@@ -19,17 +16,11 @@ using BradeZo.Model.Simulator;
 using BradeZo.Modules.Recorder;
 using BradeZo.Modules.Commu;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Navigation;
 using System.Net.Sockets;
 using BradeZo.Model;
-using BradeZo.Modules.General;
-using BradeZo.Modules.Model;
 using BradeZo.Viewer.View.Controls;
 using BradeZo.Model.TaskInfo;
-using BradeZo.Simulator.Vertex;
-using BradeZo.Modules.TaskInfo;
 using static BradeZo.Model.CommandRunHelper;
-using BradeZo.Modules.Command;
 using System.Collections.Concurrent;
 using Newtonsoft.Json.Linq;
 using System.IO;

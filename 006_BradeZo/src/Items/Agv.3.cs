@@ -15,20 +15,13 @@ using BradeZo.PublicAPI;
 using BradeZo.Viewer.View;
 
 using BradeZo.Viewer.View.Controls;
-using static BradeZo.Modules.Exception.ExceptionHandler;
 using Newtonsoft.Json;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Control;
-using BradeZo.View.Widgets.RouteLine;
+using static BradeZo.View.Widgets.RouteLine;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Task;
-using static BradeZo.Viewer.View.ItemView.AgvView;
 using System.Threading;
 using System.Diagnostics;
-using static BradeZo.View.Controls.AgvConfigSetting;
 using System.Xml.Linq;
-using BradeZo.Modules.DataStructure;
-using static BradeZo.Items.PagodaCrane;
 using System.Media;
 using System.Threading.Tasks;
 using Agv = BradeZo.Items.Agv;
@@ -37,9 +30,6 @@ namespace BradeZo.Items
 {
     using HashIndex = Int32;
     using DalmeTo;
-    using ICargoArea = Interface.ICargoArea;
-    using Microsoft.VisualStudio.PlatformUI;
-    using static ConfigurationManager.Plugin;
     using static DalmeTo.AccessHelper;
     using System.Net.Http;
 

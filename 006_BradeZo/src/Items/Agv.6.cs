@@ -14,8 +14,6 @@ using BradeZo.Model.Interface;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Navigation;
 using BradeZo.Viewer.View;
-using BradeZo.Dispatch.Comm;
-using BradeZo.Dispatch.GPS;
 using BradeZo.Viewer.View.Controls;
 using BradeZo.Model.TaskInfo;
 

@@ -5,16 +5,12 @@ using System.Linq;
 using System.Windows;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
-using BradeZo.Modules.CustomWindow;
-using BradeZo.Controls.Tools;
-using BradeZo.Dispatch.ItemTypeDll;
 using BradeZo.Dispatch.LowCode.Nodes.Logic;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Model.Commu;
 using static BradeZo.Model.Global;
 using BradeZo.Modules.Property;
 using BradeZo.Modules.Recorder;
-using BradeZo.Utils.Interop;
 using BradeZo.Viewer.View;
 
 // ReSharper disable InconsistentNaming

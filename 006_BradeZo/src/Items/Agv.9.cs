@@ -9,7 +9,6 @@ using BradeZo.Dispatch.PPT;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.SimulatorId;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Modules.DockingViewer;
 using BradeZo.Modules.LikeRedis;

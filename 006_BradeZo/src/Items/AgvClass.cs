@@ -5,7 +5,6 @@ using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Base;
 using BradeZo.Modules.Information;
 using BradeZo.Modules.Property;
 using BradeZo.Modules.Recorder;
@@ -24,10 +23,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
 using static BradeZo.Items.Agv;
-using static BradeZo.Model.Commands.CommandInfo;
-using static BradeZo.Model.Interface.IPathRoutable;
-using static BradeZo.Modules.Communications.TelnetCommu;
-using static BradeZo.Modules.Monitor.AntiCollection;
 
 namespace BradeZo.Items
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Schedule;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Viewer.View;
 using System;

@@ -1,10 +1,9 @@
 using BradeZo.Items.BoxTaskNS;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Navigation.RouteHelper;
-using BradeZo.Model.Route;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Modules.Database;
 using BradeZo.Viewer.View;
@@ -13,9 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using BradeZo.Model.Log;
 using static BradeZo.Items.Agv.AgvAPI;
-using static BradeZo.Model.Navigation.RouteHelper.CommonDecisionBox;
 using Newtonsoft.Json.Linq;
 
 namespace BradeZo.Items

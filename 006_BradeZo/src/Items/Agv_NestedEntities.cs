@@ -1,14 +1,10 @@
-using GeomotryAsset.Model;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Interface.GUI;
-using BradeZo.Model.Interface.LocationInfo;
-using BradeZo.Model.LockHelp;
+using static BradeZo.Model.Interface.LocationInfo;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Navigation.RouteHelper;
-using BradeZo.Model.Route;
+using static BradeZo.Model.Navigation.RouteHelper;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using BradeZo.Helper;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Model.Interface;

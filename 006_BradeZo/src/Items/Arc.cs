@@ -7,9 +7,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Windows;
 using BradeZo.Model.Interface;
-using BradeZo.Modules.Property.IPropertyCategory;
 using BradeZo.Viewer.View;
-using static BradeZo.Modules.GPath.GPath;
 
 namespace BradeZo.Items
 {

@@ -7,9 +7,6 @@ using Newtonsoft.Json.Linq;
 using BradeZo.Viewer.View;
 using BradeZo.Dispatch;
 using BradeZo.Modules.Solar;
-using BradeZo.Modules.CutItem;
-using BradeZo.Modules.ThreshingLoop;
-using BradeZo.UILogic.Windows;
 using static BradeZo.Viewer.View.CoreHelper;
 
 namespace BradeZo.Items

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Windows;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Manager.PathsManager;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Property;

@@ -6,13 +6,8 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using BradeZo.Modules.Database;
-using BradeZo.Modules.Monitor;
-using BradeZo.UILogic.Windows.Control;
 using BradeZo.Model.Interface;
-using BradeZo.UILogic.MW;
 using BradeZo.Viewer.View;
-using static BradeZo.Modules.GPath.GPath;
-using BradeZo.Modules.Info;
 
 namespace BradeZo.Items
 {

@@ -1,4 +1,4 @@
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using System;
 
 namespace BradeZo.Items

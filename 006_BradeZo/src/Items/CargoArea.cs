@@ -1,16 +1,11 @@
 using Modbus.Data;
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.PPT;
-using BradeZo.Helper.Dispatch;
 using BradeZo.Model;
-using BradeZo.Model.Abstract;
-using BradeZo.Model.All;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Simple;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.View.SDrawing;
-using GalletroDiagramControl.Model.Utils;
+using static BradeZo.Viewer.View.SDrawing;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 using BradeZo.Items.RestrictionType;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
 using System.Collections.Generic;

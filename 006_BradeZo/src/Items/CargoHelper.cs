@@ -1,6 +1,5 @@
 using BradeZo.Model;
 using BradeZo.Model.Interface;
-using BradeZo.UILogic.MW;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Modules.Database;
-using BradeZo.Model.Global;
-using BradeZo.Model.Profiles.Interface;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;
@@ -9,7 +8,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using BradeZo.Viewer.View.DrawingAsset;
+using static BradeZo.Viewer.View.DrawingAsset;
 using System.IO;
 using System.Transactions;
 using System.Windows.Media;

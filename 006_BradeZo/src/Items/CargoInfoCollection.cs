@@ -8,26 +8,12 @@ using System.Text.Json.Nodes;
 using System.Windows;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using Geometry;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model;
-using BradeZo.Model.Cargos;
-using BradeZo.Model.Devices;
-using BradeZo.Model.Global;
-using BradeZo.Model.Sensors;
-using BradeZo.Model.Storages;
-using BradeZo.Model.Vehicles;
-using BradeZo.Model.Stations;
-using BradeZo.Model.Tasks;
-using BradeZo.Model.WorkLines;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Users;
-using BradeZo.Model.Logs;
 using BradeZo.Modules.Database;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Asset;
-using BradeZo.Modules.Communicate.PLC;
-using BradeZo.Modules.Communicate.Protocol;
 using BradeZo.Viewer.View;
 
 namespace BradeZo.Items

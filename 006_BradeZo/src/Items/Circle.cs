@@ -1,6 +1,5 @@
 using BradeZo.Dispatch.PPT;
-using BradeZo.Model.Global;
-using BradeZo.Model.Navigation.GeomotryAsset;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View.Controls;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,13 +1,12 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using static BradeZo.Model.Commu.ProtocolMapBase;
 
 namespace BradeZo.Items
 {

@@ -1,9 +1,7 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.PPT;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Navigation.DevSow;
-using BradeZo.Model.Navigation.GeomotryAsset;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Specialized;

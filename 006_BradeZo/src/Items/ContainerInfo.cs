@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.View.DrawingAsset;
+using static BradeZo.Viewer.View.DrawingAsset;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

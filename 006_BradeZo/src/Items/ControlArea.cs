@@ -1,10 +1,9 @@
 using BradeZo.Dispatch.PPT;
 using BradeZo.Model;
-using BradeZo.Model.Copy;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
-using BradeZo.Model.Item;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Navigation;
 using BradeZo.Model.Simulator;
 using BradeZo.Viewer.View;
@@ -13,6 +12,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using Navigation = BradeZo.Model.Navigation;
 
 namespace BradeZo.Items
 {

@@ -1,13 +1,12 @@
 using BradeZo.Dispatch.PPT;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Simulator;
-using BradeZo.Model.Switch.CircuitDir;
 using BradeZo.Modules.ElevatorDir;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.SDrawing;
+using static BradeZo.Viewer.View.SDrawing;
 using System;
 using System.Collections.Generic;
 using System.Linq;

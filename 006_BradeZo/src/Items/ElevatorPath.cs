@@ -1,10 +1,6 @@
-using BradeZo.Items.MapTypeHelper;
 using BradeZo.Model;
-using BradeZo.Model.ChargeHelper;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Item;
 using BradeZo.Model.Navigation;
-using BradeZo.Reg.AGVItems;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 using System;

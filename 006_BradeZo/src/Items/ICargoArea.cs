@@ -1,8 +1,7 @@
 using AvalonDock.Layout;
-using BradeZo.BaseUI.Control;
 using BradeZo.Model.Commu.Protocol;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.View.SDrawing;
+using static BradeZo.Viewer.View.SDrawing;
 using System;
 using System.Windows;
 using static System.Collections.Specialized.BitVector32;

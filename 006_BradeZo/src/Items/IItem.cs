@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 using BradeZo.Items.RestrictionType;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Property;

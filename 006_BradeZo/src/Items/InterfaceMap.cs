@@ -1,11 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
-using BradeZo.Modules.Calculate;
-using BradeZo.Modules.CircularQueue;
-using BradeZo.Modules.Debug;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
 using System;

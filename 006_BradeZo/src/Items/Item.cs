@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Viewer.View;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Modules.Property;
 using System.Runtime.CompilerServices;

@@ -1,8 +1,7 @@
 using BradeZo.Dispatch.PPT;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Switch.AGVDir.Idler;
 using BradeZo.Viewer.View.Controls;
 using System.Collections.Generic;
 using System.Linq;

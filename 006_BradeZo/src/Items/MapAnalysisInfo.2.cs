@@ -1,6 +1,6 @@
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;
-using Station = BradeZo.Model.Station;
+using Station = BradeZo.Items.Station;
 
 namespace BradeZo.Items
 {

@@ -3,7 +3,7 @@ using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Viewer.View;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 
 namespace BradeZo.Items
 {

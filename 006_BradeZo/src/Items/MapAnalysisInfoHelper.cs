@@ -1,4 +1,3 @@
-using BradeZo.Items.Menu;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Viewer.View;
 using System.Linq;

@@ -4,7 +4,6 @@ using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;
 using static BradeZo.Viewer.View.ItemSelecttion;
-using static BradeZo.Modules.GPath.GPath;
 
 namespace BradeZo.Items
 {

@@ -1,5 +1,5 @@
 using BradeZo.Dispatch.PPT;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View.Controls;
 using System.Collections.Generic;
 using System.Reflection;

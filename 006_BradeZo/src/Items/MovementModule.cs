@@ -6,7 +6,7 @@ using BradeZo.Modules.Algorithm;
 using Microsoft.AspNetCore.Routing.Constraints;
 using BradeZo.Viewer.View;
 using static System.Net.Mime.MediaTypeNames;
-using static BradeZo.Items.RestrictionType;
+using BradeZo.Items.RestrictionType;
 using Newtonsoft.Json;
 
 namespace BradeZo.Items

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BradeZo.Model;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Items.RestrictionType;
-using static BradeZo.Model.BaseItem;
+using static BradeZo.Items.BaseItem;
 
 namespace BradeZo.Items
 {

@@ -1,10 +1,9 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Model;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Navigation.RouteHelper;
-using BradeZo.Viewer.Control;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Viewer.View;
 using System.Linq.Expressions;
 

@@ -1,6 +1,5 @@
 using BradeZo.Dispatch.LowCode.Nodes.Logic;
 using BradeZo.Model.Interface;
-using BradeZo.ProtocolSolution.Solution;
 using BradeZo.Viewer.View.Controls;
 using SkiaSharp;
 using System;
@@ -8,6 +7,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Windows;
+using PPT = BradeZo.Dispatch.PPT;
 
 namespace BradeZo.Items;
 /// <summary>

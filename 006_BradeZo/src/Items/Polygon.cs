@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using PPT = BradeZo.Dispatch.PPT;
 
 namespace BradeZo.Items;
 /// <summary>

@@ -2,6 +2,7 @@ using BradeZo.Viewer.View.Controls;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
+using PPT = BradeZo.Dispatch.PPT;
 
 namespace BradeZo.Items;
 /// <summary>

@@ -1,11 +1,7 @@
-using Agv;
-using Core;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.DatabaseProvider;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
-using RouteAP;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using BradeZo.Dispatch.PPT;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
-using BradeZo.Viewer.Control;
 using BradeZo.Viewer.View;
 
 namespace BradeZo.Items

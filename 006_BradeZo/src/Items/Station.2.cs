@@ -1,33 +1,19 @@
 using Newtonsoft.Json;
 using AvalonDock.Layout;
-using BradeZo.Items.AllocateSystemNamespace;
-using BradeZo.Items.BinLibrary;
-using BradeZo.Items.CalcSpace;
-using BradeZo.Items.Interface;
 using BradeZo.Items.RestrictionType;
-using BradeZo.Library;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Context;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Property;
 using BradeZo.Modules.Recorder;
-using BradeZo.Modules.ScriptRunner;
-using BradeZo.Other;
-using BradeZo.ValueConvertor;
 using BradeZo.Viewer.View;
 using System.Linq;
 using System.Windows;
 using System.Text.Json;
-using BradeZo.Viewer.Private.BradeZo.Editors;
-using BradeZo.Printer;
-using BradeZo.Items.MeasurementSpace;
-using BradeZo.Items.Primitive;
 using System.Collections.Generic;
 using System.Numerics;
 using System.Runtime.CompilerServices;
 using System;
-using BradeZo.Model.TypeExtends;
 using Microsoft.Win32;
 #pragma warning disable CS1591
 

@@ -1,16 +1,11 @@
-using BindableObject;
 using BradeZo.Dispatch.LowCode.Nodes.Logic;
 using BradeZo.Model;
-using BradeZo.Model.Commu.Hipnuc;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Plc;
 using BradeZo.Modules.Property;
-using BradeZo.Modules.Property.Converter;
 using BradeZo.Modules.Recorder;
 using BradeZo.PublicAPI;
-using BradeZo.Viewer.UI;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 using System;

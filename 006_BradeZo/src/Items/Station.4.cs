@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using BradeZo.Items;
-using BradeZo.Items.ElevatorType;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Interface;

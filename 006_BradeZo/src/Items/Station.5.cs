@@ -4,15 +4,11 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using BradeZo.Model;
-using BradeZo.Model.Controls;
-using BradeZo.Model.Drawing;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Workflow;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View; 
 using static BradeZo.Model.Navigation.RouteHelper;
-using Position = BradeZo.Model.Position;
 
 namespace BradeZo.Items;
 

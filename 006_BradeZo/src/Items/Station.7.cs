@@ -1,15 +1,12 @@
 using Modbus.Device;
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.PPT;
-using BradeZo.Forms;
-using BradeZo.Main;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.ViewTool;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +15,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using static BradeZo.Model.Global;
 using static BradeZo.Model.Navigation.RouteHelper;
-using static BradeZo.Viewer.Location.LocationHelper;
 
 namespace BradeZo.Items
 {

@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 using BradeZo.Items.RestrictionType;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Viewer.View;
 using System.ComponentModel;
 

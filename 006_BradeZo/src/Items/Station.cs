@@ -1,15 +1,10 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Dispatch.LowCode.Nodes.Node;
 using BradeZo.Items.RestrictionType;
 using BradeZo.Model;
-using BradeZo.Model.Communication;
 using BradeZo.Model.Interface;
-using BradeZo.Modules.Monitoring.WordAsset;
 using BradeZo.Modules.Property;
 using BradeZo.Modules.Recorder;
-using BradeZo.Simulation;
-using BradeZo.Viewer.UIFind;
 using BradeZo.Viewer.View;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -4,13 +4,9 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using BradeZo.Viewer.View;
 using System.Windows.Interop;
-using BradeZo.Modules.Operate;
 using BradeZo.Modules.Database;
-using BradeZo.Modules.Procedures;
 using System.Windows.Controls;
 using System.Windows;
-using BradeZo.UILogic;
-using BradeZo.UILogic.Windows.Control;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 

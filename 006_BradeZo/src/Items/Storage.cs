@@ -6,18 +6,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using BradeZo.Items;
-using BradeZo.Json.Ext;
 using BradeZo.Model;
-using BradeZo.Model.NavPoint;
-using BradeZo.Modules.Language;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.View.ColorRectangle;
 using BradeZo.Viewer.View.Controls;
 using SkiaSharp;
 using static BradeZo.Model.Global;
-using static BradeZo.Modules.Information.InfoModel;
-using PropertyGrid = BradeZo.Modules.Property.PropertyGrid;
 
 namespace BradeZo.Items
 {

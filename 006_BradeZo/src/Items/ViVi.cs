@@ -4,7 +4,6 @@ using BradeZo.Modules.Algorithm;
 using BradeZo.Viewer;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.Controls.Param;
 
 namespace BradeZo.Items
 {

@@ -8,7 +8,6 @@ using BradeZo.Modules.Algorithm;
 using BradeZo.Viewer;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.Controls.Param;
 using System.Threading.Tasks;
 using BradeZo.Model.Navigation;
 

@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using MQTTnet;
-using MQTTnet.Client;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Database;
@@ -661,7 +660,7 @@ namespace BradeZo.Model
         internal partial class MQTTClient : IDisposable, IAPICommu
         {
             public IMqttClient Client { get; set; }
-            public MqttFactory Factory { get; set; }
+            public MqttClientFactory Factory { get; set; }
 
             public string ServerIP { get; set; }
             public int ServerPort { get; set; }

@@ -20,7 +20,6 @@ using System.ComponentModel;
 using Microsoft.Win32;
 using System.Xml.Linq;
 using System.Runtime.CompilerServices;
-using AvalonDock.Controls;
 
 namespace BradeZo.Model
 {

@@ -12,18 +12,8 @@ using Microsoft.OpenApi.Models;
 using Newtonsoft.Json;
 
 using BradeZo.Items;
-using BradeZo.Model.Listener;
-using BradeZo.Model.LinkUnit;
-using BradeZo.Model.MiddleSendInspector;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Other;
 using BradeZo.Model.TaskInfo;
-using BradeZo.Model.Web;
-using BradeZo.Model.Web.Shared;
-using BradeZo.Model.Web.WebControllers;
-using BradeZo.Properties;
-using BradeZo.Vendor;
-using BradeZo.ViewModel;
 using BradeZo.Windows;
 
 using QRCoder;

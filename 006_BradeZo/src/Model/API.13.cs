@@ -6,12 +6,10 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
-using BradeZo.Model.Database;
 using BradeZo.Model.Interface;
 using static BradeZo.Model.API;
 using BradeZo.Model.TaskInfo;
 using BradeZo.PublicAPI;
-using static BradeZo.Model.Database.AnalyzeDataBase;
 namespace BradeZo.Model
 {
     public static partial class API

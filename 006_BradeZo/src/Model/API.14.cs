@@ -12,6 +12,7 @@ using Modbus.Device;
 using Size = System.Drawing.Size;
 using BradeZo.Modules.Database;
 using BradeZo.PublicAPI;
+using S7.Net;
 
 namespace BradeZo.Model
 {

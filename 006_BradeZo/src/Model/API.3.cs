@@ -2,10 +2,9 @@ using System.Collections;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using BradeZo.ItemsCommon;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.PublicAPI;
 using static BradeZo.Items.Agv;
 

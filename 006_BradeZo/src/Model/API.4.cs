@@ -1,34 +1,14 @@
 using GeomotryAsset;
 using BradeZo.Items;
-using BradeZo.Items.MCMI;
-using BradeZo.Items.MCMI.Plugin;
-using BradeZo.Items.MenuItems;
-using BradeZo.Items.MenuItems.Presider;
-using BradeZo.Items.Rectification;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Interface.Item;
-using BradeZo.Model.Interface.Item.Agv;
-using BradeZo.Model.Interface.Item.ElevatorBase;
-using BradeZo.Model.Interface.Plugin;
-using BradeZo.Model.MCMI;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Viewer;
-using BradeZo.Viewer.Imprt;
 using BradeZo.Viewer.View;
-using BradeZo.Window;
-using BradeZo.Window.MenuItems;
-using BradeZo.Window.MenuItems.Order;
-using BradeZo.Window.MenuItems.Presider;
-using BradeZo.Window.MenuItems.SubCategory;
-using BradeZo.Window.ModbusWindow;
-using BradeZo.Window.SettingWindow;
-using RouteEditor;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using static BradeZo.Items.ContainerInfo;
-using static BradeZo.Items.IItemPrivateProperties;
 using static BradeZo.Model.Navigation.RouteHelper.SmartArray<BradeZo.Items.Item>;
 
 // 外部项目调用该类的API

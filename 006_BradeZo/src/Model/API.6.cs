@@ -14,9 +14,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 
 using static BradeZo.Model.API;
-using BradeZo.Device.Event;
 using BradeZo.Dispatch;
-using BradeZo.Modules.IniFile;
 using BradeZo.Items;
 using System.Data.Common;
 using System.Windows.Media.Media3D;
@@ -24,12 +22,8 @@ using System.Windows.Documents;
 using BradeZo.Modules.UserDefineWindow;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Device.Agv.Default;
 using BradeZo.Device;
 using System.Reflection.PortableExecutable;
-using BradeZo.Agv;
-using BradeZo.Optimize;
-using BradeZo.ScriptOpt;
 using BradeZo.Windows;
 using BradeZo.Modules.Database;
 

@@ -12,10 +12,7 @@ using System.Windows;
 using BradeZo.Dispatch;
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.Model.Plc;
 using BradeZo.Modules.MsgBox;
-using BradeZo.Modules.PromptEx;
-using BradeZo.Modules.Task;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 

@@ -1,13 +1,10 @@
 using BradeZo.Dispatch;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json.Linq;
-using BradeZo.Globals;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.PublicAPI;
-using BradeZo.PublicAPI.CloudServiceHelper.DataBase;
-using BradeZo.Topology.ExpressionNodes;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Buffers;
 
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Exceptions;
 using MQTTnet.Formatter;
 using MQTTnet.Protocol;
@@ -78,7 +78,7 @@ namespace BradeZo.Model
 
             public void Init()
             {
-                Factory = new MqttFactory();
+                Factory = new MqttClientFactory();
                 Options = new MqttClientOptionsBuilder()
                     .WithTcpServer(ServerIP, ServerPort) // 设置地址和端口
                     .WithProtocolVersion(MqttVersion) // 设置MQTT版本：
@@ -175,7 +175,7 @@ namespace BradeZo.Model
             private async Task MqttClient_ApplicationMessageReceivedAsync(MqttApplicationMessageReceivedEventArgs arg)
             {
                 var topic = arg.ApplicationMessage.Topic; // Topic 主题
-                var data = arg.ApplicationMessage.Payload; // 接收到的 payload 数据
+                var data = arg.ApplicationMessage.Payload.ToArray(); // 接收到的 payload 数据
 
                 RecvCallback?.Invoke(topic, data);
             }
@@ -232,7 +232,7 @@ namespace BradeZo.Model
         internal class MQTTServer : IDisposable, IAPICommu
         {
             public MqttServer Server { get; set; }
-            public MqttFactory Factory { get; set; }
+            public MqttServerFactory Factory { get; set; }
 
             public int ServerPort { get; set; }
             public string UserName { get; set; }
@@ -257,11 +257,11 @@ namespace BradeZo.Model
 
             public void Init()
             {
-                Factory = new MqttFactory();
+                Factory = new MqttServerFactory();
                 Options = new MqttServerOptionsBuilder()
                     .WithDefaultEndpoint()
                     .WithDefaultEndpointPort(ServerPort);
-                Server = new MqttFactory().CreateMqttServer(Options.Build());
+                Server = new MqttServerFactory().CreateMqttServer(Options.Build());
                 Server.ClientConnectedAsync += Server_ClientConnectedAsync;
                 Server.ClientDisconnectedAsync += Server_ClientDisconnectedAsync;
                 Server.ClientSubscribedTopicAsync += Server_ClientSubscribedTopicAsync;
@@ -277,7 +277,7 @@ namespace BradeZo.Model
                 // A mismatch in either value rejects the client. Leaving ReasonCode untouched
                 // accepts it. The comparison is ordinal, and a null configured value matches only
                 // a null from the client.
-                if ((arg.Username != UserName) || (arg.Password != Password))
+                if ((arg.UserName != UserName) || (arg.Password != Password))
                     arg.ReasonCode = MqttConnectReasonCode.BadUserNameOrPassword;
             }
 
@@ -287,7 +287,7 @@ namespace BradeZo.Model
 
             private async Task Server_InterceptingPublishAsync(InterceptingPublishEventArgs arg)
             {
-                var message = arg.ApplicationMessage?.PayloadSegment != null ? Encoding.UTF8.GetString(arg.ApplicationMessage?.PayloadSegment.ToArray()) : null;
+                var message = arg.ApplicationMessage != null ? Encoding.UTF8.GetString(arg.ApplicationMessage.Payload.ToArray()) : null;
             }
 
             private async Task Server_ClientUnsubscribedTopicAsync(ClientUnsubscribedTopicEventArgs arg)

@@ -7,48 +7,24 @@ using System.Security.Cryptography;
 using System.Timers;
 using System.Windows;
 
-using GeomotryAsset.Model.AlgoGeomotry;
-using GeomotryAsset.Model.Geomotry;
-using GeomotryAsset.Model.Geomotry.Divider;
-using GeomotryAsset.Model.Geomotry.EntityAndInfo;
-using GeomotryAsset.Model.Geomotry.ModeInfo;
-using GeomotryAsset.Model.Geomotry.Part;
-using GeomotryAsset.Model.Shape.LanduWithoutPlan;
-using GeomotryAsset.Model.Shape.LanduWithPlan;
-using BradeZo.Alg.MassibleRoute;
-using BradeZo.Alg.Realtime;
-using BradeZo.Alg.Stock;
 using BradeZo.Dispatch;
-using BradeZo.Driver.Agv;
-using BradeZo.Global;
 using BradeZo.Items;
-using BradeZo.LicenseHelper;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Commu.Stream;
 using BradeZo.Model.Interface;
-using BradeZo.Model.JsonGen;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.StateMachineInfo;
-using BradeZo.Model.StateMachineInfo.Type;
 using BradeZo.Model.TaskInfo;
-using BradeZo.Model.User;
-using BradeZo.Model.Web;
-using BradeZo.Modules.DataStore;
 using BradeZo.Modules.Database;
-using BradeZo.Modules.Database.SQLProvider;
 using BradeZo.Modules.ElevatorDir;
 using BradeZo.Modules.LikeRedis;
-using BradeZo.Resource;
 using BradeZo.Viewer.View;
-using BradeZo.WMS;
 
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using System.IO;
 using System.Reflection.Emit;
-using BradeZo.Model.Navigation.RouteHelper;
-using BradeZo.Model.Enum;
+using static BradeZo.Model.Navigation.RouteHelper;
 
 namespace BradeZo.Model
 {

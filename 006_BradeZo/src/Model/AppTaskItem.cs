@@ -1,9 +1,6 @@
 using BradeZo.Modules.Database;
 using BradeZo.Model.Commu;
 using BradeZo.Device;
-using BradeZo.Device.DataTerminalScript;
-using BradeZo.Global;
-using BradeZo.Modules.Log;
 using BradeZo.PublicAPI;
 using System;
 using System.Data;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Controls.PackControl;
 using BradeZo.Items;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;

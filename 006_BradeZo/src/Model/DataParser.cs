@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BradeZo.Items;
-using BradeZo.Base;
-using BradeZo.Model.Data;
 using System.ComponentModel;
 
 namespace BradeZo.Model

@@ -14,8 +14,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using System.ComponentModel;
-using BradeZo.Modules.Data;
-using BradeZo.Modules.Project;
 using System.Windows.Threading;
 using BradeZo.Dispatch.LowCode;
 using System.IO;

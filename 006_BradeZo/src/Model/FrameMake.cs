@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Commu.Driver;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

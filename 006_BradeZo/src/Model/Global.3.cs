@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using AvalonDock.Layout;
 using BradeZo.Dispatch.LowCode;
 using BradeZo.Items;
-using BradeZo.Lib;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Authority;
 using BradeZo.Modules.BlankItem;
@@ -19,14 +18,14 @@ using BradeZo.Modules.ElevatorDir;
 using BradeZo.Modules.Property;
 using BradeZo.Modules.Recorder;
 using BradeZo.Modules.RegisterDir;
-using BradeZo.Modules.RegisterDir.ArrayBindingWin;
+using static BradeZo.Modules.RegisterDir.ArrayBindingWin;
 using BradeZo.Modules.Solar;
 using BradeZo.Viewer.View;
 using BradeZo.Model.TaskInfo;
 using SkiaSharp;
 using SkiaSharp.Views.WPF;
 using static BradeZo.Items.RouteAPICollection;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 
 namespace BradeZo.Model;
 

@@ -1,12 +1,5 @@
 using Newtonsoft.Json;
-using BradeZo.Model.CargoLibrary;
-using BradeZo.Model.LocationLibrary;
-using BradeZo.Model.MapLibrary;
-using BradeZo.Model.Navigation.RouteHelper;
-using BradeZo.Model.ResLibrary;
-using BradeZo.Model.RoadLibrary;
-using BradeZo.Model.RunningLog;
-using BradeZo.Threads;
+using static BradeZo.Model.Navigation.RouteHelper;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

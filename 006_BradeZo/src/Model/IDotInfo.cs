@@ -1,8 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
-using BradeZo.Model.Global;
-using BradeZo.Modules.Scripts;
+using static BradeZo.Model.Global;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -1,11 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Global;
-using BradeZo.Model.Script;
-using BradeZo.Modules.Calculate;
-using BradeZo.Modules.CircularQueue;
-using BradeZo.Modules.CSharp;
-using BradeZo.Modules.Debug;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 using System.Windows;
 

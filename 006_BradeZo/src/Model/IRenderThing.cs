@@ -1,6 +1,4 @@
-using BradeZo.Info;
 using BradeZo.Items;
-using BradeZo.Itmes.Other;
 using BradeZo.Viewer.View;
 using SkiaSharp;
 using System;
@@ -8,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using static BradeZo.Model.Commu.ProtocolMapBase;
 
 namespace BradeZo.Model
 {

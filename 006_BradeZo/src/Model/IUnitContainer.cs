@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;
 

@@ -1,7 +1,5 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
-using BradeZo.Model.IO;
-using BradeZo.Modules.Scripts;
 using BradeZo.Viewer.View;
 using System;
 using System.Numerics;

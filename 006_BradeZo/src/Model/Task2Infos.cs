@@ -1,7 +1,6 @@
-using BradeZo.Base;
 using BradeZo.Items;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
-using BradeZo.Agvs;
 using BradeZo.Dispatch;
 using BradeZo.Items;
 using BradeZo.Model.Interface;
 using BradeZo.UControl;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Data;

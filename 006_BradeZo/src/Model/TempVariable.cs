@@ -1,4 +1,3 @@
-using Global;
 namespace BradeZo.Model
 {
     public class TempVariable

@@ -1,11 +1,10 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
-using BradeZo.Wpf.DynamicObjectModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static BradeZo.Model.Global.SafeListObserverable;
+using static BradeZo.Model.Global;
 
 namespace BradeZo.Model
 {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Model;
-using BradeZo.Model.Global;
-using BradeZo.Viewer.Control;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

@@ -2,16 +2,8 @@ using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch;
 using BradeZo.Items;
-using BradeZo.Model.Enums;
-using BradeZo.Model.Global;
-using BradeZo.PublicAPI.DataProcessAPI;
-using BradeZo.PublicAPI.LeafManager;
+using static BradeZo.Model.Global;
 using BradeZo.PublicAPI.WebHttp;
-using BradeZo.Subscribe;
-using BradeZo.Subscribe.Leaf;
-using BradeZo.UControl.ConditionComponent;
-using BradeZo.UControl.FBlock;
-using BradeZo.UControl.FBlock.ConditionComponent;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.CargoDir;
 

@@ -2,7 +2,7 @@ using BradeZo.Viewer.View;
 using System;
 using System.Windows.Data;
 using System.Windows.Media;
-using static BradeZo.Modules.Warning;
+using BradeZo.Modules.Warning;
 
 namespace BradeZo.Modules
 {

@@ -1,4 +1,3 @@
-using BradeZo.Tools.DP;
 
 namespace BradeZo.PublicAPI
 {

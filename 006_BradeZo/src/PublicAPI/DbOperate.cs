@@ -6,7 +6,6 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Tools;
 
 namespace BradeZo.PublicAPI
 {

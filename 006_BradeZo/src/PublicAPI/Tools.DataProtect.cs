@@ -10,15 +10,11 @@ using System.Reflection;
 using System.Windows.Documents;
 using BradeZo.Dispatch;
 using BradeZo.Model;
-using BradeZo.IO;
 using GeomotryAsset;
 using BradeZo.Viewer.View;
 using System.Collections;
-using BradeZo.Setting;
-using BradeZo.Records;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using BradeZo.Script;
 using System.Data.SQLite;
 
 namespace BradeZo.PublicAPI

@@ -1,4 +1,4 @@
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.RegisterDir;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,3 +1,5 @@
+using System.Windows;
+using System.Windows.Media;
 namespace BradeZo.UControl;
 
 public partial class Split : System.Windows.Controls.UserControl

@@ -1,18 +1,5 @@
-using Assist;
 using Newtonsoft.Json.Linq;
-using BradeZo.Controller;
-using BradeZo.Controller.Db;
-using BradeZo.Controller.Log;
-using BradeZo.Controls.Message.Msgbox;
 using BradeZo.Dispatch.LowCode.Controls;
-using BradeZo.Dispatch.LowCode.Variables;
-using BradeZo.Language;
-using BradeZo.Model.Data.Base;
-using BradeZo.Model.Data.Biz;
-using BradeZo.Model.Data.Sys;
-using BradeZo.Model.Dispatch.Base;
-using BradeZo.Model.Entity.Factory;
-using BradeZo.Model.Entity.Vehicle.Agv;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;
 using Microsoft.Win32;
@@ -31,8 +18,6 @@ using System.Windows.Media;
 using System.Xaml;
 using System.Xml.Linq;
 using System.ComponentModel;
-using BradeZo.Controls.Message.Win;
-using static BradeZo.Controller.Sys.SysCareTypes;
 
 namespace BradeZo.Dispatch.LowCode
 {

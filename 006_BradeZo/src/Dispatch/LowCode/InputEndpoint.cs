@@ -3,7 +3,6 @@ using BradeZo.Dispatch.LowCode.Editor;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using ValueType = BradeZo.Dispatch.LowCode.ValueType;
 
 namespace BradeZo.Dispatch.LowCode
 {

@@ -1,12 +1,8 @@
-using Assist;
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.LowCode.Controls;
 using BradeZo.Dispatch.LowCode.Controls.Editor;
 using BradeZo.Dispatch.LowCode.Nodes.Logic;
-using BradeZo.Dispatch.Nodes.Database;
-using BradeZo.Framework.ControlHelper;
-using BradeZo.Framework.FormHelper;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using ValueType = BradeZo.Dispatch.LowCode.ValueType;
 
 namespace BradeZo.Dispatch.LowCode
 {

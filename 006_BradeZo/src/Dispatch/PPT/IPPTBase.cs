@@ -1,6 +1,5 @@
 using BradeZo.Modules.Property;
 using System.Reflection;
-using BradeZo.Controls.BradeZoEnv;
 
 namespace BradeZo.Dispatch.PPT
 {

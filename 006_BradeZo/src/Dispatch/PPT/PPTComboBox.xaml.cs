@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using BradeZo.Dispatch.PPT.UI;
 using BradeZo.Model;
 using BradeZo.UControl;
 

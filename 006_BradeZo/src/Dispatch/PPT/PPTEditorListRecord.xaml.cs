@@ -1,4 +1,3 @@
-using BradeZo.Dispatch.PPT.UI;
 using BradeZo.UControl;
 using System;
 using System.Windows;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using BradeZo.Dispatch.PPT.UI;
 using BradeZo.Model;
 
 namespace BradeZo.Dispatch.PPT;

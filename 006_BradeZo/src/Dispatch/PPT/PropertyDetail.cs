@@ -1,4 +1,3 @@
-using BradeZo.Modules.IO;
 using BradeZo.Modules.Property;
 using System;
 using System.Collections.Generic;

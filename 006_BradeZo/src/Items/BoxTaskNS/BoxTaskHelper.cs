@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using BradeZo.Model.Interface;
-using Agv;
 
 namespace BradeZo.Items.BoxTaskNS
 {

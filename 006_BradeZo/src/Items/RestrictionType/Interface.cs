@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 using System;
 using System.ComponentModel;

@@ -1,16 +1,12 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
-using BradeZo.Modules.Control;
-using BradeZo.Modules.CSharp;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
 using System.Windows;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Script;
 using BradeZo.Model;
-using BradeZo.Modules.Scripts;
 using Microsoft.Web.WebView2.Core;
 using static BradeZo.Model.Navigation.RouteHelper;
 

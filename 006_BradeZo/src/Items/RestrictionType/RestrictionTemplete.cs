@@ -1,6 +1,5 @@
 using BradeZo.Model;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Interface.Coordinate;
 using System;
 
 namespace BradeZo.Items.RestrictionType

@@ -1,6 +1,4 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Base.Commu;
-using BradeZo.Generator.Commu;
 using BradeZo.Viewer.View;
 using System;
 using System.ComponentModel;

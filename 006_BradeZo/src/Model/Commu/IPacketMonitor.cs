@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Commu.Protocol;
-using BradeZo.Modules.Convert;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
 using System;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Commu.Protocol;
 using BradeZo.Modules.Commu;
-using BradeZo.Modules.Convert;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
 using System;

@@ -9,7 +9,7 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
-using Global;
+using static Global;
 
 using BradeZo.Viewer.View;
 

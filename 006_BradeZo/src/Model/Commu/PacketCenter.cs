@@ -1,10 +1,8 @@
-using BradeZo.Generator.Commu;
 using BradeZo.Items;
 using System;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using static BradeZo.Generator.Commu.PacketTransceiver;
 using static BradeZo.Viewer.View.CoreHelper;
 
 namespace BradeZo.Model.Commu

@@ -1,9 +1,5 @@
-using BradeZo.Modules.Control;
-using BradeZo.Modules.Convert;
-using BradeZo.Modules.Debug;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
-using BradeZo.Views.View;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;

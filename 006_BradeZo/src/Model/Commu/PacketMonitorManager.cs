@@ -1,8 +1,6 @@
-using Global;
 using BradeZo.Dispatch;
 using BradeZo.Items;
 using BradeZo.Modules.Database;
-using BradeZo.Resource;
 using System;
 using System.Collections;
 using System.Collections.Generic;

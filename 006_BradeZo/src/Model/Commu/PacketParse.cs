@@ -1,4 +1,3 @@
-using BradeZo.Generator.Commu;
 using BradeZo.Model.Commu;
 using System;
 using System.Linq;

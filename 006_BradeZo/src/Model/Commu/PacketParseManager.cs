@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Global;
+using static Global;
 
 using System.Text.Json;
 

@@ -1,4 +1,3 @@
-using BradeZo.Generator.Commu;
 using System;
 
 namespace BradeZo.Model.Commu

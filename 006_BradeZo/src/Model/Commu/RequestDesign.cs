@@ -1,4 +1,3 @@
-using Global;
 using BradeZo.Model.Interface;
 using System;
 

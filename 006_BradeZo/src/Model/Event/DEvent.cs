@@ -1,8 +1,5 @@
-using BradeZo.Model.Global;
-using BradeZo.Model.Line;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Rule;
-using BradeZo.Model.Rule.Dynamic.Monitor;
-using BradeZo.Properties;
 using BradeZo.Viewer.View;
 
 namespace BradeZo.Model.Event

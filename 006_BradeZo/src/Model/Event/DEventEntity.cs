@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Rule.NetWork;
+using static BradeZo.Model.Rule.NetWork;
 using BradeZo.Viewer.View;
 using System;
 

@@ -5,8 +5,6 @@ using BradeZo.Model.Commu;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Modules.Property;
 using BradeZo.Modules.Recorder;
-using BradeZo.Shared;
-using BradeZo.ViewModel;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
+using static BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
 using BradeZo.Modules.Information;
 using SkiaSharp;
 using System.Windows;

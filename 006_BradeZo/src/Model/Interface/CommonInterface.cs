@@ -1,8 +1,6 @@
 using BradeZo.Items;
 using BradeZo.Model.Navigation;
 using BradeZo.Model.TaskInfo;
-using BradeZo.Model.TaskInfo.ActionClasses;
-using BradeZo.Model.VehicleControl;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,10 +1,7 @@
-using BradeZo.Global;
 using BradeZo.Items;
 using BradeZo.Viewer.View;
 using System;
 using System.Windows;
-using ProF = BradeZo.Global.ProfDescription;
-using Type = BradeZo.Global.ProfDescription.POINT_TYPE_MARKPOINT;
 
 namespace BradeZo.Model.Interface
 {

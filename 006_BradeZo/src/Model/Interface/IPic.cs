@@ -1,4 +1,3 @@
-using BradeZo.Global;
 using BradeZo.Items;
 using BradeZo.Model.Commu;
 using BradeZo.Modules.Property;

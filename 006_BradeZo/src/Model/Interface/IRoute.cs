@@ -1,15 +1,12 @@
 using Modbus.Message;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Navigation.RouteHelper;
-using BradeZo.Model.NetWork;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Model.TaskInfo;
-using BradeZo.Viewer.Pages;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using RI = BradeZo.Model.Navigation.RouteHelper.RuntimeInfo;
 namespace BradeZo.Model.Interface
 {
     /// <summary>

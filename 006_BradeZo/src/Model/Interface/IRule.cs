@@ -1,13 +1,11 @@
 using Microsoft.Win32;
 using BradeZo.Model.Rule;
-using BradeZo.Model.Rule.Expr;
 using BradeZo.Viewer.View;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Xml.Serialization;
-using static BradeZo.Model.Interface.RuleTriggerN;
 using System.Text.Json.Serialization;
 using Newtonsoft.Json.Linq;
 using System.Xaml;

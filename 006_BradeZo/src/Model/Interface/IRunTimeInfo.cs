@@ -1,4 +1,4 @@
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using System;
 
 namespace BradeZo.Model.Interface

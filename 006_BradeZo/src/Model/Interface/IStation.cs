@@ -1,11 +1,10 @@
-using Global;
 using Newtonsoft.Json;
 using BradeZo.Items;
 using BradeZo.Items.RestrictionType;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Modules.Property;
 using BradeZo.Modules.Recorder;

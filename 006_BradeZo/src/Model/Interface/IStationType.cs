@@ -1,4 +1,3 @@
-using BradeZo.Global;
 
 namespace BradeZo.Model.Interface
 {

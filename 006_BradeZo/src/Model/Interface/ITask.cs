@@ -1,4 +1,3 @@
-using BradeZo.Model.Rule.Expr;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Viewer.View;
 using System;

@@ -1,6 +1,5 @@
-using Global;
 using Newtonsoft.Json;
-using BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
+using static BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
 using BradeZo.Items;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Viewer.View;

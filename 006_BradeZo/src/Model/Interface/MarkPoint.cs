@@ -1,6 +1,5 @@
-using GeomotryAsset.Model;
-using BradeZo.Dispatch.LowCode.Nodes.Logic.GetMethodNode;
-using BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
+using static BradeZo.Dispatch.LowCode.Nodes.Logic.GetMethodNode;
+using static BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
 using BradeZo.Items;
 using System;
 using System.Linq;

@@ -1,8 +1,6 @@
 using BradeZo.Items;
-using BradeZo.Viewer.Model.Tools;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.Template;
 using System;
 using System.Collections.Generic;
 using System.Linq;

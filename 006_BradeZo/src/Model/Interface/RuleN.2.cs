@@ -1,10 +1,7 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Global;
-using BradeZo.Model.Line;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Rule;
-using BradeZo.Model.Rule.Dynamic.Monitor;
-using BradeZo.Model.Rule.NetWork;
-using BradeZo.Properties;
+using static BradeZo.Model.Rule.NetWork;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Tools;
 using BradeZo.Viewer.View;
 
 namespace BradeZo.Model.Interface

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Tools;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 using System;

@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Tools;
-using BradeZo.Viewer.Model.Tools;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.View.Dialog;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using BradeZo.Viewer.Model.Tools;
 using BradeZo.Viewer.View;
 
 namespace BradeZo.Model.Interface

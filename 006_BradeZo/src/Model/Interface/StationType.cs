@@ -1,4 +1,3 @@
-using Global;
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
 using BradeZo.Viewer.View;

@@ -1,8 +1,5 @@
 using AvalonDock.Layout;
 using BradeZo.Items;
-using BradeZo.Lib.Async;
-using BradeZo.Extension;
-using BradeZo.Lib.CarrayData;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;
 using System.Collections.Generic;

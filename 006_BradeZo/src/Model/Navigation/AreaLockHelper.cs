@@ -1,13 +1,12 @@
 using BradeZo.Items;
-using BradeZo.Items.Agv.NavigateCache;
+using static BradeZo.Items.Agv.NavigateCache;
 using BradeZo.Model;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Model.Lock;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.SDrawing;
+using static BradeZo.Viewer.View.SDrawing;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

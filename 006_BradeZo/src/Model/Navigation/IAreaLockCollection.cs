@@ -1,4 +1,3 @@
-using BradeZo.Core.Consturcts;
 using BradeZo.Items;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;

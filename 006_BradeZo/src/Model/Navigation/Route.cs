@@ -2,8 +2,8 @@ namespace BradeZo.Model.Navigation
 {
     using Newtonsoft.Json.Linq;
     using BradeZo.Dispatch.LowCode.Nodes.Logic;
-    using BradeZo.Dispatch.LowCode.Nodes.Logic.GetMethodNode;
-    using BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
+    using static BradeZo.Dispatch.LowCode.Nodes.Logic.GetMethodNode;
+    using static BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
     using BradeZo.Items;
     using BradeZo.Model.Interface;
     using BradeZo.Model.TaskInfo;

@@ -3,18 +3,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using MySql.Data.MySqlClient;
-using BradeZo.Controller;
 using BradeZo.Items;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Config;
 using BradeZo.Model.Interface;
-using BradeZo.User.Model;
-using BradeZo.User.Model.Interface;
 using BradeZo.Viewer.View;
-using static BradeZo.Net.Peer.InferenceMetrics;
-using static BradeZo.Viewer.View.AutoTrafficMonitor;
-using static BradeZo.Viewer.View.Global;
-using static BradeZo.Viewer.View.PrevNextHelper<BradeZo.Model.Interface.ISwitcherPath>;
 using BradeZo.Model.TaskInfo;
 
 namespace BradeZo.Model.Navigation

@@ -1,12 +1,6 @@
 using System.Linq;
-using Aitex.Core.RT.Event;
-using Hand.Core;
-using BradeZo.Base;
-using BradeZo.AmhsControl;
 using BradeZo.Model;
-using BradeZo.Model.Secs.E87.Enums;
 using BradeZo.Model.Interface;
-using BradeZo.Viewer.RT;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;
@@ -16,8 +10,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 
 using QRCoder;
-using BradeZo.Model.Parameter;
-using BradeZo.Model.Unit;
 using BradeZo.Items;
 
 namespace BradeZo.Model.Navigation

@@ -5,14 +5,9 @@ using System.Windows;
 using GeomotryAsset;
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
-using BradeZo.Model.Algorithm;
-using BradeZo.Model.Extension;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Navigation.ModelSta;
 using BradeZo.Modules;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Shared.Algorithm;
-using BradeZo.Viewer.UMC.Extension;
 using BradeZo.Viewer.View;
 using static BradeZo.Model.Navigation.RouteHelper;
 

@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 using System;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using Assist;
 using BradeZo.Model.Interface;
 
 namespace BradeZo.Model.Rule;

@@ -1,13 +1,10 @@
 using System;
 using System.Resources;
-using Assist;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
-using BradeZo.Viewer.MIO_Correlation;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.ViewModel;
 using Application = System.Windows.Application;
 using Path = System.IO.Path;
 using StringAlignment = System.Drawing.StringAlignment;

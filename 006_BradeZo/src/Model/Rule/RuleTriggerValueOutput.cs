@@ -1,12 +1,9 @@
 using System;
-using Assist;
 using BradeZo.Model.Interface;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
-using BradeZo.Viewer.MIO_Correlation;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.ViewModel;
 using System.Resources;
 using Path = System.IO.Path;
 using StringAlignment = System.Drawing.StringAlignment;

@@ -1,10 +1,7 @@
 using GeomotryAsset;
-using Global.Helpers;
 using Newtonsoft.Json;
-using BradeZo.Commons;
 using BradeZo.Items;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Commu.Modbus;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Algorithm;

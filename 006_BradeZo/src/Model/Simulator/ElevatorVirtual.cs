@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using EnumsNET;
 
 using BradeZo.Model.Commu;
-using BradeZo.Model.Modbus;
 using BradeZo.Model.Simulator.Commu;
 using BradeZo.Modules.ElevatorDir;
 

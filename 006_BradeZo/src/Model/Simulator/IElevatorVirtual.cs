@@ -1,4 +1,4 @@
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Items;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Interface;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Global;
 using BradeZo.Items;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Simulator.Commu;

@@ -1,8 +1,8 @@
-using Global;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Simulator.Commu;
 using System;
 using System.Linq;
+using Stream = BradeZo.Model.Commu.Stream;
 
 namespace BradeZo.Model.Simulator
 {

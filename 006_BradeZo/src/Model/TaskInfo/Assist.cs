@@ -1,6 +1,5 @@
 using BradeZo.Dispatch;
 using BradeZo.Dispatch.LowCode.Nodes.Logic;
-using BradeZo.Dispatch.LowCode.Tasks;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

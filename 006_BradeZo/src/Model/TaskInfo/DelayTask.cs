@@ -1,5 +1,5 @@
 #define DEBUG
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;

@@ -1,5 +1,5 @@
 #define DEBUG
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.View.Task;
 using Swashbuckle.AspNetCore.Filters;
 using System;
@@ -15,7 +15,6 @@ using System.Windows.Media.Animation;
 using static BradeZo.Model.TaskInfo.NetWork;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Interface;
-using TaskManagerServiceMySql.BLL;
 using System.Reflection.Metadata;
 using System.Runtime;
 

@@ -1,4 +1,4 @@
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

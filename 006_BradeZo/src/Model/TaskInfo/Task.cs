@@ -5,12 +5,10 @@ using System.Collections.Generic;
 using System.Windows;
 using Newtonsoft.Json.Linq;
 
-using BradeZo.Model.Abstract;
 using BradeZo.Model.Interface;
-using BradeZo.View.Global;
 using BradeZo.View.Task;
 using BradeZo.Viewer.View;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 
 namespace BradeZo.Model.TaskInfo
 {

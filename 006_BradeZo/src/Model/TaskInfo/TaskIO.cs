@@ -1,8 +1,7 @@
-using Assist;
 using System;
 using System.ComponentModel;
 using System.Reflection;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;

@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
 using System.Windows;
-using Assist;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;
 

@@ -1,4 +1,3 @@
-using Assist;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Interface;
 using BradeZo.View.Task;

@@ -1,6 +1,6 @@
 using Microsoft.CodeAnalysis;
-using BradeZo.Items.Agv;
-using BradeZo.Items.Agv.AgvAPI;
+using static BradeZo.Items.Agv;
+using static BradeZo.Items.Agv.AgvAPI;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

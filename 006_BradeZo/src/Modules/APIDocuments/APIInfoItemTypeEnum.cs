@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Core.Enum_Untity;
+using static BradeZo.Core.Enum_Untity;
 using BradeZo.Model;
 using System;
 

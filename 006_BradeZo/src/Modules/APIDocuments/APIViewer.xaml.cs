@@ -2,7 +2,7 @@ using MySqlX.XDevAPI;
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch;
 using BradeZo.Model;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.APIDocuments.Viewer;
 using BradeZo.Modules.Database;
 using BradeZo.Modules.Database.DB;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using BradeZo.Items;
-using BradeZo.Items.Agv.AgvAPI;
+using static BradeZo.Items.Agv.AgvAPI;
 using BradeZo.Items.RestrictionType;
 using BradeZo.Model;
 using BradeZo.Model.Interface;

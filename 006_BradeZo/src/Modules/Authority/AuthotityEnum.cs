@@ -1,4 +1,4 @@
-using BradeZo.Core.Enum_Untity;
+using static BradeZo.Core.Enum_Untity;
 using System.Threading.Tasks;
 
 namespace BradeZo.Modules.Authority

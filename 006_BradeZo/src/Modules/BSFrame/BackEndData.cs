@@ -1,8 +1,5 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Configs;
-using BradeZo.Modules.Log;
 using BradeZo.Modules.Warning;
-using BradeZo.Network;
 using System;
 using System.Collections.Generic;
 using System.Linq;

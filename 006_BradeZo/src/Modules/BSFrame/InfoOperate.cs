@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Configs;
 using BradeZo.Items;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using System;
 using System.Linq;
 

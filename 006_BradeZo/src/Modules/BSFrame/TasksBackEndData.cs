@@ -1,11 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model;
-using BradeZo.Model.RobotPoint;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Viewer;
 using BradeZo.Viewer.View;
-using Sockets;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Metrics;

@@ -1,10 +1,8 @@
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json.Linq;
-using BradeZo.Config;
 using BradeZo.Model;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Castle;
-using BradeZo.Shell.Util;
 using BradeZo.Viewer.View;
 using System.ComponentModel;
 using System.Linq;

@@ -1,5 +1,5 @@
 using BradeZo.Items;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Castle.Controls;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

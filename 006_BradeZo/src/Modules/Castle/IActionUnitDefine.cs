@@ -1,5 +1,5 @@
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Information;
 using BradeZo.Viewer.View;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
-using BradeZo.Model.Global;
-using BradeZo.Viewer.Control;
+using static BradeZo.Model.Global;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;

@@ -1,9 +1,7 @@
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json.Linq;
-using BradeZo.Config;
 using BradeZo.Model;
-using BradeZo.Model.Global;
-using BradeZo.Shell.Util;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.ScriptEditor;
 using BradeZo.Viewer.View;

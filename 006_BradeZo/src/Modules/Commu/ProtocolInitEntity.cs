@@ -1,7 +1,7 @@
 using BradeZo.Model;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Commu.Protocol;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

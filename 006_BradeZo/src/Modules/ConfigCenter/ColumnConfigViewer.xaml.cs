@@ -8,8 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 
 using BradeZo.Viewer.View;
-using BradeZo.Model.Navigation.Inspector;
-using BradeZo.Modules.ItemSet;
 
 namespace BradeZo.Modules.ConfigCenter
 {

@@ -1,4 +1,4 @@
-using BradeZo.Model.API;
+using static BradeZo.Model.API;
 using System;
 using System.Collections.Generic;
 using System.Linq;

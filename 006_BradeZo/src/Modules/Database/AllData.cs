@@ -1,7 +1,6 @@
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Enums;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Modules.Warning;
 using System;

@@ -1,6 +1,5 @@
 using MySqlX.XDevAPI.Relational;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Profiles.Interface;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

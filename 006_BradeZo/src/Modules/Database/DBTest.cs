@@ -1,4 +1,3 @@
-using Canvas.Data;
 using BradeZo.Modules.Database.DB;
 using BradeZo.Viewer.View;
 using System.Data;

@@ -5,7 +5,7 @@ using System.Windows;
 
 using Newtonsoft.Json.Linq;
 
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 
 namespace BradeZo.Modules.Database

@@ -1,5 +1,5 @@
 using System.Data;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Database.DB;
 using BradeZo.Viewer.View;
 

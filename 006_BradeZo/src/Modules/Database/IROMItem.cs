@@ -1,7 +1,6 @@
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Property;
 using System;
-using static BradeZo.Model.Commu.Define.SerialMedia;
 
 namespace BradeZo.Modules.Database
 {

@@ -1,4 +1,4 @@
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 using System.Data;
 using System.Reflection;

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using BradeZo.Items;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Database.DB;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;

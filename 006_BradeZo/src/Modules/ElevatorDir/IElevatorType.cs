@@ -1,7 +1,7 @@
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;
 using System;

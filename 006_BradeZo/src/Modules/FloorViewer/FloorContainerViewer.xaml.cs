@@ -1,13 +1,11 @@
 using BradeZo.Dispatch;
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using Settings = BradeZo.ViewModel.Settings;
 
 namespace BradeZo.Modules.FloorViewer
 {

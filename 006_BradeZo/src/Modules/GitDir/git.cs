@@ -14,7 +14,7 @@ using System.Windows.Media;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.GitDir.Windows;
 using BradeZo.Modules.RegisterDir;
 using BradeZo.Viewer.View;

@@ -1,6 +1,6 @@
 using BradeZo.Dispatch;
 using BradeZo.Items;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Information.Viewer;
 using BradeZo.Viewer.View;

@@ -1,5 +1,4 @@
-using BradeZo.Model.Global;
-using BradeZo.Tools.DataBase;
+using static BradeZo.Model.Global;
 using System;
 using System.ComponentModel;
 using System.Windows.Media;

@@ -1,6 +1,6 @@
 using BradeZo.Dispatch;
 using BradeZo.Model;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

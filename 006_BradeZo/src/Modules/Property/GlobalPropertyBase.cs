@@ -1,6 +1,4 @@
 using BradeZo.Modules.Database;
-using BradeZo.Modules.Language;
-using BradeZo.Viewer.Design;
 using BradeZo.Viewer.View.Toys;
 using System;
 using System.Collections.Generic;

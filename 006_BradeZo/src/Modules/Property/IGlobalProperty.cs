@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Global;
-using BradeZo.Viewer.View.Global;
+using static BradeZo.Model.Global;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;

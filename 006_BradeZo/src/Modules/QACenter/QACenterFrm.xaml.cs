@@ -4,7 +4,6 @@ using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Modules.RegisterDir;
 using BradeZo.UControl;
-using BradeZo.Util;
 using BradeZo.Viewer.View;
 using System;
 using System.Text;

@@ -3,7 +3,6 @@ using Modbus;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch;
-using BradeZo.LogDir;
 using BradeZo.Model;
 using BradeZo.Modules.RegisterDir;
 using BradeZo.PublicAPI;

@@ -7,7 +7,6 @@ using BradeZo.Model.TaskInfo;
 using BradeZo.Modules.Warning;
 using BradeZo.PublicAPI;
 using BradeZo.UControl;
-using BradeZo.ViewModel.Global;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 using System;

@@ -3,7 +3,6 @@ using BradeZo.Device;
 using BradeZo.Dispatch;
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.Util;
 using BradeZo.Viewer.View;
 using System;
 using System.Windows;

@@ -8,14 +8,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Parent;
-using BradeZo.Properties;
 using BradeZo.UControl;
 using BradeZo.Viewer.View;
 
 using Newtonsoft.Json.Linq;
 using BradeZo.Viewer.View.CargoDir;
-using BradeZo.Viewer.View.FixedDir;
 using BradeZo.Model;
 using System.ComponentModel;
 using System;

@@ -1,11 +1,7 @@
-using BradeZo.Base;
-using BradeZo.Common;
 using BradeZo.Dispatch;
 using BradeZo.Model;
 using BradeZo.PublicAPI;
-using BradeZo.Viewer.Extensions.Modules.AssetLibrary;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.ViewModel;
 using Newtonsoft.Json.Linq;
 using System;
 using System.ComponentModel;

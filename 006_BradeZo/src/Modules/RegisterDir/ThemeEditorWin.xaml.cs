@@ -11,7 +11,6 @@ using System.Linq.Expressions;
 using System.Globalization;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
-using BradeZo.Dispatch.CargoCtrl;
 using System.Xml.Linq;
 using System.Windows.Input;
 using System.Security.Policy;

@@ -9,7 +9,6 @@ using BradeZo.UControl;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
 using BradeZo.Modules.Commu;
-using BradeZo.Modules.Config;
 using BradeZo.Modules.ScriptEditor.Editor;
 using ScintillaNET;
 using ScintillaNET.WPF;
@@ -22,7 +21,6 @@ using System.Text.RegularExpressions;
 using Microsoft.CodeAnalysis.CSharp;
 using System.Threading.Tasks;
 using ScintillaNET_FindReplaceDialog;
-using static TreeViewFileExplorer.ShellClasses.InfoXamlClassConvertor;
 using TreeViewFileExplorer.ShellClasses;
 using System.Windows;
 

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
-using BradeZo.ProcessModule;
 using System.Diagnostics;
 using System.Threading;
 using Process = System.Diagnostics.Process;
@@ -21,10 +20,8 @@ using Microsoft.Win32;
 using BradeZo.Windows;
 using BradeZo.UControl;
 using AvalonDock;
-using BradeZo.UI.CommunicationUI;
 using Task = System.Threading.Tasks.Task;
 using Exception = System.Exception;
-using GeometryAsset.Utils;
 using System.Collections;
 using BradeZo.Model;
 using BradeZo.Dispatch;
@@ -36,11 +33,10 @@ using Style = ScintillaNET.Style;
 using ScintillaNET;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BradeZo.Begins.UI.CommonUI;
 using System.Runtime.CompilerServices;
 using System.ComponentModel.Design;
-using Microsoft.VisualStudio.Setup.Configuration;
 using BradeZo.Modules.ScriptEditor.Editor;
+using Microsoft.VisualStudio.Setup.Configuration;
 
 namespace BradeZo.Modules.ScriptEditor
 {

@@ -13,7 +13,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using AvalonDock.Themes;
-using WPFPropertyGrid.Utilities;
 using AvalonDock.Layout;
 using ScintillaNET;
 using System.Windows.Interop;
@@ -48,7 +47,6 @@ using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Path = System.IO.Path;
 using TextBox = System.Windows.Controls.TextBox;
 using TreeViewFileExplorer.ShellClasses;
-using BradeZo.UControl.Input;
 using System.IO.Ports;
 using System.Diagnostics.Metrics;
 using Newtonsoft.Json.Linq;

@@ -1,10 +1,8 @@
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.Components.FunctionModel;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Authority;
 using BradeZo.Modules.Commu;
-using BradeZo.Viewer.Control;
 using System.IO;
 using System.Runtime.Loader;
 using System.Windows;

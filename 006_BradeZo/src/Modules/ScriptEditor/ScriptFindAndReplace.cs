@@ -1,5 +1,3 @@
-using EditorEntity;
-using EngineConfigHelper.ViewModel;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 namespace BradeZo.Modules.ScriptEditor
 {
-    using CodeAnalysis_Parser;
+    using static CodeAnalysis_Parser;
     using Microsoft.CodeAnalysis;
     using BradeZo.Modules.APIDocuments;
     using BradeZo.Viewer.View;

@@ -1,10 +1,6 @@
-using CodeAnalysis_Parser;
 using Microsoft.CodeAnalysis;
-using BradeZo.Common;
 using BradeZo.Dispatch;
 using BradeZo.Items;
-using BradeZo.SymbolManage;
-using BradeZo.Viewer.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;

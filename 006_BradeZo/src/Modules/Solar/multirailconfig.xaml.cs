@@ -1,7 +1,6 @@
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Solarsystem;
 using BradeZo.Viewer.View;
 using System;
 using System.Buffers.Text;

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
-using BradeZo.Model.API;
-using BradeZo.Model.Global;
+using static BradeZo.Model.API;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.QRCode;
 using BradeZo.PublicAPI.WebHttp;
 

@@ -1,14 +1,13 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
-using BradeZo.Model.SocketServer;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using static BradeZo.Modules.Warning.DWarningCollection;
 using Newtonsoft.Json;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Modules.Recorder;
 using BradeZo.Modules.BSFrame;
 using BradeZo.Model;

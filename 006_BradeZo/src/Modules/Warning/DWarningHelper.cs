@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.SocketServer;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;

@@ -1,6 +1,4 @@
 using BradeZo.Modules.Database;
-using BradeZo.Modules.Scene;
-using BradeZo.Modules.Setting;
 
 namespace BradeZo.Modules.Warning
 {

@@ -1,9 +1,8 @@
-using GeomotryAsset.Datas.Asset;
 using MySqlX.XDevAPI.Relational;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer;
 using BradeZo.Viewer.View;
 using System;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Communication.InformationManager;
 using BradeZo.Model.Commu;
 using BradeZo.Viewer.View;
 using System;

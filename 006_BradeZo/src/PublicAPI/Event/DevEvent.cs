@@ -1,6 +1,4 @@
-using BradeZo.Core.Enum_Untity;
-using BradeZo.Core.Report;
-using BradeZo.Core.Run;
+using static BradeZo.Core.Enum_Untity;
 using static BradeZo.PublicAPI.Event.SystemEventArgs;
 
 namespace BradeZo.PublicAPI.Event

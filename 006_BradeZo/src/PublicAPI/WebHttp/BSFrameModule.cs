@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using RAD2014.PublicClass;
 using System;
 using System.IO;
 

@@ -17,7 +17,6 @@ using BradeZo.Viewer.View;
 using BradeZo.Model;
 using static BradeZo.Viewer.View.PathHelper;
 using BradeZo.Items;
-using static BradeZo.Viewer.View.XamlHelper;
 
 namespace BradeZo.PublicAPI.WebHttp
 {

@@ -6,7 +6,6 @@ namespace BradeZo.PublicAPI.WebHttp
     using Microsoft.AspNetCore.Http;
     using Microsoft.AspNetCore.Mvc;
     using Newtonsoft.Json.Linq;
-    using BradeZo.Dispatch.Interface;
     using BradeZo.Dispatch.PPT;
     using BradeZo.Items;
     using BradeZo.Model;

@@ -15,7 +15,6 @@ using BradeZo.Modules.Authority;
 using BradeZo.Modules.Database;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.DB;
 using BradeZo.Model.Interface;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Viewer.View;

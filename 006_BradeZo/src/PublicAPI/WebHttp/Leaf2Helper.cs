@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
-using BradeZo.Client.Admin;
 using System.Collections.Concurrent;
 using System.Data.SQLite;
 using System.Drawing.Printing;

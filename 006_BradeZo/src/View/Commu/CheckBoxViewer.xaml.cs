@@ -3,12 +3,7 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
 
-using BradeZo.Model.Interface.CommuInterface;
 using BradeZo.UControl;
-using BradeZo.Model.Interface.CommuInterface.BaseParas;
-using BradeZo.Items.Common;
-using BradeZo.Canvas.Commu.Viewer;
-using BradeZo.View.Override;
 using BradeZo.Viewer.View;
 using BradeZo.Model;
 using BradeZo.Modules.Authority;

@@ -1,11 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using BradeZo.Global;
 using BradeZo.Modules.Authority;
 using BradeZo.Modules.Commu;
 using BradeZo.UControl;
 using BradeZo.Viewer.View;
-using BradeZo.View.Commu.PropertyPage;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Commu.Stream;
 using System.Collections.Generic;

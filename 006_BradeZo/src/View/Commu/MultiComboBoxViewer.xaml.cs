@@ -1,11 +1,8 @@
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Interface.CommuInterface;
-using BradeZo.Model.Interface.CommuInterface.BaseParas;
 using BradeZo.Modules.Authority;
 using BradeZo.UControl;
-using BradeZo.View.Override;
 using System;
 using System.Collections;
 using System.Linq;

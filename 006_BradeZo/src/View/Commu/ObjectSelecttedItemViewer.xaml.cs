@@ -1,5 +1,4 @@
 using BradeZo.Model;
-using BradeZo.Model.Authority;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Authority;

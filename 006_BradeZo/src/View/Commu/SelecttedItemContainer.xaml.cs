@@ -1,4 +1,3 @@
-using BradeZo.UControl.Interaction;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 using System;
@@ -9,12 +8,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Enums;
 using BradeZo.Model;
 using static BradeZo.Viewer.View.ItemSelecttion;
 using BradeZo.Modules.Authority;
-using BradeZo.Model.Authority;
-using BradeZo.Viewer.View.Drawing;
 
 namespace BradeZo.View.Commu
 {

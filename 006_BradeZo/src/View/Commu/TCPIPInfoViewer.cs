@@ -1,4 +1,3 @@
-using BradeZo.Dialog;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Model.Commu;

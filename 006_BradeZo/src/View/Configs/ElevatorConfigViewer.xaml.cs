@@ -4,8 +4,6 @@ namespace BradeZo.View.Configs
     using BradeZo.Modules.Authority;
     using BradeZo.Modules.ElevatorDir;
     using BradeZo.UControl;
-    using BradeZo.View.Canvas;
-    using BradeZo.Viewer.AdvanceViewer;
     using BradeZo.Viewer.View;
     using System;
     using System.Collections.Generic;

@@ -1,8 +1,8 @@
 using BradeZo.Items;
 using BradeZo.Items.RestrictionType;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 using System;

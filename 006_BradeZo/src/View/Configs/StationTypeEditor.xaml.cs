@@ -3,7 +3,6 @@ using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Authority;
 using BradeZo.UControl;
-using BradeZo.View.Override;
 using BradeZo.Viewer.View;
 using System.Collections.Generic;
 using System.Linq;

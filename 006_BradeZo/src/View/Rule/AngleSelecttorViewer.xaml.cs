@@ -1,10 +1,8 @@
-using BradeZo.InterProcess;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;
 using BradeZo.UControl;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.View.Graph;
 using System;
 using System.ComponentModel;
 using System.Windows;

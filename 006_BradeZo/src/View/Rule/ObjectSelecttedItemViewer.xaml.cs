@@ -1,8 +1,6 @@
 using BradeZo.Model.Interface;
-using BradeZo.Modules.Extension;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.Graph;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,8 +1,5 @@
-using BradeZo.Configure;
-using BradeZo.DataCenter.GeometryAsset;
 using BradeZo.Model.Rule;
-using BradeZo.Model.Rule.Global;
-using BradeZo.Type;
+using static BradeZo.Model.Rule.Global;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Specialized;

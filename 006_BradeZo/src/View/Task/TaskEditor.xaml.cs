@@ -1,5 +1,4 @@
-using BradeZo.Model.Global;
-using BradeZo.Model.ScreenShots;
+using static BradeZo.Model.Global;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Modules.Authority;
 using BradeZo.UControl;

@@ -1,5 +1,5 @@
 using BradeZo.Core;
-using BradeZo.Model.TaskInfo.Task;
+using static BradeZo.Model.TaskInfo.Task;
 using BradeZo.Viewer.View;
 using System.Collections.Generic;
 using System.Windows;

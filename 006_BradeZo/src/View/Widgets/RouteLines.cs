@@ -3,7 +3,7 @@ using System.Geometry;
 using System.Linq;
 using System.Windows.Media;
 using BradeZo.Model;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Algorithm;

@@ -1,4 +1,8 @@
 using BradeZo.Items;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
 
 namespace BradeZo.Viewer.Asset;
 

@@ -2,6 +2,7 @@ using BradeZo.Viewer.View.Controls;
 using System.Data;
 using BradeZo.Model;
 using BradeZo.Viewer.View.CargoDir;
+using System.Windows;
 
 namespace BradeZo.Viewer.Asset;
 

@@ -1,4 +1,9 @@
 using BradeZo.Viewer.View;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
 
 namespace BradeZo.Viewer.Controls;
 

@@ -4,6 +4,7 @@ using BradeZo.Model.Interface;
 using BradeZo.Viewer.View.Controls;
 using System.Windows.Data;
 using BradeZo.Viewer.View.CargoDir;
+using System.Windows;
 
 namespace BradeZo.Viewer.View;
 

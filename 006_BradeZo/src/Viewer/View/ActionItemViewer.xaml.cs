@@ -1,12 +1,10 @@
 using Newtonsoft.Json;
 using BradeZo.UControl;
-using BradeZo.UControl.Template;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using DalmeTo;
-using static BradeZo.Model.Model3D._3DTester;
 using BradeZo.Model;
 
 namespace BradeZo.Viewer.View

@@ -1,6 +1,6 @@
 namespace BradeZo.Viewer.View
 {
-    using BradeZo.Model.Global;
+    using static BradeZo.Model.Global;
     using System;
     using System.ComponentModel;
     using System.Drawing;

@@ -1,5 +1,4 @@
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.Controls.Window;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

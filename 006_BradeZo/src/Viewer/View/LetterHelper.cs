@@ -1,7 +1,5 @@
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.Model.Base;
-using BradeZo.Shape.SignalNode;
 using System;
 using System.Threading.Tasks;
 

@@ -1,8 +1,6 @@
 using AvalonDock.Layout;
 using BradeZo.Model;
-using BradeZo.Model.Communication;
 using BradeZo.Dispatch.PPT;
-using BradeZo.Modules.Alarm;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Modules.Authority;
 using BradeZo.Modules.Property;
@@ -22,7 +20,6 @@ using System.Windows.Controls.Primitives;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
 using Window = System.Windows.Window;
-using static BradeZo.Viewer.View.HomePage;
 using static BradeZo.Dispatch.PPT.PropertyDetail;
 
 namespace BradeZo.Viewer.View

@@ -1,6 +1,6 @@
 namespace BradeZo.Viewer.View
 {
-    using BradeZo.Model.Global;
+    using static BradeZo.Model.Global;
     using BradeZo.Modules.ScriptEditor;
     using System.Windows;
     using System.Windows.Controls;

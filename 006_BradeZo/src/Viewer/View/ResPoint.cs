@@ -1,10 +1,8 @@
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Navigation.RouteHelper;
-using BradeZo.Viewer.Events;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Viewer.View.Controls;
-using ProfGlobalPara.Enum;
 using System;
 using System.Collections.Generic;
 using System.Linq;

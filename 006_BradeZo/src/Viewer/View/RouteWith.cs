@@ -1,8 +1,7 @@
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Navigation.RouteHelper;
-using BradeZo.Model.RouteWith;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Viewer.View.Controls.PolygonView;
 using System;
 using System.Geometry;

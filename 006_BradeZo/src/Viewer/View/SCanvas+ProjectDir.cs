@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using BradeZo.Items.Robot.RobotParas;
 using BradeZo.Model;
 
 namespace BradeZo.Viewer.View

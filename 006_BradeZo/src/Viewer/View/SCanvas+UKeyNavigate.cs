@@ -2,7 +2,6 @@ using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Model.TaskInfo;
-using BradeZo.Resources.I18N;
 using BradeZo.Viewer.View.Controls;
 using System.Collections.Generic;
 using System.Windows;

@@ -1,17 +1,10 @@
-using AvalonDock.Controls;
-using BradeZo.Build.ProLanguage;
 using BradeZo.Items;
-using BradeZo.Items.Robot.RobotParas;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Modules;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Repository;
-using BradeZo.Resources.I18N;
-using BradeZo.Viewer.Components.Animations;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.Extensions;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -20,8 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Application = System.Windows.Application;
-using Canvas = BradeZo.Items.Canvas;
-using NotifyForm = BradeZo.Model.NotifyForm;
 using Point = System.Windows.Point;
 
 namespace BradeZo.Viewer.View

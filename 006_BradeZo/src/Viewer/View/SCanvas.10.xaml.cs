@@ -15,10 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Xml.Linq;
-using WCSSimulator.Viewer.UC.Pages;
-using BradeZo.Items.Agv;
-using BradeZo.Wpf.Helpers.P8;
-using P8Components.Viewer.UC;
+using static BradeZo.Items.Agv;
 using BradeZo.Model.Interface;
 using System.Collections.ObjectModel;
 

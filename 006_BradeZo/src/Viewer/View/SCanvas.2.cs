@@ -9,7 +9,6 @@ using SkiaSharp;
 using BradeZo.Items;
 using BradeZo.Viewer.View.Controls;
 using BradeZo.Viewer.View.Controls.Info;
-using BradeZo.Viewer.View.Controls.Menu;
 using static BradeZo.Model.Global;
 using BradeZo.Modules.RegisterDir;
 using BradeZo.Viewer;

@@ -1,11 +1,8 @@
-using AgvCommon;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
 using BradeZo.Modules;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Algorithm.SamplingHelper;
-using BradeZo.Modules.Execution.MessageRecv;
 using BradeZo.Modules.UndoRedo;
 using BradeZo.Viewer.View.Controls;
 using BradeZo.Viewer.View.Controls.Info;

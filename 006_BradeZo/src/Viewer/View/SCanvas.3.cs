@@ -8,22 +8,18 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
-using BradeZo.Global;
-using DesktopLayout.Common;
 using BradeZo.Items;
 using Microsoft.Win32;
 using System.Windows.Threading;
-using BradeZo.Viewer.Program;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.WPF.Install;
 using System.Windows.Media.Animation;
 using SkiaSharp.Views.WPF;
 using SkiaSharp;
 using BradeZo.Model;
 using static BradeZo.Viewer.View.Controls.StationView;
 using ScintillaNET;
-using DrawingAsset = BradeZo.Model.DrawingAsset;
+using DrawingAsset = BradeZo.Viewer.View.DrawingAsset;
 
 namespace BradeZo.Viewer.View
 {

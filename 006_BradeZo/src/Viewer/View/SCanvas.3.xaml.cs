@@ -1,4 +1,3 @@
-using AvalonDock.Controls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -7,9 +6,7 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using BradeZo.HardControl;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Viewer.Model;
 using BradeZo.Viewer.View.Controls;
 
 namespace BradeZo.Viewer.View

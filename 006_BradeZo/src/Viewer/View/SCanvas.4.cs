@@ -1,21 +1,10 @@
 using Newtonsoft.Json;
 
-using BradeZo.AGV;
 using BradeZo.Core;
 using BradeZo.Model;
 using BradeZo.Modules.Authority;
 using BradeZo.Modules.RegisterDir;
-using BradeZo.Modules.RegisterDir.AGVManager;
-using BradeZo.Share;
-using BradeZo.Share.GeoPoint;
-using BradeZo.Share.GeomotryAsset;
-using BradeZo.Share.ImageView.Gifs;
-using BradeZo.Share.RouteMap;
-using BradeZo.Share.Theme;
-using BradeZo.Share.XMLData;
-using BradeZo.Viewer.Model;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.Dialog;
 
 using System;
 using System.ComponentModel;
@@ -39,7 +28,6 @@ using MenuItem = System.Windows.Controls.MenuItem;
 using Pen = System.Drawing.Pen;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
-using SelectionGroup = BradeZo.Viewer.View.Controls.SelectionGroup;
 using Size = System.Windows.Size;
 
 namespace BradeZo.Viewer.View

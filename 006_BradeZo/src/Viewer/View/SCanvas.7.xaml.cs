@@ -3,24 +3,18 @@
 using AvalonDock;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using BradeZo.Commands;
-using BradeZo.Common;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Command;
-using BradeZo.Model.DataBase;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Rule;
 using BradeZo.Modules;
 using BradeZo.Modules.Commu;
 using BradeZo.Modules.ElevatorDir;
 using BradeZo.Modules.Recorder;
-using BradeZo.Modules.Recorder.Commander;
 using BradeZo.Modules.ScriptEditor;
 using BradeZo.Modules.Warning;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.MsgTransaction;
 using QRCoder;
 using System;
 using System.Collections.Generic;
@@ -67,10 +61,8 @@ using Panel = System.Windows.Controls.Panel;
 using Path = System.Drawing.Drawing2D.GraphicsPath;
 using Pen = System.Windows.Media.Pen;
 using Point = System.Windows.Point;
-using Points = BradeZo.Viewer.View.Controls.Points;
 using Size = System.Drawing.Size;
 using TextBox = System.Windows.Controls.TextBox;
-using BradeZo.Modules.Robot;
 using Modbus.Device;
 
 namespace BradeZo.Viewer.View

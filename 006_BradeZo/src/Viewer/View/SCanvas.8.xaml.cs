@@ -13,15 +13,9 @@ using BradeZo.Model;
 using BradeZo.Model.Commu;
 using BradeZo.Modules.Authority;
 using BradeZo.Modules.Database;
-using BradeZo.Modules.Log;
-using BradeZo.Modules.Skin;
-using BradeZo.Modules.Timer;
 using BradeZo.UControl;
-using BradeZo.View.Pic;
 using BradeZo.Viewer.View.Controls;
 using BradeZo.Viewer.View.Controls.Info;
-using BradeZo.Winform.WinformView;
-using static BradeZo.Viewer.View.Controls.ViewInterface;
 
 namespace BradeZo.Viewer.View
 {

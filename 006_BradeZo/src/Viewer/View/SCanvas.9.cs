@@ -1,15 +1,7 @@
-using BradeZo.Classes.Agv.Processing;
 using BradeZo.Model;
-using BradeZo.Model.Classes;
-using BradeZo.Model.Datas;
-using BradeZo.Model.Extensions;
-using BradeZo.Model.Interfaces;
-using BradeZo.ReNameProject;
-using BradeZo.Tools;
 using BradeZo.UControl;
 using BradeZo.Viewer.View.Controls;
 using BradeZo.Viewer.View.Controls.Info;
-using BradeZo.Viewer.ViewModel;
 using SkiaSharp;
 using SkiaSharp.Views.Desktop;
 using SkiaSharp.Views.WPF;

@@ -9,8 +9,6 @@ using BradeZo.Dispatch;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Modules.Property;
-using BradeZo.Utils;
-using BradeZo.Utils.Extensions;
 using BradeZo.View.Widgets;
 using BradeZo.Viewer.View.Controls;
 

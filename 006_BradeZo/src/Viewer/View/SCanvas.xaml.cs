@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
-using DataStructureAsset;
 using Newtonsoft.Json;
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
-using BradeZo.Model.Renders;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Helpers;
 using BradeZo.Modules.RegisterDir;
 using BradeZo.Viewer.View.Controls;
 using SkiaSharp;

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
-using static BradeZo.Modules.STypes.PublicEnum;
 
 namespace BradeZo.Viewer.View
 {

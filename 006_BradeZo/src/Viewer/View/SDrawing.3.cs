@@ -1,12 +1,8 @@
 using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.Model.Enums;
-using BradeZo.Model.Events;
 using BradeZo.Model.Interface;
-using BradeZo.Model.PArea.Operation;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.APIParts.Interface;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View.Controls;
 using System;

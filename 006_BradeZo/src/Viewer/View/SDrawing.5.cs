@@ -6,7 +6,6 @@ using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Viewer.Control;
 using BradeZo.Viewer.View.Controls;
 using SkiaSharp;
 using System;

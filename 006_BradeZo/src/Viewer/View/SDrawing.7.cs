@@ -7,13 +7,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using BradeZo.Model;
-using BradeZo.Model.Implement;
-using BradeZo.Media;
 using BradeZo.Viewer.View.Toys;
-using BradeZo.Items.Property;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Property;
-using BradeZo.Algorithms;
 using _CLI = System.Windows.Forms;
 
 namespace BradeZo.Viewer.View

@@ -1,6 +1,6 @@
 namespace BradeZo.Viewer.View
 {
-    using BradeZo.Model.Navigation.RouteHelper;
+    using static BradeZo.Model.Navigation.RouteHelper;
     using BradeZo.Viewer.View.Toys;
     using System.Windows;
 

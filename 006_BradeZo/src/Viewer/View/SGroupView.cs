@@ -3,8 +3,7 @@ namespace BradeZo.Viewer.View
     using BradeZo.Dispatch.PPT;
     using BradeZo.Items;
     using BradeZo.Model;
-    using BradeZo.Model.Global;
-    using BradeZo.Model.Global.Table3;
+    using static BradeZo.Model.Global;
     using BradeZo.Model.Interface;
     using BradeZo.Modules.Algorithm;
     using BradeZo.Modules.Property;

@@ -3,7 +3,7 @@ namespace BradeZo.Viewer.View
     using Newtonsoft.Json.Linq;
     using BradeZo.Items;
     using BradeZo.Model;
-    using BradeZo.Model.Global;
+    using static BradeZo.Model.Global;
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;

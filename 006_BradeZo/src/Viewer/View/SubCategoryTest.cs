@@ -1,6 +1,5 @@
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.Wpf.DynamicObjectModel;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,9 +1,7 @@
-using LanvoTia_Canvas;
 
 using BradeZo.Dispatch;
-using BradeZo.Logger;
 using BradeZo.Model.Commu;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.UControl;
 
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Modules.Authority;
-using BradeZo.Viewer.ViewModel;
 using System;
 using System.Windows;
 using System.Windows.Controls;

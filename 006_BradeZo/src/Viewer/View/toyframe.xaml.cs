@@ -1,6 +1,6 @@
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.Viewer.View.Toys.BindingInfo;
+using static BradeZo.Viewer.View.Toys.BindingInfo;
 using System;
 using System.Linq;
 using System.Windows;

@@ -1,7 +1,6 @@
-using Geometry;
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.Viewer.View.Toys.BindingInfo;
+using static BradeZo.Viewer.View.Toys.BindingInfo;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,9 +1,6 @@
 using BradeZo.Dispatch.LowCode.Editor;
 using BradeZo.Dispatch.LowCode.Nodes;
-using BradeZo.Dispatch.LowCode.Nodes.BatchNode;
-using BradeZo.Dispatch.LowCode.Nodes.Device;
 using BradeZo.Dispatch.LowCode.Nodes.Logic;
-using BradeZo.Dispatch.LowCode.Nodes.State;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using BradeZo.Model.Structure;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

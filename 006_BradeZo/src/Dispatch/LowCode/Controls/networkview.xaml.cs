@@ -1,9 +1,4 @@
-using NoderShare.Controls;
 
-using BradeZo.Viewer.Core.Local.Interactions;
-using BradeZo.Viewer.Local.Interactions.Binding;
-using BradeZo.Viewer.Local.Interactions.Binding.Bind;
-using BradeZo.Viewer.Local.Interactions.Binding.Event;
 using BradeZo.Viewer.View;
 
 using System;

@@ -1,11 +1,7 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
 using BradeZo.Model.Commu.Stream;
-using BradeZo.Model.Global;
-using BradeZo.Model.Script;
-using BradeZo.Modules.Convert;
-using BradeZo.Modules.CSharp;
-using BradeZo.Modules.Debug;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
 using System;

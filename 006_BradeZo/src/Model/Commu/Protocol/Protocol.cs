@@ -1,7 +1,6 @@
 using BradeZo.Model.Commu.Stream;
 using BradeZo.Modules;
 using BradeZo.Modules.Commu;
-using BradeZo.Modules.Script;
 using System;
 
 namespace BradeZo.Model.Commu.Protocol

@@ -1,6 +1,5 @@
 using Modbus.Device;
 using Newtonsoft.Json.Linq;
-using BradeZo.Model.NetWork;
 using BradeZo.Viewer.View;
 using System;
 using System.ComponentModel;

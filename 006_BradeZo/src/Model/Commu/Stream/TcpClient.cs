@@ -1,9 +1,5 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Define;
 using BradeZo.Model.Commu.Protocol;
-using BradeZo.Model.Common;
-using BradeZo.Model.Helper;
-using BradeZo.Model.Script;
 using BradeZo.Modules.Commu;
 using BradeZo.View.Commu;
 using BradeZo.Viewer.View;

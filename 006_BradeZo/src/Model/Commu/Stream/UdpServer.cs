@@ -1,4 +1,3 @@
-using Global;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Commu.Protocol;
 using BradeZo.Modules.Commu;

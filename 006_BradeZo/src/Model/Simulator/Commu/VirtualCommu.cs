@@ -1,11 +1,9 @@
-using Global;
-using BradeZo.Core.Model;
 using BradeZo.Items;
 using BradeZo.Model.Commu;
 using System.Collections.Generic;
 using System.Linq;
-using BradeZo.ExtensionMethod;
 using System.Xml.Linq;
+using Stream = BradeZo.Model.Commu.Stream;
 
 namespace BradeZo.Model.Simulator.Commu
 {

@@ -7,10 +7,7 @@ using BradeZo.PublicAPI;
 using AvalonDock.Layout;
 using AvalonDock;
 using BradeZo.Modules.ScriptEditor;
-using BradeZo.Modules.ScriptEditor.ScriptRun;
-using BradeZo.Modules.Work;
 using BradeZo.Viewer.View;
-using BradeZo.Modules.ScriptEditor.ScriptRun.Executor;
 using BradeZo.Viewer;
 using System.Text;
 using System.Threading;
@@ -20,8 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Net;
-using BradeZo.AsyncSocket;
-using BradeZo.Modules.Menu.Parts;
 
 
 namespace BradeZo.Modules.APIDocuments.Viewer

@@ -6,11 +6,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using static BradeZo.Modules.ScriptEditor.AutoCompleteManager;
 using System.Numerics;
-using static BradeZo.Viewer.WorkChannelsControl;
 
-using BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser;
+using static BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser;
+using System.Windows.Controls.Primitives;
 
 
 namespace BradeZo.Modules.APIDocuments.Viewer

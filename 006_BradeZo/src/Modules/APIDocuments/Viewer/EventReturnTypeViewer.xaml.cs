@@ -1,13 +1,10 @@
 using Microsoft.CodeAnalysis;
-using BradeZo.Language;
 using BradeZo.Modules.ScriptEditor;
-using BradeZo.Modules.ScriptEditor.ScriptRun.Executor;
 using System;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using static Microsoft.CodeAnalysis.IncrementalGeneratorInitializationContext;
-using static BradeZo.Modules.CameraAssets.ASG_Camera;
 
 
 namespace BradeZo.Modules.APIDocuments.Viewer

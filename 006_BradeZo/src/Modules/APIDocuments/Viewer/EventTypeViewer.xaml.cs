@@ -1,6 +1,4 @@
-using BradeZo.Language;
 using BradeZo.Modules.ScriptEditor;
-using BradeZo.Modules.ScriptEditor.ScriptRun.Executor;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -8,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using static Microsoft.CodeAnalysis.IncrementalGeneratorInitializationContext;
-using static BradeZo.Modules.CameraAssets.ASG_Camera;
 
 
 namespace BradeZo.Modules.APIDocuments.Viewer

@@ -1,4 +1,4 @@
-using BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser;
+using static BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,5 @@
 using Microsoft.CodeAnalysis;
-using BradeZo.Core.Hotkey;
-using BradeZo.Modules.DocumentAnalysis;
-using BradeZo.Modules.DocumentAnalysis.CodeAnalysis;
-using BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser;
+using static BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser;
 using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;

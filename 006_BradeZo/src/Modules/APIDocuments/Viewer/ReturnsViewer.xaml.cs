@@ -1,7 +1,5 @@
 using BradeZo.Dispatch;
-using BradeZo.Modules.DocumentAnalysis;
-using BradeZo.Modules.DocumentAnalysis.CodeAnalysis;
-using BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser;
+using static BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;

@@ -1,4 +1,3 @@
-using BradeZo.Core.Hotkey;
 using BradeZo.Viewer.View;
 using System;
 using System.Runtime.CompilerServices;

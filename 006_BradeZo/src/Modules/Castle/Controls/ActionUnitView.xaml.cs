@@ -1,9 +1,5 @@
-using CAT.Project.DataProject.Controls;
 using Microsoft.Win32;
-using BradeZo.ENV;
 using BradeZo.Model;
-using BradeZo.Model.Native;
-using BradeZo.Model.PropertyModel;
 using BradeZo.Modules.Castle.Windows;
 using BradeZo.UControl;
 using BradeZo.Viewer.View;

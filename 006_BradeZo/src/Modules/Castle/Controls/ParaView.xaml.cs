@@ -1,6 +1,5 @@
 using BradeZo.Model;
 using BradeZo.Modules.Castle.Windows;
-using BradeZo.Toolkit;
 using BradeZo.Viewer.View;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using BradeZo.Model;
-using BradeZo.Toolkit;
 using System;
 using System.Collections.Generic;
 using System.Windows;

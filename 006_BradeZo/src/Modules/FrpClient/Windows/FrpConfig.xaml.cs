@@ -1,6 +1,5 @@
 using BradeZo.Items;
 using BradeZo.UControl;
-using BradeZo.ViewModel;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Windows;

@@ -1,9 +1,7 @@
 using BradeZo.Dispatch;
 using BradeZo.Items;
-using BradeZo.Modules.GitDir.Common;
 using BradeZo.Modules.RegisterDir;
 using BradeZo.Modules.ScriptEditor;
-using BradeZo.Viewer.Common;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.CargoDir;
 using System;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using System.Windows;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.CSharp;

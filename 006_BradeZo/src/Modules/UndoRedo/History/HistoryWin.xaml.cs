@@ -1,4 +1,3 @@
-using BradeZo.Modules.UserControls.WinControl;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

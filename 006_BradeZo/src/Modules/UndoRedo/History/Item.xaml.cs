@@ -1,5 +1,5 @@
 using BradeZo.Viewer.View;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

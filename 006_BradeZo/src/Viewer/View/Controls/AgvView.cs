@@ -1,3 +1,4 @@
+using SkiaSharp.Views.WPF;
 namespace BradeZo.Viewer.View.Controls;
 
 using BradeZo.Dispatch.PPT;
@@ -6,7 +7,6 @@ using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Asset;
 using BradeZo.View.Widgets;
 using SkiaSharp;
 using System;

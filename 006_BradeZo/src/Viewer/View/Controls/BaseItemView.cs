@@ -5,7 +5,6 @@ using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Projects;
 using SkiaSharp;
 using Point = System.Windows.Point;
 

@@ -3,7 +3,6 @@ using BradeZo.Dispatch.PPT;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.ElevatorDir;
-using BradeZo.Unit.Component.Runtime;
 using SkiaSharp;
 using System.Collections.Generic;
 using System.Reflection;
@@ -11,7 +10,6 @@ using System.Windows;
 using System.Windows.Media;
 
 
-using BradeZo.Modules.SwitchDevice;
 
 namespace BradeZo.Viewer.View.Controls
 {

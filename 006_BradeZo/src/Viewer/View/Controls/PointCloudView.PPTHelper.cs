@@ -1,5 +1,5 @@
 using BradeZo.Model;
-using BradeZo.Model.API;
+using static BradeZo.Model.API;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Dispatch.PPT;
 using SkiaSharp;
@@ -17,15 +17,10 @@ using System.Linq.Expressions;
 using Microsoft.Win32;
 using Microsoft.Web.WebView2.Wpf;
 using QRCoder.Xaml;
-using ModernWpf.Controls;
 using Newtonsoft.Json.Linq;
-using ModernWpf;
-using standard_path;
-using standard_path.Model;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using Application = System.Windows.Application;
-using BradeZo.UI.Controls.Drawing;
 
 namespace BradeZo.Viewer.View.Controls
 {

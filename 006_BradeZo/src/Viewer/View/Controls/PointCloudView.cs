@@ -1,7 +1,6 @@
-using BradeZo.Dispatch.PBL;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Model;
-using BradeZo.Model.API;
+using static BradeZo.Model.API;
 using BradeZo.Modules;
 using BradeZo.Modules.Algorithm;
 using SkiaSharp;
@@ -16,9 +15,7 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Media3D;
 using BradeZo.Items;
-using BradeZo.Dispatch.PDP;
 using System.IO;
-using ModernWpf.Controls;
 using Microsoft.Win32;
 
 namespace BradeZo.Viewer.View.Controls

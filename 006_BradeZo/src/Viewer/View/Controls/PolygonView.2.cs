@@ -16,20 +16,14 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 
 using BradeZo.Dispatch.PPT;
-using BradeZo.Helper.Device.Items.Agvs.Voltage;
-using BradeZo.Helper.Show;
 using BradeZo.Items;
 using BradeZo.Items.RestrictionType;
 using BradeZo.Model;
-using BradeZo.Model.Info;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Auxiliary;
-using BradeZo.Modules.Enum;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer;
-using BradeZo.View.TabPages;
 using BradeZo.View.Widgets;
 
 using SkiaSharp;

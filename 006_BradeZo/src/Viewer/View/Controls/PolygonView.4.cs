@@ -1,14 +1,9 @@
 using GeomotryAsset;
 using BradeZo.Model;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Log;
 using BradeZo.Modules.Property;
-using BradeZo.Modules.Tools;
-using BradeZo.Viewer.Modle.EvenHandler;
-using BradeZo.Viewer.Modle.LicenseModel;
-using BradeZo.Viewer.View.Windows;
 using QRCoder;
 using System;
 using System.Collections.Generic;

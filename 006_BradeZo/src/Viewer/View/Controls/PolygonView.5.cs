@@ -8,15 +8,9 @@ using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Modules.Property;
-using BradeZo.UserControls;
-using SCanvas;
-using SCanvas.Converter;
-using SCanvas.PathRelation;
-using SCanvas.Render;
 using SkiaSharp;
 using static BradeZo.Modules.Algorithm.GeometryHelper;
 using Point = System.Windows.Point;
-using ScanQuadObstacle = BradeZo.Model.Common.Obstacle.ScanQuadObstacle;
 
 namespace BradeZo.Viewer.View.Controls
 {

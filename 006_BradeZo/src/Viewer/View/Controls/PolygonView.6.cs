@@ -1,15 +1,10 @@
 using Newtonsoft.Json;
-using BradeZo.Controls;
-using BradeZo.Dispatch.DbManager.MySQL;
 using BradeZo.Dispatch.PPT;
-using BradeZo.Dispatch.RouteServices;
 using BradeZo.Items;
 using BradeZo.Items.RestrictionType;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Language;
-using BradeZo.Modules.Notice;
 using BradeZo.Modules.Property;
 using BradeZo.View.Widgets;
 using SkiaSharp;
@@ -22,7 +17,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using static BradeZo.Modules.Algorithm.path_saw_curve;
 
 namespace BradeZo.Viewer.View.Controls
 {

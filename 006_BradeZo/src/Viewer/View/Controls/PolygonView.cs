@@ -4,14 +4,12 @@ using System.Windows;
 using System.Windows.Input;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
-using BradeZo.Viewer.Controller;
-using BradeZo.Model.IO;
 using BradeZo.Model.Navigation;
 using BradeZo.Items;
 using BradeZo.Modules.Algorithm;
 using static BradeZo.Viewer.View.Controls.PolygonView;
 using BradeZo.View.Widgets;
-using BradeZo.View.Widgets.RecordRouteLine;
+using static BradeZo.View.Widgets.RecordRouteLine;
 
 namespace BradeZo.Viewer.View.Controls
 {

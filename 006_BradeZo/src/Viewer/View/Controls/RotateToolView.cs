@@ -1,15 +1,11 @@
-using MapDrawingViewer.Model.Library;
 using BradeZo.Dispatch;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
 using BradeZo.Items.RestrictionType;
 using BradeZo.Model;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Model;
 using BradeZo.Modules.Property;
-using BradeZo.Viewer.Model;
-using BradeZo.Widget;
 using SkiaSharp;
 using System.Geometry;
 using System.Reflection;
@@ -22,6 +18,7 @@ using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Media;
+using SkiaSharp.Views.WPF;
 
 namespace BradeZo.Viewer.View.Controls
 {

@@ -1,14 +1,10 @@
-using MapDrawingViewer.Model.Library;
 using BradeZo.Dispatch;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
 using BradeZo.Model;
-using BradeZo.Model.Navigation.RouteHelper;
+using static BradeZo.Model.Navigation.RouteHelper;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Modules.Model;
 using BradeZo.Modules.Property;
-using BradeZo.Viewer.Model;
-using BradeZo.Widget;
 using QRCoder;
 using SkiaSharp;
 using SkiaSharp.Views.WPF;

@@ -3,7 +3,6 @@ using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Viewer.View.Controls.Models;
 using SkiaSharp;
 using SkiaSharp.Views.WPF;
 using QRCoder;

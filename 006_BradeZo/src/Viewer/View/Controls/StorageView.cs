@@ -2,7 +2,6 @@ using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Viewer.View.Stencil;
 using SkiaSharp;
 using SkiaSharp.Views.WPF;
 using System;

@@ -1,10 +1,8 @@
-using BradeZo.Attribute;
 using BradeZo.Items;
 using BradeZo.Viewer.View.CargoDir;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static BradeZo.Viewer.View.CapacityManagementDir.CapacityManagementCreateWin;
 
 namespace BradeZo.Viewer.View.SubCategoryDir
 {

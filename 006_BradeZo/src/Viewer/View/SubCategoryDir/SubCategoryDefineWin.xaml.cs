@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using static BradeZo.Viewer.View.CapacityManagementDir.CapacityManagementCreateWin;
 
 namespace BradeZo.Viewer.View.SubCategoryDir
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BradeZo.Viewer;
 using BradeZo.Viewer.View.Toys;
-using BradeZo.WidgetsSystem;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using BradeZo.Model.Log;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

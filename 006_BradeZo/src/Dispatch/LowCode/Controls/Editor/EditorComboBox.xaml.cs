@@ -1,4 +1,3 @@
-using BradeZo.Model.Log;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

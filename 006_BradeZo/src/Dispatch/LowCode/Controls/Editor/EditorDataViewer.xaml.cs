@@ -1,5 +1,4 @@
 using BradeZo.Modules.Database;
-using BradeZo.Driver;
 using BradeZo.UControl;
 using BradeZo.Viewer.View;
 using System;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Code;
 using BradeZo.Converter;
 using BradeZo.UControl;
 using System;

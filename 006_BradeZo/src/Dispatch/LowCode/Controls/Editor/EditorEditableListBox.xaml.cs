@@ -12,7 +12,6 @@ using BradeZo.UControl;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
-using BradeZo.Modules.LowCode;
 
 namespace BradeZo.Dispatch.LowCode.Controls.Editor
 {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using BradeZo.Converter;
 using BradeZo.UControl;
-using BradeZo.UControl.Editor;
 using System;
 using System.Collections;
 using System.Collections.Generic;

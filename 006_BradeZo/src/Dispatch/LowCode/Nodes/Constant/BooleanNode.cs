@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Dispatch.LowCode.Nodes.Combination;
 using BradeZo.Viewer;
 using BradeZo.Viewer.View;
 using MenuItem = System.Windows.Controls.MenuItem;

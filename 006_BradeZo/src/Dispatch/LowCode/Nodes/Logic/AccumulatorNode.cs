@@ -1,5 +1,4 @@
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Dispatch.ViewModels;
 using System;
 using System.Linq;
 

@@ -1,6 +1,6 @@
 using BradeZo.Dispatch.LowCode.Editor;
 using BradeZo.Dispatch.PPT;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Property;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using BradeZo.UIBase;
-using BradeZo.UIBase.Helper;
 using System.Windows.Controls;
 using System.Windows;
 using BradeZo.Dispatch.LowCode.Editor;

@@ -1,5 +1,5 @@
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Model.TaskInfo;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,7 @@
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Modules.Database;
 using BradeZo.Modules.Database.DB;
-using BradeZo.Node;
-using BradeZo.UI.WPF.Logic;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using Modbus.Device;
 using Newtonsoft.Json;
 using BradeZo.Dispatch.LowCode.Controls.Editor;
-using BradeZo.Dispatch.LowCode.View;
 using BradeZo.Model;
 using BradeZo.Modules.Database;
 using BradeZo.Modules.Database.DB;

@@ -1,10 +1,6 @@
 using BradeZo.Dispatch.LowCode.Controls.Editor;
-using BradeZo.Dispatch.LowCode.Model;
-using BradeZo.Dispatch.LowCode.Model.Editor;
-using BradeZo.Dispatch.LowCode.Model.EndpointInfo;
-using BradeZo.Dispatch.LowCode.Nodes.IOControl;
 using BradeZo.Dispatch.LowCode.Nodes.Logic;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;

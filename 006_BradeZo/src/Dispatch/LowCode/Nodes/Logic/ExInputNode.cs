@@ -1,9 +1,4 @@
 using BradeZo.Dispatch.LowCode.Controls.Editor;
-using BradeZo.Dispatch.LowCode.Model;
-using BradeZo.Dispatch.LowCode.Model.Editor;
-using BradeZo.Dispatch.LowCode.Model.EndpointInfo;
-using BradeZo.Dispatch.LowCode.Model.Path;
-using BradeZo.UI.Libraries;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,13 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using BradeZo.UIBase;
-using BradeZo.UIBase.Helper;
 using System.Windows.Controls;
 using System.Windows;
 using BradeZo.Dispatch.LowCode.Editor;
 using BradeZo.Viewer.View;
 using Microsoft.Web.WebView2.Wpf;
-using BradeZo.Shared;
 
 namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 {

@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Dispatch.LowCode.Exceptions;
 using BradeZo.Dispatch.LowCode.Nodes.Constant;
-using BradeZo.Dispatch.LowCode.Ports;
-using BradeZo.Dispatch.LowCode.Serialization;
 using BradeZo.Model;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using BradeZo.UIBase;
-using BradeZo.UIBase.Helper;
 using System.Windows.Controls;
 using System.Windows;
 using Microsoft.Web.WebView2.Wpf;

@@ -1,5 +1,3 @@
-using BradeZo.Attributes;
-using BradeZo.Device.Lowcode;
 using BradeZo.Dispatch.LowCode;
 using BradeZo.Dispatch.LowCode.Editor;
 using BradeZo.Items;

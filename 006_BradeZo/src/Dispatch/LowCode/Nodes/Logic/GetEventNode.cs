@@ -1,5 +1,5 @@
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using System;
 using System.Linq;
 using System.Reflection;

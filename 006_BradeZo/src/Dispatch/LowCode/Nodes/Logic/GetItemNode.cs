@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Security.Cryptography;
-using Assist = BradeZo.Dispatch.Function.Assist;
 
 namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 {

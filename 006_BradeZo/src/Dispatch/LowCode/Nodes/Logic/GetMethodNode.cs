@@ -1,6 +1,5 @@
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Dispatch.LowCode.Node.Common;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;

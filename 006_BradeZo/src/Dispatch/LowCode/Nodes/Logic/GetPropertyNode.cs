@@ -1,5 +1,4 @@
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Dispatch.LowCode.Node.Common;
 using System.Collections.Generic;
 using System.Reflection;
 

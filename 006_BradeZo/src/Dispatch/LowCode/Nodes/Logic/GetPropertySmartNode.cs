@@ -1,10 +1,8 @@
 using Newtonsoft.Json;
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Server;
 using System.Text.Json.Serialization;
 using BradeZo.Items;
-using BradeZo.Model.Global;
-using BradeZo.Models;
+using static BradeZo.Model.Global;
 using System.Reflection;
 using static BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
 using System.Linq.Expressions;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using MicroLibrary;
 using BradeZo.Dispatch.LowCode.Editor;
 using BradeZo.Viewer;
 

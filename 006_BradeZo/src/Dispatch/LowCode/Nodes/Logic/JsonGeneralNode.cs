@@ -1,9 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Dispatch.LowCode.Components;
 using BradeZo.Dispatch.LowCode.Controls;
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Dispatch.LowCode.Global;
+using static BradeZo.Dispatch.LowCode.Global;
 using System.Collections;
 using System.Reflection;
 using static BradeZo.Viewer.View.CoreHelper;

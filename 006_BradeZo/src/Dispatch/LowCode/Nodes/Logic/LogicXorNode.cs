@@ -1,5 +1,4 @@
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Dispatch.ViewModels;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

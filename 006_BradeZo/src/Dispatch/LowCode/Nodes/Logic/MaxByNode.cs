@@ -1,12 +1,8 @@
-using static BradeZo.Dispatch.LowCode.Nodes.Assist;
-using HelperInfo = BradeZo.Dispatch.LowCode.Nodes.Assist.HelperInfo;
+using HelperInfo = BradeZo.Dispatch.LowCode.Assist.HelperInfo;
 using System.Collections;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Reflection;
-using NodeConsts = BradeZo.Dispatch.LowCode.Nodes.NodeInputOutputKeys;
-using CommonR = BradeZo.Dispatch.LowCode.Nodes.NodeCommonStruct;
-using EditorVM = BradeZo.Dispatch.LowCode.Editor.EditorVM;
 using CoreHelper = BradeZo.Viewer.View.CoreHelper;
 namespace BradeZo.Dispatch.LowCode.Nodes.Logic;
 /// <summary>

@@ -2,11 +2,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Reflection;
-using static BradeZo.Dispatch.LowCode.Nodes.Assist;
-using HelperInfo = BradeZo.Dispatch.LowCode.Nodes.Assist.HelperInfo;
-using NodeConsts = BradeZo.Dispatch.LowCode.Nodes.NodeInputOutputKeys;
-using CommonR = BradeZo.Dispatch.LowCode.Nodes.NodeCommonStruct;
-using EditorVM = BradeZo.Dispatch.LowCode.Editor.EditorVM;
+using HelperInfo = BradeZo.Dispatch.LowCode.Assist.HelperInfo;
 using CoreHelper = BradeZo.Viewer.View.CoreHelper;
 namespace BradeZo.Dispatch.LowCode.Nodes.Logic;
 /// <summary>

@@ -1,5 +1,3 @@
-using BradeZo.Attributes;
-using BradeZo.Device.Lowcode;
 using BradeZo.Dispatch;
 using BradeZo.Dispatch.LowCode;
 using BradeZo.Dispatch.LowCode.Editor;
@@ -7,7 +5,6 @@ using BradeZo.Items;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Modules.Database;
-using BradeZo.Modules.Log;
 using System;
 using System.Collections.Generic;
 using System.Linq;

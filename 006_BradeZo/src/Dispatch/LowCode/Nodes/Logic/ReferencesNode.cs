@@ -1,4 +1,3 @@
-using BradeZo.ControlAttributes;
 using BradeZo.Dispatch.LowCode.Editor;
 using BradeZo.Items;
 using BradeZo.Viewer.View;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BradeZo.Dispatch.LowCode.Components;
 using BradeZo.Dispatch.LowCode.Controls.Editor;
 using BradeZo.Dispatch.LowCode.Editor;
 using System.Reflection;

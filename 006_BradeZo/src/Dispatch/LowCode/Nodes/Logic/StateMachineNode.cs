@@ -5,15 +5,12 @@ using System.Linq;
 using BradeZo.Dispatch.LowCode.Controls;
 using BradeZo.Dispatch.LowCode.Editor;
 using BradeZo.Viewer.View;
-using BradeZo.Viewer.Win;
 using Newtonsoft.Json.Linq;
 using System.Collections.ObjectModel;
 using System.Reflection;
 
-using NET = BradeZo.Viewer.Win.Net;
 using Microsoft.CodeAnalysis.Emit;
 using System.Windows;
-using static BradeZo.Dispatch.LowCode.Nodes.Logic.StateMachineCollection;
 
 namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 {

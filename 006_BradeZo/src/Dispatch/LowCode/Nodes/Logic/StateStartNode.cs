@@ -1,4 +1,3 @@
-using BradeZo.UIBase.Helper;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -6,15 +5,9 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Node.UI.Helper;
-using PropertyChanged;
 using Timer = System.Timers.Timer;
-using BradeZo.UIBase.Helper.Tools;
 using BradeZo.UIBase;
-using BradeZo.IOCore.Protocol.Configuration;
 using Microsoft.Web.WebView2.Wpf;
-using BradeZo.UIBase.Extended;
-using BradeZo.Shared;
 
 
 

@@ -1,6 +1,5 @@
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Dispatch.ViewModels;
-using BradeZo.Model.Global;
+using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Dispatch.LowCode.Nodes.Combination;
 using BradeZo.Viewer.View;
 using static BradeZo.Dispatch.LowCode.Controls.Editor.EditorEditableBytesBox;
 

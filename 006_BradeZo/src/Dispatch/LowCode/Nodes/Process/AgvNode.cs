@@ -5,16 +5,10 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using BradeZo.Dispatch.LowCode.Editor;
-using BradeZo.Dispatch.LowCode.Nodes.Combination;
 using BradeZo.Dispatch.LowCode.Nodes.Constant;
-using BradeZo.Main.WpfEx.Editor;
 using BradeZo.Model;
-using BradeZo.Model.Agv;
 using BradeZo.Model.Interface;
-using BradeZo.Model.Node;
 using BradeZo.Viewer;
-using BradeZo.Viewer.Controls.Editor;
-using BradeZo.Viewer.Controls.Value;
 using BradeZo.Viewer.View;
 
 namespace BradeZo.Dispatch.LowCode.Nodes.Process

@@ -986,6 +986,7 @@ namespace DalmeTo
                             {
                                 var task = Tasks.FirstOrDefault();
                                 task.EndTime = DateTime.Now;
+                                task.Reason = FinishedReasonEnum.Arrived;
                             }
                             CurRouteItem.UseRatio = CurRouteItem.EndRatio;
                             CurRoute.Radio = 1;
@@ -3015,6 +3016,10 @@ namespace DalmeTo
             {
                 (tmp.BelongRoute as IDisposable)?.Dispose();
                 tmp.BelongRoute = null;
+                // The task ends here, arrived or killed; Model.Instance.Tasks keeps it for QueryTaskGlobal.
+                tmp.Finished = true;
+                if (tmp.Reason == FinishedReasonEnum.Unknown)
+                    tmp.Reason = FinishedReasonEnum.Killed;
                 Tasks.Remove(tmp);
             }
             renavigateCTS?.Cancel();

@@ -1816,13 +1816,15 @@ namespace DalmeTo
                         ID = new Guid(info.id),
                         ToMark = info.dest.ToString(),
                         TaskInfo = taskInfo,
-                        StartTime = DateTime.Now
+                        StartTime = DateTime.Now,
+                        WithAgv = agv
                     };
                     //如果存在任务，则更新任务
                     var exist = agv.Tasks.Where(x => x.ID == task.ID).FirstOrDefault();
                     if (exist == null)
                     {
                         agv.Tasks.Add(task);
+                        Model.Instance.Tasks.Add(task);
                         agv.Renavigate(task, null);
                     }
                     else

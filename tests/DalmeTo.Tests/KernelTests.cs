@@ -11,7 +11,8 @@ namespace DalmeTo.Tests;
 /// <summary>
 /// The kernel's jobs on the hand-made map data/map.json: 1-1-1 (0,0) - 1-2-1 (100,0) - 1-3-1 (200,0)
 /// - 1-4-1 (300,0) - 1-5-1 (400,0) in a row, 2-2-1 (100,100) hanging off 1-2-1 and 2-4-1 (300,100)
-/// off 1-4-1 by a Bezier; vehicle "14" on 1-1-1, "16" on 1-4-1; 1-3-1 has the cargo area "托盘位".
+/// off 1-4-1 by a Bezier, 3-1-1 (150,-100) - 3-2-1 (150,100) crossing the row (no station there)
+/// and joined to 2-2-1; vehicle "14" on 1-1-1, "16" on 3-1-1; 1-3-1 has the cargo area "托盘位".
 /// </summary>
 public class KernelTests : IDisposable
 {
@@ -33,14 +34,14 @@ public class KernelTests : IDisposable
     public void LoadMap_ResolvesStationsPathsVehiclesAndPockets()
     {
         Assert.True(Model.Instance.MapIsReady);
-        Assert.Equal(7, Model.Instance.Stations.Count);
-        Assert.Equal(6, Model.Instance.Paths.Count);
-        Assert.Equal(15, Model.Instance.Items.Count);
+        Assert.Equal(9, Model.Instance.Stations.Count);
+        Assert.Equal(8, Model.Instance.Paths.Count);
+        Assert.Equal(19, Model.Instance.Items.Count);
         var b = Sta("1-2-1");
         Assert.Equal(new[] { "1-1-1", "1-3-1", "2-2-1" }, b.RelationStations.Select(x => x.Mark).OrderBy(x => x));
         Assert.Equal(100, MapAnalysisInfo.Instance[0, 1]);
         Assert.Equal((1, 2, "1"), (b.WareHouseRow, b.WareHouseColumn, b.WareHouseFloor));
-        // Four dead ends (1-1-1, 2-2-1, 1-5-1, 2-4-1) make pockets; 1-2-1 > 1-3-1 > 1-4-1 joins two
+        // Four dead ends (1-1-1, 3-1-1, 1-5-1, 2-4-1) make pockets; 1-2-1 > 1-3-1 > 1-4-1 joins two
         // junctions through a station with two paths: a passageway.
         Assert.Equal(4, PocketLinesCollection.Instance.Collections.Count);
         var passage = (IPassageWays)PassageWaysCollection.Instance.Collections.Single();

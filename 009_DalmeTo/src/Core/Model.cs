@@ -55,6 +55,7 @@ namespace DalmeTo
         public List<ICargoAreaInfo> CargoAreaInfos { get; set; } = new List<ICargoAreaInfo>();
         public List<ICargoInfo> CargoInfos { get; set; } = new List<ICargoInfo>();
         public List<IContainerInfo> ContainerInfos { get; set; } = new List<IContainerInfo>();
+        /// <summary>Every task created through CreateTask, kept after it ends (QueryTaskGlobal).</summary>
         public List<ISTask> Tasks { get; set; } = new List<ISTask>();
         public List<IControlArea> ControlAreas { get; set; } = new List<IControlArea>();
         /// <summary>Area locks of vehicles' footprints and driven routes.</summary>

@@ -20,7 +20,7 @@ namespace DalmeTo
         /// <summary>
         /// The cheapest route from station index src to dest for the vehicle in runtimes, passing
         /// the mustCross marks (nearest first) and avoiding the bypass marks; null when none is
-        /// found.
+        /// found, the vehicle's block reason then being FinalResPointNotRoute.
         /// </summary>
         public static async Task<IViViItem> Route(IRunTimeInfoCollection runtimes, List<string> mustCross, List<string> bypass, IMapAnalysisInfo graph, int src, int dest, int maxDepth = 512)
         {
@@ -50,8 +50,12 @@ namespace DalmeTo
             var last = await RouteInner(runtimes, graph, from, dest, avoid, maxDepth);
             if (last == null)
             {
+                var agv = runtimes?.Take<IAgv>();
                 Model.Instance.NavigateFailedCount++;
-                Model.Instance.NavigatefFailedAgv = runtimes?.Take<IAgv>()?.Name ?? "";
+                Model.Instance.NavigatefFailedAgv = agv?.Name ?? "";
+                // The vehicle's reason (sent with its status) tells that the destination has no route.
+                if (agv != null && from != dest)
+                    agv.CurrentBlockReason = new BlockReason { Suppose = Suppose.FinalResPointNotRoute, Station = graph[dest], LastCanRouteStation = graph[from] };
                 return null;
             }
             legs.Add(last);

@@ -99,7 +99,7 @@ namespace DalmeTo
 
         /// <summary>
         /// With collision areas on, replaces the vehicle's virtual area locks by those of the
-        /// route's undriven items (the footprint swept to each exit station).
+        /// route's undriven items (the footprint swept along each from its entry station).
         /// </summary>
         public static void LockVirtualAreaLock(this IRoute route)
         {
@@ -112,7 +112,7 @@ namespace DalmeTo
                 foreach (var item in route.Routes.Where(x => x != null && !x.Completed))
                 {
                     item.VALC.Clear();
-                    AreaLockHelper.VirtualAreaCollisionLock(route, item, item.OutStation);
+                    AreaLockHelper.VirtualAreaCollisionLock(route, item, item.InStation);
                 }
             }
         }
@@ -160,13 +160,13 @@ namespace DalmeTo
                         reason.SetSuppose(Suppose.RouteBlocked).SetAgv(other).SetPath(item.Path);
                     else if (route.CurSLock != null && res.SLocks.Where(x => x != null && x.Agv != agv && x.LockPriority > route.CurSLock.LockPriority).ToList() is var slocks && slocks.Count > 0)
                         reason.SetSuppose(Suppose.SLockBlocked).SetSLocks(slocks).SetStation(station);
-                    else if (Model.Instance.EnableCollisionArea && AreaLockHelper.AreaCollision(route, item, station, notLock) is var (hit, locks, _, areas) && (hit || !notLock))
+                    else if (Model.Instance.EnableCollisionArea && AreaLockHelper.AreaCollision(route, item, item.InStation, notLock) is var (hit, locks, _, areas) && (hit || !notLock))
                     {
                         if (hit)
                             reason.SetSuppose(Suppose.AreaLocked).SetAreaLocks(locks);
                         else if (areas?.Count > 0)
                         {
-                            var alc = new AreaLockCollection(areas, agv, res) { RouteItem = item, Network = item.Path.Network };
+                            var alc = new AreaLockCollection(areas, agv, item.InStation.ResPoint) { RouteItem = item, Network = item.Path.Network };
                             Model.Instance.AreaLockCollections.Add(alc);
                             item.ALC.Add(alc);
                         }

@@ -129,7 +129,7 @@ namespace BradeZo
                         vFork.Status = VirtualFork.StatusEnum.OnFloor;
                 });
                 API.ShowInMap(agv, "叉臂状态", true);
-                API.LockerConfig(agv, "叉臂状态");
+                API.LockerConfig<string>(agv, "叉臂状态");
                 var forkState = API.LockerGet<string>(agv, "叉臂状态");
                 GlobalPropertyHelper.SetValue(agv, "叉臂状态", forkState);
             });

@@ -759,7 +759,7 @@ namespace BradeZo
                         try
                         {
                             string pyName = Path.GetFileNameWithoutExtension(item.FullName);
-                            SCanvas.CopyDirectoryFile(item.FullName, Associate.GetApplicationDirectory() + "\\script\\" + pyName, isOver: true);
+                            SCanvas.CopyDirectoryFile(item.FullName, Associate.GetApplicationDirectory() + "\\script\\" + pyName, true);
                             BradeZo.Modules.ScriptEditor.AppScriptEntity appScript = BradeZo.Modules.ScriptEditor.AppScriptCollection.Instance[item.FullName, pyName];
                             if (appScript != null)
                                 appScript.Dispose();
@@ -775,7 +775,7 @@ namespace BradeZo
                     // Only the first file whose name contains ".rpj" is opened.
                     FileInfo file = files.Where(x => x.Name.Contains(".rpj")).FirstOrDefault();
                     string text = File.ReadAllText(file.FullName);
-                    Model.Global.Canvas.OpenProcess(file.FullName, text, isCheck: false);
+                    Model.Global.Canvas.OpenProcess(file.FullName, text, false);
                 }
             }
         }
@@ -801,7 +801,7 @@ namespace BradeZo
             // Non-.rpj paths are passed on with null text.
             if (filePath.EndsWith(".rpj"))
                 text = File.ReadAllText(filePath);
-            Model.Global.Canvas.OpenProcess(filePath, text, isCheck: false);
+            Model.Global.Canvas.OpenProcess(filePath, text, false);
         }
 
         private void SaveProject_Click(object sender, RoutedEventArgs e)
@@ -2481,8 +2481,8 @@ namespace BradeZo
                 config.LocalIP = "127.0.0.1";
                 config.LocalPort = 10001;
                 config.ProtocolType = Modules.FrpClient.FrpcConfig.ProtocolTypeEnum.Tcp;
-                config.Enable = true;
                 config.RemotePort = (int)Math.Floor(Model.Simulator.AgvVirtual.GetRandomNumber(8099, 10088));
+                config.Enable = true;
                 Modules.FrpClient.frpc.Instance.FrpcConfigs.Add(config);
             }
             else

@@ -1,4 +1,5 @@
 using LiveChartsCore.Defaults;
+using BradeZo.Viewer.View;
 using static BradeZo.Items.SignalGenerator;
 using BradeZo.Model;
 using System;

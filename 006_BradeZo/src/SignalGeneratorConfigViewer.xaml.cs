@@ -30,7 +30,7 @@ namespace BradeZo
 
         }
 
-        SignalGenerator selecttedSignalGenerator=null;
+        Items.SignalGenerator selecttedSignalGenerator=null;
         /// <summary>
         /// Rebinds the signal list to the chosen generator. A cleared selection, or an item that is
         /// not a SignalGenerator, keeps the previous list bound. Without Read permission nothing
@@ -41,7 +41,7 @@ namespace BradeZo
             if (!Global.Instance.AuthorityAccess(Modules.Authority.MainOperateEnum.PropertyOperate, Modules.Authority.AuthorityOperateEnum.Read)) return;
             if (LV_SignalGenerators.SelectedItem == null) return;
 
-            selecttedSignalGenerator = LV_SignalGenerators.SelectedItem as SignalGenerator;
+            selecttedSignalGenerator = LV_SignalGenerators.SelectedItem as Items.SignalGenerator;
             if (selecttedSignalGenerator != null)
             {
                 // Drop the binding to the previously selected generator before binding the new

@@ -17,6 +17,8 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Point = System.Windows.Point;
+using Global = BradeZo.Model.Global;
+using Task = System.Threading.Tasks.Task;
 
 namespace BradeZo.Items
 {

@@ -25,15 +25,21 @@ namespace BradeZo.Items
     /// </summary>
     public partial class Agv : Item, IAgv, ICargoAreaOwner, IDev, ISimpleSerialize, IItem, ISystemObj, ICommuOwner, INotifyPropertyChanged, IGlobalPropertyOwner, ReparseObject, IRecordChild, IGPropertyShowInMapOwner, ITaskOwner, IPlacement, IMoveableDev, IResourceUser, ICanGetViewPosition, IPlacementOwner
     {
-        private async Task<IViViItem> renavigate2(CancellationToken cancellationToken, ITask taskPrior, ITaskEntity taskFrom)
+        /// <summary>
+        /// The vehicle's own navigation (Renavigate without the kernel): plans a route to the
+        /// target and adopts it as the cached route.
+        /// </summary>
+        private async System.Threading.Tasks.Task CreateTask(ITaskEntity taskFrom, IMarkPoint target)
+        {
+            await renavigate2(taskFrom, target);
+        }
+
+        private async Task<IViViItem> renavigate2(ITaskEntity taskFrom, IMarkPoint target)
         {
             try
             {
-                double arriveDis = API.ArriveDis;
-                // Heading comes from the current route when one exists, otherwise the front
-                // direction; a prepared route takes precedence over the cached one as the planning
-                // basis.
-                var route = await NavigationHelper.Navigate(this.View.KeyPoint, this.CacheRoute?.InDir ?? this.FrontDir, this.BackDir, taskPrior, taskFrom, this.CurDecisionPath, this, arriveDis, this.BackNavigation, cancellationToken, this.PrepareRoute ?? this.CacheRoute, this.NeedCollapseAngle);
+                // A prepared route that fits is reused; otherwise a new one is searched.
+                var route = await GetViVi(taskFrom, target);
                 this.RenavigateRecordTime2 = DateTime.Now;
                 // No route found: request a fresh plan and drop bypass mode.
                 if (route == null)
@@ -120,7 +126,7 @@ namespace BradeZo.Items
                 // Counts only when a usable route exists; the new route is returned even if it was
                 // not switched to.
                 if (!CacheRoute.Empty)
-                    API.NavigateCount++;
+                    Model.API.NavigateCount++;
                 NeedPlan = true;
                 renavigateCTS = null;
                 return route;

@@ -24,6 +24,7 @@ using GeomotryAsset;
 using Microsoft.CodeAnalysis.CSharp.Scripting;
 using System.Collections.Concurrent;
 using static BradeZo.Model.Navigation.RouteHelper;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items
 {

@@ -24,6 +24,7 @@ using static BradeZo.Model.CommandRunHelper;
 using System.Collections.Concurrent;
 using Newtonsoft.Json.Linq;
 using System.IO;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items
 {
@@ -37,7 +38,7 @@ namespace BradeZo.Items
         /// restarting the current route item, firing station, path and route events, and animating
         /// the view. A null mark, or no current item, starts from the beginning of the route.
         /// </summary>
-        public void EnterNewRouteItem(string mark)
+        public void EnterNewRouteItem(string mark = null)
         {
             if (CurRoute == null)
                 return;
@@ -409,7 +410,7 @@ namespace BradeZo.Items
                                 CacheRoute.Finished = true;
                                 // Finished is set before Kill so the route is already marked done
                                 // when it is torn down.
-                                CacheRoute?.Kill();
+                                CacheRoute?.Kill(false);
                             }
 
                             CalcLockAreas();

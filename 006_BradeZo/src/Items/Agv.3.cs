@@ -25,11 +25,12 @@ using System.Xml.Linq;
 using System.Media;
 using System.Threading.Tasks;
 using Agv = BradeZo.Items.Agv;
+using Task = System.Threading.Tasks.Task;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items
 {
     using HashIndex = Int32;
-    using DalmeTo;
     using static DalmeTo.AccessHelper;
     using System.Net.Http;
 
@@ -274,230 +275,175 @@ namespace BradeZo.Items
 
         /// <summary>
         /// 路径规划
-        /// 弃用旧的路径规划算法，采用新的算法
         /// </summary>
         public void Process()
         {
-            // The token passed to Task.Run only stops a task that has not started yet. The body
-            // never checks it, so a planning pass already running is not interrupted by this
-            // Cancel.
+            // The vehicle's control loop, one pass every 500 ms until processBreakFlag is set. It
+            // starts a re-navigation when the cached route is missing or blocked for too long, and
+            // plans (reserves and sends) the next segment whenever NeedPlan is set.
             if (routeTask != null)
                 cancellationTokenSource.Cancel();
-            var recordTime = DateTime.Now;
-
+            DateTime recordTime = DateTime.Now;
             cancellationTokenSource = new CancellationTokenSource();
-            // The external request is started without being awaited, and internal planning below
-            // still runs.
-            if (Global.Instance.UseExAlgorithm)
-            {
-                var ts=Task.Run(async() =>
-                {
-                    await ExCreateTask(false);
-                });
-            }
             routeTask = Task.Run(async () =>
+            {
+                while (!processBreakFlag)
                 {
-                    // The stage markers record how far the background pass got, so a stuck pass
-                    // can be located.
-                    ProcessStageCurrent = "0";
-                    // Full planning runs only when the counter is a multiple of 5; other calls
-                    // only advance it. For example, a call at 0 plans and moves the counter to 1,
-                    // calls at 1 to 4 only increment, and 5 plans again. At 0, 20, 40 and so on
-                    // PathFinderTime is also reset.
-                    if (API.iTryProc%5==0)
+                    try
                     {
-                        if (API.iTryProc%20==0)
-                        { PathFinderTime = 0; }
-                        API.iTryProc++;
-                        WithBypass = false;
-
-                        ProcessStageCurrent = "0.1";
-                        /*
-                         * 寻路之前再检测一次前方是否有旁路点清除状态
-                         */
-                        WithByPassCheck();
-                        await PBSBlockControl.IgnoreAreaPurge();
-
-                        ProcessStageCurrent = "0.2";
-                        var bkReasonTmp = CurrentBlockReason;
-
-                        ProcessStageCurrent = "0.3";
-                        Global.Instance.StationFindPath(this,
-                                out var route,
-                                out var usedParkingStation,
-                                bkReason:CurrentBlockReason,
-                                bkReasonNext:null,
-                                bkAgv:null,
-                                needRetFullLine:false,
-                                frontStationTmp:StationShouldBeAt);
-
-                        ProcessStageCurrent = "0.4";
-
-                        BradeZo.Model.API.LogPath(Global.Instance.PathFinder.RouteCache.ViVi);
-                        // If planning is still in progress the found route is dropped. The resets
-                        // of WithBypass, NowPlanning and the route stations at the end of this
-                        // branch are skipped.
-                        if (Planning)
+                        bool noRoute = Tasks.Count > 0 && (CacheRoute == null || CacheRoute.Count == 0);
+                        if (CacheRoute?.Task == null && Tasks.Count == 0 && Waiting)
+                            Waiting = false;
+                        // Both clocks restart while the vehicle has something runnable, so they
+                        // count the seconds it has been stuck.
+                        if (!Waiting && !noRoute)
                         {
-                            ProcessStageCurrent = "0.5";
-                            PathFinderTime = 0;
-                            return;
+                            LastControlTime = DateTime.Now;
+                            RenavigateRecordTime = DateTime.Now;
                         }
-                        else
+                        TrafficJamTimeReal = RenavigateRecordTime.Subtract(DateTime.Now).Duration().TotalSeconds;
+                        TrafficJamTime = LastControlTime.Subtract(DateTime.Now).Duration().TotalSeconds;
+
+                        // A push task ends 10 s after the vehicle that pushed has nothing to do.
+                        if (TrafficJamTimeReal > 10 && PushAgv != null && Tasks.Where(x => x.TaskInfo?.ToString() == "推挤任务").Any())
                         {
-                            ProcessStageCurrent = "0.6";
-                            if (PathFinderTime>0)
-                                BradeZo.Model.API.statisticsPathFinderCount("t1", PathFinderTime);
-
-                            if (route != null)
-                                route.BuildDirectionDecorations = true;
-
-                            if (CacheRoute?.ViVi?.Parent != null)
+                            if (PushAgv.CacheRoute?.Empty != false && PushAgv.Tasks?.Count == 0)
                             {
-                                ProcessStageCurrent = "0.7";
-                                NowPlanning = false;
-                                StationShouldBeAt = null;
-                                CurRouteStartStation = null;
-                                CurRouteEndStation = null;
-                                NeedPlan = true;
-
-                                CacheRoute?.ViVi?.Parent.Children.Remove(CacheRoute?.ViVi);
+                                PushAgv = null;
+                                KillPushTask = (true, DateTime.Now);
                             }
-                            ProcessStageCurrent = "0.8";
-                            if (route?.ViVi?.Parent != null)
+                        }
+                        if (KillPushTask.Item1 && Waiting)
+                        {
+                            foreach (var t in Tasks.Where(x => x.TaskInfo?.ToString() == "推挤任务").ToList())
+                                TaskKill(t);
+                            KillAllRoute(true);
+                            KillPushTask = (false, DateTime.Now);
+                        }
+                        // A bypass station expires 10 s after its last use while the vehicle waits
+                        // or is idle.
+                        if (BypassStation != null)
+                        {
+                            if (Waiting || Tasks.Count == 0)
                             {
-                                ProcessStageCurrent = "0.9";
-                                route.ViVi.Parent.Children.Remove(route.ViVi);
+                                if (BypassStation.CreateTime.Subtract(DateTime.Now).Duration().TotalSeconds > 10)
+                                    BypassStation = null;
                             }
-                            ProcessStageCurrent = "1.0";
-                            CacheRoute = route;
-                            // A null route leaves CacheRoute null and also skips the trailing
-                            // state resets.
-                            if (CacheRoute == null)
-                                return;
-                            else
-                                CacheRoute.DoingWithRoute();
-                            CacheRoute.Start(Global.Instance.PathFinder.RouteCache);
-                            CacheRoute.View.Visibility = Visibility.Visible;
+                            else BypassStation.CreateTime = DateTime.Now;
+                        }
 
-                            ProcessStageCurrent = "1.1";
+                        // A blocker that left the station it blocked from may have freed the way.
+                        bool cause = BlockAgvs.Any(x => x.Key?.AgvOn != x.Value);
 
-                            BypassStation = null;
-
-                            // usedParkingStation is dereferenced without a check. PBSDontConnect
-                            // is only ever set to true here.
-                            if (usedParkingStation.ResourcePoint?.Count > 1)
-                                PBSDontConnect = true;
-
-                            CacheRoute.Task = EffectiveTaskEntity;
-                            // Without a task target, the last station of the new route becomes the
-                            // target.
-                            CacheRoute.TargetStation = EffectiveTaskTargetStation ?? CacheRoute.Stations?.LastOrDefault();
-                            if (BypassStation != null)
+                        if ((SplitRouteFinished || TrafficJamTime > TrafficJamTimeTimeout || ImmediatelyRenavigation > 0) && !Navigating)
+                        {
+                            bool renavigate = false;
+                            if (ImmediatelyRenavigation > 0)
+                                ImmediatelyRenavigation--;
+                            if ((CacheRoute == null || CacheRoute.Count == 0) && TrafficJamTime >= 5)
+                                renavigate = true;
+                            IBlockReason blockReason = CacheRoute == null ? null : RouteHelper.LockResPoint(CacheRoute, true, this);
+                            if (Waiting && blockReason != null && blockReason.Suppose != RouteHelper.Suppose.None && TrafficJamTimeReal > 10
+                                && recordTime.Subtract(DateTime.Now).Duration().TotalSeconds >= TrafficJamTimeTimeout)
                             {
-                                if (BypassStation.Station == CacheRoute.TargetStation)
-                                    CacheRoute.TargetStation = EffectiveTaskTargetStation;
-                            }
-                            /*
-                             * 需要暂时避让到旁路点的时候, 会设置当前任务的终点为该暂时旁路点, 设置好了之后后续导航任务会自动使用这个前往这个点, 需要务必注意设置好目的地并且"不要忘记设置回去",否则该任务会被该暂时旁路点覆盖
-                             * 设置暂时旁路点的时候可以通过"获取旁路点工具"
-                             * 对于需要避让到旁路点的判断一般包括当agv长时间等待在同一个站点且前方站点已经存在车辆等待的情况下避让到旁路点!
-                             */
-
-                            if (MustCrossStations?.Count > 0)
-                            {
-                                // Unknown marks are skipped. The list is cleared after use, so
-                                // must-cross stations apply to one planning pass only.
-                                List<IStation> mustC = new List<IStation>();
-                                foreach(var mark in MustCrossStations.Distinct())
+                                recordTime = DateTime.Now;
+                                var blockAgvs = blockReason.GetBlockAgvs(this) ?? new List<IAgv>();
+                                var usedAgvs = new List<IAgv>() { this };
+                                double totalTrafficTime = GetTotalTrafficTime(this, ref usedAgvs, blockAgvs);
+                                // Blockers that are all moving on tasks of their own are waited for.
+                                if (blockAgvs.Count == 0 || blockAgvs.Any(x => x.Waiting || x.Tasks.Count == 0))
                                 {
-                                    var stl = Global.Instance.GetStation(mark);
-                                    if (stl == null)
-                                        continue;
-                                    mustC.Add(stl);
+                                    // After CancelRouteOverTime the path leaving the current station is
+                                    // forbidden for a new search; otherwise a bypass is sought once the
+                                    // jam along the blocking chain reaches half of it.
+                                    var curStation = Location?.OnMarkPoint?.RelationSta;
+                                    var linkToOut = CacheRoute?.Routes?.Where(x => x.InStation == curStation)?.FirstOrDefault()?.Path;
+                                    if (TrafficJamTimeReal >= CancelRouteOverTime && linkToOut != null && TemporaryForbiddenPath.IndexOf(linkToOut) == -1)
+                                    {
+                                        TemporaryForbiddenPath.Add(linkToOut);
+                                        if (curStation.PathInfos.Select(x => x.Path).All(x => TemporaryForbiddenPath.Contains(x)))
+                                            TemporaryForbiddenPath.Clear();
+                                        renavigate = true;
+                                    }
+                                    else if (totalTrafficTime >= CancelRouteOverTime / 2 && BypassStation == null && !Tasks.Where(x => x.TaskInfo?.ToString() == "推挤任务").Any()
+                                        && SearchBypassWay(!AutoBypassAvoidPocket, blockAgvs.FirstOrDefault()))
+                                    {
+                                        blockAgvsTmp = blockAgvs;
+                                        renavigate = true;
+                                    }
                                 }
-                                CacheRoute?.ForceStationMatch(
-                                            () => CurRouteItem,
-                                            mustC,
-                                            BypassStation?.Station
-                                            );
-                                MustCrossStations.Clear();
                             }
-
-                            // Splitting runs after the forced stations are matched, so it sees the
-                            // final station sequence.
-                            CacheRoute.ChkSplitPath(true);//细分算法, 将路径分段, 以便管理
-                            Global.Instance.BindNewCacheRouteEvent?.Invoke(
-                                new IAgvRouteEventArgs(this, CacheRoute)
-                                );
-
-                            ProcessStageCurrent = "2.0";
-
-                            if (BradeZo.Model.API.BypassMeetEvent != null)
-                                await API.BypassMeetEvent();
+                            if (renavigate || NeedRenavigate(blockReason))
+                            {
+                                if (Waiting || CurRoute == null || CurRoute.Empty)
+                                    _ = Renavigate(CacheRoute?.Task ?? Tasks.FirstOrDefault());
+                            }
+                            else
+                            {
+                                retryPlanCount++;
+                                NeedPlan = true;
+                            }
+                            SplitRouteFinished = false;
+                            LastControlTime = DateTime.Now;
                         }
+                        else if (Navigating)
+                            LastControlTime = DateTime.Now;
 
-                        WithBypass = false;
-                        NowPlanning = false;
-                        StationShouldBeAt = null;
-                        CurRouteStartStation = null;
-                        CurRouteEndStation = null;
+                        if (!noRoute && Waiting && (TrafficJamTimeReal > 5 || cause))
+                            NeedPlan = true;
+                        if (NeedPlan && !Navigating)
+                            PlanRouteResPoint();
                     }
-                    else
+                    catch (Exception e)
                     {
-                        /*
-                         * 寻路之前再检测一次前方是否有旁路点清除状态
-                         */
-                        WithByPassCheck();
-                        API.iTryProc++;
+                        Tools.trace(e.Message + "\r\n" + e.StackTrace, 0);
                     }
-                }, cancellationTokenSource.Token)
-                .ContinueWith(task =>
-                {
-                });
+                    await Task.Delay(500);
+                }
+            }, cancellationTokenSource.Token);
         }
 
         /// <summary>
         /// These handlers pass AgvStruct events to the server side unchanged.
         /// </summary>
-        private void AgvStruct_GenerateNewRouteEvent(object sender, GenerateNewRouteEventArgs e)
+        private void AgvStruct_GenerateNewRouteEvent(object sender, DalmeTo.GenerateNewRouteEventArgs e)
         {
-            CommandRunHelper.ServerFunc.GenerateNewRouteInner(e.CacheRouteStr, e.CurRouteStr);
+            CommandRunHelper.ServerFunc.GenerateNewRouteInner(e.CacheRoute, e.CurRoute);
         }
 
-        private void AgvStruct_CallWaitingChangedAsyncEvent(object sender, CallWaitingChangedAsyncEventArgs e)
+        private void AgvStruct_CallWaitingChangedAsyncEvent(object sender, DalmeTo.CallWaitingChangedAsyncEventArgs e)
         {
             CommandRunHelper.ServerFunc.CallWaitingChangedAsyncInner(e.Message);
         }
 
-        private void AgvStruct_CallCreateTaskFromClientAsyncEvent(object sender, CallCreateTaskFromClientAsyncEventArgs e)
+        private void AgvStruct_CallCreateTaskFromClientAsyncEvent(object sender, DalmeTo.CallCreateTaskFromClientAsyncEventArgs e)
         {
             CommandRunHelper.ServerFunc.CallCreateTaskFromClientAsyncInner(e.Message);
         }
 
-        private void AgvStruct_CallRouteFinishedAsyncEvent(object sender, CallRouteFinishedAsyncEventArgs e)
+        private void AgvStruct_CallRouteFinishedAsyncEvent(object sender, DalmeTo.CallRouteFinishedAsyncEventArgs e)
         {
             CommandRunHelper.ServerFunc.CallRouteFinishedAsyncInner(e.Message);
         }
 
-        private void AgvStruct_CallTaskFinishedAsyncEvent(object sender, CallTaskFinishedAsyncEventArgs e)
+        private void AgvStruct_CallTaskFinishedAsyncEvent(object sender, DalmeTo.CallTaskFinishedAsyncEventArgs e)
         {
             CommandRunHelper.ServerFunc.CallTaskFinishedAsyncInner(e.Message);
         }
 
-        private void AgvStruct_CallEnterNewRouteItemAsyncEvent(object sender, CallEnterNewRouteItemAsyncEventArgs e)
+        private void AgvStruct_CallEnterNewRouteItemAsyncEvent(object sender, DalmeTo.CallEnterNewRouteItemAsyncEventArgs e)
         {
             CommandRunHelper.ServerFunc.CallEnterNewRouteItemAsyncInner(e.Message);
         }
 
-        private void AgvStruct_SetCurRouteAsyncEvent(object sender, SetCurRouteAsyncEventArgs e)
+        private void AgvStruct_SetCurRouteAsyncEvent(DalmeTo.IRoute route)
         {
-            CommandRunHelper.ServerFunc.SetCurRouteAsyncInner(e.CurRouteStr);
+            CommandRunHelper.ServerFunc.SetCurRouteInner(((DalmeTo.AgvStruct)agvStruct).GetRouteStruct(route));
         }
 
-        private void AgvStruct_SetCacheRouteAsyncEvent(object sender, SetCacheRouteAsyncEventArgs e)
+        private void AgvStruct_SetCacheRouteAsyncEvent(DalmeTo.IRoute route)
         {
-            CommandRunHelper.ServerFunc.SetCacheRouteAsyncInner(e.CacheRouteStr);
+            CommandRunHelper.ServerFunc.SetCacheRouteInner(((DalmeTo.AgvStruct)agvStruct).GetRouteStruct(route));
         }
 
         /// <summary>
@@ -658,7 +604,7 @@ namespace BradeZo.Items
             #endregion
 
             //CreateTask没有寻路记录
-            if (blockReason.Suppose == RouteHelper.Suppose.Ok && CacheRoute?.Count != 0)
+            if (blockReason?.Suppose == RouteHelper.Suppose.Ok && CacheRoute?.Count != 0)
                     return false;
             if (blockReason == null && CacheRoute?.Count != 0)
                 return false;

@@ -35,6 +35,7 @@ using static BradeZo.Items.Storage;
 using BradeZo.Model.Navigation;
 using Newtonsoft.Json.Linq;
 using System.Windows.Resources;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items
 {
@@ -264,7 +265,7 @@ namespace BradeZo.Items
             API.APICallRecordCollections.AddAPICallRecord("DoAction", "执行某个动作", actionName);
             // In the fake-move-only simulator mode the action is answered locally and no
             // DoActionEvent subscriber is called, unless NotUseVirtualSim is set.
-            if (Global.Instance.SimulatorEnable && Global.Instance.SimulatorMode == SimulatorMode.OnlyFakeAGVMove && !NotUseVirtualSim)
+            if (Global.Instance.SimulatorEnable && Global.Instance.SimulatorMode == Global.SimulatorModeEnum.Virtual && !NotUseVirtualSim)
             {
                 DoActionRecv(actionName);
             }

@@ -18,6 +18,7 @@ using static BradeZo.Model.API;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Viewer.View.Toys;
 using static BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items
 {
@@ -70,9 +71,9 @@ namespace BradeZo.Items
                 // 1. StartToEnd needs from at the start point and EndToStart needs it at the end
                 // point; paths with any other direction never reject here.
                 if (curStaPath != null &&
-                    ((curStaPath.Direction == DirectionEnum.StartToEnd &&
+                    ((curStaPath.Direction == BradeZo.Viewer.View.DirectionEnum.StartToEnd &&
                       !curStaPath.GetStartPoint().PointEquals(from.View.KeyPoint, 1)) ||
-                     (curStaPath.Direction == DirectionEnum.EndToStart &&
+                     (curStaPath.Direction == BradeZo.Viewer.View.DirectionEnum.EndToStart &&
                       !curStaPath.GetEndPoint().PointEquals(from.View.KeyPoint, 1))))
                 {
                     return false;

@@ -15,6 +15,7 @@ using BradeZo.Modules.Algorithm;
 using BradeZo.Modules.Property;
 using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items
 {
@@ -39,14 +40,14 @@ namespace BradeZo.Items
                         // instead of the target.
                         if (decision.PalletRotateRadian == 0)
                             curPalletAngle = decision.Info.CurPalletAngle;
-                        if (decision.PalletRotateRadian == 0 && Math.Abs(diffAngle.diffAngle - 0d) < 0.5 && Math.Abs(diffAngle.diffAngle - 180d) < 0.5)
+                        if (decision.PalletRotateRadian == 0 && Math.Abs(diffAngle.angle - 0d) < 0.5 && Math.Abs(diffAngle.angle - 180d) < 0.5)
                         {
                             return;
                         }
 
                         // The signed difference is added. For example, a current angle of 90 with
                         // a 30 anticlockwise difference gives 120; clockwise gives 60.
-                        double targetPalletAngle = curPalletAngle + (diffAngle.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? diffAngle.diffAngle : -diffAngle.diffAngle);
+                        double targetPalletAngle = curPalletAngle + (diffAngle.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? diffAngle.angle : -diffAngle.angle);
                         PalletAnimateMove((View.KeyPoint, GeometryHelper.AngleToRadian(targetPalletAngle), AnimateFrameRate));
                     }
                 }
@@ -78,7 +79,7 @@ namespace BradeZo.Items
                 {
                     var diff =
                         GeometryHelper.StdDiff2Angle(CurRouteItem.Decision!.TargetPalletAngle, CargoPalletAngle)
-                            .diffAngle;
+                            .angle;
                     if (Math.Abs(diff) > 3)
                         needWaitFitTicket = true;
                 }

@@ -18,6 +18,7 @@ using static BradeZo.Model.Interface.LocationInfo;
 using IAgv = BradeZo.Model.Interface.IAgv;
 using IStation = BradeZo.Model.Interface.IStation;
 using TaskFinishedEventArgs = BradeZo.Model.TaskInfo.TaskEntity.TaskFinishedEventArgs;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items {
     /// <summary>
@@ -58,7 +59,7 @@ namespace BradeZo.Items {
                 if (station != null)
                 {
                     // Under a remote simulator the view is not moved here.
-                    if (!Global.Instance.SimulatorEnable || Global.Instance.SimulatorMode != eSimulatorMode.Remote)
+                    if (!Global.Instance.SimulatorEnable || Global.Instance.SimulatorMode != Global.SimulatorModeEnum.DigitalTwin)
                     {
                         View.StopAnimate();
                         View.Move(station.View.KeyPoint, false);
@@ -346,7 +347,7 @@ namespace BradeZo.Items {
             // Resets the vehicle to idle and releases locks like the end of
             // Task_TaskFinishedEvent. It records no statistics or counters.
             DeleteCurRoute();
-            DeleteCacheRoute();
+            DeleteCacheRoute(true);
             #endregion
 
             renavigateCTS?.Cancel();
@@ -480,24 +481,24 @@ namespace BradeZo.Items {
             }
 
             if (CacheRoute != null) {
-                API.TotalRunDistance += CacheRoute.Distance.ToWorldSize();
+                Model.API.TotalRunDistance += CacheRoute.Distance.ToWorldSize();
                 AgvInfo.Distance += CacheRoute.Distance.ToWorldSize();
             }
             // Error and Kill both count as errors. Any other reason updates neither success nor
             // error counters.
             if (e.FinishedReason == TaskFinishedEventArgs.FinishedReasonEnum.Success) {
-                API.FinishedTaskCount++;
-                API.FinishedTaskPerHour++;
-                API.FinishedTaskPerDay++;
-                API.FinishedTaskPerMonth++;
+                Model.API.FinishedTaskCount++;
+                Model.API.FinishedTaskPerHour++;
+                Model.API.FinishedTaskPerDay++;
+                Model.API.FinishedTaskPerMonth++;
 
                 AgvInfo.TaskFinishedCount++;
                 AgvInfo.TaskFinishedTotalCount++;
             } else if (e.FinishedReason == TaskFinishedEventArgs.FinishedReasonEnum.Error || e.FinishedReason == TaskFinishedEventArgs.FinishedReasonEnum.Kill) {
-                API.ErrorTaskCount++;
-                API.ErrorTaskPerHour++;
-                API.ErrorTaskPerDay++;
-                API.ErrorTaskPerMonth++;
+                Model.API.ErrorTaskCount++;
+                Model.API.ErrorTaskPerHour++;
+                Model.API.ErrorTaskPerDay++;
+                Model.API.ErrorTaskPerMonth++;
 
                 AgvInfo.TaskErrorCount++;
                 AgvInfo.TaskErrorTotalCount++;
@@ -508,7 +509,7 @@ namespace BradeZo.Items {
             }
 
             if (CacheRoute != null) {
-                API.DistancePerHour += CacheRoute.Distance.ToWorldSize();
+                Model.API.DistancePerHour += CacheRoute.Distance.ToWorldSize();
                 AgvInfo.DistancePerHour += CacheRoute.Distance.ToWorldSize();
             }
 
@@ -560,7 +561,7 @@ namespace BradeZo.Items {
             ResourceManagers.Clear();
 
             DeleteCurRoute();
-            DeleteCacheRoute();
+            DeleteCacheRoute(true);
 
             #region 21.01.2021
             // Copies the route segments into BelongSimpleRoute before BelongRoute is disposed and

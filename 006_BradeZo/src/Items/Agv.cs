@@ -134,7 +134,7 @@ namespace BradeZo.Items
                         cargoAreaConstantAreaLockInfos.Add(new CargoAreaConstantAreaLockInfo()
                         {
                             Name = name,
-                            ConstantAreaLock = CargoAreaConstantAreaLockInfo.CargoAreaConstantAreaLockEnum.None
+                            ConstantAreaLock = CargoAreaConstantAreaLockEnum.None
                         });
                     }
                     // Keeps the first entry per name and swaps in a new list, so an earlier
@@ -321,7 +321,6 @@ namespace BradeZo.Items
         readonly object _lockSelectParking = new object();
 
         public bool NeedPlan = false;
-        DalmeTo.IAgv agvStruct = null;
 
         [Copiable]
         public bool BlockAutoBypass { get; set; } = false;

@@ -3,7 +3,12 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using DalmeTo;
+using BradeZo.Model;
+using BradeZo.Model.Interface;
+using BradeZo.Model.Navigation;
+using BradeZo.Model.TaskInfo;
+using BradeZo.Viewer.View;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items;
 
@@ -13,7 +18,7 @@ public partial class Agv : Item
     /// Plans a route from the vehicle's position to its destination. Returns null when there is no
     /// destination or no usable route, or when any exception is thrown.
     /// </summary>
-    async Task<IViViItem> GetViVi()
+    async Task<IViViItem> GetViVi(ITaskEntity taskFrom, IMarkPoint target)
     {
         try
         {
@@ -25,7 +30,7 @@ public partial class Agv : Item
             if (target == null)
             {
                 if (taskFrom != null && taskFrom.TargetMark != "")
-                    dst = API.GetStation(taskFrom.TargetMark)?.MarkPoint;
+                    dst = Model.API.GetStation(taskFrom.TargetMark)?.MarkPoint;
                 if (dst == null)
                 {
                     if (CacheRoute?.TargetStation != null)

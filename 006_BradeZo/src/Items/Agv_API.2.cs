@@ -29,8 +29,6 @@ namespace BradeZo.Items
                 }
             }
 
-            public IAgv Parent { get; set; }
-
             public bool CanRoute(string mark)
             {
                 IStation station = BradeZo.Model.API.GetStation(mark);

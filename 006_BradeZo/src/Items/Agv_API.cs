@@ -178,8 +178,8 @@ namespace BradeZo.Items
                 // routable. The first failure is reported once and the method returns before
                 // anything moves. Pick is checked before drop, so when both fail only the pick
                 // message is sent.
-                var pickStation = API.GetStation(pickMark);
-                var dropStation = API.GetStation(dropMark);
+                var pickStation = Model.API.GetStation(pickMark);
+                var dropStation = Model.API.GetStation(dropMark);
                 if (!Free)
                 {
                     callback?.Invoke("Agv不空闲");
@@ -283,7 +283,7 @@ namespace BradeZo.Items
                 var commu = Parent.Commus.FirstOrDefault();
                 if (commu != null)
                 {
-                    await API.CommuQualityEvaluate(commu, Parent, (quality) =>
+                    await Model.API.CommuQualityEvaluate(commu, Parent, (quality) =>
                     {
                         CommuQualityRecv(quality);
                     });
@@ -306,7 +306,7 @@ namespace BradeZo.Items
             {
                 // The incoming angle is in world terms and is converted to system terms before it
                 // is stored. The record keeps the raw world value and needs Parent to be an Agv.
-                double sysAngle = API.ToSystemAngle(Parent, angle);
+                double sysAngle = Model.API.ToSystemAngle(Parent, angle);
                 Parent.AngleRecv(sysAngle);
                 if (Global.Instance.Record)
                     (Parent as Agv).Record_Angle = angle;
@@ -321,12 +321,12 @@ namespace BradeZo.Items
                 get
                 {
                     var angle = Parent.View.Radian.RadianToAngle();
-                    return API.ToWorldAngle(Parent, angle);
+                    return Model.API.ToWorldAngle(Parent, angle);
                 }
                 set
                 {
                     APICallRecordCollections.AddAPICallRecord("Angle", "设置AGV角度", value.ToString());
-                    var sysAngle = API.ToSystemAngle(Parent, value);
+                    var sysAngle = Model.API.ToSystemAngle(Parent, value);
                     Parent.View.Radian = sysAngle.AngleToRadian();
                     Parent.View.SafeInvalidate();
                 }

@@ -84,7 +84,7 @@ public partial class Agv : IAgv
             }
             else CurRouteStartStation = curStartStation;
 
-            CurRoute?.Kill();
+            CurRoute?.Kill(false);
             // The next item must be split and no split wait is running. Start one, resolve
             // blockers for it and wait for a later pass.
             if (CurRouteItem?.Next(false, CacheRoute)?.NeedSplit == true && NeedSplitCount == null)

@@ -50,9 +50,9 @@ namespace BradeZo.Items
             Item.addPropertyDetail(collection);
 
             PropertyDetail p;
-            p = PPTHelper.PropertyAdd<Blank, IBlankType>(collection, c => c.ChildType, "绑定子对象", PropertyDetail.WorkSystemModeEnum.EditMode);
-            p.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
-            p.ComboBoxValueType = PropertyDetail.ComboBoxValueTypeEnum.String;
+            p = PPTHelper.PropertyAdd<Blank, IBlankType>(collection, c => c.ChildType, "绑定子对象", Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            p.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
+            p.ComboBoxValueType = Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.String;
             p.ComboListBindingAction = (blank, pd) =>
             {
                 if (pd == null)
@@ -95,8 +95,8 @@ namespace BradeZo.Items
                 }
             };
             // Title row shown in edit mode below the type selector.
-            p = PPTHelper.PropertyAdd(collection, CoreHelper.Map("子对象属性"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            p.SetControlType(PropertyDetail.PropertyCtrlEnum.Title);
+            p = PPTHelper.PropertyAdd(collection, CoreHelper.Map("子对象属性"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            p.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
             return collection.Map;
         }
 

@@ -18,7 +18,7 @@ namespace BradeZo.Items
     /// Cargo description. Name and Quality are redeclared here with the same signatures as in
     /// IInfo, so one public property on an implementing class satisfies both.
     /// </summary>
-    public interface ICargoInfo : IInfo,  ISerialize, IDisposable
+    public interface ICargoInfo : IInfo,  DalmeTo.ISerialize, IDisposable
     {
         /// <summary>
         /// CallerMemberName is filled in at the call site. A setter calling OnPropertyChanged()
@@ -36,7 +36,7 @@ namespace BradeZo.Items
         bool NotCalcAreaLock { get; set; }
     }
 
-    public interface ICargoType : ISerialize
+    public interface ICargoType : DalmeTo.ISerialize
     {
         String Name { get; set; }
         String Addition { get; set; }
@@ -81,7 +81,7 @@ namespace BradeZo.Items
     /// As in ICargoInfo, Name and Quality repeat the IInfo members, so one property covers each
     /// pair.
     /// </summary>
-    public interface IContainerInfo : IInfo, ISerialize, IDisposable, INotifyPropertyChanged
+    public interface IContainerInfo : IInfo, DalmeTo.ISerialize, IDisposable, INotifyPropertyChanged
     {
         /// <summary>
         /// Called without an argument from a property setter, this receives that property's name

@@ -11,7 +11,7 @@ namespace BradeZo.Items
     /// <summary>
     /// 序列化类型的时候需要的属性
     /// </summary>
-    public class CargoAInfos : ISerialize
+    public class CargoAInfos : DalmeTo.ISerialize
     {
         /// <summary>
         /// 序列化类型的时候需要的属性

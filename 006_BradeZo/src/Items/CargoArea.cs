@@ -13,6 +13,7 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using static BradeZo.Model.Navigation.RouteHelper;
+using BradeZo.Modules.Database;
 
 namespace BradeZo.Items
 {
@@ -20,7 +21,7 @@ namespace BradeZo.Items
     /// Per-name layer setting kept by an ICargoAreaOwner in CargoAreasLayerInfos and saved under
     /// the same key names.
     /// </summary>
-    public class CargoAreaLayerInfo : ISerialize
+    public class CargoAreaLayerInfo : DalmeTo.ISerialize
     {
         public string Name { get; set; }
         public double LayerInfo { get; set; } = 0;
@@ -48,7 +49,7 @@ namespace BradeZo.Items
     /// <summary>
     /// Per-name NotCalc flag that is saved in the owner's CargoAreaCalcAreaLockInfos list.
     /// </summary>
-    public class CargoAreaCalcAreaLockInfo : ISerialize
+    public class CargoAreaCalcAreaLockInfo : DalmeTo.ISerialize
     {
         public string Name { get; set; }
         public bool NotCalc { get; set; } = false;
@@ -69,10 +70,10 @@ namespace BradeZo.Items
         #endregion
     }
 
-    public class CargoAreaConstantAreaLockInfo : ISerialize
+    public class CargoAreaConstantAreaLockInfo : DalmeTo.ISerialize
     {
         public string Name { get; set; }
-        public CargoAreaConstantAreaLockEnum ConstantAreaLock { get; set; } = CargoAreaConstantAreaLockEnum.Default;
+        public CargoAreaConstantAreaLockEnum ConstantAreaLock { get; set; } = CargoAreaConstantAreaLockEnum.None;
         #region ÐòÁÐ»¯
         public void Deserialize(object obj, JObject jobj)
         {
@@ -92,7 +93,7 @@ namespace BradeZo.Items
         #endregion
     }
 
-    public class CargoAreaOverlapShowInfo : ISerialize
+    public class CargoAreaOverlapShowInfo : DalmeTo.ISerialize
     {
         public string Name { get; set; }
         public bool Show { get; set; } = false;
@@ -590,7 +591,7 @@ namespace BradeZo.Items
 
         #region DataProtectItem
 
-        public CargoAreaConstantAreaLockEnum ConstantAreaLock { get; set; } = CargoAreaConstantAreaLockEnum.Default;
+        public CargoAreaConstantAreaLockEnum ConstantAreaLock { get; set; } = CargoAreaConstantAreaLockEnum.None;
         /// <summary>
         /// ID
         /// </summary>

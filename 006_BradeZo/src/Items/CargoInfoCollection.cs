@@ -18,7 +18,7 @@ using BradeZo.Viewer.View;
 
 namespace BradeZo.Items
 {
-    public class CargoInfoCollection : IDisposable, ISerialize, IDataProtect, System.ComponentModel.INotifyPropertyChanged
+    public class CargoInfoCollection : IDisposable, DalmeTo.ISerialize, IDataProtect, System.ComponentModel.INotifyPropertyChanged
     {
         public enum DataTypeEnum
         {

@@ -8,7 +8,7 @@ namespace BradeZo.Items
     /// <summary>
     /// 货物的长宽高
     /// </summary>
-    public class CargoSize : ICargoSize, ISerialize, INotifyPropertyChanged
+    public class CargoSize : ICargoSize, DalmeTo.ISerialize, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -7,13 +7,14 @@ using System.Data;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
+using BradeZo.Modules.Database;
 
 namespace BradeZo.Items
 {
     /// <summary>
     /// 货物类型
     /// </summary>
-    public class CargoType : ICargoType, ISerialize, INotifyPropertyChanged
+    public class CargoType : ICargoType, DalmeTo.ISerialize, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 

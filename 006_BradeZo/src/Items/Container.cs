@@ -8,6 +8,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Linq;
 using System.Windows;
+using BradeZo.Modules.Database;
 
 namespace BradeZo.Items
 {

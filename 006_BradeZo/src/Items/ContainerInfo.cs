@@ -9,6 +9,7 @@ using System.Data;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;
+using BradeZo.Modules.Database;
 
 namespace BradeZo.Items
 {
@@ -16,7 +17,7 @@ namespace BradeZo.Items
     /// This defines a carrier kind: its name, size, image and the cargo and cargo types it is
     /// limited to.
     /// </summary>
-    public class ContainerInfo : IContainerInfo, IInfo, ISerialize, IDisposable, INotifyPropertyChanged
+    public class ContainerInfo : IContainerInfo, IInfo, DalmeTo.ISerialize, IDisposable, INotifyPropertyChanged
     {
         /// <summary>
         /// 载具类型

@@ -312,12 +312,12 @@ namespace BradeZo.Items
             Item.addPropertyDetail(collection);
 
             {
-                var pd = PPTHelper.PropertyAdd<ControlArea, string>(collection, c => c.Name, CoreHelper.Map("区域名称"), PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+                var pd = PPTHelper.PropertyAdd<ControlArea, string>(collection, c => c.Name, CoreHelper.Map("区域名称"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             }
             {
-                var pd = PPTHelper.PropertyAdd<ControlArea, ControlAreaTypeEnum>(collection, c => c.ControlType, CoreHelper.Map("控制区域类型"), PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
+                var pd = PPTHelper.PropertyAdd<ControlArea, ControlAreaTypeEnum>(collection, c => c.ControlType, CoreHelper.Map("控制区域类型"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
 
                 //与其绑定连带关系的PropertyDetail
                 pd.RelationAdd<ControlArea, bool>((int)ControlAreaTypeEnum.Collision, c => c.AutoLetCollisionAgvGoToParking);
@@ -328,7 +328,7 @@ namespace BradeZo.Items
 
                 // Index mode means the position in ComboList is the value. The list below must
                 // stay in enum order: Normal 0, Collision 1, Parking 2.
-                pd.ComboBoxValueType = PropertyDetail.ComboBoxValueTypeEnum.Index;
+                pd.ComboBoxValueType = Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.Index;
                 pd.ComboListBindingAction = (controlArea, pd) =>
                 {
                     if (pd == null)
@@ -357,29 +357,29 @@ namespace BradeZo.Items
                 };
             }
             {
-                var pd = PPTHelper.PropertyAdd<ControlArea, int>(collection, c => c.CollisionMaxCapacity, CoreHelper.Map("最大容量"), PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+                var pd = PPTHelper.PropertyAdd<ControlArea, int>(collection, c => c.CollisionMaxCapacity, CoreHelper.Map("最大容量"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             }
             {
-                var pd = PPTHelper.PropertyAdd<ControlArea, bool>(collection, c => c.EnterWait, CoreHelper.Map("进入区域时，主动进行导航分段"), PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+                var pd = PPTHelper.PropertyAdd<ControlArea, bool>(collection, c => c.EnterWait, CoreHelper.Map("进入区域时，主动进行导航分段"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             }
             {
-                var pd = PPTHelper.PropertyAdd<ControlArea, bool>(collection, c => c.AutoLetCollisionAgvGoToParking, CoreHelper.Map("在冲突区达到上限后 自动让AGV行驶到停车区"), PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+                var pd = PPTHelper.PropertyAdd<ControlArea, bool>(collection, c => c.AutoLetCollisionAgvGoToParking, CoreHelper.Map("在冲突区达到上限后 自动让AGV行驶到停车区"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             }
             {
-                var pd = PPTHelper.PropertyAdd<ControlArea, bool>(collection, c => c.CollisionPreventAgvMove, CoreHelper.Map("冲突阻止AGV一切路径规划"), PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+                var pd = PPTHelper.PropertyAdd<ControlArea, bool>(collection, c => c.CollisionPreventAgvMove, CoreHelper.Map("冲突阻止AGV一切路径规划"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             }
             {
-                var pd = PPTHelper.PropertyAdd<ControlArea, bool>(collection, c => c.AllowMultiPass, CoreHelper.Map("允许多车经过"), PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+                var pd = PPTHelper.PropertyAdd<ControlArea, bool>(collection, c => c.AllowMultiPass, CoreHelper.Map("允许多车经过"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             }
             {
-                var pd = PPTHelper.PropertyAdd<ControlArea, SafeList<ControlArea>>(collection, c => c.SelecttedParkings, CoreHelper.Map("选择的停车区域"), PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.MultiComboBox);
-                pd.ComboBoxValueType = PropertyDetail.ComboBoxValueTypeEnum.String;
+                var pd = PPTHelper.PropertyAdd<ControlArea, SafeList<ControlArea>>(collection, c => c.SelecttedParkings, CoreHelper.Map("选择的停车区域"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.MultiComboBox);
+                pd.ComboBoxValueType = Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.String;
                 pd.ComboListBindingAction = (controlArea, pd) =>
                 {
                     if (pd == null)
@@ -431,17 +431,17 @@ namespace BradeZo.Items
             }
             {
                 // Heading row that starts the 3D group.
-                PPTHelper.PropertyAdd(collection, CoreHelper.Map("三维M"), PropertyDetail.WorkSystemModeEnum.EditMode).SetControlType(PropertyDetail.PropertyCtrlEnum.Title);
+                PPTHelper.PropertyAdd(collection, CoreHelper.Map("三维M"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode).SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
             }
             {
-                var pd = PPTHelper.PropertyAdd<ControlArea, bool>(collection, c => c.AsGroundArea, CoreHelper.Map("作为三维地面涂漆区"), PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+                var pd = PPTHelper.PropertyAdd<ControlArea, bool>(collection, c => c.AsGroundArea, CoreHelper.Map("作为三维地面涂漆区"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
                 // The colour setting is linked to AsGroundArea being true.
                 pd.RelationAdd<ControlArea, Color>(true, c => c.GroundColor);
             }
             {
-                var pd = PPTHelper.PropertyAdd<ControlArea, Color>(collection, c => c.GroundColor, CoreHelper.Map("涂漆区颜色"), PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.ColorPicker);
+                var pd = PPTHelper.PropertyAdd<ControlArea, Color>(collection, c => c.GroundColor, CoreHelper.Map("涂漆区颜色"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ColorPicker);
             }
 
             return collection.Map;

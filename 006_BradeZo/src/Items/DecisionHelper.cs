@@ -125,7 +125,7 @@ namespace BradeZo.Items
             var isConnectted = x.Item2.TestRoutingEventConnectted();
             if (isConnectted)
             {
-                retVal = x.Item2.OnTestRouting.Invoke(decision?.Parent?.Parent?.Agv?.SrcMarkId, decision?.Parent?.Parent?.Agv?.DstMarkId,
+                retVal = x.Item2.OnTestRouting(decision?.Parent?.Parent?.Agv?.SrcMarkId, decision?.Parent?.Parent?.Agv?.DstMarkId,
                  decision?.Info?.PrevPath?.InStation?.MarkPointValueMirror, decision?.Info?.CurPath?.InStation?.MarkPointValueMirror,
                  !string.IsNullOrEmpty(decision?.Info?.PrevPath?.Path.Name) ? decision?.Info?.PrevPath?.Path.Name : decision?.Info?.PrevPath?.Path?.DefaultName,
                  !string.IsNullOrEmpty(decision?.Info?.CurPath?.Path.Name) ? decision?.Info?.CurPath?.Path.Name : decision?.Info?.CurPath?.Path?.DefaultName, decision?.Info?.Dev as IAgv, (decision?.Info?.CurAgvAngle).Value);
@@ -641,8 +641,8 @@ namespace BradeZo.Items
         public static IPathDir GetPathDir(this IPath path, IViViItem child)
         {
             // Missing start and end stations are filled in on the path itself from StationInfos.
-            if (path.StartStation == null) path.StartStation = path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.StartPoint)?.FirstOrDefault()?.StationModel;
-            if (path.EndStation == null) path.EndStation = path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.EndPoint)?.FirstOrDefault()?.StationModel;
+            if (path.StartStation == null) path.StartStation = path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.StartPoint)?.FirstOrDefault()?.StationModel;
+            if (path.EndStation == null) path.EndStation = path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.EndPoint)?.FirstOrDefault()?.StationModel;
 
             IPathDir curPathDir = null;
             // The direction depends on which end the previous index matches. If it matches
@@ -862,13 +862,13 @@ namespace BradeZo.Items
             var path = inStation.PathInfos.WhereToList(x => x.Path != decision.Info.PrevPath.Path && x.Path != decision.Info.CurPath.Path);
             var onPathInfo = path
                 .Where(x => PathInfoProcess(x, decision, inStation))
-                .OrderBy(x => GeometryHelper.StdDiff2Angle(decision.Info.CurAgvAngle, PathAngleWithEnter(x.Path, inStation).Value).Angle)
+                .OrderBy(x => GeometryHelper.StdDiff2Angle(decision.Info.CurAgvAngle, PathAngleWithEnter(x.Path, inStation).Value).angle)
                 .FirstOrDefault();
             if (onPathInfo != null)
             {
                 // Returns the side path in both directions, going in and coming back.
-                PathDir p = new PathDir(onPathInfo.RelationType == RelationTypeEnum.StartPoint ? InFromEnum.Start : InFromEnum.End, onPathInfo.Path);
-                var p2 = new PathDir(onPathInfo.RelationType == RelationTypeEnum.StartPoint ? InFromEnum.End : InFromEnum.Start, onPathInfo.Path);
+                PathDir p = new PathDir(onPathInfo.RelationType == DalmeTo.RelationTypeEnum.StartPoint ? InFromEnum.Start : InFromEnum.End, onPathInfo.Path);
+                var p2 = new PathDir(onPathInfo.RelationType == DalmeTo.RelationTypeEnum.StartPoint ? InFromEnum.End : InFromEnum.Start, onPathInfo.Path);
                 double swingAngle = p.InAngle - decision.Info.PrevPath.OutAngle;
                 swingAngle = AngleStd2(swingAngle);
                 decision.SwingAngle = swingAngle;
@@ -927,7 +927,7 @@ namespace BradeZo.Items
                 var thisAngle = GeometryHelper.RadianToAngle(GeometryHelper.Radian(decision.Info.CurPath.InStation.View.KeyPoint, decision.Info.CurPath.OutStation.View.KeyPoint, 0));
                 // A heading within 15 degrees of the current path line counts as middle straight
                 // away.
-                if (GeometryHelper.StdDiff2Angle(thisAngle, decision.Info.CurAgvAngle).Angle < 15) return BranchMode.MaybeMiddle;
+                if (GeometryHelper.StdDiff2Angle(thisAngle, decision.Info.CurAgvAngle).angle < 15) return BranchMode.MaybeMiddle;
                 decision.Info.CurPath.InStation.PathInfos.Foreach(path =>
                 {
                     if (path.OutStation == null || path.InStation == null) return false;
@@ -935,8 +935,8 @@ namespace BradeZo.Items
                     var stdAngle = GeometryHelper.StdDiff2Angle(startAngle, thisAngle);
                     // Paths more than 90 degrees off are ignored. Differences with the left
                     // relation are negated, so the sort orders paths by signed offset.
-                    if (Math.Abs(stdAngle.Angle) <= 90)
-                        infos.Add((stdAngle.Relation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -stdAngle.Angle : stdAngle.Angle, path));
+                    if (Math.Abs(stdAngle.angle) <= 90)
+                        infos.Add((stdAngle.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -stdAngle.angle : stdAngle.angle, path));
                     return false;
                 });
                 infos = infos.OrderBy(x => x.Item1).ToList();
@@ -1063,8 +1063,8 @@ namespace BradeZo.Items
             // Null when the station is not on the path or the tangent is missing.
             var station = path.StationInfos.Where(x => x.StationModel == from).FirstOrDefault();
             if (station == null) return null;
-            if (station.RelationType == RelationTypeEnum.StartPoint && path.StartPointRadian != null) return GeometryHelper.RadianToAngle(path.StartPointRadian.Value);
-            else if (station.RelationType == RelationTypeEnum.EndPoint && path.EndPointRadian != null) return GeometryHelper.RadianToAngle(path.EndPointRadian.Value) + 180;
+            if (station.RelationType == DalmeTo.RelationTypeEnum.StartPoint && path.StartPointRadian != null) return GeometryHelper.RadianToAngle(path.StartPointRadian.Value);
+            else if (station.RelationType == DalmeTo.RelationTypeEnum.EndPoint && path.EndPointRadian != null) return GeometryHelper.RadianToAngle(path.EndPointRadian.Value) + 180;
             return null;
         }
 
@@ -1079,8 +1079,8 @@ namespace BradeZo.Items
             var station = path.StationInfos.Where(x => x.StationModel == from).FirstOrDefault();
             if (station == null) return null;
             // Mirror of PathAngleWithEnter: leaving through the start reverses the start tangent.
-            if (station.RelationType == RelationTypeEnum.StartPoint && path.StartPointRadian != null) return GeometryHelper.RadianToAngle(path.StartPointRadian.Value) + 180;
-            else if (station.RelationType == RelationTypeEnum.EndPoint && path.EndPointRadian != null) return GeometryHelper.RadianToAngle(path.EndPointRadian.Value);
+            if (station.RelationType == DalmeTo.RelationTypeEnum.StartPoint && path.StartPointRadian != null) return GeometryHelper.RadianToAngle(path.StartPointRadian.Value) + 180;
+            else if (station.RelationType == DalmeTo.RelationTypeEnum.EndPoint && path.EndPointRadian != null) return GeometryHelper.RadianToAngle(path.EndPointRadian.Value);
             return null;
         }
 

@@ -13,6 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Navigation = BradeZo.Model.Navigation;
+using static BradeZo.Model.Navigation.RouteHelper;
 
 namespace BradeZo.Items
 {

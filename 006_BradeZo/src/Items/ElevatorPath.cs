@@ -125,7 +125,7 @@ namespace BradeZo.Items
         /// <summary>
         /// 方向设置
         /// </summary>
-        public BaseItem.RotateDirectionEnum RotateDirection { get; set; } = RotateDirectionEnum.Auto;
+        public BaseItem.RotateDirectionEnum RotateDirection { get; set; } = BaseItem.RotateDirectionEnum.Auto;
 
         #region 属性编辑器
 

@@ -8,7 +8,7 @@ namespace BradeZo.Items
     /// <summary>
     /// 货物放置区域信息接口
     /// </summary>
-    public interface ICargoAreaInfo : ISerialize, IDisposable
+    public interface ICargoAreaInfo : DalmeTo.ISerialize, IDisposable
     {
         /// <summary>
         /// 界面元素

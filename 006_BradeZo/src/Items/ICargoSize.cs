@@ -12,7 +12,7 @@ namespace BradeZo.Items
     /// <summary>
     /// Three dimensions of a cargo. This contract fixes no unit or range for them.
     /// </summary>
-    public interface ICargoSize : ISerialize
+    public interface ICargoSize : DalmeTo.ISerialize
     {
         double Width { get; set; }
         double Length { get; set; }

@@ -95,7 +95,7 @@ namespace BradeZo.Items
         object EndMark { get; set; }
     }
 
-    public interface INetwork : ISerialize
+    public interface INetwork : DalmeTo.ISerialize
     {
         int ID { get; set; }
         Guid GUID { get; set; }

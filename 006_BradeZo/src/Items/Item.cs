@@ -23,7 +23,6 @@ using BradeZo.Modules.Information;
 using BradeZo.Modules.Recorder;
 using BradeZo.PublicAPI;
 using BradeZo.Items.RestrictionType;
-using DalmeTo;
 using static BradeZo.Model.Global;
 using static BradeZo.Dispatch.PPT.PropertyDetail;
 using static BradeZo.Dispatch.LowCode.Nodes.Logic.GetPropertySmartNode;
@@ -240,7 +239,7 @@ public class Item : IItem, ISimpleSerialize, ISystemObj, ICommuOwner, INotifyPro
                 {
                     if(itemStruct == null)
                     {
-                        itemStruct = DalmeTo.Program.GetItem(DalmeTo.Program.TransferItemPropertyTypeEnum.BigData, ID);
+                        itemStruct = DalmeTo.Program.GetItem(DalmeTo.Program.TransferItemPropertyTypeEnum.Item, ID);
                         if (itemStruct != null)
                         {
                             itemStruct.GetPropertiesAsyncEvent += ItemStruct_GetPropertiesAsyncEvent;
@@ -254,7 +253,7 @@ public class Item : IItem, ISimpleSerialize, ISystemObj, ICommuOwner, INotifyPro
         }
     }
 
-    private string ItemStruct_GetPropertiesAsyncEvent(object sender, GetPropertiesAsyncEventArgs e)
+    private string ItemStruct_GetPropertiesAsyncEvent(object sender, DalmeTo.GetPropertiesAsyncEventArgs e)
     {
         var ret = BradeZo.Model.CommandRunHelper.ServerFunc.GetPropertiesAsyncInner(e.Message);
         return ret;

@@ -37,7 +37,7 @@ namespace BradeZo.Items
         /// <summary>
         /// 旋转方向
         /// </summary>
-        public RotateDirectionEnum RotateDirection { get; set; } = RotateDirectionEnum.Auto;
+        public BaseItem.RotateDirectionEnum RotateDirection { get; set; } = BaseItem.RotateDirectionEnum.Auto;
 
         /// <summary>
         /// Remembers the last assigned station type so that clearing can remove this line from it.

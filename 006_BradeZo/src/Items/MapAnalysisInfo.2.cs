@@ -131,14 +131,14 @@ namespace BradeZo.Items
                     }
                     else if (path.Direction == DirectionEnum.StartToEnd)
                     {
-                        var first = path.StationInfos.Where(c => c.RelationType == RelationTypeEnum.StartPoint).FirstOrDefault();
+                        var first = path.StationInfos.Where(c => c.RelationType == DalmeTo.RelationTypeEnum.StartPoint).FirstOrDefault();
                         // A one-way path counts only when this station is its start point (or its
                         // end point for EndToStart).
                         if (station == first?.StationModel) foundDic.TryAdd(another.CurrentIdx, (int)x.Path.PathLength);
                     }
                     else if (path.Direction == DirectionEnum.EndToStart)
                     {
-                        var first = path.StationInfos.Where(d => d.RelationType == RelationTypeEnum.EndPoint).FirstOrDefault();
+                        var first = path.StationInfos.Where(d => d.RelationType == DalmeTo.RelationTypeEnum.EndPoint).FirstOrDefault();
                         if (station == first?.StationModel) foundDic.TryAdd(another.CurrentIdx, (int)x.Path.PathLength);
                     }
                 }

@@ -324,4 +324,19 @@ namespace BradeZo.Items
         public double Ratio { get; set; } = 1.0;
         public double RatioAdded { get; set; } = 0;
     }
+    /// <summary>
+    /// SpecialCode of the movement modules MovementModuleGlobal registers (the number passed to
+    /// MovementModuleFactory): 反向行驶 2, the drift modules 自由漂移 3, 左漂移 4 and 右漂移 5,
+    /// 限定转角 10, 托盘反方向90度 17 and 导向检测 18.
+    /// </summary>
+    public enum DeviceDecisionCodeEnum
+    {
+        BackwardModule = 2,
+        ForwardModule = 3,
+        Left_StarfishModule = 4,
+        Right_StarfishModule = 5,
+        RouteRotateModule = 10,
+        PalletBackward = 17,
+        SwingModule = 18
+    }
 }

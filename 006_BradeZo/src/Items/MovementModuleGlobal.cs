@@ -126,7 +126,7 @@ namespace BradeZo.Items
         /// </summary>
         public void Init()
         {
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("正向行驶", 1, BaseItem.ActionMode.Go, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("正向行驶", 1, ActionMode.Go, (decision) =>
             {
                 #region 正向行驶执行规则
 
@@ -172,11 +172,11 @@ namespace BradeZo.Items
                 decision.WorkAngle = 0;
                 // MergeIntoAngle is derived from WorkAngle, so WorkAngle has to be assigned first.
                 decision.MergeIntoAngle = DecisionHelper.GetMegerIntoAngle(decision, (double)decision.WorkAngle);
-                decision.Action = BaseItem.ActionMode.Go;
+                decision.Action = ActionMode.Go;
             });
 
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("反向行驶", 2, BaseItem.ActionMode.Go, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("反向行驶", 2, ActionMode.Go, (decision) =>
             {
                 #region 反向行驶执行规则
 
@@ -247,13 +247,13 @@ namespace BradeZo.Items
             {
                 decision.WorkAngle = 180;
                 decision.MergeIntoAngle = DecisionHelper.GetMegerIntoAngle(decision, (double)decision.WorkAngle);
-                decision.Action = BaseItem.ActionMode.Go;
+                decision.Action = ActionMode.Go;
             });
 
 
 
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("自由漂移", 3, BaseItem.ActionMode.Go, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("自由漂移", 3, ActionMode.Go, (decision) =>
             {
                 #region 自由漂移执行规则
 
@@ -288,10 +288,10 @@ namespace BradeZo.Items
                 // Falls back to work angle 0 when the target is still null.
                 decision.WorkAngle = decision.TargetWorkAngle is null? 0 : (double)decision.TargetWorkAngle;
                 decision.MergeIntoAngle = DecisionHelper.GetMegerIntoAngle(decision, (double)decision.WorkAngle);
-                decision.Action = BaseItem.ActionMode.Go;
+                decision.Action = ActionMode.Go;
             });
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("左漂移", 4, BaseItem.ActionMode.Go, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("左漂移", 4, ActionMode.Go, (decision) =>
             {
                 #region 左漂移执行规则
                 if (decision?.Info?.CurPath?.Path.IsVirtual is true) return false;
@@ -329,10 +329,10 @@ namespace BradeZo.Items
             {
                 decision.WorkAngle = -90;
                 decision.MergeIntoAngle = DecisionHelper.GetMegerIntoAngle(decision, (double)decision.WorkAngle);
-                decision.Action = BaseItem.ActionMode.Go;
+                decision.Action = ActionMode.Go;
             });
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("右漂移", 5, BaseItem.ActionMode.Go, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("右漂移", 5, ActionMode.Go, (decision) =>
             {
                 #region 右漂移执行规则
                 if (decision?.Info?.CurPath?.Path.IsVirtual is true) return false;
@@ -365,10 +365,10 @@ namespace BradeZo.Items
             {
                 decision.WorkAngle = 90;
                 decision.MergeIntoAngle = DecisionHelper.GetMegerIntoAngle(decision, (double)decision.WorkAngle);
-                decision.Action = BaseItem.ActionMode.Go;
+                decision.Action = ActionMode.Go;
             });
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("右转", 6, BaseItem.ActionMode.Rotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("右转", 6, ActionMode.Rotate, (decision) =>
             {
                 #region 右转执行规则
                 if (decision?.Info?.CurPath?.Path.IsVirtual is true) return false;
@@ -514,11 +514,11 @@ namespace BradeZo.Items
                 }
 
                 // Action and NeedRotate are set whether or not a branch above matched.
-                decision.Action = BaseItem.ActionMode.Rotate;
+                decision.Action = ActionMode.Rotate;
                 decision.NeedRotate = true;
             });
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("左转", 7, BaseItem.ActionMode.Rotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("左转", 7, ActionMode.Rotate, (decision) =>
             {
                 #region 左转执行规则
                 if (decision?.Info?.CurPath?.Path.IsVirtual is true) return false;
@@ -648,12 +648,12 @@ namespace BradeZo.Items
 
                 }
 
-                decision.Action = BaseItem.ActionMode.Rotate;
+                decision.Action = ActionMode.Rotate;
                 decision.NeedRotate = true;
             });
 
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("180度转向", 8, BaseItem.ActionMode.Rotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("180度转向", 8, ActionMode.Rotate, (decision) =>
             {
                 #region 180度转向执行规则
                 if (decision?.Info?.CurPath?.Path.IsVirtual is true) return false;
@@ -767,14 +767,14 @@ namespace BradeZo.Items
 
                 }
 
-                decision.Action = BaseItem.ActionMode.Rotate;
+                decision.Action = ActionMode.Rotate;
                 decision.NeedRotate = true;
             });
 
 
             // Same check as 180度转向; only the direction passed to GetRotate differs, here
             // Anticlockwise.
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("180度转向_逆时针", 9, BaseItem.ActionMode.Rotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("180度转向_逆时针", 9, ActionMode.Rotate, (decision) =>
             {
                 #region 180度转向执行规则 逆时针
                 if (decision?.Info?.CurPath?.Path.IsVirtual is true) return false;
@@ -882,11 +882,11 @@ namespace BradeZo.Items
 
                 }
 
-                decision.Action = BaseItem.ActionMode.Rotate;
+                decision.Action = ActionMode.Rotate;
                 decision.NeedRotate = true;
             });
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("限定转角", 10, BaseItem.ActionMode.Rotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("限定转角", 10, ActionMode.Rotate, (decision) =>
             {
                 #region 限定转角执行规则
                 if (decision?.Info?.CurPath?.Path.IsVirtual is true) return false;
@@ -923,14 +923,14 @@ namespace BradeZo.Items
                     }
 
                 }
-                decision.Action = BaseItem.ActionMode.Rotate;
+                decision.Action = ActionMode.Rotate;
                 decision.NeedRotate = true;
 
 
             });
 
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("自由旋转", 11, BaseItem.ActionMode.Rotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("自由旋转", 11, ActionMode.Rotate, (decision) =>
             {
                 #region 自由旋转执行规则
                 if (decision?.Info?.CurPath?.Path.IsVirtual is true) return false;
@@ -1012,7 +1012,7 @@ namespace BradeZo.Items
                 // MaxTurnAngle does not switch Action to Rotate.
                 if (Math.Abs(decision.RotateAngle) > decision.Info.Dev.MaxTurnAngle)
                 {
-                    decision.Action = BaseItem.ActionMode.Rotate;
+                    decision.Action = ActionMode.Rotate;
                     decision.NeedRotate = true;
                 }
             });
@@ -1020,7 +1020,7 @@ namespace BradeZo.Items
 
 
             // Same as 自由旋转, with Anticlockwise passed to GetRotate.
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("自由旋转_逆时针", 12, BaseItem.ActionMode.Rotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("自由旋转_逆时针", 12, ActionMode.Rotate, (decision) =>
             {
                 #region 自由旋转逆时针执行规则
                 if (decision?.Info?.CurPath?.Path.IsVirtual is true) return false;
@@ -1091,12 +1091,12 @@ namespace BradeZo.Items
 
                 if (Math.Abs(decision.RotateAngle) > decision.Info.Dev.MaxTurnAngle)
                 {
-                    decision.Action = BaseItem.ActionMode.Rotate;
+                    decision.Action = ActionMode.Rotate;
                     decision.NeedRotate = true;
                 }
             });
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("随动", 13, BaseItem.ActionMode.PalletRotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("随动", 13, ActionMode.PalletRotate, (decision) =>
             {
                 #region 随动执行规则
 
@@ -1194,7 +1194,7 @@ namespace BradeZo.Items
 
 
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("不随动", 14, BaseItem.ActionMode.PalletRotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("不随动", 14, ActionMode.PalletRotate, (decision) =>
             {
                 #region 不随动执行规则
                 if (decision.Info.Dev is IAgv aa)
@@ -1247,7 +1247,7 @@ namespace BradeZo.Items
 
 
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("托盘不旋转", 15, BaseItem.ActionMode.PalletRotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("托盘不旋转", 15, ActionMode.PalletRotate, (decision) =>
             {
                 #region 不旋转托盘
                 var restrictList = DecisionHelper.GetRestrictionFromInStation(decision).Where(x => DecisionHelper.CheckRestriction(decision, x)).ToList();
@@ -1283,7 +1283,7 @@ namespace BradeZo.Items
 
 
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("托盘正方向90度", 16, BaseItem.ActionMode.PalletRotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("托盘正方向90度", 16, ActionMode.PalletRotate, (decision) =>
             {
                 #region 正方向旋转90度执行规则
                 var restrictList = DecisionHelper.GetRestrictionFromInStation(decision).Where(x => DecisionHelper.CheckRestriction(decision, x)).ToList();
@@ -1326,7 +1326,7 @@ namespace BradeZo.Items
             });
 
 
-            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("托盘反方向90度", 17, BaseItem.ActionMode.PalletRotate, (decision) =>
+            DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("托盘反方向90度", 17, ActionMode.PalletRotate, (decision) =>
             {
                 #region 反方向旋转90度执行规则
                 var restrictList = DecisionHelper.GetRestrictionFromInStation(decision).Where(x => DecisionHelper.CheckRestriction(decision, x)).ToList();
@@ -1369,7 +1369,7 @@ namespace BradeZo.Items
 
             // The check always returns false, so it never applies; its only effect is filling
             // decision.Swings.
-            DecisionHelper.MovementModuleFactory("导向检测", 18, BaseItem.ActionMode.Waiting, (decision) =>
+            DecisionHelper.MovementModuleFactory("导向检测", 18, ActionMode.Waiting, (decision) =>
             {
                 // Only an explicit false stops it; a null Dev makes the comparison false, and the
                 // check goes on.

@@ -13,7 +13,7 @@ namespace BradeZo.Items
     /// Holds one network's map items, keeps them sorted by view depth and writes or reads them as
     /// JSON. IDList is static, so IDs are unique across every Network in the process.
     /// </summary>
-    public class Network : INetwork, ISerialize
+    public class Network : INetwork, DalmeTo.ISerialize
     {
         /// <summary>
         /// 枚举所有ID 静态

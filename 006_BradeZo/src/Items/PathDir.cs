@@ -53,9 +53,9 @@ namespace BradeZo.Items
             // Fills in a missing start or end station from StationInfos on the shared Path object.
             // If no info matches, the station stays null.
             if (Path.StartStation == null)
-                Path.StartStation = Path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.StartPoint).FirstOrDefault()?.StationModel;
+                Path.StartStation = Path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.StartPoint).FirstOrDefault()?.StationModel;
             if (Path.EndStation == null)
-                Path.EndStation = Path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.EndPoint).FirstOrDefault()?.StationModel;
+                Path.EndStation = Path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.EndPoint).FirstOrDefault()?.StationModel;
             inStation = InFrom == InFromEnum.Forward ? Path.StartStation : Path.EndStation;
             // With no station infos, both ends are null even when StartStation or EndStation is
             // set.

@@ -1,4 +1,5 @@
 using BradeZo.Dispatch.LowCode.Nodes.Logic;
+using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View.Controls;
 using SkiaSharp;

@@ -232,11 +232,11 @@ namespace BradeZo.Items
                                     // of its opposite, counts as aligned and needs no turn.
                                     // Example: a difference of 178 is aligned, and a difference of
                                     // 90 is not.
-                                    var diff = Math.Abs(GeometryHelper.StdDiff2Angle(decision.Info.CurPath.OutStation.CargoPalletAngle, decision.TargetPalletAngle).diff);
+                                    var diff = Math.Abs(GeometryHelper.StdDiff2Angle(decision.Info.CurPath.OutStation.CargoPalletAngle, decision.TargetPalletAngle).angle);
                                     if (Math.Abs(diff) > 3 && Math.Abs(diff - 180) > 3)
                                     {
                                         List<(int x, int y)> areasTest = new List<(int x, int y)>();
-                                        var palletPrevRotate = GeometryHelper.StdDiff2Angle(decision.Info.CurPath.OutStation.CargoPalletAngle, decision.TargetPalletAngle).diff;
+                                        var palletPrevRotate = GeometryHelper.StdDiff2Angle(decision.Info.CurPath.OutStation.CargoPalletAngle, decision.TargetPalletAngle).angle;
                                         // The cargo footprint is sampled at the out station in 30
                                         // degree steps, starting from the target pallet angle. It
                                         // is sampled before each step, so the starting angle is
@@ -328,7 +328,7 @@ namespace BradeZo.Items
                             {
                                 if (decision.Info.CurPath.OutStation.CargoAreas?.Count > 0 & withcargo)
                                 {
-                                    var diff = Math.Abs(GeometryHelper.StdDiff2Angle(decision.Info.CurPath.OutStation.CargoPalletAngle, decision.TargetPalletAngle).diff);
+                                    var diff = Math.Abs(GeometryHelper.StdDiff2Angle(decision.Info.CurPath.OutStation.CargoPalletAngle, decision.TargetPalletAngle).angle);
                                     if (Math.Abs(diff) > 3 && Math.Abs(diff - 180) > 3)
                                     {
                                         // Without pallet-rotate detection, a misaligned pallet at
@@ -548,7 +548,7 @@ namespace BradeZo.Items
                                 // turned since the path start, signed by the rotation direction.
                                 // Example: angle2 90 with the path turned 20 degrees, not
                                 // Anticlockwise_Left, places the cargo at 110.
-                                var relativeangle = result2.relation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -result2.diff : result2.diff;
+                                var relativeangle = result2.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -result2.angle : result2.angle;
 
                                 CargoAreasLockArea(vivi.Parent, areasPath, agv, GeometryHelper.AngleToRadian(angle2) + GeometryHelper.AngleToRadian(relativeangle), pos);
                                 vivi.Parent.CalcCargoAreaLockCount++;
@@ -561,7 +561,7 @@ namespace BradeZo.Items
                             // startpathangle is only set inside the loop, so PathLength must be
                             // greater than 0 here.
                             var info3 = GeometryHelper.StdDiff2Angle(GeometryHelper.RadianToAngle(startpathangle.Value), GeometryHelper.RadianToAngle(tangent3));
-                            var relativeangle3 = info3.relation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -info3.diff : info3.diff;
+                            var relativeangle3 = info3.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -info3.angle : info3.angle;
 
                             CargoAreasLockArea(vivi.Parent, areasPath, agv, GeometryHelper.AngleToRadian(angle2) + GeometryHelper.AngleToRadian(relativeangle3), pos3);
                             vivi.Parent.CalcCargoAreaLockCount++;

@@ -84,22 +84,22 @@ namespace BradeZo.Items
             Item.addPropertyDetail(collection);
             PropertyDetail p;
             p = PPTHelper.PropertyAdd<SGroup, bool>(collection, c => c.BeItem, CoreHelper.Map("作为元件"),
-               PropertyDetail.WorkSystemModeEnum.EditMode);
-            p.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+               Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            p.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             // ItemName, Role and StatusString are attached as relations of the BeItem checkbox
             // with the value true.
             p.RelationAdd<SGroup, string>(true, c => c.ItemName);
             p.RelationAdd<SGroup, RoleEnum>(true, c => c.Role);
             p.RelationAdd<SGroup, string>(true, c => c.StatusString);
-            p = PPTHelper.PropertyAdd<SGroup, string>(collection, c => c.ItemName, CoreHelper.Map("元件名称"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            p.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            p = PPTHelper.PropertyAdd<SGroup, RoleEnum>(collection, c => c.Role, CoreHelper.Map("工作模型"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            p.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
+            p = PPTHelper.PropertyAdd<SGroup, string>(collection, c => c.ItemName, CoreHelper.Map("元件名称"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            p.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            p = PPTHelper.PropertyAdd<SGroup, RoleEnum>(collection, c => c.Role, CoreHelper.Map("工作模型"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            p.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
             p.ComboList.Add(CoreHelper.Map("未定义"));
             p.ComboList.Add(CoreHelper.Map("转台"));
             p.ComboList.Add(CoreHelper.Map("切轨"));
-            p = PPTHelper.PropertyAdd<SGroup, string>(collection, c => c.StatusString, CoreHelper.Map("状态字符串"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            p.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            p = PPTHelper.PropertyAdd<SGroup, string>(collection, c => c.StatusString, CoreHelper.Map("状态字符串"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            p.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             return collection.Map;
         }
 

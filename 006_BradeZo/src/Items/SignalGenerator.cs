@@ -21,7 +21,7 @@ namespace BradeZo.Items
     public class SignalGenerator : BaseItem, ISignalGenerator
     {      
         public event ISignalGenerator.NewSignalEventHandler NewSignalEvent;
-        public class SignalFrame : ISerialize, IDisposable
+        public class SignalFrame : DalmeTo.ISerialize, IDisposable
         {
             public Newtonsoft.Json.Linq.JObject Serialize()
             {
@@ -69,7 +69,7 @@ namespace BradeZo.Items
             }
         }
         //包含一系列的信号帧
-        public class SignalFrameAnimation : ISerialize, IDisposable
+        public class SignalFrameAnimation : DalmeTo.ISerialize, IDisposable
         {
             public Newtonsoft.Json.Linq.JObject Serialize()
             {
@@ -141,7 +141,7 @@ namespace BradeZo.Items
             }
         }
 
-        public class SignalType : ISignalType, ISerialize
+        public class SignalType : ISignalType, DalmeTo.ISerialize
         {
             public SignalGenerator Parent { get; set; }
 

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using BradeZo.Items.RestrictionType;
+using static BradeZo.Model.Navigation.RouteHelper;
 
 namespace BradeZo.Items
 {

@@ -48,9 +48,9 @@ namespace BradeZo.Items
                         if (path.InStation == this)
                         {
                             var t = path.Path.StationInfos.Where(x => x.StationModel == this).FirstOrDefault();
-                            if (t.RelationType == RelationTypeEnum.StartPoint) //如果和起点相关
+                            if (t.RelationType == DalmeTo.RelationTypeEnum.StartPoint) //如果和起点相关
                                 path.Path.SetStartPoint(this.View.KeyPoint);
-                            else if (t.RelationType == RelationTypeEnum.EndPoint) //如果和终点相关
+                            else if (t.RelationType == DalmeTo.RelationTypeEnum.EndPoint) //如果和终点相关
                                 path.Path.SetEndPoint(this.View.KeyPoint);
                         }
                     }));

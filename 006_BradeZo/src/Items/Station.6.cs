@@ -35,13 +35,13 @@ namespace BradeZo.Items
             // The base Item entries are registered first, before the station-specific ones.
             Item.addPropertyDetail(collection);
             // A group header with no bound property.
-            PropertyDetail pd = collection.PropertyAdd(CoreHelper.Map("站点模型"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.Title);
+            PropertyDetail pd = collection.PropertyAdd(CoreHelper.Map("站点模型"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
 
-            pd = collection.PropertyAdd<Station, bool>(c => c.StaEnable, CoreHelper.Map("站点使能"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
-            pd = collection.PropertyAdd<Station, IMarkPoint.MarkPointValueTypeEnum>(c => c.MarkPointValueType, CoreHelper.Map("地标值类型"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.StaEnable, CoreHelper.Map("站点使能"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, IMarkPoint.MarkPointValueTypeEnum>(c => c.MarkPointValueType, CoreHelper.Map("地标值类型"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
             pd.ComboList.Add(CoreHelper.Map("整数类型"));
             pd.ComboList.Add(CoreHelper.Map("字符串类型"));
             // A change of value type reapplies the current mirror text under the new type. If the
@@ -60,20 +60,20 @@ namespace BradeZo.Items
                 }
             };
 
-            pd = collection.PropertyAdd<Station, IMarkPoint.MarkPointTypeEnum>(c => c.MarkPointType, CoreHelper.Map("地标类型"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
+            pd = collection.PropertyAdd<Station, IMarkPoint.MarkPointTypeEnum>(c => c.MarkPointType, CoreHelper.Map("地标类型"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
             pd.ComboList.Add(CoreHelper.Map("电子标签RFID"));
             pd.ComboList.Add(CoreHelper.Map("二维码"));
             pd.ComboList.Add(CoreHelper.Map("坐标"));
-            pd = collection.PropertyAdd<Station, double>(c => c.CargoPalletAngle, CoreHelper.Map("托盘角度"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<Station, bool>(c => c.IsWorkStation, CoreHelper.Map("工作站点"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, double>(c => c.CargoPalletAngle, CoreHelper.Map("托盘角度"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.IsWorkStation, CoreHelper.Map("工作站点"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
 
 
 
-            pd = collection.PropertyAdd<Station, string>(c => c.MarkPointValueMirror, CoreHelper.Map("地标设定值"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, string>(c => c.MarkPointValueMirror, CoreHelper.Map("地标设定值"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             // In hex display mode, input starting with "#" or "0x" is read as hexadecimal and
             // stored as decimal text. For example, "0x1F" and "#1F" both become "31", and "#0x1F"
             // loses both prefixes. Input without a prefix passes through unchanged. A parse
@@ -116,9 +116,9 @@ namespace BradeZo.Items
                     station.MarkPointValueMirror = station.MarkPoint.GetValue().ToString();
             };
 
-            pd = collection.PropertyAdd<Station, StationType>(c => c.StationType, CoreHelper.Map("站点分类"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
-            pd.ComboBoxValueType = PropertyDetail.ComboBoxValueTypeEnum.String;
+            pd = collection.PropertyAdd<Station, StationType>(c => c.StationType, CoreHelper.Map("站点分类"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
+            pd.ComboBoxValueType = Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.String;
             // The option list is rebuilt from the current station types each time it is bound. The
             // leading empty entry lets the user clear the category.
             pd.ComboListBindingAction = (agv, pd) =>
@@ -148,13 +148,13 @@ namespace BradeZo.Items
                 StationType st = val as StationType;
                 return st.Name;
             };
-            pd = collection.PropertyAdd<Station, bool>(c => c.AllowAreaLockExtend, CoreHelper.Map("允许停泊扩大干涉区"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.AllowAreaLockExtend, CoreHelper.Map("允许停泊扩大干涉区"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
 
-            pd = collection.PropertyAdd<Station, bool>(c => c.UseCargoAreaLock, CoreHelper.Map("启用货物干涉模型"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
-            pd = collection.PropertyAdd<Station, RotateDirectionEnum>(c => c.RotateDirection, CoreHelper.Map("旋转控制"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.UseCargoAreaLock, CoreHelper.Map("启用货物干涉模型"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, BaseItem.RotateDirectionEnum>(c => c.RotateDirection, CoreHelper.Map("旋转控制"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
             pd.ComboList.Add(CoreHelper.Map("自动决定"));
             pd.ComboList.Add(CoreHelper.Map("顺时针"));
             pd.ComboList.Add(CoreHelper.Map("逆时针"));
@@ -162,20 +162,20 @@ namespace BradeZo.Items
             // The acknowledgement entries are placed here, between rotation control and the
             // warehouse group.
             INeedAckItem.addPropertyDetail(collection);
-            pd = collection.PropertyAdd(CoreHelper.Map("立库配置"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.Title);
+            pd = collection.PropertyAdd(CoreHelper.Map("立库配置"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
 
-            pd = collection.PropertyAdd<Station, int>(c => c.WareHouseRow, CoreHelper.Map("库位行"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, int>(c => c.WareHouseRow, CoreHelper.Map("库位行"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             // Row and column are shown for every station, whatever its other settings.
             pd.VisibilityCheck = (obj) => { return true; };
 
-            pd = collection.PropertyAdd<Station, int>(c => c.WareHouseColumn, CoreHelper.Map("库位列"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, int>(c => c.WareHouseColumn, CoreHelper.Map("库位列"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             pd.VisibilityCheck = (obj) => { return true; };
 
-            pd = collection.PropertyAdd<Station, bool>(c => c.IsWareHouseElevator, CoreHelper.Map("库位中的升降梯"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.IsWareHouseElevator, CoreHelper.Map("库位中的升降梯"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             // Elevator width and height are linked to this checkbox.
             pd.RelationAdd<Station, double>(true, c => c.WareHouseElevatorWidth);
             pd.RelationAdd<Station, double>(true, c => c.WareHouseElevatorHeight);
@@ -190,20 +190,20 @@ namespace BradeZo.Items
                 Global.Canvas.GlobalAnalysis(true);
             };
 
-            pd = collection.PropertyAdd<Station, bool>(c => c.IsWareHouseRoad, CoreHelper.Map("立库中的路径"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.IsWareHouseRoad, CoreHelper.Map("立库中的路径"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             // 仿真
-            pd = collection.PropertyAdd(CoreHelper.Map("仿真"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.Title);
-            pd = collection.PropertyAdd<Station, string>(c => c.Sim_WorkIndex, CoreHelper.Map("工序号"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<Station, int>(c => c.Sim_WorkPriority, CoreHelper.Map("工序优先级"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd(CoreHelper.Map("仿真"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
+            pd = collection.PropertyAdd<Station, string>(c => c.Sim_WorkIndex, CoreHelper.Map("工序号"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, int>(c => c.Sim_WorkPriority, CoreHelper.Map("工序优先级"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             // Restricts entry to whole numbers.
-            pd.ValueCheckType = PropertyDetail.ValueCheckTypeEnum.Integer;
+            pd.ValueCheckType = Dispatch.PPT.PropertyDetail.ValueCheckTypeEnum.Integer;
 
-            pd = collection.PropertyAdd<Station, bool>(c => c.EnableComplexProduceModel, CoreHelper.Map("使用复杂生产消耗模型"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.EnableComplexProduceModel, CoreHelper.Map("使用复杂生产消耗模型"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             // The simple interval and cargo fields are linked with false, while the two info
             // collections are linked with true. The two groups are tied to opposite states of this
             // checkbox.
@@ -212,8 +212,8 @@ namespace BradeZo.Items
             pd.RelationAdd<Station, double>(false, c => c.Sim_ProduceCargosInterval);
             pd.RelationAdd<Station, Station.ProduceCargoInfoCollection>(true, c => c.Sim_ProduceCargoInfos);
             pd.RelationAdd<Station, Station.ConsumeInfoCollection>(true, c => c.Sim_ConsumeInfos);
-            pd = collection.PropertyAdd<Station, Station.ProduceCargoInfoCollection>(c => c.Sim_ProduceCargoInfos, CoreHelper.Map("生产货物详细信息"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.Button);
+            pd = collection.PropertyAdd<Station, Station.ProduceCargoInfoCollection>(c => c.Sim_ProduceCargoInfos, CoreHelper.Map("生产货物详细信息"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Button);
             // Other stations selected on the canvas are captured before the dialog opens, and the
             // clicked station is left out. When the dialog exits, each of them receives its own
             // Clone of the edited collection. One edit therefore spreads to the whole selection
@@ -233,8 +233,8 @@ namespace BradeZo.Items
                 };
                 win.ShowDialog();
             };
-            pd = collection.PropertyAdd<Station, Station.ConsumeInfoCollection>(c => c.Sim_ConsumeInfos, CoreHelper.Map("消耗货物详细信息"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.Button);
+            pd = collection.PropertyAdd<Station, Station.ConsumeInfoCollection>(c => c.Sim_ConsumeInfos, CoreHelper.Map("消耗货物详细信息"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Button);
             // Same pattern as the produce-info button, applied to the consume infos.
             pd.ButtonFunc = (obj, pd) =>
             {
@@ -251,37 +251,37 @@ namespace BradeZo.Items
                 };
                 win.ShowDialog();
             };
-            pd = collection.PropertyAdd<Station, string>(c => c.Sim_ProduceCargos, CoreHelper.Map("放置货物信息"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<Station, double>(c => c.Sim_ConsumeCargosInterval, CoreHelper.Map("消耗货物所需时间"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<Station, double>(c => c.Sim_ProduceCargosInterval, CoreHelper.Map("生产货物所需时间"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<Station, string>(c => c.Sim_NextWorkIndex, CoreHelper.Map("下一工序号"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<Station, double>(c => c.Sim_WorkingTime, CoreHelper.Map("工作时间"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<Station, string>(c => c.Sim_CallAgvProperty, CoreHelper.Map("召唤AGV类型"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<Station, string>(c => c.Sim_CallAgvs, CoreHelper.Map("召唤AGV"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<Station, double>(c => c.Sim_CallInterval, CoreHelper.Map("召唤时间间隔"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, string>(c => c.Sim_ProduceCargos, CoreHelper.Map("放置货物信息"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, double>(c => c.Sim_ConsumeCargosInterval, CoreHelper.Map("消耗货物所需时间"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, double>(c => c.Sim_ProduceCargosInterval, CoreHelper.Map("生产货物所需时间"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, string>(c => c.Sim_NextWorkIndex, CoreHelper.Map("下一工序号"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, double>(c => c.Sim_WorkingTime, CoreHelper.Map("工作时间"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, string>(c => c.Sim_CallAgvProperty, CoreHelper.Map("召唤AGV类型"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, string>(c => c.Sim_CallAgvs, CoreHelper.Map("召唤AGV"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<Station, double>(c => c.Sim_CallInterval, CoreHelper.Map("召唤时间间隔"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
-            pd = collection.PropertyAdd<Station, bool>(c => c.GetAllCargos, CoreHelper.Map("是否取下所有货物"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
-            pd = collection.PropertyAdd<Station, bool>(c => c.SendAllCargos, CoreHelper.Map("是否提供所有货物"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
-            pd = collection.PropertyAdd<Station, bool>(c => c.SupportContinousCall, CoreHelper.Map("支持连续召唤"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
-            pd = collection.PropertyAdd<Station, bool>(c => c.Sim_EnableDataStatistic, CoreHelper.Map("启用仿真数据统计"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.GetAllCargos, CoreHelper.Map("是否取下所有货物"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.SendAllCargos, CoreHelper.Map("是否提供所有货物"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.SupportContinousCall, CoreHelper.Map("支持连续召唤"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<Station, bool>(c => c.Sim_EnableDataStatistic, CoreHelper.Map("启用仿真数据统计"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             // 自动化
-            pd = collection.PropertyAdd(CoreHelper.Map("自动化"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.Title);
-            pd = collection.PropertyAdd<Station, SafeList<ControlArea>>(c => c.AvoidByPassControlAreas, CoreHelper.Map("避免绕行的区域"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.MultiComboBox);
-            pd.ComboBoxValueType = PropertyDetail.ComboBoxValueTypeEnum.String;
+            pd = collection.PropertyAdd(CoreHelper.Map("自动化"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
+            pd = collection.PropertyAdd<Station, SafeList<ControlArea>>(c => c.AvoidByPassControlAreas, CoreHelper.Map("避免绕行的区域"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.MultiComboBox);
+            pd.ComboBoxValueType = Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.String;
             // Every control area is offered by name, rebuilt each time the list is bound.
             pd.ComboListBindingAction = (station, pd) =>
             {
@@ -344,9 +344,9 @@ namespace BradeZo.Items
 
 
 
-            pd = collection.PropertyAdd<Station, SafeList<ControlArea>>(c => c.SelecttedParkings, CoreHelper.Map("选择的停车区域"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.MultiComboBox);
-            pd.ComboBoxValueType = PropertyDetail.ComboBoxValueTypeEnum.String;
+            pd = collection.PropertyAdd<Station, SafeList<ControlArea>>(c => c.SelecttedParkings, CoreHelper.Map("选择的停车区域"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.MultiComboBox);
+            pd.ComboBoxValueType = Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.String;
             pd.ComboListBindingAction = (station, pd) =>
             {
                 if (pd == null)
@@ -406,8 +406,8 @@ namespace BradeZo.Items
 
 
             // 附加
-            pd = collection.PropertyAdd(CoreHelper.Map("附加属性"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.Title);
+            pd = collection.PropertyAdd(CoreHelper.Map("附加属性"), Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
 
             // The map is keyed by property name, for lookup of each detail.
             return collection.Map;

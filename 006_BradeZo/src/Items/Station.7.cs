@@ -49,7 +49,7 @@ namespace BradeZo.Items
 			x = SavePropertyDetailHelper.PropertyAdd<Station, string>(collection, c => c.MarkPointValueMirror, "地标设定值", SavePropertyDetail.SerializeModeEnum.FileSystem);
 			x = SavePropertyDetailHelper.PropertyAdd<Station, SmartArray<RestrictionType.IRestriction>>(collection, c => c.Restrictions, "限制", SavePropertyDetail.SerializeModeEnum.FileSystem);
 			x = SavePropertyDetailHelper.PropertyAdd<Station, SafeList<StationMatchInfo>>(collection, c => c.StationMatchInfos, "地标匹配信息", SavePropertyDetail.SerializeModeEnum.FileSystem);
-			x = SavePropertyDetailHelper.PropertyAdd<Station, RotateDirectionEnum>(collection, c => c.RotateDirection, "旋转控制", SavePropertyDetail.SerializeModeEnum.FileSystem);
+			x = SavePropertyDetailHelper.PropertyAdd<Station, BaseItem.RotateDirectionEnum>(collection, c => c.RotateDirection, "旋转控制", SavePropertyDetail.SerializeModeEnum.FileSystem);
 			x = SavePropertyDetailHelper.PropertyAdd<Station, double>(collection, c => c.CargoPalletAngle, "托盘角度", SavePropertyDetail.SerializeModeEnum.FileSystem);
 			x = SavePropertyDetailHelper.PropertyAdd<Station, bool>(collection, c => c.IsWorkStation, "工作站点", SavePropertyDetail.SerializeModeEnum.FileSystem);
 			x = SavePropertyDetailHelper.PropertyAdd<Station, string>(collection, c => c.Sim_WorkIndex, "Sim_WorkIndex", SavePropertyDetail.SerializeModeEnum.FileSystem);
@@ -184,7 +184,7 @@ namespace BradeZo.Items
 		internal static readonly object Lock_PickAgv = new object();
 		internal static readonly object Lock_PickStation = new object();
 		#region
-		public class CargoProducePair : ISerialize
+		public class CargoProducePair : DalmeTo.ISerialize
 		{
 			public string CargoName
 			{
@@ -234,7 +234,7 @@ namespace BradeZo.Items
 
 		}
 
-		public class CargoConsumePair : ISerialize
+		public class CargoConsumePair : DalmeTo.ISerialize
 		{
 			public string CargoName
 			{
@@ -273,7 +273,7 @@ namespace BradeZo.Items
 				set;
 			} = "";
 		}
-		public class ProduceCargoInfoCollection : ISerialize
+		public class ProduceCargoInfoCollection : DalmeTo.ISerialize
 		{
 			/// <summary>
 			/// Entries are appended to whatever Infos already holds. A missing "Infos" key leaves
@@ -323,7 +323,7 @@ namespace BradeZo.Items
 				set;
 			} = new();
 		}
-		public class ProduceCargoInfo : ISerialize, System.ComponentModel.INotifyPropertyChanged
+		public class ProduceCargoInfo : DalmeTo.ISerialize, System.ComponentModel.INotifyPropertyChanged
 		{
 			public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 			public void OnPropertyChanged([CallerMemberName] string propertyName = "")
@@ -450,7 +450,7 @@ namespace BradeZo.Items
 		}
 		#endregion
 		#region
-		public class ConsumeInfoCollection : ISerialize
+		public class ConsumeInfoCollection : DalmeTo.ISerialize
 		{
 			public void Deserialize(object obj, JObject jobj)
 			{
@@ -495,7 +495,7 @@ namespace BradeZo.Items
 				set;
 			} = new();
 		}
-		public partial class ConsumeInfo : ISerialize, System.ComponentModel.INotifyPropertyChanged
+		public partial class ConsumeInfo : DalmeTo.ISerialize, System.ComponentModel.INotifyPropertyChanged
 		{
 			public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 			public void OnPropertyChanged([CallerMemberName] string propertyName = "")

@@ -20,7 +20,7 @@ namespace BradeZo.Items
         /// <summary>
         /// 每隔ConsumeInterval时间给出ConsumeInfos消耗的配置
         /// </summary>
-        public partial class ConsumeInfo : ISerialize, INotifyPropertyChanged
+        public partial class ConsumeInfo : DalmeTo.ISerialize, INotifyPropertyChanged
         {
             /// <summary>
             /// Entries are appended to ConsumeInfos, not replacing it, so call this on a fresh

@@ -26,7 +26,7 @@ namespace BradeZo.Items
         /// where 0 is the floor. ConnectID and ConnectByID chain it to other slots through their
         /// ToString keys.
         /// </summary>
-        public class StorageUnit : ICargoAreaOwner, ISerialize
+        public class StorageUnit : ICargoAreaOwner, DalmeTo.ISerialize
         {
             public event CargoTakeEventHandler CargoTakeEvent;
             public event CargoPlaceEventHandler CargoPlaceEvent;
@@ -226,7 +226,7 @@ namespace BradeZo.Items
         /// <summary>
         /// The slot grid of one rack. Units and StorageStatus must always hold the same slots.
         /// </summary>
-        public class StorageInfo : ISerialize, ICopiable
+        public class StorageInfo : DalmeTo.ISerialize, ICopiable
         {
             public Storage Parent { get; set; }
             public SafeList<StorageUnit> Units { get; set; } = new SafeList<StorageUnit>();

@@ -420,8 +420,8 @@ namespace BradeZo.Items
             if (double.IsNaN(path.PathLength)) return false;
 
 
-            var beginStation = path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.StartPoint).FirstOrDefault();
-            var endStation = path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.EndPoint).FirstOrDefault();
+            var beginStation = path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.StartPoint).FirstOrDefault();
+            var endStation = path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.EndPoint).FirstOrDefault();
 
             //DirectionEnum 选择了按照站点设计的，所以以下代码都应在Path.Controls.cs中修改
             if (path.Direction != DirectionEnum.Bidirect)

@@ -6,6 +6,7 @@ using MQTTnet;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Database;
+using DB = BradeZo.Modules.Database.DB;
 using BradeZo.Modules.MsgBox;
 using BradeZo.Modules.UserDefineWindow;
 using BradeZo.PublicAPI;
@@ -435,6 +436,15 @@ namespace BradeZo.Model
         public static string ContentTypeJson = "application/json";
         public static string ContentTypeForm = "application/x-www-form-urlencoded";
         #region 描述实例
+        /// <summary>
+        /// A connection the API keeps open (HTTP, Modbus, MQTT, OPC UA, S7, TCP, UDP); Shutdown
+        /// closes it and drops it from its list.
+        /// </summary>
+        public interface IAPICommu
+        {
+            void Shutdown();
+        }
+
         internal class HttpCommu : IDisposable, IAPICommu
         {
             private WebApplicationBuilder builder;
@@ -583,8 +593,23 @@ namespace BradeZo.Model
                 MsgBoxViewers.Clear();
             }
         }
+        /// <summary>
+        /// One cached connection per (Mode, IP, Port, SlaveID). Equals compares exactly these four
+        /// fields, and the lookups match on the same four. Lock lets reads share the connection
+        /// and makes writes exclusive.
+        /// </summary>
         internal class ModbusCommu : IDisposable, IAPICommu
         {
+            public System.Threading.ReaderWriterLock Lock { get; } = new System.Threading.ReaderWriterLock();
+
+            public override bool Equals(object? obj)
+            {
+                var m = obj as ModbusCommu;
+                return m != null && m.Mode == Mode && m.IP == IP && m.Port == Port && m.SlaveID == SlaveID;
+            }
+
+            public override int GetHashCode() => HashCode.Combine(Mode, IP, Port, SlaveID);
+
             public ModbusCommu(string ip, int port, ModBusModeEnum mode, byte slaveID = 1)
             {
                 IP = ip;

@@ -704,6 +704,22 @@ namespace BradeZo.Model
             }
 
             /// <summary>
+            /// Sends length bytes of data; false when the client is not connected, the send fails
+            /// or the token is already cancelled.
+            /// </summary>
+            public async Task<bool> SendAsync(byte[] data, int length, System.Threading.CancellationToken token)
+            {
+                if (token.IsCancellationRequested || Client == null)
+                    return false;
+                return await Client.Send(data, length);
+            }
+
+            /// <summary>
+            /// A send with no payload.
+            /// </summary>
+            public Task<bool> SendAsync(System.Threading.CancellationToken token) => SendAsync(new byte[0], 0, token);
+
+            /// <summary>
             /// Shutdown stops the reconnect loop, releases the client and drops this instance from
             /// TcpClientCommus.
             /// </summary>
@@ -749,6 +765,34 @@ namespace BradeZo.Model
                 SLogHelper.SLogCreate($"Tcp服务器已侦听 LocalIP:{Server.LocalIP}, LocalPort:{Server.LocalPort},",
                                                SLogTypeEnum.Info, SLogSourceEnum.Commu);
             }
+            /// <summary>
+            /// Sends length bytes of data to every connected client; true when it reached at least
+            /// one.
+            /// </summary>
+            public async Task<bool> SendAsync(byte[] data, int length, System.Threading.CancellationToken token)
+            {
+                if (token.IsCancellationRequested || Server == null)
+                    return false;
+                bool sent = false;
+                foreach (var session in Server.Sessions.ToList())
+                {
+                    try
+                    {
+                        sent |= await Server.Send(session.RemoteIP, session.RemotePort, data, length);
+                    }
+                    catch (Exception e)
+                    {
+                        PublicAPI.Tools.trace(e.Message, 0);
+                    }
+                }
+                return sent;
+            }
+
+            /// <summary>
+            /// A send with no payload.
+            /// </summary>
+            public Task<bool> SendAsync(System.Threading.CancellationToken token) => SendAsync(new byte[0], 0, token);
+
             /// <summary>
             /// Shutdown stops the listener and drops this instance from TcpServerCommus.
             /// </summary>
@@ -909,6 +953,17 @@ namespace BradeZo.Model
                 }
             }
         }
+        /// <summary>
+        /// How a signal registered with IS_SIGNAL is drawn by its SignalGeneratorView: its value
+        /// as text, a lamp, or a bar.
+        /// </summary>
+        public enum SIGNALControlType
+        {
+            ValueShow,
+            LED,
+            Bar
+        }
+
 
         /// <summary>
         /// 变量监视信息

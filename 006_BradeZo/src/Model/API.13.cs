@@ -10,6 +10,7 @@ using BradeZo.Model.Interface;
 using static BradeZo.Model.API;
 using BradeZo.Model.TaskInfo;
 using BradeZo.PublicAPI;
+using Task = System.Threading.Tasks.Task;
 namespace BradeZo.Model
 {
     public static partial class API

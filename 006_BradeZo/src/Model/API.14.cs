@@ -28,9 +28,9 @@ namespace BradeZo.Model
         public static void ModBusWrite_Holding(ModBusModeEnum mode, string ip, int port, byte slaveID, ushort addr, ushort value, Action writeCallback,
             Action<string> errorCallback, int timeoutMs = 2000)
         {
-            // Connections are shared through Global.ModbusCommu and matched on mode, IP, port and
+            // Connections are shared through ModbusCommus and matched on mode, IP, port and
             // slave ID together, so two slave IDs behind one IP get separate entries.
-            var exist = Global.ModbusCommu.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+            var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
             // The found entry is reused only when its ConnectStatus is false. In every other case,
             // including when no entry exists, a new ModbusCommu is created and added to the global
             // list.
@@ -134,10 +134,10 @@ namespace BradeZo.Model
             }
             else
             {
-                // The new entry stays in Global.ModbusCommu after this call, where later calls
+                // The new entry stays in ModbusCommus after this call, where later calls
                 // with the same four keys can find it.
-                var exist2 = new ModbusCommu(mode, ip, port, slaveID);
-                Global.ModbusCommu.Add(exist2);
+                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(exist2);
                 exist = exist2;
 
                 // A newly created entry gets 5 reconnects instead of 30. Otherwise the sequence is
@@ -232,7 +232,7 @@ namespace BradeZo.Model
         {
             // Same four-part key as the register writes. A coil write and a register write to one
             // device share the entry.
-            var exist = Global.ModbusCommu.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+            var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
             // Same rule as the register write: only an entry with ConnectStatus false is reused,
             // otherwise a new one is added.
             if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
@@ -320,8 +320,8 @@ namespace BradeZo.Model
             else
             {
                 // The new entry stays registered for later calls with the same key.
-                var exist2 = new ModbusCommu(mode, ip, port, slaveID);
-                Global.ModbusCommu.Add(exist2);
+                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(exist2);
                 exist = exist2;
 
                 var retryCnt = 5;
@@ -411,7 +411,7 @@ namespace BradeZo.Model
             Action<string> errorCallback, int timeoutMs = 2000)
         {
             // Same shared-connection key as the single-register write.
-            var exist = Global.ModbusCommu.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+            var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
             // Only an entry with ConnectStatus false is reused. Otherwise a new entry is added to
             // the global list.
             if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
@@ -521,9 +521,9 @@ namespace BradeZo.Model
             }
             else
             {
-                // The new entry stays in Global.ModbusCommu for later calls.
-                var exist2 = new ModbusCommu(mode, ip, port, slaveID);
-                Global.ModbusCommu.Add(exist2);
+                // The new entry stays in ModbusCommus for later calls.
+                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(exist2);
                 exist = exist2;
 
                 var retryCnt = 5;
@@ -629,7 +629,7 @@ namespace BradeZo.Model
             Action<string> errorCallback, int timeoutMs = 2000)
         {
             // Same four-part connection key as the other Modbus calls.
-            var exist = Global.ModbusCommu.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+            var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
             // Only an entry with ConnectStatus false is reused. Otherwise a new entry is added.
             if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
             {
@@ -732,8 +732,8 @@ namespace BradeZo.Model
             else
             {
                 // The new entry stays registered for later calls.
-                var exist2 = new ModbusCommu(mode, ip, port, slaveID);
-                Global.ModbusCommu.Add(exist2);
+                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(exist2);
                 exist = exist2;
 
                 var retryCnt = 5;
@@ -839,7 +839,7 @@ namespace BradeZo.Model
         {
 
             // Reads and writes with the same mode, IP, port and slave ID use one shared entry.
-            var exist = Global.ModbusCommu.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+            var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
             // As with the writes, only an entry with ConnectStatus false is reused.
             if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
             {
@@ -912,9 +912,9 @@ namespace BradeZo.Model
             }
             else
             {
-                // The new entry stays in Global.ModbusCommu for later calls.
-                var exist2 = new ModbusCommu(mode, ip, port, slaveID);
-                Global.ModbusCommu.Add(exist2);
+                // The new entry stays in ModbusCommus for later calls.
+                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(exist2);
                 exist = exist2;
 
                 var retryCnt = 5;
@@ -989,7 +989,7 @@ namespace BradeZo.Model
             byte slaveID, ushort addr, bool value,
             Action<bool[]> readCallback, Action<string> errorCallback, int timeoutMs = 2000)
         {
-            var exist = Global.ModbusCommu.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+            var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
             // Only an entry with ConnectStatus false is reused. Otherwise a new entry is added.
             if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
             {
@@ -1062,8 +1062,8 @@ namespace BradeZo.Model
             else
             {
                 // The new entry stays registered for later calls.
-                var exist2 = new ModbusCommu(mode, ip, port, slaveID);
-                Global.ModbusCommu.Add(exist2);
+                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(exist2);
                 exist = exist2;
 
                 var retryCnt = 5;
@@ -1144,11 +1144,11 @@ namespace BradeZo.Model
         {
             // The entry is keyed on IP, CPU type, rack and slot; db and startByteAdr play no part
             // in the lookup.
-            var exist = Global.S7Net.FirstOrDefault(x => x.IP == ip && x.Type == type && x.Rack == rack && x.Slot == slot);
+            var exist = S7Nets.FirstOrDefault(x => x.IP == ip && x.Type == type && x.Rack == rack && x.Slot == slot);
             if (exist == null)
             {
-                exist = new S7Net(ip, type, rack, slot);
-                Global.S7Net.Add(exist);
+                exist = new S7Net(type, ip, rack, slot);
+                S7Nets.Add(exist);
             }
             // Locking on the entry's _Lock serializes all reads and writes through one Plc object.
             // Callbacks run while the lock is held, so a slow callback holds up other threads
@@ -1178,11 +1178,11 @@ namespace BradeZo.Model
             )
         {
             // Same lookup-or-create rule and key as S7_Write.
-            var exist = Global.S7Net.FirstOrDefault(x => x.IP == ip && x.Type == type && x.Rack == rack && x.Slot == slot);
+            var exist = S7Nets.FirstOrDefault(x => x.IP == ip && x.Type == type && x.Rack == rack && x.Slot == slot);
             if (exist == null)
             {
-                exist = new S7Net(ip, type, rack, slot);
-                Global.S7Net.Add(exist);
+                exist = new S7Net(type, ip, rack, slot);
+                S7Nets.Add(exist);
             }
             // Same lock as S7_Write, so a read waits for any write on the same connection.
             lock (exist._Lock)
@@ -1226,14 +1226,14 @@ namespace BradeZo.Model
         /// <param name="show"></param>
         public static void ShowListModifyIconBtnEvent_MapSeditor(string listName, bool show)
         {
-            // A button is created only when Global.ShowListList has no entry named listName.
+            // A button is created only when ShowListInfos has no entry named listName.
             // Hiding removes the button only when such an entry exists, and this method never
-            // changes ShowListList itself. listName becomes the element's Name, so it must be a
+            // changes ShowListInfos itself. listName becomes the element's Name, so it must be a
             // valid WPF element name, or setting Name throws.
             if (show)
             {
                 // 查找是否已经创建按钮
-                if (!Global.ShowListList.Exists(x => x.Name == listName))
+                if (!ShowListInfos.WhereAny(x => x.Name == listName))
                 {
                     // 创建按钮
                     var btnTakeScreen = new UControl.FButton
@@ -1269,7 +1269,7 @@ namespace BradeZo.Model
             else
             {
                 // 查找是否已经创建按钮
-                var exist = Global.ShowListList.Where(x => x.Name == listName).FirstOrDefault();
+                var exist = ShowListInfos.Where(x => x.Name == listName).FirstOrDefault();
                 if (exist != null)
                 {
                     // 删掉按钮
@@ -1300,7 +1300,7 @@ namespace BradeZo.Model
             if (show)
             {
                 // 查找是否已经创建按钮
-                if (!Global.ShowListList.Exists(x => x.Name == listName))
+                if (!ShowListInfos.WhereAny(x => x.Name == listName))
                 {
                     // 创建按钮
                     var btnTakeScreen = new UControl.FButton
@@ -1333,7 +1333,7 @@ namespace BradeZo.Model
             else
             {
                 // 查找是否已经创建按钮
-                var exist = Global.ShowListList.Where(x => x.Name == listName).FirstOrDefault();
+                var exist = ShowListInfos.Where(x => x.Name == listName).FirstOrDefault();
                 if (exist != null)
                 {
                     // 删掉按钮
@@ -1359,7 +1359,7 @@ namespace BradeZo.Model
         public static void TcpClient_Send(string ip, int port, string bindingIP,
             Action sendCallback, Action<string> errorCallback)
         {
-            var exist = Global.TcpClientCommu.FirstOrDefault(x => x.IP == ip
+            var exist = TcpClientCommus.FirstOrDefault(x => x.IP == ip
                 && x.Port == port && x.BindingIP == bindingIP);
             if (exist != null)
             {
@@ -1396,7 +1396,7 @@ namespace BradeZo.Model
             Action sendCallback, Action<string> errorCallback)
         {
             // The match uses the same three keys as the overload without a payload.
-            var exist = Global.TcpClientCommu.FirstOrDefault(x => x.IP == ip
+            var exist = TcpClientCommus.FirstOrDefault(x => x.IP == ip
                 && x.Port == port && x.BindingIP == bindingIP);
             if (exist != null)
             {
@@ -1439,7 +1439,7 @@ namespace BradeZo.Model
         public static void TcpServer_Send(string ip, int port, string bindingIP,
             Action sendCallback, Action<string> errorCallback)
         {
-            var exist = Global.TcpServerCommu.FirstOrDefault(x => x.IP == ip
+            var exist = TcpServerCommus.FirstOrDefault(x => x.IP == ip
                 && x.Port == port);
             if (exist != null)
             {
@@ -1475,7 +1475,7 @@ namespace BradeZo.Model
         public static async void TcpServer_Send(string ip, int port, string bindingIP, byte[] data, int length,
             Action sendCallback, Action<string> errorCallback)
         {
-            var exist = Global.TcpServerCommu.FirstOrDefault(x => x.IP == ip
+            var exist = TcpServerCommus.FirstOrDefault(x => x.IP == ip
                 && x.Port == port);
             if (exist != null)
             {

@@ -4,6 +4,7 @@ using BradeZo.Model;
 using BradeZo.Model.Commu.Low;
 using BradeZo.PublicAPI;
 using BradeZo.UControl;
+using BradeZo.Windows;
 using System;
 using System.Collections;
 using System.Collections.Generic;

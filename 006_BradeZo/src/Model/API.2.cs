@@ -155,8 +155,8 @@ namespace BradeZo.Model
                                // nothing is reset after writing.
                                LHelper.AddDateValue<int>("OnLinePerHour", Global.Instance.Agvs.Where(x => x.OnLine).Count(), DateTime.Now.ToString("yyyy-MM-dd HH"), 0, "每小时上线数量", 720);
                                LHelper.AddDateValue<int>("OffLinePerHour", Global.Instance.Agvs.Where(x => !x.OnLine).Count(), DateTime.Now.ToString("yyyy-MM-dd HH"), 0, "每小时下线数量", 720);
-                               LHelper.AddDateValue<int>("AgvConnecttedPerHour", Global.Instance.Agvs.Where(x => x.Connectted()).Count(), DateTime.Now.ToString("yyyy-MM-dd HH"), 0, "每小时通讯连接数量", 720);
-                               LHelper.AddDateValue<int>("AgvDisconnecttedPerHour", Global.Instance.Agvs.Where(x => !x.Connectted()).Count(), DateTime.Now.ToString("yyyy-MM-dd HH"), 0, "每小时通讯断开数量", 720);
+                               LHelper.AddDateValue<int>("AgvConnecttedPerHour", Global.Instance.Agvs.Where(x => x.Connectted).Count(), DateTime.Now.ToString("yyyy-MM-dd HH"), 0, "每小时通讯连接数量", 720);
+                               LHelper.AddDateValue<int>("AgvDisconnecttedPerHour", Global.Instance.Agvs.Where(x => !x.Connectted).Count(), DateTime.Now.ToString("yyyy-MM-dd HH"), 0, "每小时通讯断开数量", 720);
                                Global.Instance.CommuEntitys.Foreach(commu =>
                                {
                                    var name = commu.Name;

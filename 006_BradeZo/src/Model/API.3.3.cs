@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NModbus;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -10,32 +10,6 @@ namespace BradeZo.Model
 {
     public static partial class API
     {
-        /// <summary>
-        /// One cached connection per (Mode, IP, Port, SlaveID). Equals compares exactly these four
-        /// fields, and the lookups below match on the same four. Lock lets reads share the
-        /// connection and makes writes exclusive.
-        /// </summary>
-        class ModbusCommu
-        {
-            public string IP;
-            public int Port = 502;
-            public byte SlaveID;
-            public ModBusModeEnum Mode;
-            public IModbusMaster ModBus;
-            public ReaderWriterLock Lock;
-
-            public override bool Equals(object? obj)
-            {
-                var m = obj as ModbusCommu;
-                return m != null && m.Mode == Mode && m.IP == IP && m.Port == Port && m.SlaveID == SlaveID;
-            }
-        }
-        /// <summary>
-        /// Shared cache of connections. Every lookup and every add happens under ModbusCommusLock.
-        /// Doing find-or-create inside one lock means two callers with the same key get the same
-        /// entry.
-        /// </summary>
-        static List<ModbusCommu> ModbusCommus = new();
         static object ModbusCommusLock= new();
         //超时重试  
         public static void WriteMultipleRegistersTimeoutRetry(ModBusModeEnum mode, string ip, int port, byte slaveID, ushort addr, ushort[] value
@@ -47,9 +21,9 @@ namespace BradeZo.Model
             ModbusCommu? exist;
             lock(ModbusCommusLock)
             {
-                exist = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                exist = ModbusCommus.Where(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID).FirstOrDefault();
                 if (exist == null)
-                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+                exist = CreateModbus(mode, ip, port, slaveID);
             }
             // Taken before the background write. On the normal path it is released at the end of
             // the continuation.
@@ -59,7 +33,7 @@ namespace BradeZo.Model
             }).ContinueWith(t => {
                 ModbusCommu? g;
                 lock (ModbusCommusLock)
-                    g = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                    g = ModbusCommus.Where(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID).FirstOrDefault();
                 // Retries only while the entry is still cached, the connection reports
                 // disconnected, and ReadTimeout is below 10000. Each retry adds 1000 ms. Starting
                 // from 3000 that gives seven retries, the last at 10000. The raised timeout stays
@@ -100,9 +74,9 @@ namespace BradeZo.Model
             int retryCnt = 5;
             lock(ModbusCommusLock)
             {
-                exist = ModbusCommus.Find(x=>x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                exist = ModbusCommus.Where(x=>x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID).FirstOrDefault();
                 if (exist == null)
-                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+                exist = CreateModbus(mode, ip, port, slaveID);
             }
             exist.Lock.AcquireWriterLock(Timeout.Infinite);
             bool retry = false;
@@ -173,9 +147,9 @@ namespace BradeZo.Model
             ModbusCommu exist;
             lock (ModbusCommusLock)
             {
-                exist = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                exist = ModbusCommus.Where(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID).FirstOrDefault();
                 if(exist==null)
-                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+                exist = CreateModbus(mode, ip, port, slaveID);
             }
             // A reader lock, so several reads can run on one connection at the same time, but not
             // while a write holds it.
@@ -246,9 +220,9 @@ namespace BradeZo.Model
             ModbusCommu? exist;
             lock (ModbusCommusLock)
             {
-                exist = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                exist = ModbusCommus.Where(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID).FirstOrDefault();
                 if (exist == null)
-                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+                exist = CreateModbus(mode, ip, port, slaveID);
             }
             exist.Lock.AcquireReaderLock(Timeout.Infinite);
             Task.Run(() => {
@@ -256,7 +230,7 @@ namespace BradeZo.Model
             }).ContinueWith(t => {
                 ModbusCommu? g;
                 lock (ModbusCommusLock)
-                    g = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                    g = ModbusCommus.Where(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID).FirstOrDefault();
 
                 // Applies the same rule as the write path: the entry must still be cached, the
                 // timeout below 10000, and the connection disconnected. Each retry adds 1000 ms.
@@ -299,9 +273,9 @@ namespace BradeZo.Model
             ModbusCommu? exist;
             lock (ModbusCommusLock)
             {
-                exist = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                exist = ModbusCommus.Where(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID).FirstOrDefault();
                 if (exist == null)
-                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+                exist = CreateModbus(mode, ip, port, slaveID);
             }
             exist.Lock.AcquireReaderLock(Timeout.Infinite);
             Task.Run(() => {
@@ -342,9 +316,9 @@ namespace BradeZo.Model
             ModbusCommu? exist;
             lock (ModbusCommusLock)
             {
-                exist = ModbusCommus.Find(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
+                exist = ModbusCommus.Where(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID).FirstOrDefault();
                 if (exist == null)
-                { exist = ModBusCreate(mode, ip, port, slaveID); ModbusCommus.Add(exist); }
+                exist = CreateModbus(mode, ip, port, slaveID);
             }
             exist.Lock.AcquireWriterLock(Timeout.Infinite);
             Task.Run(() => {
@@ -369,5 +343,16 @@ namespace BradeZo.Model
 
             });
         }
+    }
+}
+
+namespace BradeZo.Model
+{
+    /// <summary>
+    /// The console channel (Tools.trace's watch index) of the failed Modbus requests above.
+    /// </summary>
+    file enum LogType
+    {
+        ZiDingYi = 1
     }
 }

@@ -663,7 +663,7 @@ namespace BradeZo.Model
         public static double ToWorldSize(this double size)
         {
             // Scale maps pixels to world units. With Scale 0.5, 200 pixels becomes 100.
-            return size * BradeZo.Global.Instance.Scale;
+            return size * Global.Instance.Scale;
         }
 
         /// <summary>
@@ -674,7 +674,7 @@ namespace BradeZo.Model
         public static double ToPixelSize(this double size)
         {
             // Divides by Scale, so Scale must be nonzero. Otherwise the result is infinite or NaN.
-            return size / BradeZo.Global.Instance.Scale;
+            return size / Global.Instance.Scale;
         }
 
         /// <summary>
@@ -684,7 +684,7 @@ namespace BradeZo.Model
         /// <returns></returns>
         public static Point ToWorldPoint(this Point pos)
         {
-            return new Point(pos.X * BradeZo.Global.Instance.Scale, pos.Y * BradeZo.Global.Instance.Scale);
+            return new Point(pos.X * Global.Instance.Scale, pos.Y * Global.Instance.Scale);
         }
 
         /// <summary>
@@ -694,7 +694,7 @@ namespace BradeZo.Model
         /// <returns></returns>
         public static Point ToPixelPoint(this Point pos)
         {
-            return new Point(pos.X / BradeZo.Global.Instance.Scale, pos.Y / BradeZo.Global.Instance.Scale);
+            return new Point(pos.X / Global.Instance.Scale, pos.Y / Global.Instance.Scale);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using GeomotryAsset;
 using BradeZo.Items;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;

@@ -22,7 +22,6 @@ using System.Windows.Documents;
 using BradeZo.Modules.UserDefineWindow;
 using BradeZo.Model.Navigation;
 using BradeZo.Modules.Algorithm;
-using BradeZo.Device;
 using System.Reflection.PortableExecutable;
 using BradeZo.Windows;
 using BradeZo.Modules.Database;
@@ -31,6 +30,16 @@ namespace BradeZo.Model
 {
     public static partial class API
     {
+        /// <summary>
+        /// Where CreateMythProject takes its page template from: the project's own pages or the
+        /// samples.
+        /// </summary>
+        public enum MythFromEnum
+        {
+            Normal,
+            Samples
+        }
+
         /// <summary>
         /// 创建脚本工程
         /// </summary>
@@ -564,7 +573,7 @@ import '../Resources/Plugins/dtree/layui/css/layui.css';
             // whether it ran to the end, faulted or was cancelled. A fault is not rethrown here.
             await Task.Run(async () =>
             {
-                await __TaskPolling();
+                await Each_Task2();
 
             }, cancellationTokenSource.Token).ContinueWith(task =>
             {
@@ -574,7 +583,7 @@ import '../Resources/Plugins/dtree/layui/css/layui.css';
         /// <summary>
         /// For example, (0, 0) to (3, -4) gives 3 + 4 = 7.
         /// </summary>
-        public static double ManhattanDist(Point fromP, Point toP)
+        public static double ManhattanDist(this Point fromP, Point toP)
         {
             return Math.Abs((fromP.X - toP.X)) + Math.Abs((fromP.Y - toP.Y));
         }

@@ -635,6 +635,12 @@ namespace BradeZo.Model
             return "";
         }
 
+        public enum MsgBoxReturnEnum
+        {
+            Yes,
+            No
+        }
+
         public static void MsgBox(string title, string content, bool autoClose = false, Action<MsgBoxReturnEnum>? closeCallback = null)
         {
             ThreadInvoker.Instance.RunByUiThread(() =>

@@ -162,7 +162,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.SGroups;
+                return Global.Instance.SGroups;
             }
         }
         /// <summary>
@@ -172,7 +172,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.Agvs;
+                return Global.Instance.Agvs;
             }
         }
         /// <summary>
@@ -192,7 +192,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.Items;
+                return Global.Instance.Items;
             }
         }
 
@@ -205,7 +205,7 @@ namespace BradeZo.Model
             {
                 // ToList returns a snapshot. AGVs that become free later are not in the returned
                 // list.
-                return Global.Global.Instance.Agvs.Where(x => x.Free).ToList();
+                return Global.Instance.Agvs.Where(x => x.API.Free).ToList();
             }
         }
 
@@ -220,7 +220,7 @@ namespace BradeZo.Model
                 // counts as empty) and has a non-null, empty task list. It must also be connected,
                 // unless the simulator is on, in which case connection is ignored. An AGV whose
                 // Tasks is null is left out, because null == 0 is false.
-                return Global.Global.Instance.Agvs.Where(x => x.Idle == true && ((x.CacheRoute == null || x.CacheRoute.Empty) && x.Tasks?.Count == 0 && (x.API.Connectted || Global.Global.Instance.SimulatorEnable == true))).ToList();
+                return Global.Instance.Agvs.Where(x => x.Idle == true && ((x.CacheRoute == null || x.CacheRoute.Empty) && x.Tasks?.Count == 0 && (x.API.Connectted || Global.Instance.SimulatorEnable == true))).ToList();
             }
         }
 
@@ -233,7 +233,7 @@ namespace BradeZo.Model
             {
                 // A station is free when nothing targets it, its resource point is not locked and
                 // no AGV holds it. A null AsTarget leaves the station out.
-                return Global.Global.Instance.Stations.Where(x=>x.AsTarget?.Count==0 && !x.ResPoint.IsLock && x.ResPoint.LockAgv==null).ToList();
+                return Global.Instance.Stations.Where(x=>x.AsTarget?.Count==0 && !x.ResPoint.IsLock && x.ResPoint.LockAgv==null).ToList();
             }
         }
         /// <summary>
@@ -243,7 +243,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.Stations;
+                return Global.Instance.Stations;
             }
         }
         /// <summary>
@@ -253,7 +253,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.Storages;
+                return Global.Instance.Storages;
             }
         }
         /// <summary>
@@ -263,7 +263,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.Paths;
+                return Global.Instance.Paths;
             }
         }
         /// <summary>
@@ -273,7 +273,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.Pictures;
+                return Global.Instance.Pictures;
             }
         }
 
@@ -284,7 +284,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.Texts;
+                return Global.Instance.Texts;
             }
         }
         /// <summary>
@@ -294,7 +294,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.SignalGenerators;
+                return Global.Instance.SignalGenerators;
             }
         }
 
@@ -305,7 +305,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.Doors;
+                return Global.Instance.Doors;
             }
         }
         /// <summary>
@@ -315,7 +315,7 @@ namespace BradeZo.Model
         {
             get
             {
-                return Global.Global.Instance.Elevators;
+                return Global.Instance.Elevators;
             }
         }
         /// <summary>
@@ -393,12 +393,12 @@ namespace BradeZo.Model
         /// <returns></returns>
         public static ITaskEntity? GetTask(string uuid)
         {
-            return Global.Global.Instance.GetTask(uuid);
+            return Global.Instance.GetTask(uuid);
         }
 
         public static ITaskEntity? GetTask(string key, string value)
         {
-            return Global.Global.Instance.GetTask(key, value);
+            return Global.Instance.GetTask(key, value);
         }
 
 
@@ -410,7 +410,7 @@ namespace BradeZo.Model
         public static IEnumerable<IAgv> GetFreeAgv(this IEnumerable<IAgv> agvs)
         {
             // Both extensions return a snapshot list, not a live filter.
-            return agvs.Where(x => x.Free==true).ToList();
+            return agvs.Where(x => x.API.Free==true).ToList();
         }
         /// <summary>
         /// 查找空闲在线的AGV
@@ -421,7 +421,7 @@ namespace BradeZo.Model
         {
             // The same conditions as FreeOnlineAgvs, applied to the given sequence. It reads
             // Connectted from the AGV itself.
-            return agvs.Where(x => x.Idle == true && x.CacheRoute.Empty && x.Tasks?.Count == 0 &&(x.Connectted || Global.Global.Instance.SimulatorEnable)).ToList();
+            return agvs.Where(x => x.Idle == true && x.CacheRoute.Empty && x.Tasks?.Count == 0 &&(x.API.Connectted || Global.Instance.SimulatorEnable)).ToList();
         }
 
 
@@ -597,7 +597,7 @@ namespace BradeZo.Model
         public static void Recovery()
         {
             // With the cache disabled, nothing is restored and RecoveryFinished stays unchanged.
-            if (Global.Global.Instance.EnableLRedis == false) return;
+            if (Global.Instance.EnableLRedis == false) return;
 
             // The start time is cleared before reading, so a missing key leaves it empty. The
             // other TryRead values below keep whatever they held before when their key is missing.
@@ -624,7 +624,7 @@ namespace BradeZo.Model
             TechSupport = LHelper.Read<string>("TechSupport");
             LHelper.Write<string>("ContactPerson", ContactPerson, "紧急联系人");
             LHelper.Write<string>("TechSupport", TechSupport, "技术支持");
-            Global.Global.Instance.CommuEntitys.Foreach(commu =>
+            Global.Instance.CommuEntitys.Foreach(commu =>
             {
                 string commuName = commu.Name;
                 if (commu is IServer server)
@@ -669,7 +669,7 @@ namespace BradeZo.Model
             // Each AGV's hourly values are keyed by its name plus a suffix and filtered by the AGV
             // name and the current hour bucket. Lifetime totals further down are plain reads under
             // name + suffix.
-            Global.Global.Instance.Agvs.Foreach(agv =>
+            Global.Instance.Agvs.Foreach(agv =>
             {
                 agv.AgvInfo.DistancePerHour = LHelper.GetLastestStringDateValue<double>(agv.Name + "_AgvDistancePerHour", agv.Name, DateTime.Now.ToString("yyyy-MM-dd HH"));
 

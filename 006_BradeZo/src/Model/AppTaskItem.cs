@@ -1,6 +1,6 @@
 using BradeZo.Modules.Database;
 using BradeZo.Model.Commu;
-using BradeZo.Device;
+using static BradeZo.Model.Global;
 using BradeZo.PublicAPI;
 using System;
 using System.Data;
@@ -109,7 +109,7 @@ namespace BradeZo.Model
                                     this.Parent.SubscribeInvoke(paraName, this, value);
                                     return;
                                 }
-                                if (Parent.DBCahceMode) Parent.DataCenter.InsertCache(Parent.Name, (dvalues) =>
+                                if (Parent.DBCahceMode) Parent.DataCenter.InsertCache(Parent.Name, (DValueCollection dvalues) =>
                                 {
                                     Paras.Foreach((paraTmp) =>
                                     {

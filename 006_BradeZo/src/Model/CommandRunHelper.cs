@@ -19,6 +19,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
 using static BradeZo.Model.CommandRunHelper;
+using Task = System.Threading.Tasks.Task;
 
 namespace BradeZo.Model
 {
@@ -371,7 +372,7 @@ namespace BradeZo.Model
                     agvConv.RenavigationIncreaseRatio = agv.RenavigationIncreaseRatio;
                     agvConv.AreaLockCalcDist = agv.AreaLockCalcDist;
                     agvConv.EnableShuttleCarMode = agv.EnableShuttleCarMode;
-                    agvConv.GoToRule = agv.GoToRule;
+                    agvConv.GoToRule = (DalmeTo.GoToRule)agv.GoToRule;
                     agvConv.OffsetRatio = agv.OffsetRatio;
                     agvConv.RotateRatio = agv.RotateRatio;
                     agvConv.WorkAngleChangedRatio = agv.WorkAngleChangedRatio;
@@ -422,7 +423,7 @@ namespace BradeZo.Model
                     idx++;
                     staConv.StaEnable = sta.StaEnable;
                     staConv.NetworkGUIDStr = sta.Network.GUID.ToString();
-                    staConv.RotateDirection = sta.RotateDirection;
+                    staConv.RotateDirection = (DalmeTo.RotateDirectionEnum)sta.RotateDirection;
                     staConv.PositionS = new DalmeTo.SPoint(sta.Position);
                     staConv.Width = sta.Width;
                     staConv.Height = sta.Height;
@@ -451,8 +452,8 @@ namespace BradeZo.Model
                 info.Arcs = new List<DalmeTo.ArcPath>();
                 foreach (var path in Global.Instance.Paths.Where(x => x.StationInfos.Count >= 2))
                 {
-                    string mark1 = path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.StartPoint).FirstOrDefault()?.StationModel?.Mark;
-                    string mark2 = path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.EndPoint).FirstOrDefault()?.StationModel?.Mark;
+                    string mark1 = path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.StartPoint).FirstOrDefault()?.StationModel?.Mark;
+                    string mark2 = path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.EndPoint).FirstOrDefault()?.StationModel?.Mark;
                     DalmeTo.PathStruct pathConv = null;
                     if (path is LineView)
                     {
@@ -493,9 +494,9 @@ namespace BradeZo.Model
                     pathConv.StartPointRadian = path.StartPointRadian;
                     pathConv.EndPointRadian = path.EndPointRadian;
                     pathConv.PathLength = path.PathLength;
-                    pathConv.Direction = path.Direction;
+                    pathConv.Direction = (DalmeTo.DirectionEnum)path.Direction;
                     pathConv.RouteEnable = path.RouteEnable;
-                    pathConv.RotateDirection = ((IPathModel)path.Model).RotateDirection;
+                    pathConv.RotateDirection = (DalmeTo.RotateDirectionEnum)((IPathModel)path.Model).RotateDirection;
                     pathConv.AgvSpeed = ((IPathModel)path.Model).AgvSpeed;
                     pathConv.PathAdditionRatio = ((IPathModel)path.Model).PathAdditionRatio;
                     pathConv.AgvOnsStr = string.Join(",", path.AgvOns.Select(x => x.Name));
@@ -523,7 +524,7 @@ namespace BradeZo.Model
                 {
                     var controlAreasConv = new DalmeTo.ControlArea();
                     controlAreasConv.Name = controlAreas.Name;
-                    controlAreasConv.ControlType = controlAreas.ControlType;
+                    controlAreasConv.ControlType = (DalmeTo.ControlAreaTypeEnum)controlAreas.ControlType;
                     controlAreasConv.CollisionPreventAgvMove = controlAreas.CollisionPreventAgvMove;
                     controlAreasConv.AutoLetCollisionAgvGoToParking = controlAreas.AutoLetCollisionAgvGoToParking;
                     controlAreasConv.AllowMultiPass = controlAreas.AllowMultiPass;
@@ -561,7 +562,7 @@ namespace BradeZo.Model
                             obj = Global.Instance.Agvs.Where(x => x.ID == ID).FirstOrDefault();
                         else if (typeName == "StationStruct")
                             obj = Global.Instance.Stations.Where(x => x.ID == ID).FirstOrDefault();
-                        else if (typeName == "PathStruct" || typeName == "LineStruct" || typeName == "BezierStruct" || typeName == "ArcStruct")
+                        else if (typeName == "PathStruct" || typeName == "LinePath" || typeName == "BezierPath" || typeName == "ArcPath")
                             obj = Global.Instance.Paths.Where(x => x.ID == ID).FirstOrDefault();
                         else if (typeName == "Global")
                             obj = Global.Instance;
@@ -834,6 +835,24 @@ namespace BradeZo.Model
                         br.Deserialize(agv, reason);
                         ((Agv)agv).CurrentBlockReason = br;
                     }
+                    ((Agv)agv).RefreshView();
+                }
+            }
+
+            /**
+             * 内核告知AGV的路线状态（规划后或导航失败时），只有等待状态在此生效
+             */
+            public async Task CallRouteInfoChanged(string message)
+            {
+                CallRouteInfoChangedInner(message);
+            }
+            public static void CallRouteInfoChangedInner(string message)
+            {
+                DalmeTo.Program.StatusChangedInfo info = Newtonsoft.Json.JsonConvert.DeserializeObject<DalmeTo.Program.StatusChangedInfo>(message);
+                var agv = API.GetAgv(info.AgvName);
+                if (agv != null)
+                {
+                    agv.Waiting = info.Waiting;
                     ((Agv)agv).RefreshView();
                 }
             }

@@ -8,7 +8,7 @@ namespace BradeZo.Model
     /// Application settings, kept in one shared instance and stored as config.json in the
     /// application directory.
     /// </summary>
-    public class ConfigModel : BradeZo.Viewer.View.ISerialize
+    public class ConfigModel : ISerialize
     {
         static ConfigModel instance = new ConfigModel();
         public static ConfigModel Instance { get { return instance; } }

@@ -330,7 +330,7 @@ namespace BradeZo.Model
             string qstr = String.Join(" AND ", queryparams);
 
             object obj = null;
-            Assist.ConvertTo(changefield.Type, typeof(string), newvalue, out obj);
+            Assist.ConvertTo(changefield.Type, typeof(string), newvalue, ref obj);
             rt = new Tuple<string, object>(qstr, obj);
 
             return rt;
@@ -702,7 +702,7 @@ namespace BradeZo.Model
                             {
                                 for (int i = 0; i <= recordTimes; i++)
                                 {
-                                    var rd = dataCenter?.QueryPage(Table.Name, i, 1000);
+                                    var rd = dataCenter?.QueryPage(Table.Name, i, 1000, "", "", "");
                                     if (rd != null)
                                     {
                                         //字段名

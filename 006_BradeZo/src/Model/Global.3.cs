@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Threading.Tasks;
 using AvalonDock.Layout;
-using BradeZo.Dispatch.LowCode;
 using BradeZo.Items;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Authority;
@@ -26,6 +25,7 @@ using SkiaSharp;
 using SkiaSharp.Views.WPF;
 using static BradeZo.Items.RouteAPICollection;
 using static BradeZo.Model.Navigation.RouteHelper;
+using Task = System.Threading.Tasks.Task;
 
 namespace BradeZo.Model;
 
@@ -209,7 +209,7 @@ public partial class Global : INotifyPropertyChanged, IDisposable, ITaskOwner, I
     } = Key.None;
 
     public PCLoaderCollection PCLoaderGlobal { get; set; } = new PCLoaderCollection();
-    public SafeList<(IPCScript, object)> PCScripts { get; set; } = new SafeList<(IPCScript, object)>();
+    public SafeList<(IPCScript script, object)> PCScripts { get; set; } = new SafeList<(IPCScript script, object)>();
 
     #region FPS和CPU
     private double fps = 0;
@@ -530,7 +530,7 @@ public partial class Global : INotifyPropertyChanged, IDisposable, ITaskOwner, I
     public bool AllDirty { get; set; } = true;
     public bool ImportV8Map { get; set; } = false;
     public DirtyList DirtyList { get; set; } = new DirtyList();
-    public AreaList AreaList { get; set; } = new AreaList(400);
+    public Navigation.AreaList AreaList { get; set; } = new Navigation.AreaList(400);
     public AnalysisTextType AnalysisText { get; set; } = new AnalysisTextType();
     #endregion
     public SafeListObserverable<BradeZo.Viewer.View.Layer> Layers { get; set; } = new SafeListObserverable<BradeZo.Viewer.View.Layer>();

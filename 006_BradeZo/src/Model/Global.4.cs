@@ -8,6 +8,7 @@ using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
 using BradeZo.Viewer.View.Toys;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -392,12 +393,12 @@ namespace BradeZo.Model
 
         public void InitDataCenter()
         {
-            SystemDataCenter = DataCenterHelper.DataCenterFactory<DB.DBSqlite>("System", db => db.DbName = "System");
+            SystemDataCenter = DataCenterHelper.DataCenterFactory<Modules.Database.DB.DBSqlite>("System", db => db.DbName = "System");
             
             if (!Directory.Exists(lowCodeDBDir))
                 Directory.CreateDirectory(lowCodeDBDir);
             
-            LowCodeDataCenter = DataCenterHelper.DataCenterFactory<DB.DBSqlite>("LowCode", db => { db.DbName = "LowCode"; db.SpecialFileDirectory = lowCodeDBDir; });
+            LowCodeDataCenter = DataCenterHelper.DataCenterFactory<Modules.Database.DB.DBSqlite>("LowCode", db => { db.DbName = "LowCode"; db.SpecialFileDirectory = lowCodeDBDir; });
         }
         public void InitAllData()
         {
@@ -677,6 +678,35 @@ namespace BradeZo.Model
                     if (isCancel)
                         return;
                 }
+            }
+        }
+
+        /// <summary>
+        /// 属性默认值：GetDefaultProperties 记录的一个属性的初始值
+        /// </summary>
+        public class PropertyDefaultsCache
+        {
+            public string Name { get; set; }
+            public object DefaultValue { get; set; }
+            public PropertyDetail PD { get; set; }
+        }
+
+        /// <summary>
+        /// 属性默认值缓存，按 (属性条目名, 属性名, 类型名) 查找；PropertyMonitor 用它判断一行是否仍为默认值
+        /// </summary>
+        public class PropertiesDefaultsCache
+        {
+            public static PropertiesDefaultsCache Instance { get; } = new PropertiesDefaultsCache();
+            private readonly ConcurrentDictionary<(string, string, string), PropertyDefaultsCache> caches = new ConcurrentDictionary<(string, string, string), PropertyDefaultsCache>();
+
+            public void Add(string detailName, string propertyName, string typeName, PropertyDefaultsCache cache)
+            {
+                caches[(detailName, propertyName, typeName)] = cache;
+            }
+
+            public PropertyDefaultsCache Get(string detailName, string propertyName, string typeName)
+            {
+                return caches.TryGetValue((detailName, propertyName, typeName), out var cache) ? cache : null;
             }
         }
     }

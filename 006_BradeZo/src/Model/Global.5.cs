@@ -236,12 +236,12 @@ namespace BradeZo.Model
                         object value = null;
 
                         // A detail of any other DetailType is still written, with a null value.
-                        if (detail.DetailType == PropertyDetail.DetailTypeEnum.PInfo)
+                        if (detail.DetailType == Dispatch.PPT.PropertyDetail.DetailTypeEnum.PInfo)
                         {
                             PropertyInfo info = detail.PropertyInfo;
                             value = info.GetValue(this);
                         }
-                        else if (detail.DetailType == PropertyDetail.DetailTypeEnum.GInfo)
+                        else if (detail.DetailType == Dispatch.PPT.PropertyDetail.DetailTypeEnum.GInfo)
                         {
                             IGlobalProperty info = detail.GPropertyInfo;
                             value = info.GetValue(this);
@@ -300,7 +300,7 @@ namespace BradeZo.Model
                     {
                         var detail = prodetail.Value;
 
-                        if (detail.DetailType == PropertyDetail.DetailTypeEnum.PInfo)
+                        if (detail.DetailType == Dispatch.PPT.PropertyDetail.DetailTypeEnum.PInfo)
                         {
                             //获取对应此detail的属性
                             PropertyInfo info = detail.PropertyInfo;
@@ -320,7 +320,7 @@ namespace BradeZo.Model
                                 jobj.Remove(detail.Keyname);
                             }
                         }
-                        else if (detail.DetailType == PropertyDetail.DetailTypeEnum.GInfo)
+                        else if (detail.DetailType == Dispatch.PPT.PropertyDetail.DetailTypeEnum.GInfo)
                         {
                             //给GInfo属性赋值和PInfo一样，应为GInfo获取的键值对中不会含有UserGroup和UserName所以不需要调用InitUse
                             IGlobalProperty pgl = detail.GPropertyInfo;

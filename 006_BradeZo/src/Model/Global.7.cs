@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using BradeZo.Dispatch.PPT;
 
 namespace BradeZo.Model
 {

@@ -43,7 +43,6 @@ using static BradeZo.Model.Global;
 using SkiaSharp;
 using NPOI.SS.Formula.Functions;
 using BradeZo.Model.Interface;
-using GeomotryAsset;
 using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using static System.Windows.Forms.AxHost;
@@ -90,6 +89,7 @@ using QRCoder;
 using System.Security.Cryptography;
 using System.ServiceProcess;
 using System.Security.Policy;
+using Task = System.Threading.Tasks.Task;
 
 namespace BradeZo.Model
 {

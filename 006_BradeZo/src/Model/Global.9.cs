@@ -14,6 +14,7 @@ using BradeZo.Modules.Property;
 using BradeZo.Modules.Recorder;
 using BradeZo.PublicAPI;
 using BradeZo.Viewer.View;
+using Task = System.Threading.Tasks.Task;
 
 namespace BradeZo.Model
 {
@@ -830,11 +831,12 @@ namespace BradeZo.Model
 			}
 		}
 
-		public delegate void ActiveTabNameChangedEventHandler(object sender, ActiveTabNameChangedEventArgs e);
-		public delegate void EditModeChangedEventHandler(object sender, EditModeChangedEventArgs e);
-		public delegate void LoginChangedEventHandler(object sender, LoginChangedEventArgs e);
-		public delegate void LoginErrorEventHandler(object sender, LoginErrorEventArgs e);
-		public delegate void OperateChangedEventHandler(object sender, OperateChangedEventArgs e);
+		/// <summary>
+		/// PC脚本：应用脚本、初始化脚本和协议脚本共同的标记接口，载入后记入 PCScripts
+		/// </summary>
+		public interface IPCScript
+		{
+		}
 
 		/// <summary>
 		/// 仿真模式
@@ -960,7 +962,7 @@ namespace BradeZo.Model
 		public bool Copiable { get; }
 		public bool NotApplyWithFormat { get; }
 
-		public CopiableAttribute(bool copiable, bool notApplyWithFormat = false)
+		public CopiableAttribute(bool copiable = true, bool notApplyWithFormat = false)
 		{
 			Copiable = copiable;
 			NotApplyWithFormat = notApplyWithFormat;

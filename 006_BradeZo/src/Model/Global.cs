@@ -1,4 +1,3 @@
-using GeomotryAsset;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.StaticFiles;
@@ -53,7 +52,6 @@ namespace BradeZo.Model
         public List<string> Log_ViewType { get; set; }
         public List<string> Log_ViewSource { get; set; }
 
-        private double simulatorRate = 1d;
         public double SimulatorRate
         {
             get => simulatorRate;
@@ -64,7 +62,6 @@ namespace BradeZo.Model
             }
         }
 
-        private string simulatorRunTime = "00:00:00";
         public string SimulatorRunTime
         {
             get => simulatorRunTime;
@@ -159,7 +156,6 @@ namespace BradeZo.Model
 
 
 
-        private bool simulatorEnable = false;
         public bool SimulatorEnable
         {
             get => simulatorEnable;
@@ -178,7 +174,6 @@ namespace BradeZo.Model
             }
         }
 
-        private SimulatorModeEnum simulatorMode = SimulatorModeEnum.Virtual;
         public SimulatorModeEnum SimulatorMode
         {
             get => simulatorMode;
@@ -189,7 +184,6 @@ namespace BradeZo.Model
             }
         }
 
-        private bool cargoFocusMode = false;
         public bool CargoFocusMode
         {
             get => cargoFocusMode;
@@ -220,7 +214,6 @@ namespace BradeZo.Model
             }
         }
 
-        private string supportUpdateStr;
         public string SupportUpdateStr
         {
             get => supportUpdateStr;
@@ -243,7 +236,6 @@ namespace BradeZo.Model
             });
         }
 
-        private string windowsTitle = $"IxneLin";
         public string WindowsTitle
         {
             get => windowsTitle;
@@ -254,8 +246,6 @@ namespace BradeZo.Model
             }
         }
 
-        private bool showFloorSelector = false;
-        bool showFloorSelectorPrev = false;
         public bool ShowFloorSelector
         {
             get => showFloorSelector;
@@ -337,7 +327,6 @@ namespace BradeZo.Model
             VirtualHelper.Instance.Dispose();
         }
 
-        private string sn;
         public string SN
         {
             get => sn;
@@ -408,7 +397,6 @@ namespace BradeZo.Model
             return Instance.PCScripts.Where(x => x.Item1.GetType() == typeof(T)).FirstOrDefault().Item1;
         }
 
-        private double fps = 0;
         public double FPS
         {
             get => fps;
@@ -419,7 +407,6 @@ namespace BradeZo.Model
             }
         }
 
-        private double cpu = 0;
         public double CPU
         {
             get => cpu;
@@ -430,7 +417,6 @@ namespace BradeZo.Model
             }
         }
 
-        private double ram = 0;
         public double RAM
         {
             get => ram;
@@ -441,7 +427,19 @@ namespace BradeZo.Model
             }
         }
 
-        private Point coordinateInfo = new Point();
+        /// <summary>
+        /// 环境监控：设备与室内的温度、湿度（SCanvas 的环境监控模拟写入）
+        /// </summary>
+        public double Temperature { get; set; }
+        public double Humidity { get; set; }
+        public double RoomTemperature { get; set; }
+        public double RoomHumidity { get; set; }
+
+        /// <summary>
+        /// 无效坐标 (NaN, NaN)，表示“尚无坐标”
+        /// </summary>
+        public static Point NAN { get; } = new Point(double.NaN, double.NaN);
+
         public Point CoordinateInfo
         {
             get => coordinateInfo;
@@ -452,7 +450,6 @@ namespace BradeZo.Model
             }
         }
 
-        private string currentProjectPath = "";
         public string CurrentProjectPath
         {
             get => currentProjectPath;
@@ -466,7 +463,6 @@ namespace BradeZo.Model
         public delegate void ActiveTabNameChangedEventHandler(object sender, ActiveTabNameChangedEventArgs e);
         public event ActiveTabNameChangedEventHandler ActiveTabNameChangedEvent;
 
-        private string activeTabName = "Tab_Map";
         public string ActiveTabName
         {
             get => activeTabName;
@@ -522,7 +518,6 @@ namespace BradeZo.Model
         }
 
         #region 041 調度率計算
-        private string trafficRatio;
         public string TrafficRatio
         {
             get => trafficRatio;
@@ -536,7 +531,6 @@ namespace BradeZo.Model
 
 
         #region 041 設備使用率
-        private string devUseage;
         public string DevUseage
         {
             get => devUseage;
@@ -549,7 +543,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 搬送時間
-        private object _lockRecordTCTime = new object();
         public void RecordTCTime()
         {
             lock (_lockRecordTCTime)
@@ -582,9 +575,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 搬送數量
-        object _lockCarryCount = new object();
-        List<int> _carryCount = new List<int>();
-        int precCarryCount = 0;
         public void RecordCarryCount()
         {
             lock (_lockCarryCount)
@@ -625,10 +615,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 效能估計
-        object _lockFPSs = new object();
-        List<double> FPSs = new List<double>();
-        object _lockCPUs = new object();
-        List<double> CPUs = new List<double>();
         /// <summary>
         /// This keeps a rolling window of the last 1024 values, and GetFPSAverage averages only
         /// those. The same holds for CPU.
@@ -672,8 +658,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 最大/平均 導航時間
-        object _lockNavigateTimes = new object();
-        List<double> NavigateTimes = new List<double>();
         /// <summary>
         /// This keeps only the last 256 navigation times. The max and average cover that window,
         /// and an empty window gives 0.
@@ -715,8 +699,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 最大/平均 等待管制時間
-        object _lockWaittingTimes = new object();
-        List<double> WaittingTimes = new List<double>();
         /// <summary>
         /// This keeps only the last 256 waiting times. The max and average cover that window, and
         /// an empty window gives 0.
@@ -757,7 +739,6 @@ namespace BradeZo.Model
         }
 
 
-        private string maxNavigateTime;
         public string MaxNavigateTime
         {
             get => maxNavigateTime;
@@ -768,7 +749,6 @@ namespace BradeZo.Model
             }
         }
 
-        private string averageNavigateTime;
         public string AverageNavigateTime
         {
             get => averageNavigateTime;
@@ -779,7 +759,6 @@ namespace BradeZo.Model
             }
         }
 
-        private string maxWaittingTime;
         public string MaxWaittingTime
         {
             get => maxWaittingTime;
@@ -790,7 +769,6 @@ namespace BradeZo.Model
             }
         }
 
-        private string averageWaittingTime;
         public string AverageWaittingTime
         {
             get => averageWaittingTime;
@@ -803,7 +781,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041導航失敗次數及ID
-        private int navigateFailedCount;
         public int NavigateFailedCount
         {
             get => navigateFailedCount;
@@ -815,7 +792,6 @@ namespace BradeZo.Model
         }
 
 
-        private string navigateFailedAgv;
         public string NavigatefFailedAgv
         {
             get => navigateFailedAgv;
@@ -828,7 +804,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 交管計算([當前Agv數量]/[當前LDS路徑總數])
-        private string trafficControlRate;
         public string TrafficControlRate
         {
             get => trafficControlRate;
@@ -839,7 +814,6 @@ namespace BradeZo.Model
             }
         }
 
-        private int navigateCount;
         public int NavigateCount
         {
             get => navigateCount;
@@ -852,7 +826,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 GW空閒率計算（[怠速無任何導航任務的Agv數量]/[場域內Agv總數])
-        private string idleAgvRate;
         public string IdleAgvRate
         {
             get => idleAgvRate;
@@ -865,7 +838,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 (GW)平均速度
-        private string averageSpeed;
         public string AverageSpeed
         {
             get => averageSpeed;
@@ -878,7 +850,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 Agv平均電量
-        private string averageBattery;
         public string AverageBattery
         {
             get => averageBattery;
@@ -891,7 +862,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 Agv搬運數量
-        private int carryCount;
         public int CarryCount
         {
             get => carryCount;
@@ -902,7 +872,6 @@ namespace BradeZo.Model
             }
         }
 
-        private string averageCarryCount;
         public string AverageCarryCount
         {
             get => averageCarryCount;
@@ -916,7 +885,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 複雜度
-        private string roadComplex;
         public string RoadComplex
         {
             get => roadComplex;
@@ -930,7 +898,6 @@ namespace BradeZo.Model
 
 
         #region 041 2分鐘內的平均搬送時間
-        private string tcCount;
         public string TcCount
         {
             get => tcCount;
@@ -943,7 +910,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 2分鐘內的重複導航次數/重複導航次數有重複導航的Agv總數/跑任務的Agv數量
-        private string renavigateCount;
         public string RenavigateCount
         {
             get => renavigateCount;
@@ -956,7 +922,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 2分鐘內的重複導航次數/重複導航次數有重複導航的Agv總數/跑任務的Agv數量
-        private string renavigateRate;
         public string RenavigateRate
         {
             get => renavigateRate;
@@ -969,7 +934,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 041 有貨作業率（任務中Agv數量/跑任務的Agv數量）
-        private string haveCargoRate;
         public string HaveCargoRate
         {
             get => haveCargoRate;
@@ -983,7 +947,6 @@ namespace BradeZo.Model
 
         #region GW行走長度
         public double DistanceTotalValue { get; set; }
-        private string distanceTotal;
         public string DistanceTotal
         {
             get => distanceTotal;
@@ -997,7 +960,6 @@ namespace BradeZo.Model
 
         #region 有效任務數量
         public int ValidTaskCountValue { get; set; }
-        private string validTaskCount;
         public string ValidTaskCount
         {
             get => validTaskCount;
@@ -1011,7 +973,6 @@ namespace BradeZo.Model
         #endregion
 
         #region 平均FPS
-        private string averageFPS;
         public string AverageFPS
         {
             get => averageFPS;
@@ -1023,7 +984,6 @@ namespace BradeZo.Model
         }
         #endregion
         #region 平均CPU
-        private string averageCPU;
         public string AverageCPU
         {
             get => averageCPU;
@@ -1035,7 +995,6 @@ namespace BradeZo.Model
         }
         #endregion
 
-        private int viewsCount;
         public int ViewsCount
         {
             get => viewsCount;
@@ -1049,7 +1008,6 @@ namespace BradeZo.Model
             }
         }
 
-        private double reDrawCount = 0;
         public double ReDrawCount
         {
             get => reDrawCount;
@@ -1212,7 +1170,7 @@ namespace BradeZo.Model
                 if (drawingSelf is IRenderThing render)
                     areas = render.InArea;
                 else if (drawingSelf == null)
-                    areas = AreaList.GetAreas(Global.Instance.AreaList, new Rect(point, new Size(1, 1)));
+                    areas = Navigation.AreaList.GetAreas(Global.Instance.AreaList, new Rect(point, new Size(1, 1)));
                 // Distinct is needed because one drawing can be listed in several area cells it
                 // overlaps.
                 var actives = areas.SelectMany(x => Global.Instance.AreaList.GetMapChildren(x)).Where(x => DrawingAsset.GetValidNetwork(x)).Distinct();

@@ -29,7 +29,7 @@ namespace BradeZo.Model
         public int Depth { get; set; } = Int32.MaxValue;
 
 
-        public HashSet<(int x, int y)> InArea { get; set; } = new HashSet<(int, int)>();
+        public HashSet<(int, int)> InArea { get; set; } = new HashSet<(int, int)>();
         public object lockInArea { get; set; } = new object();
 
         #region 상태

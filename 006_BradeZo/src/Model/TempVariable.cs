@@ -16,6 +16,6 @@ namespace BradeZo.Model
             get => Vars.WhereFirstOrDefault(x => x.Name == name);
         }
 
-        public SafeList<TempVariable> Vars { get; set; } = new SafeList<TempVariable>();
+        public Global.SafeList<TempVariable> Vars { get; set; } = new Global.SafeList<TempVariable>();
     }
 }

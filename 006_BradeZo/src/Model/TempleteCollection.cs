@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static BradeZo.Model.Global;
+using BradeZo.Viewer.View;
 
 namespace BradeZo.Model
 {

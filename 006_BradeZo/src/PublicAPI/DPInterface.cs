@@ -3,7 +3,7 @@ namespace BradeZo.PublicAPI
 {
     public interface DPInterface
     {
-        event DPPropertyChanged DPPropertyChanged;
+        event Tools.DP.DPPropertyChanged DPPropertyChanged;
         void OnDPPropertyChanged(object value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = "");
         /// <summary>
         /// A long, not a System.Guid.

@@ -42,7 +42,7 @@ namespace BradeZo.PublicAPI
         static internal string DbHelperDir
         {
             // Root folder for database files, created by Init when missing.
-            get => PublicAPI.Associate.GetApplicationDirectory() + "\\ScriptDataBase\\";
+            get => Associate.GetApplicationDirectory() + "\\ScriptDataBase\\";
         }
 
 

@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Windows.Documents;
 using BradeZo.Dispatch;
 using BradeZo.Model;
-using GeomotryAsset;
 using BradeZo.Viewer.View;
 using System.Collections;
 using Newtonsoft.Json.Linq;

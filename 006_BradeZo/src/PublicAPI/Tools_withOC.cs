@@ -208,7 +208,7 @@ namespace BradeZo.PublicAPI
             public void OpenOrCreateDatabase(string dbName, bool ignoreProjectName = false)
             {
                 DbName = dbName;
-                string path = Tools.Associate.GetApplicationDirectory() + @"\DataProtect\" + dbName + ".db";
+                string path = Associate.GetApplicationDirectory() + @"\DataProtect\" + dbName + ".db";
                 SQLiteConnection dbConnection = null;
                 if (System.IO.File.Exists(path))
                 {
@@ -240,13 +240,13 @@ namespace BradeZo.PublicAPI
             internal SQLiteConnection CreateDatabase(string dbName, bool ignoreProjectName = false)
             {
                 DbName = dbName;
-                if (!System.IO.Directory.Exists(Tools.Associate.GetApplicationDirectory() + @"\DataProtect"))
+                if (!System.IO.Directory.Exists(Associate.GetApplicationDirectory() + @"\DataProtect"))
                 {
-                    System.IO.Directory.CreateDirectory(Tools.Associate.GetApplicationDirectory() + @"\DataProtect");
+                    System.IO.Directory.CreateDirectory(Associate.GetApplicationDirectory() + @"\DataProtect");
                 }
                 if (!string.IsNullOrEmpty(Model.DataModel.model.ProjectName) | ignoreProjectName)
                 {
-                    var path = Tools.Associate.GetApplicationDirectory() + @"\DataProtect\" + dbName + ".db";
+                    var path = Associate.GetApplicationDirectory() + @"\DataProtect\" + dbName + ".db";
                     SQLiteConnection.CreateFile(path);
                     //打开数据库
                     SQLiteConnectionStringBuilder connstr = new SQLiteConnectionStringBuilder

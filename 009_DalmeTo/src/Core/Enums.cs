@@ -71,10 +71,10 @@ namespace DalmeTo
 
     /// <summary>
     /// Cause of a block reason (BlockReason.Suppose); BlockReason.SupposeStringMapping gives its text.
+    /// It crosses to the shell as an integer: NoBlock is 0, the causes follow in SupposeStringMapping's order.
     /// </summary>
     public enum Suppose
     {
-        None,
         NoBlock,
         KeepDistanceWithTailAgv,
         AreaLocked,
@@ -94,6 +94,7 @@ namespace DalmeTo
         TrafficControl,
         ManualControl,
         IgnoreWayBreak,
+        None,
         CaseBypassStation,
         CrossTrackLimit,
         FinalResPointLock,

@@ -1,3 +1,4 @@
+using static BradeZo.Dispatch.LowCode.Assist;
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.LowCode.Controls;
 using BradeZo.Model.Interface;
@@ -409,7 +410,7 @@ namespace BradeZo.Dispatch.LowCode
                         // generic argument. For a Value of type X<Y<K,V>>, the element type is V.
                         Type lt = ValueProperty.PropertyType.GenericTypeArguments.Length > 0 ? ValueProperty.PropertyType.GenericTypeArguments[0] : null;
                         lt = lt.GenericTypeArguments.Length > 0 ? lt.GenericTypeArguments[1] : null;
-                        if (lt != null && ConvertTo(value, lt, out ovalue))
+                        if (lt != null && ConvertTo(value, lt, ref ovalue))
                         {
                             MethodInfo valueAdd = GetType().GetMethod("ValueAdd");
                             MethodInfo valueRemoveAt = GetType().GetMethod("ValueRemoveAt");
@@ -432,7 +433,7 @@ namespace BradeZo.Dispatch.LowCode
                         object ovalue = null;
                         // A non-null valueType overrides the property type as the conversion
                         // target. If conversion fails, neither Value nor the editor changes.
-                        if (ConvertTo(value, valueType==null? ValueProperty.PropertyType : valueType, out ovalue))
+                        if (ConvertTo(value, valueType==null? ValueProperty.PropertyType : valueType, ref ovalue))
                         {
                             ValueProperty.SetValue(this, ovalue);
                             this.Editor.Value = ovalue;
@@ -457,7 +458,7 @@ namespace BradeZo.Dispatch.LowCode
                         if (ValueProperty == null)
                             ValueProperty = this.GetType().GetProperty("Value");
                         object ovalue = null;
-                        if (ConvertTo(value, valueType == null ? ValueProperty.PropertyType : valueType, out ovalue))
+                        if (ConvertTo(value, valueType == null ? ValueProperty.PropertyType : valueType, ref ovalue))
                         {
                             ValueProperty.SetValue(this, ovalue);
                             this.Editor.Value = ovalue;
@@ -605,7 +606,7 @@ namespace BradeZo.Dispatch.LowCode
             {
 
                 object ovalue = "";
-                Assist.ConvertTo<string>(typeof(string), this.Value.GetType(), this.Value, out ovalue);
+                Assist.ConvertTo<string>(typeof(string), this.Value.GetType(), this.Value, ref ovalue);
                 var jedat = new JObject();
                 jedat.Add(new JProperty("Value", ovalue));
                 jedat.Add(new JProperty("ValueType", this.Value.GetType().FullName));

@@ -22,7 +22,7 @@ namespace BradeZo.Dispatch.LowCode
                 _value = value;
                 CurValue = _value;
                 // The preview is only rebuilt while the low-code tab is shown.
-                if (Global.Instance.ActiveTabName == "Tab_LowCode")
+                if (BradeZo.Model.Global.Instance.ActiveTabName == "Tab_LowCode")
                     EndpointToolkit.GetValuePreview<T>(this);
             }
         }
@@ -98,7 +98,7 @@ namespace BradeZo.Dispatch.LowCode
                 // Replacing the list notifies with no sender and does not take lockValue.
                 this.OnNotifyChanged(ref _value, null, value, "Value");
                 CurValue = value;
-                if (Global.Instance.ActiveTabName == "Tab_LowCode")
+                if (BradeZo.Model.Global.Instance.ActiveTabName == "Tab_LowCode")
                     EndpointToolkit.GetValuePreview<T>(this);
             }
         }
@@ -227,7 +227,7 @@ namespace BradeZo.Dispatch.LowCode
                 this.OnNotifyChanged(ref _value, this, value, "Value");
                 _value = value;
                 CurValue = _value;
-                if (Global.Instance.ActiveTabName == "Tab_LowCode")
+                if (BradeZo.Model.Global.Instance.ActiveTabName == "Tab_LowCode")
                     EndpointToolkit.GetValuePreview<T>(this);
             }
         }

@@ -285,7 +285,7 @@ namespace BradeZo.Dispatch.LowCode
     /// <summary>
     /// Pin node that marks where a state is entered or left, chosen by IsExtrance and IsExit.
     /// </summary>
-    public class StateIONode : LowCodeNode, IStateInfo
+    public class StateIONode : LowCodeNode, IStateInfo, IStateIONode
     {
         public static string NameDefine { get; set; } = "跃迁引脚";
 

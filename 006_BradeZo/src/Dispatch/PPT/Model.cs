@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Viewer.View;
 using System;
+using DalmeTo;
 
 namespace BradeZo.Dispatch.PPT
 {

@@ -270,6 +270,8 @@ namespace BradeZo.Dispatch.PPT
         {
             None, Button, CheckBox, ComboBox, TextBox, Title, Verify
             , MultiComboBox, Slider, LedArray, ColorPicker, Chart, ListRecord, EditorListRecord
+            // A value that is read and written as text; scripts name the text box this way.
+            , ReadAndWrite = TextBox
         }
 
 
@@ -291,6 +293,8 @@ namespace BradeZo.Dispatch.PPT
         public enum WorkSystemModeEnum
         {
             AllMode, EditMode, OnlyEditShowMode, OnlyRunShowMode
+            // Scripts name the run-time modes (viewer, simulation) this way.
+            , Viewer = OnlyRunShowMode, ViewerAndSimulation = OnlyRunShowMode
         }
         /// <summary>
         /// One visibility rule. The constructor used fixes the mode, so only BooleanFlag or only

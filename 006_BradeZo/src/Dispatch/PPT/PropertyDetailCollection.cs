@@ -62,7 +62,7 @@ namespace BradeZo.Dispatch.PPT
         /// Adds an entry for the property chosen by a lambda such as x =&gt; x.Width. The body must
         /// be a direct member access; a conversion or a call in the body fails the cast below.
         /// </summary>
-        public static PropertyDetail PropertyAdd<T, TValue>(this PropertyDetailCollection show, Expression<Func<T, TValue>> memberAccess, string _keyname, PropertyDetail.WorkSystemModeEnum workMode)
+        public static PropertyDetail PropertyAdd<T, TValue>(this PropertyDetailCollection show, Expression<Func<T, TValue>> memberAccess, string _keyname, PropertyDetail.WorkSystemModeEnum workMode = PropertyDetail.WorkSystemModeEnum.AllMode)
         {
             if (memberAccess == null || memberAccess.Body == null) return null;
             PropertyInfo prop = null;
@@ -106,7 +106,7 @@ namespace BradeZo.Dispatch.PPT
         /// Entry with no backing property. The key name is used both as the member name and as the
         /// key name.
         /// </summary>
-        public static PropertyDetail PropertyAdd(this PropertyDetailCollection show, string _keyname, PropertyDetail.WorkSystemModeEnum workMode)
+        public static PropertyDetail PropertyAdd(this PropertyDetailCollection show, string _keyname, PropertyDetail.WorkSystemModeEnum workMode = PropertyDetail.WorkSystemModeEnum.AllMode)
         {
             var item = new PropertyDetail(show.Map, null, show.TypeName, _keyname, _keyname);
             item.WorkMode = workMode;

@@ -1,4 +1,3 @@
-using GeomotryAsset;
 using MySqlX.XDevAPI.Relational;
 using BradeZo.UControl;
 using BradeZo.Viewer.View;

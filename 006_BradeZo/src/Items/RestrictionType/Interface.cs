@@ -16,7 +16,7 @@ namespace BradeZo.Items.RestrictionType
     /// <summary>
     /// OnTestRouting returns bool?, which gives three outcomes: true, false and null.
     /// </summary>
-    public interface IRestriction : INotifyPropertyChanged, ISerialize
+    public interface IRestriction : INotifyPropertyChanged, DalmeTo.ISerialize
     {
         event TestRoutingEventHandler TestRoutingEvent;
         bool TestRoutingEventConnectted();

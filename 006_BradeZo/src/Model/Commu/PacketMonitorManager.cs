@@ -1,6 +1,7 @@
 using BradeZo.Dispatch;
 using BradeZo.Items;
 using BradeZo.Modules.Database;
+using static BradeZo.Model.Global;
 using System;
 using System.Collections;
 using System.Collections.Generic;

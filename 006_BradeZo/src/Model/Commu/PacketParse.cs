@@ -40,7 +40,7 @@ namespace BradeZo.Model.Commu
         /// <summary>
         /// Color and Brush are separate; changing one does not update the other.
         /// </summary>
-        public Color Color { get; set; } = "#FFFFFF".ToColor();
+        public Color Color { get; set; } = ToColor("#FFFFFF");
         public System.Windows.Media.Brush Brush { get; set; } = "#FFFFFF".ToBrush();
         public PacketParse(string name, PacketTypeEnum packetType)
         {

@@ -1,4 +1,5 @@
 using BradeZo.Model.Interface;
+using static BradeZo.Model.Global;
 using System;
 
 namespace BradeZo.Model.Commu

@@ -2,6 +2,7 @@ using Modbus.Device;
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
 using BradeZo.Model.Commu;
+using BradeZo.Model.Navigation;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Modules.Property;
 using BradeZo.Modules.Recorder;
@@ -488,6 +489,10 @@ namespace BradeZo.Model.Interface
         /// 联系标识，当AGV符合要求时
         /// </summary>
         string AgvOn { get; }
+        /// <summary>
+        /// 通讯是否连接
+        /// </summary>
+        bool Connectted { get; }
         /// <summary>
         /// Agv路径最大分段长度
         /// </summary>

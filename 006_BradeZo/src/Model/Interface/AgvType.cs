@@ -9,7 +9,7 @@ namespace BradeZo.Model.Interface
     /// Vehicle type shared by many Agvs. Changing Width, Height or CanBePush recomputes lock areas
     /// for every vehicle that holds this same instance.
     /// </summary>
-    public class AgvType : IAgvType, Viewer.View.ISerialize
+    public class AgvType : IAgvType, DalmeTo.ISerialize
     {
         public AgvType()
         {

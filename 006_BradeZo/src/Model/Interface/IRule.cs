@@ -165,7 +165,7 @@ namespace BradeZo.Model.Interface
     /// <summary>
     /// 触发器
     /// </summary>
-    public interface IRuleTriggerN : ISerialize
+    public interface IRuleTriggerN : DalmeTo.ISerialize
     {
         /// <summary>
         /// 输入

@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Xml.Linq;
+using static BradeZo.Model.Global;
 
 namespace BradeZo.Model.Interface
 {
@@ -23,7 +24,7 @@ namespace BradeZo.Model.Interface
     /// Station contract. The static members below draw a station's route-count badge and
     /// restriction icons, and compute the badge area.
     /// </summary>
-    public interface IStation : IDev, ICargoAreaOwner
+    public interface IStation : IDev, ICargoAreaOwner, ICanRestrictionDevive
     {
 
         // 事件：进站

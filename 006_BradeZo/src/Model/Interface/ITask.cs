@@ -36,7 +36,7 @@ namespace BradeZo.Model.Interface
     /// 任务IO
     /// 用于在实例管理中使用
     /// </summary>
-    public interface ITaskIO : INotifyPropertyChanged, ISerialize
+    public interface ITaskIO : INotifyPropertyChanged, DalmeTo.ISerialize
     {
         /// <summary>
         /// 方向
@@ -132,7 +132,7 @@ namespace BradeZo.Model.Interface
     /// <summary>
     /// 任务IO连接信息
     /// </summary>
-    public interface ITaskIOConnection : ISerialize
+    public interface ITaskIOConnection : DalmeTo.ISerialize
     {
         /// <summary>
         /// 输入

@@ -41,7 +41,7 @@ namespace BradeZo.Model.Interface
         /// The type is stored even when the matching argument is null. In that case both references
         /// are cleared, and Refresh searches only if the type is Unknown.
         /// </summary>
-        public void SetLocation(LocationTypeEnum type, IMarkPoint markpoint, IPath path)
+        public void SetLocation(LocationTypeEnum type, IMarkPoint markpoint = null, IPath path = null)
         {
 
             LocationType = type;

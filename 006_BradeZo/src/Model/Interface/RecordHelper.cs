@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using static BradeZo.Model.Global;
 
 namespace BradeZo.Model.Interface
 {

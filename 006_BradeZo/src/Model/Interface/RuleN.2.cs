@@ -16,7 +16,7 @@ namespace BradeZo.Model.Interface
     /// Pairs a rule with the trigger graph that decides whether it fires. Check returns Rule when
     /// the graph passes, otherwise null.
     /// </summary>
-    public class RuleEntity : IRuleEntity, ISerialize, INotifyPropertyChanged
+    public class RuleEntity : IRuleEntity, DalmeTo.ISerialize, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler? PropertyChanged;
         public void OnPropertyChanged([CallerMemberName] string propertyName = "")
@@ -168,7 +168,7 @@ namespace BradeZo.Model.Interface
     /// connections from outputs to inputs. The logic node named 输出 is the end node whose "Input"
     /// holds the result.
     /// </summary>
-    public class RuleTriggerCollection : IRuleTriggerCollection, ISerialize
+    public class RuleTriggerCollection : IRuleTriggerCollection, DalmeTo.ISerialize
     {
         public SafeListObserverable<IRuleTriggerN> Triggers { get; set; } = new SafeListObserverable<  IRuleTriggerN>();
         public SafeListObserverable<RuleTriggerIOConnection> Connections { get; set; } = new SafeListObserverable<RuleTriggerIOConnection>();
@@ -361,7 +361,7 @@ namespace BradeZo.Model.Interface
     /// <summary>
     /// Logic node. Function computes outputs from inputs and is rerun on every input Value change.
     /// </summary>
-    public class TriggerLogic : IRuleTriggerN, ISerialize, INotifyPropertyChanged
+    public class TriggerLogic : IRuleTriggerN, DalmeTo.ISerialize, INotifyPropertyChanged
     {
         public string Name { get; set; }
         private string showName = "";
@@ -534,7 +534,7 @@ namespace BradeZo.Model.Interface
     /// Condition node. CheckFunc tests runtime data against Paras, and the result is written to the
     /// bool output 输出.
     /// </summary>
-    public class RuleTrigger : IRuleTrigger, IRuleTriggerN, ISerialize, INotifyPropertyChanged
+    public class RuleTrigger : IRuleTrigger, IRuleTriggerN, DalmeTo.ISerialize, INotifyPropertyChanged
     {
         public string Name { get; set; }
         public string Description { get; set; }

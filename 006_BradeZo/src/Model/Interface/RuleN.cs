@@ -4,7 +4,7 @@ using BradeZo.Viewer.View;
 
 namespace BradeZo.Model.Interface
 {
-    public class RuleN : IRuleN, ISerialize
+    public class RuleN : IRuleN, DalmeTo.ISerialize
     {
         public string Name { get; set; }
         string showName = "";

@@ -30,7 +30,7 @@ namespace BradeZo.Model.Interface
     /// This is the non-generic base of RuleParaValue&lt;T&gt;. Value is only reached through
     /// reflection, so code that holds a RuleParaN can read and write it without knowing T.
     /// </summary>
-    public class RuleParaN : IRuleParaN, ISerialize
+    public class RuleParaN : IRuleParaN, DalmeTo.ISerialize
     {
         public string Name { get; set; }
         string showName = "";

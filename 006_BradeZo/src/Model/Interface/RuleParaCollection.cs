@@ -10,7 +10,7 @@ namespace BradeZo.Model.Interface
     /// <summary>
     /// This holds the parameters of one rule or trigger. Parent is the owning rule.
     /// </summary>
-    public class RuleParaCollection : BradeZo.Viewer.View.ISerialize
+    public class RuleParaCollection : DalmeTo.ISerialize
     {
         public Global.SafeList<RuleParaN> Paras { get; set; }=new Global.SafeList<RuleParaN>();
         public IRuleN Parent { get; set; }

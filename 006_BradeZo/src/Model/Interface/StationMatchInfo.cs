@@ -4,7 +4,7 @@ using System.Collections;
 
 namespace BradeZo.Model.Interface
 {
-    public class StationMatchInfo : ISerialize
+    public class StationMatchInfo : DalmeTo.ISerialize
     {
         public StationMatchInfoModeEnum MatchMode { get; set; }
         public string MatchSource

@@ -3,10 +3,11 @@ using BradeZo.Items;
 using BradeZo.Viewer.View;
 using System.Collections;
 using System.Collections.Generic;
+using static BradeZo.Model.Global;
 
 namespace BradeZo.Model.Interface
 {
-    public class StationType : IStationType, ISerialize
+    public class StationType : IStationType, DalmeTo.ISerialize
     {
         public string Name { get; set; }
         public SafeListObserverable<IStation> Stations { get; set; } = new SafeListObserverable<IStation>();

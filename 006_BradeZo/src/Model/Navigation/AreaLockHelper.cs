@@ -279,7 +279,7 @@ namespace BradeZo.Model.Navigation {
                             startRadian = agvA;
                         var gETDiffA = GeometryHelper.StdDiff2Angle(GeometryHelper.RadianToAngle((double)startRadian), GeometryHelper.RadianToAngle(agvA));
                         // The heading difference becomes signed: anticlockwise is negative.
-                        var _gETDiffA = gETDiffA.rotation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -gETDiffA.angle : gETDiffA.angle;
+                        var _gETDiffA = gETDiffA.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -gETDiffA.angle : gETDiffA.angle;
                         BradeZo.Items.Agv.CargoAreasLockArea(areas, agv, GeometryHelper.AngleToRadian(palletA) + GeometryHelper.AngleToRadian(_gETDiffA), keyPoint, true);
                         loopCount++;
                     }
@@ -289,7 +289,7 @@ namespace BradeZo.Model.Navigation {
                     path.GetPosAndTangent(routeItem.InStation.View.KeyPoint, path.PathLength, out var keyPoint1, out var angle1);
                     GeometryHelper.RectGetAreas(areas, keyPoint1, agvWidthPixel, agvHeightPixel, angle1, GeometryHelper.AngleToRadian((double)routeItem.Decision.WorkAngle), AgvView.SensorOffsetH, AgvView.SensorOffsetV, true);
                     var gETDiffA1 = GeometryHelper.StdDiff2Angle(GeometryHelper.RadianToAngle((double)startRadian), GeometryHelper.RadianToAngle(angle1));
-                    var _gETDiffA1 = gETDiffA1.rotation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -gETDiffA1.angle : gETDiffA1.angle;
+                    var _gETDiffA1 = gETDiffA1.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -gETDiffA1.angle : gETDiffA1.angle;
                     BradeZo.Items.Agv.CargoAreasLockArea(areas, agv, GeometryHelper.AngleToRadian(palletA) + GeometryHelper.AngleToRadian(_gETDiffA1), keyPoint1, true);
                 }
             }

@@ -114,6 +114,20 @@ namespace BradeZo.Model.Navigation
         }
         
         /// <summary>
+        /// Why a route cannot be reserved further. The kernel sends the same causes as integers
+        /// (CallWaitingChangedAsync), in the order of SupposeStringMapping; the two lock kinds
+        /// that AreaLockLinesDetect reports are bits above them.
+        /// </summary>
+        public enum Suppose
+        {
+            None = 0, Ok = 0,
+            ByAgv, ByAreaLock, ByBlockAgv, ByResPointOccupy, BySLock, ByUsedPocket, ByVirtualAreaLock, PathUnavailable,
+            ByResourcePointOccupy, ByVirtualPath, ByControlArea, ByCheckPoint, ByMaxSegmentLength, ByMaxSegmentRouteCount,
+            ByRotateAreaProtect, ByFlowControl, ManualTraffic, CaseBypassStation,
+            ByCircleLock = 256, BySingleLock = 512
+        }
+
+        /// <summary>
         /// 阻塞原因
         /// </summary>
         public class BlockReason : IBlockReason

@@ -488,6 +488,16 @@ namespace BradeZo.Model.Navigation
 
                     return false;
                 });
+
+                // Then each unfinished segment is checked in turn until one cannot be sent.
+                var sth = new SegmentSendState
+                {
+                    agv = agv, route = route, reason = reason, reasonPocket = reasonPocket, reasonResourcePoint = reasonResourcePoint,
+                    first = first, notLock = notLock, currentRouteLength = currentRouteLength, currentRouteCount = currentRouteCount,
+                    maxRouteLength = maxRouteLength, maxRouteCount = maxRouteCount, sticks = sticks
+                };
+                route.Routes.Foreach(routeItem => CanSegmentSend(routeItem, sth, minIdxSLock, minIdx, trfficSta, allOtherCollisionAL, _otherVALAgv));
+                flowControlRouteItem = sth.flowControlRouteItem;
             }
 
             // A pocket block replaces reason when it lies at or before reason's route item, or

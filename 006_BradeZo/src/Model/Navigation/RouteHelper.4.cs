@@ -467,7 +467,7 @@ namespace BradeZo.Model.Navigation
 
         }
 
-        public partial class SmartArray<T>:IEnumerable<T>, ISerialize
+        public partial class SmartArray<T>:IEnumerable<T>, DalmeTo.ISerialize
         {
             public object Parent { get; set; }
             public virtual event NotifyCollectionChangedEventHandler CollectionChanged;

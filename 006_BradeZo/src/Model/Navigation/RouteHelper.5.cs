@@ -8,7 +8,7 @@ namespace BradeZo.Model.Navigation
 {
     public static partial class RouteHelper
     {
-        public partial class SmartArray<T> : IEnumerable<T>, IEnumerable, ISerialize
+        public partial class SmartArray<T> : IEnumerable<T>, IEnumerable, DalmeTo.ISerialize
         {
             /// <summary>
             /// 删除范围
@@ -191,13 +191,13 @@ namespace BradeZo.Model.Navigation
             {
                 var t = GetType();
                 var args = t.GenericTypeArguments[0];
-                // Only element types implementing ISerialize are written; otherwise null is
+                // Only element types implementing DalmeTo.ISerialize are written; otherwise null is
                 // returned.
-                if (args.GetInterfaces().Contains(typeof(ISerialize)))
+                if (args.GetInterfaces().Contains(typeof(DalmeTo.ISerialize)))
                 {
                     var r = new Newtonsoft.Json.Linq.JObject();
                     var r1 = new Newtonsoft.Json.Linq.JArray();
-                    var a = this.Cast<ISerialize>();
+                    var a = this.Cast<DalmeTo.ISerialize>();
                     foreach (var c in a)
                     {
                         r1.Add(c.Serialize());
@@ -220,7 +220,7 @@ namespace BradeZo.Model.Navigation
                 var elementType = args;
                 bool hasinterface = false;
                 if (args.IsInterface) hasinterface = true;
-                if (args.GetInterfaces().Contains(typeof(ISerialize)))
+                if (args.GetInterfaces().Contains(typeof(DalmeTo.ISerialize)))
                 {
                     if (jobj[args.Name] != null)
                     {
@@ -235,14 +235,14 @@ namespace BradeZo.Model.Navigation
                                 if (b["Type"] != null)
                                 {
                                     var resolved = Type.GetType(b["Type"].ToString());
-                                    if (resolved != null && !(elementType.IsAssignableFrom(resolved) && typeof(ISerialize).IsAssignableFrom(resolved)))
+                                    if (resolved != null && !(elementType.IsAssignableFrom(resolved) && typeof(DalmeTo.ISerialize).IsAssignableFrom(resolved)))
                                         continue;
                                     args = resolved;
                                 }
                             }
                             // Activator.CreateInstance needs a public parameterless constructor.
                             var c = Activator.CreateInstance(args);
-                            (c as ISerialize).Deserialize(this, b as Newtonsoft.Json.Linq.JObject);
+                            (c as DalmeTo.ISerialize).Deserialize(this, b as Newtonsoft.Json.Linq.JObject);
                             // A failing cast or Add drops the entry silently.
                             try
                             {

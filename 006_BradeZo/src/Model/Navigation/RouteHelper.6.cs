@@ -14,6 +14,22 @@ namespace BradeZo.Model.Navigation
     public static partial class RouteHelper
     {
         /// <summary>
+        /// What LockResPoint hands to CanSegmentSend for one route: the vehicle and route, the
+        /// reasons it fills, and the totals and marks that carry from one segment to the next.
+        /// </summary>
+        private class SegmentSendState
+        {
+            public IAgv agv;
+            public IRoute route;
+            public BlockReason reason, reasonPocket, reasonResourcePoint;
+            public bool first = true, notLock;
+            public double currentRouteLength, maxRouteLength;
+            public int currentRouteCount, maxRouteCount;
+            public IRouteItem flowControlRouteItem;
+            public List<Stick> sticks;
+        }
+
+        /// <summary>
         /// Checks one route segment before it is sent. Every stop goes through sth.reason, which
         /// records the Suppose, the blocking station, vehicle or area and the LastCanRouteStation,
         /// and returns its Result(). Passing every check returns false, as a completed segment
@@ -21,8 +37,16 @@ namespace BradeZo.Model.Navigation
         /// totals and flowControlRouteItem on sth change with each call, so results depend on the
         /// order in which segments are checked.
         /// </summary>
-        private static bool CanSegmentSend(IRouteItem routeItem)
+        private static bool CanSegmentSend(IRouteItem routeItem, SegmentSendState sth, int minIdxSLock, int minIdx, IStation manualTrfficSta,
+            List<(List<IAreaLockCollection> collection, int index)> allOtherCollisionAL, IAgv otherVALAgv)
         {
+            // The locks this vehicle already holds at the segment's in (prev) or out (next)
+            // station; the second pair are its extension-bound locks there.
+            bool IsPrevHasCommon(IAreaLockCollection x) => x != null && x.Agv == sth.agv && x.ResPoint == routeItem.InStation.ResPoint && !x.IsExtensionPBSBound;
+            bool IsPrevHasCommon2(IAreaLockCollection x) => x != null && x.Agv == sth.agv && x.ResPoint == routeItem.InStation.ResPoint && x.IsExtensionPBSBound;
+            bool IsNextHasCommon(IAreaLockCollection x) => x != null && x.Agv == sth.agv && x.ResPoint == routeItem.OutStation.ResPoint && !x.IsExtensionPBSBound;
+            bool IsNextHasCommon2(IAreaLockCollection x) => x != null && x.Agv == sth.agv && x.ResPoint == routeItem.OutStation.ResPoint && x.IsExtensionPBSBound;
+
             if (routeItem.Completed) return false;
             // A virtual path is never sent. Its InStation is reported as the last station that can
             // be reached.
@@ -440,14 +464,14 @@ namespace BradeZo.Model.Navigation
                     // AreaCollision fills otherAreaLockCollisionSegment. That set then becomes the
                     // extension collection below.
                     var result = AreaLockHelper.AreaCollision(sth.route, routeItem, routeItem.InStation, sth.sticks, sth.notLock, otherAreaLockCollisionSegment);
-                    if (result.stop) //有其他小车区域锁定该路径
-                        return sth.reason.SetSuppose(Suppose.ByAreaLock).SetAreaLocks(result.otherCollisions).
+                    if (result.has) //有其他小车区域锁定该路径
+                        return sth.reason.SetSuppose(Suppose.ByAreaLock).SetAreaLocks(result.belocks).
                         SetStation(routeItem.InStation).
                            SetRouteItem(routeItem).
                            SetLastCanRouteStation(routeItem.InStation).Result();
 
 
-                    if (result.minVAreaCollisionSegmentIdx != null)
+                    if (result.bound != null)
                     {
                         if (minIdx != int.MaxValue && minIdx < sth.route.Routes.Count)
                         {
@@ -506,8 +530,8 @@ namespace BradeZo.Model.Navigation
                             AreaLockCollections.RemoveRange(collection);
 
 
-                            // collection2 is taken after the first add, so IsPrevHasCommon2 can
-                            // also match the collection added just above.
+                            // collection2 is taken after the first add; IsPrevHasCommon2 matches
+                            // extension-bound locks only, so the collection added above stays.
                             var collection2 = AreaLockCollections.Where(IsPrevHasCommon2).ToList();
                             areaLockCollection = new AreaLockCollection(otherAreaLockCollisionSegment, sth.agv,
                                 routeItem.InStation.ResPoint)
@@ -522,15 +546,15 @@ namespace BradeZo.Model.Navigation
                     // gathered for InStation.
                     otherAreaLockCollisionSegment = new HashSet<ValueTuple<int, int>>();
                     result = AreaLockHelper.AreaCollision(sth.route, routeItem, routeItem.OutStation, sth.sticks, sth.notLock, otherAreaLockCollisionSegment);
-                    if (result.stop) //有其他小车区域锁定该路径
-                        return sth.reason.SetSuppose(Suppose.ByAreaLock).SetAreaLocks(result.otherCollisions).SetStation(routeItem.OutStation).
+                    if (result.has) //有其他小车区域锁定该路径
+                        return sth.reason.SetSuppose(Suppose.ByAreaLock).SetAreaLocks(result.belocks).SetStation(routeItem.OutStation).
                    SetRouteItem(routeItem).
                    SetLastCanRouteStation(routeItem.InStation).Result();
 
                     
                     // The OutStation side records area locks without the minIdx or virtual-lock
                     // stop.
-                    if (result.minVAreaCollisionSegmentIdx != null)
+                    if (result.bound != null)
                     {
                         if (!sth.notLock)
                         {

@@ -152,7 +152,7 @@ public class RuleTriggerIO : Assist.NotifyChangedObject, IRuleTriggerIO
     {
         // A connection calls this from both ends, so the binding is requested twice while the
         // Contains check keeps the connection listed once per port.
-        Assist.Utils.BindTo(Assist.Utils.WhenAnyValue(connection.Output, "Value"), connection.Input, "Value");
+        Assist.BindTo(Assist.WhenAnyValue(connection.Output, "Value"), connection.Input, "Value");
 
         if (!Connections.Contains(connection))
             Connections.Add(connection);
@@ -160,7 +160,7 @@ public class RuleTriggerIO : Assist.NotifyChangedObject, IRuleTriggerIO
 
     public void ConnectionsRemove(IRuleTriggerIOConnection connection)
     {
-        Assist.Utils.ClearBindTo(Assist.Utils.WhenAnyValue(connection.Output, "Value"), connection.Input, "Value");
+        Assist.ClearBindTo(Assist.WhenAnyValue(connection.Output, "Value"), connection.Input, "Value");
 
         if (Connections.Contains(connection))
             Connections.Remove(connection);
@@ -174,7 +174,7 @@ public class RuleTriggerIO : Assist.NotifyChangedObject, IRuleTriggerIO
         Connections.Foreach(connection =>
         {
             if (connection != null && connection.Output != null && connection.Input != null)
-                Assist.Utils.ClearBindTo(Assist.Utils.WhenAnyValue(connection.Output, "Value"), connection.Input, "Value");
+                Assist.ClearBindTo(Assist.WhenAnyValue(connection.Output, "Value"), connection.Input, "Value");
             else
             {
             }

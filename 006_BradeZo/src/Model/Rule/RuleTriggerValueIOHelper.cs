@@ -5,14 +5,15 @@ namespace BradeZo.Model.Rule;
 public static class RuleTriggerValueIOHelper
 {
     /// <summary>
-    /// Lets callers chain typed ports, as in inputs.Add&lt;int&gt;(...).Add&lt;bool&gt;(...).
+    /// Typed ports for Global.InitTriggerLogic, which calls these by name through using static
+    /// (a using static does not offer extension methods that way, so these take no this).
     /// </summary>
-    public static ParaInputs Add<T>(this ParaInputs inputs, string name, string description, bool required = true)
+    public static ParaInputs Add<T>(ParaInputs inputs, string name, string description, bool required = true)
     {
         return inputs.AddI<T>(name, description, required);
     }
 
-    public static ParaOutputs Add<T>(this ParaOutputs outputs, string name, string description)
+    public static ParaOutputs Add<T>(ParaOutputs outputs, string name, string description)
     {
         return outputs.AddO<T>(name, description);
     }
@@ -21,7 +22,7 @@ public static class RuleTriggerValueIOHelper
     /// Returns null unless the port is the value port of exactly T in its direction. For example,
     /// an int input requested as long gives null.
     /// </summary>
-    public static IRuleTriggerValueIO<T> ToObject<T>(this IRuleTriggerIO io)
+    public static IRuleTriggerValueIO<T> ToObject<T>(IRuleTriggerIO io)
     {
         if (io == null) return null;
         if (io.Direction == RuleTriggerIODirection.Input)
@@ -31,7 +32,7 @@ public static class RuleTriggerValueIOHelper
         return null;
     }
 
-    public static RuleTriggerValueOutput<T> ToObject<T>(this RuleTriggerIOOutput io)
+    public static RuleTriggerValueOutput<T> ToObject<T>(RuleTriggerIOOutput io)
     {
         if (io == null) return null;
         return io as RuleTriggerValueOutput<T>;

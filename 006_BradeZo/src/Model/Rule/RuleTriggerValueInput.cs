@@ -49,7 +49,7 @@ public class RuleTriggerValueInput<T> : RuleTriggerIOInput, IRuleTriggerValueIO<
         var json = base.Serialize();
         object initValue = "";
         if (InitValue != null)
-            Utils.ConvertTo<string>(typeof(string), InitValue.GetType(), Value, ref initValue);
+            Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), Value, ref initValue);
 
         json.Add(new JProperty("Name", Name));
         json.Add(new JProperty("Type", Type.FullName));
@@ -74,7 +74,7 @@ public class RuleTriggerValueInput<T> : RuleTriggerIOInput, IRuleTriggerValueIO<
 
         if (!computeContinue)
         {
-            Utils.ConvertTo<T>(typeof(T), typeof(string), valueStr, ref initValue);
+            Assist.ConvertTo<T>(typeof(T), typeof(string), valueStr, ref initValue);
             InitValue = (T)initValue;
         }
     }

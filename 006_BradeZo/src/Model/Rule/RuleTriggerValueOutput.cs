@@ -37,7 +37,7 @@ public class RuleTriggerValueOutput<T> : RuleTriggerIOOutput, IRuleTriggerValueI
         var json = base.Serialize();
         object initValue = "";
         if (InitValue != null)
-            Utils.ConvertTo<string>(typeof(string), InitValue.GetType(), Value, ref initValue);
+            Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), Value, ref initValue);
 
         json.Add(new JProperty("Name", Name));
         json.Add(new JProperty("Type", Type.FullName));
@@ -63,7 +63,7 @@ public class RuleTriggerValueOutput<T> : RuleTriggerIOOutput, IRuleTriggerValueI
 
         if (!computeContinue)
         {
-            Utils.ConvertTo<T>(typeof(T), typeof(string), valueStr, ref initValue);
+            Assist.ConvertTo<T>(typeof(T), typeof(string), valueStr, ref initValue);
             InitValue = (T)initValue;
         }
     }

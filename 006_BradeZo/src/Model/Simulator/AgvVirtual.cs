@@ -341,7 +341,7 @@ namespace BradeZo.Model.Simulator
                             this.TargetAgvAngle = GeometryHelper.AngleStd(item.Decision.Info.CurPath.InAngle - (double)item.Decision.WorkAngle!);
                             // A positive RotateAngle means anticlockwise, and a negative one means
                             // clockwise.
-                            this.NeedRotateDirection = (this.NeedRotateAngle > 0) ? GeometryHelper.AngleRelation.Anticlockwise : GeometryHelper.AngleRelation.Clockwise;
+                            this.NeedRotateDirection = (this.NeedRotateAngle > 0) ? GeometryHelper.AngleRelation.Anticlockwise_Left : GeometryHelper.AngleRelation.Clockwise_Right;
                             // The returned distance is discarded. The loop treats this call's
                             // result as travel since the previous call, so time spent here is not
                             // later counted as driving.
@@ -372,7 +372,7 @@ namespace BradeZo.Model.Simulator
                         this.NeedRotateAngle = item.Decision.RotateAngle;
                         //向下告诉AGV模型的位置 方向
                         this.TargetAgvAngle = GeometryHelper.AngleStd(item.Decision.Info.CurPath.InAngle - (double)item.Decision.WorkAngle!);
-                        this.NeedRotateDirection = (this.NeedRotateAngle > 0) ? GeometryHelper.AngleRelation.Anticlockwise : GeometryHelper.AngleRelation.Clockwise;
+                        this.NeedRotateDirection = (this.NeedRotateAngle > 0) ? GeometryHelper.AngleRelation.Anticlockwise_Left : GeometryHelper.AngleRelation.Clockwise_Right;
                         this.Motor.GetIntervalDistance();
                     }
                 }
@@ -585,7 +585,7 @@ namespace BradeZo.Model.Simulator
                                         this.NeedRotateAngle = item.Decision.RotateAngle;
                                         //向下告诉AGV模型的位置 方向
                                         this.TargetAgvAngle = GeometryHelper.AngleStd(item.Decision.Info.CurPath.InAngle - (double)item.Decision.WorkAngle!);
-                                        this.NeedRotateDirection = (this.NeedRotateAngle > 0) ? GeometryHelper.AngleRelation.Anticlockwise : GeometryHelper.AngleRelation.Clockwise;
+                                        this.NeedRotateDirection = (this.NeedRotateAngle > 0) ? GeometryHelper.AngleRelation.Anticlockwise_Left : GeometryHelper.AngleRelation.Clockwise_Right;
                                         this.Motor.GetIntervalDistance();
                                     }
                                 }
@@ -920,7 +920,7 @@ namespace BradeZo.Model.Simulator
                                                 this.NeedRotateAngle = this.CurRouteItem.Decision.RotateAngle;
                                                 //向下告诉AGV模型的位置 方向
                                                 this.TargetAgvAngle = GeometryHelper.AngleStd(this.CurRouteItem.Decision.Info.CurPath.InAngle - (double)this.CurRouteItem.Decision.WorkAngle!);
-                                                this.NeedRotateDirection = (this.NeedRotateAngle > 0) ? GeometryHelper.AngleRelation.Anticlockwise : GeometryHelper.AngleRelation.Clockwise;
+                                                this.NeedRotateDirection = (this.NeedRotateAngle > 0) ? GeometryHelper.AngleRelation.Anticlockwise_Left : GeometryHelper.AngleRelation.Clockwise_Right;
                                                 this.Motor.GetIntervalDistance();
                                             }
                                             this.CacheDecision = null;

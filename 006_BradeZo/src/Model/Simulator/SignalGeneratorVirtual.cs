@@ -7,6 +7,7 @@ using BradeZo.Items;
 using BradeZo.Model.Commu;
 using BradeZo.Model.Simulator.Commu;
 using static BradeZo.Items.SignalGenerator;
+using static BradeZo.Model.Global;
 
 namespace BradeZo.Model.Simulator
 {

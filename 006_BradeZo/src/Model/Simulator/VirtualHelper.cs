@@ -3,6 +3,7 @@ using BradeZo.Model.Simulator.Commu;
 using System;
 using System.Linq;
 using Stream = BradeZo.Model.Commu.Stream;
+using static BradeZo.Model.Global;
 
 namespace BradeZo.Model.Simulator
 {

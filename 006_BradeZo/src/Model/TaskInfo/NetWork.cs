@@ -17,6 +17,7 @@ using Newtonsoft.Json.Linq;
 using BradeZo.Model.Interface;
 using System.Reflection.Metadata;
 using System.Runtime;
+using static BradeZo.Model.Navigation.RouteHelper;
 
 namespace BradeZo.Model.TaskInfo
 {

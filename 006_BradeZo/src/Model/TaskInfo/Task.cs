@@ -12,7 +12,7 @@ using static BradeZo.Model.Global;
 
 namespace BradeZo.Model.TaskInfo
 {
-    public class Task : ITask, ISerialize
+    public class Task : ITask, DalmeTo.ISerialize
     {
         public string Name { get; set; }
         public string ShowName

@@ -12,7 +12,7 @@ namespace BradeZo.Model.TaskInfo
     /// 输入输出对象
     /// 主要用来描述TaskFunc的输入输出
     /// </summary>
-    public class TaskIO : NotifyChangedObject,ITaskIO, INotifyPropertyChanged, ISerialize
+    public class TaskIO : NotifyChangedObject,ITaskIO, INotifyPropertyChanged, DalmeTo.ISerialize
     {
 
         /// <summary>

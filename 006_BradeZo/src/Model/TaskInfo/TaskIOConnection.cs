@@ -9,7 +9,7 @@ namespace BradeZo.Model.TaskInfo
     /// <summary>
     /// 任务输出对象之间的连接器
     /// </summary>
-    public class TaskIOConnection : ITaskIOConnection, ISerialize
+    public class TaskIOConnection : ITaskIOConnection, DalmeTo.ISerialize
     {
         public TaskIOConnection()
         {

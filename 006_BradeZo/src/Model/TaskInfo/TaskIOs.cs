@@ -10,7 +10,7 @@ namespace BradeZo.Model.TaskInfo
     /// <summary>
     /// An ordered list of IOs belonging to one owner.
     /// </summary>
-    public class TaskIOs : ITaskIOs, ISerialize
+    public class TaskIOs : ITaskIOs, DalmeTo.ISerialize
     {
         /// <summary>
         /// Returns the first IO with this name, or null when none matches.

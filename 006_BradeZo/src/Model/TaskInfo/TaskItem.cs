@@ -12,7 +12,7 @@ namespace BradeZo.Model.TaskInfo
     /// <summary>
     /// 队列任务项
     /// </summary>
-    public class TaskItem : ITaskItem, ITaskIOsOwner ,System.ComponentModel.INotifyPropertyChanged , ISerialize
+    public class TaskItem : ITaskItem, ITaskIOsOwner ,System.ComponentModel.INotifyPropertyChanged , DalmeTo.ISerialize
     {
         #region EVENT
         /// <summary>

@@ -19,7 +19,7 @@ namespace BradeZo.Modules.APICallViewer
     /// </summary>
     public partial class APICallViewerWin : Window
     {
-        public Agv Agv { get;set; }
+        public Items.Agv Agv { get;set; }
         public List<APICallRecord> Records { get; set; } = new List<APICallRecord>();
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace BradeZo.Modules.APICallViewer
         /// Shows the API call records of one vehicle. Agv must not be null, since loading and every
         /// refresh read its records.
         /// </summary>
-        public APICallViewerWin(Agv agv)
+        public APICallViewerWin(Items.Agv agv)
         {
             this.Agv= agv;
             InitializeComponent();

@@ -286,7 +286,7 @@ namespace BradeZo.Modules.APIDocuments
             else if (type == typeof(BradeZo.Items.Station) || type == typeof(IStation)) return "工作站对象";
             else if (type == typeof(BradeZo.Items.Text) || type == typeof(IText)) return "文本框对象";
             else if (type == typeof(BradeZo.Items.Picture) || type == typeof(IPic)) return "图元对象";
-            else if (type == typeof(BradeZo.Model.Interface.IRoad)) return "路径对象";
+            else if (type == typeof(BradeZo.Viewer.View.IPath)) return "路径对象";
             else if (type == typeof(BradeZo.Items.Line) ) return "直线路径";
             else if (type == typeof(BradeZo.Items.Arc)) return "弧线路径";
 
@@ -294,7 +294,7 @@ namespace BradeZo.Modules.APIDocuments
             else if (type == typeof(List<BradeZo.Items.Station>) || type == typeof(List<IStation>)) return "工作站对象集合";
             else if (type == typeof(List<BradeZo.Items.Text>) || type == typeof(List<IText>)) return "文本框对象集合";
             else if (type == typeof(List<BradeZo.Items.Picture>) || type == typeof(List<IPic>)) return "图元对象集合";
-            else if (type == typeof(List<IRoad>)) return "路径对象集合";
+            else if (type == typeof(List<BradeZo.Viewer.View.IPath>)) return "路径对象集合";
             else if (type == typeof(List<BradeZo.Items.Line>)) return "直线路径集合";
             else if (type == typeof(List<BradeZo.Items.Arc>)) return "弧线路径集合";
 
@@ -1157,11 +1157,10 @@ namespace BradeZo.Modules.APIDocuments
                                     mxiTmp.PropertyType = tmpP.PropertyType;
                                     mxiTmp.PropertyName = item.Name;
 
-                                    // get and set gives READWRITE, get only gives READONLY, and
-                                    // set only gives WRITEONLY. Error is left for a property with
-                                    // neither.
-                                    mxiTmp.Accessibility = tmpP.CanRead && tmpP.CanWrite ? PropertyAccessibilityEnum.READWRITE :
-                                    (tmpP.CanRead ? PropertyAccessibilityEnum.READONLY : (tmpP.CanWrite ? PropertyAccessibilityEnum.WRITEONLY : PropertyAccessibilityEnum.Error));
+                                    // get and set gives ReadWrite, get only gives Read, and set
+                                    // only gives Write. None is left for a property with neither.
+                                    mxiTmp.Accessibility = tmpP.CanRead && tmpP.CanWrite ? PropertyAccessibilityEnum.ReadWrite :
+                                    (tmpP.CanRead ? PropertyAccessibilityEnum.Read : (tmpP.CanWrite ? PropertyAccessibilityEnum.Write : PropertyAccessibilityEnum.None));
                                 }
                                 else if (infoType == "M")
                                 {
@@ -1270,8 +1269,8 @@ namespace BradeZo.Modules.APIDocuments
 
                             mxiTmp.PropertyName = item.Name;
 
-                            mxiTmp.Accessibility = tmpP.CanRead && tmpP.CanWrite ? PropertyAccessibilityEnum.READWRITE :
-                            (tmpP.CanRead ? PropertyAccessibilityEnum.READONLY : (tmpP.CanWrite ? PropertyAccessibilityEnum.WRITEONLY : PropertyAccessibilityEnum.Error));
+                            mxiTmp.Accessibility = tmpP.CanRead && tmpP.CanWrite ? PropertyAccessibilityEnum.ReadWrite :
+                            (tmpP.CanRead ? PropertyAccessibilityEnum.Read : (tmpP.CanWrite ? PropertyAccessibilityEnum.Write : PropertyAccessibilityEnum.None));
 
                         }
                         else if (infoType == "M")

@@ -612,7 +612,7 @@ namespace BradeZo.Modules.APIDocuments
                 HttpTool.ajax(new AJAX()
                 {
                     type = "POST",
-                    url = "http://oa.vendor.example/webcommu/apidata.php?fn=APIGetSamples&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.vendor.example") + "/webcommu/apidata.php?fn=APIGetSamples&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = dataStrings,
                     successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
@@ -1344,7 +1344,7 @@ namespace BradeZo.Modules.APIDocuments
             HttpTool.ajax(new AJAX()
             {
                 type = "POST",
-                url = "http://oa.vendor.example/webcommu/apidata.php?fn=UploadAPIs&XDEBUG_SESSION_START=13988",
+                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.vendor.example") + "/webcommu/apidata.php?fn=UploadAPIs&XDEBUG_SESSION_START=13988",
                 contentType = "application/json",
                 data = dataStrings,
                 successWhole = (string responseStr, System.Net.HttpWebResponse response) =>

@@ -167,7 +167,7 @@ namespace BradeZo.Modules.APIDocuments
             if (type == typeof(Picture) || type == typeof(IPic))
                 return "图元对象";
 
-            if (type == typeof(IRoad))
+            if (type == typeof(BradeZo.Viewer.View.IPath))
                 return "路径对象";
 
             if (type == typeof(Line))
@@ -188,7 +188,7 @@ namespace BradeZo.Modules.APIDocuments
             if (type == typeof(List<Picture>) || type == typeof(List<IPic>))
                 return "图元对象集合";
 
-            if (type == typeof(List<IRoad>))
+            if (type == typeof(List<BradeZo.Viewer.View.IPath>))
                 return "路径对象集合";
 
             if (type == typeof(List<Line>))
@@ -1111,10 +1111,10 @@ namespace BradeZo.Modules.APIDocuments
                                         fieldInfo.CanRead && fieldInfo.CanWrite
                                             ? CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.ReadWrite
                                             : fieldInfo.CanRead
-                                                ? CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.ReadOnly
+                                                ? CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.Read
                                                 : fieldInfo.CanWrite
-                                                    ? CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.WriteOnly
-                                                    : CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.Unknown;
+                                                    ? CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.Write
+                                                    : CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.None;
                                 }
                                 else if (str == "M")
                                 {
@@ -1197,10 +1197,10 @@ namespace BradeZo.Modules.APIDocuments
                             fieldInfo.CanRead && fieldInfo.CanWrite
                                 ? CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.ReadWrite
                                 : fieldInfo.CanRead
-                                    ? CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.ReadOnly
+                                    ? CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.Read
                                     : fieldInfo.CanWrite
-                                        ? CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.WriteOnly
-                                        : CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.Unknown;
+                                        ? CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.Write
+                                        : CodeAnalysis_Parser.MemberXmlInfo.PropertyAccessibilityEnum.None;
                     }
                     else if (str == "M")
                     {

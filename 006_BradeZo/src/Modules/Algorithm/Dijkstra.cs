@@ -1078,7 +1078,7 @@ public class Dijkstra
         var startInfo = path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.StartPoint).FirstOrDefault();
         if (startInfo == null) return null;
         // The cache is keyed by the start station's Mark and the path.
-        if (startInfo?.StationModel?.Mark != null && (Model.Global.Instance.PathDirCacheGlobal?.TryGetRecord(startInfo?.StationModel?.Mark, path, out var cache) ?? false))
+        if (startInfo?.StationModel?.Mark != null && Model.Global.Instance.PathDirCacheGlobal != null && Model.Global.Instance.PathDirCacheGlobal.TryGetRecord(startInfo?.StationModel?.Mark, path, out var cache))
             pathDir1 = cache;
         else
         {

@@ -246,8 +246,8 @@ public static class GeometryHelper
         var line1PosYInc = P1.Y / unit;
         for (int i = 0; i <= n; i++)
         {
-            var x = AreaList.GetExpandNumber(line1PosXInc + incrX * i);
-            var y = AreaList.GetExpandNumber(line1PosYInc + incrY * i);
+            var x = BradeZo.Model.Navigation.AreaList.GetExpandNumber(line1PosXInc + incrX * i);
+            var y = BradeZo.Model.Navigation.AreaList.GetExpandNumber(line1PosYInc + incrY * i);
             ret.Add((x, y));
         }
         return;
@@ -478,7 +478,7 @@ public static class GeometryHelper
         return Math.Abs(B.X * A.Y - A.X * B.Y + (C.X * B.Y - B.X * C.Y) + (A.X * C.Y - C.X * A.Y)) / 2;
     }
 
-    public static double Dist(Point pt0, Point pt1)
+    public static double Dist(this Point pt0, Point pt1)
     {
         return Math.Sqrt((pt1.X - pt0.X) * (pt1.X - pt0.X) + (pt1.Y - pt0.Y) * (pt1.Y - pt0.Y));
     }
@@ -507,7 +507,7 @@ public static class GeometryHelper
     /// Returns an angle in [0, 2π) from p1 to p2. A vertical segment gives π/2 when Y increases and
     /// 3π/2 when it decreases. Coincident points give 0.
     /// </summary>
-    public static double Radian(Point p1, Point p2, double angle = 0)
+    public static double Radian(this Point p1, Point p2, double angle = 0)
     {
         if (p1.X == p2.X)
         {
@@ -595,7 +595,7 @@ public static class GeometryHelper
     /// anticlockwise from angle1. Example: 350 → 10 gives Clockwise_Right, 20; 10 → 350 gives
     /// Anticlockwise_Left, 20. Equal angles give NoRotate. Dont is never returned.
     /// </summary>
-    public static (AngleRelation,double) StdDiff2Angle(this double angle1, double angle2)
+    public static (AngleRelation angleRelation, double angle) StdDiff2Angle(this double angle1, double angle2)
     {
         while(angle1 < 0) 
         {

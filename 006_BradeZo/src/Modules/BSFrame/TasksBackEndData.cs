@@ -11,6 +11,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using static BradeZo.Model.TaskInfo.TaskEntity;
+using Task = System.Threading.Tasks.Task;
 
 namespace BradeZo.Modules.BSFrame
 {
@@ -65,8 +66,8 @@ namespace BradeZo.Modules.BSFrame
 					}
 					JObject resultObj = new JObject();
 					JArray jarr = new JArray();
-					IList<TaskEntity> tasks = Global.Instance.RunningTask.ToList();
-					tasks.AddRange(Global.Instance.FinishedTask.Take(128));
+					List<TaskEntity> tasks = new List<TaskEntity>(BradeZo.Model.Global.Instance.RunningTask.ToList());
+					tasks.AddRange(BradeZo.Model.Global.Instance.FinishedTask.Take(128));
 					// Sorting after the merge interleaves running and finished tasks by start
 					// time; the sort is stable, so ties keep their merge order.
 					tasks = tasks.OrderBy(x => x.StartTime).ToList();

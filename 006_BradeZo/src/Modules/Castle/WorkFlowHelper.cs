@@ -128,7 +128,7 @@ namespace BradeZo.Modules.Castle
                 {
                     // Resolved by name at execution time; the value is whatever GetAgv returns for
                     // that name.
-                    return new Result() { Value = Global.Instance.GetAgv(unit["agvName"].ToString()) };
+                    return new Result() { Value = BradeZo.Model.Global.Instance.GetAgv(unit["agvName"].ToString()) };
                 }),
                 "agvName",
                 "Agv名称",
@@ -140,7 +140,7 @@ namespace BradeZo.Modules.Castle
             SetResult<Model.Interface.IStation>(
                 AddParaDefine<string>(FunctionFactory("获取对象", "获取站点", false, async (unit) =>
                 {
-                    return new Result() { Value = Global.Instance.GetStation(unit["stationMark"].ToString()) };
+                    return new Result() { Value = BradeZo.Model.Global.Instance.GetStation(unit["stationMark"].ToString()) };
                 }),
                 "stationMark",
                 "站点地标",
@@ -161,7 +161,7 @@ namespace BradeZo.Modules.Castle
                 {
                     // ToList copies the agv list at execution time, so later additions are not
                     // seen by this result.
-                    return new Result() { Value = Global.Instance.Agvs.ToList() };
+                    return new Result() { Value = BradeZo.Model.Global.Instance.Agvs.ToList() };
                 }),
                 "Agvs"
             );

@@ -6,7 +6,7 @@ using BradeZo.Modules.ScriptEditor;
 using BradeZo.Viewer.View;
 using System.IO;
 using System.Runtime.Loader;
-using static BradeZo.Model.Global.Associate;
+using static BradeZo.Associate;
 using Path = System.IO.Path;
 
 namespace BradeZo.Modules.Commu

@@ -10,6 +10,7 @@ using System.Data;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Modules.Database
 {

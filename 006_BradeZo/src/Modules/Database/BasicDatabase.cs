@@ -40,7 +40,7 @@ namespace BradeZo.Modules.Database
 		/// <summary>
 		/// 获取属性
 		/// </summary>
-		public static void GetAllProtectProperties(this IDataProtect protect)
+		public static void GetAllProtectProperties(this BradeZo.Items.IDataProtect protect)
 		{
 			List<PropertyInfo> protectProperties = new List<PropertyInfo>();
 			// Static and non-public properties are scanned too. Only readable ones marked with
@@ -62,7 +62,7 @@ namespace BradeZo.Modules.Database
 		/// <summary>
 		/// 获取大保护项的泛型
 		/// </summary>
-		public static void GetAllProtectTypes(this IDataProtect protect)
+		public static void GetAllProtectTypes(this BradeZo.Items.IDataProtect protect)
 		{
 			// Depends on GetAllProtectProperties having run first. When it found nothing,
 			// ProtectTypes keeps its previous contents.
@@ -100,7 +100,7 @@ namespace BradeZo.Modules.Database
 		/// <summary>
 		/// 获取集合的每个字段和类型
 		/// </summary>
-		public static void GetAllTypeFields(this IDataProtect protect)
+		public static void GetAllTypeFields(this BradeZo.Items.IDataProtect protect)
 		{
 			// Run this after GetAllProtectTypes. ProtectFields is never cleared, so each call adds
 			// another entry for every type.

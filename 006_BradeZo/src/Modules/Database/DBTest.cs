@@ -83,8 +83,8 @@ namespace BradeZo.Modules.Database
                  f.PRIMARY_KEY = true;
                  f.NOT_NULL = true;
                  f.AUTO_INCREMENT = true;
-             }, type: SqlDbType.Int);
-             dtMysql.AddField<double>("distance", "位移" , type: SqlDbType.Real);
+             }, dbType: SqlDbType.Int);
+             dtMysql.AddField<double>("distance", "位移" , dbType: SqlDbType.Real);
              dtMysql.AddField<string>("markId", "地标", f =>
              {
                  // This formatter writes the value through ToString, unchanged.

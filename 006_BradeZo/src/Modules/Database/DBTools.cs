@@ -568,12 +568,12 @@ namespace BradeZo.Modules.Database
                     var field = fieldCollections.GetFieldFromName(fieldName);
                     if (queryMode == QueryModeEnum.Equal)
                     {
-                        paraList.Add(string.Format("{0} {1} {2}", fieldName, "=", SqlHelper.ConvertPropertyValueToDBValue(typeof(SqlHelper), field.ObjType, fieldValue)));
+                        paraList.Add(string.Format("{0} {1} {2}", fieldName, "=", SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, fieldValue)));
                     }
                     else if (queryMode == QueryModeEnum.Like)
                     {
                         string valueStr = "";
-                        string oriTempStr = SqlHelper.ConvertPropertyValueToDBValue(typeof(SqlHelper), field.ObjType, fieldValue);
+                        string oriTempStr = SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, fieldValue);
                         if (oriTempStr.StartsWith("'") && oriTempStr.EndsWith("'"))
                         {
                             var tempStr = oriTempStr.Substring(1);
@@ -588,7 +588,7 @@ namespace BradeZo.Modules.Database
                     }
                     else if (queryMode == QueryModeEnum.Between)
                     {
-                        string valueStr = SqlHelper.ConvertPropertyValueToDBValue(typeof(SqlHelper), field.ObjType, fieldValue);
+                        string valueStr = SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, fieldValue);
                         var subValues = valueStr.Split('/');
                         var subValue1 = subValues[0];
                         var subValue2 = subValues[1];
@@ -957,11 +957,11 @@ namespace BradeZo.Modules.Database
                     var converted = value.GetValue();
                     if (converted == null)
                     {
-                        itemValueList.Add(string.Format("{0}", SqlHelper.ConvertPropertyValueToDBValue(typeof(SqlHelper), field.ObjType, field.DefaultValue)));
+                        itemValueList.Add(string.Format("{0}", SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, field.DefaultValue)));
                     }
                     else
                     {
-                        itemValueList.Add(string.Format("{0}", SqlHelper.ConvertPropertyValueToDBValue(typeof(SqlHelper), field.ObjType, converted)));
+                        itemValueList.Add(string.Format("{0}", SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, converted)));
                     }
                     
                 }

@@ -110,7 +110,7 @@ namespace BradeZo.Modules.Database
         /// </summary>
         /// <param name="tbl"></param>
         /// <returns></returns>
-        public List<(int, string, string)>? TableInfo(string tbl)
+        public List<(int, string nama, string tipe)>? TableInfo(string tbl)
         {
             if (Database == null)
                 return null;

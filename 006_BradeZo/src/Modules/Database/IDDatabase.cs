@@ -54,7 +54,7 @@ namespace BradeZo.Modules.Database
         /// </summary>
         /// <param name="tbl"></param>
         /// <returns></returns>
-        List<(int, string, string)> TableInfo(string tbl);
+        List<(int, string nama, string tipe)> TableInfo(string tbl);
 
         /// <summary>
         /// 创建表

@@ -432,7 +432,7 @@ namespace BradeZo.Modules.ElevatorDir
                         placement.Coordinate = curFloor.BindingElevator.Coordinate;
                         if (placement is IItem placementItem)
                             placementItem.View.CalcBound();
-                        placement.Location.SetLocation(LocationInfo.LocationTypeEnum.Unknown);
+                        placement.Location.SetLocation(LocationInfo.LocationTypeEnum.Unknown, null, null);
                         placement.Location.Refresh();
                         if (placement is IItem placementItem2)
                             placementItem2.View.SafeInvalidate();
@@ -668,8 +668,8 @@ namespace BradeZo.Modules.ElevatorDir
                 KeepOpenDoor = true;
             }
            
-            // Door commands are skipped while the car is Running or Down.
-            if (this.Status != IElevatorType.ElevatorTypeStatusEnum.Running && this.Status != IElevatorType.ElevatorTypeStatusEnum.Down)
+            // Door commands are skipped while the car is moving (Up or Down).
+            if (this.Status != IElevatorType.ElevatorTypeStatusEnum.Up && this.Status != IElevatorType.ElevatorTypeStatusEnum.Down)
             {
                 if (Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin || !Global.Instance.SimulatorEnable)
                     CallElevatorOpenDoorProtocolEvent?.Invoke(this, new CallElevatorOpenDoorEventArgs { ElevatorName = this.Name, CurrentFloor = floor });
@@ -684,7 +684,7 @@ namespace BradeZo.Modules.ElevatorDir
             // even when the close command is skipped.
             KeepOpenDoorFloor = null;
             KeepOpenDoor = false;
-            if (this.Status != IElevatorType.ElevatorTypeStatusEnum.Running && this.Status != IElevatorType.ElevatorTypeStatusEnum.Down)
+            if (this.Status != IElevatorType.ElevatorTypeStatusEnum.Up && this.Status != IElevatorType.ElevatorTypeStatusEnum.Down)
             {
                 if (Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin || !Global.Instance.SimulatorEnable)
                     CallElevatorCloseDoorProtocolEvent?.Invoke(this, new CallElevatorCloseDoorEventArgs { ElevatorName = this.Name, CurrentFloor = floor });
@@ -768,7 +768,7 @@ namespace BradeZo.Modules.ElevatorDir
     }
 
 
-    public class ElevatorConfigCollection : IDisposable,BradeZo.Viewer.View.ISerialize
+    public class ElevatorConfigCollection : IDisposable,ISerialize
     {
         public static ElevatorConfigCollection Instance
         {

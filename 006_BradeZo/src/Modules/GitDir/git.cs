@@ -137,7 +137,7 @@ namespace BradeZo.Modules.GitDir
         {
             if (string.IsNullOrEmpty(this.SelfToken))
                 return;
-            BradeZo.Model.API.Ajax("GET", "", string.Format("http://203.0.113.10:8099/api/v3/projects?private_token={0}", this.SelfToken), "",
+            BradeZo.Model.API.Ajax("GET", "", string.Format(ThemeConfig.Server("http://203.0.113.10:8099") + "/api/v3/projects?private_token={0}", this.SelfToken), "",
                 (msg, response) =>
                 {
                     List<GitProject> temp = new List<GitProject>();
@@ -210,7 +210,7 @@ namespace BradeZo.Modules.GitDir
             if (string.IsNullOrEmpty(this.SelfToken))
                 return;
             SafeListObserverable<GitBranch> listTmp = new SafeListObserverable<GitBranch>();
-            BradeZo.Model.API.Ajax("GET", "", string.Format("http://203.0.113.10:8099/api/v3/projects/{0}/repository/branches?private_token={1}",
+            BradeZo.Model.API.Ajax("GET", "", string.Format(ThemeConfig.Server("http://203.0.113.10:8099") + "/api/v3/projects/{0}/repository/branches?private_token={1}",
                 projectId, this.SelfToken), "",
                 (msg, response) =>
                 {
@@ -262,7 +262,7 @@ namespace BradeZo.Modules.GitDir
                     if (!ret)
                     {
                         ret = true;
-                        string url = string.Format("http://203.0.113.10:8099/api/v3/projects/{0}/repository/commits?{1}private_token={2}&per_page=100&page={3}",
+                        string url = string.Format(ThemeConfig.Server("http://203.0.113.10:8099") + "/api/v3/projects/{0}/repository/commits?{1}private_token={2}&per_page=100&page={3}",
                               projectId, string.IsNullOrEmpty(branch) ? "" : string.Format("ref_name={0}&", branch), this.SelfToken, curpage);
                         await BradeZo.Model.API.Ajax("GET", "", url, "",
                           (msg, response) =>
@@ -347,7 +347,7 @@ namespace BradeZo.Modules.GitDir
                     if (!ret)
                     {
                         ret = true;
-                        string url = string.Format("http://203.0.113.10:8099/api/v3/users?private_token={0}&per_page=100&page={1}", this.SelfToken, curpage);
+                        string url = string.Format(ThemeConfig.Server("http://203.0.113.10:8099") + "/api/v3/users?private_token={0}&per_page=100&page={1}", this.SelfToken, curpage);
                         await BradeZo.Model.API.Ajax("GET", "", url, "",
                       (msg, response) =>
                       {
@@ -476,7 +476,7 @@ namespace BradeZo.Modules.GitDir
 
             string jsonValue = jsonObject.ToString();
 
-            BradeZo.Model.API.Ajax("POST", "application/json", string.Format("http://203.0.113.10:8099/api/v3/projects?private_token={0}", this.SelfToken), jsonValue,
+            BradeZo.Model.API.Ajax("POST", "application/json", string.Format(ThemeConfig.Server("http://203.0.113.10:8099") + "/api/v3/projects?private_token={0}", this.SelfToken), jsonValue,
                 (msg, response) =>
                 {
                     if (action != null)
@@ -505,7 +505,7 @@ namespace BradeZo.Modules.GitDir
                 string urle = string.Format("user_id={0}&access_level={1}", member.id, (int)access_level);
 
                 BradeZo.Model.API.Ajax("POST", "application/x-www-form-urlencoded",
-                    string.Format("http://203.0.113.10:8099/api/v3/projects/{0}/members?private_token={1}",
+                    string.Format(ThemeConfig.Server("http://203.0.113.10:8099") + "/api/v3/projects/{0}/members?private_token={1}",
                     projectId, this.SelfToken), urle,
                     (msg, response) =>
                     {
@@ -529,7 +529,7 @@ namespace BradeZo.Modules.GitDir
             if (string.IsNullOrEmpty(this.SelfToken))
                 return;
             SafeListObserverable<GitMember> listTmp = new SafeListObserverable<GitMember>();
-            BradeZo.Model.API.Ajax("GET", "", string.Format("http://203.0.113.10:8099/api/v3/projects/{0}/members?private_token={1}",
+            BradeZo.Model.API.Ajax("GET", "", string.Format(ThemeConfig.Server("http://203.0.113.10:8099") + "/api/v3/projects/{0}/members?private_token={1}",
                 projectId, this.SelfToken), "",
                 (msg, response) =>
                 {

@@ -154,7 +154,7 @@ namespace BradeZo.Modules.QACenter
                 PublicAPI.HttpTool.ajax(new PublicAPI.AJAX()
                 {
                     type = "POST",
-                    url = "http://oa.service.example/webcommu/qadata.php?fn=GetUnviewAndReplyTopics&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.service.example") + "/webcommu/qadata.php?fn=GetUnviewAndReplyTopics&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = strContent,
                     successWhole = (responseStr, response) =>
@@ -232,7 +232,7 @@ namespace BradeZo.Modules.QACenter
             PublicAPI.HttpTool.ajax(new PublicAPI.AJAX()
             {
                 type = "POST",
-                url = "http://oa.service.example/webcommu/qadata.php?fn=GetLearnPrecent&XDEBUG_SESSION_START=13988",
+                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.service.example") + "/webcommu/qadata.php?fn=GetLearnPrecent&XDEBUG_SESSION_START=13988",
                 contentType = "application/json",
                 data = strContent,
                 successWhole = (responseStr, response) =>

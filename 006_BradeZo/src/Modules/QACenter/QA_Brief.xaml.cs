@@ -94,7 +94,7 @@ namespace BradeZo.Modules.QACenter
                 HttpTool.ajax(new AJAX
                 {
                     type = "POST",
-                    url = $"http://oa.example/webcommu/communitydata.php?fn=GetLearnInfo&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.example") + $"/webcommu/communitydata.php?fn=GetLearnInfo&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = requestDataStr,
                     successWhole = (String responseStr, System.Net.HttpWebResponse response) =>
@@ -171,7 +171,7 @@ namespace BradeZo.Modules.QACenter
             HttpTool.ajax(new AJAX
             {
                 type = "POST",
-                url = $"http://oa.example/webcommu/communitydata.php?fn=EnterTopic&XDEBUG_SESSION_START=13988",
+                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.example") + $"/webcommu/communitydata.php?fn=EnterTopic&XDEBUG_SESSION_START=13988",
                 contentType = "application/json",
                 data = requestDataStr,
                 successWhole = (String responseStr, System.Net.HttpWebResponse response) =>

@@ -173,7 +173,7 @@ namespace BradeZo.Modules.QACenter
                 using (var wc = new WebClient())
                 {
                     wc.Headers.Add("Content-Type", "binary/octet-stream");
-                    var result = wc.UploadFile("http://oa.example/webcommu/data.php?fn=UploadSessionImage&XDEBUG_SESSION_START=13988", "POST", fn);
+                    var result = wc.UploadFile(BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.example") + "/webcommu/data.php?fn=UploadSessionImage&XDEBUG_SESSION_START=13988", "POST", fn);
                     // The reply is read as UTF-8 JSON whose "message" field holds the server link.
                     string backstr = Encoding.UTF8.GetString(result, 0, result.Length);
                     JObject data = JObject.Parse(backstr);
@@ -204,7 +204,7 @@ namespace BradeZo.Modules.QACenter
                     using (var wc = new WebClient())
                     {
                         wc.Headers.Add("Content-Type", "binary/octet-stream");
-                        var result = wc.UploadFile("http://oa.example/webcommu/data.php?fn=UploadSessionFile&XDEBUG_SESSION_START=13988", "POST", fn);
+                        var result = wc.UploadFile(BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.example") + "/webcommu/data.php?fn=UploadSessionFile&XDEBUG_SESSION_START=13988", "POST", fn);
                         string backstr = Encoding.UTF8.GetString(result, 0, result.Length);
                         JObject data = JObject.Parse(backstr);
                         return data["message"].ToString();
@@ -330,7 +330,7 @@ namespace BradeZo.Modules.QACenter
                 HttpTool.ajax(new AJAX()
                 {
                     type = "POST",
-                    url = "http://oa.example/webcommu/data.php?fn=CommitSession&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.example") + "/webcommu/data.php?fn=CommitSession&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = requestStr,
                     //收到响应。

@@ -49,7 +49,7 @@ namespace BradeZo.Modules.QACenter
                 new AJAX()
                     {
                     type = "POST",
-                    url = "http://qa-service.example/webcommu/data.php?fn=GetSessions&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa-service.example") + "/webcommu/data.php?fn=GetSessions&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = json,
                     successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
@@ -173,7 +173,7 @@ namespace BradeZo.Modules.QACenter
                         new AJAX()
                             {
                             type = "POST",
-                            url = "http://qa-service.example/webcommu/data.php?fn=GetLearnInfo&XDEBUG_SESSION_START=13988",
+                            url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa-service.example") + "/webcommu/data.php?fn=GetLearnInfo&XDEBUG_SESSION_START=13988",
                             contentType = "application/json",
                             data = json,
                             successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
@@ -249,7 +249,7 @@ namespace BradeZo.Modules.QACenter
                 new AJAX()
                     {
                     type = "POST",
-                    url = "http://qa-service.example/webcommu/data.php?fn=FavoriteSession&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa-service.example") + "/webcommu/data.php?fn=FavoriteSession&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = json,
                     successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
@@ -317,7 +317,7 @@ namespace BradeZo.Modules.QACenter
                 new AJAX()
                     {
                     type = "POST",
-                    url = "http://qa-service.example/webcommu/data.php?fn=MakeTopicToTutorial&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa-service.example") + "/webcommu/data.php?fn=MakeTopicToTutorial&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = json,
                     successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
@@ -363,7 +363,7 @@ namespace BradeZo.Modules.QACenter
                 new AJAX()
                     {
                     type = "POST",
-                    url = "http://qa-service.example/webcommu/data.php?fn=LearnTopic&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa-service.example") + "/webcommu/data.php?fn=LearnTopic&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = json,
                     successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
@@ -425,7 +425,7 @@ namespace BradeZo.Modules.QACenter
                     new AJAX()
                         {
                         type = "POST",
-                        url = "http://qa-service.example/webcommu/data.php?fn=SetKeywordsAndTutorialRatio&XDEBUG_SESSION_START=13988",
+                        url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa-service.example") + "/webcommu/data.php?fn=SetKeywordsAndTutorialRatio&XDEBUG_SESSION_START=13988",
                         contentType = "application/json",
                         data = json,
                         successWhole = (string responseStr, System.Net.HttpWebResponse response) =>

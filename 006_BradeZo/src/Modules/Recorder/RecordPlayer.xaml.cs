@@ -17,6 +17,8 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
+using Global = BradeZo.Model.Global;
+using Task = System.Threading.Tasks.Task;
 
 namespace BradeZo.Modules.Recorder
 {

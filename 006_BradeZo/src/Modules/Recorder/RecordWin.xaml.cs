@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using BradeZo.Device;
 using BradeZo.Dispatch;
 using BradeZo.Items;
 using BradeZo.Model;
@@ -25,7 +24,7 @@ namespace BradeZo.Modules.Recorder
         {
             // The button caption doubles as the session state. While it reads the mapped "start"
             // text, a click begins recording; any other caption stops it.
-            if (Btn_Start.Content == CoreHelper.Map("开始"))
+            if (Btn_Start.Content as string == CoreHelper.Map("开始"))
             {
                 Btn_Start.Content = CoreHelper.Map("停止");
                 Btn_Start.FIcon3 = "";

@@ -60,7 +60,7 @@ namespace BradeZo.Modules.RegisterDir
                 {
                     try
                     {
-                        System.IO.DirectoryInfo updateInfo = new System.IO.DirectoryInfo(Common.Associate.GetApplicationDirectory() +  "\\update_info\\Remote");
+                        System.IO.DirectoryInfo updateInfo = new System.IO.DirectoryInfo(Associate.GetApplicationDirectory() +  "\\update_info\\Remote");
                         foreach (System.IO.FileInfo f in updateInfo.EnumerateFiles())
                         {
                             f.Delete();
@@ -84,15 +84,15 @@ namespace BradeZo.Modules.RegisterDir
                     if (System.IO.File.Exists(ThemeConfig.Instance.ImportTheme))
                     {
                         var fn = System.IO.Path.GetFileName(ThemeConfig.Instance.ImportTheme);
-                        System.IO.File.Move(ThemeConfig.Instance.ImportTheme, Common.Associate.GetApplicationDirectory() + "\\Temp\\Themes\\" + fn);
-                        ThemeConfig.Instance.ImportTheme = Common.Associate.GetApplicationDirectory() + "\\Temp\\Themes\\" + fn;
+                        System.IO.File.Move(ThemeConfig.Instance.ImportTheme, Associate.GetApplicationDirectory() + "\\Temp\\Themes\\" + fn);
+                        ThemeConfig.Instance.ImportTheme = Associate.GetApplicationDirectory() + "\\Temp\\Themes\\" + fn;
                         Global.MainWin.ChangeTheme(ThemeConfig.Instance.ImportTheme);
                     }
                 }
                 else
                 {
-                    if (ThemeConfig.Instance.CurrentTheme == "明亮") Global.MainWin.ChangeTheme( Common.Associate.GetApplicationDirectory() +  "\\Themes\\明亮.xaml");
-                    else if (ThemeConfig.Instance.CurrentTheme == "灰暗") Global.MainWin.ChangeTheme( Common.Associate.GetApplicationDirectory() +  "\\Themes\\灰暗.xaml");
+                    if (ThemeConfig.Instance.CurrentTheme == "明亮") Global.MainWin.ChangeTheme( Associate.GetApplicationDirectory() +  "\\Themes\\明亮.xaml");
+                    else if (ThemeConfig.Instance.CurrentTheme == "灰暗") Global.MainWin.ChangeTheme( Associate.GetApplicationDirectory() +  "\\Themes\\灰暗.xaml");
 
                 }
 
@@ -101,15 +101,15 @@ namespace BradeZo.Modules.RegisterDir
                     if (System.IO.File.Exists(ThemeConfig.Instance.ImportLanguage))
                     {
                         var fn = System.IO.Path.GetFileName(ThemeConfig.Instance.ImportLanguage);
-                        System.IO.File.Move(ThemeConfig.Instance.ImportLanguage, Common.Associate.GetApplicationDirectory() +  "\\Temp\\Localizations\\" + fn);
-                        ThemeConfig.Instance.ImportLanguage = Common.Associate.GetApplicationDirectory() +  "\\Temp\\Localizations\\" + fn;
+                        System.IO.File.Move(ThemeConfig.Instance.ImportLanguage, Associate.GetApplicationDirectory() +  "\\Temp\\Localizations\\" + fn);
+                        ThemeConfig.Instance.ImportLanguage = Associate.GetApplicationDirectory() +  "\\Temp\\Localizations\\" + fn;
                         Global.MainWin.ChangeLocalization(ThemeConfig.Instance.ImportLanguage);
                     }
                 }
                 else
                 {
-                    if (ThemeConfig.Instance.CurrentLanguage == "中文") Global.MainWin.ChangeLocalization(Common.Associate.GetApplicationDirectory() +  "\\Localizations\\中文.xaml");
-                    else if (ThemeConfig.Instance.CurrentLanguage == "英文") Global.MainWin.ChangeLocalization(Common.Associate.GetApplicationDirectory() +  "\\Localizations\\英文.xaml");
+                    if (ThemeConfig.Instance.CurrentLanguage == "中文") Global.MainWin.ChangeLocalization(Associate.GetApplicationDirectory() +  "\\Localizations\\中文.xaml");
+                    else if (ThemeConfig.Instance.CurrentLanguage == "英文") Global.MainWin.ChangeLocalization(Associate.GetApplicationDirectory() +  "\\Localizations\\英文.xaml");
                 }
                 Global.MainWin.InvalidateArrange();
 
@@ -134,7 +134,7 @@ namespace BradeZo.Modules.RegisterDir
                         {
                             type = "POST",
                             contentType = "application/json",
-                            url = "https://oa.vendor-portal.example/Leaf2/BackEnd/Leaf2BE.php?fn=registerOneEvaluation&XDEBUG_SESSION_START=11600",
+                            url = ThemeConfig.Server("https://oa.vendor-portal.example") + "/Leaf2/BackEnd/Leaf2BE.php?fn=registerOneEvaluation&XDEBUG_SESSION_START=11600",
                             data = obj.ToString(Newtonsoft.Json.Formatting.None),
                             successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
                             {

@@ -102,6 +102,17 @@ namespace BradeZo.Modules.RegisterDir
             }
         }
 
+        /// <summary>
+        /// Settings for the fixed server addresses the code names (git, update, licence, QA):
+        /// the key is the address as written in the code, the value the address used instead.
+        /// Server returns the address itself while no other one is set.
+        /// </summary>
+        public Dictionary<string, string> Servers { get; set; } = new Dictionary<string, string>();
+        public static string Server(string address)
+        {
+            return instance.Servers.TryGetValue(address, out var other) && !string.IsNullOrEmpty(other) ? other : address;
+        }
+
         string gitToken = "";
         public string GitToken
         {
@@ -577,6 +588,7 @@ namespace BradeZo.Modules.RegisterDir
             jobj.Add(new JProperty("FixedFPSValue", this.fixedFPSValue));
             jobj.Add(new JProperty("ImproveFPS", this.improveFPS));
             jobj.Add(new JProperty("OpenSystemWithProject", this.OpenSystemWithProject));
+            jobj.Add(new JProperty("Servers", JObject.FromObject(this.Servers)));
 
             // JToken.ToString() emits indented JSON.
             File.WriteAllText(configPath, jobj.ToString());
@@ -632,6 +644,7 @@ namespace BradeZo.Modules.RegisterDir
             if (jobj["FixedFPSValue"] != null) FixedFPSValue = jobj["FixedFPSValue"].ToObject<int>();
             if (jobj["ImproveFPS"] != null) ImproveFPS = jobj["ImproveFPS"].ToObject<bool>();
             if (jobj["OpenSystemWithProject"] != null) OpenSystemWithProject = jobj["OpenSystemWithProject"].ToObject<string>();
+            if (jobj["Servers"] != null) Servers = jobj["Servers"].ToObject<Dictionary<string, string>>();
         }
 
     }

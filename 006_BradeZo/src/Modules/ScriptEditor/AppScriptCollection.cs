@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BradeZo.Modules.Commu;
 
 namespace BradeZo.Modules.ScriptEditor
 {
     /// <summary>
     /// Process-wide singleton; entities are looked up by (Path, ProjName).
     /// </summary>
-    public class AppScriptCollection : IDisposable, Viewer.View.ISerialize
+    public class AppScriptCollection : IDisposable, ISerialize
     {
 
         private static AppScriptCollection instance = new AppScriptCollection();

@@ -26,7 +26,7 @@ namespace BradeZo.Modules.ScriptEditor
     /// 计划任务实例类
     /// 计划任务包括自己的属性，对应的任务实现代码动态加载后生成的实例对象
     /// </summary>
-    public class AppScriptEntity : IDisposable, Viewer.View.ISerialize
+    public class AppScriptEntity : IDisposable, ISerialize
     {
 
         //委托：应用程序启动后事件

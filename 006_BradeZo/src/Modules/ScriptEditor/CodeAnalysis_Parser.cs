@@ -953,6 +953,17 @@ namespace BradeZo.Modules.ScriptEditor
 
         private Microsoft.CodeAnalysis.Project projectItem = null;
 
+        /// <summary>
+        /// The workspace document of the file (the path compared without case), or null.
+        /// </summary>
+        public Microsoft.CodeAnalysis.Document GetDocFromName(string filePath)
+        {
+            if (workspace == null || string.IsNullOrEmpty(filePath))
+                return null;
+            return workspace.CurrentSolution.Projects.SelectMany(p => p.Documents)
+                .FirstOrDefault(d => string.Equals(d.FilePath, filePath, StringComparison.OrdinalIgnoreCase));
+        }
+
 
         private List<string> refPaths = new List<string>();
         private Microsoft.CodeAnalysis.ProjectInfo projectInfo = null;

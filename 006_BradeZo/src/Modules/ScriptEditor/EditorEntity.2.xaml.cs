@@ -27,6 +27,7 @@ using System.ComponentModel;
 using System.Net.Http;
 using BradeZo.Items;
 using BradeZo.Dispatch;
+using Line = ScintillaNET.Line;
 
 namespace BradeZo.Modules.ScriptEditor
 {

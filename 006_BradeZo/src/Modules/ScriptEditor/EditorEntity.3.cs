@@ -577,10 +577,6 @@ namespace BradeZo.Modules.ScriptEditor
             doc.Closed += Doc_Closed;
         }
 
-		private void Doc_IsSelectedChanged(object sender, EventArgs e)
-        {
-        }
-
         /// <summary>
         /// 关闭时，刪除临時文件。
         /// </summary>

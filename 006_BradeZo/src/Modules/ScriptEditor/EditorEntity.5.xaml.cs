@@ -18,6 +18,7 @@ using System.Linq;
 using Microsoft.CodeAnalysis.Editing;
 using System.Windows.Shapes;
 using BradeZo.UControl;
+using BradeZo.Viewer.View;
 using System.Reflection;
 using System.Xml.XPath;
 using static BradeZo.Modules.ScriptEditor.ReflectionExtensions;
@@ -217,6 +218,22 @@ namespace BradeZo.Modules.ScriptEditor
             Btn_CreateGitProj = new FButton();
             Btn_OpenGit = new FButton();
             Btn_OpenApis = new FButton();
+            Btn_Compile.Content = CoreHelper.Map("编译");
+            Btn_Compile.Click += Btn_Compile_Click;
+            Btn_Run.Content = CoreHelper.Map("运行");
+            Btn_Run.Click += Btn_Run_Click;
+            Btn_Stop.Content = CoreHelper.Map("停止");
+            Btn_Stop.Click += Btn_Stop_Click;
+            Btn_SimInSide.Content = CoreHelper.Map("调试");
+            Btn_SimInSide.Click += Btn_SimInside_Click;
+            Btn_Sim.Content = CoreHelper.Map("附加");
+            Btn_Sim.Click += Btn_Sim_Click;
+            Btn_CreateGitProj.Content = CoreHelper.Map("创建Git项目");
+            Btn_CreateGitProj.Click += Btn_CreateGitProj_Click;
+            Btn_OpenGit.Content = "Git";
+            Btn_OpenGit.Click += Btn_OpenGit_Click;
+            Btn_OpenApis.Content = "API";
+            Btn_OpenApis.Click += Btn_OpenApis_Click;
             var menuButtons = new System.Windows.Controls.StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
             menuButtons.Children.Add(Btn_Compile);
             menuButtons.Children.Add(Btn_Run);
@@ -263,6 +280,11 @@ namespace BradeZo.Modules.ScriptEditor
             unfoldAllMenuItem = CreateMenuItem("Unfold All", unfoldAllMenuItem_Click);
             closeWindowMenuItem = CreateMenuItem("Close Window", closeWindowMenuItem_Click);
 
+            var fileMenu = new System.Windows.Controls.MenuItem { Header = "File" };
+            fileMenu.Items.Add(CreateMenuItem("Save", saveMenuItem_Click));
+            fileMenu.Items.Add(CreateMenuItem("Save As", saveAsMenuItem_Click));
+            fileMenu.Items.Add(CreateMenuItem("Save All", saveAllMenuItem_Click));
+
             var editMenu = new System.Windows.Controls.MenuItem { Header = "Edit" };
             editMenu.Items.Add(undoMenuItem);
             editMenu.Items.Add(redoMenuItem);
@@ -281,6 +303,11 @@ namespace BradeZo.Modules.ScriptEditor
             editMenu.Items.Add(clearBookmarksMenuItem);
             editMenu.Items.Add(makeUpperCaseMenuItem);
             editMenu.Items.Add(makeLowerCaseMenuItem);
+            editMenu.Items.Add(CreateMenuItem("Incremental Search", incrementalSearchMenuItem_Click));
+            editMenu.Items.Add(CreateMenuItem("Comment", commentMenuItem_Click));
+            editMenu.Items.Add(CreateMenuItem("Uncomment", uncommentMenuItem_Click));
+            editMenu.Items.Add(CreateMenuItem("Increase Indent", indentIncMenuItem_Click));
+            editMenu.Items.Add(CreateMenuItem("Decrease Indent", indentDecMenuItem_Click));
 
             var fontMenu = new System.Windows.Controls.MenuItem { Header = "Font" };
             fontMenu.Items.Add(fontMenuItem1);
@@ -306,6 +333,7 @@ namespace BradeZo.Modules.ScriptEditor
             windowMenu.Items.Add(closeWindowMenuItem);
 
             MainMenu = new System.Windows.Controls.Menu();
+            MainMenu.Items.Add(fileMenu);
             MainMenu.Items.Add(editMenu);
             MainMenu.Items.Add(viewMenu);
             MainMenu.Items.Add(windowMenu);
@@ -318,7 +346,8 @@ namespace BradeZo.Modules.ScriptEditor
             MenuBtn1 = new FButton();
             MenuBtn2 = new Split();
             MenuBtn3 = new FButton();
-            Btn_Formatting = new FButton();
+            Btn_Formatting = new FButton { Content = CoreHelper.Map("格式化") };
+            Btn_Formatting.Click += Btn_Formatting_Click;
             toolStrip = new System.Windows.Controls.Primitives.ToolBarPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
             toolStrip.Children.Add(newButton);
             toolStrip.Children.Add(openButton);

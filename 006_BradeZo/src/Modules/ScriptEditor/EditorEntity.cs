@@ -18,6 +18,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using Document = Microsoft.CodeAnalysis.Document;
+using Line = ScintillaNET.Line;
 
 namespace BradeZo.Modules.ScriptEditor;
 
@@ -993,5 +994,58 @@ public partial class EditorEntity : UserControl, INotifyPropertyChanged
         }
 
         return curMi;
+    }
+
+    /// <summary>
+    /// F12: opens the project file where the symbol at the position is declared, at its
+    /// declaration. It awaits nothing on the UI thread, since the key handler waits for it there.
+    /// </summary>
+    public async Task GoToReference(int position, Scintilla scintilla)
+    {
+        if (parser?.ProjectItem == null || ActiveDocument == null)
+            return;
+        Document curDoc = parser.GetDocFromName(ActiveDocument.FilePath);
+        if (curDoc == null)
+            return;
+        SemanticModel model = await curDoc.GetSemanticModelAsync().ConfigureAwait(false);
+        ISymbol symbol = await SymbolFinder.FindSymbolAtPositionAsync(model, position, curDoc.Project.Solution.Workspace).ConfigureAwait(false);
+        Location location = symbol?.Locations.FirstOrDefault(l => l.IsInSource && !string.IsNullOrEmpty(l.SourceTree?.FilePath));
+        if (location == null)
+            return;
+        string file = location.SourceTree.FilePath;
+        int start = location.SourceSpan.Start;
+        _ = ThreadInvoker.Instance.RunByUiThread(() =>
+        {
+            PositionRecordListAddWithSpan(ActiveDocument?.FilePath, position);
+            FocusSelecttedText(file, start);
+            PositionRecordListAddWithSpan(file, start);
+        });
+    }
+
+    /// <summary>
+    /// The names visible at the project-wide position (locals, parameters, members, types) for
+    /// the completion list.
+    /// </summary>
+    public void GetLocalNamespaceAutoC(int position)
+    {
+        LocalNamespaceAutoCList.Clear();
+        var symbols = parser?.GetSymbols(position) ?? default;
+        if (symbols.IsDefault)
+            return;
+        foreach (var symbol in symbols)
+        {
+            if (!symbol.CanBeReferencedByName)
+                continue;
+            PCAutoCompleteInfo.ItemTypeEnum type = symbol switch
+            {
+                IMethodSymbol => PCAutoCompleteInfo.ItemTypeEnum.Method,
+                IPropertySymbol => PCAutoCompleteInfo.ItemTypeEnum.Property,
+                IEventSymbol => PCAutoCompleteInfo.ItemTypeEnum.Event,
+                IFieldSymbol or ILocalSymbol or IParameterSymbol => PCAutoCompleteInfo.ItemTypeEnum.Field,
+                ITypeSymbol => PCAutoCompleteInfo.ItemTypeEnum.Type,
+                _ => PCAutoCompleteInfo.ItemTypeEnum.Unknown,
+            };
+            LocalNamespaceAutoCList.Add(new PCAutoCompleteInfo(symbol.Name, type));
+        }
     }
 }

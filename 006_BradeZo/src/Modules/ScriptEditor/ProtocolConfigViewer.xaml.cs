@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
+using BradeZo.Model;
 using static BradeZo.Model.Global;
 using BradeZo.Modules.Authority;
 using BradeZo.Modules.Commu;
@@ -61,7 +62,7 @@ namespace BradeZo.Modules.ScriptEditor
         /// <param name="e"></param>
         private void Close_Click(object sender, RoutedEventArgs e)
         {
-            Canvas.ConfigAreaClose();
+            Global.Canvas.ConfigAreaClose();
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace BradeZo.Modules.ScriptEditor
     /// <summary>
     /// ScriptFindAndReplace.xaml
     /// </summary>
-    public partial class ScriptFindAndReplace : Window, INotifyPropertyChanged, IEditorControl
+    public partial class ScriptFindAndReplace : Window, INotifyPropertyChanged, EditorEntity.IEditorControl
     {
         public event PropertyChangedEventHandler PropertyChanged = null;
         /// <summary>

@@ -1,3 +1,4 @@
+using static BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser;
 using Microsoft.CodeAnalysis;
 using BradeZo.Dispatch;
 using BradeZo.Items;

@@ -98,7 +98,7 @@ namespace BradeZo.Modules.Settings
                     {
                         type = "POST",
                         contentType = "application/json",
-                        url = "http://oa.service.example/register_new.php?XDEBUG_SESSION_START=11600",
+                        url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.service.example") + "/register_new.php?XDEBUG_SESSION_START=11600",
                         data = jo.ToString(Newtonsoft.Json.Formatting.None),
                         successWhole = (string responseStr, HttpWebResponse response) =>
                         {
@@ -140,7 +140,7 @@ namespace BradeZo.Modules.Settings
                     {
                         type = "POST",
                         contentType = "application/json",
-                        url = "http://oa.service.example/login_process.php?XDEBUG_SESSION_START=11600",
+                        url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.service.example") + "/login_process.php?XDEBUG_SESSION_START=11600",
                         data = jo.ToString(Newtonsoft.Json.Formatting.None),
                         successWhole = (string responseStr, HttpWebResponse response) =>
                         {
@@ -180,7 +180,7 @@ namespace BradeZo.Modules.Settings
                         HttpTool.ajax(new AJAX()
                         {
                             type = "GET",
-                            url = "http://oa.service.example/weChat/session_process.php?fn=queryLoginWithWeChatPage&sessionId=" + sessionId + "&XDEBUG_SESSION_START=10000",
+                            url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.service.example") + "/weChat/session_process.php?fn=queryLoginWithWeChatPage&sessionId=" + sessionId + "&XDEBUG_SESSION_START=10000",
                             contentType = "application/x-www-form-urlencoded",
                             successWhole = (string responseStr, HttpWebResponse response) =>
                             {
@@ -208,7 +208,7 @@ namespace BradeZo.Modules.Settings
                                             {
                                                 type = "POST",
                                                 contentType = "application/json",
-                                                url = "http://oa.service.example/login_process.php?XDEBUG_SESSION_START=11600",
+                                                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.service.example") + "/login_process.php?XDEBUG_SESSION_START=11600",
                                                 data = jo.ToString(Newtonsoft.Json.Formatting.None),
                                                 successWhole = (string responseStr, HttpWebResponse response) =>
                                                 {
@@ -262,7 +262,7 @@ namespace BradeZo.Modules.Settings
                         HttpTool.ajax(new AJAX()
                         {
                             type = "GET",
-                            url = "http://oa.service.example/weChat/session_process.php?fn=querySessionPage&sessionId=" + sessionId + "&XDEBUG_SESSION_START=10000",
+                            url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.service.example") + "/weChat/session_process.php?fn=querySessionPage&sessionId=" + sessionId + "&XDEBUG_SESSION_START=10000",
                             contentType = "application/x-www-form-urlencoded",
                             successWhole = (string responseStr, HttpWebResponse response) =>
                             {
@@ -304,7 +304,7 @@ namespace BradeZo.Modules.Settings
             HttpTool.ajax(new AJAX()
             {
                 type = "GET",
-                url = "http://oa.service.example/weChat/session_id.php?fn=getSessionId",
+                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.service.example") + "/weChat/session_id.php?fn=getSessionId",
                 successWhole = (string responseStr, HttpWebResponse response) =>
                 {
                     sessionId = responseStr;
@@ -316,7 +316,7 @@ namespace BradeZo.Modules.Settings
                         {
                             type = "POST",
                             contentType = "application/json",
-                            url = "http://oa.service.example/weChat/session_process.php?fn=insertSession&XDEBUG_SESSION_START=11600",
+                            url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.service.example") + "/weChat/session_process.php?fn=insertSession&XDEBUG_SESSION_START=11600",
                             data = jo3.ToString(Newtonsoft.Json.Formatting.None),
                             successWhole = (string responseStr, HttpWebResponse response) =>
                             {
@@ -341,7 +341,7 @@ namespace BradeZo.Modules.Settings
                     HttpTool.ajax(new AJAX()
                     {
                         type = "GET",
-                        url = "http://oa.service.example/weChat/tmp_ticket_str.php?str=" + str + "&XDEBUG_SESSION_START=10000",
+                        url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.service.example") + "/weChat/tmp_ticket_str.php?str=" + str + "&XDEBUG_SESSION_START=10000",
                         contentType = "application/x-www-form-urlencoded",
                         successWhole = (string responseStr, HttpWebResponse response) =>
                         {

@@ -31,8 +31,8 @@ namespace BradeZo.Modules.Solar
         /// <summary>
         /// Paths pairs each track with a path, and TransPaths pairs cutting positions with paths.
         /// </summary>
-        SafeList<(ITrack, IPath)> Paths { get; set; }
-        SafeList<(RailCuttingPosition, IPath)> TransPaths { get; set; }
+        SafeList<(ITrack track, IPath path)> Paths { get; set; }
+        SafeList<(RailCuttingPosition point, IPath path)> TransPaths { get; set; }
         RailCutting CurrentCutting { get; set; }
         #endregion
 

@@ -204,7 +204,7 @@ namespace BradeZo.Modules.Solar
 
 
 
-    public partial class Rail : BradeZo.Viewer.View.ISerialize
+    public partial class Rail : ISerialize
     {
         public Newtonsoft.Json.Linq.JObject Serialize ()
         {

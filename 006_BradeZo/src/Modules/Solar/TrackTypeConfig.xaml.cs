@@ -175,7 +175,7 @@ namespace BradeZo.Modules.Solar
             {
                 StraightTrackType? type = selecttedTrace as StraightTrackType;
                 double length = API.ToPixelSize(type.Length);
-                Line trace = new Line();
+                var trace = new System.Windows.Shapes.Line();
                 trace.StrokeThickness = 10;
                 trace.Stroke = TraceColor;
 

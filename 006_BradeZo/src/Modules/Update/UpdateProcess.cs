@@ -311,14 +311,14 @@ public class UpdateProcess : INotifyPropertyChanged
                     FTPOperater ftpOperater = new FTPOperater();
                     if (ThemeConfig.Instance.UpdateSource == "尝鲜版" || ThemeConfig.Instance.UpdateSource == "")
                     {
-                        ftpOperater.Server = "203.0.113.10";
+                        ftpOperater.Server = ThemeConfig.Server("203.0.113.10");
                         ftpOperater.Port = 50000;
                         ftpOperater.User = "<PREVIEW_UPDATE_FTP_USER>";
                         ftpOperater.Pass = "<PREVIEW_UPDATE_FTP_PASSWORD>";
                     }
                     else if (ThemeConfig.Instance.UpdateSource == "稳定版")
                     {
-                        ftpOperater.Server = "203.0.113.10";
+                        ftpOperater.Server = ThemeConfig.Server("203.0.113.10");
                         ftpOperater.Port = 50000;
                         ftpOperater.User = "<STABLE_UPDATE_FTP_USER>";
                         ftpOperater.Pass = "<STABLE_UPDATE_FTP_PASSWORD>";

@@ -1,4 +1,3 @@
-using BradeZo.UI;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

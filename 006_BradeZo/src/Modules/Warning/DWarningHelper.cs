@@ -72,7 +72,7 @@ namespace BradeZo.Modules.Warning
         /// <param name="detail"></param>
         /// <param name="warning"></param>
         /// <returns></returns>
-        public static DWarning? WarningFactory(WarningTypeEnum type, string name, string typeString, string detail, Action<DWarning>? warning)
+        public static DWarning? WarningFactory(WarningTypeEnum type, string name, string typeString, string detail, Action<DWarning>? warning = null)
         {
             // OccurTime is set before the callback, so the callback can overwrite any field before
             // Add sees it.

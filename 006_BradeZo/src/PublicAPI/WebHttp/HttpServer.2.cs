@@ -1,5 +1,6 @@
 using BradeZo.Modules.Algorithm;
 using BradeZo.Model;
+using static BradeZo.Model.CommandRunHelper;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Items;
@@ -114,7 +115,7 @@ namespace BradeZo.PublicAPI.WebHttp
 
 
             jAgv.Add("waitting", agv.Waiting);
-            jAgv.Add("online", agv.Connectted());
+            jAgv.Add("online", agv.Connectted);
             jAgv.Add("onlineUser", agv.OnLine);
             jAgv.Add("animates", agv.View.ConvertAnimateFrames());
 
@@ -295,7 +296,7 @@ namespace BradeZo.PublicAPI.WebHttp
                 // conveyorType. Every conveyor therefore carries conveyorCargos.
                 if (path.MovementCargos?.Count > 0)
                 {
-                    jobj.Add("conveyorType", path.ConveyorType);
+                    jobj.Add("conveyorType", (int)path.ConveyorType);
                     JArray jarr = new JArray();
                     path.MovementCargos.Foreach(info =>
                     {
@@ -365,11 +366,11 @@ namespace BradeZo.PublicAPI.WebHttp
             // collection does not change in between.
             var jobj = new JObject
             {
-                new JProperty("sum", Viewer.View.TempleteCollection.Instance.Tempeletes.Count)
+                new JProperty("sum", Model.TempleteCollection.Instance.Tempeletes.Count)
             };
 
             var jarr = new JArray();
-            foreach (var temp in Viewer.View.TempleteCollection.Instance.Tempeletes)
+            foreach (var temp in Model.TempleteCollection.Instance.Tempeletes)
             {
                 var jtemp = GetTemplete(temp);
                 jarr.Add(jtemp);

@@ -27,7 +27,7 @@ namespace BradeZo.PublicAPI.WebHttp
         /// non-empty "model", and the stored count. Data must parse as a JSON array of objects;
         /// otherwise JArray.Parse or the indexing below throws.
         /// </summary>
-        public JObject GetTemplete(Viewer.View.Templete tempelete)
+        public JObject GetTemplete(Model.Templete tempelete)
         {
             JObject jobj = new JObject();
             jobj.Add(new JProperty("name", tempelete.Name));

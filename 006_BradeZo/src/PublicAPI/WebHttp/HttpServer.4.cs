@@ -45,7 +45,6 @@ using BradeZo.Modules.LikeRedis;
 using AvalonDock.Layout;
 using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Web.WebView2.Core;
-using GeomotryAsset;
 using System.Security.Cryptography;
 using System.Runtime.CompilerServices;
 using Modbus.Device;

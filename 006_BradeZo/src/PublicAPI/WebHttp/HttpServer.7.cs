@@ -27,6 +27,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.PublicAPI.WebHttp
 {

@@ -696,7 +696,7 @@ namespace BradeZo.PublicAPI.WebHttp
         /// GLaserCount = 9). The number is what clients receive and what the Swagger text lists, so
         /// inserting or reordering a member renumbers every member after it.
         /// </summary>
-        public enum MapInfoTypeEnum { Info, All, Line, Arc, Text, Bezier, Polygon, Station, Agv, GLaserCount };
+        public enum MapInfoTypeEnum { Info, All, Line, Arc, Text, Bezier, Polygon, Station, Agv, GLaserCount, Image };
 
         /// <summary>
         /// Swagger example for the query endpoint, and the title names the info value the body

@@ -6,6 +6,7 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
 using BradeZo.Model;
+using static BradeZo.Model.CommandRunHelper;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Viewer.View;
@@ -151,22 +152,6 @@ namespace BradeZo.PublicAPI.WebHttp
         /// </summary>
 
 
-        public enum MapInfoTypeEnum
-        {
-            /// <summary>
-            /// No string converter is attached here, unlike the other two enums. System.Text.Json
-            /// writes these as numbers, so inserting a member shifts the values of later ones.
-            /// </summary>
-            Station, 
-            Line,
-            Arc,
-            Text,
-
-            Agv,
-            Bezier,
-            Polygon,
-            Image
-        }
         #endregion
 
         #region 获取信息枚举

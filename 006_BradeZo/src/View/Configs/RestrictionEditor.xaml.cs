@@ -40,7 +40,7 @@ namespace BradeZo.View.Configs
             // Without an item to edit the panel cannot work, so it closes itself.
             if (RestrictionDevive == null)
             {
-                Canvas.ConfigAreaClose();
+                BradeZo.Model.Global.Canvas.ConfigAreaClose();
                 return;
             }
            
@@ -69,10 +69,10 @@ namespace BradeZo.View.Configs
             RestrictionDevive.Restrictions.CollectionChanged += Restrictions_CollectionChanged;
 
 
-            Canvas.ItemSelecttion.SelectionChanged += ItemSelecttion_SelectionChanged;
+            BradeZo.Model.Global.Canvas.ItemSelecttion.SelectionChanged += ItemSelecttion_SelectionChanged;
             // Run once with the current selection so the panel reflects it without waiting for a
             // change.
-            ItemSelecttion_SelectionChanged(null,new ItemSelecttion.SelectionChangedEventArgs(Canvas.ItemSelecttion));
+            ItemSelecttion_SelectionChanged(null,new ItemSelecttion.SelectionChangedEventArgs(BradeZo.Model.Global.Canvas.ItemSelecttion));
         }
         private void ItemSelecttion_SelectionChanged(object sender, ItemSelecttion.SelectionChangedEventArgs e)
         {
@@ -232,7 +232,7 @@ namespace BradeZo.View.Configs
             if ((BradeZo.Model.Global.Canvas.ItemSelecttion.Count > 0 && BradeZo.Model.Global.Canvas.ItemSelecttion[0] is IPath) || BradeZo.Model.Global.Canvas.ItemSelecttion[0] is StationView || BradeZo.Model.Global.Canvas.ItemSelecttion[0] is DoorView)
             {
 
-                if (Canvas.ItemSelecttion[0] is IPath)
+                if (BradeZo.Model.Global.Canvas.ItemSelecttion[0] is IPath)
                 {
                     List<ISelectionDrawing> pathes = BradeZo.Model.Global.Canvas.ItemSelecttion.Selections.Where(x => x is IPath).ToList();
                     foreach (ISelectionDrawing model in pathes)
@@ -258,7 +258,7 @@ namespace BradeZo.View.Configs
                 }
                 else
                 {
-                    if (Canvas.ItemSelecttion[0] is StationView)
+                    if (BradeZo.Model.Global.Canvas.ItemSelecttion[0] is StationView)
                     {
                         List<IStation> stations = BradeZo.Model.Global.Canvas.ItemSelecttion.Selections.Where(x => x is StationView).Cast<StationView>().Select(x => x.Model).Cast<IStation>().ToList();
                         foreach (IStation model in stations)
@@ -280,7 +280,7 @@ namespace BradeZo.View.Configs
                     }
                     else
                     {
-                        if (Canvas.ItemSelecttion[0] is DoorView)
+                        if (BradeZo.Model.Global.Canvas.ItemSelecttion[0] is DoorView)
                         {
                             List<Door> doors = BradeZo.Model.Global.Canvas.ItemSelecttion.Selections.Where(x => x is DoorView).Cast<DoorView>().Select(x => x.Model).Cast<Door>().ToList();
                             foreach (Door model in doors)
@@ -346,7 +346,7 @@ namespace BradeZo.View.Configs
             }
             else
             {
-                if (Canvas.ItemSelecttion[0] is StationView)
+                if (BradeZo.Model.Global.Canvas.ItemSelecttion[0] is StationView)
                 {
                     List<IStation> stations = BradeZo.Model.Global.Canvas.ItemSelecttion.Selections.Where(x => x is StationView).Cast<StationView>().Select(x => x.Model).Cast<IStation>().ToList();
                     foreach (IStation model in stations)
@@ -361,7 +361,7 @@ namespace BradeZo.View.Configs
                 }
                 else
                 {
-                    if (Canvas.ItemSelecttion[0] is DoorView)
+                    if (BradeZo.Model.Global.Canvas.ItemSelecttion[0] is DoorView)
                     {
                         List<Door> doors = BradeZo.Model.Global.Canvas.ItemSelecttion.Selections.Where(x => x is DoorView).Cast<DoorView>().Select(x => x.Model).Cast<Door>().ToList();
                         foreach (Door model in doors)

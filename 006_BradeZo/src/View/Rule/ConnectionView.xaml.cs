@@ -129,7 +129,7 @@ namespace BradeZo.View.Rule
                     (Model.Output.View as RuleTriggerIOView).Position, Model.Output.Direction);
 
                 //绑定PendingPath
-                PendingPath.SetBinding(UIElement.OpacityProperty, new Binding("PendingFlag") { Source = BradeZo.Model.Rule.Global.Instance, Mode = BindingMode.OneWay, Converter = BooleanToAlphaConverter3, ConverterParameter = 0.3 });
+                PendingPath.SetBinding(UIElement.OpacityProperty, new Binding("PendingFlag") { Source = BradeZo.Model.Rule.Global.Instance.NetWork, Mode = BindingMode.OneWay, Converter = BooleanToAlphaConverter3, ConverterParameter = 0.3 });
 
                 // Reassigning the flag runs the setter, which swaps the initial grey for the
                 // output port's colour now that the ports are known.

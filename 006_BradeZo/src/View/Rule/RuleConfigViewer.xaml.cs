@@ -80,9 +80,9 @@ namespace BradeZo.View.Rule
 
             TB_RuleEntityName.Text = selecttedRuleEntity.Name;
             CB_Enable.IsChecked = selecttedRuleEntity.Enable;
-            CBX_RuleTypes.SelectedItem = selecttedRuleEntity.Rule.RuleType.Name;
-            CBX_Rules.ItemsSource = selecttedRuleEntity.Rule.RuleType.Rules.Select(x => x.Name).ToList();
-            CBX_Rules.SelectedItem = selecttedRuleEntity.Rule.Name;
+            CBX_RuleTypes.SelectedItem = selecttedRuleEntity.Rule.RuleType.ShowName;
+            CBX_Rules.ItemsSource = selecttedRuleEntity.Rule.RuleType.Rules.Select(x => x.ShowName).ToList();
+            CBX_Rules.SelectedItem = selecttedRuleEntity.Rule.ShowName;
 
             // 显示参数
             SP_RuleParas.Children.Clear();

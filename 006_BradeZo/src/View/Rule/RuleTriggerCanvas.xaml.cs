@@ -24,6 +24,7 @@ using System.Linq.Expressions;
 using SkiaSharp;
 using System.Runtime;
 using System.Windows.Threading;
+using ZoomEventArgs = BradeZo.Dispatch.LowCode.Controls.ZoomEventArgs;
 
 namespace BradeZo.View.Rule
 {
@@ -729,7 +730,7 @@ namespace BradeZo.View.Rule
                 // Intersection testing runs off the UI thread. The flag makes mouse moves that
                 // arrive during a pass get skipped rather than queued, so the highlight may trail
                 // the cut line by one move.
-                _ = Task.Run(() =>
+                _ = System.Threading.Tasks.Task.Run(() =>
                    {
                        FindIntersectingConnectionsProcessFlag = true;
                        FindIntersectingConnectionsProcess();

@@ -10,6 +10,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using BradeZo.Viewer.View;
 using static BradeZo.Viewer.View.CoreHelper;
 
 namespace BradeZo.View.Rule

@@ -131,14 +131,19 @@ public partial class ConnectionView : UserControl, INotifyPropertyChanged, Syste
     /// </summary>
     public TaskIOConnection Model { get; set; }
     /// <summary>
+    /// 连线所在的网络
+    /// </summary>
+    public NetWork Network { get; set; }
+    /// <summary>
     /// 任务连接线路构造函数
     /// </summary>
     /// <param name="model"></param>
-    public ConnectionView(TaskIOConnection model)
+    public ConnectionView(TaskIOConnection model, NetWork network = null)
     {
         // Must run before Init, which binds on PendingPath.
         InitializeComponent();
         Model = model;
+        Network = network;
         Init();
     }
     /// <summary>
@@ -161,12 +166,12 @@ public partial class ConnectionView : UserControl, INotifyPropertyChanged, Syste
         // The input port is the start, so the curve leaves it to the left and enters the output
         // port from the right.
         this.Geometry = BuildSmoothBezier((Model.Input.View as TaskIOView).Position, (Model.Input.Direction), (Model.Output.View as TaskIOView).Position, (Model.Output.Direction));
-        // Opacity follows Global.Instance.PendingFlag through the converter, with 0.3 as its
-        // parameter.
+        // Opacity follows the network's PendingFlag (set while a connection is drawn) through the
+        // converter, with 0.3 as its parameter.
         this.PendingPath.SetBinding(OpacityProperty, new System.Windows.Data.Binding()
         {
-            Path = new PropertyPath(nameof(Global.Instance.PendingFlag)),
-            Source = Global.Instance,
+            Path = new PropertyPath(nameof(NetWork.PendingFlag)),
+            Source = Network ?? (Model.Input.View as TaskIOView).Network,
             Mode = System.Windows.Data.BindingMode.OneWay,
             Converter = (System.Windows.Data.IValueConverter)Converter.XConverter.BooleanToAlphaConverter3,
             ConverterParameter = 0.3,

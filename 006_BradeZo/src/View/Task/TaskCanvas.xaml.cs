@@ -269,7 +269,7 @@ namespace BradeZo.View.Task
             {
                 foreach (var i in e.NewItems)
                 {
-                    var connectionView = new ConnectionView(i as Model.TaskInfo.TaskIOConnection);
+                    var connectionView = new ConnectionView(i as Model.TaskInfo.TaskIOConnection, Network);
                     connectionsControl.Items.Add(connectionView);
                 }
 

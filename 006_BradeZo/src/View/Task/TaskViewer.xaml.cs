@@ -20,6 +20,7 @@ using CoreHelper = BradeZo.Viewer.View.CoreHelper;
 using DockUserControl = BradeZo.Windows.DockUserControl;
 using ListBox = System.Windows.Controls.ListBox;
 using Mode = BradeZo.Windows.ModeEnum;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.View.Task
 {

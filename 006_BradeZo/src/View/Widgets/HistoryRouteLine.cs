@@ -91,8 +91,8 @@ namespace BradeZo.View.Widgets
             {
                 // Angles are in degrees. Example: TargetAgvAngle 0 puts temp1 at (X + 9, Y), where
                 // 9 = radius - stroke.
-                var currRadian = AngleToRadian(route.TargetAgvAngle);
-                var outRadian = AngleToRadian(route.PathOutAngle);
+                var currRadian = GeometryHelper.AngleToRadian(route.TargetAgvAngle);
+                var outRadian = GeometryHelper.AngleToRadian(route.PathOutAngle);
                 // The circle and ticks sit on OutStation, while the wedges and info box use
                 // InStation.
                 var tempPoint = route.OutStation.Position;
@@ -126,7 +126,7 @@ namespace BradeZo.View.Widgets
                             path.Close();
                             paint.Style = SKPaintStyle.Fill;
                             paint.Color = rotateColor;
-                            paint.IsAntialias = Global.Instance.MapIsAntialias;
+                            paint.IsAntialias = BradeZo.Model.Global.Instance.MapIsAntialias;
                             canvas.DrawPath(path, paint);
                         }
                     }
@@ -149,7 +149,7 @@ namespace BradeZo.View.Widgets
                             path.Close();
                             paint.Style = SKPaintStyle.Fill;
                             paint.Color = mergeInfoColor;
-                            paint.IsAntialias = Global.Instance.MapIsAntialias;
+                            paint.IsAntialias = BradeZo.Model.Global.Instance.MapIsAntialias;
                             canvas.DrawPath(path, paint);
                         }
                     }
@@ -192,7 +192,7 @@ namespace BradeZo.View.Widgets
                 }
             }
 
-            Bound = CombineRect(rects);
+            Bound = GeometryHelper.CombineRect(rects);
             return Bound;
         }
 
@@ -220,7 +220,7 @@ namespace BradeZo.View.Widgets
                 var rect1 = next.bound;
                 rects.Add(rect1);
             }
-            Bound = CombineRect(rects);
+            Bound = GeometryHelper.CombineRect(rects);
             return Bound;
         }
     }

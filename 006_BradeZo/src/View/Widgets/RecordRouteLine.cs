@@ -167,8 +167,8 @@ namespace BradeZo.View.Widgets
             {
                 // Angles are in degrees. Example: TargetAgvAngle 0 puts temp1 at (X + 9, Y) and 90
                 // puts it at (X, Y + 9), where 9 = radius - stroke.
-                var currRadian = AngleToRadian(item.TargetAgvAngle);
-                var outRadian = AngleToRadian(item.PathOutAngle);
+                var currRadian = GeometryHelper.AngleToRadian(item.TargetAgvAngle);
+                var outRadian = GeometryHelper.AngleToRadian(item.PathOutAngle);
                 // The circle and direction ticks sit on OutStation, while the wedges and info box
                 // use InStation.
                 var tempPoint = item.OutStation.Position;
@@ -274,7 +274,7 @@ namespace BradeZo.View.Widgets
             }
 
             // Kept on the instance as well as returned.
-            Bound = CombineRect(rects);
+            Bound = GeometryHelper.CombineRect(rects);
             return Bound;
         }
 
@@ -305,7 +305,7 @@ namespace BradeZo.View.Widgets
                 var rect1 = next.bound;
                 rects.Add(rect1);
             }
-            Bound = CombineRect(rects);
+            Bound = GeometryHelper.CombineRect(rects);
             return Bound;
         }
     }

@@ -70,10 +70,10 @@ namespace BradeZo.View.Widgets
 
             // Pairs 1-2, 2-4, 4-3 and 3-1 each share one box coordinate (±Width/2 or ±Height/2),
             // so this order traces the perimeter; 1-4 and 2-3 would be diagonals.
-            DrawLine(canvas, ConvertPoint(point1), ConvertPoint(point2), ConvertWithScale(info.StrokeWidth), info.Stroke.ToSKColor());
-            DrawLine(canvas, ConvertPoint(point2), ConvertPoint(point4), ConvertWithScale(info.StrokeWidth), info.Stroke.ToSKColor());
-            DrawLine(canvas, ConvertPoint(point4), ConvertPoint(point3), ConvertWithScale(info.StrokeWidth), info.Stroke.ToSKColor());
-            DrawLine(canvas, ConvertPoint(point3), ConvertPoint(point1), ConvertWithScale(info.StrokeWidth), info.Stroke.ToSKColor());
+            DrawLine(canvas, DrawingAsset.ConvertPoint(point1), DrawingAsset.ConvertPoint(point2), DrawingAsset.ConvertWithScale(info.StrokeWidth), info.Stroke.ToSKColor());
+            DrawLine(canvas, DrawingAsset.ConvertPoint(point2), DrawingAsset.ConvertPoint(point4), DrawingAsset.ConvertWithScale(info.StrokeWidth), info.Stroke.ToSKColor());
+            DrawLine(canvas, DrawingAsset.ConvertPoint(point4), DrawingAsset.ConvertPoint(point3), DrawingAsset.ConvertWithScale(info.StrokeWidth), info.Stroke.ToSKColor());
+            DrawLine(canvas, DrawingAsset.ConvertPoint(point3), DrawingAsset.ConvertPoint(point1), DrawingAsset.ConvertWithScale(info.StrokeWidth), info.Stroke.ToSKColor());
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using BradeZo.Items;
+using BradeZo.Viewer.View;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,4 +1,4 @@
-using BradeZo.Viewer.View.Controls.PolygonView;
+using static BradeZo.Viewer.View.Controls.PolygonView;
 using System;
 using System.Collections.Generic;
 using System.Linq;

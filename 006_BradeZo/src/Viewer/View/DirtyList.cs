@@ -1,4 +1,5 @@
 using BradeZo.Model;
+using BradeZo.Model.Navigation;
 using SkiaSharp;
 using System.Windows;
 using System.Collections.Generic;
@@ -197,11 +198,11 @@ namespace BradeZo.Viewer.View
                             if(drawing is ISDrawing sd)
                             {
                                if(!sd.IsSelectted)
-                                    sd?.Draw(canvas);
+                                    sd?.Draw(canvas, DrawingFromEnum.Normal);
                             }
                             else if(drawing is IRenderThing thing)
                             {
-                                thing?.Draw(canvas);
+                                thing?.Draw(canvas, DrawingFromEnum.Normal);
                             }
                         }
                         // Selected drawings get a second pass so they are painted over unselected
@@ -211,7 +212,7 @@ namespace BradeZo.Viewer.View
                             if (drawing is ISDrawing sd)
                             {
                                 if (sd.IsSelectted)
-                                    sd?.Draw(canvas);
+                                    sd?.Draw(canvas, DrawingFromEnum.Normal);
                             }
                         }
 

@@ -239,7 +239,7 @@ public static class DrawingAsset
         return width;
     }
 
-    public static float MeasureText(string text, double size, SKTextAlign align)
+    public static float MeasureText(string text, double size, SKTextAlign align = SKTextAlign.Left)
     {
         var bounds = new SKRect();
         lock (lockTextPaint)
@@ -252,7 +252,7 @@ public static class DrawingAsset
         }
     }
 
-    public static float DrawText(SKCanvas canvas, Point pos, string text, Color fillColor, double size, SKTextAlign align, string fontFamily = "Microsoft YaHei",
+    public static float DrawText(SKCanvas canvas, Point pos, string text, Color fillColor, double size, SKTextAlign align = SKTextAlign.Left, string fontFamily = "Microsoft YaHei",
         SKFontStyleWeight weight = SKFontStyleWeight.Normal)
     {
         var bounds = new SKRect();
@@ -277,10 +277,46 @@ public static class DrawingAsset
         }
     }
 
-    public static float DrawText(SKCanvas canvas, SKPoint pos, string text, Color fillColor, double size, SKTextAlign align, string fontFamily = "Microsoft YaHei",
+    public static float DrawText(SKCanvas canvas, SKPoint pos, string text, Color fillColor, double size, SKTextAlign align = SKTextAlign.Left, string fontFamily = "Microsoft YaHei",
         SKFontStyleWeight weight = SKFontStyleWeight.Normal)
     {
         return DrawText(canvas, pos.ToPoint(), text, fillColor, size, align, fontFamily, weight);
+    }
+
+    /// <summary>
+    /// The built-in cargo picture (PNG) used when a cargo has none: a carton drawn once with
+    /// SkiaSharp.
+    /// </summary>
+    public static byte[] defaultdata => defaultdataCache ??= DrawDefaultCargoPng();
+    private static byte[] defaultdataCache = null;
+
+    private static byte[] DrawDefaultCargoPng()
+    {
+        using (var surface = SKSurface.Create(new SkiaSharp.SKImageInfo(128, 128)))
+        using (var fill = new SKPaint { Color = new SKColor(0xD8, 0x9A, 0x50), IsAntialias = true, Style = SKPaintStyle.Fill })
+        using (var stroke = new SKPaint { Color = new SKColor(0x5F, 0x4A, 0x31), IsAntialias = true, Style = SKPaintStyle.Stroke, StrokeWidth = 6 })
+        using (var tape = new SKPaint { Color = new SKColor(0xEA, 0xC6, 0x92), IsAntialias = true, Style = SKPaintStyle.Fill })
+        {
+            var canvas = surface.Canvas;
+            canvas.Clear(SKColors.Transparent);
+            var box = new SKRect(8, 8, 120, 120);
+            canvas.DrawRect(box, fill);
+            canvas.DrawRect(new SKRect(54, 8, 74, 120), tape);
+            canvas.DrawRect(box, stroke);
+            using (var image = surface.Snapshot())
+            using (var data = image.Encode(SKEncodedImageFormat.Png, 100))
+                return data.ToArray();
+        }
+    }
+
+    /// <summary>
+    /// The factor that shrinks the built-in cargo picture so its width becomes about size
+    /// pixels; never below 1.
+    /// </summary>
+    public static double GetImageCompressionLevel(double size)
+    {
+        using (var codec = SKCodec.Create(new MemoryStream(defaultdata)))
+            return Math.Max(1d, codec.Info.Width / Math.Max(1d, size));
     }
 
     public static SKImage GetImage(string path)

@@ -23,7 +23,7 @@ namespace BradeZo.Viewer.View
         /// <summary>
         /// Loaded once from the application directory when the type is first used.
         /// </summary>
-        public static System.Windows.Media.DrawingImage NoPicImage = PictureView.ConvertSvg2Img(Model.Global.Associate.GetApplicationDirectory() + @"\Resources\Imgs\nopic.svg");
+        public static System.Windows.Media.DrawingImage NoPicImage = PictureView.ConvertSvg2Img(Associate.GetApplicationDirectory() + @"\Resources\Imgs\nopic.svg");
 
         public Frame(PictureView pic)
         {

@@ -9,7 +9,7 @@ using BradeZo.Modules.Algorithm;
 using BradeZo.Modules.Property;
 using BradeZo.View.Widgets;
 using BradeZo.Viewer.View.Controls;
-using BradeZo.Viewer.View.Controls.PolygonView;
+using static BradeZo.Viewer.View.Controls.PolygonView;
 using SkiaSharp;
 using SkiaSharp.Views.WPF;
 using System;
@@ -210,6 +210,11 @@ namespace BradeZo.Viewer.View
         SmartArray<IWithStationInfo> StationInfos { get; set; }
 
         /// <summary>
+        /// The station scan (DetectRelationStation) skips this path.
+        /// </summary>
+        bool DontCalcStationInfo { get; set; }
+
+        /// <summary>
         /// List of related paths
         /// </summary>
         [JsonIgnore]
@@ -380,12 +385,17 @@ namespace BradeZo.Viewer.View
         /// This list is null until cargo is first placed on the path.
         /// </summary>
         SmartArray<MovementCargoInfo> MovementCargos { get; set; }
-        void ConveyorMove(DirectionEnum direction, double distance);
-        void PlaceOnConveyor(ICargoBase cargo, DirectionEnum direction, double distance, Point? originPos, double? originTangent);
+        void ConveyorMove(DirectionEnum direction, double distance) => ConveyorMoveStatic(this, direction, distance);
+        /// <summary>
+        /// Without a direction and distance the cargo goes at the start of the window, running
+        /// from start to end.
+        /// </summary>
+        void PlaceOnConveyor(ICargoBase cargo, DirectionEnum direction = DirectionEnum.StartToEnd, double distance = 0, Point? originPos = null, double? originTangent = null)
+            => PlaceOnConveyorStatic(this, cargo, direction, distance, originPos, originTangent);
 
-        ICargoBase TakeFromConveyor(ICargoBase cargo);
+        ICargoBase TakeFromConveyor(ICargoBase cargo) => TakeFromConveyorStatic(this, cargo);
 
-        void ChangeCargoRatioOnConveyor(ICargoBase cargo, double distance);
+        void ChangeCargoRatioOnConveyor(ICargoBase cargo, double distance) => ChangeCargoRatioOnConveyorStatic(this, cargo, distance);
         /// <summary>
         /// The crossing parameters with other conveyors, sorted ascending. Null means not yet
         /// computed; empty means no crossings.
@@ -669,7 +679,7 @@ namespace BradeZo.Viewer.View
                         var c1 = GeometryHelper.PointOnCircle(p1, len1, t1.Value + Math.PI);
                         var c2 = GeometryHelper.PointOnCircle(p2, len2, t2.Value + Math.PI);
 
-                        var info = new Bezier();
+                        var info = new BradeZo.Items.Bezier();
                         (info.View as BezierView).P1 = p1;
                         (info.View as BezierView).P2 = p2;
                         (info.View as BezierView).C1 = c1;

@@ -204,7 +204,7 @@ namespace BradeZo.Viewer.View
                             Global.Instance.SelecttedSpecialStationType.Clear();
                             // The copy gives the global list its own entries, so clearing it later
                             // leaves the model's list untouched.
-                            Global.Instance.SelecttedSpecialStationType.AddRange(stationModel.SupportStationTypes.Select(x => x));
+                            Global.Instance.SelecttedSpecialStationType.AddRange(stationModel.SupportStationTypes.Select(x => x).ToList());
                             Global.Instance.Invalidate();
                         }
                         else
@@ -277,7 +277,7 @@ namespace BradeZo.Viewer.View
                         {
                             //Special Station Type Selcet : Style Changed
                             Global.Instance.SelecttedSpecialStationType.Clear();
-                            Global.Instance.SelecttedSpecialStationType.AddRange(stationModel.SupportStationTypes.Select(x => x));
+                            Global.Instance.SelecttedSpecialStationType.AddRange(stationModel.SupportStationTypes.Select(x => x).ToList());
                             Global.Instance.Invalidate();
                         }
                         else
@@ -336,7 +336,7 @@ namespace BradeZo.Viewer.View
                         {
                             //Special Station Type Selcet : Style Changed
                             Global.Instance.SelecttedSpecialStationType.Clear();
-                            Global.Instance.SelecttedSpecialStationType.AddRange(stationModel.SupportStationTypes.Select(x => x));
+                            Global.Instance.SelecttedSpecialStationType.AddRange(stationModel.SupportStationTypes.Select(x => x).ToList());
                             Global.Instance.Invalidate();
                         }
                         else
@@ -421,7 +421,7 @@ namespace BradeZo.Viewer.View
                         {
                             //Special Station Type Selcet : Style Changed
                             Global.Instance.SelecttedSpecialStationType.Clear();
-                            Global.Instance.SelecttedSpecialStationType.AddRange(stationModel.SupportStationTypes.Select(x => x));
+                            Global.Instance.SelecttedSpecialStationType.AddRange(stationModel.SupportStationTypes.Select(x => x).ToList());
                             Global.Instance.Invalidate();
                         }
                         else

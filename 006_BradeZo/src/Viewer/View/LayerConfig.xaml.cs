@@ -11,6 +11,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Threading;
 using static BradeZo.Converter.XConverter;
+using IsSelectConverter = BradeZo.Modules.UndoRedo.History.IsSelectConverter;
 
 namespace BradeZo.Viewer.View
 {

@@ -7,6 +7,15 @@ using System.Threading.Tasks;
 
 namespace BradeZo.Viewer.View
 {
+    /// <summary>
+    /// 信件优先级：GetOneLetter(emergent: true) 只取 Emergent 的信件
+    /// </summary>
+    public enum LetterPriority
+    {
+        Normal,
+        Emergent
+    }
+
     public class Letter : IDisposable
     {
 

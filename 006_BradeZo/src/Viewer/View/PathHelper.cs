@@ -17,6 +17,9 @@ using static BradeZo.Model.Global;
 using BradeZo.Dispatch;
 using Newtonsoft.Json.Linq;
 using System.Windows.Media.Media3D;
+using BradeZo.Model.Interface;
+using BradeZo.Items.RestrictionType;
+using PropertyDetail = BradeZo.Dispatch.PPT.PropertyDetail;
 
 namespace BradeZo.Viewer.View
 {

@@ -1,5 +1,5 @@
 using System.Windows;
-using BradeZo.Viewer.View.Controls.PolygonView;
+using static BradeZo.Viewer.View.Controls.PolygonView;
 
 namespace BradeZo.Viewer.View
 {

@@ -2,7 +2,7 @@ using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using static BradeZo.Model.Navigation.RouteHelper;
-using BradeZo.Viewer.View.Controls.PolygonView;
+using static BradeZo.Viewer.View.Controls.PolygonView;
 using System.Collections.Generic;
 using System.Geometry;
 using System.Linq;

@@ -6,6 +6,7 @@ using BradeZo.Viewer.View.Controls;
 using System.Collections.Generic;
 using System.Windows;
 using static BradeZo.Model.API;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Viewer.View
 {

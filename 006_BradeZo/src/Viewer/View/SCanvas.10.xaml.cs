@@ -1,3 +1,4 @@
+using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Modules.Algorithm;
@@ -26,7 +27,7 @@ namespace BradeZo.Viewer.View;
 /// </summary>
 public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 {
-    public async Task CalcStationPathInfo()
+    public async Task CalcStationPathInfo(bool all, List<IPath> normalPaths)
     {
 
         List<INetwork> list = [];
@@ -168,7 +169,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 
             #region 找到电梯站点
 
-            var elevatorStas = Global.Instance.API.Stations.Where(x => x.IsWareHouseElevator).Select(x => x.View).Cast<StationView>()
+            var elevatorStas = API.Stations.Where(x => x.IsWareHouseElevator).Select(x => x.View).Cast<StationView>()
                 .ToList();
 
             // Elevator stations are grouped by their key point rounded to whole units, away from

@@ -51,7 +51,7 @@ namespace BradeZo.Viewer.View
                     ControlAreaView.ControlFillPaint.PathEffect.Dispose();
                     ControlAreaView.ControlFillPaint.PathEffect = null;
                 }
-                ControlAreaView.ControlFillPaint.PathEffect = SKPathEffect.Create2DLine(GeomotryAsset.DrawingAsset.ConvertWithScale(1), SKMatrix.CreateRotationDegrees(135).Multiply(SKMatrix.CreateScale(GeomotryAsset.DrawingAsset.ConvertWithScale(30), GeomotryAsset.DrawingAsset.ConvertWithScale(50))));
+                ControlAreaView.ControlFillPaint.PathEffect = SKPathEffect.Create2DLine(DrawingAsset.ConvertWithScale(1), SKMatrix.CreateRotationDegrees(135).Multiply(SKMatrix.CreateScale(DrawingAsset.ConvertWithScale(30), DrawingAsset.ConvertWithScale(50))));
                 zoomPrev = ZoomFactor_Fast;
             }
 
@@ -127,10 +127,10 @@ namespace BradeZo.Viewer.View
             }
 
             if (PathHelper.ArrowPathPaint.PathEffect == null)
-                PathHelper.ArrowPathPaint.PathEffect = SKPathEffect.Create1DPath(PathHelper.ArrowPath, GeomotryAsset.DrawingAsset.ConvertWithScale(24), 0, SKPath1DPathEffectStyle.Rotate);
+                PathHelper.ArrowPathPaint.PathEffect = SKPathEffect.Create1DPath(PathHelper.ArrowPath, DrawingAsset.ConvertWithScale(24), 0, SKPath1DPathEffectStyle.Rotate);
 
             if (PathHelper.ArrowPathPaintInvert.PathEffect == null)
-                PathHelper.ArrowPathPaintInvert.PathEffect = SKPathEffect.Create1DPath(PathHelper.ArrowPathInvert, GeomotryAsset.DrawingAsset.ConvertWithScale(24), 0, SKPath1DPathEffectStyle.Rotate);
+                PathHelper.ArrowPathPaintInvert.PathEffect = SKPathEffect.Create1DPath(PathHelper.ArrowPathInvert, DrawingAsset.ConvertWithScale(24), 0, SKPath1DPathEffectStyle.Rotate);
 
             // In focus mode the history arrows march along their paths. The phase drops by 0.5 per
             // frame and wraps to 20 scaled units once it reaches 0 or less. For example, if 20
@@ -143,11 +143,11 @@ namespace BradeZo.Viewer.View
 
                 LineView.HistoryDirectionPathPaint.PathEffect = null;
                 LineView.HistoryDirectionPathPaintInvert.PathEffect = null;
-                LineView.HistoryDirectionPathPaint.PathEffect = SKPathEffect.Create1DPath(LineView.HistoryDirectionPath, GeomotryAsset.DrawingAsset.ConvertWithScale(20), historyArrowPhase, SKPath1DPathEffectStyle.Rotate);
-                LineView.HistoryDirectionPathPaintInvert.PathEffect = SKPathEffect.Create1DPath(LineView.HistoryDirectionPathInvert, GeomotryAsset.DrawingAsset.ConvertWithScale(20), historyArrowPhase, SKPath1DPathEffectStyle.Rotate);
+                LineView.HistoryDirectionPathPaint.PathEffect = SKPathEffect.Create1DPath(LineView.HistoryDirectionPath, DrawingAsset.ConvertWithScale(20), historyArrowPhase, SKPath1DPathEffectStyle.Rotate);
+                LineView.HistoryDirectionPathPaintInvert.PathEffect = SKPathEffect.Create1DPath(LineView.HistoryDirectionPathInvert, DrawingAsset.ConvertWithScale(20), historyArrowPhase, SKPath1DPathEffectStyle.Rotate);
                 historyArrowPhase -= 0.5f;
                 if (historyArrowPhase <= 0)
-                    historyArrowPhase = GeomotryAsset.DrawingAsset.ConvertWithScale(20);
+                    historyArrowPhase = DrawingAsset.ConvertWithScale(20);
                 if (Model.Global.Instance.FocusObject != null)
                     Model.Global.Instance.FocusObject?.SafeInvalidate();
             }
@@ -239,17 +239,17 @@ namespace BradeZo.Viewer.View
             // units every frame, so the dashes appear to move.
             StationView.AsTargetStrokePaint.PathEffect?.Dispose();
             StationView.AsTargetStrokePaint.PathEffect = null;
-            StationAsTargetCount -= GeomotryAsset.DrawingAsset.ConvertWithScale(0.5);
-            StationView.AsTargetStrokePaint.PathEffect = SKPathEffect.CreateDash(new float[] { GeomotryAsset.DrawingAsset.ConvertWithScale(10), GeomotryAsset.DrawingAsset.ConvertWithScale(10) }, StationAsTargetCount);
+            StationAsTargetCount -= DrawingAsset.ConvertWithScale(0.5);
+            StationView.AsTargetStrokePaint.PathEffect = SKPathEffect.CreateDash(new float[] { DrawingAsset.ConvertWithScale(10), DrawingAsset.ConvertWithScale(10) }, StationAsTargetCount);
 
             // The dash effects for vehicles off the network are rebuilt every frame with a fixed
             // phase of 0. The path dash is 5 on, 15 off, and the border dash is 5 on, 5 off.
             AgvView.NotNetPathEffect?.Dispose();
             AgvView.NotNetPathEffect = null;
-            AgvView.NotNetPathEffect = SKPathEffect.CreateDash(new float[] { GeomotryAsset.DrawingAsset.ConvertWithScale(5), GeomotryAsset.DrawingAsset.ConvertWithScale(15) }, 0);
+            AgvView.NotNetPathEffect = SKPathEffect.CreateDash(new float[] { DrawingAsset.ConvertWithScale(5), DrawingAsset.ConvertWithScale(15) }, 0);
             AgvView.NotNetAgvBorderPathEffect?.Dispose();
             AgvView.NotNetAgvBorderPathEffect = null;
-            AgvView.NotNetAgvBorderPathEffect = SKPathEffect.CreateDash(new float[] { GeomotryAsset.DrawingAsset.ConvertWithScale(5), GeomotryAsset.DrawingAsset.ConvertWithScale(5) }, 0);
+            AgvView.NotNetAgvBorderPathEffect = SKPathEffect.CreateDash(new float[] { DrawingAsset.ConvertWithScale(5), DrawingAsset.ConvertWithScale(5) }, 0);
 
 
             // The target-station list is recomputed at most every 0.5 s. It holds stations whose

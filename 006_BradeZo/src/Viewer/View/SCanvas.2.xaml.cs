@@ -560,7 +560,7 @@ namespace BradeZo.Viewer.View
 
             await Task.Run(async () =>
             {
-                await this.onh();
+                await CalcStationPathInfo(all, normalPaths);
             }, globalAnalysisCancellationToken.Token).ContinueWith((task) =>
             {
             }, TaskContinuationOptions.NotOnCanceled);

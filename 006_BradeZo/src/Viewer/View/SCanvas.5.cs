@@ -49,7 +49,7 @@ namespace BradeZo.Viewer.View
                 // open the menu only when more than one item is selected.
                 hitInfo_RightClick = HitTestSelecttedBorder(TransPointToView(position)) 
                     ? new Tuple<bool, IRenderThing, Handler>(true, null, null) 
-                    : HitTest(position, HitTestMouseMode.MouseRightDown, e.ClickCount == 1 ? HitTestMouseClickCount.One : HitTestMouseClickCount.Two, e);
+                    : HitTest(position, HitTestMouseMode.MouseRightDown, e.ClickCount == 1 ? HitTestMouseClickCount.One : HitTestMouseClickCount.Double, e);
                 // The menu opens only when something was hit outside drawing mode, and the hit is
                 // the only selected item or several items are selected. Every other right press
                 // cancels drawing instead.
@@ -132,7 +132,7 @@ namespace BradeZo.Viewer.View
 
                 //resolve the hit test here
                 //this is the best place to handle point selection
-                hitInfo = HitTest(_originScreenCoordPosition, HitTestMouseMode.MouseDown, e.ClickCount == 1 ? HitTestMouseClickCount.One : HitTestMouseClickCount.Two, e);
+                hitInfo = HitTest(_originScreenCoordPosition, HitTestMouseMode.MouseDown, e.ClickCount == 1 ? HitTestMouseClickCount.One : HitTestMouseClickCount.Double, e);
 
                 //while drawing, can not select other items
                 if (IsDrawing)
@@ -413,10 +413,10 @@ namespace BradeZo.Viewer.View
 
                 var flag = false;
                 #region 直接吸附
-                // Direct attach applies only to one selected path user dragged by its start or end
+                // Direct attach applies only to one selected path user dragged by its centre
                 // handle, with Alt held or auto attach on. The handle snaps to a path within 50
                 // and takes that path's angle.
-                if (ItemSelecttion.Count == 1 && ItemSelecttion[0] is IPathUser && hitInfo.Item3.Type == HandlerType.StartOrEnd &&
+                if (ItemSelecttion.Count == 1 && ItemSelecttion[0] is IPathUser && hitInfo.Item3.Type == HandlerTypeEnum.Center &&
                     ((Keyboard.Modifiers & ModifierKeys.Alt) == ModifierKeys.Alt || Global.Instance.EnableAutoAttach))
                 {
                     var re = PathHitTest(position, 50);

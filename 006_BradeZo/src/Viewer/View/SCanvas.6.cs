@@ -1,4 +1,3 @@
-using GeomotryAsset;
 using Microsoft.CodeAnalysis.FlowAnalysis;
 using Modbus;
 using Newtonsoft.Json;

@@ -1,3 +1,4 @@
+using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using AvalonDock.Layout;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -35,7 +35,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using DalmeTo;
 using static BradeZo.Model.API;
 using Global = BradeZo.Model.Global;
 

@@ -64,6 +64,7 @@ using Point = System.Windows.Point;
 using Size = System.Drawing.Size;
 using TextBox = System.Windows.Controls.TextBox;
 using Modbus.Device;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Viewer.View
 {
@@ -213,7 +214,7 @@ namespace BradeZo.Viewer.View
                 if (json["ScreenWarningCollection"] != null)  ScreenWarningCollection.Instance.Deserialize(null, json["ScreenWarningCollection"] as JObject);
                 if (json["CargoInfoCollection"] != null)  CargoInfoCollection.Instance.Deserialize(null, json["CargoInfoCollection"] as JObject);
 
-                Items.Network.Deserialize(json);
+                BradeZo.Items.Network.Deserialize(json);
 
 
                 DWarningHelper.WarningFactory(WarningTypeEnum.Info, CoreHelper.Map("加载网络"), CoreHelper.Map("系统"), CoreHelper.Map("加载网络成功"));

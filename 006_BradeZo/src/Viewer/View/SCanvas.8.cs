@@ -1,3 +1,4 @@
+using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using AvalonDock.Layout;
 using Microsoft.Win32;
 using BradeZo.Items;
@@ -612,7 +613,7 @@ namespace BradeZo.Viewer.View
         /// </summary>
         public SDrawingInfo DrawingItemInfo { get => drawingItemInfo; set { drawingItemInfo = value; IsDrawing = drawingItemInfo != null; } }
 
-        public Item DrawingItem { get; set; }
+        public Items.Item DrawingItem { get; set; }
         public bool IsDrawing { get => isDrawing; set { isDrawing = value; OnPropertyChanged("IsDrawing"); } }
         public Rect ViewAreaConvert { get; set; }//视图中的可见区域
         public Rect ViewArea

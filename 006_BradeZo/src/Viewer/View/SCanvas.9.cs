@@ -158,6 +158,12 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 
     public class AttachViewInfo
     {
+        /// <summary>The map point of the other drawing the cursor lines up with.</summary>
+        public System.Windows.Point ViewPoint { get; set; }
+        /// <summary>The cursor, as a map point.</summary>
+        public System.Windows.Point MousePoint { get; set; }
+        /// <summary>The drawing that owns ViewPoint.</summary>
+        public ISDrawing Drawing { get; set; } = null;
         public ISDrawing c1 { get; set; } = null;
         public ISDrawing c2 { get; set; } = null;
         public ISDrawing c3 { get; set; } = null;
@@ -280,6 +286,18 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 
         public SKPoint downIndexToRotatePointOffset { get; set; } = new SKPoint(0, 0);
 
+        /// <summary>Each transformed drawing as it was when the gesture started, for undo.</summary>
+        public List<(ISDrawing Drawing, System.Windows.Point StartPoint, double Radian, Size Size, object GeometrySource)> Origins { get; set; } = new();
+
+        /// <summary>The drawings the gesture changed, as they are after it, for redo.</summary>
+        public List<(ISDrawing Drawing, System.Windows.Point StartPoint, double Radian, Size Size, object GeometrySource)> Currents { get; set; } = new();
+
+        public void AddOrigin(ISDrawing drawing, System.Windows.Point keyPoint, double radian, Size size, object keyInfo)
+            => Origins.Add((drawing, keyPoint, radian, size, keyInfo));
+
+        public void AddCurrent(ISDrawing drawing, System.Windows.Point keyPoint, double radian, Size size, object keyInfo)
+            => Currents.Add((drawing, keyPoint, radian, size, keyInfo));
+
     }
 
     public MultiTranslateInfo TranslateInfo { get; set; } = null;
@@ -305,7 +323,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 
     bool prevShowSimData = true;
 
-    public List<(int, double)> carryInHours = new();
+    public List<(int hour, double count)> carryInHours = new();
 
     int prevHour = -1;
     int prevHourCarryCount = 0;
@@ -469,6 +487,8 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
             // Global.Canvas is set first so that code running later in this constructor, such as
             // the global views, can already reach this canvas.
             Global.Canvas = this;
+            UKeyNavigate = new UKeyNavigateType();
+            MoveCargo = new MoveCargoType();
             // The DPI is read here from mainGrid, before the control is shown, and is kept for
             // scaling.
             DpiScale dpi = VisualTreeHelper.GetDpi(mainGrid);
@@ -848,6 +868,8 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
         {
             targetScale = MaxZoomFactor;
         }
+        else
+            _wheelOffset = targetWheelOffset;
 
         Point zoomCenter = e.GetPosition(this);
         SetZoom(zoomCenter, targetScale, e);

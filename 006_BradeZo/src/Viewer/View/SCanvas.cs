@@ -322,27 +322,27 @@ namespace BradeZo.Viewer.View
         #region Menu-Show
         private void CWN_ShowRoadLength_Checked(object sender, RoutedEventArgs e)
         {
-            Global.Instance.ShowRoadLength = Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_ShowRoadLength).IsChecked.Value;
+            Global.Instance.ShowRoadLength = BradeZo.Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_ShowRoadLength).IsChecked.Value;
             Global.Instance.Invalidate();
         }
         private void CWN_ShowStationCoordinate_Checked(object sender, RoutedEventArgs e)
         {
-            Global.Instance.ShowStationCoordinate = Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_ShowStationCoordinate).IsChecked.Value;
+            Global.Instance.ShowStationCoordinate = BradeZo.Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_ShowStationCoordinate).IsChecked.Value;
             Global.Instance.Invalidate();
         }
         private void CWN_ShowAgvName_Checked(object sender, RoutedEventArgs e)
         {
-            Global.Instance.ShowAgvName = Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_ShowAgvName).IsChecked.Value;
+            Global.Instance.ShowAgvName = BradeZo.Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_ShowAgvName).IsChecked.Value;
             Global.Instance.Invalidate();
         }
         private void CWN_ShowStationName_Checked(object sender, RoutedEventArgs e)
         {
-            Global.Instance.ShowStationMarkText = Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_ShowStationName).IsChecked.Value;
+            Global.Instance.ShowStationMarkText = BradeZo.Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_ShowStationName).IsChecked.Value;
             Global.Instance.Invalidate();
         }
         private void CWN_RelationDrag_Checked(object sender, RoutedEventArgs e)
         {
-            Global.Instance.RelationDrag = Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_RelationDrag).IsChecked.Value;
+            Global.Instance.RelationDrag = BradeZo.Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_RelationDrag).IsChecked.Value;
             Global.Instance.Invalidate();
         }
        
@@ -380,7 +380,7 @@ namespace BradeZo.Viewer.View
                 return;
             if (Global.Instance.SimulatorEnable)
             {
-                MessageBox.Show(Domain.CoreHelper.Map("请先终止仿真再重新开始"));
+                MessageBox.Show(CoreHelper.Map("请先终止仿真再重新开始"));
                 return;
             }
 
@@ -419,7 +419,7 @@ namespace BradeZo.Viewer.View
                 return;
             if (Global.Instance.SimulatorEnable)
             {
-                MessageBox.Show(Domain.CoreHelper.Map("请先终止仿真再重新开始"));
+                MessageBox.Show(CoreHelper.Map("请先终止仿真再重新开始"));
                 return;
             }
             Global.Instance.SimulatorMode = Global.SimulatorModeEnum.DigitalTwin;
@@ -461,8 +461,7 @@ namespace BradeZo.Viewer.View
 
         private void LeafDesigner_Click(object sender, RoutedEventArgs e)
         {
-            MainWin win = new MainWin();
-            win.Show();
+            object win = Global.MainWin.ShowWindow<BradeZo.Modules.LeafEditorWin>();
         }
 
         private void Undo_Click(object sender, RoutedEventArgs e)
@@ -528,7 +527,7 @@ namespace BradeZo.Viewer.View
 
         private void CWN_ShowSimData_Checked(object sender, RoutedEventArgs e)
         {
-            Global.Instance.ShowSimData = Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_ShowSimData).IsChecked.Value;
+            Global.Instance.ShowSimData = BradeZo.Items.Common.FindChild<CheckBox>(Global.Canvas.CWN_ShowSimData).IsChecked.Value;
             Global.Instance.Invalidate();
         }
         #region AgvMapEditor

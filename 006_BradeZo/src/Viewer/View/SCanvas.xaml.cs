@@ -92,7 +92,7 @@ namespace BradeZo.Viewer.View
                             {
                                 var areas = API.GetStorageAllCargoAreas(sto);
                                 API.ClearCargos(areas);
-                                API.RandomGenerateCargo(areas, 0.5);
+                                API.RandomGenerateCargo(areas, 0.5, true, false, false);
                             }
                         }
                     }
@@ -120,7 +120,7 @@ namespace BradeZo.Viewer.View
                     HorAttachViewInfo.ViewPoint.Y));
                 // The line's bound, widened by 5, is queued for repaint.
                 var rect = GeometryHelper.CalcBoundEx(new List<Point>() { line.P1.ToPoint(), line.P2.ToPoint() }, 5);
-                Global.Instance.DirtyList.Add(rect);
+                Global.Instance.DirtyList.Add(rect, null);
 
                 canvas.DrawLine(DrawingAsset.ConvertPoint(line.P1.ToPoint(), false),
                     DrawingAsset.ConvertPoint(line.P2.ToPoint(), false), attachLinePaint);
@@ -131,7 +131,7 @@ namespace BradeZo.Viewer.View
                 var line = new SLine(VerAttachViewInfo.ViewPoint, new Point(VerAttachViewInfo.ViewPoint.X,
                     VerAttachViewInfo.MousePoint.Y));
                 var rect = GeometryHelper.CalcBoundEx(new List<Point>() { line.P1.ToPoint(), line.P2.ToPoint() }, 5);
-                Global.Instance.DirtyList.Add(rect);
+                Global.Instance.DirtyList.Add(rect, null);
 
                 canvas.DrawLine(DrawingAsset.ConvertPoint(line.P1.ToPoint(), false),
                     DrawingAsset.ConvertPoint(line.P2.ToPoint(), false), attachLinePaint);
@@ -145,14 +145,14 @@ namespace BradeZo.Viewer.View
                 var line = new SLine(prevHorAttachViewInfo.ViewPoint, new Point(prevHorAttachViewInfo.MousePoint.X,
                     prevHorAttachViewInfo.ViewPoint.Y));
                 var rect = GeometryHelper.CalcBoundEx(new List<Point>() { line.P1.ToPoint(), line.P2.ToPoint() }, 5);
-                Global.Instance.DirtyList.Add(rect);
+                Global.Instance.DirtyList.Add(rect, null);
             }
             if (prevVerAttachViewInfo != null && VerAttachViewInfo == null)
             {
                 var line = new SLine(prevVerAttachViewInfo.ViewPoint, new Point(prevVerAttachViewInfo.ViewPoint.X,
                     prevVerAttachViewInfo.MousePoint.Y));
                 var rect = GeometryHelper.CalcBoundEx(new List<Point>() { line.P1.ToPoint(), line.P2.ToPoint() }, 5);
-                Global.Instance.DirtyList.Add(rect);
+                Global.Instance.DirtyList.Add(rect, null);
             }
 
             prevHorAttachViewInfo = HorAttachViewInfo;

@@ -1,3 +1,4 @@
+using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;

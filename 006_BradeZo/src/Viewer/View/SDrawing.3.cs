@@ -1,3 +1,4 @@
+using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
 using BradeZo.Model;

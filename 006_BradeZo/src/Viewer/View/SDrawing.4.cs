@@ -1,3 +1,4 @@
+using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +25,7 @@ using BradeZo.Modules.Property;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using static BradeZo.Viewer.View.SDrawing;
+using static BradeZo.Viewer.View.SCanvas;
 using static BradeZo.Model.Global;
 using System.Runtime.InteropServices;
 using static BradeZo.Modules.RegisterDir.ArrayBindingWin;

@@ -27,88 +27,6 @@ public partial class SDrawing : ISDrawing
     #region Cargo Dynamic Physics
 
     /// <summary>
-    /// A distance constraint between two points; Length is the rest length that UpdateSticks
-    /// restores.
-    /// </summary>
-    public class Stick
-    {
-        public PointV P0 = null;
-        public PointV P1 = null;
-        public ICargoArea Owner = null;
-        public double Length { get; set; }
-
-        public Stick(PointV p0, PointV p1)
-        {
-            P0 = p0;
-            P1 = p1;
-        }
-
-        public Stick Clone()
-        {
-            // The clone gets its own copies of both points, so moving it leaves the live stick
-            // untouched. Length and Owner are not copied.
-            Stick stick = new Stick(P0.Clone(), P1.Clone());
-            return stick;
-        }
-    }
-
-    /// <summary>
-    /// A point for Verlet integration: the move from OldX/OldY to X/Y is its velocity. UpdatePoints
-    /// and UpdateSticks skip Pinned points.
-    /// </summary>
-    public class PointV
-    {
-        public double X = 0;
-        public double Y = 0;
-        public double OldX = Double.NaN;
-        public double OldY = Double.NaN;
-        public bool Pinned = false;
-
-        /// <summary>
-        /// The old position equals the start position, so a new point has no velocity.
-        /// </summary>
-        public PointV(Point p)
-        {
-            X = p.X;
-            Y = p.Y;
-            OldX = p.X;
-            OldY = p.Y;
-        }
-
-        public Point ToPoint()
-        {
-            return new Point(X, Y);
-        }
-
-        /// <summary>
-        /// Set moves the point without touching OldX or OldY, so the jump counts as velocity on the
-        /// next UpdatePoints unless the point is pinned.
-        /// </summary>
-        public void Set(Point p)
-        {
-            X = p.X;
-            Y = p.Y;
-        }
-
-        public PointV? Clone()
-        {
-            var pv = new PointV(new Point(X, Y))
-            {
-                OldX = OldX,
-                OldY = OldY,
-                Pinned = Pinned
-            };
-
-            return pv;
-        }
-
-        public void Print()
-        {
-            Debug.WriteLine($"{X} {Y} {Pinned}");
-        }
-    }
-
-    /// <summary>
     /// Returns copies of the drag stick and stick of each non-rigid area, in the order
     /// GetCargoAreaPosition uses. Rigid areas and areas without Info add nothing, and a null
     /// vehicle gives an empty list.
@@ -660,7 +578,7 @@ public partial class SDrawing : ISDrawing
     /// </summary>
     /// <param name="p"></param>
     /// <returns></returns>
-    public virtual Tuple<bool, Handler, Point> HitTest(Point p, SCanvas.HitTestMouseMode mode, SCanvas.HitTestMouseClickCount cnt, MouseEventArgs e)
+    public virtual Tuple<bool, Handler, Point> HitTest(Point p, SCanvas.HitTestMouseMode mode, SCanvas.HitTestMouseClickCount cnt, System.Windows.Input.MouseEventArgs e)
     {
         if (HitTestEnable != HitTestState.Nothing)
             return new Tuple<bool, Handler, Point>(false, null, NaNPoint);

@@ -40,7 +40,7 @@ namespace BradeZo.Viewer.View
                 List<string> textInfos = new List<string>();
                 foreach (var c in children)
                 {
-                    if (c is IContainer cont)
+                    if (c is Items.IContainer cont)
                     {
                         itemName = cont.Info.Name;
                         quanlity = cont.Quanlity;
@@ -75,7 +75,7 @@ namespace BradeZo.Viewer.View
                 List<string> textInfos = new List<string>();
                 foreach (var c in children)
                 {
-                    if (c is IContainer cont)
+                    if (c is Items.IContainer cont)
                     {
                         itemName = cont.Info.Name;
                         quanlity = cont.Quanlity;

@@ -114,6 +114,11 @@ namespace BradeZo.Viewer.View
             RelativeStep = relativeStep;
             ParaStep = paraStep;
         }
+
+        /// <summary>A parameter of the first step (placing the shape).</summary>
+        public ParaCreation(string name, string description) : this(name, description, 0, 0)
+        {
+        }
     }
     /// <summary>
     /// Paras can be replaced through its setter. The indexer does not guard against a null list,
@@ -553,6 +558,10 @@ namespace BradeZo.Viewer.View
         #endregion
 
         #region 静态方法
+        /// <summary>
+        /// A point for Verlet integration: the move from OldX/OldY to X/Y is its velocity.
+        /// UpdatePoints and UpdateSticks skip Pinned points.
+        /// </summary>
         public class PointV
         {
             public double X { get; set; }
@@ -605,6 +614,11 @@ namespace BradeZo.Viewer.View
                 pc.Pinned = Pinned;
                 return pc;
             }
+
+            public void Print()
+            {
+                System.Diagnostics.Debug.WriteLine($"{X} {Y} {Pinned}");
+            }
         }
         /// <summary>
         /// These are static, mutable values shared by every user of StickHelper.
@@ -615,8 +629,9 @@ namespace BradeZo.Viewer.View
             public static double Bounce = 0.9;
         }
         /// <summary>
-        /// Length is not computed from the two points by either constructor. It stays 0 unless
-        /// assigned.
+        /// A distance constraint between two points; Length is the rest length that UpdateSticks
+        /// restores. Length is not computed from the two points by either constructor. It stays 0
+        /// unless assigned.
         /// </summary>
         public class Stick
         {

@@ -1,3 +1,4 @@
+using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using System;
 using System.Collections.Generic;
 using System.Linq;

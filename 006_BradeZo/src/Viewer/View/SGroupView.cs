@@ -19,6 +19,7 @@ namespace BradeZo.Viewer.View
     using System.Windows.Input;
     using System.Windows.Media;
     using Tup = System.ValueTuple<int, int>;
+    using PropertyDetail = BradeZo.Dispatch.PPT.PropertyDetail;
 
     /// <summary>
     /// 可以组合多个图元的图元
@@ -39,12 +40,12 @@ namespace BradeZo.Viewer.View
 
             PropertyDetail detail;
             detail = collection.PropertyAdd<SGroupView, string>(c => c.Name, CoreHelper.Map("名称"),
-                PropertyDetail.WorkSystemModeEnum.EditMode);
-            detail.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+                BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            detail.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
             detail = collection.PropertyAdd<SGroupView, string>(c => c.FromTempleteName, CoreHelper.Map("从模板生成"),
-                PropertyDetail.WorkSystemModeEnum.EditMode);
-            detail.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+                BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            detail.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             // A null or empty name leaves FromTemplete unchanged. A name with no matching template
             // sets FromTemplete to null, and its setter then resets FromTempleteName to "".
             detail.ValueChanged = (d, obj, oldval, val) =>
@@ -57,8 +58,8 @@ namespace BradeZo.Viewer.View
             };
 
             detail = collection.PropertyAdd<SGroupView, EditableInfoType>(c => c.ItemsAlias, CoreHelper.Map("元素别名"),
-                PropertyDetail.WorkSystemModeEnum.EditMode);
-            detail.SetControlType(PropertyDetail.PropertyCtrlEnum.EditorListRecord);
+                BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            detail.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.EditorListRecord);
             // Alias records store a member's ID string in Name. Picking a record selects that
             // member and deselects every other member; a name with no matching member changes
             // nothing.
@@ -331,7 +332,7 @@ namespace BradeZo.Viewer.View
             CalcBound();
         }
 
-        public override void OnMouseUp(Point p, MouseEventArgs e)
+        public override void OnMouseUp(Point p, System.Windows.Input.MouseEventArgs e)
         {
             CalcBound();
 
@@ -352,7 +353,7 @@ namespace BradeZo.Viewer.View
             base.OnMouseUp(p, e);
         }
 
-        public override void OnMouseDown(Point p, SCanvas.HitTestMouseClickCount cnt, MouseEventArgs e)
+        public override void OnMouseDown(Point p, SCanvas.HitTestMouseClickCount cnt, System.Windows.Input.MouseEventArgs e)
         {
             Drawings?.Foreach(drawing =>
             {
@@ -362,7 +363,7 @@ namespace BradeZo.Viewer.View
             base.OnMouseDown(p, cnt, e);
         }
 
-        public override void OnMouseOver(Point p, MouseEventArgs e)
+        public override void OnMouseOver(Point p, System.Windows.Input.MouseEventArgs e)
         {
             Drawings?.Foreach(drawing =>
             {
@@ -372,7 +373,7 @@ namespace BradeZo.Viewer.View
             base.OnMouseOver(p, e);
         }
 
-        public override void OnMouseLeave(Point p, MouseEventArgs e)
+        public override void OnMouseLeave(Point p, System.Windows.Input.MouseEventArgs e)
         {
             Drawings?.Foreach(drawing =>
             {

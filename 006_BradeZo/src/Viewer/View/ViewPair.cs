@@ -1,5 +1,5 @@
 using BradeZo.Model.Interface;
-using BradeZo.Viewer.View.Controls.PolygonView;
+using static BradeZo.Viewer.View.Controls.PolygonView;
 using System;
 using System.Collections.Generic;
 using System.Geometry;

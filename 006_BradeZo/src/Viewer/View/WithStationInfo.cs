@@ -32,6 +32,16 @@ namespace BradeZo.Viewer.View
         }
     }
 
+    /// <summary>
+    /// 路径端点上的站点：站点视图、它的站点模型和它在路径上的位置（起点或终点）
+    /// </summary>
+    public interface IWithStationInfo
+    {
+        StationView Station { get; set; }
+        BradeZo.Items.Station StationModel { get; }
+        RelationTypeEnum RelationType { get; set; }
+    }
+
     public class WithStationInfo : IWithStationInfo
     {
         public StationView Station { get; set; }

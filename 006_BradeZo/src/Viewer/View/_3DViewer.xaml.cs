@@ -15,6 +15,7 @@ using BradeZo.Items;
 using BradeZo.Model.Navigation;
 using BradeZo.Dispatch;
 using DalmeTo;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Viewer.View
 {

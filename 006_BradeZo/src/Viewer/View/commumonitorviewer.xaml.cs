@@ -348,26 +348,26 @@ namespace BradeZo.Viewer.View
         /// Transmit only gives Transmit, receive only gives Receive, both give Both, and neither
         /// gives None. A missing box or an indeterminate (null) state also gives None.
         /// </summary>
-        public DirectionEnum GetDirection()
+        public BradeZo.Model.Commu.DirectionEnum GetDirection()
         {
-            DirectionEnum direction = DirectionEnum.None;
+            BradeZo.Model.Commu.DirectionEnum direction = BradeZo.Model.Commu.DirectionEnum.None;
             if (CBK_Transmit == null || CBK_Receive == null || CBK_Transmit.IsChecked == null || CBK_Receive.IsChecked == null)
                 return direction;
 
             if ((CBK_Transmit.IsChecked.Value) && (CBK_Receive.IsChecked.Value))
-                direction = DirectionEnum.Both;
+                direction = BradeZo.Model.Commu.DirectionEnum.Both;
             else if ((CBK_Transmit.IsChecked.Value) && (!CBK_Receive.IsChecked.Value))
-                direction = DirectionEnum.Transmit;
+                direction = BradeZo.Model.Commu.DirectionEnum.Transmit;
             else if ((!CBK_Transmit.IsChecked.Value) && (CBK_Receive.IsChecked.Value))
-                direction = DirectionEnum.Receive;
+                direction = BradeZo.Model.Commu.DirectionEnum.Receive;
             else if ((!CBK_Transmit.IsChecked.Value) && (!CBK_Receive.IsChecked.Value))
-                direction = DirectionEnum.None;
+                direction = BradeZo.Model.Commu.DirectionEnum.None;
 
             return direction;
         }
         private void CBK_Transmit_Checked(object sender, RoutedEventArgs e)
         {
-            DirectionEnum direction = GetDirection();
+            BradeZo.Model.Commu.DirectionEnum direction = GetDirection();
             if (selecttedCommus.Count > 0)
             {
                 foreach (var commu in selecttedCommus)
@@ -392,7 +392,7 @@ namespace BradeZo.Viewer.View
         }
         private void CBK_Receive_Checked(object sender, RoutedEventArgs e)
         {
-            DirectionEnum direction = GetDirection();
+            BradeZo.Model.Commu.DirectionEnum direction = GetDirection();
             if (selecttedCommus.Count > 0)
             {
                 foreach (var commu in selecttedCommus)

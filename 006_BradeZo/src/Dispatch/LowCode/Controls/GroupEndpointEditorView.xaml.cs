@@ -96,7 +96,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
         private void upButton_Click(object sender, RoutedEventArgs args)
         {
             // Only endpoints on the same side (inputs or outputs) take part in the reorder.
-            var siblings = Model is InputEndpoint ? Model.Parent.Inputs : Model.Parent.Outputs;
+            var siblings = Model is InputEndpoint ? (IEnumerable<Endpoint>)Model.Parent.Inputs : Model.Parent.Outputs;
             // Takes the nearest lower SortIndex rather than index minus one, so gaps are allowed.
             // With indices 0, 2, 5 and Model at 5, it swaps with 2. The result is null when Model
             // is already first.
@@ -116,7 +116,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
 
         private void downButton_Click(object sender, RoutedEventArgs args)
         {
-            var siblings = Model is InputEndpoint ? Model.Parent.Inputs : Model.Parent.Outputs;
+            var siblings = Model is InputEndpoint ? (IEnumerable<Endpoint>)Model.Parent.Inputs : Model.Parent.Outputs;
             // Takes the nearest higher SortIndex. The result is null when Model is already last.
             var endpoint = siblings
                 .Where(e => e.SortIndex > Model.SortIndex)

@@ -302,7 +302,7 @@ namespace BradeZo.Model.Commu.Low
             {
                 session.ExitType = exitType;
                 CloseSession(session);
-                SLogHelper.SLogCreate($"Tcp服务器 客户端断开 IP:{session.RemoteEndPoint.ToString()}", BradeZo.SLogTypeEnum.Warning, SLogSourceEnum.Commu);
+                SLogHelper.SLogCreate($"Tcp服务器 客户端断开 IP:{session.RemoteEndPoint.ToString()}", SLogTypeEnum.Warning, SLogSourceEnum.Commu);
             }
         }
         public virtual void CloseSession(Session session)

@@ -544,7 +544,7 @@ namespace BradeZo.Model.Commu.Stream
 
             }, cancellationTokenSource.Token);
 
-            CommuHelper.BindingDevs(this, new System.Collections.Generic.List<Common.DevWithIpInfo>() { Dev });
+            CommuHelper.BindingDevs(this, new System.Collections.Generic.List<DevWithIpInfo>() { Dev });
 
         }
         public void ShutDown()
@@ -555,7 +555,7 @@ namespace BradeZo.Model.Commu.Stream
             cancellationTokenSource?.Cancel();
             Close();
             Data.Dispose();
-            CommuHelper.UnbindingDevs(this, new System.Collections.Generic.List<Common.DevWithIpInfo>() { Dev });
+            CommuHelper.UnbindingDevs(this, new System.Collections.Generic.List<DevWithIpInfo>() { Dev });
 
 
         }

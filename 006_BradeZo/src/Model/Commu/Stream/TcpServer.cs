@@ -12,7 +12,7 @@ namespace BradeZo.Model.Commu.Stream
     /// counts them against MaxClient. Sessions are matched to ClientDevs by remote endpoint, using
     /// the same rule in accept, receive, send and close, so those four lookups must stay in step.
     /// </summary>
-    public class TcpServer : ICommuMedia, ICommuConfig, BradeZo.Viewer.View.ISerialize, System.ComponentModel.INotifyPropertyChanged, IServer
+    public class TcpServer : ICommuMedia, ICommuConfig, ISerialize, System.ComponentModel.INotifyPropertyChanged, IServer
     {
         public ICommuInfo CommuInfo { get; set; } = new CommuInfo();
 

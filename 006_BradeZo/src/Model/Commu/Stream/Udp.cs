@@ -21,7 +21,7 @@ namespace BradeZo.Model.Commu.Stream
     /// UDP link: binds a local endpoint, sends datagrams to one remote endpoint and passes each
     /// accepted datagram to the protocol.
     /// </summary>
-    public class Udp : ICommuMedia
+    public class Udp : ICommuMedia, IClient
     {
         public event PropertyChangedEventHandler PropertyChanged;
         public void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = "")
@@ -258,7 +258,7 @@ namespace BradeZo.Model.Commu.Stream
                         }
                         catch (Exception ex)
                         {
-                            var exstr = ExceptionHelper.ToExceptionString(ex);
+                            ExceptionHelper.ToExceptionString(ex);
                         }
                         parent.RecvDataEvent?.Invoke(parent, new NetEventArgs() { Data = data.ToArray() });
                     }
@@ -451,7 +451,9 @@ namespace BradeZo.Model.Commu.Stream
 
         bool IClient.Send(byte[] data, int len)
         {
-            return true;
+            // Run off the caller's context, so a caller on the UI thread cannot deadlock on the
+            // awaited send.
+            return Task.Run(() => Send(data, len)).GetAwaiter().GetResult();
         }
     }
 }

@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using static BradeZo.Model.Global;
 using BradeZo.Model.Commu.Protocol;
 using BradeZo.Modules.Commu;
 using BradeZo.PublicAPI.Event;

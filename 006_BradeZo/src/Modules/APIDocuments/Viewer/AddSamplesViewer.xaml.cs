@@ -105,7 +105,7 @@ namespace BradeZo.Modules.APIDocuments.Viewer
                     HttpTool.ajax(new AJAX
                     {
                         type = "POST",
-                        url = "http://docs.example/webcommu/sampledata.php?fn=APIUploadSamples&XDEBUG_SESSION_START=13988",
+                        url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://docs.example") + "/webcommu/sampledata.php?fn=APIUploadSamples&XDEBUG_SESSION_START=13988",
                         contentType = "application/json", 
                         data = data, 
                         successWhole = (string responseStr, HttpWebResponse response) =>
@@ -166,7 +166,7 @@ namespace BradeZo.Modules.APIDocuments.Viewer
                         HttpTool.ajax(new AJAX
                         {
                             type = "POST",
-                            url = "http://docs.example/webcommu/sampledata.php?fn=APIUpdateSamples&XDEBUG_SESSION_START=13988",
+                            url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://docs.example") + "/webcommu/sampledata.php?fn=APIUpdateSamples&XDEBUG_SESSION_START=13988",
                             contentType = "application/json",
                             data = data,
                             successWhole = (string responseStr, HttpWebResponse response) =>
@@ -239,7 +239,7 @@ namespace BradeZo.Modules.APIDocuments.Viewer
             HttpTool.ajax(new AJAX
             {
                 type = "POST",
-                url = "http://docs.example/webcommu/sampledata.php?fn=DeleteSamples&XDEBUG_SESSION_START=13988",
+                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://docs.example") + "/webcommu/sampledata.php?fn=DeleteSamples&XDEBUG_SESSION_START=13988",
                 contentType = "application/json",
                 data = data,
                 successWhole = (string responseStr, HttpWebResponse response) =>

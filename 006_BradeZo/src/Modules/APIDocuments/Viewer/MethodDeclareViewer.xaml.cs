@@ -39,11 +39,11 @@ namespace BradeZo.Modules.APIDocuments.Viewer
                 keytype = info.Name;
             else
                 keytype = info.DeclaringType.FullName.Replace("+", ".") + "." + info.Name;
-            CodeAnalysis_Parser.SearchWholeElements(APIGlobal.Instance.XmlDoc.Root, eles, string.Format("{0}:{1}", "M", keytype));
+            BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser.SearchWholeElements(APIGlobal.Instance.XmlDoc.Root, eles, string.Format("{0}:{1}", "M", keytype));
             MemberXmlInfo mxinfo = null;
             if (eles.Count > 0)
             {
-                var mlst = eles.Select(x => CodeAnalysis_Parser.GetWholeInfoFromXmlMember(x.ToString())).ToList();
+                var mlst = eles.Select(x => BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser.GetWholeInfoFromXmlMember(x.ToString())).ToList();
                 var paras = mlst.Select(x => x.Param.Select(a => a.Name)).ToList();
 
                 string infoMapping = string.Join(",", info.GetParameters().Select(x => x.Name));

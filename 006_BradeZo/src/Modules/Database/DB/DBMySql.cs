@@ -145,7 +145,7 @@ namespace BradeZo.Modules.Database.DB {
         /// </summary>
         /// <param name="tbl"></param>
         /// <returns></returns>
-        public List<(int, string, string)> TableInfo(string tbl) {
+        public List<(int, string nama, string tipe)> TableInfo(string tbl) {
             if(string.IsNullOrEmpty(tbl))
                 return null;
             List<(int, string, string)> ret = new();

@@ -192,7 +192,7 @@ namespace BradeZo.Modules.Database.DB {
         /// </summary>
         /// <param name="tbl">表名</param>
         /// <returns></returns>
-        public List<(int Index, string FieldName, string FieldTypeDescribe)> TableInfo(string tbl) {
+        public List<(int, string nama, string tipe)> TableInfo(string tbl) {
             if (string.IsNullOrEmpty(tbl)) return null;
 
             //存储库

@@ -548,6 +548,15 @@ namespace BradeZo.Modules.ScriptEditor.Editor
                 // The base call is still needed so the walker descends into structured trivia.
                 base.VisitTrivia(trivia);
             }
+
+            /// <summary>
+            /// The nearest node of type T at or above node that passes the filter (any, without
+            /// one), or null.
+            /// </summary>
+            private static T TryToGetContainingNode<T>(SyntaxNode node, Func<T, bool> filter) where T : SyntaxNode
+            {
+                return node?.AncestorsAndSelf().OfType<T>().FirstOrDefault(n => filter == null || filter(n));
+            }
         }
     }
 }

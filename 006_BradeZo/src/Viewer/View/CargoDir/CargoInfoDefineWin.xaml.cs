@@ -262,7 +262,7 @@ namespace BradeZo.Viewer.View.CargoDir
 
             // Only names matching a defined cargo type are kept, each mapped to the first type of
             // that name. Unknown names are dropped silently.
-            var types = comboBox.SelectedItems.Cast<string>().ToList().Where(x => CargoInfoCollection.Instance.CargoTypes.Where(y => y.Name == x).Any()).Select(x => CargoInfoCollection.Instance.CargoTypes.Where(y => y.Name == x).FirstOrDefault()).ToList();
+            var types = comboBox.SelectedItems.Cast<string>().ToList().Where(x => CargoInfoCollection.Instance.CargoTypes.Where(y => y.Name == x).Any()).Select(x => CargoInfoCollection.Instance.CargoTypes.Where(y => y.Name == x).FirstOrDefault()).ToList<ICargoType>();
             if (types != null)
                 ci.CargoType.AddRange(types);
 

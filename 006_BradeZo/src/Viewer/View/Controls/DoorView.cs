@@ -1,4 +1,3 @@
-using GeomotryAsset;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
 using BradeZo.Model;

@@ -839,7 +839,7 @@ namespace BradeZo.Viewer.View.Controls
 
         private bool mouseEnter = false;
 
-        public override void OnMouseOver(Point p, MouseEventArgs e)
+        public override void OnMouseOver(Point p, System.Windows.Input.MouseEventArgs e)
         {
             Picture picture = Model as Picture;
 
@@ -858,7 +858,7 @@ namespace BradeZo.Viewer.View.Controls
             base.OnMouseOver(p, e);
         }
 
-        public override void OnMouseLeave(Point p, MouseEventArgs e)
+        public override void OnMouseLeave(Point p, System.Windows.Input.MouseEventArgs e)
         {
             Picture picture = Model as Picture;
 
@@ -872,7 +872,7 @@ namespace BradeZo.Viewer.View.Controls
             base.OnMouseLeave(p, e);
         }
 
-        public override void OnMouseDown(Point p,SCanvas.HitTestMouseClickCount cnt, MouseEventArgs e)
+        public override void OnMouseDown(Point p,SCanvas.HitTestMouseClickCount cnt, System.Windows.Input.MouseEventArgs e)
         {
             Picture picture = Model as Picture;
 
@@ -887,7 +887,7 @@ namespace BradeZo.Viewer.View.Controls
             e.Handled = true;
         }
 
-        public override void OnMouseUp(Point p, MouseEventArgs e)
+        public override void OnMouseUp(Point p, System.Windows.Input.MouseEventArgs e)
         {
             Picture picture = Model as Picture;
 

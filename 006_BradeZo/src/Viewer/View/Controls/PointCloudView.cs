@@ -728,24 +728,24 @@ namespace BradeZo.Viewer.View.Controls
         }
 
         #region Override Event
-        public override void OnMouseOver(Point p, MouseEventArgs e)
+        public override void OnMouseOver(Point p, System.Windows.Input.MouseEventArgs e)
         {
             base.OnMouseOver(p, e);
         }
 
-        public override void OnMouseLeave(Point p, MouseEventArgs e)
+        public override void OnMouseLeave(Point p, System.Windows.Input.MouseEventArgs e)
         {
             base.OnMouseLeave(p, e);
         }
 
-        public override void OnMouseDown(Point p, SCanvas.HitTestMouseClickCount cnt, MouseEventArgs e)
+        public override void OnMouseDown(Point p, SCanvas.HitTestMouseClickCount cnt, System.Windows.Input.MouseEventArgs e)
         {
             base.OnMouseDown(p, cnt, e);
             // Marked handled after the base runs, so the routed event stops here.
             e.Handled = true;
         }
 
-        public override void OnMouseUp(Point p, MouseEventArgs e)
+        public override void OnMouseUp(Point p, System.Windows.Input.MouseEventArgs e)
         {
             base.OnMouseUp(p, e);
             e.Handled = true;

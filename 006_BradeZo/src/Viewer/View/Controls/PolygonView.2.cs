@@ -201,7 +201,7 @@ namespace BradeZo.Viewer.View.Controls
                     prevClipRatio.Nearly(0, 0.005f) && curClipRatio.Nearly(0, 0.005f) ||
                     prevClipRatio.Nearly(1, 0.005f) && curClipRatio.Nearly(1, 0.005f)) return;
                 if (GeometryHelper.Dist(p1.ToPoint(), p2.ToPoint()) < 5) return;
-                item1 = new Line();
+                item1 = new BradeZo.Items.Line();
                 var v = item1.View as LineView;
                 v.P1 = p1.ToPoint();
                 v.P2 = p2.ToPoint();
@@ -215,7 +215,7 @@ namespace BradeZo.Viewer.View.Controls
                     prevClipRatio.Nearly(0, 0.005f) && curClipRatio.Nearly(0, 0.005f) ||
                     prevClipRatio.Nearly(1, 0.005f) && curClipRatio.Nearly(1, 0.005f)) return;
                 if (GeometryHelper.Dist(p1.ToPoint(), p2.ToPoint()) < 5) return;
-                item1 = new Arc();
+                item1 = new BradeZo.Items.Arc();
                 var v = item1.View as ArcView;
                 v.P1 = p1.ToPoint();
                 v.P2 = p2.ToPoint();

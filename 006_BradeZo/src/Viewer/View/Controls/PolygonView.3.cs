@@ -31,6 +31,7 @@ using BradeZo.Model.Interface;
 using SkiaSharp.Views.WPF;
 using SkiaSharp;
 using System.Configuration.Internal;
+using Bezier = System.Geometry.Bezier;
 
 namespace BradeZo.Viewer.View.Controls
 {
@@ -263,7 +264,7 @@ namespace BradeZo.Viewer.View.Controls
                 StartPoint = P1;
                 EndPoint = P2;
                 PathLength = GeometryHelper.CalcLineLength(P1.Point, P2.Point);
-                PathShape = new Line(P1.Point.ToVector(), P2.Point.ToVector());
+                PathShape = new System.Geometry.Line(P1.Point.ToVector(), P2.Point.ToVector());
                 base.CalcBound();
             }
 

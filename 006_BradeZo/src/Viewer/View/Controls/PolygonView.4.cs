@@ -1,4 +1,3 @@
-using GeomotryAsset;
 using BradeZo.Model;
 using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;

@@ -769,7 +769,7 @@ namespace BradeZo.Viewer.View.Controls
             base.MultiRotate(center, radian);
         }
 
-        public override void OnMouseUp(Point p, MouseEventArgs e)
+        public override void OnMouseUp(Point p, System.Windows.Input.MouseEventArgs e)
         {
             Polygons.MouseUp(p);
             if (RecordCenter.X != double.MaxValue)
@@ -779,7 +779,7 @@ namespace BradeZo.Viewer.View.Controls
             }
             base.OnMouseUp(p, e);
         }
-        public override void OnMouseOver(Point p, MouseEventArgs e)
+        public override void OnMouseOver(Point p, System.Windows.Input.MouseEventArgs e)
         {
             // Hover is only tracked while drawing; outside all three buttons it resets to None.
             if (IsDrawing)
@@ -796,7 +796,7 @@ namespace BradeZo.Viewer.View.Controls
             }
             base.OnMouseOver(p, e);
         }
-        public override void OnMouseDown(Point p, SCanvas.HitTestMouseClickCount cnt, MouseEventArgs e)
+        public override void OnMouseDown(Point p, SCanvas.HitTestMouseClickCount cnt, System.Windows.Input.MouseEventArgs e)
         {
             if (IsDrawing)
             {

@@ -370,7 +370,7 @@ namespace BradeZo.Viewer.View.Controls
 
         }
 
-        public override void OnMouseUp(Point p, MouseEventArgs e)
+        public override void OnMouseUp(Point p, System.Windows.Input.MouseEventArgs e)
         {
 
             // Toggles Fold on any click inside this rect, in either mode and whether or not the
@@ -386,7 +386,7 @@ namespace BradeZo.Viewer.View.Controls
             base.OnMouseUp(p, e);
         }
 
-        public override void OnMouseDown(Point p, SCanvas.HitTestMouseClickCount cnt, MouseEventArgs e)
+        public override void OnMouseDown(Point p, SCanvas.HitTestMouseClickCount cnt, System.Windows.Input.MouseEventArgs e)
         {
 
 

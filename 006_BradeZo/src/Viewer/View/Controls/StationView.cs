@@ -1,3 +1,4 @@
+using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Items;

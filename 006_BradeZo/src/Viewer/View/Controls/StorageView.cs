@@ -510,7 +510,7 @@ public class StorageView : SDrawing {
 		}
 	}
 	public bool ResizeFlag { get; set; } = false;
-	public override void OnMouseDown(Point p,SCanvas.HitTestMouseClickCount cnt,MouseEventArgs e)
+	public override void OnMouseDown(Point p,SCanvas.HitTestMouseClickCount cnt,System.Windows.Input.MouseEventArgs e)
 	{
 		if(cnt == SCanvas.HitTestMouseClickCount.Double) {
 		} else if(cnt == SCanvas.HitTestMouseClickCount.One){
@@ -565,7 +565,7 @@ public class StorageView : SDrawing {
 		}
 		base.OnMouseDown(p,cnt,e);
 	}
-	public override void OnMouseRightDown(Point p,SCanvas.HitTestMouseClickCount cnt,MouseEventArgs e)
+	public override void OnMouseRightDown(Point p,SCanvas.HitTestMouseClickCount cnt,System.Windows.Input.MouseEventArgs e)
 	{
 		// A right click leaves the current operation mode and clears its on-screen caption.
 		Operate = OperateEnum.None;
@@ -573,7 +573,7 @@ public class StorageView : SDrawing {
 		base.OnMouseRightDown(p,cnt,e);
 	}
 	public Storage.StorageUnit SelecttedUnit { get; set; }
-	public override void OnMouseOver(Point p,MouseEventArgs e)
+	public override void OnMouseOver(Point p,System.Windows.Input.MouseEventArgs e)
 	{
 		// Hover tracking runs only while this is the sole selected item.
 		if(IsSelectted && BradeZo.Model.Global.Canvas.ItemSelecttion.Count == 1) {

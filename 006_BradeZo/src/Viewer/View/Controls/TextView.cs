@@ -12,7 +12,6 @@ using SkiaSharp;
 using SkiaSharp.Views.WPF;
 using System.Windows.Input;
 
-using GeomotryAsset;
 using static BradeZo.Viewer.View.Controls.TextView;
 using BradeZo.Model.Interface;
 using static BradeZo.Model.Interface.IText;

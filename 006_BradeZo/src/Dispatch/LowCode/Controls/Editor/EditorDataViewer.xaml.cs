@@ -208,7 +208,7 @@ public partial class EditorDataViewer : UserControl, INotifyPropertyChanged, IEd
         CurTableName = tableName;
         if (type == 0)
         {
-            dataCenter = Global.Instance.LowCodeDataCenter;
+            dataCenter = BradeZo.Model.Global.Instance.LowCodeDataCenter;
             Table = dataCenter[CurTableName];
         }
         else if (type == 1)

@@ -105,8 +105,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     prevGProperty = GlobalPropertyHelper.GPropertyFactory<BradeZo.Viewer.View.IPath, bool>(gpropertyName);
                 // Booleans get a check box in edit mode. The other three value types get a text
                 // box.
-                var pd = GlobalPropertyHelper.PropertyAdd(prevGProperty, PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+                var pd = GlobalPropertyHelper.PropertyAdd(prevGProperty, PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             }
             else if (gpropertyType == "整数")
             {
@@ -120,8 +120,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     prevGProperty = GlobalPropertyHelper.GPropertyFactory<BradeZo.Items.Picture, int>(gpropertyName);
                 else if (objectType == "路径")
                     prevGProperty = GlobalPropertyHelper.GPropertyFactory<BradeZo.Viewer.View.IPath, int>(gpropertyName);
-                var pd = GlobalPropertyHelper.PropertyAdd(prevGProperty, PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+                var pd = GlobalPropertyHelper.PropertyAdd(prevGProperty, PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             }
             else if (gpropertyType == "浮点数")
             {
@@ -135,8 +135,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     prevGProperty = GlobalPropertyHelper.GPropertyFactory<BradeZo.Items.Picture, double>(gpropertyName);
                 else if (objectType == "路径")
                     prevGProperty = GlobalPropertyHelper.GPropertyFactory<BradeZo.Viewer.View.IPath, double>(gpropertyName);
-                var pd = GlobalPropertyHelper.PropertyAdd(prevGProperty, PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+                var pd = GlobalPropertyHelper.PropertyAdd(prevGProperty, PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             }
             else if (gpropertyType == "字符串")
             {
@@ -150,8 +150,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     prevGProperty = GlobalPropertyHelper.GPropertyFactory<BradeZo.Items.Picture, string>(gpropertyName);
                 else if (objectType == "路径")
                     prevGProperty = GlobalPropertyHelper.GPropertyFactory<BradeZo.Viewer.View.IPath, string>(gpropertyName);
-                var pd = GlobalPropertyHelper.PropertyAdd(prevGProperty, PropertyDetail.WorkSystemModeEnum.EditMode);
-                pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+                var pd = GlobalPropertyHelper.PropertyAdd(prevGProperty, PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+                pd.SetControlType(PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             }
             // Registration for saving happens only after the property exists, and only when
             // CanSave was true at this call.

@@ -44,7 +44,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         /// </summary>
         public override void Load()
         {
-            Agvs.Value = Global.Instance.Agvs.ToList();
+            Agvs.Value = BradeZo.Model.Global.Instance.Agvs.ToList();
         }
 
         public override void Dispose()

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using BradeZo.UIBase;
 using System.Windows.Controls;
 using System.Windows;
 using BradeZo.Dispatch.LowCode.Editor;

@@ -49,7 +49,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         {
             // The choices are taken from the compiled tasks that exist when the node is
             // constructed.
-            Global.Instance.CompiledTask.Foreach(task =>
+            Model.TaskInfo.Global.Instance.CompiledTask.Foreach(task =>
             {
                 TaskName.Editor.Items.Add(task.Name);
             });
@@ -80,11 +80,11 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                         taskOrigin = TaskHelper.TaskExist(taskName);
                         if (taskOrigin != null)
                         {
-                            Global.LoadToNetwork(taskOrigin, Network);
+                            Model.TaskInfo.Global.LoadToNetwork(taskOrigin, Network);
                             // taskOrigin is replaced by the compiled task. If compilation returns
                             // null, the old dynamic inputs stay and TI does nothing until another
                             // task is chosen.
-                            taskOrigin = Global.Compile(taskName, Network);
+                            taskOrigin = Model.TaskInfo.Global.Compile(taskName, Network);
                             if (taskOrigin != null)
                             {
                                 // The parameter list is copied before the UI-thread work is

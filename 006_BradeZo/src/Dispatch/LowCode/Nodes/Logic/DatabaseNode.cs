@@ -139,7 +139,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         /// Endpoints added on demand for the selected database type, kept so they can be removed
         /// when the type changes.
         /// </summary>
-        public Global.SafeList<Endpoint> IOEx { get; set; } = new Global.SafeList<Endpoint>();
+        public BradeZo.Model.Global.SafeList<Endpoint> IOEx { get; set; } = new BradeZo.Model.Global.SafeList<Endpoint>();
 
         /// <summary>
         /// Name of the table this node last set up. It is empty until the first call, and while it
@@ -186,7 +186,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             // dataCenter keeps whatever it held before.
             if (type == null || type == 0)
             {
-                dataCenter = Global.Instance.LowCodeDataCenter;
+                dataCenter = BradeZo.Model.Global.Instance.LowCodeDataCenter;
             }
             else if (type == 1)
             {
@@ -402,7 +402,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 QueryResult backupRecords = null;
                 if (!string.IsNullOrEmpty(tableNamePrev))
                 {
-                    var recordCount = dataCenter.QueryCount(tableNamePrev);
+                    var recordCount = dataCenter.QueryCount(tableNamePrev, "");
                     // Only tables holding 1 to 999 rows are copied back. An empty table, or one
                     // with 1000 rows or more, is dropped and its rows are not kept.
                     if (recordCount > 0 && recordCount < 1000)

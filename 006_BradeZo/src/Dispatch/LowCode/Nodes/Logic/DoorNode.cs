@@ -72,7 +72,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         {
             void OnValueChanged(object obj, object val)
             {
-                Agv.Value = Global.Instance.GetAgv(val as string);
+                Agv.Value = BradeZo.Model.Global.Instance.GetAgv(val as string);
             }
             AgvName.WhenAnyValue(x => x.Value).Subscribe(OnValueChanged, true);
         }

@@ -71,7 +71,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                         // A new list is built on each true signal, so it is a snapshot. An AGV
                         // that becomes idle later shows up only on the next trigger. With no idle
                         // AGVs the output is an empty list, not null.
-                        Agv.Value = Global.Instance.Agvs.Where(x => x.Idle).Cast<IAgv>().ToList();
+                        Agv.Value = BradeZo.Model.Global.Instance.Agvs.Where(x => x.Idle).Cast<IAgv>().ToList();
                     }
 
                     // TO follows the Agv update, so nodes triggered by TO read the fresh list.

@@ -212,7 +212,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                         var inputPropertyValue = InputPropertyValue.Value;
                                         var inType = inputPropertyValue.GetType();
                                         object convertValue = null;
-                                        Assist.ConvertTo(info.PropertyType, inType, inputPropertyValue, out convertValue);
+                                        Assist.ConvertTo(info.PropertyType, inType, inputPropertyValue, ref convertValue);
                                         info.SetValue(Object.Value, convertValue);
                                     }
 

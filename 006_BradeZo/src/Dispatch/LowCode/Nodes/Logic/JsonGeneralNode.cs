@@ -1,3 +1,4 @@
+using static BradeZo.Dispatch.LowCode.Assist;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BradeZo.Dispatch.LowCode.Controls;

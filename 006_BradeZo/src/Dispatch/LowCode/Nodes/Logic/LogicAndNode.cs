@@ -50,7 +50,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         /// it. Returns (-1, null) if any value is not an integer, and (int.MinValue, null) for an
         /// empty array.
         /// </summary>
-        public static (int, object) IntegerTypeBigger(object[] vals)
+        public static (int, object valueB) IntegerTypeBigger(object[] vals)
         {
             if (vals.Where(x => !x.IsInteger()).Any())
                 return (-1, null);

@@ -110,7 +110,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         /// Nothing in this node sets TaskFinished back to false, so it stays true after the first
         /// finished task.
         /// </summary>
-        private void Entity_TaskFinishedEvent(object sender, TaskFinishedEventArgs e)
+        private void Entity_TaskFinishedEvent(object sender, TaskEntity.TaskFinishedEventArgs e)
         {
             TaskFinished.Value = true;
             Task.Value = null;

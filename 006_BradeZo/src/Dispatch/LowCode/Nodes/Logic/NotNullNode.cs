@@ -54,7 +54,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     {
                         // Null and an empty string count as empty. Any other value, including zero
                         // or an empty collection, counts as not empty.
-                        if (Input.Value != null && !(Input.Value is string text && text.IsNullOrEmpty()))
+                        if (Input.Value != null && !(Input.Value is string text && string.IsNullOrEmpty(text)))
                         {
                             NotNull.Value = true;
                             Null.Value = false;

@@ -72,7 +72,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         {
             void OnValueChanged(object obj, object val)
             {
-                Path.Value = Global.Instance.GetPath(val as string);
+                Path.Value = BradeZo.Model.Global.Instance.GetPath(val as string);
             }
             PathName.WhenAnyValue(x => x.Value).Subscribe(OnValueChanged, true);
         }

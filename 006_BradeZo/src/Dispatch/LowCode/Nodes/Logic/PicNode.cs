@@ -73,7 +73,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         {
             void OnValueChanged(object obj, object val)
             {
-                Pic.Value = Global.Instance.GetPic(val as string);
+                Pic.Value = BradeZo.Model.Global.Instance.GetPic(val as string);
             }
             PicName.WhenAnyValue(x => x.Value).Subscribe(OnValueChanged, true);
         }

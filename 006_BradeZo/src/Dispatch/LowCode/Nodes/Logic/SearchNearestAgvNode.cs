@@ -76,7 +76,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                         if (MarkPoint.Value != null)
                         {
                             var m = MarkPoint.Value;
-                            var station = Global.Instance.GetStation(m);
+                            var station = BradeZo.Model.Global.Instance.GetStation(m);
                             // An unticked checkbox (null) counts as false, so AGVs are not
                             // filtered by idleness unless the box is explicitly ticked.
                             var isFree = FreeAgv.Value ?? false;
@@ -88,8 +88,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                 // A null or empty type means no type restriction, and only null
                                 // entries are dropped. Otherwise only AGVs whose type name equals
                                 // the text exactly are kept.
-                                if (string.IsNullOrEmpty(filterType)) agvList = Global.Instance.Agvs.Where(x => x != null).ToList();
-                                else agvList = Global.Instance.Agvs.Where(x => x.AgvType.Name == filterType).ToList();
+                                if (string.IsNullOrEmpty(filterType)) agvList = BradeZo.Model.Global.Instance.Agvs.Where(x => x != null).ToList();
+                                else agvList = BradeZo.Model.Global.Instance.Agvs.Where(x => x.AgvType.Name == filterType).ToList();
                                 //执行过滤
                                 if (isFree) agvList = agvList.Where(x => x.Idle).ToList();
 

@@ -72,7 +72,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         /// <summary>
         /// 按SG信号动态添加的端点集合
         /// </summary>
-        public Global.SafeList<Endpoint> IOEx { get; set; } = new Global.SafeList<Endpoint>();
+        public BradeZo.Model.Global.SafeList<Endpoint> IOEx { get; set; } = new BradeZo.Model.Global.SafeList<Endpoint>();
         #endregion
         #endregion
 
@@ -98,7 +98,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     if (val != null)
                     {
                         //获取SG
-                        sg = Global.Instance.GetSignal(val as string);
+                        sg = BradeZo.Model.Global.Instance.GetSignal(val as string);
                         //取消上个SG的事件订阅
                         if (sgPrev != null)
                             sgPrev.NewSignalEvent -= Sg_NewSignalEvent;

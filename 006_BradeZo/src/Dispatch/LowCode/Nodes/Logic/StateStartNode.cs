@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using BradeZo.Dispatch.LowCode.Editor;
 using Timer = System.Timers.Timer;
-using BradeZo.UIBase;
 using Microsoft.Web.WebView2.Wpf;
 
 

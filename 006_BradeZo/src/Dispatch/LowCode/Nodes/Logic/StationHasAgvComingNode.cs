@@ -71,14 +71,14 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     if ((bool?)val == true)
                     {
                         var stName = Station.Value;
-                        var station = Global.Instance.GetStation(stName);
+                        var station = BradeZo.Model.Global.Instance.GetStation(stName);
 
                         if (station != null)
                         {
                             int cnt = 0;
                             List<IAgv> agvs = new();
 
-                            Global.Instance.Agvs.Foreach(agv =>
+                            BradeZo.Model.Global.Instance.Agvs.Foreach(agv =>
                             {
                                 //AGV最后的路径的出口站点
                                 var outStation = agv.CacheRoute?.Routes?.LastOrDefault()?.Decision?.Info.CurPath?.OutStation;

@@ -69,7 +69,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     if ((bool?)val == true)
                     {
                         var stName = Station.Value;
-                        var station = Global.Instance.GetStation(stName);
+                        var station = BradeZo.Model.Global.Instance.GetStation(stName);
 
                         if (station != null)
                         {

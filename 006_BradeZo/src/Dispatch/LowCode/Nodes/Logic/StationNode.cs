@@ -72,7 +72,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             void OnValueChanged(object obj, object val)
             {
 
-                Station.Value = Global.Instance.GetStation(StationMarkId.Value);
+                Station.Value = BradeZo.Model.Global.Instance.GetStation(StationMarkId.Value);
 
             }
             StationMarkId.WhenAnyValue(x => x.Value).Subscribe(OnValueChanged, true);

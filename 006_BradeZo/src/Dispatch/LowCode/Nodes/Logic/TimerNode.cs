@@ -190,7 +190,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                          }
                      }
                  });
-             }, isBackground: true);
+             });
         }
         public override void Dispose()
         {

@@ -42,7 +42,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Process
             {
                 // Runs on every name change and replaces the output each time. A non-string value
                 // is passed to GetAgv as null.
-                Agv.Value = Global.Instance.GetAgv((val as string));
+                Agv.Value = BradeZo.Model.Global.Instance.GetAgv((val as string));
             };
             Assist.Subscribe(AgvName.WhenAnyValue(x => x.Value), action, true);
         }

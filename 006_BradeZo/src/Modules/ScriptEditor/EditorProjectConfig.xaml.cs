@@ -1,7 +1,6 @@
-using Debugger.Model;
-using Debugger.Util;
-using Debugger.Viewer.View;
-using Debugger.Windows;
+using BradeZo.Model;
+using BradeZo.Viewer.View;
+using BradeZo.Windows;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,9 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using static Debugger.Modules.ScriptEditor.PBTextBox;
 
-namespace Debugger.Modules.ScriptEditor
+namespace BradeZo.Modules.ScriptEditor
 {
 	/// <summary>
 	/// EditorProjectConfig.xaml 的交互逻辑

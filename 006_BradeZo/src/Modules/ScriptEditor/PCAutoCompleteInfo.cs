@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-namespace Debugger.Modules.ScriptEditor
+namespace BradeZo.Modules.ScriptEditor
 {
     /// <summary>
     /// Autocomplete entry. Text, ItemType and Result raise PropertyChanged so that bound lists

@@ -1,17 +1,22 @@
-using Debugger.Viewer.View;
-using Debugger.Model;
+using BradeZo.Viewer.View;
+using BradeZo.Model;
 using System;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
 
-namespace Debugger.Modules.ScriptEditor
+namespace BradeZo.Modules.ScriptEditor
 {
     public partial class ScriptEditor
     {
         public bool SearchFlag { get; set; } = false;
 
         public bool HideSide { get; set; } = false;
+
+        /// <summary>
+        /// The code structure view under the project tree.
+        /// </summary>
+        public Editor.CodeResourceViewerWin CodeResourceViewer => ScriptTreeViewCtrl?.ResViewer;
 
         public ScriptEditor()
         {

@@ -2321,6 +2321,7 @@ namespace BradeZo
 
         private void Web_DevTools_Click(object sender, RoutedEventArgs e)
         {
+            webView?.CoreWebView2?.OpenDevToolsWindow();
         }
 
         private void Web_Navigation_Click(object sender, RoutedEventArgs e)

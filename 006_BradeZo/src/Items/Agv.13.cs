@@ -20,7 +20,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Windows;
 using Task = System.Threading.Tasks.Task;
-using GeomotryAsset;
 using Microsoft.CodeAnalysis.CSharp.Scripting;
 using System.Collections.Concurrent;
 using static BradeZo.Model.Navigation.RouteHelper;

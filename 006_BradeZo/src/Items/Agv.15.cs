@@ -230,6 +230,22 @@ namespace BradeZo.Items
         public RecordPlayer.CurRouteRecordInfo CurRouteRecordInfo { get; set; }
 
         /// <summary>
+        /// Focus and the preview are the vehicle view's.
+        /// </summary>
+        public bool Focus
+        {
+            get => (View as ICanGetViewPosition)?.Focus ?? false;
+            set { if (View is ICanGetViewPosition view) view.Focus = value; }
+        }
+
+        public void DrawViewPreview(SkiaSharp.SKCanvas canvas) => (View as ICanGetViewPosition)?.DrawViewPreview(canvas);
+
+        /// <summary>
+        /// Whatever a resource owner attaches to this vehicle while it holds a resource point.
+        /// </summary>
+        public object AdditionTag { get; set; }
+
+        /// <summary>
         /// The simulated vehicle that drives this one while the simulator runs (StartSimulator).
         /// </summary>
         public BradeZo.Model.Simulator.AgvVirtual AgvVirtual { get; set; }

@@ -11,7 +11,6 @@ using BradeZo.Model.Commu;
 using BradeZo.Viewer.View;
 using BradeZo.Modules.Property;
 
-using GeomotryAsset;
 using BradeZo.Model.Simulator;
 using BradeZo.Modules.Recorder;
 using BradeZo.Modules.Commu;

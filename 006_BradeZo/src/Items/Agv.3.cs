@@ -928,6 +928,7 @@ namespace BradeZo.Items
             ResourceManager resourceM = new ResourceManager()
             {
                 ResourceOwner = owner,
+                User = this,
                 PrepareStation = prepare,
                 RequestStation = request,
                 ReleaseStation = release,

@@ -554,7 +554,7 @@ namespace BradeZo.Items {
             // 清理临时用的控制区(根据Agv释放该Agv所有的控制区，在某个情况下会有遗漏）
             lock (RouteHelper._lockControlArea) {
                 Global.Instance.ControlAreas.Foreach(x => {
-                    if (x.LockOwner == this) x.LockOwner = null;
+                    if (x.Cache.IndexOf(this) != -1) x.Cache.Remove(this);
                 });
             }
 

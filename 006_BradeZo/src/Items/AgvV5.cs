@@ -130,18 +130,18 @@ public partial class Agv : Item
                         BypassStation = null;
                     if (BypassStation != null)
                     {
-                        if (route?.PathInfos?.Where(x => x.Dir?.InStation is IStation station && station == BypassStation.Station).Any() == false)
+                        if (route?.PathInfos?.Where(x => x.Item2?.InStation is IStation station && station == BypassStation.Station).Any() == false)
                             BypassStation = null;
                     }
 
-                    var branth = route?.PathInfos?.LastOrDefault().Dir?.OutStation?.MarkPointValueMirror;
+                    var branth = route?.PathInfos?.LastOrDefault().Item2?.OutStation?.MarkPointValueMirror;
                     // Drops the route when its final out-station differs from the first task's
                     // first end point. This does not apply when that end point is null or the task
                     // is TaskInfoEnum.推挤任务.
                     if (branth != null &&
                         branth != Tasks?.FirstOrDefault()?.FirstEndPoint &&
                         Tasks?.FirstOrDefault()?.FirstEndPoint != null &&
-                        Tasks?.FirstOrDefault()?.TaskInfo != TaskInfoEnum.推挤任务)
+                        Tasks?.FirstOrDefault()?.TaskInfo?.ToString() != "推挤任务")
                         route = null;
                     if (route != null &&
                         route?.PathInfos != null &&
@@ -192,7 +192,7 @@ public partial class Agv : Item
                     }
                     // Keeps only candidates that include the path the vehicle is on, then returns
                     // the shortest. For example, with distances 12 and 30, the 12 route wins.
-                    var result = (from x in routes where x.Item2.PathInfos.Any(x => x.Dir.DirIDMirror == Location.OnPath.SemanticPathNameMirror) select x).ToList();
+                    var result = (from x in routes where x.Item2.PathInfos.Any(x => x.Item2.Path == Location.OnPath) select x).ToList();
                     if (result?.Count > 0)
                     {
                         var newviVi = (from x in result

@@ -8,6 +8,7 @@ using System.Linq;
 using static BradeZo.Items.Agv;
 using static BradeZo.Model.API;
 using TaskEntity = BradeZo.Model.TaskInfo.TaskEntity;
+using BradeZo.Modules.Information;
 
 namespace BradeZo.Items
 {

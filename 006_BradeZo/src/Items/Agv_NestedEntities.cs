@@ -9,6 +9,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using BradeZo.Viewer.View;
 
 namespace BradeZo.Items
 {
@@ -124,7 +125,20 @@ namespace BradeZo.Items
             /// 释放的资源的下标
             /// </summary>
             public int ResourcePointIndex { get; set; } = -1;
+            /// <summary>
+            /// 使用资源的车
+            /// </summary>
+            public IResourceUser User { get; set; }
             public ResourceManager() { }
+
+            /// <summary>
+            /// Frees the user's place on the managed resource point, whatever phase it reached.
+            /// </summary>
+            public void UnLockRecentlyRes()
+            {
+                if (ResourceOwner?.ResourcePoints == null || ResourcePointIndex < 0 || ResourcePointIndex >= ResourceOwner.ResourcePoints.Count) return;
+                ResourceOwner.ResourcePoints[ResourcePointIndex]?.ForceRelease(User);
+            }
         }
         /// <summary>
         /// The per-instance caches are disposed together in Dispose. The three static caches are

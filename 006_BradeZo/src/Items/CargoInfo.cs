@@ -12,6 +12,7 @@ using static BradeZo.Viewer.View.DrawingAsset;
 using System.IO;
 using System.Transactions;
 using System.Windows.Media;
+using BradeZo.Model;
 
 namespace BradeZo.Items
 {

@@ -4,6 +4,7 @@ using BradeZo.Viewer.View.Controls;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items
 {

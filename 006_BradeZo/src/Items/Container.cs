@@ -9,6 +9,7 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using BradeZo.Modules.Database;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items
 {

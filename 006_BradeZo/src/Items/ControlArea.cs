@@ -405,10 +405,10 @@ namespace BradeZo.Items
                     var strs = val as List<string>;
                     foreach (var name in strs)
                     {
-                        var controlArea = Global.Instance.ControlAreas.Where(x => x.Name == name).FirstOrDefault();
-                        if (controlArea != null)
+                        var area = Global.Instance.ControlAreas.Where(x => x.Name == name).FirstOrDefault();
+                        if (area != null)
                         {
-                            list.Add(controlArea);
+                            list.Add(area);
                         }
                     }
 

@@ -853,7 +853,7 @@ namespace BradeZo.Items
         /// </summary>
         /// <param name="decision"></param>
         /// <returns></returns>
-        public static (bool, List<IPathDir>) Swing(this Decision decision)
+        public static (bool isSuccess, List<IPathDir> currentPath) Swing(this Decision decision)
         {
             var inStation = decision.Info.CurPath.InStation;
 

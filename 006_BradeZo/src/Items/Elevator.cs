@@ -13,6 +13,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using static BradeZo.Dispatch.PPT.PropertyDetail;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items
 {

@@ -261,7 +261,8 @@ namespace BradeZo.Items
     public enum InFromEnum
     {
         Start,
-        End
+        End,
+        A = Start
     }
     /// <summary>
     /// Unknown is 0, so a freshly created status value reads as Unknown until assigned.

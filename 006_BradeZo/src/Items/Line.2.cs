@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using BradeZo.Viewer.View;
+using Global = BradeZo.Model.Global;
 
 namespace BradeZo.Items
 {

@@ -28,7 +28,7 @@ namespace BradeZo.Items
         {
             if (station is null) return -1;
 
-            return Model.Global.Instance.Stations.IndexOf(station as Model.Station);
+            return Model.Global.Instance.Stations.IndexOf(station as Station);
         }
 
 
@@ -88,7 +88,7 @@ namespace BradeZo.Items
                 return distance;
             }
         }
-        public double this[Model.Station station1, Model.Station station2]
+        public double this[Station station1, Station station2]
         {
             get
             {

@@ -57,7 +57,7 @@ namespace BradeZo.Items
                 var fromIdx = fromStation.CurrentIdx;
                 var toIdx = toStation.CurrentIdx;
 
-                var curInPathDir = new PathDir(route.InFrom, path);
+                var curInPathDir = new PathDir((InFromEnum)route.InFrom, path);
                 var decision = new Decision();
 
                 // prevPath is null for the first segment, so the first decision has no previous

@@ -54,7 +54,7 @@ namespace BradeZo.Items
         /// </summary>
         public class BaseInfo 
         {
-            public Model.Interface.IMoveableDev Dev;
+            public IMoveableDev Dev;
             public double CurAgvAngle;
             public double CurPalletAngle;
             public IPathDir CurPath;
@@ -85,7 +85,7 @@ namespace BradeZo.Items
             /// Both current angles are normalized with AngleStd on the way in, so the stored values
             /// are already standard.
             /// </summary>
-            public BaseInfo(Model.Interface.IMoveableDev dev, double curAgvAngle, double curPalletAngle, IPathDir curPath, IPathDir prevPath)
+            public BaseInfo(IMoveableDev dev, double curAgvAngle, double curPalletAngle, IPathDir curPath, IPathDir prevPath)
             {
                 Dev = dev;
                 CurAgvAngle = GeometryHelper.AngleStd(curAgvAngle);
@@ -137,9 +137,9 @@ namespace BradeZo.Items
         public bool ForbiddenBackward;
         public bool? PBSStatus;
         public string PBSInfo;
-        public Viewer.View.IMovementModule RotateMovement;
-        public Viewer.View.IMovementModule LastPalletRotateMovement;
-        public Viewer.View.IMovementModule PalletRotateMovement;
+        public IMovementModule RotateMovement;
+        public IMovementModule LastPalletRotateMovement;
+        public IMovementModule PalletRotateMovement;
         public List<IMovementModule> PassMovements = new List<IMovementModule>();
         public bool InnerBirth;
 
@@ -239,7 +239,7 @@ namespace BradeZo.Items
                 $" 旋角: {Math.Round(RotateAngle, 2)}{(Relation == GeometryHelper.AngleRelation.NoRotate ? "" : Relation == GeometryHelper.AngleRelation.Anticlockwise_Left ? "[逆]" : "[顺]")}, " +
                 $"工角:{(WorkAngle == null ? "NaN" : (object)Math.Round(WorkAngle.Value, 2) )}, " +
                 $"目标Agv角:{(CanRoute ? Math.Round(TargetAgvAngle, 2).ToString() : "未知" )}, " +
-                $"{(MaybeBranchMode == BranchMode.No ? "" : MaybeBranchMode == BranchMode.MaybeMiddle ? "岔路:中, " : MaybeBranchMode == BranchMode.MaybeLeft ? "岔路:左, " : "岔路:右, ")}, " +
+                $"{(MaybeBranchMode == BranchMode.Unknown ? "" : MaybeBranchMode == BranchMode.MaybeMiddle ? "岔路:中, " : MaybeBranchMode == BranchMode.MaybeLeft ? "岔路:左, " : "岔路:右, ")}, " +
                 $"托盘旋角:{GeometryHelper.RadianToAngle(PalletRotateRadian)}," +
                 $"托盘角度:{TargetPalletAngle}";
                 
@@ -261,7 +261,7 @@ namespace BradeZo.Items
                 // left out when AngleIsEqual treats it as zero.
                 res.Add((false, $"{((Swings?.Count > 0) ? "可导向," : "")}" +
                 $"{(NeedRotate ? "旋角:" + Math.Round(RotateAngle, 1) + "," : "")}" +
-                $"{(MaybeBranchMode == BranchMode.No ? "" : MaybeBranchMode == BranchMode.MaybeMiddle ? "" : MaybeBranchMode == BranchMode.MaybeLeft ? "岔:左, " : "岔:右, ")}" +
+                $"{(MaybeBranchMode == BranchMode.Unknown ? "" : MaybeBranchMode == BranchMode.MaybeMiddle ? "" : MaybeBranchMode == BranchMode.MaybeLeft ? "岔:左, " : "岔:右, ")}" +
                 $"{(MergeIntoAngle != null && !DecisionHelper.AngleIsEqual(MergeIntoAngle, 0) ? "并入角:" + Math.Round(MergeIntoAngle.Value, 2) : "")}" +
                 $""
                 ));
@@ -313,7 +313,7 @@ namespace BradeZo.Items
     /// A named movement with match and calculation hooks; Match and Calc start null. SpecialCode
     /// defaults to -1, Priority to 0, Ratio to 1 and RatioAdded to 0.
     /// </summary>
-    public class MovementModule : Viewer.View.IMovementModule
+    public class MovementModule : IMovementModule
     {
         public string Name { get; set; }
         public int SpecialCode { get; set; } = -1;

@@ -25,7 +25,7 @@ namespace BradeZo.Items
             var pathDir = new PathDir()
             {
                 Path = this.Path,
-                InFrom = this.InFrom == InFromEnum.Forward ? InFromEnum.Backward : InFromEnum.Forward,
+                InFrom = this.InFrom == InFromEnum.Start ? InFromEnum.End : InFromEnum.Start,
                 Ratio = Ratio,
                 CollisionByWaittingAgv = CollisionByWaittingAgv,
             };
@@ -56,7 +56,7 @@ namespace BradeZo.Items
                 Path.StartStation = Path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.StartPoint).FirstOrDefault()?.StationModel;
             if (Path.EndStation == null)
                 Path.EndStation = Path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.EndPoint).FirstOrDefault()?.StationModel;
-            inStation = InFrom == InFromEnum.Forward ? Path.StartStation : Path.EndStation;
+            inStation = InFrom == InFromEnum.Start ? Path.StartStation : Path.EndStation;
             // With no station infos, both ends are null even when StartStation or EndStation is
             // set.
             if (Path?.StationInfos?.Count == 0)
@@ -65,11 +65,11 @@ namespace BradeZo.Items
             // tangent plus PI, a half turn. AngleStd then brings the result back into its standard
             // range. StartPointRadian and EndPointRadian must both be set, because casting a null
             // value throws.
-            inAngle = InFrom == InFromEnum.Forward ? GeometryHelper.AngleStd(GeometryHelper.RadianToAngle((double)Path.StartPointRadian!)) : GeometryHelper.AngleStd(GeometryHelper.RadianToAngle((double)Path.EndPointRadian! + Math.PI));
-            outStation = InFrom == InFromEnum.Forward ? Path.EndStation : Path.StartStation;
+            inAngle = InFrom == InFromEnum.Start ? GeometryHelper.AngleStd(GeometryHelper.RadianToAngle((double)Path.StartPointRadian!)) : GeometryHelper.AngleStd(GeometryHelper.RadianToAngle((double)Path.EndPointRadian! + Math.PI));
+            outStation = InFrom == InFromEnum.Start ? Path.EndStation : Path.StartStation;
             if (Path?.StationInfos?.Count == 0)
                 outStation = null;
-            outAngle = InFrom == InFromEnum.Forward ? GeometryHelper.AngleStd(GeometryHelper.RadianToAngle((double)Path.EndPointRadian!)) : GeometryHelper.AngleStd(GeometryHelper.RadianToAngle((double)Path.StartPointRadian! + Math.PI));
+            outAngle = InFrom == InFromEnum.Start ? GeometryHelper.AngleStd(GeometryHelper.RadianToAngle((double)Path.EndPointRadian!)) : GeometryHelper.AngleStd(GeometryHelper.RadianToAngle((double)Path.StartPointRadian! + Math.PI));
         }
         public PathDir(InFromEnum startFrom, IPath path)
         {

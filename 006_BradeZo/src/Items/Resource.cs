@@ -3,6 +3,7 @@ using static BradeZo.Model.Global;
 using BradeZo.Viewer.View;
 using System.Linq.Expressions;
 using System.Runtime.InteropServices;
+using PropertyDetail = BradeZo.Dispatch.PPT.PropertyDetail;
 
 namespace BradeZo.Items
 {

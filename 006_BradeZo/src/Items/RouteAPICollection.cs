@@ -257,7 +257,7 @@ namespace BradeZo.Items
                                             temp += step;
                                         }
 
-                                        var boundTest = areasTest.GetBound2();
+                                        var boundTest = AreaList.GetBound2(areasTest);
 
                                         // Only other vehicles' locks on the same network count,
                                         // and extension, pocket-protect and extend bounds are
@@ -286,7 +286,7 @@ namespace BradeZo.Items
                                         }
 
                                         //只有少许角度的时候允许兼容
-                                        if (Math.Abs(GeometryHelper.StdDiff2Angle(palletPrevRotate, 90).diff) < 30)
+                                        if (Math.Abs(GeometryHelper.StdDiff2Angle(palletPrevRotate, 90).angle) < 30)
                                         {
                                             decision.LastPalletRotateMovement = MovementModuleGlobal.Instance.Movements.Where(x => x.SpecialCode == 16).FirstOrDefault();
                                             decision.LastTargetPalletAngle = decision.Info.CurPath.OutStation.CargoPalletAngle;
@@ -294,7 +294,7 @@ namespace BradeZo.Items
                                             decision.LastPalletRotateRadian = GeometryHelper.AngleToRadian(palletPrevRotate);
                                             rotateangle = decision.LastTargetPalletAngle;
                                         }
-                                        else if (Math.Abs(GeometryHelper.StdDiff2Angle(palletPrevRotate, -90).diff) < 30)
+                                        else if (Math.Abs(GeometryHelper.StdDiff2Angle(palletPrevRotate, -90).angle) < 30)
                                         {
                                             decision.LastPalletRotateMovement = MovementModuleGlobal.Instance.Movements.Where(x => x.SpecialCode == 17).FirstOrDefault();
                                             decision.LastTargetPalletAngle = decision.Info.CurPath.OutStation.CargoPalletAngle;
@@ -424,7 +424,7 @@ namespace BradeZo.Items
 
                                 if (agv.AgvType?.Name.IsNotNullOrEmpty() == true)
                                 {
-                                    var hitTestBound = areasRotate.GetBound2();
+                                    var hitTestBound = AreaList.GetBound2(areasRotate);
                                     var cmd = RouteHelper.AreaLockCollections.Where(x =>
                                     {
                                         if (x != null && x.Item != null && !x.OnlyWithRotate)
@@ -510,7 +510,7 @@ namespace BradeZo.Items
 
                                 if (agv.AgvType?.Name.IsNotNullOrEmpty() == true)
                                 {
-                                    var hitTestBound = areasPath.GetBound2();
+                                    var hitTestBound = AreaList.GetBound2(areasPath);
                                     var cmd = RouteHelper.AreaLockCollections.Where(x =>
                                     {
                                         if (x != null && x.Item != null && !x.OnlyWithRotate)
@@ -568,7 +568,7 @@ namespace BradeZo.Items
                             vivi.Parent.CalcAreaLockCount++;
                         }
                         areastest.AddRange(areasPath);
-                        boundtest = areastest.GetBound2();
+                        boundtest = AreaList.GetBound2(areastest);
                         var network = pathDir?.Path?.Model.Network;
 
                         foreach (var lockareacol in RouteHelper.AreaLockCollections)
@@ -620,7 +620,7 @@ namespace BradeZo.Items
                                 }
                                 else if (lockareacol.Item != null && lockareacol.OnlyWithRotate && decision.NeedRotate)
                                 {
-                                    var kvp = areasRotate.GetBound2();
+                                    var kvp = AreaList.GetBound2(areasRotate);
                                     if (lockareacol.Bound.IntersectsWith(kvp) && AreaLockHelper.Intersect(areasRotate, lockareacol.AreasCache))
                                     {
                                         double? ratiotem = 100 * 1000;

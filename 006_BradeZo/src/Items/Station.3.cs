@@ -140,7 +140,7 @@ namespace BradeZo.Items
                         var returnAreas = agv.CargoAreas.Where(x => x.GetAllCargos().Where(y => y.Info.Name == cargoName).Any()).ToList();
                         foreach(var rarea in returnAreas)
                         {
-                            var takeResult = rarea.CargoTake(cargoName);
+                            var takeResult = rarea.CargoTake(cargoName, -1);
                             area.CargoPlace(takeResult.Info.Name, takeResult.Quanlity);
                         }
                     }
@@ -172,7 +172,7 @@ namespace BradeZo.Items
             {
                 // Within one index, stations come in ascending Sim_WorkPriority order, and the
                 // default -1 sorts first. Results keep the order in which the indexes are listed.
-                var stas = ModelAPI.Stations.Where(x => x.Sim_WorkIndex == spl).OrderBy(x => x.Sim_WorkPriority).ToList();
+                var stas = Model.API.Stations.Where(x => x.Sim_WorkIndex == spl).OrderBy(x => x.Sim_WorkPriority).ToList();
                 if (stas != null)
                 {
                     if(stas?.Count > 0)
@@ -201,7 +201,7 @@ namespace BradeZo.Items
                 }
                 foreach(var agvProperty in nexts)
                 {
-                    var callAgvs = ModelAPI.Agvs.Where(x => x?.AgvType != null && x.AgvType.Name == agvProperty).ToList();
+                    var callAgvs = Model.API.Agvs.Where(x => x?.AgvType != null && x.AgvType.Name == agvProperty).ToList();
                     retAvgs.AddRange(callAgvs);
                 }
             }
@@ -212,14 +212,14 @@ namespace BradeZo.Items
                     var tmp = Sim_CallAgvs.Split(new char[] { ';', '；', ',' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var item in tmp)
                     {
-                        var item2 = ModelAPI.GetAgv(item);
+                        var item2 = Model.API.GetAgv(item);
                         if(item2 != null)
                             retAvgs.Add(item2);
                     }
                 }
                 else
                 {
-                    var item2 = ModelAPI.GetAgv(Sim_CallAgvs);
+                    var item2 = Model.API.GetAgv(Sim_CallAgvs);
                     if (item2 != null)
                         retAvgs.Add(item2);
                 }

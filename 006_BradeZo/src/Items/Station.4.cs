@@ -357,7 +357,7 @@ namespace BradeZo.Items
 
             foreach (var t in areaLocks)
             {
-                var areaLock = new AreaLock(t, this);
+                var areaLock = new AreaLock(t, this, ResPoint);
                 areaLock.IsAgvBound = false;
                 AreaLocks.Add(areaLock);
             }

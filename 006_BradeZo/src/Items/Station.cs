@@ -51,7 +51,7 @@ namespace BradeZo.Items
         #endregion
         //仿真
         #region
-        public bool Empty => IsEmpty(this.CargoAreas);
+        public bool Empty => API.IsEmpty(this.CargoAreas);
 
         public bool? EmptyQuick
         {
@@ -101,7 +101,7 @@ namespace BradeZo.Items
             var rs = _stas.Where(x => !x.CriticalSection && (!(x.SupportContinousCall || x.AgvOns.Count != 0 || x.AsTarget.Count != 0) || x.SupportContinousCall)).ToList();
             // Flatten the cargo from all of the vehicle's cargo areas.
             var ars = agvOn.CargoAreas.SelectMany(x => API.GetAllCargos(x)).ToList();
-            var rsc = rs.Where(p => p.EvaluateMatchRatio(ars) is var x && x > 0).ToList();
+            var rsc = rs.Where(p => EvaluateMatchRatio(p, ars) is var x && x > 0).ToList();
             // With no match, the station with the fewest reaches is picked. If rs is empty, the
             // result is null.
             if (rsc?.Count > 0)

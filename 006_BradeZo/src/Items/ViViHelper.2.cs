@@ -424,7 +424,7 @@ namespace BradeZo.Items
             var endStation = path.StationInfos.Where(x => x.RelationType == DalmeTo.RelationTypeEnum.EndPoint).FirstOrDefault();
 
             //DirectionEnum 选择了按照站点设计的，所以以下代码都应在Path.Controls.cs中修改
-            if (path.Direction != DirectionEnum.Bidirect)
+            if (path.Direction != DirectionEnum.Both)
             {
                 if (path.Direction == DirectionEnum.StartToEnd && beginStation?.StationModel.CurrentIdx != last) return false;
                 // For EndToStart, the move must arrive at the start station, so idx has to be the

@@ -17,6 +17,24 @@ namespace BradeZo.Model
         }
 
         /// <summary>
+        /// A Task2's priority; Each_Task2 allocates the higher ones first (Normal is 0).
+        /// </summary>
+        public enum Task2PriorityEnum
+        {
+            Normal,
+            High,
+            Highest
+        }
+
+        /// <summary>
+        /// What the vehicle does for a Task2.
+        /// </summary>
+        public enum Task2ActionEnum
+        {
+            PickAndDrop
+        }
+
+        /// <summary>
         /// A free vehicle of an allocation round: the mark it stands on, the vehicle, and whether
         /// the round has taken it.
         /// </summary>

@@ -541,6 +541,8 @@ namespace BradeZo.PublicAPI
 
         ModbusIpMaster masterNet;
         ModbusSerialMaster masterSerial;
+        /// <summary>The transport of the master in use (TCP or serial).</summary>
+        public Modbus.IO.ModbusTransport Transport => masterNet?.Transport ?? masterSerial?.Transport;
 
         #region 通讯发送Client
         /// <summary>

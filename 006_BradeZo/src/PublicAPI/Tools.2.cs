@@ -459,6 +459,8 @@ namespace BradeZo.PublicAPI
             private DateTime recordTime = DateTime.Now;
             private bool initSystemDP = false;
             public int Delay_500msCnt = 0;
+            /// <summary>The one DP, whose thread starts with the first use of the DP statics.</summary>
+            private static readonly DP instance = new DP();
 
             public DP()
             {

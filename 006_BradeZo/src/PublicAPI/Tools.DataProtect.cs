@@ -868,6 +868,50 @@ namespace BradeZo.PublicAPI
 
             }
 
+            /// <summary>
+            /// The DP thread: every 10 ms it opens the system database once a project is open,
+            /// ends a restore 500 ms after its last read (ReadDataFinishedDelay, in ms), and every
+            /// 500 ms outside a restore swaps the refresh buffers and writes what the change events
+            /// queued in the old one.
+            /// </summary>
+            private void DPProcessFunc()
+            {
+                while (true)
+                {
+                    InitSystemDP();
+                    if (!ReadDataFinished)
+                    {
+                        ReadDataFinishedDelay -= 10;
+                        if (ReadDataFinishedDelay <= 0) ReadDataFinished = true;
+                    }
+                    Delay_500msCnt += 10;
+                    if (Delay_500msCnt >= 500 && ReadDataFinished)
+                    {
+                        Delay_500msCnt = 0;
+                        List<DPStruct> queued;
+                        if (currentBuffer == UsingDPListRefreshBuffer.Buffer1)
+                        {
+                            currentBuffer = UsingDPListRefreshBuffer.Buffer2;
+                            lock (lockDPListRefreshBuffer1) { queued = DPListRefreshBuffer1.ToList(); DPListRefreshBuffer1.Clear(); }
+                        }
+                        else
+                        {
+                            currentBuffer = UsingDPListRefreshBuffer.Buffer1;
+                            lock (lockDPListRefreshBuffer2) { queued = DPListRefreshBuffer2.ToList(); DPListRefreshBuffer2.Clear(); }
+                        }
+                        lock (lockDPList)
+                        {
+                            foreach (var dp in queued.Distinct())
+                            {
+                                try { WriteDataToDB(dp); }
+                                catch (Exception ex) { trace(ex.Message); }
+                            }
+                        }
+                    }
+                    Thread.Sleep(10);
+                }
+            }
+
             public static void CloseDataProtect(string dbName)
             {
                 lock (lockDPList)

@@ -78,10 +78,7 @@ namespace BradeZo.Dispatch.LowCode
                     Unbind(output as OutputEndpoint);
             }
             else if (e.Action == NotifyCollectionChangedAction.Reset)
-            {
-                foreach (var output in _outputInputMapping.Keys.Where(o => o.Parent == GroupNode).ToList())
-                    Unbind(output);
-            }
+                UnbindDetached();
         }
 
         private void Inputs_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -106,10 +103,7 @@ namespace BradeZo.Dispatch.LowCode
                 }
             }
             else if (e.Action == NotifyCollectionChangedAction.Reset)
-            {
-                foreach (var output in _outputInputMapping.Where(kvp => kvp.Value.Parent == GroupNode).Select(kvp => kvp.Key).ToList())
-                    Unbind(output);
-            }
+                UnbindDetached();
         }
 
         protected virtual void BindOutputToInput(OutputEndpoint output, InputEndpoint input)
@@ -128,6 +122,16 @@ namespace BradeZo.Dispatch.LowCode
             input.WhenAnyValue("Name")?.ClearBindTo(output, "Name");
             output.WhenAnyValue("Name")?.ClearBindTo(input, "Name");//解绑名称
             _outputInputMapping.Remove(output);
+        }
+
+        /// <summary>
+        /// After a clear, drops the pairs whose group endpoint (the output of a group-output pair,
+        /// the input of a group-input pair) has left the group.
+        /// </summary>
+        private void UnbindDetached()
+        {
+            foreach (var output in _outputInputMapping.Where(kvp => !GroupNode.Outputs.Contains(kvp.Key) && !GroupNode.Inputs.Contains(kvp.Value)).Select(kvp => kvp.Key).ToList())
+                Unbind(output);
         }
 
         public void Delete()

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using BradeZo.Model.Interface;
+using static BradeZo.Items.Agv;
 
 namespace BradeZo.Items.BoxTaskNS
 {

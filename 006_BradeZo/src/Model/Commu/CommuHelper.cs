@@ -27,7 +27,6 @@ namespace BradeZo.Model.Commu
                 case Stream.IServer server: return server.ClientDevs?.ToList() ?? new List<DevWithIpInfo>();
                 case Stream.Http http: return http.ClientDevs?.ToList() ?? new List<DevWithIpInfo>();
                 case Stream.IClient client when client.Dev != null: return new[] { client.Dev };
-                case Stream.Udp udp when udp.Dev != null: return new[] { udp.Dev };
             }
             return Enumerable.Empty<DevWithIpInfo>();
         }

@@ -6,6 +6,11 @@ using System.Windows;
 namespace BradeZo.Model.Interface
 {
     /// <summary>
+    /// What a vehicle can be on (LocationInfo.GetAgvOn): a mark point or a path.
+    /// </summary>
+    public interface IAgvOn { }
+
+    /// <summary>
     /// AGV的位置委托
     /// </summary>
     public interface IMarkPoint : IAgvOn

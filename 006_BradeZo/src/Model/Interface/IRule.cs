@@ -134,6 +134,11 @@ namespace BradeZo.Model.Interface
     /// <summary>
     /// 触发器
     /// </summary>
+    /// <summary>
+    /// A rule's node graph of triggers and their connections (RuleTriggerCollection).
+    /// </summary>
+    public interface IRuleTriggerCollection { }
+
     public interface IRuleTrigger
     {
         /// <summary>

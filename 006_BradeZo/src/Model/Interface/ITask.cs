@@ -21,7 +21,7 @@ namespace BradeZo.Model.Interface
         /// <summary>
         /// 小任务序列
         /// </summary>
-        global::BradeZo.Global.SafeList<TaskItem> TaskItems { get; set; }
+        Global.SafeList<TaskItem> TaskItems { get; set; }
         /// <summary>
         /// 连接
         /// </summary>
@@ -179,4 +179,9 @@ namespace BradeZo.Model.Interface
         /// </summary>
         void Delete();
     }
+
+    /// <summary>
+    /// What holds an IO collection (ITaskIOs.Parent): a task step or a step function.
+    /// </summary>
+    public interface ITaskIOsOwner { }
 }

@@ -668,7 +668,7 @@ namespace BradeZo.Model.Interface
         {
             this.ID = BradeZo.Model.Rule.Global.GetID();
             // Check and Reset address this output by name.
-            Outputs.Add<bool>("输出", "");
+            Outputs.AddO<bool>("输出", "");
         }
 
         public event PropertyChangedEventHandler? PropertyChanged;

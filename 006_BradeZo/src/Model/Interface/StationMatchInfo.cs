@@ -12,7 +12,7 @@ namespace BradeZo.Model.Interface
             get
             {
                 // PointInfo gives the first label, and every other mode gives the second.
-                return this.MatchMode == StationMatchInfoModeEnum.PointInfo
+                return this.MatchMode == StationMatchInfoModeEnum.MarkInfo
                     ? "地标信息" : "站点地标";
             }
         }

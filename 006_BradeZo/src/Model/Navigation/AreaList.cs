@@ -296,7 +296,7 @@ namespace BradeZo.Model.Navigation
                 if (rectTmp.Width * rectTmp.Height >= MaxArea) return;
             }
 
-            Rect rect = GeomotryAsset.DrawingAsset.ExpandNormalRect(rectTmp, 20);
+            Rect rect = BradeZo.Viewer.View.DrawingAsset.ExpandNormalRect(rectTmp, 20);
             var neoInArea = GetAreas(this, rect);
 
             // deleteGroup holds the cells newly covered, which are added below. addGroup holds the

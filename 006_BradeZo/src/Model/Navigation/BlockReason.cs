@@ -123,7 +123,7 @@ namespace BradeZo.Model.Navigation
             None = 0, Ok = 0,
             ByAgv, ByAreaLock, ByBlockAgv, ByResPointOccupy, BySLock, ByUsedPocket, ByVirtualAreaLock, PathUnavailable,
             ByResourcePointOccupy, ByVirtualPath, ByControlArea, ByCheckPoint, ByMaxSegmentLength, ByMaxSegmentRouteCount,
-            ByRotateAreaProtect, ByFlowControl, ManualTraffic, CaseBypassStation,
+            ByRotateAreaProtect, ByFlowControl, ManualTraffic, CaseBypassStation = 20,
             ByCircleLock = 256, BySingleLock = 512
         }
 

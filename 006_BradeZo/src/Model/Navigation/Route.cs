@@ -13,6 +13,7 @@ namespace BradeZo.Model.Navigation
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
+    using Global = BradeZo.Model.Global;
 
     public class Route : IRoute
     {

@@ -26,7 +26,7 @@ namespace BradeZo.Model.Navigation
             public double currentRouteLength, maxRouteLength;
             public int currentRouteCount, maxRouteCount;
             public IRouteItem flowControlRouteItem;
-            public List<Stick> sticks;
+            public List<SDrawing.Stick> sticks;
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace BradeZo.Model.Navigation
         /// <summary>
         /// 口袋检测
         /// </summary>
-        private static bool CheckUsedPocket_ByReason(IAgv agv, IRoute route, IRouteItem routeItem, bool notLock, bool inPocket, ReasonHelper reason)
+        private static bool CheckUsedPocket_ByReason(IAgv agv, IRoute route, IRouteItem routeItem, bool notLock, bool inPocket, IBlockReason reason)
         {
             if (routeItem.Completed)
                 return false;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using GeomotryAsset;
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
 using BradeZo.Model.Interface;

@@ -314,7 +314,7 @@ namespace BradeZo.Model.Navigation
             return $"{InMark}-{OutMark} ({StartIdx}-{EndIdx}), UseRatio: {UseRatio}, EndRadio: {EndRatio}";
         }
 
-        public (Point Position, double Angle) GetPosition()
+        public (Point loc, double angle) GetPosition()
         {
             // The ratio is measured from the InStation key point, so position follows travel
             // direction. Path and InStation must both be set.

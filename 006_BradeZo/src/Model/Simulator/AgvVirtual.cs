@@ -1,4 +1,3 @@
-using GeomotryAsset;
 using Newtonsoft.Json;
 using BradeZo.Items;
 using BradeZo.Model.Commu;

@@ -73,7 +73,7 @@ namespace BradeZo.Model.Simulator
                     });
                     // In DigitalTwin mode the states go to the event subscribers. In other modes
                     // they are pushed straight into the signal object.
-                    if(Global.Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin)
+                    if(Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin)
                         UpdateStatusEvent?.Invoke(this, new ISignalGeneratorUpdateStatusEventArgs()
                         {
                             Triggers = triggers
@@ -115,7 +115,7 @@ namespace BradeZo.Model.Simulator
                                     // Delays are in seconds scaled by SimulatorRate. At rate 2
                                     // each 50 ms pass removes 0.1, so a delay of 1.0 ends after 10
                                     // passes.
-                                    runing.DelayWithPrevCurrent -= (50.0 * Global.Global.Instance.SimulatorRate / 1000.0);
+                                    runing.DelayWithPrevCurrent -= (50.0 * Global.Instance.SimulatorRate / 1000.0);
                                 }
                                 // This is checked separately, so a frame whose delay is already
                                 // zero or below is consumed on the same pass.
@@ -141,7 +141,7 @@ namespace BradeZo.Model.Simulator
         {
             SGObject = simTarget;
   
-            if (Global.Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin)
+            if (Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin)
             {
                 var (commu, devInfo) = VirtualHelper.ConfigVirtualCommu(SGObject);
                 if (Commu == null)
@@ -156,7 +156,7 @@ namespace BradeZo.Model.Simulator
             breakFlag = false;
             if (keepTask != null)
                 cancellationTokenSource.Cancel();
-            if (Global.Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin)
+            if (Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin)
             {
                 var map = Commu.Commu.GetEventMap<ISignalGeneratorVirtual>();
                 if(map != null)
@@ -173,13 +173,13 @@ namespace BradeZo.Model.Simulator
 
         public void Dispose()
         {
-            if (Global.Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin)
+            if (Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin)
             {
                 var map = Commu.Commu.GetEventMap<ISignalGeneratorVirtual>();
                 // Unregister while Commu still exists, because the map is reached through it.
                 map?.Unregister?.Invoke(this);
             }
-            if (Global.Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin)
+            if (Global.Instance.SimulatorMode == Global.SimulatorModeEnum.DigitalTwin)
                 Commu?.Dispose();
             breakFlag = true;
             cancellationTokenSource?.Cancel();

@@ -96,7 +96,7 @@ namespace BradeZo.Model.Simulator
                             Port = devInfo == null ? 0 : devInfo.Port
                         });
                         server.Init();
-                        Global.Global.Instance.AllCommus.Add(server);
+                        Global.Instance.AllCommus.Add(server);
                         Instance.Add(comuMedia as Stream.IServer, server);
                         target = server;
                     }
@@ -132,7 +132,7 @@ namespace BradeZo.Model.Simulator
                             Connectted = true, IP = "127.0.0.1", 
                             Port = devInfo == null ? 0 : devInfo.Port 
                         });
-                        Global.Global.Instance.AllCommus.Add(http);
+                        Global.Instance.AllCommus.Add(http);
                         Instance.Add(comuMedia as Stream.Http, http);
                         target = http;
                     }

@@ -992,8 +992,8 @@ namespace BradeZo.Model.TaskInfo
         public class TaskBufferType
         {
             private readonly object lockTaskList = new object();
-            public List<Task> TaskList { get; set; } = new List<Task>();
-            public void TaskListAdd(Task task)
+            public List<System.Threading.Tasks.Task> TaskList { get; set; } = new List<System.Threading.Tasks.Task>();
+            public void TaskListAdd(System.Threading.Tasks.Task task)
             {
                 lock (lockTaskList)
                 {
@@ -1002,7 +1002,7 @@ namespace BradeZo.Model.TaskInfo
                     // the task is added, and since the task is not started yet it cannot finish
                     // first.
                     task.ContinueWith(t => {
-                        Task nextTask = PopNext(t);
+                        System.Threading.Tasks.Task nextTask = PopNext(t);
                         if (nextTask != null)
                         {
                             // The continuation and RunTask can both reach the same head task.
@@ -1020,7 +1020,7 @@ namespace BradeZo.Model.TaskInfo
                     TaskList.Add(task);
                 }
             }
-            public Task PopNext(Task task)
+            public System.Threading.Tasks.Task PopNext(System.Threading.Tasks.Task task)
             {
                 lock (lockTaskList)
                 {
@@ -1041,7 +1041,7 @@ namespace BradeZo.Model.TaskInfo
                 {
                     if (TaskList.Count > 0)
                     {
-                        Task nextTask = TaskList[0];
+                        System.Threading.Tasks.Task nextTask = TaskList[0];
                         lock (nextTask)
                         {
                             if (nextTask.Status == TaskStatus.Created)
@@ -1318,7 +1318,7 @@ namespace BradeZo.Model.TaskInfo
                                     // order, so subscribers see values in the order they were
                                     // raised, off the raising thread.
                                     _subscribeInfo.NotifyInfo.SubscribeInfoTaskBuffer.TaskListAdd(
-                                       new Task(()=>
+                                       new System.Threading.Tasks.Task(()=>
                                        {
                                            SubscribeFunc(_subscribeInfo, valueSender, _, value);
                                        })

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using static BradeZo.Model.Global;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;
-using GeomotryAsset;
 using BradeZo.Items;
 using System.Threading;
 
@@ -757,6 +756,11 @@ namespace BradeZo.Model.TaskInfo
             }
         }
 
+        /// <summary>
+        /// The value of the named input parameter as text; null when it has none.
+        /// </summary>
+        public string GetValue(string key) => InputParas.Where(x => x.Name == key).FirstOrDefault()?.Value?.ToString();
+
 
         /// <summary>
         /// 获取参数
@@ -830,7 +834,7 @@ namespace BradeZo.Model.TaskInfo
             _cts = new CancellationTokenSource();
             // The newest task goes to index 0. WithAgv must be an Agv, because any other IAgv
             // casts to null and the call throws.
-            Global.Instance.SuspendTask.Insert(0, this);
+            Model.Global.Instance.SuspendTask.Insert(0, this);
             if (WithAgv != null) (WithAgv as Agv).SuspendTaskAdd(this);
 
             RefreshTaskItem();
@@ -877,8 +881,8 @@ namespace BradeZo.Model.TaskInfo
                     // The task moves from the suspended lists to the running lists only when a
                     // next item is found. The global lists and the vehicle's lists are updated
                     // together.
-                    Global.Instance.SuspendTask.Remove(this);
-                    Global.Instance.RunningTask.Insert(0, this);
+                    Model.Global.Instance.SuspendTask.Remove(this);
+                    Model.Global.Instance.RunningTask.Insert(0, this);
                     if (WithAgv != null) (WithAgv as Agv).SuspendTaskRemove(this);
                     if (WithAgv != null) (WithAgv as Agv).RunningTaskAdd(this);
                     CurrentTaskItem.StartTime = DateTime.Now;
@@ -899,12 +903,12 @@ namespace BradeZo.Model.TaskInfo
             TaskFinishedEvent?.Invoke(this, new TaskFinishedEventArgs(reason) { Task = this });
             FinishedCallback?.Invoke(reason);
 
-            Global.Instance.RunningTask.Remove(this);
+            Model.Global.Instance.RunningTask.Remove(this);
 
             // Tasks whose TaskInfo is "推挤任务" are never recorded in FinishedTask.
             if (TaskInfo != "推挤任务")
             {
-                Global.Instance.FinishedTask.Insert(0, this);
+                Model.Global.Instance.FinishedTask.Insert(0, this);
             }
 
             // WithAgv must be an Agv here too, since the cast is not checked.
@@ -940,17 +944,17 @@ namespace BradeZo.Model.TaskInfo
 
             if (ret)
             {
-                Global.Instance.RunningTask.Remove(this);
+                Model.Global.Instance.RunningTask.Remove(this);
                 if (TaskInfo != "推挤任务")
-                    Global.Instance.FinishedTask.Insert(0, this);
+                    Model.Global.Instance.FinishedTask.Insert(0, this);
 
                 //只记录前若干个已经完成的任务
-                if (Global.Instance.FinishedTask.Count > Global.Instance.MaxTaskRecord)
+                if (Model.Global.Instance.FinishedTask.Count > Model.Global.Instance.MaxTaskRecord)
                 {
                     try
                     {
-                        int cnt = Global.Instance.FinishedTask.Count - Global.Instance.MaxTaskRecord;
-                        Global.Instance.FinishedTask.RemoveRange(Global.Instance.MaxTaskRecord, cnt);
+                        int cnt = Model.Global.Instance.FinishedTask.Count - Model.Global.Instance.MaxTaskRecord;
+                        Model.Global.Instance.FinishedTask.RemoveRange(Model.Global.Instance.MaxTaskRecord, cnt);
                     }
                     catch { }
                 }
@@ -1007,7 +1011,7 @@ namespace BradeZo.Model.TaskInfo
                 {
                     // This delegate must be the same Subscribe instance used when subscribing,
                     // otherwise the value subscription is not removed.
-                    Assist.UnSubscribe(io.WhenAnyValue(nameof(io.Value)), Subscribe);
+                    Assist.UnSubscribe(io.WhenAnyValue("Value"), Subscribe);
                 }
                 taskItem?.Inputs?.Delete();
                 taskItem?.Outputs?.Delete();
@@ -1151,7 +1155,7 @@ namespace BradeZo.Model.TaskInfo
         /// <summary>
         /// 系统内存放图片的基础路径
         /// </summary>
-        public static string BaseSysImgPath { get; set; } = Model.Global.Associate.GetApplicationDirectory() + @"\Resources\SysImgs\";
+        public static string BaseSysImgPath { get; set; } = Associate.GetApplicationDirectory() + @"\Resources\SysImgs\";
 
         /// <summary>
         /// 成员

@@ -125,7 +125,7 @@ namespace BradeZo.Model.TaskInfo
 
                 IAgv agvobj = null;
                 if (agv is IAgv) agvobj = agv as IAgv;
-                else if (agv is string agvName)  agvobj = Global.Instance.Agvs.Where(x => x.Name == agvName).FirstOrDefault();
+                else if (agv is string agvName)  agvobj = Model.Global.Instance.Agvs.Where(x => x.Name == agvName).FirstOrDefault();
                 if (agv == null || string.IsNullOrEmpty(target))
                 {
                     TaskValueIOHelper.ToObject<bool?>(outputs["完成"]).Value = false;
@@ -133,7 +133,7 @@ namespace BradeZo.Model.TaskInfo
                     return null;
                 }
                 if (agv is IAgv) agvobj = agv as IAgv;
-                else if (agv is string agvName) agvobj = Global.Instance.Agvs.Where(x => x.Name == agvName).FirstOrDefault();
+                else if (agv is string agvName) agvobj = Model.Global.Instance.Agvs.Where(x => x.Name == agvName).FirstOrDefault();
                 if (agvobj != null)
                 {
                     // Only on the first attach to this task are the target mark and FirstNavigate
@@ -277,16 +277,16 @@ namespace BradeZo.Model.TaskInfo
 
                 IAgv agvobj = null;
                 if (agv is IAgv) agvobj = agv as IAgv;
-                else if (agv is string agvName) agvobj = Global.Instance.Agvs.Where(x => x.Name == agvName).FirstOrDefault();
+                else if (agv is string agvName) agvobj = Model.Global.Instance.Agvs.Where(x => x.Name == agvName).FirstOrDefault();
 
                 IRoute route = TaskValueIOHelper.ToObject<IRoute>(inputs["导航路径"]).Value;
                 bool onAnnular = false;
                 // External algorithm mode needs UseExAlgorithm plus either the algorithm file on
                 // disk or UseDllEx. In that mode completion depends only on task.Percent reaching
                 // 100, and outputs are otherwise left as they were.
-                if (Global.Instance.UseExAlgorithm)
+                if (Model.Global.Instance.UseExAlgorithm)
                 {
-                    if (System.IO.File.Exists(Global.Instance.ExNavigateAlgorithm) || Global.Instance.UseDllEx)
+                    if (System.IO.File.Exists(Model.Global.Instance.ExNavigateAlgorithm) || Model.Global.Instance.UseDllEx)
                     {
                         onAnnular = true;
                     }
@@ -339,12 +339,12 @@ namespace BradeZo.Model.TaskInfo
                 string sta = TaskValueIOHelper.ToObject<string>(inputs["目标站点"]).Value;
 
                 // Only vehicles for which IsCanUse returns true are candidates.
-                var candidate = Global.Instance.Agvs.Where(x => x.IsCanUse());
+                var candidate = Model.Global.Instance.Agvs.Where(x => x.IsCanUse());
                 IAgv finded = null;
                 if (!string.IsNullOrEmpty(agvType)){
                     // The AGV类型 value is tried first as a vehicle name and only otherwise as a
                     // vehicle type name.
-                    if (Global.Instance.GetAgv(agvType) != null)
+                    if (Model.Global.Instance.GetAgv(agvType) != null)
                     {
                         candidate = candidate.Where(x => x.Name == agvType).ToList();
                     }
@@ -441,7 +441,7 @@ namespace BradeZo.Model.TaskInfo
                 string actionName = TaskValueIOHelper.ToObject<string>(inputs["取货指令"]).Value;
                 IAgv agvobj = agv as IAgv;
 
-                if (agvobj == null && agv is string agvName)  agvobj = Global.Instance.Agvs.Where(x => x.Name == agvName).FirstOrDefault();
+                if (agvobj == null && agv is string agvName)  agvobj = Model.Global.Instance.Agvs.Where(x => x.Name == agvName).FirstOrDefault();
                 
                 if (agvobj != null)
                 {
@@ -476,7 +476,7 @@ namespace BradeZo.Model.TaskInfo
                 string actionName = TaskValueIOHelper.ToObject<string>(inputs["放货指令"]).Value;
                 IAgv agvobj = agv as IAgv;
 
-                if (agvobj == null && agv is string agvName)  agvobj = Global.Instance.Agvs.Where(x => x.Name == agvName).FirstOrDefault();
+                if (agvobj == null && agv is string agvName)  agvobj = Model.Global.Instance.Agvs.Where(x => x.Name == agvName).FirstOrDefault();
 
                 if (agvobj != null)
                 {

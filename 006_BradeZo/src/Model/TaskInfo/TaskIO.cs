@@ -5,6 +5,7 @@ using static BradeZo.Model.Global;
 using Newtonsoft.Json.Linq;
 using BradeZo.Model.Interface;
 using BradeZo.Viewer.View;
+using static BradeZo.Model.TaskInfo.Assist;
 
 namespace BradeZo.Model.TaskInfo
 {

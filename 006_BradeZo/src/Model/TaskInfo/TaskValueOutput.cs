@@ -34,7 +34,7 @@ namespace BradeZo.Model.TaskInfo
             JObject jobj = base.Serialize();
             object val = "";
             if (InitValue != null)
-               Assist.ConvertHelper.ConvertTo<string>(typeof(string), InitValue.GetType(), Value, ref val);
+               Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), Value, ref val);
             jobj.Add(new JProperty("Name", Name));
             jobj.Add(new JProperty("Type", Type.FullName));
             jobj.Add(new JProperty("InitValue", val));
@@ -61,7 +61,7 @@ namespace BradeZo.Model.TaskInfo
                 bool convertSucc = false;
                 try
                 {
-                    Assist.ConvertHelper.ConvertTo<T>(typeof(T), typeof(string), val, ref targetVal);
+                    Assist.ConvertTo<T>(typeof(T), typeof(string), val, ref targetVal);
                     InitValue = (T)targetVal;
                     convertSucc = true;
                 }

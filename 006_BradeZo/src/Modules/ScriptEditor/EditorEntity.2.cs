@@ -266,6 +266,17 @@ namespace BradeZo.Modules.ScriptEditor
 		#endregion
 
 		/// <summary>
+		/// Parses the project with the active document's current text, as switching documents
+		/// does, and shows its structure.
+		/// </summary>
+		public void ShowCodeResourcesWin()
+		{
+			if (ActiveDocument == null || curProjConfig == null || parser == null)
+				return;
+			ShowCodeResourcesWin(parser.DoParse(this, assemblyRefList, curProjConfig.GetAllDirFilesText(), ActiveDocument.Scintilla.Text));
+		}
+
+		/// <summary>
 		/// 显示代码资源管理器界面
 		/// </summary>
 		public void ShowCodeResourcesWin((SyntaxTree, List<MemberDeclarationSyntax>)? listStruct)//显示代码资源界面

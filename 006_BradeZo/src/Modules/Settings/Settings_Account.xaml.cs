@@ -35,9 +35,9 @@ namespace BradeZo.Modules.Settings
         {
             if(LoginSuccess == true)
             {
-                this.Parent.Config.CompanyName = FindChild<TextBox>(this.CB_Company).Text;
-                this.Parent.Config.AccountName = FindChild<TextBox>(this.CB_UserName).Text;
-                this.Parent.Config.Password = FindChild<PasswordBox>(this.CB_Password).Password;
+                this.Parent.Config.CompanyName = BradeZo.Items.Common.FindChild<TextBox>(this.CB_Company).Text;
+                this.Parent.Config.AccountName = BradeZo.Items.Common.FindChild<TextBox>(this.CB_UserName).Text;
+                this.Parent.Config.Password = BradeZo.Items.Common.FindChild<PasswordBox>(this.CB_Password).Password;
                 this.Parent.Config.Save();
             }
             else
@@ -49,48 +49,48 @@ namespace BradeZo.Modules.Settings
                         MessageBox.Show("请先扫描二维码，关注并绑定公众号！");
                         return;
                     }
-                    if (FindChild<TextBox>(this.CB_Company).Text == "")
+                    if (BradeZo.Items.Common.FindChild<TextBox>(this.CB_Company).Text == "")
                     {
                         MessageBox.Show("请填写正确的公司名称或组织名称！");
                         return;
                     }
-                    if (FindChild<TextBox>(this.CB_UserName).Text == "")
+                    if (BradeZo.Items.Common.FindChild<TextBox>(this.CB_UserName).Text == "")
                     {
                         MessageBox.Show("请填写正确的用户名！");
                         return;
                     }
-                    if (FindChild<PasswordBox>(this.CB_Password).Password == "")
+                    if (BradeZo.Items.Common.FindChild<PasswordBox>(this.CB_Password).Password == "")
                     {
                         MessageBox.Show("请填写正确的密码！");
                         return;
                     }
-                    if (FindChild<PasswordBox>(this.CB_Password).Password.Length < 10)
+                    if (BradeZo.Items.Common.FindChild<PasswordBox>(this.CB_Password).Password.Length < 10)
                     {
                         MessageBox.Show("密码不可以小于10位！");
                         return;
                     }
-                    if (FindChild<TextBox>(this.CB_Mobile).Text == "")
+                    if (BradeZo.Items.Common.FindChild<TextBox>(this.CB_Mobile).Text == "")
                     {
                         MessageBox.Show("请填写正确的手机号！");
                         return;
                     }
-                    if (FindChild<TextBox>(this.CB_Mobile).Text.Length < 11)
+                    if (BradeZo.Items.Common.FindChild<TextBox>(this.CB_Mobile).Text.Length < 11)
                     {
                         MessageBox.Show("手机号码不可以小于11位！");
                         return;
                     }
-                    if (CoreHelper.isInteger(FindChild<TextBox>(this.CB_Mobile).Text) == false)
+                    if (CoreHelper.isInteger(BradeZo.Items.Common.FindChild<TextBox>(this.CB_Mobile).Text) == false)
                     {
                         MessageBox.Show("手机号码必须全部为数字！");
                         return;
                     }
                     JObject jo = new JObject();
-                    jo.Add(new JProperty("userName", FindChild<TextBox>(this.CB_UserName).Text));
-                    jo.Add(new JProperty("password", FindChild<PasswordBox>(this.CB_Password).Password));
-                    jo.Add(new JProperty("confirmPassword", FindChild<PasswordBox>(this.CB_Password).Password));
-                    jo.Add(new JProperty("mobile", FindChild<TextBox>(this.CB_Mobile).Text));
+                    jo.Add(new JProperty("userName", BradeZo.Items.Common.FindChild<TextBox>(this.CB_UserName).Text));
+                    jo.Add(new JProperty("password", BradeZo.Items.Common.FindChild<PasswordBox>(this.CB_Password).Password));
+                    jo.Add(new JProperty("confirmPassword", BradeZo.Items.Common.FindChild<PasswordBox>(this.CB_Password).Password));
+                    jo.Add(new JProperty("mobile", BradeZo.Items.Common.FindChild<TextBox>(this.CB_Mobile).Text));
                     jo.Add(new JProperty("email", "?"));
-                    jo.Add(new JProperty("companyName", FindChild<TextBox>(this.CB_Company).Text));
+                    jo.Add(new JProperty("companyName", BradeZo.Items.Common.FindChild<TextBox>(this.CB_Company).Text));
                     jo.Add(new JProperty("openid", currentAuthInfo["openid"].ToString()));
                     jo.Add(new JProperty("mailverify", 0));
                     jo.Add(new JProperty("mode", 0));
@@ -122,19 +122,19 @@ namespace BradeZo.Modules.Settings
                 }
                 else
                 {
-                    if (FindChild<TextBox>(this.CB_UserName).Text == "")
+                    if (BradeZo.Items.Common.FindChild<TextBox>(this.CB_UserName).Text == "")
                     {
                         MessageBox.Show("请填写正确的用户名！");
                         return;
                     }
-                    if (FindChild<PasswordBox>(this.CB_Password).Password == "")
+                    if (BradeZo.Items.Common.FindChild<PasswordBox>(this.CB_Password).Password == "")
                     {
                         MessageBox.Show("请填写正确的密码！");
                         return;
                     }
                     JObject jo = new JObject();
-                    jo.Add(new JProperty("userName", FindChild<TextBox>(this.CB_UserName).Text));
-                    jo.Add(new JProperty("password", FindChild<PasswordBox>(this.CB_Password).Password));
+                    jo.Add(new JProperty("userName", BradeZo.Items.Common.FindChild<TextBox>(this.CB_UserName).Text));
+                    jo.Add(new JProperty("password", BradeZo.Items.Common.FindChild<PasswordBox>(this.CB_Password).Password));
                     jo.Add(new JProperty("rememberLogin", true));
                     HttpTool.ajax(new AJAX()
                     {
@@ -166,9 +166,9 @@ namespace BradeZo.Modules.Settings
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            FindChild<TextBox>(this.CB_Company).Text = this.Parent.Config.CompanyName;
-            FindChild<TextBox>(this.CB_UserName).Text = this.Parent.Config.AccountName;
-            FindChild<PasswordBox>(this.CB_Password).Password = this.Parent.Config.Password;
+            BradeZo.Items.Common.FindChild<TextBox>(this.CB_Company).Text = this.Parent.Config.CompanyName;
+            BradeZo.Items.Common.FindChild<TextBox>(this.CB_UserName).Text = this.Parent.Config.AccountName;
+            BradeZo.Items.Common.FindChild<PasswordBox>(this.CB_Password).Password = this.Parent.Config.Password;
             DispatcherTimer t = new DispatcherTimer();
             t.Interval = new TimeSpan(0, 0, 0, 1);
             t.Tick += (object? _sender, EventArgs _e) =>
@@ -200,9 +200,9 @@ namespace BradeZo.Modules.Settings
                                                 this.Parent.Config.CompanyName = result["companyName"].ToString();
                                                 this.Parent.Config.AccountName = result["userName"].ToString();
                                                 this.Parent.Config.Password = result["password"].ToString();
-                                                FindChild<TextBox>(this.CB_Company).Text = this.Parent.Config.CompanyName;
-                                                FindChild<TextBox>(this.CB_UserName).Text = this.Parent.Config.AccountName;
-                                                FindChild<PasswordBox>(this.CB_Password).Password = this.Parent.Config.Password;
+                                                BradeZo.Items.Common.FindChild<TextBox>(this.CB_Company).Text = this.Parent.Config.CompanyName;
+                                                BradeZo.Items.Common.FindChild<TextBox>(this.CB_UserName).Text = this.Parent.Config.AccountName;
+                                                BradeZo.Items.Common.FindChild<PasswordBox>(this.CB_Password).Password = this.Parent.Config.Password;
                                             });
                                             HttpTool.ajax(new AJAX()
                                             {
@@ -393,7 +393,7 @@ namespace BradeZo.Modules.Settings
         }
         public void SetImage(System.Windows.Media.ImageSource image)
         {
-            FindChild<System.Windows.Controls.Image>(this.CB_EvaluationQRCode).Source = image;
+            BradeZo.Items.Common.FindChild<System.Windows.Controls.Image>(this.CB_EvaluationQRCode).Source = image;
         }
     }
 }

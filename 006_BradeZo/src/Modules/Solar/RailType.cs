@@ -189,9 +189,12 @@ namespace BradeZo.Modules.Solar
 
         public SafeListObserverable<IRailType> Types { get; set; } = new SafeListObserverable<IRailType>();
 
+        /// <summary>
+        /// Registers the rail types as the blank items' child types. Types are filled by
+        /// Deserialize and emptied by Dispose; Init also runs after a project has been read.
+        /// </summary>
         public void Init()
         {
-            Types.Clear();
             Model.Global.Instance.BlankTypes = Types;
         }
 

@@ -123,9 +123,12 @@ namespace BradeZo.Modules.Solar
 
         public SafeListObserverable<ITrackType> Types { get; set; } = new SafeListObserverable<ITrackType>();
 
+        /// <summary>
+        /// Types are filled by Deserialize and emptied by Dispose, so Init, which also runs after a
+        /// project has been read, leaves them as they are.
+        /// </summary>
         public void Init()
         {
-            Types.Clear();
         }
 
         public void Dispose()

@@ -1,6 +1,5 @@
 using BradeZo.Modules.Algorithm;
 using BradeZo.Model;
-using static BradeZo.Model.CommandRunHelper;
 using BradeZo.Model.Interface;
 using BradeZo.Model.Navigation;
 using BradeZo.Items;
@@ -119,7 +118,7 @@ namespace BradeZo.PublicAPI.WebHttp
             jAgv.Add("onlineUser", agv.OnLine);
             jAgv.Add("animates", agv.View.ConvertAnimateFrames());
 
-            var jarrCargoAreas = GetCargoAreas(agv.CargoAreas);
+            var jarrCargoAreas = CommandRunHelper.GetCargoAreas(agv.CargoAreas);
             jAgv.Add("palletAngle", agv.CargoPalletAngle);
             jAgv.Add("cargoAreas", jarrCargoAreas);
             return jAgv;
@@ -139,7 +138,7 @@ namespace BradeZo.PublicAPI.WebHttp
                 new JProperty("guid", agv.ID)
             };
 
-            var jarrCargoAreas = GetCargoAreas(agv.CargoAreas);
+            var jarrCargoAreas = CommandRunHelper.GetCargoAreas(agv.CargoAreas);
             jAgv.Add("palletAngle", agv.CargoPalletAngle);
             jAgv.Add("cargoAreas", jarrCargoAreas);
             return jAgv;
@@ -215,7 +214,7 @@ namespace BradeZo.PublicAPI.WebHttp
                 jStation.Add("angles", string.Join(",", angles));
             }
 
-            var jarrCargoAreas = GetCargoAreas(station.CargoAreas);
+            var jarrCargoAreas = CommandRunHelper.GetCargoAreas(station.CargoAreas);
             jStation.Add("palletAngle", station.CargoPalletAngle);
             jStation.Add("cargoAreas", jarrCargoAreas);
             return jStation;
@@ -353,7 +352,7 @@ namespace BradeZo.PublicAPI.WebHttp
                 var agv = (station as Station).GetOnElevatorAgv();
                 jobj.Add("elvatorAgvOn", agv == null ? "" : agv.Name);
             }
-            var jarrCargoAreas = GetCargoAreas(station.CargoAreas);
+            var jarrCargoAreas = CommandRunHelper.GetCargoAreas(station.CargoAreas);
             jobj.Add("cargoAreas", jarrCargoAreas);
             jobj.Add("palletAngle", station.CargoPalletAngle);
 

@@ -187,7 +187,7 @@ namespace BradeZo.PublicAPI.WebHttp
                         // When the source collection is null, the key is still written with an
                         // empty array, so every side key is always present.
                         JArray jarr1 = new JArray();
-                        (path as BezierView).ConveyorPath1?.Foreach(c => 
+                        (path as BezierView).ConveyorPath1?.ForEach(c => 
                         {                                                  //左側圖形資料
                             jarr1.Add(c.Serialize());
                         });
@@ -195,7 +195,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as BezierView).ConveyorPath2?.Foreach(c =>
+                        (path as BezierView).ConveyorPath2?.ForEach(c =>
                         {                                                  //右側圖形資料
                             jarr1.Add(c.Serialize());
                         });
@@ -203,7 +203,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as BezierView).ConveyorPath1Points?.Foreach(pointStr =>
+                        (path as BezierView).ConveyorPath1Points?.ForEach(pointStr =>
                         {
                             jarr1.Add(pointStr);
                         });
@@ -211,7 +211,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as BezierView).ConveyorPath2Points?.Foreach(pointStr =>
+                        (path as BezierView).ConveyorPath2Points?.ForEach(pointStr =>
                         {
                             jarr1.Add(pointStr);
                         });
@@ -219,7 +219,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as BezierView).MainPathPoints?.Foreach(pointStr =>
+                        (path as BezierView).MainPathPoints?.ForEach(pointStr =>
                         {
                             jarr1.Add(pointStr);
                         });
@@ -229,7 +229,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as BezierView).ConveyorPath1RemovesPoints?.Foreach(pointStr =>
+                        (path as BezierView).ConveyorPath1RemovesPoints?.ForEach(pointStr =>
                         {
                             jarr1.Add(pointStr);
                         });
@@ -237,7 +237,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as BezierView).ConveyorPath2RemovesPoints?.Foreach(pointStr =>
+                        (path as BezierView).ConveyorPath2RemovesPoints?.ForEach(pointStr =>
                         {
                             jarr1.Add(pointStr);
                         });
@@ -249,7 +249,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     jobj.Add(new JProperty("points", (path as LineView).GetGunTongPointsString()));
                     {
                         JArray jarr1 = new JArray();
-                        (path as LineView).ConveyorPath1?.Foreach(c =>
+                        (path as LineView).ConveyorPath1?.ForEach(c =>
                         {
                             jarr1.Add(c.Serialize());
                         });
@@ -257,7 +257,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as LineView).ConveyorPath2?.Foreach(c =>
+                        (path as LineView).ConveyorPath2?.ForEach(c =>
                         {
                             jarr1.Add(c.Serialize());
                         });
@@ -265,7 +265,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as LineView).ConveyorPath1Points?.Foreach(pointStr =>
+                        (path as LineView).ConveyorPath1Points?.ForEach(pointStr =>
                         {
                             jarr1.Add(pointStr);
                         });
@@ -273,7 +273,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as LineView).ConveyorPath2Points?.Foreach(pointStr =>
+                        (path as LineView).ConveyorPath2Points?.ForEach(pointStr =>
                         {
                             jarr1.Add(pointStr);
                         });
@@ -281,7 +281,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as LineView).ConveyorPath1RemovesPoints?.Foreach(pointStr =>
+                        (path as LineView).ConveyorPath1RemovesPoints?.ForEach(pointStr =>
                         {
                             jarr1.Add(pointStr);
                         });
@@ -289,7 +289,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     {
                         JArray jarr1 = new JArray();
-                        (path as LineView).ConveyorPath2RemovesPoints?.Foreach(pointStr =>
+                        (path as LineView).ConveyorPath2RemovesPoints?.ForEach(pointStr =>
                         {
                             jarr1.Add(pointStr);
                         });

@@ -66,7 +66,6 @@ using System.Reflection.PortableExecutable;
 using Newtonsoft.Json.Serialization;
 using System.Windows.Ink;
 using System.Windows.Media.TextFormatting;
-using static BradeZo.PublicAPI.WebHttp.Leaf2Helper;
 using Microsoft.AspNetCore.Session;
 using System.Printing;
 using BradeZo.Items;
@@ -381,7 +380,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     else
                         return Results.Ok();
 
-                    var info = GetTableQueryInfo(req);
+                    var info = Leaf2Helper.GetTableQueryInfo(req);
                     if (!string.IsNullOrEmpty(tblName))
                     {
                         var l = LHelper.GetList(tblName)?.ToList();
@@ -612,7 +611,7 @@ namespace BradeZo.PublicAPI.WebHttp
 
                 if (Global.Instance?.DataCenter != null)
                 {
-                    var info = GetTableQueryInfo(req);
+                    var info = Leaf2Helper.GetTableQueryInfo(req);
                     JArray jarr = new JArray();
                     ///field LIKE '%keyword%'
                     ///field1 LIKE '%keyword%' OR field2 LIKE '%keyword%'
@@ -688,7 +687,7 @@ namespace BradeZo.PublicAPI.WebHttp
 
                 if (type == "table")
                 {
-                    var info = GetTableQueryInfo(req);
+                    var info = Leaf2Helper.GetTableQueryInfo(req);
                     JArray jarr = new JArray();
                     var date = DateTime.Now;
                     int total = 200;

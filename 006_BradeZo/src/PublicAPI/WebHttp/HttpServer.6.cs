@@ -424,17 +424,17 @@ namespace BradeZo.PublicAPI.WebHttp
                                         polygon.Polygons.Foreach((polygonChild) =>
                                         {
                                             JObject j = new ();
-                                            if (polygonChild.VerbType == VerbTypeEnum.Line)
+                                            if (polygonChild.VerbType == PolygonView.PolygonInfo.VerbTypeEnum.Line)
                                             {
                                                 j.Add(new JProperty("type", "line"));
                                             }
-                                            else if (polygonChild.VerbType == VerbTypeEnum.Cubic)
+                                            else if (polygonChild.VerbType == PolygonView.PolygonInfo.VerbTypeEnum.Cubic)
                                             {
                                                 j.Add(new JProperty("type", "bezier"));
                                                 j.Add(new JProperty("c1", CoreHelper.convertToString((polygonChild.Path as PolygonView.CubicClip).C1.Point)));
                                                 j.Add(new JProperty("c2", CoreHelper.convertToString((polygonChild.Path as PolygonView.CubicClip).C2.Point)));
                                             }
-                                            else if (polygonChild.VerbType == VerbTypeEnum.Arc)
+                                            else if (polygonChild.VerbType == PolygonView.PolygonInfo.VerbTypeEnum.Arc)
                                             {
                                                 j.Add(new JProperty("type", "arc"));
                                                 j.Add(new JProperty("center", CoreHelper.convertToString((polygonChild.Path as PolygonView.ArcClip).Center)));

@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
 using BradeZo.Model;
-using static BradeZo.Model.CommandRunHelper;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Viewer.View;
@@ -355,7 +354,7 @@ namespace BradeZo.PublicAPI.WebHttp
                                 // Web_IsChanged check below.
                                 unit.CargoAreas.Foreach(cargoArea => { cargoArea.RefreshChildrenStatus(); });
 
-                                JArray jarrCA = GetCargoAreas(unit.CargoAreas);
+                                JArray jarrCA = CommandRunHelper.GetCargoAreas(unit.CargoAreas);
 
                                 unitinfo.Add(new JProperty("cargoAreas", jarrCA));
                                 jarr.Add(unitinfo);

@@ -147,7 +147,7 @@ namespace BradeZo.Viewer.View
 
         public static Guid StringToGuid(string str) => Guid.TryParse(str, out Guid g) ? g : Guid.Empty;
 
-        public static Guid JTokenToGuid(JToken token) => token == null ? Guid.Empty : StringToGuid(token.ToString());
+        public static Guid JTokenToGuid(this JToken token) => token == null ? Guid.Empty : StringToGuid(token.ToString());
         #endregion
 
         #region 几何
@@ -166,7 +166,7 @@ namespace BradeZo.Viewer.View
             foreach (var item in source.ToList()) list.Add(item);
         }
 
-        public static bool IsValueTuple(Type type) =>
+        public static bool IsValueTuple(this Type type) =>
             type != null && type.IsGenericType && type.FullName.StartsWith("System.ValueTuple`");
 
         private static object[] TupleItems(object tuple)

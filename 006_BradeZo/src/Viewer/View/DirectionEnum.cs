@@ -19,5 +19,10 @@ namespace BradeZo.Viewer.View
         /// 单向的终点到起点
         /// </summary>
         EndToStart,
+
+        /// <summary>
+        /// 双向的（同 Both）
+        /// </summary>
+        Bidirect = Both,
     }
 }

@@ -87,7 +87,7 @@ public static class DrawingAsset
         }
     }
 
-    public static void DrawRoundRect(SKCanvas canvas, Point pos, double width, double height, SKColor fillColor, double stroke, SKColor strokeColor, double roundRadius)
+    public static void DrawRoundRect(SKCanvas canvas, Point pos, double width, double height, SKColor fillColor, double stroke, SKColor strokeColor, double roundRadius = 0)
     {
         DrawRoundRect(canvas, pos, width, height, fillColor, stroke, strokeColor,
             SKStrokeCap.Round, SKStrokeJoin.Round, roundRadius);
@@ -330,7 +330,7 @@ public static class DrawingAsset
         return frames?.CurrentFrame?.SKImageSource;
     }
 
-    public static void DrawImage(SKCanvas canvas, SKImage img, SKPoint pos, SKSize size, double opacity)
+    public static void DrawImage(SKCanvas canvas, SKImage img, SKPoint pos, SKSize size, double opacity = 1)
     {
         if (img == null) return;
         // opacity is expected in 0..1 and maps to alpha: 0.5 gives 127. The whole image is scaled
@@ -930,6 +930,12 @@ public static class DrawingAsset
     public static Point AddOffsetPoint(this SKPoint point, Point p1)
     {
         return new Point(point.X + p1.X, point.Y + p1.Y);
+    }
+
+    /// <summary>A point scaled by a factor about the origin (imported drawings to map units).</summary>
+    public static Point ConvertWithScale(this Point pos, double scale)
+    {
+        return new Point(pos.X * scale, pos.Y * scale);
     }
 
     public static float ConvertWithScale(this double val)

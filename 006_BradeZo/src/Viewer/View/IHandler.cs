@@ -37,5 +37,6 @@ namespace BradeZo.Viewer.View
         Point,//点
         ArcCenter,//弧线中心点
         RadiusPoint,//弧线半径点
+        RotationAndRect,//旋转并缩放
     }
 }

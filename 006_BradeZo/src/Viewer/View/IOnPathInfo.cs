@@ -42,5 +42,15 @@ namespace BradeZo.Viewer.View
         /// 出角度
         /// </summary>
         double OutAngle { get; }
+
+        /// <summary>
+        /// 路径是跨楼层连接电梯站点的虚拟路径
+        /// </summary>
+        bool IsOuterPathInfo { get; }
+
+        /// <summary>
+        /// 路径是电梯路径
+        /// </summary>
+        bool IsElevatorPathInfo { get; }
     }
 }

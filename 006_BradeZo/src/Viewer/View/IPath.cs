@@ -41,6 +41,11 @@ namespace BradeZo.Viewer.View
         public static Color BottomBoardColorStatic = CoreHelper.ToColor("#808080");
         public static Color WallBottomColorStatic = CoreHelper.ToColor("#383838");
 
+        /// <summary>
+        /// Declared again because ISDrawing and IGlobalPropertyOwner both declare it.
+        /// </summary>
+        new Guid ID { get; set; }
+
         [JsonIgnore]
         object Tag { get; set; }
 
@@ -344,10 +349,14 @@ namespace BradeZo.Viewer.View
 
         Tuple<float, IPathClip> PointIsInside(Point p, Point startPoint, Point endPoint, double delta = 0.5);
 
-        Rect DrawRoute(SKCanvas canvas, RouteLineInfo info, object route, double restLength, bool invert);
+        /// <summary>
+        /// route is a route item, a PathDir or null (the whole path). A restLength of -1 draws
+        /// to the end.
+        /// </summary>
+        Rect DrawRoute(SKCanvas canvas, RouteLineInfo info, object route, double restLength = -1, bool invert = false);
 
-        SKPath GetRoutePath(RouteLineInfo info, object route, double restLength, bool invert);
-        (List<PathShapeType>, Rect) GetRouteBound(IRouteItem route, double restLength, bool invert);
+        SKPath GetRoutePath(RouteLineInfo info, object route, double restLength = -1, bool invert = false);
+        (List<PathShapeType> shapes, Rect bound) GetRouteBound(object dir, double restLength = -1, bool invert = false);
 
         bool IsSketch { get; set; }
         Point StartPointPrev { get; set; }

@@ -23,7 +23,7 @@ namespace BradeZo.Viewer.View
     /// A drawing on the map, as items, layers, the selection and the canvas see it. SDrawing is
     /// the one implementation; every map view derives from it.
     /// </summary>
-    public interface ISDrawing : IRenderThing, ISelectionDrawing, IHandlerOwner
+    public interface ISDrawing : IRenderThing, ISelectionDrawing, IHandlerOwner, IMapUnit
     {
         new bool IsSelectted { get; set; }
         Guid ID { get; set; }
@@ -57,6 +57,11 @@ namespace BradeZo.Viewer.View
         ArrayInfoRoleEnum ArrayInfoRole { get; set; }
         SmartArray<(string, object, Type)?> GPropertyShowInMaps { get; set; }
         GPropertyInMapInfo GPropertyInMapInfo { get; set; }
+        bool IsDash { get; set; }
+        bool SpecialColorFlag { get; set; }
+        System.Windows.Media.Color SpecialColor { get; set; }
+        bool SpecialStrokeWidthFlag { get; set; }
+        float SpecialStrokeWidth { get; set; }
         int DrawingStep { get; set; }
         int ParaStep { get; set; }
 
@@ -65,6 +70,7 @@ namespace BradeZo.Viewer.View
         ISDrawing Create(Point p, bool isDrawing = true);
         ISDrawing Drawing(Point p);
         bool NextStep(Point p);
+        void ParaAction(string input);
         void Delete(bool force = false);
         ISDrawing Clone(INetwork _network = null);
         void Loaded();
@@ -81,7 +87,6 @@ namespace BradeZo.Viewer.View
         void MultiRotate(Point center, double radian);
         void PositionChanged();
         void CalcAreaLocks();
-        void Analysis(bool skipRelation = false);
         void SetKeyInfo(object keyInfoPrev);
         bool KeyInfoChanged(object keyInfo);
         void AnimateMove((Point, Point?, double?, double) target);

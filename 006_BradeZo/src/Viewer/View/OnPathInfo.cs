@@ -145,6 +145,14 @@ namespace BradeZo.Viewer.View
 
         private double? outAngle = null;
 
+        /// <summary>
+        /// The path is one of the virtual links that join elevator stations across floors; it lies
+        /// in no floor's network.
+        /// </summary>
+        public bool IsOuterPathInfo => Path?.Model?.Network != null && Path.Model.Network == Global.Instance.VirtualNetwork;
+
+        public bool IsElevatorPathInfo => Path is ElevatorPathView;
+
         public OnPathInfo(IPath path, RelationTypeEnum relationType)
         {
             this.Path = path;

@@ -1,4 +1,3 @@
-using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Modules.Algorithm;
@@ -44,7 +43,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
         }
         // Pocket lines are disposed here and rebuilt by AnalysisPocketLines after the paths are
         // regrouped.
-        CurrentNetwork.PocketLinesDispose();
+        PocketLinesDispose();
         foreach (var network in list)
         {
             #region commdient
@@ -249,7 +248,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                         var p1 = keyPoint + new Vector(80 * Math.Cos(-45 * Math.PI / 180), 80 * Math.Sin(-45 * Math.PI / 180));//目的是让这个上的虚拟电梯路线更好看
                         var p2 = keyPoint1 + new Vector(80 * Math.Cos(45 * Math.PI / 180), 80 * Math.Sin(45 * Math.PI / 180));
 
-                        IPath path = new Bezier();
+                        var path = new Bezier();
                         var item2 = path.View as BezierView;
                         // The path is not saved and is skipped by the automatic station
                         // calculation. Its links are added by hand below.
@@ -351,7 +350,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
             }
             #endregion
 
-            Global.Instance.CurrentNetwork.AnalysisPocketLines();
+            AnalysisPocketLines();
             // CurrentIdx mirrors each station's position in Stations. Each station with elevator
             // peers then marks its main elevator station.
             for (int i = 0; i < Global.Instance.Stations.Count; i++)
@@ -369,7 +368,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                 }
             }
 
-            Global.Instance.CurrentNetwork.DelaySameMarkCheck();
+            DelaySameMarkCheck();
             // These area lock caches depend on the path layout that was just recomputed.
             NavigateCache.RouteItemAreaLockCache?.Dispose();
             NavigateCache.PathAreaLockCacheNoCargo?.Dispose();
@@ -468,7 +467,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
             // 300 give 200.
             var len = normalPaths.Count;
             var sum = normalPaths.Sum(x => x.PathLength);
-            CurrentNetwork.PathAverageLength = sum / len;
+            PathAverageLength = sum / len;
 
         }
 

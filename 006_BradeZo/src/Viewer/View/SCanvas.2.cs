@@ -51,7 +51,7 @@ namespace BradeZo.Viewer.View
                     ControlAreaView.ControlFillPaint.PathEffect.Dispose();
                     ControlAreaView.ControlFillPaint.PathEffect = null;
                 }
-                ControlAreaView.ControlFillPaint.PathEffect = SKPathEffect.Create2DLine(DrawingAsset.ConvertWithScale(1), SKMatrix.CreateRotationDegrees(135).Multiply(SKMatrix.CreateScale(DrawingAsset.ConvertWithScale(30), DrawingAsset.ConvertWithScale(50))));
+                ControlAreaView.ControlFillPaint.PathEffect = SKPathEffect.Create2DLine(DrawingAsset.ConvertWithScale(1), Multiply(SKMatrix.CreateRotationDegrees(135), SKMatrix.CreateScale(DrawingAsset.ConvertWithScale(30), DrawingAsset.ConvertWithScale(50))));
                 zoomPrev = ZoomFactor_Fast;
             }
 

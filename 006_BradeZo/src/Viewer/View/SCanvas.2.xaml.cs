@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using BradeZo.Model.Navigation;
 using Newtonsoft.Json.Linq;
 using BradeZo.Items;
 using BradeZo.Modules;

@@ -968,8 +968,8 @@ namespace BradeZo.Viewer.View
                         if (agv.CacheRoute != null)
                         {
                             // The blocking reason is offered only when a route is cached and the
-                            // reason is anything other than BlockReasonId.Not.
-                            if (agv?.CurrentBlockReason != null && agv.CurrentBlockReason.Suppose != BlockReasonId.Not)
+                            // vehicle is blocked (a reason other than None).
+                            if (agv?.CurrentBlockReason != null && agv.CurrentBlockReason.Suppose != BradeZo.Model.Navigation.RouteHelper.Suppose.None)
                             {
                                 MenuItem menu = new MenuItem
                                 {

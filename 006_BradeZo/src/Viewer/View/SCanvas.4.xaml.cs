@@ -1,4 +1,5 @@
 using BradeZo.Model;
+using BradeZo.Model.Navigation;
 using BradeZo.Model.Interface;
 using BradeZo.Items;
 using BradeZo.View.Configs;
@@ -717,9 +718,9 @@ namespace BradeZo.Viewer.View
                     var agv = (first as AgvView).Model as Agv;
                     if (agv.CacheRoute != null)
                     {
-                        // Nothing is shown without a cached route, or when the reason is
-                        // InAdvanceArea.
-                        if (agv.CurrentBlockReason.Suppose != BlockReason.BlockReasonEnum.InAdvanceArea)
+                        // Nothing is shown without a cached route, or when the vehicle is not
+                        // blocked.
+                        if (agv.CurrentBlockReason.Suppose != RouteHelper.Suppose.None)
                         {
                             MessageBox.Show(agv.CurrentBlockReason.ToString());
                         }

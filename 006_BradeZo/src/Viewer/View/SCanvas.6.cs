@@ -222,7 +222,7 @@ namespace BradeZo.Viewer.View
                 // RotateSelecttion holds the total rotation already applied, so only the
                 // difference from it is passed on. Rotating by the full new total would add the
                 // earlier turns a second time.
-                var radianExclude = rotate - RotateSelecttion.RadianStd();
+                var radianExclude = rotate - GeometryHelper.RadianStd(RotateSelecttion);
                 // Wraps the step into the range starting at -π, given a modulo that returns values
                 // in [0, 2π). For example, with 0 already applied and a new total of 3π/2, the raw
                 // step 3π/2 becomes -π/2, so the selection turns a quarter the short way.
@@ -293,7 +293,7 @@ namespace BradeZo.Viewer.View
                 {
                     var name = UnRedo.IntervalInfo.ActionTypeMapping.Where(x => x.Item1 == info.Action).Select(x => new { name = x.Item2, x.Item3 }).FirstOrDefault();
                     var list = string.Format("操作记录 : {0} {1}", name.name, string.Join(",", TranslateInfo.Currents.Select(x => x.Item1?.ToString())));
-                    SLogHelper.SLogCreate(list);
+                    SLogHelper.SLogCreate(list, SLogTypeEnum.Info, SLogSourceEnum.UI);
                 }
                 catch { }
                 UnRedo.Instance.IntervalInfosAdd(
@@ -560,7 +560,7 @@ namespace BradeZo.Viewer.View
                     return false;
                 });
             }
-            SLogHelper.SLogCreate("显示隐藏的元素");
+            SLogHelper.SLogCreate("显示隐藏的元素", SLogTypeEnum.Info, SLogSourceEnum.UI);
         }
 
         public void HideSelections()
@@ -584,9 +584,9 @@ namespace BradeZo.Viewer.View
                 // Names are logged only for fewer than 32 selections. A null Selections makes the
                 // comparison false, so it falls to the short message.
                 if (this.ItemSelecttion.Selections?.Count < 32)
-                    SLogHelper.SLogCreate($"隐藏了一些元素: {string.Join(",", this.ItemSelecttion.Selections.Select(x => (x as ISDrawing).ToString()))}");
+                    SLogHelper.SLogCreate($"隐藏了一些元素: {string.Join(",", this.ItemSelecttion.Selections.Select(x => (x as ISDrawing).ToString()))}", SLogTypeEnum.Info, SLogSourceEnum.UI);
                 else
-                    SLogHelper.SLogCreate($"隐藏了一些元素: ...");
+                    SLogHelper.SLogCreate($"隐藏了一些元素: ...", SLogTypeEnum.Info, SLogSourceEnum.UI);
             }
             DrawSelecttionRectangle();
         }

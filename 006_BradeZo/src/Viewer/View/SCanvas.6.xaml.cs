@@ -1,4 +1,3 @@
-using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using AvalonDock.Layout;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -262,10 +261,9 @@ namespace BradeZo.Viewer.View {
                                             var theta2 = relationP2Point.Radian(relationP1Point);
 
                                             // The angle between each neighbour's reversed heading
-                                            // and the chord sets the control length. A null
-                                            // difference counts as 0, so the full length is used.
-                                            double pointOneCos = Math.Abs(GeometryHelper.StdDiff(radian1 + Math.PI, theta1) ?? 0);
-                                            double pointTwoCos = Math.Abs(GeometryHelper.StdDiff(radian2 + Math.PI, theta2) ?? 0);
+                                            // and the chord sets the control length.
+                                            double pointOneCos = Math.Abs(GeometryHelper.StdDiff(radian1.Value + Math.PI, theta1));
+                                            double pointTwoCos = Math.Abs(GeometryHelper.StdDiff(radian2.Value + Math.PI, theta2));
 
                                             // Length is size × |cos(angle)| × 0.594. For a chord
                                             // of 100 that runs straight along the reversed

@@ -1,4 +1,3 @@
-using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using AvalonDock.Layout;
 using Microsoft.Win32;
 using BradeZo.Items;
@@ -436,7 +435,7 @@ namespace BradeZo.Viewer.View
                     Model.Global.Instance.TcCount = string.Format("{0:0.0}", Model.Global.Instance.Agvs.Average<Agv>((x) => x.GetTCCount()));
                     Model.Global.Instance.RenavigateRate = string.Format("{0:0.0}", Model.Global.Instance.Agvs.Average<Agv>((x) => x.GetRenavigateCount()));
                     // The cast to double keeps the fraction. Example: 1 of 3 gives "33.3%".
-                    Model.Global.Instance.HaveCargoRate = string.Format("{0:0.0}%", 100 * (double)Model.Global.Instance.Agvs.Where<Agv>((x) => x.HaveCargo).Count() / Model.Global.Instance.Agvs.Count);
+                    Model.Global.Instance.HaveCargoRate = string.Format("{0:0.0}%", 100 * (double)Model.Global.Instance.Agvs.Where<Agv>((x) => !x.IsEmpty()).Count() / Model.Global.Instance.Agvs.Count);
                     double distance = Model.API.ToWorldSize(Model.Global.Instance.DistanceTotalValue);
                     // Distances under 1000 m are shown in metres, longer ones in km. Example: 2500
                     // gives "2.5km".

@@ -488,7 +488,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
             // the global views, can already reach this canvas.
             Global.Canvas = this;
             UKeyNavigate = new UKeyNavigateType();
-            MoveCargo = new MoveCargoType();
+            MoveCargo = new BradeZo.Items.MoveCargoType();
             // The DPI is read here from mainGrid, before the control is shown, and is kept for
             // scaling.
             DpiScale dpi = VisualTreeHelper.GetDpi(mainGrid);

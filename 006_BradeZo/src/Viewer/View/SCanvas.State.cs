@@ -126,9 +126,6 @@ namespace BradeZo.Viewer.View
         public Point _previousDragOffset = new Point(0, 0);
         #endregion
 
-        /// <summary>The network the canvas edits.</summary>
-        public INetwork CurrentNetwork => Global.Instance.CurrentNetwork;
-
         #region Coordinates
         /// <summary>Screen point (control units) to map point.</summary>
         public Point TransPointToView(Point p)
@@ -249,6 +246,14 @@ namespace BradeZo.Viewer.View
         #endregion
 
         #region Side panels
+        /// <summary>Shows the property panel of the selection in the side area.</summary>
+        public void PropertyMonitor_Click(object sender, RoutedEventArgs e)
+        {
+            PropertyMonitor propertyMonitor = new PropertyMonitor();
+            ConfigAreaShow(propertyMonitor, false);
+            Global.PropertyMonitor = propertyMonitor;
+        }
+
         /// <summary>
         /// Shows a panel in the left side area. With closeIfShown, asking again for a panel of the
         /// type already shown closes it (the menus toggle their panel).

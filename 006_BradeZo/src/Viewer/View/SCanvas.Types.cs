@@ -297,3 +297,19 @@ namespace BradeZo.Viewer.View
         public void SelectionChanged() => DrawSelecttionRectangle();
     }
 }
+
+namespace BradeZo.Model
+{
+    /// <summary>A name and its second form (the Chinese and English names of an undo action).</summary>
+    public class KeyValueSC<TName, TValue>
+    {
+        public TName name { get; set; }
+        public TValue value { get; set; }
+
+        public KeyValueSC(TName name, TValue value)
+        {
+            this.name = name;
+            this.value = value;
+        }
+    }
+}

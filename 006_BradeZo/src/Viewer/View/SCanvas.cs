@@ -225,7 +225,7 @@ namespace BradeZo.Viewer.View
 
         private void Menu_ScriptConfig_Click(object sender, RoutedEventArgs e)
         {
-            ConfigAreaShow(new BradeZo.Modules.ScriptEditor.ScriptConfigViewer());
+            ConfigAreaShow(new BradeZo.Modules.Castle.ScriptConfigViewer());
         }
 
         private void Menu_DependConfig_Click(object sender, RoutedEventArgs e)
@@ -235,7 +235,7 @@ namespace BradeZo.Viewer.View
 
         private void Menu_ProtocolConfig_Click(object sender, RoutedEventArgs e)
         {
-            ConfigAreaShow(new BradeZo.Modules.Commu.ProtocolConfigViewer());
+            ConfigAreaShow(new BradeZo.Modules.ScriptEditor.ProtocolConfigViewer());
         }
 
         private void Menu_ElevatorConfig_Click(object sender, RoutedEventArgs e)
@@ -389,9 +389,9 @@ namespace BradeZo.Viewer.View
                 if (CargoInfoCollection.Instance.CargoInfos.Count == 0)
                 {
                     API.RandomGenerateCargoInfo(3);
-                    API.RandomGenerateContainerInfo(1, isTote: true, noStock:false, isPalletFront1: false);
-                    API.RandomGenerateContainerInfo(1, isTote: false, noStock: true, isPalletFront1: false);
-                    API.RandomGenerateContainerInfo(1, isTote: false, noStock: false, isPalletFront1: true);
+                    API.RandomGenerateContainerInfo(1, withPallet: false, withCargoBox: true, withCargoCar: false);
+                    API.RandomGenerateContainerInfo(1, withPallet: false, withCargoBox: false, withCargoCar: true);
+                    API.RandomGenerateContainerInfo(1, withPallet: true, withCargoBox: false, withCargoCar: false);
                     var cargoinfo = API.CargoAreaInfoFactory("自动生成");
                     cargoinfo.UseRealSize = true;
                     cargoinfo.RealSize = new CargoSize(1, 1, 1);

@@ -1,4 +1,5 @@
 using System;
+using SkiaSharp.Views.WPF;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using BradeZo.Items;
@@ -319,7 +320,7 @@ namespace BradeZo.Viewer.View
                     {
                         needDoDraw1 = false;
                         //求当前区域跨越的区块
-                        var overlapAreas = Global.Instance.AreaList.GetAreas(ViewAreaConvert);
+                        var overlapAreas = AreaList.GetAreas(Global.Instance.AreaList, ViewAreaConvert);
                         //查找对应的元素
                         //Func...过滤不合适的元素
 
@@ -588,7 +589,7 @@ namespace BradeZo.Viewer.View
                 if (Global.Instance.AgvMapEditorObject == null)
                 {
                     //求当前区域跨越的区块
-                    var overlapAreas = Global.Instance.AreaList.GetAreas(ViewAreaConvert);
+                    var overlapAreas = AreaList.GetAreas(Global.Instance.AreaList, ViewAreaConvert);
                     //查找对应的元素
                     //Func...过滤不合适的元素
                     var ss = overlapAreas

@@ -1,4 +1,3 @@
-using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;

@@ -1,4 +1,3 @@
-using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
 using BradeZo.Model;

@@ -1,4 +1,3 @@
-using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -63,7 +63,7 @@ namespace BradeZo.Model.Simulator.Commu
                             Connectted = true,
    
                         };
-                        Global.Global.Instance.AllCommus.Add(server1);
+                        Global.Instance.AllCommus.Add(server1);
                         target = server1;
                     }
                     else
@@ -98,7 +98,7 @@ namespace BradeZo.Model.Simulator.Commu
                         client.Init();
                         // Parent becomes the client's device. The cast yields null when Parent is
                         // not an ICommuOwner.
-                        Global.Global.Instance.AllCommus.Add(client);
+                        Global.Instance.AllCommus.Add(client);
                         (client as Stream.Udp).Dev = new DevWithIpInfo()
                         {
                             Dev = Parent as ICommuOwner,
@@ -116,7 +116,7 @@ namespace BradeZo.Model.Simulator.Commu
                         client.Name = CommuOwner.ShowText + "虚拟客户端";
                         client.IsSimulator = true;
                         client.Init();
-                        Global.Global.Instance.AllCommus.Add(client);
+                        Global.Instance.AllCommus.Add(client);
                         (client as Stream.Http).ClientDevs.Add(new DevWithIpInfo()
                         {
                             Dev = Parent as ICommuOwner,

@@ -35,7 +35,7 @@ namespace BradeZo.Modules.Information.Viewer
 
         private void DeviceMonitors_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            Dispatcher.BeginInvoke(() =>
+            Dispatcher.InvokeAsync(() =>
             {
                 if (e.Action == NotifyCollectionChangedAction.Reset)
                 {

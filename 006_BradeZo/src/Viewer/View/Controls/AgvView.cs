@@ -362,6 +362,13 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
     /// 当前地图网络节点
     /// </summary>
     public INetwork MapNetWork { get; set; }
+
+    /// <summary>The heading in degrees (Radian in degrees).</summary>
+    public double Angle
+    {
+        get => GeometryHelper.RadianToAngle(Radian);
+        set => Radian = GeometryHelper.AngleToRadian(value);
+    }
     /// <summary>
     /// Cached pixel size derived from the model. A width of 0 means "not derived yet".
     /// </summary>

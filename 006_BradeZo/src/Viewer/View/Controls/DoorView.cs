@@ -156,7 +156,7 @@ namespace BradeZo.Viewer.View.Controls
             GeometryHelper.RectGetAreas(res, KeyPoint, w, h, Radian + Math.PI / 2, 0, 0, 0);
             foreach (var item in res)
             {
-                AreaLock areaLock = new AreaLock(item, (BradeZo.Items.IItem)Model) { IsAgvBound = true };
+                AreaLock areaLock = new AreaLock(item, (BradeZo.Items.IItem)Model, null) { IsAgvBound = true };
                 NormalAreaLocks.Add(areaLock);
             }
             CalcAreaLocksBase(res);

@@ -32,7 +32,7 @@ using SkiaSharp.Views.WPF;
 
 namespace BradeZo.Viewer.View.Controls
 {
-    public partial class PolygonView : SDrawing, IPath
+    public partial class PolygonView : PathViewBase, IPath
     {
         /// <summary>
         /// Returns (t, clip) for the piece nearest p within delta, or (-1, null) if none. t is a
@@ -281,7 +281,7 @@ namespace BradeZo.Viewer.View.Controls
                 var src = polygon.Path;
                 if (src is LineClip line)
                 {
-                    Line ol = new Line();
+                    BradeZo.Items.Line ol = new BradeZo.Items.Line();
                     var olv = ol.View as LineView;
                     olv.P1 = line.P1.Point;
                     olv.P2 = line.P2.Point;
@@ -290,7 +290,7 @@ namespace BradeZo.Viewer.View.Controls
                 }
                 else if (src is ArcClip arc)
                 {
-                    Arc oa = new Arc();
+                    BradeZo.Items.Arc oa = new BradeZo.Items.Arc();
                     var oav = oa.View as ArcView;
                     oav.P1 = arc.P1.Point;
                     oav.P2 = arc.P2.Point;
@@ -464,7 +464,7 @@ namespace BradeZo.Viewer.View.Controls
 
             foreach (var item in areaPoints)
             {
-                var areaLock = new AreaLock(item, Model) { IsAgvBound = true };
+                var areaLock = new AreaLock(item, Model, null) { IsAgvBound = true };
                 NormalAreaLocks.Add(areaLock);
             }
 
@@ -476,7 +476,7 @@ namespace BradeZo.Viewer.View.Controls
             }
 
             // The bound is recomputed after removal, so it covers only the current cells.
-            NormalAreaLocksBound = NormalAreaLocks.GetBound2();
+            NormalAreaLocksBound = AreaList.GetBound2(NormalAreaLocks);
         }
         static new public Dictionary<string, PropertyDetail> addPropertyDetail(PropertyDetailCollection collection)
         {

@@ -19,7 +19,7 @@ namespace BradeZo.Viewer.View.Controls
     /// <summary>
     /// 路径的绘制
     /// </summary>
-    public partial class PolygonView : SDrawing, IPath
+    public partial class PolygonView : PathViewBase, IPath
     {
 
         public partial class ArcClip : PathClip

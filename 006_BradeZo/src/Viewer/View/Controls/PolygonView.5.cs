@@ -10,6 +10,7 @@ using BradeZo.Modules.Algorithm;
 using BradeZo.Modules.Property;
 using SkiaSharp;
 using static BradeZo.Modules.Algorithm.GeometryHelper;
+using static BradeZo.Viewer.View.SCanvas.PathRelation;
 using Point = System.Windows.Point;
 
 namespace BradeZo.Viewer.View.Controls
@@ -138,7 +139,7 @@ namespace BradeZo.Viewer.View.Controls
                     poly.Polygons.Foreach(info =>
                     {
                         polygonTmp = new PolygonInfo(info.VerbType, Parent);
-                        polygonTmp.Create(info.Path, create: true);
+                        polygonTmp.Create(info.Path, isDrawing: true);
 
                         if (polygonTmp.Path is LineClip lclip)
                         {
@@ -208,7 +209,7 @@ namespace BradeZo.Viewer.View.Controls
 
                 CurrentPolygon = new PolygonInfo(type, Parent);
                 if (CurrentPolygon.Path is ArcClip cclip1) cclip1.ArcOtherSide = arcOtherSide;
-                CurrentPolygon.Create(p, create: true);
+                CurrentPolygon.Create(p, isDrawing: true);
                 Polygons.Add(CurrentPolygon);
             }
 
@@ -238,7 +239,7 @@ namespace BradeZo.Viewer.View.Controls
 
                     CurrentPolygon = new PolygonInfo(type, Parent);
                     if (CurrentPolygon.Path is ArcClip cclip) cclip.ArcOtherSide = arcOtherSide;
-                    CurrentPolygon.Create(pos, create: true);
+                    CurrentPolygon.Create(pos, isDrawing: true);
                     Polygons.Add(CurrentPolygon);
                 }
             }
@@ -390,32 +391,32 @@ namespace BradeZo.Viewer.View.Controls
                     {
                         if (poly.Path is LineClip lclip)
                         {
-                            double ro = Radian(mainCenter, lclip.PathCenter, 0.0);
-                            lclip.RadianOriginP1 = Radian(lclip.PathCenter, lclip.P1.Point, 0.0);
-                            lclip.RadianOriginP2 = Radian(lclip.PathCenter, lclip.P2.Point, 0.0);
+                            double ro = GeometryHelper.Radian(mainCenter, lclip.PathCenter, 0.0);
+                            lclip.RadianOriginP1 = GeometryHelper.Radian(lclip.PathCenter, lclip.P1.Point, 0.0);
+                            lclip.RadianOriginP2 = GeometryHelper.Radian(lclip.PathCenter, lclip.P2.Point, 0.0);
                             lclip.DisP1 = Dist(lclip.PathCenter, lclip.P1.Point);
                             lclip.DisP2 = Dist(lclip.PathCenter, lclip.P2.Point);
                             lclip.RadianOrigin = ro;
 
                             double dis = Dist(lclip.PathCenter, mainCenter);
-                            Point focusNormal = GetPointOnCircle(mainCenter, dis, lclip.RadianOrigin + radian);
+                            Point focusNormal = GeometryHelper.GetPointOnCircle(mainCenter, dis, lclip.RadianOrigin + radian);
 
                             double rp1 = lclip.RadianOriginP1 + radian;
                             double rp2 = lclip.RadianOriginP2 + radian;
 
-                            lclip.P1.SetPoint(GetPointOnCircle(focusNormal, lclip.DisP1, rp1));
-                            lclip.P2.SetPoint(GetPointOnCircle(focusNormal, lclip.DisP2, rp2));
+                            lclip.P1.SetPoint(GeometryHelper.GetPointOnCircle(focusNormal, lclip.DisP1, rp1));
+                            lclip.P2.SetPoint(GeometryHelper.GetPointOnCircle(focusNormal, lclip.DisP2, rp2));
                             // Storing the rotated centre makes the next call measure angles and
                             // distances from where the segment now is.
                             lclip.PathCenter = focusNormal;
                         }
                         else if (poly.Path is ArcClip aclip)
                         {
-                            double ro = Radian(mainCenter, aclip.PathCenter, 0.0);
-                            aclip.RadianOriginP1 = Radian(aclip.PathCenter, aclip.P1.Point, 0.0);
-                            aclip.RadianOriginP2 = Radian(aclip.PathCenter, aclip.P2.Point, 0.0);
-                            aclip.RadianOriginRadiusP = Radian(aclip.PathCenter, aclip.RadiusP.Point, 0.0);
-                            aclip.RadianOriginCenter = Radian(aclip.PathCenter, aclip.Center, 0.0);
+                            double ro = GeometryHelper.Radian(mainCenter, aclip.PathCenter, 0.0);
+                            aclip.RadianOriginP1 = GeometryHelper.Radian(aclip.PathCenter, aclip.P1.Point, 0.0);
+                            aclip.RadianOriginP2 = GeometryHelper.Radian(aclip.PathCenter, aclip.P2.Point, 0.0);
+                            aclip.RadianOriginRadiusP = GeometryHelper.Radian(aclip.PathCenter, aclip.RadiusP.Point, 0.0);
+                            aclip.RadianOriginCenter = GeometryHelper.Radian(aclip.PathCenter, aclip.Center, 0.0);
                             aclip.DisP1 = Dist(aclip.PathCenter, aclip.P1.Point);
                             aclip.DisP2 = Dist(aclip.PathCenter, aclip.P2.Point);
                             aclip.DisRadiusP = Dist(aclip.PathCenter, aclip.RadiusP.Point);
@@ -423,7 +424,7 @@ namespace BradeZo.Viewer.View.Controls
                             aclip.RadianOrigin = ro;
 
                             double dis = Dist(aclip.PathCenter, mainCenter);
-                            Point focusNormal = GetPointOnCircle(mainCenter, dis, aclip.RadianOrigin + radian);
+                            Point focusNormal = GeometryHelper.GetPointOnCircle(mainCenter, dis, aclip.RadianOrigin + radian);
 
                             double rp1 = aclip.RadianOriginP1 + radian;
                             double rp2 = aclip.RadianOriginP2 + radian;
@@ -433,21 +434,21 @@ namespace BradeZo.Viewer.View.Controls
                             // The arc's Center is rotated together with the handles.
                             // CalcRadiusPoint then rebuilds the radius data from the moved radius
                             // handle.
-                            aclip.Center = GetPointOnCircle(focusNormal, aclip.DisCenter, rpc);
-                            aclip.RadiusP.SetPoint(GetPointOnCircle(focusNormal, aclip.DisRadiusP, rpr));
-                            aclip.P1.SetPoint(GetPointOnCircle(focusNormal, aclip.DisP1, rp1));
-                            aclip.P2.SetPoint(GetPointOnCircle(focusNormal, aclip.DisP2, rp2));
+                            aclip.Center = GeometryHelper.GetPointOnCircle(focusNormal, aclip.DisCenter, rpc);
+                            aclip.RadiusP.SetPoint(GeometryHelper.GetPointOnCircle(focusNormal, aclip.DisRadiusP, rpr));
+                            aclip.P1.SetPoint(GeometryHelper.GetPointOnCircle(focusNormal, aclip.DisP1, rp1));
+                            aclip.P2.SetPoint(GeometryHelper.GetPointOnCircle(focusNormal, aclip.DisP2, rp2));
 
                             aclip.CalcRadiusPoint(aclip.RadiusP.Point);
                             aclip.PathCenter = focusNormal;
                         }
                         else if (poly.Path is CubicClip cclip)
                         {
-                            double ro = Radian(mainCenter, cclip.PathCenter, 0.0);
-                            cclip.RadianOriginP1 = Radian(cclip.PathCenter, cclip.P1.Point, 0.0);
-                            cclip.RadianOriginP2 = Radian(cclip.PathCenter, cclip.P2.Point, 0.0);
-                            cclip.RadianOriginC1 = Radian(cclip.PathCenter, cclip.C1.Point, 0.0);
-                            cclip.RadianOriginC2 = Radian(cclip.PathCenter, cclip.C2.Point, 0.0);
+                            double ro = GeometryHelper.Radian(mainCenter, cclip.PathCenter, 0.0);
+                            cclip.RadianOriginP1 = GeometryHelper.Radian(cclip.PathCenter, cclip.P1.Point, 0.0);
+                            cclip.RadianOriginP2 = GeometryHelper.Radian(cclip.PathCenter, cclip.P2.Point, 0.0);
+                            cclip.RadianOriginC1 = GeometryHelper.Radian(cclip.PathCenter, cclip.C1.Point, 0.0);
+                            cclip.RadianOriginC2 = GeometryHelper.Radian(cclip.PathCenter, cclip.C2.Point, 0.0);
                             cclip.DisP1 = Dist(cclip.PathCenter, cclip.P1.Point);
                             cclip.DisP2 = Dist(cclip.PathCenter, cclip.P2.Point);
                             cclip.DisC1 = Dist(cclip.PathCenter, cclip.C1.Point);
@@ -455,17 +456,17 @@ namespace BradeZo.Viewer.View.Controls
                             cclip.RadianOrigin = ro;
 
                             double dis = Dist(cclip.PathCenter, mainCenter);
-                            Point focusNormal = GetPointOnCircle(mainCenter, dis, cclip.RadianOrigin + radian);
+                            Point focusNormal = GeometryHelper.GetPointOnCircle(mainCenter, dis, cclip.RadianOrigin + radian);
 
                             double rp1 = cclip.RadianOriginP1 + radian;
                             double rp2 = cclip.RadianOriginP2 + radian;
                             double rpc1 = cclip.RadianOriginC1 + radian;
                             double rpc2 = cclip.RadianOriginC2 + radian;
 
-                            cclip.P1.SetPoint(GetPointOnCircle(focusNormal, cclip.DisP1, rp1));
-                            cclip.P2.SetPoint(GetPointOnCircle(focusNormal, cclip.DisP2, rp2));
-                            cclip.C1.SetPoint(GetPointOnCircle(focusNormal, cclip.DisC1, rpc1));
-                            cclip.C2.SetPoint(GetPointOnCircle(focusNormal, cclip.DisC2, rpc2));
+                            cclip.P1.SetPoint(GeometryHelper.GetPointOnCircle(focusNormal, cclip.DisP1, rp1));
+                            cclip.P2.SetPoint(GeometryHelper.GetPointOnCircle(focusNormal, cclip.DisP2, rp2));
+                            cclip.C1.SetPoint(GeometryHelper.GetPointOnCircle(focusNormal, cclip.DisC1, rpc1));
+                            cclip.C2.SetPoint(GeometryHelper.GetPointOnCircle(focusNormal, cclip.DisC2, rpc2));
 
                             cclip.PathCenter = focusNormal;
                         }

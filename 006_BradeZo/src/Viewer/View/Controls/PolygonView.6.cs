@@ -20,7 +20,7 @@ using System.Windows.Media;
 
 namespace BradeZo.Viewer.View.Controls
 {
-    public partial class PolygonView : SDrawing, IPath, IAgvOn
+    public partial class PolygonView : PathViewBase, IPath, IAgvOn
     {
         #region 修改Clip介面要注意，有特別東西。例如setter沒有bindableProperty，需要特別處理
         /// <summary>

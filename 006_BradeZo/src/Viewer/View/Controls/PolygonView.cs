@@ -13,7 +13,7 @@ using static BradeZo.View.Widgets.RecordRouteLine;
 
 namespace BradeZo.Viewer.View.Controls
 {
-    public partial class PolygonView : SDrawing, IPath, IAgvOn
+    public partial class PolygonView : PathViewBase, IPath, IAgvOn
     {
         public Point StartPointPrev
         {

@@ -1,5 +1,5 @@
-using RelationTypeEnum = DalmeTo.RelationTypeEnum;
 using Newtonsoft.Json.Linq;
+using BradeZo.Model.Navigation;
 using BradeZo.Dispatch.PPT;
 using BradeZo.Items;
 using BradeZo.Model;
@@ -1204,8 +1204,8 @@ namespace BradeZo.Viewer.View.Controls
                             simDataInfos.Add(string.Format("{1}:  {0}", _station.Sim_Data_AgvSuccessReachCnt, CoreHelper.Map("MAgv到达次数"))) ;
                             simDataInfos.Add(string.Format("{1}:  {0}", _station.Sim_Data_ProduceCnt, CoreHelper.Map("M生产货物次数"))) ;
                             simDataInfos.Add(string.Format("{1}:  {0}", _station.Sim_Data_ConsumeCnt, CoreHelper.Map("M消耗货物次数")));
-                            if (_station.Sim_Data_ProduceInfo?.Count > 0) simDataInfos.Add(string.Format("{1}:  {0}", string.Join(",", _station.Sim_Data_ProduceInfo.Select(x => new at<string,double>(x.Name, x.Cnt).ToString())), CoreHelper.Map("M生产货物信息")));
-                            if (_station.Sim_Data_ConsumeInfo?.Count > 0) simDataInfos.Add(string.Format("{1}:  {0}", string.Join(",", _station.Sim_Data_ConsumeInfo.Select(x => new at<string, double>(x.Name, x.Cnt).ToString())), CoreHelper.Map("M消耗货物信息")));
+                            if (_station.Sim_Data_ProduceInfo?.Count > 0) simDataInfos.Add(string.Format("{1}:  {0}", string.Join(",", _station.Sim_Data_ProduceInfo.Select(x => new KeyValuePair<string, double>(x.Item1, x.Item2).ToString())), CoreHelper.Map("M生产货物信息")));
+                            if (_station.Sim_Data_ConsumeInfo?.Count > 0) simDataInfos.Add(string.Format("{1}:  {0}", string.Join(",", _station.Sim_Data_ConsumeInfo.Select(x => new KeyValuePair<string, double>(x.Item1, x.Item2).ToString())), CoreHelper.Map("M消耗货物信息")));
 
                             var pos3 = pos + new Vector(0, height + 8);
                             var height2 = simInfos.Count == 0 ? 1 : 36 + (simDataInfos.Count - 1) * 14;

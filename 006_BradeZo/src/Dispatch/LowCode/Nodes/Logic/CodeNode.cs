@@ -387,14 +387,15 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 }
             }
             // 开始编译
-            CompilerResults cr = codeProvider.CompileAssemblyFromSource(results, strOutput);
-            // The Errors collection also holds warnings, so any warning takes this branch too.
-            if (cr.Errors.Count > 0)
+            // CodeDom's CSharpCodeProvider cannot compile on .NET, so Roslyn compiles the same
+            // source to OutputAssembly, against the assemblies the program has loaded.
+            var (crErrors, crAssembly) = CompileWithRoslyn(name, strOutput, results.OutputAssembly);
+            if (crErrors.Count > 0)
             {
                 resultMessage = "表达式编译不通过！\r\n";
-                for (int i = 0; i < cr.Errors.Count; i++)
+                for (int i = 0; i < crErrors.Count; i++)
                 {
-                    resultMessage += cr.Errors[i].ErrorText + "\r\n";
+                    resultMessage += crErrors[i] + "\r\n";
                 } 
                 if (File.Exists(Associate.GetApplicationDirectory() + "\\Temp\\" + name + ".dll"))
                 {
@@ -406,7 +407,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             }
             else
             {
-                Runner = cr.CompiledAssembly;
+                Runner = crAssembly;
                 // 在需要反射调用的地方，首先取出需要反射调用的对象
                 Type t = Runner.GetType("CodeNodeNS." + name);
                 Evaluate = t.GetMethod("Evaluate");
@@ -451,6 +452,26 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 }
             }
             return false;
+        }
+        /// <summary>
+        /// Compiles source into a library written to outputPath and returns the compiler errors,
+        /// or none and the loaded assembly.
+        /// </summary>
+        private static (List<string>, Assembly) CompileWithRoslyn(string name, string source, string outputPath)
+        {
+            var references = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => !a.IsDynamic && !string.IsNullOrEmpty(a.Location))
+                .Select(a => Microsoft.CodeAnalysis.MetadataReference.CreateFromFile(a.Location));
+            var compilation = Microsoft.CodeAnalysis.CSharp.CSharpCompilation.Create(name,
+                new[] { Microsoft.CodeAnalysis.CSharp.CSharpSyntaxTree.ParseText(source) }, references,
+                new Microsoft.CodeAnalysis.CSharp.CSharpCompilationOptions(Microsoft.CodeAnalysis.OutputKind.DynamicallyLinkedLibrary, optimizationLevel: Microsoft.CodeAnalysis.OptimizationLevel.Release));
+            using var dllStream = new MemoryStream();
+            var emit = compilation.Emit(dllStream);
+            var errors = emit.Diagnostics.Where(d => d.Severity == Microsoft.CodeAnalysis.DiagnosticSeverity.Error).Select(d => d.ToString()).ToList();
+            if (errors.Count > 0) return (errors, null);
+            Directory.CreateDirectory(Path.GetDirectoryName(outputPath));
+            File.WriteAllBytes(outputPath, dllStream.ToArray());
+            return (errors, Assembly.Load(dllStream.ToArray()));
         }
         /// <summary>
         /// 获取.net引用的Assemblies文件夹

@@ -40,7 +40,7 @@ namespace BradeZo.Viewer.View.Controls.Info
         }
 
         public Point PrevPosition { get; set; }
-        [Copiable(canCopy: true, canPaste: false)]
+        [Copiable(true, false)]
         public Point Position
         {
             get => position;

@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Windows;
-using BradeZo.Modules.RegisterDir;
+using BradeZo.Modules.Algorithm;
+using BradeZo.Viewer.View;
+using SkiaSharp;
 using Point = System.Windows.Point;
 
-namespace BradeZo.Modules.Algorithm;
+namespace BradeZo.Modules.RegisterDir;
 
 /// <summary>
 /// 平面向量工具：线段，和包住一组点的最小面积矩形
@@ -40,6 +42,31 @@ public static class Vector2Helper
         public SLine SLine2 { get; set; }
         public double SLine1Length => SLine1.Dist;
         public double SLine2Length => SLine2.Dist;
+
+        static readonly SKColor GridColor = SKColor.Parse("#80FFA200");
+
+        /// <summary>
+        /// 画出阵列的矩形和行列分隔线（第一方向D1Sum格，第二方向D2Sum格）
+        /// </summary>
+        public void Draw(SKCanvas canvas, ArrayBindingWin.ArrayInfo info)
+        {
+            var origin = SLine1.P1;
+            var u = SLine1.P2 - origin;
+            var v = SLine2.P2 - origin;
+            int n1 = Math.Max(1, info.D1Sum - 1), n2 = Math.Max(1, info.D2Sum - 1);
+            for (int i = 0; i <= n1; i++)
+            {
+                var a = origin + u * i / n1;
+                DrawingAsset.DrawLine(canvas, ToPoint(a).ConvertPoint(false), ToPoint(a + v).ConvertPoint(false), 1, GridColor);
+            }
+            for (int j = 0; j <= n2; j++)
+            {
+                var a = origin + v * j / n2;
+                DrawingAsset.DrawLine(canvas, ToPoint(a).ConvertPoint(false), ToPoint(a + u).ConvertPoint(false), 1, GridColor);
+            }
+        }
+
+        static Point ToPoint(Vector2 v) => new Point(v.X, v.Y);
 
         public Rect CalcBound()
         {

@@ -13,7 +13,7 @@ using BradeZo.Model.Commu;
 using BradeZo.Modules.Recorder;
 using BradeZo.Viewer.View;
 using System.Windows;
-using BradeZo.Viewer.View.Controls.PolygonView;
+using static BradeZo.Viewer.View.Controls.PolygonView;
 using System.Threading.Tasks;
 using System.Threading;
 using static BradeZo.Model.Interface.LocationInfo;

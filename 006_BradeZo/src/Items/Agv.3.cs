@@ -278,6 +278,186 @@ namespace BradeZo.Items
         /// </summary>
         public void Process()
         {
+            // not built: written against a planner that exists nowhere (Global.StationFindPath, PathFinder, PBSBlockControl, ForceStationMatch, ChkSplitPath …; README)
+#if UNBUILT_MODEL
+            // The token passed to Task.Run only stops a task that has not started yet. The body
+            // never checks it, so a planning pass already running is not interrupted by this
+            // Cancel.
+            if (routeTask != null)
+                cancellationTokenSource.Cancel();
+            var recordTime = DateTime.Now;
+
+            cancellationTokenSource = new CancellationTokenSource();
+            // The external request is started without being awaited, and internal planning below
+            // still runs.
+            if (Global.Instance.UseExAlgorithm)
+            {
+                var ts=Task.Run(async() =>
+                {
+                    await ExCreateTask(false);
+                });
+            }
+            routeTask = Task.Run(async () =>
+                {
+                    // The stage markers record how far the background pass got, so a stuck pass
+                    // can be located.
+                    ProcessStageCurrent = "0";
+                    // Full planning runs only when the counter is a multiple of 5; other calls
+                    // only advance it. For example, a call at 0 plans and moves the counter to 1,
+                    // calls at 1 to 4 only increment, and 5 plans again. At 0, 20, 40 and so on
+                    // PathFinderTime is also reset.
+                    if (API.iTryProc%5==0)
+                    {
+                        if (API.iTryProc%20==0)
+                        { PathFinderTime = 0; }
+                        API.iTryProc++;
+                        WithBypass = false;
+
+                        ProcessStageCurrent = "0.1";
+                        /*
+                         * 寻路之前再检测一次前方是否有旁路点清除状态
+                         */
+                        WithByPassCheck();
+                        await PBSBlockControl.IgnoreAreaPurge();
+
+                        ProcessStageCurrent = "0.2";
+                        var bkReasonTmp = CurrentBlockReason;
+
+                        ProcessStageCurrent = "0.3";
+                        Global.Instance.StationFindPath(this,
+                                out var route,
+                                out var usedParkingStation,
+                                bkReason:CurrentBlockReason,
+                                bkReasonNext:null,
+                                bkAgv:null,
+                                needRetFullLine:false,
+                                frontStationTmp:StationShouldBeAt);
+
+                        ProcessStageCurrent = "0.4";
+
+                        BradeZo.Model.API.LogPath(Global.Instance.PathFinder.RouteCache.ViVi);
+                        // If planning is still in progress the found route is dropped. The resets
+                        // of WithBypass, NowPlanning and the route stations at the end of this
+                        // branch are skipped.
+                        if (Planning)
+                        {
+                            ProcessStageCurrent = "0.5";
+                            PathFinderTime = 0;
+                            return;
+                        }
+                        else
+                        {
+                            ProcessStageCurrent = "0.6";
+                            if (PathFinderTime>0)
+                                BradeZo.Model.API.statisticsPathFinderCount("t1", PathFinderTime);
+
+                            if (route != null)
+                                route.BuildDirectionDecorations = true;
+
+                            if (CacheRoute?.ViVi?.Parent != null)
+                            {
+                                ProcessStageCurrent = "0.7";
+                                NowPlanning = false;
+                                StationShouldBeAt = null;
+                                CurRouteStartStation = null;
+                                CurRouteEndStation = null;
+                                NeedPlan = true;
+
+                                CacheRoute?.ViVi?.Parent.Children.Remove(CacheRoute?.ViVi);
+                            }
+                            ProcessStageCurrent = "0.8";
+                            if (route?.ViVi?.Parent != null)
+                            {
+                                ProcessStageCurrent = "0.9";
+                                route.ViVi.Parent.Children.Remove(route.ViVi);
+                            }
+                            ProcessStageCurrent = "1.0";
+                            CacheRoute = route;
+                            // A null route leaves CacheRoute null and also skips the trailing
+                            // state resets.
+                            if (CacheRoute == null)
+                                return;
+                            else
+                                CacheRoute.DoingWithRoute();
+                            CacheRoute.Start(Global.Instance.PathFinder.RouteCache);
+                            CacheRoute.View.Visibility = Visibility.Visible;
+
+                            ProcessStageCurrent = "1.1";
+
+                            BypassStation = null;
+
+                            // usedParkingStation is dereferenced without a check. PBSDontConnect
+                            // is only ever set to true here.
+                            if (usedParkingStation.ResourcePoint?.Count > 1)
+                                PBSDontConnect = true;
+
+                            CacheRoute.Task = EffectiveTaskEntity;
+                            // Without a task target, the last station of the new route becomes the
+                            // target.
+                            CacheRoute.TargetStation = EffectiveTaskTargetStation ?? CacheRoute.Stations?.LastOrDefault();
+                            if (BypassStation != null)
+                            {
+                                if (BypassStation.Station == CacheRoute.TargetStation)
+                                    CacheRoute.TargetStation = EffectiveTaskTargetStation;
+                            }
+                            /*
+                             * 需要暂时避让到旁路点的时候, 会设置当前任务的终点为该暂时旁路点, 设置好了之后后续导航任务会自动使用这个前往这个点, 需要务必注意设置好目的地并且"不要忘记设置回去",否则该任务会被该暂时旁路点覆盖
+                             * 设置暂时旁路点的时候可以通过"获取旁路点工具"
+                             * 对于需要避让到旁路点的判断一般包括当agv长时间等待在同一个站点且前方站点已经存在车辆等待的情况下避让到旁路点!
+                             */
+
+                            if (MustCrossStations?.Count > 0)
+                            {
+                                // Unknown marks are skipped. The list is cleared after use, so
+                                // must-cross stations apply to one planning pass only.
+                                List<IStation> mustC = new List<IStation>();
+                                foreach(var mark in MustCrossStations.Distinct())
+                                {
+                                    var stl = Global.Instance.GetStation(mark);
+                                    if (stl == null)
+                                        continue;
+                                    mustC.Add(stl);
+                                }
+                                CacheRoute?.ForceStationMatch(
+                                            () => CurRouteItem,
+                                            mustC,
+                                            BypassStation?.Station
+                                            );
+                                MustCrossStations.Clear();
+                            }
+
+                            // Splitting runs after the forced stations are matched, so it sees the
+                            // final station sequence.
+                            CacheRoute.ChkSplitPath(true);//细分算法, 将路径分段, 以便管理
+                            Global.Instance.BindNewCacheRouteEvent?.Invoke(
+                                new IAgvRouteEventArgs(this, CacheRoute)
+                                );
+
+                            ProcessStageCurrent = "2.0";
+
+                            if (BradeZo.Model.API.BypassMeetEvent != null)
+                                await API.BypassMeetEvent();
+                        }
+
+                        WithBypass = false;
+                        NowPlanning = false;
+                        StationShouldBeAt = null;
+                        CurRouteStartStation = null;
+                        CurRouteEndStation = null;
+                    }
+                    else
+                    {
+                        /*
+                         * 寻路之前再检测一次前方是否有旁路点清除状态
+                         */
+                        WithByPassCheck();
+                        API.iTryProc++;
+                    }
+                }, cancellationTokenSource.Token)
+                .ContinueWith(task =>
+                {
+                });
+#else
             // The vehicle's control loop, one pass every 500 ms until processBreakFlag is set. It
             // starts a re-navigation when the cached route is missing or blocked for too long, and
             // plans (reserves and sends) the next segment whenever NeedPlan is set.
@@ -291,6 +471,12 @@ namespace BradeZo.Items
                 {
                     try
                     {
+                        // With the kernel navigating, its own loop plans and re-navigates.
+                        if (Global.Instance.UseExAlgorithm && (File.Exists(Global.Instance.ExNavigateAlgorithm) || Global.Instance.UseDllEx))
+                        {
+                            await Task.Delay(500);
+                            continue;
+                        }
                         bool noRoute = Tasks.Count > 0 && (CacheRoute == null || CacheRoute.Count == 0);
                         if (CacheRoute?.Task == null && Tasks.Count == 0 && Waiting)
                             Waiting = false;
@@ -401,6 +587,7 @@ namespace BradeZo.Items
                     await Task.Delay(500);
                 }
             }, cancellationTokenSource.Token);
+#endif
         }
 
         /// <summary>
@@ -880,6 +1067,8 @@ namespace BradeZo.Items
         /// <param name="e"></param>
         public async override Task LetterBox_NewLetterEvent(object sender, NewLetterEventArgs e)
         {
+            // not built: written against StatusManager, ExLoadRecovery, Global.Window/LoadRecoveryVehiclePosition and string letters that exist nowhere (README)
+#if UNBUILT_MODEL
             //Agv登顶 最外层
             if (e.Letter == "SET[127]")
             {
@@ -921,6 +1110,7 @@ namespace BradeZo.Items
                     });
                 }
             }
+#endif
         }
         #region 可控制AGV装载从站台取回的Pallet【现暂时只考虑只有一个工作区域的情况】
         public void ResourceManagersAdd(IResourceOwner owner, IStation prepare, IStation request, IStation release, int idx)

@@ -213,6 +213,8 @@ namespace BradeZo.Items
                     }
                 }
                 string status = "";
+                // not built: written against IAgv.Protocol.DoAction/setAvoid and CurrMap.GetStationByOriMark that exist nowhere (README)
+#if UNBUILT_MODEL
                 // Runs on a pool thread because getNewStatus blocks with Wait while it polls.
                 await Task.Run(() =>
                 {
@@ -272,6 +274,7 @@ namespace BradeZo.Items
                     }
                     callback?.Invoke("执行完成");
                 });
+#endif
             }
             /// <summary>
             /// Only the first communication medium is evaluated. With none, only the call record is

@@ -154,9 +154,10 @@ namespace BradeZo.Model.Navigation
                 // Ignore must be present in the object. The other keys are optional, and a missing
                 // one leaves the property at its current value.
                 Ignore = jobj["Ignore"].ToObject<bool>();
-                // Suppose is read back through its integer value.
+                // Suppose is read back through its integer value; a cause the shell does not
+                // know (the kernel has a few more) reads as None.
                 if (jobj["Suppose"] != null)
-                    Suppose = (Suppose)jobj["Suppose"].ToObject<int>();
+                    Suppose = Enum.IsDefined(typeof(Suppose), jobj["Suppose"].ToObject<int>()) ? (Suppose)jobj["Suppose"].ToObject<int>() : Suppose.None;
                 if (jobj["LastCanRouteStation"] != null)
                     LastCanRouteStation = API.GetStation(jobj["LastCanRouteStation"].ToObject<string>());
                 if (jobj["Agv"] != null && !string.IsNullOrEmpty(jobj["Agv"].ToString()))

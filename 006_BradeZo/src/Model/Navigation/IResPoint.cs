@@ -62,4 +62,12 @@ namespace BradeZo.Model.Navigation
         IRouteItem RouteItem { get; set; }
         bool NextTarget { get; set; }
     }
+
+    public static partial class RouteHelper
+    {
+        /// <summary>
+        /// Whether the route item leaves through this resource point.
+        /// </summary>
+        public static bool OutRouteItemsContains(this IResPoint resPoint, IRouteItem routeItem) => resPoint.OutRouteItems.Contains(routeItem);
+    }
 }

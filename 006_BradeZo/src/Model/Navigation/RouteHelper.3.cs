@@ -76,6 +76,8 @@ namespace BradeZo.Model.Navigation
 
                     route.Routes.Foreach(routeItem =>
                     {
+                        // not built: written against IRouteItem.ForwardLockingState/EForwardLockingState and PocketHelper that exist nowhere (README)
+#if UNBUILT_MODEL
                         // Outside a pocket, items in the InPocketLock state are passed over.
                         if (!inPocket && routeItem.ForwardLockingState == EForwardLockingState.InPocketLock)
                             return false;
@@ -89,11 +91,17 @@ namespace BradeZo.Model.Navigation
                         // True is returned at the first item LockPocket reports as blocked, which
                         // ends the scan there.
                         return reasonPocket!.Suppose != Suppose.None;
+#endif
+                        // The shell's pocket check fills reasonPocket and stops at the first
+                        // blocked item.
+                        return CheckUsedPocket_ByReason(agv, route, routeItem, notLock, inPocket, reasonPocket);
                     });
                 }
 
                 //路由完全路径
                 IRouteItem? curRouteItem = null;
+                // not built: written against AreaLockHelper.AreaLockRouteItem, IAgv.Id and BindUtil that exist nowhere (README)
+#if UNBUILT_MODEL
                 route.Routes.Foreach(routeItem =>
                 {
                     if (routeItem.Completed) return false;
@@ -126,6 +134,9 @@ namespace BradeZo.Model.Navigation
                         curRouteItem = routeItem;
                     }
                 });
+#endif
+                // The neighbour scans below start from the first unfinished item.
+                curRouteItem = route.Routes.WhereFirstOrDefault(x => !x.Completed);
 
                 var minIdxSLock = int.MaxValue;
                 var minIdx = int.MaxValue;
@@ -141,7 +152,12 @@ namespace BradeZo.Model.Navigation
                     var otherAgvs = new List<IAgv>();
 
                     var curAgvRalcs = VirtualAreaLockCollections.Where(x => x.Agv == route.Agv).ToList();
+                    // not built: written against IRoute.Network, IAreaLockCollection.Paths/State, EASLockState and IAgv.CurrentPath that exist nowhere (README)
+#if UNBUILT_MODEL
                     var spvc = AreaLockCollections.Where(x => x.Network == route.Agv.CurRoute.Network && x.Paths.Contains(route.Agv.CurrentPath) && x.State == EASLockState.Lock).ToList();
+#endif
+                    // Other vehicles' collections on this route's network.
+                    var spvc = AreaLockCollections.Where(x => x.Network == route.Routes.FirstOrDefault()?.Path?.Model?.Network && x.Agv != route.Agv).ToList();
                     var caculatedData = new List<(IAgv Agv, IRouteItem RouteItem, IRouteItem CachedRouteItem)>();
                     var idx = 0;
 
@@ -406,6 +422,8 @@ namespace BradeZo.Model.Navigation
                 }
 
                 bool? collisionArea = null;
+                // not built: written against AreaLockHelper.AreaLockLinesDetect/VALCWithSameArea, IAgv.Cube2d and IRouteItem.Result that exist nowhere (README)
+#if UNBUILT_MODEL
                 // Stops at the first item blocked by a circle or single lock, or at the first item
                 // where VALCWithSameArea holds. minIdxSLock is passed by ref and may be changed by
                 // the detector.
@@ -428,6 +446,7 @@ namespace BradeZo.Model.Navigation
 
                     return false;
                 });
+#endif
 
                 // With Ignore set, returns at once inside the lock and skips the pocket,
                 // resource-point, rotation and flow-control merges below.
@@ -436,6 +455,9 @@ namespace BradeZo.Model.Navigation
                     return reason;
                 }
 
+                IStation? trfficSta = null;
+                // not built: written against ICentralLine, IView, IBradeZoView, IPicture, BindUtil and IStation.Parent that exist nowhere (README)
+#if UNBUILT_MODEL
                 List<IStation> subStas = new List<IStation>();
                 route?.Stations?.ForEach(stations =>
                 {
@@ -448,7 +470,6 @@ namespace BradeZo.Model.Navigation
                     }
                 });
 
-                IStation? trfficSta = null;
                 var vvv = subStas.Where(camera =>
                 {
                     var view11 = BindUtil.GetView();
@@ -468,7 +489,10 @@ namespace BradeZo.Model.Navigation
                 {
                     trfficSta = vvv.MinBy(x => x.Parnent?.Picture.Rotation ?? 0);
                 }
+#endif
 
+                // not built: written against AreaLockHelper.AreaCollisionLock that exists nowhere (README)
+#if UNBUILT_MODEL
                 // Always returns false, so every unfinished item is visited and reason keeps the
                 // values of the last item processed. Items already listed as in-route items on
                 // their out station's resource point are skipped.
@@ -488,6 +512,7 @@ namespace BradeZo.Model.Navigation
 
                     return false;
                 });
+#endif
 
                 // Then each unfinished segment is checked in turn until one cannot be sent.
                 var sth = new SegmentSendState
@@ -532,6 +557,8 @@ namespace BradeZo.Model.Navigation
 
                 if (failed)
                 {
+                    // not built: written against IRouteItem.Cube2d and IAreaLockCollection.SAreaId/EAreaId that exist nowhere (README)
+#if UNBUILT_MODEL
                     if (agv.EnablePocketEnterRotateProtect && reason != null)
                     {
                         var sta = reason?.LastCanRouteStation;
@@ -629,6 +656,7 @@ namespace BradeZo.Model.Navigation
                             }
                         }
                     }
+#endif
                 }
             }
 

@@ -57,6 +57,8 @@ namespace BradeZo.Model.Navigation
             var InStation = routeItem.InStation;
             var OutStation = routeItem.OutStation;
 
+            // not built: written against ControlArea.RoadRule/EnumRoadRule and IVirtualRouteWith.RoutingMode that exist nowhere (README)
+#if UNBUILT_MODEL
             if (routeItem.OutStation.ControlAreas?.Count > 0)
             {
                 // The same lock guards the EnterWait check further down, so HitAgvs and Cache are
@@ -133,6 +135,7 @@ namespace BradeZo.Model.Navigation
                         
                 }
             }
+#endif
 
             
             if (Global.Instance.EnablePocketLine)
@@ -163,8 +166,13 @@ namespace BradeZo.Model.Navigation
                     .SetLastCanRouteStation(Prev(routeItem)?.InStation)
                     .Result();
 
+            // not built: written against a Show member of IStation/ICargoArea (and Station.ElevatorInterface) that exists nowhere (README)
+#if UNBUILT_MODEL
             var haveCargo = sth.agv != null && ((sth.agv.CargoAreas?.Count ?? 0) > 0) &&
                             (sth.agv.CargoAreas?.Where(t => t.Show).Any() ?? false);
+#endif
+            // The vehicle carries cargo.
+            var haveCargo = sth.agv != null && !sth.agv.CargoAreas.IsEmpty();
 
             // Cleared before the checks run. Even if this block stops, InStation is only checked
             // for the first segment examined. Later segments are checked at their OutStation only.
@@ -175,6 +183,8 @@ namespace BradeZo.Model.Navigation
                 {
                     bool notinterface = false;
                     IRoute sthroute = null;
+                    // not built: written against a Show member of IStation/ICargoArea (and Station.ElevatorInterface) that exists nowhere (README)
+#if UNBUILT_MODEL
                     if ((InStation as Station).ElevatorStas?.Count > 0)
                     {
                         var ResPoints = (InStation as Station).ElevatorStas.Where(t => t.Show).Select(t => t.ResPoint).ToList();
@@ -211,6 +221,7 @@ namespace BradeZo.Model.Navigation
                             }
                         }
                     }
+#endif
 
                     // `|` evaluates both sides. The block is entered when the point is locked or
                     // the elevator check failed.
@@ -278,8 +289,13 @@ namespace BradeZo.Model.Navigation
                         {
                             // A vehicle carrying a shown cargo area may not enter a station that
                             // shows one.
+                            // not built: written against a Show member of IStation/ICargoArea (and Station.ElevatorInterface) that exists nowhere (README)
+#if UNBUILT_MODEL
                             if (haveCargo &&
                                 (InStation.CargoAreas?.Where(t => t.Show).Any() ?? false))
+#endif
+                            // ... a station that holds cargo.
+                            if (haveCargo && !InStation.CargoAreas.IsEmpty())
                             {
                                 return sth.reason.SetSuppose(Suppose.ByResourcePointOccupy).SetRouteItem(routeItem)
                                     .SetLastCanRouteStation(routeItem.InStation)
@@ -335,6 +351,8 @@ namespace BradeZo.Model.Navigation
             {
                 bool notinterface = false;
                 IRoute sthroute = null;
+                // not built: written against a Show member of IStation/ICargoArea (and Station.ElevatorInterface) that exists nowhere (README)
+#if UNBUILT_MODEL
                 if ((OutStation as Station).ElevatorStas?.Count > 0)
                 {
                     var ResPoints = (OutStation as Station).ElevatorStas.Where(t => t.Show).Select(t => t.ResPoint).ToList();
@@ -375,6 +393,7 @@ namespace BradeZo.Model.Navigation
                         }
                     }
                 }
+#endif
 
                 // Same rules as the InStation check. Stops here report this segment's InStation,
                 // because the vehicle can still get that far.
@@ -587,8 +606,12 @@ namespace BradeZo.Model.Navigation
 
                     if (sth.agv.EnableShuttleCarMode)
                     {
+                        // not built: written against a Show member of IStation/ICargoArea (and Station.ElevatorInterface) that exists nowhere (README)
+#if UNBUILT_MODEL
                         if (haveCargo &&
                             (OutStation.CargoAreas?.Where(t => t.Show).Any() ?? false))
+#endif
+                        if (haveCargo && !OutStation.CargoAreas.IsEmpty())
                         {
                             return sth.reason.SetSuppose(Suppose.ByResourcePointOccupy).SetRouteItem(routeItem)
                                 .SetLastCanRouteStation(routeItem.InStation)

@@ -10,6 +10,7 @@ using System.Windows.Media;
 using SkiaSharp;
 using SkiaSharp.Views.WPF;
 using BradeZo.Model;
+using BradeZo.Dispatch;
 using BradeZo.Model.Interface;
 using BradeZo.Modules.Algorithm;
 using BradeZo.Modules.Solar;
@@ -252,7 +253,7 @@ public static class DrawingAsset
         }
     }
 
-    public static float DrawText(SKCanvas canvas, Point pos, string text, Color fillColor, double size, SKTextAlign align = SKTextAlign.Left, string fontFamily = "Microsoft YaHei",
+    public static float DrawText(SKCanvas canvas, Point pos, string text, Color fillColor, double fontSize, SKTextAlign textAlign = SKTextAlign.Left, string fontFamily = "Microsoft YaHei",
         SKFontStyleWeight weight = SKFontStyleWeight.Normal)
     {
         var bounds = new SKRect();
@@ -262,8 +263,8 @@ public static class DrawingAsset
         lock (lockTextPaint)
         {
             textPaint.Color = fillColor.ToSKColor();
-            textPaint.TextSize = (float)(size);
-            textPaint.TextAlign = align;
+            textPaint.TextSize = (float)(fontSize);
+            textPaint.TextAlign = textAlign;
             var fontinfo = TextView.GetFontInfo(fontFamily);
             textPaint.Typeface = fontinfo.GetTypeface(weight);
 
@@ -277,10 +278,10 @@ public static class DrawingAsset
         }
     }
 
-    public static float DrawText(SKCanvas canvas, SKPoint pos, string text, Color fillColor, double size, SKTextAlign align = SKTextAlign.Left, string fontFamily = "Microsoft YaHei",
+    public static float DrawText(SKCanvas canvas, SKPoint pos, string text, Color fillColor, double fontSize, SKTextAlign textAlign = SKTextAlign.Left, string fontFamily = "Microsoft YaHei",
         SKFontStyleWeight weight = SKFontStyleWeight.Normal)
     {
-        return DrawText(canvas, pos.ToPoint(), text, fillColor, size, align, fontFamily, weight);
+        return DrawText(canvas, pos.ToPoint(), text, fillColor, fontSize, textAlign, fontFamily, weight);
     }
 
     /// <summary>

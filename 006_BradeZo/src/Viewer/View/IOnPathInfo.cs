@@ -44,12 +44,12 @@ namespace BradeZo.Viewer.View
         double OutAngle { get; }
 
         /// <summary>
-        /// 路径是跨楼层连接电梯站点的虚拟路径
+        /// 路径离开电梯：另一端的站点不是该电梯的楼层站点
         /// </summary>
         bool IsOuterPathInfo { get; }
 
         /// <summary>
-        /// 路径是电梯路径
+        /// 路径是电梯自身的路径
         /// </summary>
         bool IsElevatorPathInfo { get; }
     }

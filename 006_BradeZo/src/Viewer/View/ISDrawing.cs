@@ -4,6 +4,7 @@ using System.Windows;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Modules.Algorithm;
+using BradeZo.Model.Navigation;
 using SkiaSharp;
 using static BradeZo.Model.Navigation.RouteHelper;
 using static BradeZo.Modules.RegisterDir.ArrayBindingWin;
@@ -23,7 +24,7 @@ namespace BradeZo.Viewer.View
     /// A drawing on the map, as items, layers, the selection and the canvas see it. SDrawing is
     /// the one implementation; every map view derives from it.
     /// </summary>
-    public interface ISDrawing : IRenderThing, ISelectionDrawing, IHandlerOwner, IMapUnit
+    public interface ISDrawing : IRenderThing, ISelectionDrawing, IHandlerOwner, IMapUnit, System.ComponentModel.INotifyPropertyChanged
     {
         new bool IsSelectted { get; set; }
         Guid ID { get; set; }
@@ -64,6 +65,11 @@ namespace BradeZo.Viewer.View
         float SpecialStrokeWidth { get; set; }
         int DrawingStep { get; set; }
         int ParaStep { get; set; }
+        BradeZo.Viewer.View.Toys.AttachToyCollection AttachToys { get; set; }
+        bool IsInWarehouse { get; set; }
+        string WareHouseFloorNumber { get; set; }
+        Rect NormalAreaLocksBound { get; set; }
+        SmartArray<IAreaLock> NormalAreaLocks { get; set; }
 
         event SDrawing.LocationEventHandler LocationEvent;
 
@@ -95,6 +101,8 @@ namespace BradeZo.Viewer.View
         string ConvertAnimateFrames();
         void AttachToyAnimation();
         void OnMouseLeave(Point p, System.Windows.Input.MouseEventArgs e);
+        Newtonsoft.Json.Linq.JObject Serialize();
+        void Reparse();
     }
 
     /// <summary>
@@ -102,6 +110,18 @@ namespace BradeZo.Viewer.View
     /// </summary>
     public interface ISGroupView : ISDrawing
     {
+        /// <summary>The group's name; API.GetGroup finds groups by it.</summary>
+        string Name { get; set; }
+        /// <summary>The drawings the group holds.</summary>
+        Global.SafeList<ISDrawing> Drawings { get; set; }
+        /// <summary>Aliases of the grouped items' properties.</summary>
+        BradeZo.Dispatch.PPT.EditableInfoType ItemsAlias { get; set; }
+        /// <summary>Name of the template the group was made from, if any.</summary>
+        string FromTempleteName { get; set; }
+        Templete FromTemplete { get; set; }
+        void DrawingsAdd(List<ISDrawing> drawings);
+        Global.SafeList<ISDrawing> Break();
+        void DeleteSelf();
     }
 
     /// <summary>

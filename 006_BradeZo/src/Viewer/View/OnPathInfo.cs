@@ -146,12 +146,24 @@ namespace BradeZo.Viewer.View
         private double? outAngle = null;
 
         /// <summary>
-        /// The path is one of the virtual links that join elevator stations across floors; it lies
-        /// in no floor's network.
+        /// The path leaves the elevator: its far station is not one of the elevator's floor
+        /// stations (the in-station's ElevatorStas).
         /// </summary>
-        public bool IsOuterPathInfo => Path?.Model?.Network != null && Path.Model.Network == Global.Instance.VirtualNetwork;
+        public bool IsOuterPathInfo
+        {
+            get
+            {
+                var other = OutStation;
+                if (other == null) return false;
+                var elevatorStas = (InStation as BradeZo.Items.Station)?.ElevatorStas;
+                return elevatorStas == null || !elevatorStas.Contains(other);
+            }
+        }
 
-        public bool IsElevatorPathInfo => Path is ElevatorPathView;
+        /// <summary>
+        /// The path is an elevator's own path.
+        /// </summary>
+        public bool IsElevatorPathInfo => PathModel is BradeZo.Items.ElevatorPath;
 
         public OnPathInfo(IPath path, RelationTypeEnum relationType)
         {

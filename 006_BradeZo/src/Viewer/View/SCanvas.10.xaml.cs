@@ -261,7 +261,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                         item2.SpecialStrokeWidthFlag = true;
                         item2.SpecialStrokeWidth = 0.5f;
                         item2.SpecialFillColorFlag = true;
-                        item2.SpecialFillColor = Global.Instance.VirtualPathFillColor;
+                        item2.SpecialFillColor = VirtualPathFillColor;
                         item2.IsLock = true;
                         path.View.CalcBound();
                         // The path is added to VirtualNetwork so the next run's cleanup finds and
@@ -477,56 +477,23 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 
     #region 引擎相关
 
+    /// <summary>Fill of the virtual (helper) paths drawn from stations to their paths: faint grey.</summary>
+    public static System.Windows.Media.Color VirtualPathFillColor { get; set; } = System.Windows.Media.Color.FromArgb(0x40, 0x80, 0x80, 0x80);
+
+    /// <summary>Renders the whole map (grid and items) into the given canvas, sized to its clip.</summary>
     public void Display(SKCanvas canvas)
     {
-        Global.Instance.RenderHelper.Display(canvas);
+        var bounds = canvas.DeviceClipBounds;
+        DrawAllItems(canvas, bounds.Width, bounds.Height);
     }
 
     #endregion
 
     #region Mouse相关
 
-    /// <summary>
-    /// Waits one second, then starts simulation on each station that has any simulation setting; an
-    /// interval of -1 counts as unset. needRefresh starts every station regardless. A preStation is
-    /// stopped after Undo if it has no settings at all.
-    /// </summary>
-    public async Task SimTestTask(bool needRefresh = false, Shape preStation = null)
-    {
-        await Task.Delay(1000);
-        var r = Global.Instance.NaviStations.Or(Global.Instance.Stations.SkipWhile(x => DrawingAsset.GetValidNetwork(x) == false) as IEnumerable<Items.Station>);
-        r.Foreach(iStation =>
-        {
-            var station = iStation;
-            if ((!string.IsNullOrEmpty(station.Sim_CallAgvProperty) || !string.IsNullOrEmpty(station.Sim_CallAgvs) || !string.IsNullOrEmpty(station.Sim_NextWorkIndex) ||
-                !string.IsNullOrEmpty(station.Sim_ProduceCargos) || !string.IsNullOrEmpty(station.Sim_WorkIndex) || station.Sim_ConsumeCargosInterval != -1) || needRefresh)
-            {
-                var stationView = station.View as StationView;
-                // Redraws only when the station has no sim infos yet, or when a refresh is forced.
-                if (stationView.simInfos?.Count == 0 || needRefresh)
-                    stationView.SafeInvalidate();
-                station.SimulationTask();
-            }
-        });
-        if (preStation != null)
-        {
-            Undo();
-            var iStation = preStation.Model as Items.Station;
-            if (string.IsNullOrEmpty(iStation.Sim_CallAgvProperty) && string.IsNullOrEmpty(iStation.Sim_CallAgvs) && string.IsNullOrEmpty(iStation.Sim_NextWorkIndex) &&
-                string.IsNullOrEmpty(iStation.Sim_ProduceCargos) && string.IsNullOrEmpty(iStation.Sim_WorkIndex) && iStation.Sim_ConsumeCargosInterval == -1)
-            {
-                var stationView = preStation as StationView;
-                if (stationView.simInfos?.Count != 0)
-                {
-                    iStation.StopSimulationTask();
-                    stationView.SafeInvalidate();
-                }
-                else
-                    iStation.StopSimulationTask();
-            }
+    // SimTestTask (start each station's simulation a second after an edit) was dropped: nothing
+    // calls it and Items.Station has no simulation task to start or stop.
 
-        }
-    }
 
 
     /// <summary>
@@ -574,7 +541,8 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                 {
                     if (c is StationView view && view.simInfos?.Count != 0)
                     {
-                        Task.Run(() => SimTestTask());
+                        // (SimTestTask, which restarted station simulations here, is gone; see above.)
+                        view.SafeInvalidate();
                         return true;
                     }
                 }
@@ -583,7 +551,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                     if (c is StationView view && view.simInfos?.Count != 0)
                     {
                         c.Model.MouseClick(null, new Location2(x, y), CurrentStationGroup);
-                        Task.Run(() => SimTestTask(preStation: BrushList.Last()));
+                        view.SafeInvalidate();
                         return true;
                     }
                 }
@@ -895,12 +863,14 @@ public partial class SCanvas
             OnPropertyChanged(nameof(transparencyIndex));
             Workwindow.b3D.Content = value ? "三维隐藏" : "三维显示";
      
-            if (Global.Instance.httpUtility3D != null)
+            // The 3D view is the web view over the map (Show3D/Hide3D); its opacity follows transparency.
+            if (value)
             {
-                if (value)
-                    Global.Instance.httpUtility3D.httpServerWin.transparentIndex = (transparency == 0) ? 1 : ((double)transparency) / 100;
-                Global.Instance.httpUtility3D.httpServerWin.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+                _3DBorder.Opacity = transparencyIndex;
+                Show3D();
             }
+            else
+                Hide3D();
 
         }
     }

@@ -83,7 +83,8 @@ namespace BradeZo.Viewer.View
                         Directory.CreateDirectory($"{Associate.GetApplicationDirectory()}\\Temp\\{DataModel.model.ProjectName}");
                         string dir = $"{Associate.GetApplicationDirectory()}\\Temp\\{DataModel.model.ProjectName}";
 
-                        ZipHelper.UnZipDirectorySingleFile(fn, dir);
+                        // The .rpjx is the temp project folder zipped by SCanvas.5.xaml.cs (ZipFile.CreateFromDirectory).
+                        System.IO.Compression.ZipFile.ExtractToDirectory(fn, dir, true);
                         //如果覆盖 确定是否覆盖目标目录: Images 
                         string workPath = Path.GetDirectoryName(fn);
                         if (MessageBox.Show(CoreHelper.Map("是否覆盖现有的资源文件"), CoreHelper.Map("询问"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
@@ -469,12 +470,12 @@ namespace BradeZo.Viewer.View
             Global.Instance.Views.Foreach((ISDrawing view) =>
             {
                 //恢复组件的图库关联性
-                if (view.ArrayInfoRole != ArrayInfoRoleEnum.NoBelong)
+                if (view.ArrayInfoRole != ArrayInfoRoleEnum.None)
                     view.BelongArrayInfo = Global.Instance.ArrayInfos.Where(x => x.ID == view.BelongArrayInfoID).FirstOrDefault();
 
                 //固定发生的动作：
                 if (view is AgvView av)
-                    av.Analysis(isFirst: false);
+                    av.Analysis();
             });
 
             DWarningHelper.WarningFactory(WarningTypeEnum.Info, CoreHelper.Map("组件恢复"), CoreHelper.Map("系统"), CoreHelper.Map("组件恢复成功"));

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using BradeZo.Device;
 using BradeZo.Items;
 using BradeZo.Model;
 using BradeZo.Model.Commu;

@@ -254,6 +254,12 @@ namespace BradeZo.Viewer.View
             Global.PropertyMonitor = propertyMonitor;
         }
 
+        /// <summary>The layer editor (LayerConfig) in the config area; it closes itself with ConfigAreaClose.</summary>
+        private void LayerConfig_Click(object sender, RoutedEventArgs e)
+        {
+            ConfigAreaShow(new LayerConfig());
+        }
+
         /// <summary>
         /// Shows a panel in the left side area. With closeIfShown, asking again for a panel of the
         /// type already shown closes it (the menus toggle their panel).

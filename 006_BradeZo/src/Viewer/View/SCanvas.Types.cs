@@ -298,6 +298,80 @@ namespace BradeZo.Viewer.View
     }
 }
 
+namespace BradeZo.Viewer.View
+{
+    /// <summary>
+    /// Reading the v6 project file (.rwpj, SCanvas.OpenV6_Click). An item's values there are
+    /// child elements such as &lt;property name="P1" value="10,20"/&gt;.
+    /// </summary>
+    public static class XElementValueExtensions
+    {
+        /// <summary>
+        /// The value called <paramref name="name"/> of this element, converted to T: the
+        /// <paramref name="attributeName"/> attribute of the child <paramref name="elementName"/>
+        /// whose name attribute is <paramref name="name"/>; failing that, of the child element
+        /// called <paramref name="name"/> (or its own child <paramref name="elementName"/>), or an
+        /// attribute called <paramref name="name"/>. default(T) when none is there or it does not
+        /// convert.
+        /// </summary>
+        public static T GetAttributeValue<T>(this System.Xml.Linq.XElement element, string name, string elementName, string attributeName)
+        {
+            if (element == null)
+                return default;
+            string raw = null;
+            foreach (var child in element.Elements(elementName))
+            {
+                var key = child.Attribute("name") ?? child.Attribute("Name") ?? child.Attribute("key");
+                if (key != null && key.Value == name)
+                {
+                    raw = child.Attribute(attributeName)?.Value ?? child.Value;
+                    break;
+                }
+            }
+            if (raw == null)
+            {
+                var named = element.Element(name);
+                if (named != null)
+                    raw = named.Element(elementName)?.Attribute(attributeName)?.Value
+                        ?? named.Attribute(attributeName)?.Value
+                        ?? named.Value;
+            }
+            if (raw == null)
+                raw = element.Attribute(name)?.Value;
+            if (raw == null)
+                return default;
+            return ConvertValue<T>(raw);
+        }
+
+        static T ConvertValue<T>(string raw)
+        {
+            var culture = System.Globalization.CultureInfo.InvariantCulture;
+            try
+            {
+                var type = typeof(T);
+                object value;
+                if (type == typeof(string))
+                    value = raw;
+                else if (type == typeof(Point))
+                    value = Point.Parse(raw.Trim().Replace(";", ","));
+                else if (type == typeof(System.Windows.Media.Color))
+                    value = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(raw.Trim());
+                else if (type == typeof(bool))
+                    value = raw.Trim() == "1" || bool.Parse(raw.Trim());
+                else if (type.IsEnum)
+                    value = Enum.Parse(type, raw.Trim(), true);
+                else
+                    value = Convert.ChangeType(raw.Trim(), type, culture);
+                return (T)value;
+            }
+            catch (Exception)
+            {
+                return default;
+            }
+        }
+    }
+}
+
 namespace BradeZo.Model
 {
     /// <summary>A name and its second form (the Chinese and English names of an undo action).</summary>

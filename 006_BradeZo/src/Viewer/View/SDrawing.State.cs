@@ -214,19 +214,32 @@ namespace BradeZo.Viewer.View
         #region Properties shown and saved for every drawing
         public static Dictionary<string, PropertyDetail> addPropertyDetail(PropertyDetailCollection collection)
         {
-            var pd = collection.PropertyAdd(CoreHelper.Map("图形"), PropertyDetail.WorkSystemModeEnum.AllMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.Title);
-            pd = collection.PropertyAdd<SDrawing, string>(c => c.LayerName, CoreHelper.Map("图层"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
+            var pd = collection.PropertyAdd(CoreHelper.Map("图形"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.AllMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
+            pd = collection.PropertyAdd<SDrawing, string>(c => c.LayerName, CoreHelper.Map("图层"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
             pd.ComboListBindingAction = (item, detail) =>
             {
                 if (detail != null)
                     detail.ComboList = Global.Instance.Layers.Select(x => x.Name).ToList();
             };
-            pd = collection.PropertyAdd<SDrawing, bool>(c => c.Visible, CoreHelper.Map("可见"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
-            pd = collection.PropertyAdd<SDrawing, bool>(c => c.IsLock, CoreHelper.Map("锁定"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<SDrawing, bool>(c => c.Visible, CoreHelper.Map("可见"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
+            pd = collection.PropertyAdd<SDrawing, bool>(c => c.IsLock, CoreHelper.Map("锁定"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
+            // The drawing's attached toys are edited in the config area (ToysSelecttor), as
+            // PictureView's "更改图片" opens its picture selector there.
+            pd = collection.PropertyAdd(CoreHelper.Map("挂件"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Button);
+            pd.ButtonFunc = (obj, detail) =>
+            {
+                var selecttor = new ToysSelecttor
+                {
+                    Parent = obj as SDrawing,
+                    Exit = () => Global.Canvas.PropertyMonitor_Click(null, null),
+                };
+                Global.Canvas.ConfigAreaShow(selecttor);
+            };
             return collection.Map;
         }
 

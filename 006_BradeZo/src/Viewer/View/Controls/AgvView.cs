@@ -1500,11 +1500,11 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
     {
         SDrawing.addPropertyDetail(collection);
 
-        var p = collection.PropertyAdd<AgvView, Point>(c => c.Position, "位置".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+        var p = collection.PropertyAdd<AgvView, Point>(c => c.Position, "位置".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
-        p = collection.PropertyAdd("私有地图编辑".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.Button);
+        p = collection.PropertyAdd("私有地图编辑".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Button);
         // Creates an empty private network on first edit before entering the AGV map editor.
         p.ButtonFunc = (obj, pd) =>
         {
@@ -1514,8 +1514,8 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
             Global.Instance.Invalidate();
         };
 
-        p = collection.PropertyAdd<AgvView, Color>(c => c.AgvNameTextColor, "Agv名称颜色".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.ColorPicker);
+        p = collection.PropertyAdd<AgvView, Color>(c => c.AgvNameTextColor, "Agv名称颜色".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ColorPicker);
         p.ValueChanged = (d, obj, oldval, val) =>
         {
             var view = (obj as AgvView);
@@ -1525,24 +1525,24 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
             view.SafeInvalidate();
         };
 
-        p = collection.PropertyAdd<AgvView, double>(c => c.AgvNameTextSize, "Agv名称字体大小".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+        p = collection.PropertyAdd<AgvView, double>(c => c.AgvNameTextSize, "Agv名称字体大小".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
         p.ValueChanged = (d, obj, oldval, val) =>
         {
             var view = (obj as AgvView);
             view.SafeInvalidate();
         };
 
-        p = collection.PropertyAdd<AgvView, Point>(c => c.Position, "位置".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+        p = collection.PropertyAdd<AgvView, Point>(c => c.Position, "位置".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
         #region 3D设计器
 
-        p = collection.PropertyAdd("三维M".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.Title);
+        p = collection.PropertyAdd("三维M".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
 
-        p = collection.PropertyAdd<AgvView, _3DModuleInfo>(c => c._3DModule, "三维模型".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.Button);
+        p = collection.PropertyAdd<AgvView, _3DModuleInfo>(c => c._3DModule, "三维模型".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Button);
         p.ButtonName = "设置";
         // The dialog is modal. Its result is applied to every selected AgvView and to this view.
         p.ButtonFunc = (obj, pd) =>
@@ -1562,9 +1562,9 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
             agvView._3DModule = viewer.Info;
         };
 
-        p = collection.PropertyAdd<AgvView, string>(c => c.BeforePickCargoAction, "取货之前动画动作".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
-        p.ComboBoxValueType = PropertyDetail.ComboBoxValueTypeEnum.String;
+        p = collection.PropertyAdd<AgvView, string>(c => c.BeforePickCargoAction, "取货之前动画动作".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
+        p.ComboBoxValueType = BradeZo.Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.String;
         p.ComboListBindingAction = (obj, pd) =>
         {
             if (pd == null) return;
@@ -1579,9 +1579,9 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
             }
         };
 
-        p = collection.PropertyAdd<AgvView, string>(c => c.PickCargoAction, "取货动画动作".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
-        p.ComboBoxValueType = PropertyDetail.ComboBoxValueTypeEnum.String;
+        p = collection.PropertyAdd<AgvView, string>(c => c.PickCargoAction, "取货动画动作".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
+        p.ComboBoxValueType = BradeZo.Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.String;
         p.ComboListBindingAction = (obj, pd) =>
         {
             if (pd == null) return;
@@ -1595,9 +1595,9 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
             }
         };
 
-        p = collection.PropertyAdd<AgvView, string>(c => c.DropCargoAction, "放货动画动作".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
-        p.ComboBoxValueType = PropertyDetail.ComboBoxValueTypeEnum.String;
+        p = collection.PropertyAdd<AgvView, string>(c => c.DropCargoAction, "放货动画动作".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
+        p.ComboBoxValueType = BradeZo.Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.String;
         p.ComboListBindingAction = (obj, pd) =>
         {
             if (pd == null) return;
@@ -1611,9 +1611,9 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
             }
         };
 
-        p = collection.PropertyAdd<AgvView, string>(c => c.AfterDropCargoAction, "放货之后动画动作".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
-        p.ComboBoxValueType = PropertyDetail.ComboBoxValueTypeEnum.String;
+        p = collection.PropertyAdd<AgvView, string>(c => c.AfterDropCargoAction, "放货之后动画动作".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
+        p.ComboBoxValueType = BradeZo.Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.String;
         p.ComboListBindingAction = (obj, pd) =>
         {
             if (pd == null) return;
@@ -1630,8 +1630,8 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
 
         // Only the transforms of the frame's first item are played, and only if they are not
         // already done.
-        p = collection.PropertyAdd("执行取货动画".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.Button);
+        p = collection.PropertyAdd("执行取货动画".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Button);
         p.ButtonName = "执行";
         p.ButtonFunc = (obj, pd) =>
         {
@@ -1648,8 +1648,8 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
             }
         };
 
-        p = collection.PropertyAdd("执行放货动画".Map(), PropertyDetail.WorkSystemModeEnum.EditMode);
-        p.SetControlType(PropertyDetail.PropertyCtrlEnum.Button);
+        p = collection.PropertyAdd("执行放货动画".Map(), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        p.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Button);
         p.ButtonName = "执行";
         p.ButtonFunc = (obj, pd) =>
         {

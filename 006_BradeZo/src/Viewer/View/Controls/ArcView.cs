@@ -278,10 +278,10 @@ namespace BradeZo.Viewer.View.Controls
         {
             SDrawing.addPropertyDetail(collection);
             PathHelper.addPropertyDetail(collection);
-            var pd = collection.PropertyAdd<ArcView, Point>(c => c.Center, CoreHelper.Map("圆心"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<ArcView, double>(c => c.Radius, CoreHelper.Map("半径"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            var pd = collection.PropertyAdd<ArcView, Point>(c => c.Center, CoreHelper.Map("圆心"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<ArcView, double>(c => c.Radius, CoreHelper.Map("半径"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             return collection.Map;
         }
 

@@ -237,8 +237,8 @@ public class BaseItemView : SDrawing
         SDrawing.addPropertyDetail(collection);
 
         //添加此类特有的属性
-        var item = collection.PropertyAdd<BaseItemView, Point>(c => c.Position, CoreHelper.Map("位置"), PropertyDetail.WorkSystemModeEnum.EditMode);
-        item.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+        var item = collection.PropertyAdd<BaseItemView, Point>(c => c.Position, CoreHelper.Map("位置"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+        item.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
         return collection.Map;
     }

@@ -252,14 +252,14 @@ namespace BradeZo.Viewer.View.Controls
         {
             SDrawing.addPropertyDetail(collection);
             PathHelper.addPropertyDetail(collection);
-            var pd = collection.PropertyAdd<BezierView, Point>(c => c.P1, CoreHelper.Map("起点"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<BezierView, Point>(c => c.P2, CoreHelper.Map("终点"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<BezierView, Point>(c => c.C1, CoreHelper.Map("控制点1"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
-            pd = collection.PropertyAdd<BezierView, Point>(c => c.C2, CoreHelper.Map("控制点2"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            var pd = collection.PropertyAdd<BezierView, Point>(c => c.P1, CoreHelper.Map("起点"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<BezierView, Point>(c => c.P2, CoreHelper.Map("终点"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<BezierView, Point>(c => c.C1, CoreHelper.Map("控制点1"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
+            pd = collection.PropertyAdd<BezierView, Point>(c => c.C2, CoreHelper.Map("控制点2"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             return collection.Map;
         }
 

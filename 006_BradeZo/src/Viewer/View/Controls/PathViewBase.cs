@@ -384,25 +384,25 @@ namespace BradeZo.Viewer.View.Controls
             return GetPosAndTangent(startPoint, (float)(distance / PathLength), out pos, out tangent);
         }
 
-        public virtual Tuple<float, IPathClip> PointIsInside(Point p, double delta = 0.5)
-            => new Tuple<float, IPathClip>(SearchT(p, delta), null);
+        public virtual Tuple<float, PolygonView.IPathClip> PointIsInside(Point p, double delta = 0.5)
+            => new Tuple<float, PolygonView.IPathClip>(SearchT(p, delta), null);
 
         /// <summary>
         /// Where p lies between startPoint and endPoint as 0..1, measured from startPoint, or -1
         /// when one of them is not on the path or p is outside the span.
         /// </summary>
-        public virtual Tuple<float, IPathClip> PointIsInside(Point p, Point startPoint, Point endPoint, double delta = 0.5)
+        public virtual Tuple<float, PolygonView.IPathClip> PointIsInside(Point p, Point startPoint, Point endPoint, double delta = 0.5)
         {
             float t1 = SearchT(startPoint, delta), t2 = SearchT(endPoint, delta), t = SearchT(p, delta);
             if (t1 < 0 || t2 < 0 || t < 0 || t1 == t2)
-                return new Tuple<float, IPathClip>(-1, null);
+                return new Tuple<float, PolygonView.IPathClip>(-1, null);
             float lo = Math.Min(t1, t2), hi = Math.Max(t1, t2);
             if (t < lo || t > hi)
-                return new Tuple<float, IPathClip>(-1, null);
+                return new Tuple<float, PolygonView.IPathClip>(-1, null);
             float value = (t - lo) / (hi - lo);
             if (t1 > t2)
                 value = 1 - value;
-            return new Tuple<float, IPathClip>(value, null);
+            return new Tuple<float, PolygonView.IPathClip>(value, null);
         }
 
         /// <summary>The part of the shape from t1 to t2 as map points (a line needs only its ends).</summary>
@@ -450,7 +450,7 @@ namespace BradeZo.Viewer.View.Controls
             return DrawingAsset.ExpandNormalRect(GeometryHelper.CalcBoundEx(points, 0), (float)info.StrokeWidth);
         }
 
-        public virtual (List<PathShapeType>, Rect) GetRouteBound(IRouteItem route, double restLength, bool invert)
+        public virtual (List<PathShapeType> shapes, Rect bound) GetRouteBound(object route, double restLength = -1, bool invert = false)
         {
             var range = RouteRange(route, restLength, invert);
             if (range == null || PathShape == null)

@@ -1185,19 +1185,19 @@ namespace BradeZo.Viewer.View.Controls
         {
             SDrawing.addPropertyDetail(collection);
 
-            PropertyDetail PCenter = PPTHelper.PropertyAdd<PictureView, Point>(collection, (c) => c.Position, CoreHelper.Map("位置"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            PCenter.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            PropertyDetail PCenter = PPTHelper.PropertyAdd<PictureView, Point>(collection, (c) => c.Position, CoreHelper.Map("位置"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            PCenter.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
             //尺寸
-            PropertyDetail PSize = PPTHelper.PropertyAdd<PictureView, Size>(collection, (c) => c.Size, CoreHelper.Map("尺寸"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            PSize.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            PropertyDetail PSize = PPTHelper.PropertyAdd<PictureView, Size>(collection, (c) => c.Size, CoreHelper.Map("尺寸"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            PSize.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
-            PropertyDetail PIsAntialias = PPTHelper.PropertyAdd<PictureView, bool>(collection, (c) => c.IsAntialias, CoreHelper.Map("消除锯齿"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            PIsAntialias.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+            PropertyDetail PIsAntialias = PPTHelper.PropertyAdd<PictureView, bool>(collection, (c) => c.IsAntialias, CoreHelper.Map("消除锯齿"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            PIsAntialias.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
 
             //质效
-            PropertyDetail PFilterQuality = PPTHelper.PropertyAdd<PictureView, SkiaSharp.SKFilterQuality>(collection, (c) => c.Quality, CoreHelper.Map("图像质量"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            PFilterQuality.SetControlType(PropertyDetail.PropertyCtrlEnum.ComboBox);
+            PropertyDetail PFilterQuality = PPTHelper.PropertyAdd<PictureView, SkiaSharp.SKFilterQuality>(collection, (c) => c.Quality, CoreHelper.Map("图像质量"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            PFilterQuality.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
             // Entries follow SKFilterQuality order: None, Low, Medium, High.
             PFilterQuality.ComboList.Add(CoreHelper.Map("关闭"));
             PFilterQuality.ComboList.Add(CoreHelper.Map("低质量"));
@@ -1205,8 +1205,8 @@ namespace BradeZo.Viewer.View.Controls
             PFilterQuality.ComboList.Add(CoreHelper.Map("高质量"));
 
             //更改图片
-            PropertyDetail PSrc = PPTHelper.PropertyAdd(collection, CoreHelper.Map("更改图片"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            PSrc.SetControlType(PropertyDetail.PropertyCtrlEnum.Button);
+            PropertyDetail PSrc = PPTHelper.PropertyAdd(collection, CoreHelper.Map("更改图片"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            PSrc.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Button);
 
             PSrc.ButtonFunc = (obj, pd) =>
             {
@@ -1237,24 +1237,24 @@ namespace BradeZo.Viewer.View.Controls
                 Global.Canvas.ConfigAreaShow(pictureSelecttor);
             };
 
-            PropertyDetail PFrameIndex = PPTHelper.PropertyAdd<PictureView, int>(collection, (c) => c.CurrentFrameIndex, CoreHelper.Map("当前帧"), PropertyDetail.WorkSystemModeEnum.EditMode);
+            PropertyDetail PFrameIndex = PPTHelper.PropertyAdd<PictureView, int>(collection, (c) => c.CurrentFrameIndex, CoreHelper.Map("当前帧"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             //类型
             {
-                PFrameIndex.ValueCheckType = PropertyDetail.ValueCheckTypeEnum.Number;
+                PFrameIndex.ValueCheckType = BradeZo.Dispatch.PPT.PropertyDetail.ValueCheckTypeEnum.Number;
             }
-            PFrameIndex.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            PFrameIndex.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
-            PropertyDetail PAnimation = PPTHelper.PropertyAdd<PictureView, bool>(collection, (c) => c.IsAnimation, CoreHelper.Map("启用动画"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            PAnimation.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+            PropertyDetail PAnimation = PPTHelper.PropertyAdd<PictureView, bool>(collection, (c) => c.IsAnimation, CoreHelper.Map("启用动画"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            PAnimation.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
 
-            PropertyDetail PAnimationEnable = PPTHelper.PropertyAdd<PictureView, bool>(collection, (c) => c.AnimationEnable, CoreHelper.Map("开始动画"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            PAnimationEnable.SetControlType(PropertyDetail.PropertyCtrlEnum.CheckBox);
+            PropertyDetail PAnimationEnable = PPTHelper.PropertyAdd<PictureView, bool>(collection, (c) => c.AnimationEnable, CoreHelper.Map("开始动画"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            PAnimationEnable.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
 
-            PropertyDetail PAnimationInterval = PPTHelper.PropertyAdd<PictureView, double>(collection, (c) => c.AnimationInterval, CoreHelper.Map("M帧间隔秒"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            PAnimationInterval.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+            PropertyDetail PAnimationInterval = PPTHelper.PropertyAdd<PictureView, double>(collection, (c) => c.AnimationInterval, CoreHelper.Map("M帧间隔秒"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            PAnimationInterval.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             //类型
             {
-                PAnimationInterval.ValueCheckType = PropertyDetail.ValueCheckTypeEnum.Number;
+                PAnimationInterval.ValueCheckType = BradeZo.Dispatch.PPT.PropertyDetail.ValueCheckTypeEnum.Number;
                 // A minimum of 0.1 s. Because the loop polls every 50 ms, frames never change
                 // faster than once per poll.
                 PAnimationInterval.Double_min = 0.1;
@@ -1262,11 +1262,11 @@ namespace BradeZo.Viewer.View.Controls
 
 
             //三维M
-            PropertyDetail P3DM = PPTHelper.PropertyAdd(collection, CoreHelper.Map("三维M"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            P3DM.SetControlType(PropertyDetail.PropertyCtrlEnum.Title);
+            PropertyDetail P3DM = PPTHelper.PropertyAdd(collection, CoreHelper.Map("三维M"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            P3DM.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
 
-            PropertyDetail P3D = PPTHelper.PropertyAdd<PictureView, _3DModuleInfo>(collection, (c) => c._3DModule, CoreHelper.Map("三维模型"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            P3D.SetControlType(PropertyDetail.PropertyCtrlEnum.Button);
+            PropertyDetail P3D = PPTHelper.PropertyAdd<PictureView, _3DModuleInfo>(collection, (c) => c._3DModule, CoreHelper.Map("三维模型"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            P3D.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Button);
             P3D.ButtonName = "设置";
             P3D.ButtonFunc = (obj, pd) =>
             {

@@ -36,23 +36,23 @@ namespace BradeZo.Viewer.View.Controls
         {
             SDrawing.addPropertyDetail(collection);
 
-            var propNow = PPTHelper.PropertyAdd<PointCloudView, Point>(collection, t => t.Position, Modules.CoreHelper.Map("位置"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            var propNow = PPTHelper.PropertyAdd<PointCloudView, Point>(collection, t => t.Position, CoreHelper.Map("位置"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             propNow.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
-            propNow = PPTHelper.PropertyAdd<PointCloudView, Size>(collection, t => t.Size,Modules.CoreHelper.Map("尺寸"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            propNow = PPTHelper.PropertyAdd<PointCloudView, Size>(collection, t => t.Size,CoreHelper.Map("尺寸"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             propNow.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
-            propNow = PPTHelper.PropertyAdd<PointCloudView, Point>(collection, t => t.OriginPoint, Modules.CoreHelper.Map("点云原点"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            propNow = PPTHelper.PropertyAdd<PointCloudView, Point>(collection, t => t.OriginPoint, CoreHelper.Map("点云原点"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             propNow.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
 
             // A button entry with no bound property; its click opens a file dialog.
-            var propNow3 = PPTHelper.PropertyAdd(collection, Modules.CoreHelper.Map("打开点云文件"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            var propNow3 = PPTHelper.PropertyAdd(collection, CoreHelper.Map("打开点云文件"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             propNow3.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Button);
             propNow3.ButtonFunc = (obj, val) =>
             {
                 var l = obj as PointCloudView;
                 System.Windows.Forms.OpenFileDialog jsonSave = new System.Windows.Forms.OpenFileDialog();
-                jsonSave.Title = Modules.CoreHelper.Map("PCD文件打开路径");
+                jsonSave.Title = CoreHelper.Map("PCD文件打开路径");
                 // All three extensions are read by the same PCD reader in LoadFile.
                 jsonSave.Filter = "(*.pcd)|*.pcd|(*.xmap)|*.xmap|(*.txt)|*.txt";
                 jsonSave.AddExtension = true;
@@ -68,7 +68,7 @@ namespace BradeZo.Viewer.View.Controls
             };
 
 
-            propNow = PPTHelper.PropertyAdd<PointCloudView, double>(collection, t => t.MinZ,Modules.CoreHelper.Map("最小Z取值"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            propNow = PPTHelper.PropertyAdd<PointCloudView, double>(collection, t => t.MinZ,CoreHelper.Map("最小Z取值"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             propNow.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             // CalcBound reapplies the height filter; both invalidations are needed to repaint this
             // item and the canvas.
@@ -80,7 +80,7 @@ namespace BradeZo.Viewer.View.Controls
                 Global.Instance.Invalidate();
             };
 
-            propNow = PPTHelper.PropertyAdd<PointCloudView, Color>(collection, t => t.PointCloudColor, Modules.CoreHelper.Map("颜色拾取"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            propNow = PPTHelper.PropertyAdd<PointCloudView, Color>(collection, t => t.PointCloudColor, CoreHelper.Map("颜色拾取"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             propNow.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ColorPicker);
             propNow.ValueChanged = (d, obj, oldval, val) =>
             {
@@ -91,7 +91,7 @@ namespace BradeZo.Viewer.View.Controls
                 pg.PointCloudSKColor = c.ToSKColor();
             };
 
-            propNow = PPTHelper.PropertyAdd<PointCloudView, double>(collection, t => t.MaxZ,Modules.CoreHelper.Map("最大Z取值"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            propNow = PPTHelper.PropertyAdd<PointCloudView, double>(collection, t => t.MaxZ,CoreHelper.Map("最大Z取值"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             propNow.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             propNow.ValueChanged = (d, obj, oldval, val) =>
             {
@@ -101,7 +101,7 @@ namespace BradeZo.Viewer.View.Controls
                 Global.Instance.Invalidate();
             };
 
-            propNow = PPTHelper.PropertyAdd<PointCloudView, bool>(collection, t => t.XInvert,Modules.CoreHelper.Map("水平反转"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            propNow = PPTHelper.PropertyAdd<PointCloudView, bool>(collection, t => t.XInvert,CoreHelper.Map("水平反转"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             propNow.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             propNow.ValueChanged = (d, obj, oldval, val) =>
             {
@@ -111,7 +111,7 @@ namespace BradeZo.Viewer.View.Controls
                 Global.Instance.Invalidate();
             };
 
-            propNow = PPTHelper.PropertyAdd<PointCloudView, bool>(collection, t => t.YInvert,Modules.CoreHelper.Map("垂直反转"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            propNow = PPTHelper.PropertyAdd<PointCloudView, bool>(collection, t => t.YInvert,CoreHelper.Map("垂直反转"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             propNow.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.CheckBox);
             propNow.ValueChanged = (d, obj, oldval, val) =>
             {
@@ -185,7 +185,7 @@ namespace BradeZo.Viewer.View.Controls
                     var s = "";
 
                     // Only X and Y are written; heights are not stored.
-                    var pts = pg.OriginPoints.Select(x =>  Modules.CoreHelper.convertToString(new Point(x.X, x.Y) ) ).ToList();
+                    var pts = pg.OriginPoints.Select(x =>  CoreHelper.convertToString(new Point(x.X, x.Y) ) ).ToList();
 
                     JArray array = new JArray(pts);
                     s = (array).ToString();

@@ -482,8 +482,8 @@ namespace BradeZo.Viewer.View.Controls
         {
             SDrawing.addPropertyDetail(collection);
             PathHelper.addPropertyDetail(collection);
-            var v1 = PPTHelper.PropertyAdd<PolygonView,Color>(collection, c => c.FillColor, CoreHelper.Map("填充颜色"), PropertyDetail.WorkSystemModeEnum.EditMode);
-            v1.SetControlType(PropertyDetail.PropertyCtrlEnum.ColorPicker);
+            var v1 = PPTHelper.PropertyAdd<PolygonView,Color>(collection, c => c.FillColor, CoreHelper.Map("填充颜色"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            v1.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ColorPicker);
             return collection.Map;
         }
         static new public Dictionary<string, SavePropertyDetail> addSavePropertyDetail(SavePropertyDetailCollection collection)

@@ -394,11 +394,11 @@ namespace BradeZo.Viewer.View.Controls
                             double ro = GeometryHelper.Radian(mainCenter, lclip.PathCenter, 0.0);
                             lclip.RadianOriginP1 = GeometryHelper.Radian(lclip.PathCenter, lclip.P1.Point, 0.0);
                             lclip.RadianOriginP2 = GeometryHelper.Radian(lclip.PathCenter, lclip.P2.Point, 0.0);
-                            lclip.DisP1 = Dist(lclip.PathCenter, lclip.P1.Point);
-                            lclip.DisP2 = Dist(lclip.PathCenter, lclip.P2.Point);
+                            lclip.DisP1 = GeometryHelper.Dist(lclip.PathCenter, lclip.P1.Point);
+                            lclip.DisP2 = GeometryHelper.Dist(lclip.PathCenter, lclip.P2.Point);
                             lclip.RadianOrigin = ro;
 
-                            double dis = Dist(lclip.PathCenter, mainCenter);
+                            double dis = GeometryHelper.Dist(lclip.PathCenter, mainCenter);
                             Point focusNormal = GeometryHelper.GetPointOnCircle(mainCenter, dis, lclip.RadianOrigin + radian);
 
                             double rp1 = lclip.RadianOriginP1 + radian;
@@ -417,13 +417,13 @@ namespace BradeZo.Viewer.View.Controls
                             aclip.RadianOriginP2 = GeometryHelper.Radian(aclip.PathCenter, aclip.P2.Point, 0.0);
                             aclip.RadianOriginRadiusP = GeometryHelper.Radian(aclip.PathCenter, aclip.RadiusP.Point, 0.0);
                             aclip.RadianOriginCenter = GeometryHelper.Radian(aclip.PathCenter, aclip.Center, 0.0);
-                            aclip.DisP1 = Dist(aclip.PathCenter, aclip.P1.Point);
-                            aclip.DisP2 = Dist(aclip.PathCenter, aclip.P2.Point);
-                            aclip.DisRadiusP = Dist(aclip.PathCenter, aclip.RadiusP.Point);
-                            aclip.DisCenter = Dist(aclip.PathCenter, aclip.Center);
+                            aclip.DisP1 = GeometryHelper.Dist(aclip.PathCenter, aclip.P1.Point);
+                            aclip.DisP2 = GeometryHelper.Dist(aclip.PathCenter, aclip.P2.Point);
+                            aclip.DisRadiusP = GeometryHelper.Dist(aclip.PathCenter, aclip.RadiusP.Point);
+                            aclip.DisCenter = GeometryHelper.Dist(aclip.PathCenter, aclip.Center);
                             aclip.RadianOrigin = ro;
 
-                            double dis = Dist(aclip.PathCenter, mainCenter);
+                            double dis = GeometryHelper.Dist(aclip.PathCenter, mainCenter);
                             Point focusNormal = GeometryHelper.GetPointOnCircle(mainCenter, dis, aclip.RadianOrigin + radian);
 
                             double rp1 = aclip.RadianOriginP1 + radian;
@@ -449,13 +449,13 @@ namespace BradeZo.Viewer.View.Controls
                             cclip.RadianOriginP2 = GeometryHelper.Radian(cclip.PathCenter, cclip.P2.Point, 0.0);
                             cclip.RadianOriginC1 = GeometryHelper.Radian(cclip.PathCenter, cclip.C1.Point, 0.0);
                             cclip.RadianOriginC2 = GeometryHelper.Radian(cclip.PathCenter, cclip.C2.Point, 0.0);
-                            cclip.DisP1 = Dist(cclip.PathCenter, cclip.P1.Point);
-                            cclip.DisP2 = Dist(cclip.PathCenter, cclip.P2.Point);
-                            cclip.DisC1 = Dist(cclip.PathCenter, cclip.C1.Point);
-                            cclip.DisC2 = Dist(cclip.PathCenter, cclip.C2.Point);
+                            cclip.DisP1 = GeometryHelper.Dist(cclip.PathCenter, cclip.P1.Point);
+                            cclip.DisP2 = GeometryHelper.Dist(cclip.PathCenter, cclip.P2.Point);
+                            cclip.DisC1 = GeometryHelper.Dist(cclip.PathCenter, cclip.C1.Point);
+                            cclip.DisC2 = GeometryHelper.Dist(cclip.PathCenter, cclip.C2.Point);
                             cclip.RadianOrigin = ro;
 
-                            double dis = Dist(cclip.PathCenter, mainCenter);
+                            double dis = GeometryHelper.Dist(cclip.PathCenter, mainCenter);
                             Point focusNormal = GeometryHelper.GetPointOnCircle(mainCenter, dis, cclip.RadianOrigin + radian);
 
                             double rp1 = cclip.RadianOriginP1 + radian;

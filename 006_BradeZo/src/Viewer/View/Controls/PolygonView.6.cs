@@ -545,8 +545,8 @@ namespace BradeZo.Viewer.View.Controls
             // Size is editable only in edit mode.
             pd = PPTHelper.PropertyAdd<RectangleView, Size>(collection, c => c.Size,
                 CoreHelper.Map("尺寸"),
-                PropertyDetail.WorkSystemModeEnum.EditMode);//尺寸 -> 編輯時才給設定
-            pd.SetControlType(PropertyDetail.PropertyCtrlEnum.TextBox);
+                BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);//尺寸 -> 編輯時才給設定
+            pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.TextBox);
             return collection.Map;
         }
 

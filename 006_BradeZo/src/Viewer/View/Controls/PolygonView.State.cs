@@ -190,7 +190,7 @@ namespace BradeZo.Viewer.View.Controls
             return result;
         }
 
-        public (List<PathShapeType>, Rect) GetRouteBound(IRouteItem route, double restLength, bool invert)
+        public (List<PathShapeType> shapes, Rect bound) GetRouteBound(object route, double restLength = -1, bool invert = false)
         {
             var shapes = new List<PathShapeType>();
             var bound = RouteLineBaseFunc(route, restLength, invert, (clip, inFrom, ratio1, ratio2) =>

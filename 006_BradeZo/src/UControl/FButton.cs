@@ -89,5 +89,13 @@ namespace BradeZo.UControl
 
         public static readonly DependencyProperty CornerRadiusProperty = Register(nameof(CornerRadius), new CornerRadius(0));
         public CornerRadius CornerRadius { get => (CornerRadius)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
+
+        /// <summary>How the image fills the button (ArrayBindingWin sets Fill).</summary>
+        public static readonly DependencyProperty ExIconProperty = Register(nameof(ExIcon), Stretch.Uniform);
+        public Stretch ExIcon { get => (Stretch)GetValue(ExIconProperty); set => SetValue(ExIconProperty, value); }
+
+        /// <summary>The background under the mouse; none keeps Background.</summary>
+        public static readonly DependencyProperty MouseOverBackgroundProperty = Register<Brush>(nameof(MouseOverBackground), null);
+        public Brush MouseOverBackground { get => (Brush)GetValue(MouseOverBackgroundProperty); set => SetValue(MouseOverBackgroundProperty, value); }
     }
 }

@@ -133,6 +133,13 @@ namespace System.Geometry
             return new Bezier(mid[0], mid[1], mid[2], mid[3]);
         }
 
+        /// <summary>The curve cut in two at t: Left runs from t = 0 to t, Right from t to 1.</summary>
+        public Pair<Bezier> Break(float t)
+        {
+            var (left, right) = SplitAt(Points, t);
+            return new Pair<Bezier>(new Bezier(left[0], left[1], left[2], left[3]), new Bezier(right[0], right[1], right[2], right[3]));
+        }
+
         static (Vector2[], Vector2[]) SplitAt(Vector2[] p, float t)
         {
             var p01 = Vector2.Lerp(p[0], p[1], t);

@@ -1286,15 +1286,17 @@ public static class DrawingAsset
                         {
                             Base64ImgData = "data:image/svg+xml;base64," + Convert.ToBase64String(imgByte);
 
-                            var svg = new Svg.Skia.SKSvg();
-                            var picture = svg.Load(ImgSrc);
-                            // The SVG is rasterized at twice its size into a PNG under
-                            // svgConvertTo, and the SKImage is read back from that PNG. The name
-                            // carries only the date and hour, so two SVGs with the same file name
-                            // converted within one hour write to the same PNG, the later
-                            // overwriting the earlier.
+                            // The SVG (read and drawn by the Svg package) is rasterized at twice
+                            // its size into a PNG under svgConvertTo, and the SKImage is read back
+                            // from that PNG. The name carries only the date and hour, so two SVGs
+                            // with the same file name converted within one hour write to the same
+                            // PNG, the later overwriting the earlier.
+                            var document = Svg.SvgDocument.Open(ImgSrc);
+                            var svgSize = document.GetDimensions();
                             string imgPath = (DrawingAsset.svgConvertTo + Path.GetFileNameWithoutExtension(ImgSrc) + "_" + System.DateTime.Now.ToString("yyyyMMddHH") + ".png");
-                            svg.Save(imgPath, SKColors.Transparent, SKEncodedImageFormat.Png, 100, 2f, 2f);
+                            Directory.CreateDirectory(Path.GetDirectoryName(imgPath));
+                            using (var bitmap = document.Draw(Math.Max(1, (int)Math.Ceiling(svgSize.Width * 2)), Math.Max(1, (int)Math.Ceiling(svgSize.Height * 2))))
+                                bitmap.Save(imgPath, System.Drawing.Imaging.ImageFormat.Png);
                             SKImageSource = SKImage.FromEncodedData(File.ReadAllBytes(imgPath));
                         }
                         else

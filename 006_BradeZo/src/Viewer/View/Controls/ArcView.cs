@@ -237,6 +237,9 @@ namespace BradeZo.Viewer.View.Controls
 
         public override bool NextStep(Point p)
         {
+            // The click's point fixes the current step (P2, then the point the arc runs through).
+            if (IsDrawing && (DrawingStep == 1 || DrawingStep == 2))
+                Drawing(p);
             base.NextStep(p);
             if (DrawingStep == 3)
             {

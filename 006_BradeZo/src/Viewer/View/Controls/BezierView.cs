@@ -190,6 +190,9 @@ namespace BradeZo.Viewer.View.Controls
 
         public override bool NextStep(Point p)
         {
+            // The click's point (snapped to an attach point by the canvas) is the end.
+            if (IsDrawing && DrawingStep == 1)
+                Drawing(p);
             base.NextStep(p);
             if (DrawingStep == 2)
             {

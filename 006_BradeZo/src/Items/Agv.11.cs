@@ -34,12 +34,25 @@ namespace BradeZo.Items
             await renavigate2(taskFrom, target);
         }
 
+        // not built: written against NavigationHelper.Navigate, API.ArriveDis and Agv.FrontDir/BackDir/CurDecisionPath/BackNavigation/NeedCollapseAngle that exist nowhere (README)
+#if UNBUILT_MODEL
+        private async Task<IViViItem> renavigate2(CancellationToken cancellationToken, ITask taskPrior, ITaskEntity taskFrom)
+#else
         private async Task<IViViItem> renavigate2(ITaskEntity taskFrom, IMarkPoint target)
+#endif
         {
             try
             {
+#if UNBUILT_MODEL
+                double arriveDis = API.ArriveDis;
+                // Heading comes from the current route when one exists, otherwise the front
+                // direction; a prepared route takes precedence over the cached one as the planning
+                // basis.
+                var route = await NavigationHelper.Navigate(this.View.KeyPoint, this.CacheRoute?.InDir ?? this.FrontDir, this.BackDir, taskPrior, taskFrom, this.CurDecisionPath, this, arriveDis, this.BackNavigation, cancellationToken, this.PrepareRoute ?? this.CacheRoute, this.NeedCollapseAngle);
+#else
                 // A prepared route that fits is reused; otherwise a new one is searched.
                 var route = await GetViVi(taskFrom, target);
+#endif
                 this.RenavigateRecordTime2 = DateTime.Now;
                 // No route found: request a fresh plan and drop bypass mode.
                 if (route == null)

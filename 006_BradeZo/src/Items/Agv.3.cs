@@ -275,6 +275,7 @@ namespace BradeZo.Items
 
         /// <summary>
         /// 路径规划
+        /// 弃用旧的路径规划算法，采用新的算法
         /// </summary>
         public void Process()
         {

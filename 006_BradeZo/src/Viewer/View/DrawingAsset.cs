@@ -1286,17 +1286,16 @@ public static class DrawingAsset
                         {
                             Base64ImgData = "data:image/svg+xml;base64," + Convert.ToBase64String(imgByte);
 
-                            // The SVG (read and drawn by the Svg package) is rasterized at twice
-                            // its size into a PNG under svgConvertTo, and the SKImage is read back
-                            // from that PNG. The name carries only the date and hour, so two SVGs
-                            // with the same file name converted within one hour write to the same
-                            // PNG, the later overwriting the earlier.
-                            var document = Svg.SvgDocument.Open(ImgSrc);
-                            var svgSize = document.GetDimensions();
+                            var svg = new Svg.Skia.SKSvg();
+                            var picture = svg.Load(ImgSrc);
+                            // The SVG is rasterized at twice its size into a PNG under
+                            // svgConvertTo, and the SKImage is read back from that PNG. The name
+                            // carries only the date and hour, so two SVGs with the same file name
+                            // converted within one hour write to the same PNG, the later
+                            // overwriting the earlier.
                             string imgPath = (DrawingAsset.svgConvertTo + Path.GetFileNameWithoutExtension(ImgSrc) + "_" + System.DateTime.Now.ToString("yyyyMMddHH") + ".png");
                             Directory.CreateDirectory(Path.GetDirectoryName(imgPath));
-                            using (var bitmap = document.Draw(Math.Max(1, (int)Math.Ceiling(svgSize.Width * 2)), Math.Max(1, (int)Math.Ceiling(svgSize.Height * 2))))
-                                bitmap.Save(imgPath, System.Drawing.Imaging.ImageFormat.Png);
+                            svg.Save(imgPath, SKColors.Transparent, SKEncodedImageFormat.Png, 100, 2f, 2f);
                             SKImageSource = SKImage.FromEncodedData(File.ReadAllBytes(imgPath));
                         }
                         else

@@ -491,9 +491,50 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 
     #region Mouse相关
 
-    // SimTestTask (start each station's simulation a second after an edit) was dropped: nothing
-    // calls it and Items.Station has no simulation task to start or stop.
+    // not built: written against Global.NaviStations, an Or() sequence helper and Station.SimulationTask/StopSimulationTask that exist nowhere (README)
+#if UNBUILT_MODEL
+    /// <summary>
+    /// Waits one second, then starts simulation on each station that has any simulation setting; an
+    /// interval of -1 counts as unset. needRefresh starts every station regardless. A preStation is
+    /// stopped after Undo if it has no settings at all.
+    /// </summary>
+    public async Task SimTestTask(bool needRefresh = false, Shape preStation = null)
+    {
+        await Task.Delay(1000);
+        var r = Global.Instance.NaviStations.Or(Global.Instance.Stations.SkipWhile(x => DrawingAsset.GetValidNetwork(x) == false) as IEnumerable<Items.Station>);
+        r.Foreach(iStation =>
+        {
+            var station = iStation;
+            if ((!string.IsNullOrEmpty(station.Sim_CallAgvProperty) || !string.IsNullOrEmpty(station.Sim_CallAgvs) || !string.IsNullOrEmpty(station.Sim_NextWorkIndex) ||
+                !string.IsNullOrEmpty(station.Sim_ProduceCargos) || !string.IsNullOrEmpty(station.Sim_WorkIndex) || station.Sim_ConsumeCargosInterval != -1) || needRefresh)
+            {
+                var stationView = station.View as StationView;
+                // Redraws only when the station has no sim infos yet, or when a refresh is forced.
+                if (stationView.simInfos?.Count == 0 || needRefresh)
+                    stationView.SafeInvalidate();
+                station.SimulationTask();
+            }
+        });
+        if (preStation != null)
+        {
+            Undo();
+            var iStation = preStation.Model as Items.Station;
+            if (string.IsNullOrEmpty(iStation.Sim_CallAgvProperty) && string.IsNullOrEmpty(iStation.Sim_CallAgvs) && string.IsNullOrEmpty(iStation.Sim_NextWorkIndex) &&
+                string.IsNullOrEmpty(iStation.Sim_ProduceCargos) && string.IsNullOrEmpty(iStation.Sim_WorkIndex) && iStation.Sim_ConsumeCargosInterval == -1)
+            {
+                var stationView = preStation as StationView;
+                if (stationView.simInfos?.Count != 0)
+                {
+                    iStation.StopSimulationTask();
+                    stationView.SafeInvalidate();
+                }
+                else
+                    iStation.StopSimulationTask();
+            }
 
+        }
+    }
+#endif
 
 
     /// <summary>
@@ -541,8 +582,11 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                 {
                     if (c is StationView view && view.simInfos?.Count != 0)
                     {
-                        // (SimTestTask, which restarted station simulations here, is gone; see above.)
+#if UNBUILT_MODEL
+                        Task.Run(() => SimTestTask());
+#else
                         view.SafeInvalidate();
+#endif
                         return true;
                     }
                 }
@@ -551,7 +595,11 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                     if (c is StationView view && view.simInfos?.Count != 0)
                     {
                         c.Model.MouseClick(null, new Location2(x, y), CurrentStationGroup);
+#if UNBUILT_MODEL
+                        Task.Run(() => SimTestTask(preStation: BrushList.Last()));
+#else
                         view.SafeInvalidate();
+#endif
                         return true;
                     }
                 }
@@ -863,6 +911,15 @@ public partial class SCanvas
             OnPropertyChanged(nameof(transparencyIndex));
             Workwindow.b3D.Content = value ? "三维隐藏" : "三维显示";
      
+            // not built: written against Global.httpUtility3D (a 3D web server window) that exists nowhere (README)
+#if UNBUILT_MODEL
+            if (Global.Instance.httpUtility3D != null)
+            {
+                if (value)
+                    Global.Instance.httpUtility3D.httpServerWin.transparentIndex = (transparency == 0) ? 1 : ((double)transparency) / 100;
+                Global.Instance.httpUtility3D.httpServerWin.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+            }
+#else
             // The 3D view is the web view over the map (Show3D/Hide3D); its opacity follows transparency.
             if (value)
             {
@@ -871,6 +928,7 @@ public partial class SCanvas
             }
             else
                 Hide3D();
+#endif
 
         }
     }

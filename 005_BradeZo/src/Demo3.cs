@@ -307,7 +307,7 @@ namespace BradeZo
             
             ClearAllMap();
             API.StopVirtualSim();
-            DownloadFromCloud("http://oa.vendor.example/webcommu/clouddata.php?fn=DownloadCloudData&dir=cld_2024_09_20_12_59_42.cld", o => { API.SetCurrentMapFromFileData(o, () =>
+            DownloadFromCloud(BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://oa.vendor.example") + "/webcommu/clouddata.php?fn=DownloadCloudData&dir=cld_2024_09_20_12_59_42.cld", o => { API.SetCurrentMapFromFileData(o, () =>
             {
                 API.MapAnalysis();
                 API.StartVirtualSim();

@@ -2248,7 +2248,7 @@ namespace BradeZo
             {
 
             }
-            webView_videoWall.Source = new Uri("http://portal.vendor.example/userCenter_iframe/testVideoWall.php?account="+Modules.RegisterDir.ThemeConfig.Instance.AccountName);
+            webView_videoWall.Source = new Uri(Modules.RegisterDir.ThemeConfig.Server("http://portal.vendor.example") + "/userCenter_iframe/testVideoWall.php?account="+Modules.RegisterDir.ThemeConfig.Instance.AccountName);
             Model.Global.Instance.ActiveTabName = "Tab_VideosWall";
             if (Model.Global.Instance?.ScriptEditor?.ScriptEditorCtrl != null)
                 Model.Global.Instance.ScriptEditor.ScriptEditorCtrl.Hide<ScriptFindAndReplace>();
@@ -2491,7 +2491,7 @@ namespace BradeZo
                 if (!config.Enable)
                     config.Enable = true;
             }
-            string url = $"http://portal.vendor.example:{config.RemotePort}";
+            string url = $"http://{config.ServerAddress}:{config.RemotePort}";
             Clipboard.SetText(url);
             MessageBox.Show($"{"外网公开成功".Map()} {url} {"已经复制到剪贴板".Map()}", "信息".Map());
         }

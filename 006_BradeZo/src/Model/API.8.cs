@@ -46,7 +46,7 @@ namespace BradeZo.Model
             PublicAPI.HttpTool.ajax(new PublicAPI.AJAX
             {
                 type = "POST",
-                url = "http://cloud.example/webcommu/clouddata.php?fn=UploadCloudData&XDEBUG_SESSION_START=13988",
+                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://cloud.example") + "/webcommu/clouddata.php?fn=UploadCloudData&XDEBUG_SESSION_START=13988",
                 contentType = "application/json",
                 data = dataStr,
                 successWhole = (responseStr, response) =>

@@ -19,7 +19,7 @@ namespace BradeZo.Modules.FrpClient
         public SafeListObserverable<FrpcConfig> FrpcConfigs { get; set; } = new SafeListObserverable<FrpcConfig>();
 
         /// <summary>
-        /// 打开项目后启动已启用的配置
+        /// 启动已启用的配置（程序启动时，和读入项目的配置之后）
         /// </summary>
         public void Init()
         {
@@ -43,6 +43,7 @@ namespace BradeZo.Modules.FrpClient
         {
             Dispose();
             FrpcConfigs.Deserialize(this, jobj);
+            Init();
         }
     }
 

@@ -213,7 +213,7 @@ namespace BradeZo.Modules.RegisterDir
                         {
                             type = "POST",
                             contentType = "application/json",
-                            url = ThemeConfig.Server("http://license.example") + "/Leaf2/BackEnd/Leaf2BE.php?fn=useEvalution&XDEBUG_SESSION_START=11600",
+                            url = "http://license.example/Leaf2/BackEnd/Leaf2BE.php?fn=useEvalution&XDEBUG_SESSION_START=11600",
                             data = dataTmp.ToString(Newtonsoft.Json.Formatting.None),
                             successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
                             {

@@ -134,7 +134,7 @@ namespace BradeZo.Modules.RegisterDir
                         {
                             type = "POST",
                             contentType = "application/json",
-                            url = ThemeConfig.Server("https://oa.vendor-portal.example") + "/Leaf2/BackEnd/Leaf2BE.php?fn=registerOneEvaluation&XDEBUG_SESSION_START=11600",
+                            url = "https://oa.vendor-portal.example/Leaf2/BackEnd/Leaf2BE.php?fn=registerOneEvaluation&XDEBUG_SESSION_START=11600",
                             data = obj.ToString(Newtonsoft.Json.Formatting.None),
                             successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
                             {

@@ -6,8 +6,8 @@ using static BradeZo.Model.Global;
 namespace BradeZo
 {
     /// <summary>
-    /// The devices that join the shell from outside. Drones registers the drones a script or
-    /// protocol brings up; HttpServer.StaticTask stores their auto-saved process variables.
+    /// The devices that join the shell from outside. Drones holds the drones that scripts add
+    /// (nothing else in the shell adds one); HttpServer.StaticTask stores their auto-saved process variables.
     /// </summary>
     public class Interface
     {

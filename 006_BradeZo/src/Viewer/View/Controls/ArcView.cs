@@ -235,21 +235,8 @@ namespace BradeZo.Viewer.View.Controls
             return this;
         }
 
-        public override bool NextStep(Point p)
-        {
-            // The click's point fixes the current step (P2, then the point the arc runs through).
-            if (IsDrawing && (DrawingStep == 1 || DrawingStep == 2))
-                Drawing(p);
-            base.NextStep(p);
-            if (DrawingStep == 3)
-            {
-                IsDrawing = false;
-                CalcBound();
-                Analysis();
-                return true;
-            }
-            return false;
-        }
+        /// <summary>Clicks: P1, P2, then the point the arc runs through.</summary>
+        public override bool NextStep(Point p) => NextPathStep(p, 3);
 
         public override void DragHandler(Handler handler, Point p)
         {

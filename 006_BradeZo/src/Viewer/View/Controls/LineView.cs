@@ -221,21 +221,7 @@ namespace BradeZo.Viewer.View.Controls
             return this;
         }
 
-        public override bool NextStep(Point p)
-        {
-            // The click's point (snapped to an attach point by the canvas) is the end.
-            if (IsDrawing && DrawingStep == 1)
-                Drawing(p);
-            base.NextStep(p);
-            if (DrawingStep == 2)
-            {
-                IsDrawing = false;
-                CalcBound();
-                Analysis();
-                return true;
-            }
-            return false;
-        }
+        public override bool NextStep(Point p) => NextPathStep(p, 2);
 
         /// <summary>Drags an end (with 45° steps against the other end while Shift is held) or the whole line.</summary>
         public override void DragHandler(Handler handler, Point p)

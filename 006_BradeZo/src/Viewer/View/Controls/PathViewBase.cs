@@ -305,6 +305,25 @@ namespace BradeZo.Viewer.View.Controls
     public abstract class ShapePathView : PathViewBase
     {
         public override Point KeyPoint => Center;
+
+        /// <summary>
+        /// One click of the creation: the click's point (snapped to an attach point by the canvas)
+        /// fixes the current step; after the given number of clicks the path is finished.
+        /// </summary>
+        protected bool NextPathStep(Point p, int clicks)
+        {
+            if (IsDrawing && DrawingStep >= 1 && DrawingStep < clicks)
+                Drawing(p);
+            base.NextStep(p);
+            if (DrawingStep == clicks)
+            {
+                IsDrawing = false;
+                CalcBound();
+                Analysis();
+                return true;
+            }
+            return false;
+        }
         #region Geometry on PathShape
         /// <summary>
         /// The parameter t of the point of the shape nearest p, or -1 when it is farther than

@@ -393,10 +393,10 @@ public partial class EditorEntity : UserControl,INotifyPropertyChanged
                     e.KeyPressed == Key.F)
             {
 
-                // Only reacts when the main window is in the foreground and the editor's dock
-                // window is not inactive.
+                // Only reacts when the editor's own window (the main window, or the dock window the
+                // menu opens it in) is in the foreground and the dock window is not inactive.
                 if (Editor?.DockWin?.IsActive == false ||
-                     !GetForegroundWindow().Equals(new WindowInteropHelper(Global.MainWin).Handle)
+                     !GetForegroundWindow().Equals(new WindowInteropHelper(Window.GetWindow(this)).Handle)
                    )
                     return;
 
@@ -446,7 +446,7 @@ public partial class EditorEntity : UserControl,INotifyPropertyChanged
                e.KeyPressed == Key.F)
             {
                 if (Editor?.DockWin?.IsActive == false ||
-                     !GetForegroundWindow().Equals(new WindowInteropHelper(Global.MainWin).Handle)
+                     !GetForegroundWindow().Equals(new WindowInteropHelper(Window.GetWindow(this)).Handle)
                     )
                     return;
 
@@ -488,7 +488,7 @@ public partial class EditorEntity : UserControl,INotifyPropertyChanged
                 e.KeyPressed == Key.H)
             {
                 if (Editor?.DockWin?.IsActive == false ||
-                     !GetForegroundWindow().Equals(new WindowInteropHelper(Global.MainWin).Handle)
+                     !GetForegroundWindow().Equals(new WindowInteropHelper(Window.GetWindow(this)).Handle)
                     )
                     return;
 

@@ -347,6 +347,7 @@ namespace BradeZo.Modules.ScriptEditor
         public void OpenSelecttedFile(ScriptFileSystemObjectInfo fileInfo)
         {
             currentFileInfo = fileInfo;
+            selectFileName = fileInfo.FileSystemInfo.FullName;
             if (IsValidFileName(currentFileInfo.FileSystemInfo.FullName))
             {
                 var docs = GetAllDocuments();

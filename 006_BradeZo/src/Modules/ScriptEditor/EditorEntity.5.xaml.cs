@@ -265,6 +265,9 @@ namespace BradeZo.Modules.ScriptEditor
             makeLowerCaseMenuItem = CreateMenuItem("Make Lower Case", makeLowerCaseMenuItem_Click);
             toolbarMenuItem = CreateMenuItem("Toolbar", toolbarMenuItem_Click);
             showCompileInfo = CreateMenuItem("Compile Info", showCompileInfo_Click);
+            showCompileInfo.IsCheckable = true;
+            showCompileInfo.Checked += CompileInfoCheckChanged;
+            showCompileInfo.Unchecked += CompileInfoCheckChanged;
             var fontMenuItem1 = CreateMenuItem("Consolas", FontChanged);
             var fontMenuItem2 = CreateMenuItem("Courier New", FontChanged);
             whitespaceMenuItem = CreateMenuItem("Whitespace", whitespaceMenuItem_Click);
@@ -284,6 +287,8 @@ namespace BradeZo.Modules.ScriptEditor
             fileMenu.Items.Add(CreateMenuItem("Save", saveMenuItem_Click));
             fileMenu.Items.Add(CreateMenuItem("Save As", saveAsMenuItem_Click));
             fileMenu.Items.Add(CreateMenuItem("Save All", saveAllMenuItem_Click));
+            fileMenu.Items.Add(CreateMenuItem("Add File", MI_AddFile));
+            fileMenu.Items.Add(CreateMenuItem("Rename File", MI_Rename));
 
             var editMenu = new System.Windows.Controls.MenuItem { Header = "Edit" };
             editMenu.Items.Add(undoMenuItem);
@@ -316,6 +321,7 @@ namespace BradeZo.Modules.ScriptEditor
             var viewMenu = new System.Windows.Controls.MenuItem { Header = "View" };
             viewMenu.Items.Add(toolbarMenuItem);
             viewMenu.Items.Add(showCompileInfo);
+            viewMenu.Items.Add(CreateMenuItem("Close Compile Info", Btn_CloseCompileInfo));
             viewMenu.Items.Add(fontMenu);
             viewMenu.Items.Add(whitespaceMenuItem);
             viewMenu.Items.Add(wordWrapMenuItem);
@@ -329,6 +335,13 @@ namespace BradeZo.Modules.ScriptEditor
             viewMenu.Items.Add(foldAllMenuItem);
             viewMenu.Items.Add(unfoldAllMenuItem);
 
+            var projectMenu = new System.Windows.Controls.MenuItem { Header = "Project" };
+            projectMenu.Items.Add(CreateMenuItem("New Project", Btn_CreateNewProject_Click));
+            projectMenu.Items.Add(CreateMenuItem("Project Config", Btn_ConfigProject_Click));
+            projectMenu.Items.Add(CreateMenuItem("Delete Project", Btn_RemoveNewProject_Click));
+            projectMenu.Items.Add(CreateMenuItem("Open Project Folder", MI_OpenDir));
+            projectMenu.Items.Add(CreateMenuItem("Update APP Projects From Template", Btn_AddAPPByTemplete_Click));
+
             var windowMenu = new System.Windows.Controls.MenuItem { Header = "Window" };
             windowMenu.Items.Add(closeWindowMenuItem);
 
@@ -336,6 +349,7 @@ namespace BradeZo.Modules.ScriptEditor
             MainMenu.Items.Add(fileMenu);
             MainMenu.Items.Add(editMenu);
             MainMenu.Items.Add(viewMenu);
+            MainMenu.Items.Add(projectMenu);
             MainMenu.Items.Add(windowMenu);
 
             // 工具栏
@@ -343,6 +357,10 @@ namespace BradeZo.Modules.ScriptEditor
             newButton.Click += newMenuItem_Click;
             var openButton = new System.Windows.Controls.Button { Content = "Open" };
             openButton.Click += openMenuItem_Click;
+            var backButton = new System.Windows.Controls.Button { Content = "Back" };
+            backButton.Click += Btn_MovePrev_Click;
+            var forwardButton = new System.Windows.Controls.Button { Content = "Forward" };
+            forwardButton.Click += Btn_MoveNext_Click;
             MenuBtn1 = new FButton();
             MenuBtn2 = new Split();
             MenuBtn3 = new FButton();
@@ -351,6 +369,8 @@ namespace BradeZo.Modules.ScriptEditor
             toolStrip = new System.Windows.Controls.Primitives.ToolBarPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
             toolStrip.Children.Add(newButton);
             toolStrip.Children.Add(openButton);
+            toolStrip.Children.Add(backButton);
+            toolStrip.Children.Add(forwardButton);
             toolStrip.Children.Add(MenuBtn1);
             toolStrip.Children.Add(MenuBtn2);
             toolStrip.Children.Add(MenuBtn3);

@@ -64,9 +64,10 @@ namespace BradeZo.Items
                         }
                     }
                     
-                    // Blocks until the RPC reply arrives. With no RPC client, res is null and
-                    // nothing is updated.
-                    var res = CommandRunHelper.ClientRPCObj?.EnterNewRouteItem(Name, mark).GetAwaiter().GetResult();
+                    // Blocks until the kernel replies: over RPC, or in this process when no
+                    // kernel program runs.
+                    var res = CommandRunHelper.ClientRPCObj != null ? CommandRunHelper.ClientRPCObj.EnterNewRouteItem(Name, mark).GetAwaiter().GetResult()
+                        : new DalmeTo.Program.ClientFunc().EnterNewRouteItem(Name, mark).GetAwaiter().GetResult();
 
                     if (!string.IsNullOrEmpty(res))
                     {

@@ -158,7 +158,8 @@ namespace BradeZo.Items
             {
                 if (File.Exists(Global.Instance.ExNavigateAlgorithm) || Global.Instance.UseDllEx)
                 {
-                    ClientRPCObj?.KillAllRoute(Name).GetAwaiter().GetResult();
+                    if (ClientRPCObj != null) ClientRPCObj.KillAllRoute(Name).GetAwaiter().GetResult();
+                    else new DalmeTo.Program.ClientFunc().KillAllRoute(Name).GetAwaiter().GetResult();
                     return;
                 }
             }

@@ -379,12 +379,14 @@ namespace BradeZo.Items {
 
         private void Task_TaskFinishedEvent(object? sender, TaskFinishedEventArgs e) {
             ITaskEntity task = sender as ITaskEntity;
-            // With the external algorithm, the kill goes to the RPC client and the method returns
-            // here. None of the statistics, counters, resets or lock releases below run for this
-            // task. The RPC call blocks the event thread until it completes.
+            // With the external algorithm, the kill goes to the kernel (over RPC, or in this
+            // process when no kernel program runs) and the method returns here. None of the
+            // statistics, counters, resets or lock releases below run for this task. The call
+            // blocks the event thread until it completes.
             if (Global.Instance.UseExAlgorithm) {
                 if (File.Exists(Global.Instance.ExNavigateAlgorithm) || Global.Instance.UseDllEx) {
                     if (CommandRunHelper.ClientRPCObj != null) CommandRunHelper.ClientRPCObj?.KillAgvTaskByID(Name, task.UUID).GetAwaiter().GetResult();
+                    else new DalmeTo.Program.ClientFunc().KillAgvTaskByID(Name, task.UUID).GetAwaiter().GetResult();
                     return;
                 }
             }

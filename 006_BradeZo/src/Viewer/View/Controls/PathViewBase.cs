@@ -56,7 +56,8 @@ namespace BradeZo.Viewer.View.Controls
         public bool SingleEnterLine { get; set; } = false;
         public IPocketLines BelongPocketLines { get; set; }
         public IPocketLine PocketLine { get; set; }
-        public double RealPathLength { get; set; } = 0;
+        /// <summary>The path's real length in metres: its length in map units times Scale (metres per map unit).</summary>
+        public double RealPathLength { get => PathLength.ToWorldSize(); set { } }
         public SmartArray<IRouteWith> RouteWiths { get; set; } = new SmartArray<IRouteWith>();
         public SmartArray<IVirtualRouteWith> VirtualRouteWiths { get; set; } = new SmartArray<IVirtualRouteWith>();
         public SmartArray<IAgv> AgvOns { get; set; } = new SmartArray<IAgv>();

@@ -166,7 +166,7 @@ namespace BradeZo.Model.Navigation
                     .SetLastCanRouteStation(Prev(routeItem)?.InStation)
                     .Result();
 
-            // not built: written against a Show member of IStation/ICargoArea (and Station.ElevatorInterface) that exists nowhere (README)
+            // not built: reads a Show member that ICargoArea does not declare (README)
 #if UNBUILT_MODEL
             var haveCargo = sth.agv != null && ((sth.agv.CargoAreas?.Count ?? 0) > 0) &&
                             (sth.agv.CargoAreas?.Where(t => t.Show).Any() ?? false);
@@ -183,7 +183,7 @@ namespace BradeZo.Model.Navigation
                 {
                     bool notinterface = false;
                     IRoute sthroute = null;
-                    // not built: written against a Show member of IStation/ICargoArea (and Station.ElevatorInterface) that exists nowhere (README)
+                    // not built: reads a Show member that IStation does not declare (Station.ElevatorInterface, also called here, exists; README)
 #if UNBUILT_MODEL
                     if ((InStation as Station).ElevatorStas?.Count > 0)
                     {
@@ -289,7 +289,7 @@ namespace BradeZo.Model.Navigation
                         {
                             // A vehicle carrying a shown cargo area may not enter a station that
                             // shows one.
-                            // not built: written against a Show member of IStation/ICargoArea (and Station.ElevatorInterface) that exists nowhere (README)
+                            // not built: reads a Show member that ICargoArea does not declare (README)
 #if UNBUILT_MODEL
                             if (haveCargo &&
                                 (InStation.CargoAreas?.Where(t => t.Show).Any() ?? false))
@@ -351,7 +351,7 @@ namespace BradeZo.Model.Navigation
             {
                 bool notinterface = false;
                 IRoute sthroute = null;
-                // not built: written against a Show member of IStation/ICargoArea (and Station.ElevatorInterface) that exists nowhere (README)
+                // not built: reads a Show member that IStation does not declare (Station.ElevatorInterface, also called here, exists; README)
 #if UNBUILT_MODEL
                 if ((OutStation as Station).ElevatorStas?.Count > 0)
                 {
@@ -606,7 +606,7 @@ namespace BradeZo.Model.Navigation
 
                     if (sth.agv.EnableShuttleCarMode)
                     {
-                        // not built: written against a Show member of IStation/ICargoArea (and Station.ElevatorInterface) that exists nowhere (README)
+                        // not built: reads a Show member that ICargoArea does not declare (README)
 #if UNBUILT_MODEL
                         if (haveCargo &&
                             (OutStation.CargoAreas?.Where(t => t.Show).Any() ?? false))

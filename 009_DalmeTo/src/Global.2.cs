@@ -67,9 +67,9 @@ namespace DalmeTo
             Model.Instance.EnableCollisionArea = info.Model.EnableCollisionArea;
             Model.Instance.EnablePush = info.Model.EnablePush;
             Model.Instance.CollisionOnlyByPlan = info.Model.CollisionOnlyByPlan;
-            // The stored scale is a percentage. For example, 50 becomes 0.5, and every coordinate
-            // below is then multiplied by 1 / 0.5 = 2.
-            Model.Instance.Scale = info.Model.Scale * 0.01;
+            // The shell's Scale: real metres per map unit (0.01 by default). Positions stay in the
+            // map units they are sent in; sizes in metres reach them through ToPixelSize.
+            Model.Instance.Scale = info.Model.Scale;
             Model.Instance.DontRoutingTest = info.Model.DontRoutingTest;
             Model.Instance.UseHardwareAcc = info.Model.UseHardwareAcc;
             Model.Instance.EnablePocketLine = info.Model.EnablePocketLine;
@@ -142,7 +142,7 @@ namespace DalmeTo
                 sta.NetworkGUID = new Guid(sta.NetworkGUIDStr);
                 // CurrentIdx is the position of the station after sorting by UIdx.
                 sta.CurrentIdx = num;
-                sta.Position = GeometryHelper.ScalePoint(sta.PositionS.ToPoint(), 1 / Model.Instance.Scale);
+                sta.Position = sta.PositionS.ToPoint();
                 var str2 = sta.CargoAreasStr;
                 sta.CargoAreas = ModelHelper.ParseCargoAreas(JArray.Parse(str2));
                 sta.Network = Model.Instance.Networks.Where(x => x.ID == sta.NetworkGUID).FirstOrDefault() as Network;
@@ -177,35 +177,35 @@ namespace DalmeTo
                 if (str2 == "Line")
                 {
                     LinePath item = pathItem as LinePath;
-                    item.P1 = GeometryHelper.ScalePoint(item.P1S.ToPoint(), 1 / Model.Instance.Scale);
-                    item.P2 = GeometryHelper.ScalePoint(item.P2S.ToPoint(), 1 / Model.Instance.Scale);
+                    item.P1 = item.P1S.ToPoint();
+                    item.P2 = item.P2S.ToPoint();
                 }
                 else if (str2 == "Bezier")
                 {
                     BezierPath item = pathItem as BezierPath;
-                    item.P1 = GeometryHelper.ScalePoint(item.P1S.ToPoint(), 1 / Model.Instance.Scale);
-                    item.P2 = GeometryHelper.ScalePoint(item.P2S.ToPoint(), 1 / Model.Instance.Scale);
-                    item.C1 = GeometryHelper.ScalePoint(item.C1S.ToPoint(), 1 / Model.Instance.Scale);
-                    item.C2 = GeometryHelper.ScalePoint(item.C2S.ToPoint(), 1 / Model.Instance.Scale);
+                    item.P1 = item.P1S.ToPoint();
+                    item.P2 = item.P2S.ToPoint();
+                    item.C1 = item.C1S.ToPoint();
+                    item.C2 = item.C2S.ToPoint();
                 }
                 else if (str2 == "Arc")
                 {
                     ArcPath item = pathItem as ArcPath;
-                    item.P1 = GeometryHelper.ScalePoint(item.P1S.ToPoint(), 1 / Model.Instance.Scale);
-                    item.P2 = GeometryHelper.ScalePoint(item.P2S.ToPoint(), 1 / Model.Instance.Scale);
-                    item.Center = GeometryHelper.ScalePoint(item.CenterS.ToPoint(), 1 / Model.Instance.Scale);
+                    item.P1 = item.P1S.ToPoint();
+                    item.P2 = item.P2S.ToPoint();
+                    item.Center = item.CenterS.ToPoint();
                 }
 
                 pathItem.ID = new Guid(pathItem.IDStr);
                 pathItem.NetworkGUID = new Guid(pathItem.NetworkGUIDStr);
-                pathItem.ForbiddenAgvs.AddRange(pathItem.ForbiddenAgvsStr.Split(",", StringSplitOptions.RemoveEmptyEntries).Select(x => ModelHelper.GetAgv(x)).ToList());
+                pathItem.ForbiddenAgvs.AddRange(pathItem.ForbiddenAgvsStr.Split(",", StringSplitOptions.RemoveEmptyEntries).Select(x => Model.Instance.Agvs.FirstOrDefault(y => y.IDStr == x)).ToList());
                 pathItem.Network = Model.Instance.Networks.Where(x => x.ID == pathItem.NetworkGUID).FirstOrDefault() as Network;
                 if (pathItem.Network == null)
                     pathItem.Network = Model.Instance.Networks.FirstOrDefault();
                 var str3 = pathItem.AgvOnsStr;
                 var array2 = str3.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                // AGV IDs with no match add null entries to the list passed here.
-                pathItem.SetAgvOnsInner(array2.Select(x => Model.Instance.Agvs.Where(y => y.ID.ToString() == x).FirstOrDefault()).ToList());
+                // AGV names with no match add null entries to the list passed here.
+                pathItem.SetAgvOnsInner(array2.Select(x => Model.Instance.Agvs.Where(y => y.Name == x).FirstOrDefault()).ToList());
 
                 if (pathItem is LinePath lineTmp)
                 {
@@ -243,7 +243,7 @@ namespace DalmeTo
                 // An empty network GUID means the AGV belongs to the first network. This fails if
                 // there are no networks.
                 agv.NetworkGUID = string.IsNullOrEmpty(agv.NetworkGUIDStr) ? Model.Instance.Networks.FirstOrDefault().ID : new Guid(agv.NetworkGUIDStr);
-                agv.Position = GeometryHelper.ScalePoint(agv.PositionS.ToPoint(), 1 / Model.Instance.Scale);
+                agv.Position = agv.PositionS.ToPoint();
                 var txt = agv.CargoAreasStrs;
                 agv.CargoAreas = ModelHelper.ParseCargoAreas(JArray.Parse(txt));
                 agv.Network = Model.Instance.Networks.Where(x => x.ID == agv.NetworkGUID).FirstOrDefault() as Network;
@@ -263,6 +263,15 @@ namespace DalmeTo
             Model.Instance.Items.AddRange(Model.Instance.Agvs);
             Model.Instance.Items.AddRange(Model.Instance.Stations);
             Model.Instance.Items.AddRange(Model.Instance.Paths);
+
+            // A control area covers the items whose IDs HitItemsStr lists; each of them lists the area too.
+            foreach (ControlArea area in info.ControlAreas)
+            {
+                var hitIDs = area.HitItemsStr.Split(",", StringSplitOptions.RemoveEmptyEntries);
+                area.HitItems.AddRange(Model.Instance.Items.Where(x => hitIDs.Contains(x.ID.ToString())).ToList());
+                area.HitItems.Foreach(x => x.ControlAreas.Add(area));
+            }
+            Model.Instance.ControlAreas.AddRange(info.ControlAreas);
 
             // Pocket analysis must run after the station-path links exist in both directions.
             AnalysisPocketLines(); //口袋口相关

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Timers;
 using DalmeTo;
@@ -46,10 +47,11 @@ namespace DalmeTo
                         // The resolved type is not used; the conversion target is always T.
                         var t = Type.GetType(retInfo.TypeFullName);
                         // The reply carries Value as a string, so T must be a type
-                        // Convert.ChangeType can parse from a string under the current culture.
+                        // Convert.ChangeType can parse from a string under the invariant culture, the
+                        // one the shell formats it in (CoreHelper.convertToString).
                         // For example, "3.5" becomes 3.5 for T = double. A null Value becomes
                         // default for reference types and throws for value types.
-                        var o = (T)Convert.ChangeType(retInfo.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
+                        var o = (T)Convert.ChangeType(retInfo.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
                         return o;
                     }
                 }
@@ -108,7 +110,7 @@ namespace DalmeTo
                         var type = Type.GetType(retInfo.TypeFullName);
                         // The same conversion rules as the global overload apply: a string Value
                         // is parsed into T.
-                        var o = (T)Convert.ChangeType(retInfo.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
+                        var o = (T)Convert.ChangeType(retInfo.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
                         return o;
                     }
                 }

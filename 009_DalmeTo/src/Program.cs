@@ -1187,7 +1187,7 @@ namespace DalmeTo
                         double minStart = duration.TotalMinutes;
                         Model.Instance.EnablePush = AccessHelper.GetProperty<bool>(nameof(Model.Instance.EnablePush));
                         Model.Instance.CollisionOnlyByPlan = AccessHelper.GetProperty<bool>(nameof(Model.Instance.CollisionOnlyByPlan));
-                        Model.Instance.Scale = AccessHelper.GetProperty<double>(nameof(Model.Instance.Scale)) * 0.01;
+                        Model.Instance.Scale = AccessHelper.GetProperty<double>(nameof(Model.Instance.Scale));
                         Model.Instance.DontRoutingTest = AccessHelper.GetProperty<bool>(nameof(Model.Instance.DontRoutingTest));
                         Model.Instance.UseHardwareAcc = AccessHelper.GetProperty<bool>(nameof(Model.Instance.UseHardwareAcc));
                         Model.Instance.EnablePocketLine = AccessHelper.GetProperty<bool>(nameof(Model.Instance.EnablePocketLine));

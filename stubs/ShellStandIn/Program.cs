@@ -4,11 +4,13 @@
 //   BradeZo <map.json> [<kernel program>]        (default: the DalmeTo program beside this one)
 // It serves "ServerFunc": GetMapAsync answers the map file; GetPropertiesAsync answers from the settings the map
 // file carries, its "Model" object for the global ones and the vehicle's entry in "Agvs" for a vehicle's ("" when
-// it has none); every Call* callback is printed as "<name> <message>". It starts the kernel as StartRPCServer does,
-// connects to "ClientFunc", prints "ready", and sends each line typed on standard input as an IClientFunc call,
-// "<method> <JSON object>" or "<method> <word> ...", a station mark standing for its point in ChangeAgvOn; it
+// it has none; values in the invariant culture, as the shell's CoreHelper.convertToString writes them); every
+// Call* callback is printed as "<name> <message>". It starts the kernel as StartRPCServer does, connects to
+// "ClientFunc", prints "ready", and sends each line typed on standard input as an IClientFunc call,
+// "<method> <JSON object>" or "<method> <word> ...", a station mark standing for its map point in ChangeAgvOn; it
 // prints "= <result>" or "! <error>". It ends with its standard input.
 using System.Diagnostics;
+using System.Globalization;
 using System.IO.Pipes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -82,13 +84,12 @@ class ServerFunc : DalmeTo.Program.IServerFunc
     readonly JObject map;
     public ServerFunc(JObject map) => this.map = map;
 
-    /// <summary>"x,y" of the station marked mark, in the kernel's units (the map's divided by Scale %).</summary>
+    /// <summary>"x,y" of the station marked mark: its map point, as the shell sends a dragged vehicle's.</summary>
     public static string PointOf(JObject map, string mark)
     {
         var position = map["Stations"]?.FirstOrDefault(x => (string)x["Mark"] == mark)?["PositionS"];
         if (position == null) return mark;
-        var scale = (double)map["Model"]["Scale"] * 0.01;
-        return $"{(double)position["X"] / scale},{(double)position["Y"] / scale}";
+        return FormattableString.Invariant($"{(double)position["X"]},{(double)position["Y"]}");
     }
 
     public Task<string> GetMapAsync() => Task.FromResult(map.ToString(Formatting.None));
@@ -98,7 +99,7 @@ class ServerFunc : DalmeTo.Program.IServerFunc
         var info = JObject.Parse(message);
         var owner = (string)info["TypeName"] == "Global" ? map["Model"] : map["Agvs"]?.FirstOrDefault(x => (string)x["IDStr"] == (string)info["ID"]);
         if (owner?[(string)info["PName"]] is not JValue value) return Task.FromResult("");
-        var reply = new JObject { ["PName"] = info["PName"], ["Value"] = value.ToString(), ["TypeFullName"] = value.Value?.GetType().FullName };
+        var reply = new JObject { ["PName"] = info["PName"], ["Value"] = value.ToString(CultureInfo.InvariantCulture), ["TypeFullName"] = value.Value?.GetType().FullName };
         return Task.FromResult(reply.ToString(Formatting.None));
     }
 

@@ -29,8 +29,8 @@ namespace DalmeTo
         [ProtoMember(7), JsonProperty] public bool EnablePush { get; set; }
         [ProtoMember(8), JsonProperty] public bool CollisionOnlyByPlan { get; set; }
         /// <summary>
-        /// World units per map unit: GetMapAsync sends a percentage, CreateMapFunc stores it times
-        /// 0.01. 1 until a map is loaded.
+        /// Real metres per map unit, as the shell sends it (its default 0.01). 1 until a map is
+        /// loaded.
         /// </summary>
         [ProtoMember(9), JsonProperty] public double Scale { get; set; } = 1;
         [ProtoMember(10), JsonProperty] public int NavigateCount { get; set; }

@@ -85,10 +85,10 @@ public class RoutingTests : IDisposable
 
     static IStation Sta(string mark) => ModelHelper.GetStation(mark);
     static AgvStruct Agv(string name) => (AgvStruct)ModelHelper.GetAgv(name);
-    static string TaskJson(string agv, string dest, Guid id) => new JObject { ["agv"] = agv, ["dest"] = dest, ["id"] = id.ToString() }.ToString(Newtonsoft.Json.Formatting.None);
+    internal static string TaskJson(string agv, string dest, Guid id) => new JObject { ["agv"] = agv, ["dest"] = dest, ["id"] = id.ToString() }.ToString(Newtonsoft.Json.Formatting.None);
     /// <summary>Matches the messages about task id (a vehicle of an earlier test may still report once).</summary>
-    static Func<JObject, bool> Of(Guid id) => x => (string)x["TaskID"] == id.ToString();
-    static string[] Marks(JObject route) => route["Routes"]!.Select(x => (string)x["FromMark"]!).Append((string)route["Routes"]!.Last!["ToMark"]!).ToArray();
+    internal static Func<JObject, bool> Of(Guid id) => x => (string)x["TaskID"] == id.ToString();
+    internal static string[] Marks(JObject route) => route["Routes"]!.Select(x => (string)x["FromMark"]!).Append((string)route["Routes"]!.Last!["ToMark"]!).ToArray();
 
     static async Task Until(Func<bool> condition)
     {

@@ -780,7 +780,6 @@ namespace BradeZo.Model
                 lastRouteItem?.OutStation?.ResPoint.AsTargetRouteItemsRemove(lastRouteItem);
                 ((Agv)agv).RouteFinishedEventTrigger();
                 ((Agv)agv).TaskFinishedIn(task);
-                agv?.TaskKill(task);
             }
 
             /**

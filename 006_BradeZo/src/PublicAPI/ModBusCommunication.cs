@@ -364,7 +364,7 @@ namespace BradeZo.PublicAPI
                                 // Retries) × 1500 ms, e.g. 6 s with 3 retries.
                                 masterNet = ModbusIpMaster.CreateIp(tcpClient);
                                 masterNet.Transport.Retries = 0;   //不重试
-                                masterNet.Transport.ReadTimeout = 1500;
+                                masterNet.Transport.ReadTimeout = Transport.ReadTimeout;
                                 masterNet.Transport.WriteTimeout = 1500;
                                 connectStatus = true;
                                 ReConnectting = false;
@@ -375,7 +375,7 @@ namespace BradeZo.PublicAPI
                                 // carry no MBAP header, so the device must expect RTU over TCP.
                                 masterSerial = ModbusSerialMaster.CreateRtu(tcpClient);
                                 masterSerial.Transport.Retries = 0;   //不重试
-                                masterSerial.Transport.ReadTimeout = 1500;
+                                masterSerial.Transport.ReadTimeout = Transport.ReadTimeout;
                                 masterSerial.Transport.WriteTimeout = 1500;
                                 connectStatus = true;
                                 ReConnectting = false;
@@ -386,7 +386,7 @@ namespace BradeZo.PublicAPI
                                 // stream.
                                 masterSerial = ModbusSerialMaster.CreateAscii(tcpClient);
                                 masterSerial.Transport.Retries = 0;   //不重试
-                                masterSerial.Transport.ReadTimeout = 1500;
+                                masterSerial.Transport.ReadTimeout = Transport.ReadTimeout;
                                 masterSerial.Transport.WriteTimeout = 1500;
                                 connectStatus = true;
                                 ReConnectting = false;
@@ -438,7 +438,7 @@ namespace BradeZo.PublicAPI
                     udpClient.Connect(ipAdress, port);
                     masterNet = ModbusIpMaster.CreateIp(udpClient);
                     masterNet.Transport.Retries = 0;   //不重试
-                    masterNet.Transport.ReadTimeout = 1500;
+                    masterNet.Transport.ReadTimeout = Transport.ReadTimeout;
                     masterNet.Transport.WriteTimeout = 1500;
                     connectStatus = true;
                     return true;
@@ -453,7 +453,7 @@ namespace BradeZo.PublicAPI
                     masterSerial = ModbusSerialMaster.CreateRtu(udpClient);
                     
                     masterSerial.Transport.Retries = 0;   //不重试
-                    masterSerial.Transport.ReadTimeout = 1500;
+                    masterSerial.Transport.ReadTimeout = Transport.ReadTimeout;
                     masterSerial.Transport.WriteTimeout = 1500;
                     connectStatus = true;
                     return true;
@@ -467,7 +467,7 @@ namespace BradeZo.PublicAPI
 
                     masterSerial = ModbusSerialMaster.CreateAscii(udpClient);
                     masterSerial.Transport.Retries = 0;   //不重试
-                    masterSerial.Transport.ReadTimeout = 1500;
+                    masterSerial.Transport.ReadTimeout = Transport.ReadTimeout;
                     masterSerial.Transport.WriteTimeout = 1500;
                     connectStatus = true;
                     return true;
@@ -503,7 +503,7 @@ namespace BradeZo.PublicAPI
                     // device expecting that framing will answer.
                     masterNet = ModbusIpMaster.CreateIp(serialPort);
                     masterNet.Transport.Retries = 0;   //不重试
-                    masterNet.Transport.ReadTimeout = 1500;
+                    masterNet.Transport.ReadTimeout = Transport.ReadTimeout;
                     masterNet.Transport.WriteTimeout = 1500;
                     connectStatus = true;
                     return true;
@@ -514,7 +514,7 @@ namespace BradeZo.PublicAPI
                     serialPort.Open();
                     masterSerial = ModbusSerialMaster.CreateRtu(serialPort);
                     masterSerial.Transport.Retries = 0;   //不重试
-                    masterSerial.Transport.ReadTimeout = 1500;
+                    masterSerial.Transport.ReadTimeout = Transport.ReadTimeout;
                     masterSerial.Transport.WriteTimeout = 1500;
                     connectStatus = true;
                     return true;
@@ -525,7 +525,7 @@ namespace BradeZo.PublicAPI
                     serialPort.Open();
                     masterSerial = ModbusSerialMaster.CreateAscii(serialPort);
                     masterSerial.Transport.Retries = 0;   //不重试
-                    masterSerial.Transport.ReadTimeout = 1500;
+                    masterSerial.Transport.ReadTimeout = Transport.ReadTimeout;
                     masterSerial.Transport.WriteTimeout = 1500;
                     connectStatus = true;
                     return true;
@@ -541,8 +541,12 @@ namespace BradeZo.PublicAPI
 
         ModbusIpMaster masterNet;
         ModbusSerialMaster masterSerial;
-        /// <summary>The transport of the master in use (TCP or serial).</summary>
-        public Modbus.IO.ModbusTransport Transport => masterNet?.Transport ?? masterSerial?.Transport;
+        /// <summary>
+        /// The link's read timeout: there before the first connect finishes (and after it fails),
+        /// kept across reconnects, and taken by every master created.
+        /// </summary>
+        public TransportTimeouts Transport { get; } = new TransportTimeouts();
+        public class TransportTimeouts { public int ReadTimeout { get; set; } = 1500; }
 
         #region 通讯发送Client
         /// <summary>

@@ -112,7 +112,7 @@ namespace BradeZo.Modules.Database.DB {
                 var fields = DDatabaseHelper.GetFields(this, tbl);
                 int i = 0;
                 foreach (var v in values)
-                    cmd.Parameters.AddWithValue("@p" + i++, v.Value == null ? DBNull.Value : DDatabaseHelper.ObjToString(v, fields));
+                    cmd.Parameters.AddWithValue("@p" + i++, DDatabaseHelper.ObjToString(v, fields));
             }
             return cmd.ExecuteNonQuery();
         }
@@ -345,7 +345,7 @@ namespace BradeZo.Modules.Database.DB {
                     cmd.CommandText = $"replace into `{tbl}` ({string.Join(",", values.Select(x => x.Name))}) values ({Names(values)})";
                     int i = 0;
                     foreach (var v in values)
-                        cmd.Parameters.AddWithValue("@p" + i++, v.Value == null ? DBNull.Value : DDatabaseHelper.ObjToString(v, fields));
+                        cmd.Parameters.AddWithValue("@p" + i++, DDatabaseHelper.ObjToString(v, fields));
                     await cmd.ExecuteNonQueryAsync();
                 }
                 return true;

@@ -336,7 +336,7 @@ namespace BradeZo.View.Task
         }
 
 
-        private void DragCanvas_OnZoom(object sender, ZoomEventArgs e)
+        private void DragCanvas_OnZoom(object sender, BradeZo.Dispatch.LowCode.Controls.ZoomEventArgs e)
         {
             _viewportBinding?.UpdateTarget();
         }

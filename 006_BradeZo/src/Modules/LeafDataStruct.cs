@@ -516,6 +516,8 @@ namespace BradeZo.Modules
                         
                     }
                 }
+                if (jsFunc?.Count > 0)
+                    totalJSFucs.Add(jsFunc);
                 List<(string, List<string>)> totalJSFuncProperys = new List<(string, List<string>)>();
                 Dictionary<string,string> container = new Dictionary<string,string>();
                 foreach (var item in totalJSFucs)

@@ -274,6 +274,14 @@ namespace BradeZo.PublicAPI.WebHttp
                     RequestPath = "/node_modules",
                     EnableDirectoryBrowsing = true
                 });
+                // JumpPage answers "/pages/noOpen.html" for a menu entry with no page.
+                app.UseFileServer(new FileServerOptions
+                {
+                    FileProvider = new PhysicalFileProvider(
+                        System.IO.Path.Combine(builder.Environment.ContentRootPath, "pages")),
+                    RequestPath = "/pages",
+                    EnableDirectoryBrowsing = true
+                });
 
             }
             catch

@@ -14,6 +14,8 @@ namespace BradeZo.Viewer.View.Controls
     /// </summary>
     public class ElevatorPathView : LineView
     {
+        /// <summary>Not on the toolbar: no drawing tool of its own.</summary>
+        public static new SDrawingInfo Info { get; set; }
         /// <summary>The link's paint; its colour follows the theme ("地图画布电梯连接线颜色").</summary>
         public static SKPaint linePaint = new SKPaint
         {

@@ -30,6 +30,8 @@ namespace BradeZo.Viewer.View.Controls
     /// </summary>
     public abstract class PathViewBase : SDrawing
     {
+        /// <summary>No drawing tool of its own (each control type in this namespace has an Info).</summary>
+        public static SDrawingInfo Info { get; set; }
         #region State
         public bool Unavailable { get; set; } = false;
         public bool NeedRestrictionCache { get; set; } = false;
@@ -305,6 +307,8 @@ namespace BradeZo.Viewer.View.Controls
     /// </summary>
     public abstract class ShapePathView : PathViewBase
     {
+        /// <summary>No drawing tool of its own.</summary>
+        public static new SDrawingInfo Info { get; set; }
         public override Point KeyPoint => Center;
 
         /// <summary>

@@ -204,7 +204,7 @@ namespace BradeZo.Viewer.View.Controls
     }
 
     /// <summary>Comparisons of ratios with a tolerance.</summary>
-    public static class FloatExtensions
+    internal static class FloatExtensions
     {
         public static bool Nearly(this float value, float target, float tolerance) => Math.Abs(value - target) <= tolerance;
     }

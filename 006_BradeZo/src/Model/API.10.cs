@@ -600,7 +600,22 @@ namespace BradeZo.Model
         /// </summary>
         internal class ModbusCommu : IDisposable, IAPICommu
         {
-            public System.Threading.ReaderWriterLock Lock { get; } = new System.Threading.ReaderWriterLock();
+            public CommuLock Lock { get; } = new CommuLock();
+
+            /// <summary>
+            /// A reader/writer lock tied to no thread: the calls in API.3.3.cs take it on the
+            /// caller's thread and release it in their continuation, on a pool thread, which a
+            /// ReaderWriterLock refuses. Every call site waits with Timeout.Infinite.
+            /// </summary>
+            internal class CommuLock
+            {
+                readonly SemaphoreSlim write = new SemaphoreSlim(1, 1);
+                int readers;
+                public void AcquireWriterLock(int millisecondsTimeout) => write.Wait(millisecondsTimeout);
+                public void ReleaseWriterLock() => write.Release();
+                public void AcquireReaderLock(int millisecondsTimeout) { lock (this) if (readers++ == 0) write.Wait(millisecondsTimeout); }
+                public void ReleaseReaderLock() { lock (this) if (--readers == 0) write.Release(); }
+            }
 
             public override bool Equals(object? obj)
             {

@@ -25,8 +25,8 @@ namespace BradeZo.Model
                 if (exist == null)
                 exist = CreateModbus(mode, ip, port, slaveID);
             }
-            // Taken before the background write. On the normal path it is released at the end of
-            // the continuation.
+            // Taken before the background write. It is released at the end of the continuation,
+            // or before the retry call.
             exist.Lock.AcquireWriterLock(Timeout.Infinite);
             Task.Run(() => {
                     exist.ModBus.WriteMultipleRegisters(addr, value);
@@ -36,11 +36,13 @@ namespace BradeZo.Model
                     g = ModbusCommus.Where(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID).FirstOrDefault();
                 // Retries only while the entry is still cached, the connection reports
                 // disconnected, and ReadTimeout is below 10000. Each retry adds 1000 ms. Starting
-                // from 3000 that gives seven retries, the last at 10000. The raised timeout stays
-                // on the shared connection for later calls.
+                // from 1500 (the Transport default) that gives nine retries, the last raising it
+                // to 10500. The raised timeout stays on the shared connection for later calls.
+                // The lock is released first, because the retry takes it again.
                 if (g!=null &&   exist.ModBus.Transport.ReadTimeout < 10000&&g.ModBus?.ConnectStatus == false)
                 {
                     exist.ModBus.Transport.ReadTimeout += 1000;
+                    exist.Lock.ReleaseWriterLock();
                     WriteMultipleRegistersTimeoutRetry(mode, ip, port, slaveID, addr, value, errorCallback, writeCallback);
                         return;
                 }
@@ -233,10 +235,12 @@ namespace BradeZo.Model
                     g = ModbusCommus.Where(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID).FirstOrDefault();
 
                 // Applies the same rule as the write path: the entry must still be cached, the
-                // timeout below 10000, and the connection disconnected. Each retry adds 1000 ms.
+                // timeout below 10000, and the connection disconnected. Each retry adds 1000 ms,
+                // and the lock is released before the retry takes it again.
                 if (g != null && exist.ModBus.Transport.ReadTimeout < 10000&&g.ModBus?.ConnectStatus == false)
                 {
                     exist.ModBus.Transport.ReadTimeout += 1000;
+                    exist.Lock.ReleaseReaderLock();
                     ReadHoldingRegistersTimeoutRetry(mode, ip, port, slaveID, addr, regLen, errorCallback, readCallback);
                     return ;
                 }

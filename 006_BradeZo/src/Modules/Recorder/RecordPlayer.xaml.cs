@@ -58,12 +58,12 @@ namespace BradeZo.Modules.Recorder
         }
         private void Apply_Click(object sender, RoutedEventArgs e)
         {
-            if (Btn_Play.Content == "播放".Map())
+            if ((string)Btn_Play.Content == "播放".Map())
             {
                 Btn_Play.Content = "暂停".Map();
                 this.PlayFlag = true;
             }
-            else if (Btn_Play.Content == "暂停".Map())
+            else if ((string)Btn_Play.Content == "暂停".Map())
             {
                 Btn_Play.Content = "播放".Map();
                 this.PlayFlag = false;

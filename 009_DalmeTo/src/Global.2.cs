@@ -205,7 +205,7 @@ namespace DalmeTo
                 var str3 = pathItem.AgvOnsStr;
                 var array2 = str3.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 // AGV names with no match add null entries to the list passed here.
-                pathItem.SetAgvOnsInner(array2.Select(x => Model.Instance.Agvs.Where(y => y.Name == x).FirstOrDefault()).ToList());
+                pathItem.SetAgvOnsInner(array2.Select(x => ModelHelper.GetAgv(x)).ToList());
 
                 if (pathItem is LinePath lineTmp)
                 {

@@ -16,6 +16,24 @@ sealed class ShellSide : Program.IServerFunc
     public readonly ConcurrentDictionary<string, string> AgvProperties = new();
     readonly List<(string Name, JObject Message)> calls = new();
 
+    /// <summary>Puts this side in place and loads its map, as the running program joins them.</summary>
+    public void Join()
+    {
+        Program.Dispose();
+        Program.ServerRPCObj = this;
+        Global.CreateMapFunc(Map);
+    }
+
+    /// <summary>Kills the tests' tasks (vehicles left without tasks make no more calls while their loops
+    /// wind down) and takes this side away.</summary>
+    public void Leave()
+    {
+        foreach (var task in Model.Instance.Agvs.SelectMany(x => x.Tasks).ToList())
+            task.Kill();
+        Program.Dispose();
+        Program.ServerRPCObj = null;
+    }
+
     public Task<string> GetMapAsync() => Task.FromResult(Map);
     public Task<string> GetPropertiesAsync(string message)
     {
@@ -67,21 +85,8 @@ public class RoutingTests : IDisposable
     readonly ShellSide shell = new();
     readonly Program.ClientFunc client = new();
 
-    public RoutingTests()
-    {
-        Program.Dispose();
-        Program.ServerRPCObj = shell;
-        Global.CreateMapFunc(shell.Map);
-    }
-
-    public void Dispose()
-    {
-        // Vehicles left without tasks make no more calls while their loops wind down.
-        foreach (var task in Model.Instance.Agvs.SelectMany(x => x.Tasks).ToList())
-            task.Kill();
-        Program.Dispose();
-        Program.ServerRPCObj = null;
-    }
+    public RoutingTests() => shell.Join();
+    public void Dispose() => shell.Leave();
 
     static IStation Sta(string mark) => ModelHelper.GetStation(mark);
     static AgvStruct Agv(string name) => (AgvStruct)ModelHelper.GetAgv(name);

@@ -19,20 +19,8 @@ public class ShellMapTests : IDisposable
     readonly ShellSide shell = new() { Map = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "shellmap.json")) };
     readonly Program.ClientFunc client = new();
 
-    public ShellMapTests()
-    {
-        Program.Dispose();
-        Program.ServerRPCObj = shell;
-        Global.CreateMapFunc(shell.Map);
-    }
-
-    public void Dispose()
-    {
-        foreach (var task in Model.Instance.Agvs.SelectMany(x => x.Tasks).ToList())
-            task.Kill();
-        Program.Dispose();
-        Program.ServerRPCObj = null;
-    }
+    public ShellMapTests() => shell.Join();
+    public void Dispose() => shell.Leave();
 
     static IStation Sta(string mark) => ModelHelper.GetStation(mark);
     static IPath PathOf(string name) => Model.Instance.Paths.Single(x => x.DefaultName == name);

@@ -19,18 +19,18 @@ namespace BradeZo.Dispatch
         }
 
         /// <summary>
-        /// Queues the action on the UI thread; the task ends when it has run. With no UI thread
-        /// (no application), the action runs at once on the calling thread.
+        /// Runs the action on the UI thread and returns once it has run: at once when the caller
+        /// is the UI thread (or there is none, with no application), otherwise through the
+        /// dispatcher, waiting for it.
         /// </summary>
         public Task RunByUiThread(Action action)
         {
             var ui = dispatcher ?? Application.Current?.Dispatcher;
-            if (ui == null)
-            {
+            if (ui == null || ui.CheckAccess())
                 action();
-                return Task.CompletedTask;
-            }
-            return ui.InvokeAsync(action).Task;
+            else
+                ui.Invoke(action);
+            return Task.CompletedTask;
         }
     }
 }

@@ -715,6 +715,7 @@ namespace BradeZo.Items
             if (jobj["DataType"] != null) DataType = (DataTypeEnum)(jobj["DataType"].ToObject<int>());
             if (jobj["DbName"] != null) DbName= jobj["DbName"].ToObject<string>();
             if (jobj["Url"] != null) Url = jobj["Url"].ToObject<string>();
+            if (jobj["Server"] != null) Server = jobj["Server"].ToObject<string>();
             if (jobj["Port"] != null) Port = jobj["Port"].ToObject<int>();
             if (jobj["User"] != null) User = jobj["User"].ToObject<string>();
             if (jobj["Password"] != null) Password = jobj["Password"].ToObject<string>();
@@ -730,6 +731,7 @@ namespace BradeZo.Items
             jobj.Add(new JProperty("DataType", (int)DataType));
             jobj.Add(new JProperty("DbName", DbName));
             jobj.Add(new JProperty("Url", Url));
+            jobj.Add(new JProperty("Server", Server));
             jobj.Add(new JProperty("Port", Port));
             jobj.Add(new JProperty("User", User));
             jobj.Add(new JProperty("Password", Password));

@@ -35,6 +35,7 @@ public partial class CargoDatabaseConfigWin : Window
             TB_Type.FindChild<ComboBox>().SelectedIndex = 2;
         TB_Name.FindChild<TextBox>().Text = CargoInfoCollection.Instance.DbName;
         TB_DBIP.FindChild<TextBox>().Text = CargoInfoCollection.Instance.Url;
+        TB_ServerName.FindChild<TextBox>().Text = CargoInfoCollection.Instance.Server;
         TB_DBPort.FindChild<TextBox>().Text = CargoInfoCollection.Instance.Port.ToString();
         TB_User.FindChild<TextBox>().Text = CargoInfoCollection.Instance.User;
         TB_Password.FindChild<TextBox>().Text = CargoInfoCollection.Instance.Password;

@@ -38,9 +38,9 @@ namespace BradeZo.Modules.Warning
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // The list is bound one-way to the singleton's Filters, so it follows changes made
-            // anywhere in that collection.
-            LV_Filters.SetBinding(System.Windows.Controls.ListView.ItemsSourceProperty, new Binding("Filters")
+            // The list is bound one-way to the list inside the singleton's FilterCollection
+            // (Filters.Filters), so it follows changes made anywhere in that collection.
+            LV_Filters.SetBinding(System.Windows.Controls.ListView.ItemsSourceProperty, new Binding("Filters.Filters")
             { Source = DWarningCollection.Instance, Mode = BindingMode.OneWay });
 
         }

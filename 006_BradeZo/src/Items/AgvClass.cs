@@ -46,10 +46,6 @@ namespace BradeZo.Items
             //产生状态
             Status = new StatusCollection(this);
             Status[MasterStatusEnum.Idle].Active();
-            // With the kernel in this process, its routes and callbacks reach this vehicle through
-            // the kernel vehicle's events (Agv.3 handlers), once the kernel has it.
-            if (Global.Instance.UseExAlgorithm)
-                _ = WaitEstablishCommunicate();
 
             // The background pick-and-drop cycle is polled every 500 ms until processBreakFlag is
             // set. Step 0 drives to the pickup mark and loads, step 1 drives to the delivery mark

@@ -223,7 +223,7 @@ namespace BradeZo.Model
             }
         }
 
-        public class ServerFunc
+        public class ServerFunc : DalmeTo.Program.IServerFunc
         {
             /// <summary>
             /// 上传地图

@@ -554,6 +554,10 @@ namespace BradeZo.Viewer.View
                 else
                 {
                     CommandRunHelper.ServerFunc ap = new CommandRunHelper.ServerFunc();
+                    // The kernel in this process calls the shell back through ap, as over the pipes;
+                    // the previous project's map goes first, as ClientFunc.Reload does.
+                    DalmeTo.Program.Dispose();
+                    DalmeTo.Program.ServerRPCObj = ap;
                     var g = ap.GetMapAsync().GetAwaiter().GetResult();
                     DalmeTo.Global.CreateMapFunc(g);
                 }

@@ -530,7 +530,8 @@ namespace BradeZo.Model
                     controlAreasConv.AllowMultiPass = controlAreas.AllowMultiPass;
                     controlAreasConv.EnterWait = controlAreas.EnterWait;
                     controlAreasConv.CollisionMaxCapacity = controlAreas.CollisionMaxCapacity;
-                    controlAreasConv.HitItemsStr = string.Join(",", controlAreas.HitItems.Where(x => x != null).Select(x => x.ID));
+                    // A path goes by its view's ID, the ID the kernel knows it by (pathConv.IDStr above).
+                    controlAreasConv.HitItemsStr = string.Join(",", controlAreas.HitItems.Where(x => x != null).Select(x => (x.View as IPath)?.ID ?? x.ID));
                     info.ControlAreas.Add(controlAreasConv);
                 });
 

@@ -599,6 +599,7 @@ namespace BradeZo.Viewer.View.Controls
             PlaceHandlers();
             if (!Global.Instance.IgnoreAnalysis && !NeedInvalidate && !DontAnalysis)
                 Analysis();
+            ControlAreaView.ItemDetectControlAreas(Model);
             base.CalcBound();
         }
 

@@ -1215,6 +1215,7 @@ namespace BradeZo.Viewer.View.Controls
                 }
             }
 
+            ControlAreaView.ItemDetectControlAreas(Model);
             base.CalcBound();
         }
 

@@ -69,7 +69,8 @@ namespace BradeZo.Modules.ScriptEditor
         private static AssemblyReferenceCollection local;
 
         /// <summary>
-        /// The running framework's assemblies (NETCore and WindowsDesktop).
+        /// The running framework's assemblies, WindowsDesktop before NETCore: NETCore.App's
+        /// WindowsBase, System.Drawing and Microsoft.VisualBasic are older facades of the shell's own.
         /// </summary>
         public static AssemblyReferenceCollection AssemblyReferenceCollection_DotNet
         {
@@ -80,7 +81,7 @@ namespace BradeZo.Modules.ScriptEditor
                     dotNet = new AssemblyReferenceCollection();
                     string coreDir = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory();
                     string desktopDir = Path.GetDirectoryName(typeof(System.Windows.Window).Assembly.Location);
-                    foreach (var dir in new[] { coreDir, desktopDir }.Distinct())
+                    foreach (var dir in new[] { desktopDir, coreDir }.Distinct())
                         AddManaged(dotNet, dir, SearchOption.TopDirectoryOnly, AssemblyReference.ReferenceType.DotNetFolder);
                 }
                 return dotNet;
@@ -177,7 +178,9 @@ namespace BradeZo.Modules.ScriptEditor
             List<AssemblyInfo> used = new List<AssemblyInfo>();
             List<MetadataReference> metadataReferences = new List<MetadataReference>();
             HashSet<string> names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (var info in references ?? new List<AssemblyInfo>())
+            // The desktop framework's files go first, also for projects saved with NETCore.App first.
+            string desktopDir = Path.GetDirectoryName(typeof(System.Windows.Window).Assembly.Location);
+            foreach (var info in (references ?? new List<AssemblyInfo>()).OrderBy(x => Path.GetDirectoryName(x.Location ?? "") != desktopDir))
             {
                 string location = info.Location;
                 if (string.IsNullOrEmpty(location) || !File.Exists(location))

@@ -492,7 +492,6 @@ namespace BradeZo.Viewer.View.Controls
                     }
                 }
             }
-            ControlAreaView.ItemDetectControlAreas(Model);
             // base.CalcBound runs last, after Bound, Center, Size and PathLength are final.
             base.CalcBound();
         }

@@ -31,10 +31,9 @@ namespace BradeZo.Model
             // Connections are shared through ModbusCommus and matched on mode, IP, port and
             // slave ID together, so two slave IDs behind one IP get separate entries.
             var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
-            // The found entry is reused only when its ConnectStatus is false. In every other case,
-            // including when no entry exists, a new ModbusCommu is created and added to the global
-            // list.
-            if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
+            // The found entry is reused; only when no entry exists is a new ModbusCommu created and
+            // added to the global list.
+            if (exist != null && exist.ModBus != null)
             {
                 // This is the reconnect budget for an entry found in the list. The branch that
                 // creates a new entry starts with 5.
@@ -46,8 +45,7 @@ namespace BradeZo.Model
                         .WriteSingleRegisterAsync(addr, value)
                         .ContinueWith(t =>
                         {
-                            // ConnectStatus is read again here, after the write task has finished,
-                            // instead of reusing the result of the check above.
+                            // ConnectStatus is read here, after the write task has finished.
                             if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus && retryCnt > 0)
                             {
                                 // 更新连接
@@ -233,9 +231,8 @@ namespace BradeZo.Model
             // Same four-part key as the register writes. A coil write and a register write to one
             // device share the entry.
             var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
-            // Same rule as the register write: only an entry with ConnectStatus false is reused,
-            // otherwise a new one is added.
-            if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
+            // Same rule as the register write: a found entry is reused, otherwise a new one is added.
+            if (exist != null && exist.ModBus != null)
             {
                 var retryCnt = 30;
                 var retry = false;
@@ -412,9 +409,8 @@ namespace BradeZo.Model
         {
             // Same shared-connection key as the single-register write.
             var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
-            // Only an entry with ConnectStatus false is reused. Otherwise a new entry is added to
-            // the global list.
-            if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
+            // A found entry is reused. Otherwise a new entry is added to the global list.
+            if (exist != null && exist.ModBus != null)
             {
                 var retryCnt = 30;
                 var retry = false;
@@ -630,8 +626,8 @@ namespace BradeZo.Model
         {
             // Same four-part connection key as the other Modbus calls.
             var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
-            // Only an entry with ConnectStatus false is reused. Otherwise a new entry is added.
-            if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
+            // A found entry is reused. Otherwise a new entry is added.
+            if (exist != null && exist.ModBus != null)
             {
                 var retryCnt = 30;
                 var retry = false;
@@ -840,8 +836,8 @@ namespace BradeZo.Model
 
             // Reads and writes with the same mode, IP, port and slave ID use one shared entry.
             var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
-            // As with the writes, only an entry with ConnectStatus false is reused.
-            if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
+            // As with the writes, a found entry is reused.
+            if (exist != null && exist.ModBus != null)
             {
                 var retryCnt = 30;
                 var retry = false;
@@ -990,8 +986,8 @@ namespace BradeZo.Model
             Action<bool[]> readCallback, Action<string> errorCallback, int timeoutMs = 2000)
         {
             var exist = ModbusCommus.FirstOrDefault(x => x.Mode == mode && x.IP == ip && x.Port == port && x.SlaveID == slaveID);
-            // Only an entry with ConnectStatus false is reused. Otherwise a new entry is added.
-            if (exist != null && exist.ModBus != null && !exist.ModBus.ConnectStatus)
+            // A found entry is reused. Otherwise a new entry is added.
+            if (exist != null && exist.ModBus != null)
             {
                 var retryCnt = 30;
                 var retry = false;

@@ -282,7 +282,7 @@ namespace BradeZo.Viewer.View.CargoDir
             else if(Modified!=null)
             {
                 string nameTest = Common.FindChild<TextBox>(TB_Name).Text;
-                var existOne = CargoInfoCollection.Instance.CargoInfos.Where(x=>x.Name== nameTest).FirstOrDefault();
+                var existOne = CargoInfoCollection.Instance.CargoAreaInfos.Where(x=>x.Name== nameTest).FirstOrDefault();
                 // The edited entry may keep its own name; only a different entry with the same
                 // name blocks the save.
                 if(existOne!=null&&existOne!=Modified)

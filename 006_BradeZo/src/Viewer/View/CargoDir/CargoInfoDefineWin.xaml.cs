@@ -254,6 +254,8 @@ namespace BradeZo.Viewer.View.CargoDir
             }
 
             ci.Name = TB_Name.FindChild<TextBox>().Text;
+            if (TB_Quality.FindChild<TextBox>().Text?.isNumber() == true)
+                ci.Quality = Convert.ToDouble(TB_Quality.FindChild<TextBox>().Text);
             
             var size = TB_Size.FindChild<CargoSizeConfig>();
             ci.Size = new CargoSize(size.SizeWidth, size.SizeLength, size.SizeHeight);

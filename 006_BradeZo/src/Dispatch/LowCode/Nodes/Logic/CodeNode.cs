@@ -183,8 +183,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             Code = new ValueNodeInput<string> { Name = "代码", Editor = new EditorCodeVM(), ShowValuePreview = false, HiddenWhenFreeze = true };
             Imports = new ValueNodeInput<object> { Name = "命名空间", Editor = new EditorListBoxVM(), ShowValuePreview = false, HiddenWhenFreeze = true };
             Imports.Editor.Items = new ObservableCollection<string> { "System", "System.IO", "System.Linq", "System.Collections.Generic", "System.Text", "System.Net", "System.Threading"
-                        , "System.Collections.ObjectModel", "System.ComponentModel", "Microsoft.CSharp", "BradeZo", "BradeZo.Dispatch.DModel", "BradeZo.PublicAPI",
-                        "BradeZo.Dispatch", "BradeZo.Dispatch.Navigation", "BradeZo.Dispatch.LowCode", "BradeZo.Dispatch.LowCode.Nodes",
+                        , "System.Collections.ObjectModel", "System.ComponentModel", "Microsoft.CSharp", "BradeZo", "BradeZo.Model", "BradeZo.PublicAPI",
+                        "BradeZo.Dispatch", "BradeZo.Model.Navigation", "BradeZo.Dispatch.LowCode", "BradeZo.Dispatch.LowCode.Nodes",
                         "BradeZo.Dispatch.LowCode.Nodes.Logic" };
             InputsAdd(UserName);
             InputsAdd(Define);

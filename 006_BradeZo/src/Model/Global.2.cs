@@ -89,11 +89,12 @@ namespace BradeZo.Model
                 }
             }
 
-            foreach (var net in Networks)
+            foreach (var net in Networks.Concat(WareHouseNetworks))
             {
                 net.DeleteItems();
             }
             Networks.Clear();
+            WareHouseNetworks.Clear();
         }
 
         public void NetworkForeach(Action<INetwork> action)

@@ -30,8 +30,8 @@ namespace BradeZo.Viewer.View
             {
                 var app = Application.Current;
                 if (app == null) return text;
-                var dict = app.Resources.MergedDictionaries.LastOrDefault(x => x.Source != null
-                    && x.Source.OriginalString.ToLower().Contains("localization"));
+                var dict = app.Resources.MergedDictionaries.LastOrDefault(x => x.Source == null
+                    || x.Source.OriginalString.ToLower().Contains("localization"));
                 if (dict != null && dict.Contains(text) && dict[text] is string s) return s;
             }
             catch { }

@@ -1683,6 +1683,7 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
 
         // 运行时属性
         var p = collection.PropertyAdd<AgvView, INetwork>(c => c.MapNetWork, nameof(MapNetWork), SavePropertyDetail.SerializeModeEnum.FileSystem);
+        p.ValueConverterType = typeof(Network);
 
         p = collection.PropertyAdd<AgvView, Color>(c => c.AgvNameTextColor, nameof(AgvNameTextColor), SavePropertyDetail.SerializeModeEnum.FileSystem);
 

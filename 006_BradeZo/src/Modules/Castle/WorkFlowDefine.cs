@@ -179,7 +179,9 @@ namespace BradeZo.Modules.Castle
             {
                 var para = new Para();
                 para.GenerateBy = paraRelation;
+                para.Value = paraRelation.ParaType == ParaTypeEnum.Constant ? paraRelation.RelationExpression : paraRelation.DoExpression?.Invoke(workFlow.Blocks, workFlow.ParaCs);
                 workFlow.Paras.Add(para);
+                workFlow.ParaCs.Paras.Add(para);
             }
 
 

@@ -169,7 +169,7 @@ namespace BradeZo.Modules.Castle
             SetResult<List<Model.Interface.IStation>>(
                 FunctionFactory("系统资源", "站点集合", false, async (unit) =>
                 {
-                    return new Result();
+                    return new Result() { Value = BradeZo.Model.Global.Instance.Stations.ToList() };
                 }),
                 "Stations"
             );
@@ -177,7 +177,7 @@ namespace BradeZo.Modules.Castle
             SetResult<List<Viewer.View.IPath>>(
                 FunctionFactory("系统资源", "路径集合", false, async (unit) =>
                 {
-                    return new Result();
+                    return new Result() { Value = BradeZo.Model.Global.Instance.Paths.ToList() };
                 }),
                 "Paths"
             );
@@ -194,7 +194,7 @@ namespace BradeZo.Modules.Castle
                 AddParaDefine<double>(
                 AddParaDefine<double>(FunctionFactory("简单数学", "加法", false, async unit =>
                 {
-                    return new Result();
+                    return new Result() { Value = DDatabaseHelper.ToObject<double>(unit["d1"]) + DDatabaseHelper.ToObject<double>(unit["d2"]) };
                 }), "d1", "被加数"), "d2", "加数"),
                 "和"
             );
@@ -203,7 +203,7 @@ namespace BradeZo.Modules.Castle
                AddParaDefine<double>(
                AddParaDefine<double>(FunctionFactory("简单数学", "减法", false, async unit =>
                {
-                   return new Result();
+                   return new Result() { Value = DDatabaseHelper.ToObject<double>(unit["d1"]) - DDatabaseHelper.ToObject<double>(unit["d2"]) };
                }), "d1", "被减数"), "d2", "减数"),
                "差"
            );
@@ -212,7 +212,7 @@ namespace BradeZo.Modules.Castle
                AddParaDefine<double>(
                AddParaDefine<double>(FunctionFactory("简单数学", "乘法", false, async unit =>
                {
-                   return new Result();
+                   return new Result() { Value = DDatabaseHelper.ToObject<double>(unit["d1"]) * DDatabaseHelper.ToObject<double>(unit["d2"]) };
                }), "d1", "被乘数"), "d2", "乘数"),
                "积"
            );
@@ -221,7 +221,7 @@ namespace BradeZo.Modules.Castle
                AddParaDefine<double>(
                AddParaDefine<double>(FunctionFactory("简单数学", "除法", false, async unit =>
                {
-                   return new Result();
+                   return new Result() { Value = DDatabaseHelper.ToObject<double>(unit["d1"]) / DDatabaseHelper.ToObject<double>(unit["d2"]) };
                }), "d1", "被除数"), "d2", "除数"),
                "商"
            );
@@ -230,7 +230,7 @@ namespace BradeZo.Modules.Castle
                AddParaDefine<double>(
                AddParaDefine<double>(FunctionFactory("简单数学", "取余", false, async unit =>
                {
-                   return new Result();
+                   return new Result() { Value = DDatabaseHelper.ToObject<double>(unit["d1"]) % DDatabaseHelper.ToObject<double>(unit["d2"]) };
                }), "d1", "数据"), "d2", "取余数"),
                "余数"
            );
@@ -239,7 +239,7 @@ namespace BradeZo.Modules.Castle
                AddParaDefine<bool>(
                AddParaDefine<bool>(FunctionFactory("逻辑运算", "逻辑与", false, async unit =>
                {
-                   return new Result();
+                   return new Result() { Value = DDatabaseHelper.ToObject<bool>(unit["b1"]) && DDatabaseHelper.ToObject<bool>(unit["b2"]) };
                }), "b1", "条件1"), "b2", "条件2"),
                "结果"
            );
@@ -248,7 +248,7 @@ namespace BradeZo.Modules.Castle
                AddParaDefine<bool>(
                AddParaDefine<bool>(FunctionFactory("逻辑运算", "逻辑或", false, async unit =>
                {
-                   return new Result();
+                   return new Result() { Value = DDatabaseHelper.ToObject<bool>(unit["b1"]) || DDatabaseHelper.ToObject<bool>(unit["b2"]) };
                }), "b1", "条件1"), "b2", "条件2"),
                "结果"
            );
@@ -257,7 +257,7 @@ namespace BradeZo.Modules.Castle
                AddParaDefine<bool>(
                FunctionFactory("逻辑运算", "逻辑取反", false, async unit =>
                {
-                   return new Result();
+                   return new Result() { Value = !DDatabaseHelper.ToObject<bool>(unit["b1"]) };
                }), "b1", "条件1"),
                "结果"
            );
@@ -272,7 +272,7 @@ namespace BradeZo.Modules.Castle
             SetResult<string>(
                 AddParaDefine<string>(FunctionFactory("一般", "定义常数", false, async unit =>
                 {
-                return new Result();
+                return new Result() { Value = DDatabaseHelper.ToObject<string>(unit["data"]) };
                 }),
                 "data",
                 "数据",

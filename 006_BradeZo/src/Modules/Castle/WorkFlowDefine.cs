@@ -179,7 +179,7 @@ namespace BradeZo.Modules.Castle
             {
                 var para = new Para();
                 para.GenerateBy = paraRelation;
-                para.Value = paraRelation.ParaType == ParaTypeEnum.Constant ? paraRelation.RelationExpression : paraRelation.DoExpression?.Invoke(workFlow.Blocks, workFlow.ParaCs);
+                try { para.Value = paraRelation.ParaType == ParaTypeEnum.Constant ? paraRelation.RelationExpression : paraRelation.DoExpression?.Invoke(workFlow.Blocks, workFlow.ParaCs); } catch (Exception) { }
                 workFlow.Paras.Add(para);
                 workFlow.ParaCs.Paras.Add(para);
             }

@@ -13,7 +13,7 @@ namespace BradeZo.Modules.LikeRedis
 {
     /// <summary>
     /// 类似Redis的本地持久缓存：键对应一个值或一条有长度上限的链表。
-    /// 每个键一个文件，放在程序目录的LikeRedis文件夹，改动后一秒内写盘
+    /// 每个键一个文件 {项目名}_lredis_{键}.json，放在程序目录的LikeRedis文件夹，改动后一秒内写盘
     /// </summary>
     public class LRedis : IDisposable
     {
@@ -93,16 +93,18 @@ namespace BradeZo.Modules.LikeRedis
 
         readonly Dictionary<string, LikeRedisEntry> entries = new Dictionary<string, LikeRedisEntry>();
         CancellationTokenSource cancellationTokenSource = null;
+        string prefix = "_lredis_";
 
         public string Directory => Associate.GetApplicationDirectory() + "\\LikeRedis";
 
         /// <summary>
-        /// 读入LikeRedis文件夹的键（已在内存中的键保持不变），并开始定时写盘
+        /// 读入LikeRedis文件夹里当前项目的键（已在内存中的键保持不变），并开始定时写盘
         /// </summary>
         public void Init()
         {
             System.IO.Directory.CreateDirectory(Directory);
-            foreach (var file in System.IO.Directory.GetFiles(Directory, "*.json"))
+            prefix = BradeZo.Model.DataModel.model.ProjectName + "_lredis_";
+            foreach (var file in System.IO.Directory.GetFiles(Directory, prefix + "*.json"))
             {
                 try
                 {
@@ -149,7 +151,7 @@ namespace BradeZo.Modules.LikeRedis
                     text = entry.List == null ? JsonConvert.SerializeObject(entry) : JsonConvert.SerializeObject(new LikeRedisEntry { Key = entry.Key, Description = entry.Description, List = new LikeRedisChain { MaxCount = entry.List.MaxCount, Items = entry.List.ToList() } });
                 try
                 {
-                    File.WriteAllText(Path.Combine(Directory, FileName(entry.Key)), text, Encoding.UTF8);
+                    File.WriteAllText(Path.Combine(Directory, prefix + FileName(entry.Key)), text, Encoding.UTF8);
                 }
                 catch
                 {

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace BradeZo.Modules.Database.DB {
     /// <summary>
-    /// SQLite资料库介面：一个库一个文件 DataBase\{DbName}.db（或 SpecialFileDirectory\{DbName}.db）。
+    /// SQLite资料库介面：一个库一个文件 DataBase\{DbName}\{DbName}.db（或 SpecialFileDirectory\{DbName}.db）。
     /// 写入的值都作为参数传入
     /// </summary>
     public class DBSqlite : IDDatabase, IDisposable {
@@ -28,12 +28,12 @@ namespace BradeZo.Modules.Database.DB {
         public string ConnectionString { get; set; }
 
         /// <summary>
-        /// 数据库文件所在文件夹，为空时用程序目录下的DataBase
+        /// 数据库文件所在文件夹，为空时用程序目录下的DataBase\{DbName}
         /// </summary>
         public string SpecialFileDirectory { get; set; }
 
         public bool Init() {
-            string dir = string.IsNullOrEmpty(SpecialFileDirectory) ? Associate.GetApplicationDirectory() + "\\DataBase" : SpecialFileDirectory;
+            string dir = string.IsNullOrEmpty(SpecialFileDirectory) ? Associate.GetApplicationDirectory() + "\\DataBase\\" + DbName : SpecialFileDirectory;
             try {
                 Directory.CreateDirectory(dir);
                 var builder = new SQLiteConnectionStringBuilder {
@@ -123,7 +123,7 @@ namespace BradeZo.Modules.Database.DB {
             while (reader.Read()) {
                 DValueCollection values = new DValueCollection();
                 for (int i = 0; i < reader.FieldCount; i++)
-                    values[reader.GetName(i)] = reader.GetValue(i);
+                    values[reader.GetName(i)] = reader.GetValue(i) is byte[] bytes ? System.Text.Encoding.UTF8.GetString(bytes) : reader.GetValue(i);
                 result.Add(values);
             }
             return result;
@@ -322,7 +322,7 @@ namespace BradeZo.Modules.Database.DB {
                 using var cn = Open();
                 using var transaction = cn.BeginTransaction();
                 foreach (DValueCollection values in valuelist)
-                    Execute(cn, $"insert into `{tbl}` ({string.Join(",", values.Select(x => x.Name))}) values ({Names(values)})", values, tbl);
+                    Execute(cn, $"replace into `{tbl}` ({string.Join(",", values.Select(x => x.Name))}) values ({Names(values)})", values, tbl);
                 transaction.Commit();
                 return true;
             }
@@ -411,7 +411,7 @@ namespace BradeZo.Modules.Database.DB {
         }
 
         /// <summary>
-        /// C#类型在SQLite里的类型：INTEGER、REAL、TEXT、BLOB
+        /// C#类型在SQLite里的类型：INTEGER、REAL、TEXT
         /// </summary>
         public static string GetTypeToTypeString(Type type) {
             type = Nullable.GetUnderlyingType(type) ?? type;
@@ -422,7 +422,7 @@ namespace BradeZo.Modules.Database.DB {
                 return "REAL";
             if (type == typeof(string) || type == typeof(DateTime) || type.IsEnum)
                 return "TEXT";
-            return "BLOB";
+            return "TEXT";
         }
     }
 }

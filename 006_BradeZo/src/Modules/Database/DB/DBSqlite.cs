@@ -420,8 +420,6 @@ namespace BradeZo.Modules.Database.DB {
                 return "INTEGER";
             if (type == typeof(float) || type == typeof(double) || type == typeof(decimal))
                 return "REAL";
-            if (type == typeof(string) || type == typeof(DateTime) || type.IsEnum)
-                return "TEXT";
             return "TEXT";
         }
     }

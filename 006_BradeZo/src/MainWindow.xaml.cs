@@ -170,6 +170,7 @@ namespace BradeZo
             if (Modules.RegisterDir.Register.Instance.RegNotThrough)
                 System.Windows.Application.Current?.Shutdown();
             BradeZo.Modules.LikeRedis.LRedis.Instance.Init();
+            Model.API.Recovery();
             BradeZo.Model.ConfigModel.Instance.Load();
             Global.Instance.InitDataCenter();
             BradeZo.Items.MovementModuleGlobal.Instance.Init();

@@ -2,7 +2,9 @@ using BradeZo.Model;
 using BradeZo.Model.Interface;
 using BradeZo.Model.TaskInfo;
 using BradeZo.Modules.Recorder;
+using BradeZo.Viewer.View;
 using BradeZo.Viewer.View.Controls;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -266,5 +268,23 @@ namespace BradeZo.Items
         public double Record_BatteryVoltage { get; set; }
         public double Record_CommuQuality { get; set; }
         public StatusViewEnum Record_AgvStatus { get; set; }
+
+        public override JObject GetInfos()
+        {
+            JObject obj = new JObject();
+            obj.Add(new JProperty("name", Name));
+            obj.Add(new JProperty("keypoint", View.KeyPoint.toString()));
+            obj.Add(new JProperty("angle", API.Angle));
+            obj.Add(new JProperty("status", Status?.CurStatus?.Name));
+            obj.Add(new JProperty("Record_Angle", Record_Angle));
+            obj.Add(new JProperty("Record_BatteryCapacity", Record_BatteryCapacity));
+            obj.Add(new JProperty("Record_BatteryVoltage", Record_BatteryVoltage));
+            obj.Add(new JProperty("Record_Mark", Record_Mark));
+            obj.Add(new JProperty("Record_Speed", Record_Speed));
+            obj.Add(new JProperty("Record_Location", Record_Location.toString()));
+            obj.Add(new JProperty("Record_CommuQuality", Record_CommuQuality));
+            obj.Add(new JProperty("Record_AgvStatus", (int)Record_AgvStatus));
+            return obj;
+        }
     }
 }

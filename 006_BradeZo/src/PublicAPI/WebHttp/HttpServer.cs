@@ -113,6 +113,7 @@ namespace BradeZo.PublicAPI.WebHttp
             SystemHttpApi(this.app);
             Url = $"http://{"*"}:{10001}";
             StartServer();
+            Task.Run(GetInfoFromUL);
         }
         public HttpServer(string scriptUrl, bool single = false)
         {

@@ -168,6 +168,18 @@ namespace BradeZo.Viewer.View {
                                             var pos = obj["Position"].ToObject<Point>();
                                             var h = obj["Height"].ToObject<double>();
                                             var t = obj["Text"].ToObject<string>();
+                                            var text = new Items.Text();
+                                            var textView = text.View as TextView;
+                                            textView.FontSize = h * scale;
+                                            // Position is the CAD insertion point, on the baseline;
+                                            // TextView draws its baseline half a font size below
+                                            // its top edge.
+                                            textView.Position = (pos + move).ConvertWithScale(scale) + new Vector(0, -textView.FontSize / 2);
+                                            textView.Text = t;
+                                            text.SetFont("Microsoft YaHei");
+                                            textView.CalcBound();
+
+                                            Global.Instance.AddItems(text, Global.Instance.CurrentLayer, Global.Instance.CurrentNetwork);
                                         }
                                         else if (type == "Circle") {
                                             var center = obj["Center"].ToObject<Point>();

@@ -530,6 +530,7 @@ namespace BradeZo.Viewer.View
             });
             InitStatistic();
             LRedis.Instance.Init();
+            Recovery();
 
             //加载模板与组的关联
             if (jobj["TempleteCollection"] != null)

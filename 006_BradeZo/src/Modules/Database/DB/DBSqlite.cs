@@ -122,8 +122,10 @@ namespace BradeZo.Modules.Database.DB {
             using var reader = cmd.ExecuteReader();
             while (reader.Read()) {
                 DValueCollection values = new DValueCollection();
-                for (int i = 0; i < reader.FieldCount; i++)
-                    values[reader.GetName(i)] = reader.GetValue(i) is byte[] bytes ? System.Text.Encoding.UTF8.GetString(bytes) : reader.GetValue(i);
+                for (int i = 0; i < reader.FieldCount; i++) {
+                    var value = reader.GetValue(i);
+                    values[reader.GetName(i)] = value is byte[] bytes ? System.Text.Encoding.UTF8.GetString(bytes) : value;
+                }
                 result.Add(values);
             }
             return result;

@@ -113,6 +113,7 @@ namespace BradeZo.View.Configs
             if (this.selecttedElevatorConfig == null) return;
 
             ElevatorConfigCollection.Instance.Configs.Remove(this.selecttedElevatorConfig);
+            Model.Global.Instance.Elevators.Remove(this.selecttedElevatorConfig);
 
             // 속성변경 바인딩
             this.Btn_Save.IsEnabled = false;
@@ -132,6 +133,7 @@ namespace BradeZo.View.Configs
                 if (this.AddElevator)
                 {
                     ElevatorConfigCollection.Instance.Configs.Add(this.selecttedElevatorConfig);
+                    Model.Global.Instance.Elevators.Add(this.selecttedElevatorConfig);
                     this.AddElevator = false;
                 }
             }
@@ -256,7 +258,7 @@ namespace BradeZo.View.Configs
             this.CB_DotInfo.IsEnabled = true;
             this.Btn_SaveFloor.IsEnabled = true;
 
-            selecttedDotInfo = null;
+            selecttedDotInfo = this.selecttedElevatorFloor.Dot;
         }
 
         private void CB_DotInfo_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -539,8 +539,8 @@ namespace BradeZo.Model
                 Type = typeof(T),
                 OwnerType = typeof(TOwner)
             };
-            ROM.Current.GPCollectionsParse<TOwner, T>(name);
             GlobalPropertyCollection.Instance.Add(info);
+            ROM.Current.GPCollectionsParse<TOwner, T>(name);
             return info;
         }
 

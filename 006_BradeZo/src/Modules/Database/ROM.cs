@@ -68,7 +68,7 @@ public class ROM : IDisposable
             foreach (var item in GPCollections)
             {
                 IPath path1 = path.Where(x => x.ID == item.gpid).FirstOrDefault();
-                if (path1 != null)
+                if (path1 != null && item.name == name)
                 {
                     try
                     {
@@ -89,7 +89,7 @@ public class ROM : IDisposable
             foreach (var item in GPCollections)
             {
                 IItem item1 = items.Where(x => x.ID == item.gpid).FirstOrDefault();
-                if (item1 != null)
+                if (item1 != null && item.name == name)
                 {
                     try
                     {

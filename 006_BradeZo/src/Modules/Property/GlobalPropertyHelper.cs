@@ -35,9 +35,8 @@ namespace BradeZo.Modules.Property
                     GlobalPropertyHelper.GPropertyDelete(gp);
             }
             GPropertyInfo<T> t = new GPropertyInfo<T>() { Name = name, Type = typeof(T), OwnerType =typeof(TOwner) };
-            // Runs before the new definition is added to the global collection.
-            ROM.Current.GPCollectionsParse<TOwner, T>(name);
             GlobalPropertyCollection.Instance.Add(t);
+            ROM.Current.GPCollectionsParse<TOwner, T>(name);
             return t;
         }
 
@@ -52,8 +51,8 @@ namespace BradeZo.Modules.Property
                     GlobalPropertyHelper.GPropertyDelete(gp);
             }
             GPropertyInfo<T> t = new GPropertyInfo<T>() { Name = name, Type = typeof(T), OwnerType = type };
-            ROM.Current.GPCollectionsParse<T>(type, name);
             GlobalPropertyCollection.Instance.Add(t);
+            ROM.Current.GPCollectionsParse<T>(type, name);
             return t;
         }
 

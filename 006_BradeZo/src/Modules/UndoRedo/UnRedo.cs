@@ -112,8 +112,12 @@ namespace BradeZo.Modules.UndoRedo
         /// </summary>
         public IntervalInfo Current { get => current; set { current = value; this.OnPropertyChanged(); } }
         /// <summary>
-        /// Reverses one step and moves Current back one. At index 0 Current stays, so another Undo
-        /// replays step 0 again.
+        /// Step the last Undo reversed or the last Redo replayed.
+        /// </summary>
+        private IntervalInfo lastStep;
+        /// <summary>
+        /// Reverses one step and moves Current to the step before it. At index 0 Current stays, so
+        /// another Undo replays step 0 again.
         /// </summary>
         public void Undo()
         {
@@ -125,17 +129,14 @@ namespace BradeZo.Modules.UndoRedo
             if (Current != null)
             {
                 SafeList<UnRedoInfo> tmpList = Current.Infos;
-                // After a Redo, the step one past Current is reversed and the decrement below
-                // brings Current back to the same step. Example: with Current at 3, step 4 is
-                // reversed and Current ends at 3.
+                // After a Redo, the step that Redo replayed is reversed. Example: a Redo of step 2
+                // left Current at 3; step 2 is reversed and Current ends at 1.
                 if (PrevAction == PrevActionEnum.Redo)
                 {
-                    if (currentIndex + 1 < IntervalInfos.Count)
-                    {
-                        currentIndex = currentIndex + 1;
-                        tmpList = IntervalInfos[currentIndex].Infos;
-                    }
+                    currentIndex = IntervalInfos.IndexOf(lastStep);
+                    tmpList = lastStep.Infos;
                 }
+                lastStep = IntervalInfos[currentIndex];
 
 
                 // Detached while replaying so the additions and removals done here are not
@@ -230,13 +231,13 @@ namespace BradeZo.Modules.UndoRedo
             if (currentIndex > 0)
             {
                 currentIndex--;
-                Current = IntervalInfos[currentIndex];
             }
+            Current = IntervalInfos[currentIndex];
             PrevAction = PrevActionEnum.Undo;
         }
         /// <summary>
-        /// Replays one step forward and moves Current ahead one. At the last step Current stays, so
-        /// another Redo replays it again.
+        /// Replays one step and moves Current to the step after it. At the last step Current stays,
+        /// so another Redo replays it again.
         /// </summary>
         public void Redo()
         {
@@ -250,16 +251,14 @@ namespace BradeZo.Modules.UndoRedo
             {
 
                 SafeList<UnRedoInfo> tmpList = Current.Infos;
-                // After an Undo, the step one before Current is replayed instead. Example: with
-                // Current at 3, step 2 is replayed and Current ends at 3.
+                // After an Undo, the step that Undo reversed is replayed. Example: an Undo of step
+                // 2 left Current at 1; step 2 is replayed and Current ends at 3.
                 if (PrevAction == PrevActionEnum.Undo)
                 {
-                    if (currentIndex > 0)
-                    {
-                        currentIndex--;
-                        tmpList = IntervalInfos[currentIndex].Infos;
-                    }
+                    currentIndex = IntervalInfos.IndexOf(lastStep);
+                    tmpList = lastStep.Infos;
                 }
+                lastStep = IntervalInfos[currentIndex];
 
                 // Same detachment as in Undo, so replayed changes are not recorded.
                 Global.Instance.CurrentNetwork.ItemsInner.CollectionChanged -= Items_CollectionChanged;
@@ -344,8 +343,8 @@ namespace BradeZo.Modules.UndoRedo
             if (currentIndex + 1 < IntervalInfos.Count)
             {
                 currentIndex++;
-                Current = IntervalInfos[currentIndex];
             }
+            Current = IntervalInfos[currentIndex];
             PrevAction = PrevActionEnum.Redo;
         }
 

@@ -105,12 +105,10 @@ namespace BradeZo.Viewer.View
                 }
             }
 
-            // Because && binds before ||, this block runs when none of the first four gestures
-            // match, or whenever the Alt gesture matches.
+            // Because && binds before ||, this block runs when neither the drag nor the double-click
+            // gesture matches (Shift and Ctrl presses included), or whenever the Alt gesture matches.
             if (!StartDragGesture.Matches(this, e) &&
-                !MouseDoubleDownGesture.Matches(this, e) &&
-                !MouseDownGesture.Matches(this, e) &&
-                !MouseDownWithCtrlGesture.Matches(this, e) || MouseDownWithAltGesture.Matches(this, e))
+                !MouseDoubleDownGesture.Matches(this, e) || MouseDownWithAltGesture.Matches(this, e))
             {
                 // A single selection that belongs to neither the current nor the addition network
                 // is dropped, so it cannot be dragged or edited here.
@@ -234,8 +232,8 @@ namespace BradeZo.Viewer.View
                     }
                 }
 
-                //set focus to the canvas: this let it serves keyboard events
-                this.Focus();
+                //set focus to the map border: its KeyDown/KeyUp handlers serve keyboard events
+                mainBorder.Focus();
                 // Capturing the mouse keeps move and up events coming to the canvas after the
                 // pointer leaves it.
                 this.CaptureMouse();

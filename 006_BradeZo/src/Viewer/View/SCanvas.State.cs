@@ -146,7 +146,8 @@ namespace BradeZo.Viewer.View
         /// <summary>
         /// Finds what lies under a screen point. Global views (ruler, borders, cut line) lie above
         /// the map and are asked first; then the selected drawings (their handles may stand outside
-        /// their area cells); then the drawings in the area cells under the point, topmost first.
+        /// their area cells); then the drawings in the area cells under the point whose layer allows
+        /// selection, topmost first.
         /// Each one asked gets the mouse event of the mode.
         /// </summary>
         public Tuple<bool, IRenderThing, Handler> HitTest(Point position, HitTestMouseMode mode, HitTestMouseClickCount cnt, MouseEventArgs e)
@@ -178,7 +179,7 @@ namespace BradeZo.Viewer.View
 
             var areas = AreaList.GetAreas(Global.Instance.AreaList, new Rect(p, new Size(1, 1)));
             var things = areas.SelectMany(x => Global.Instance.AreaList.GetMapChildren(x)).Distinct()
-                .Where(x => x is ISDrawing && !selected.Contains(x as ISDrawing) && DrawingAsset.GetValidNetwork2(x))
+                .Where(x => x is ISDrawing && !selected.Contains(x as ISDrawing) && DrawingAsset.GetValidNetwork2(x) && (x as ISDrawing).Layer?.IsAllowSelect != false)
                 .OrderByDescending(x => x.Depth).ToList();
             foreach (var thing in things)
             {
@@ -227,7 +228,7 @@ namespace BradeZo.Viewer.View
             return best;
         }
 
-        /// <summary>Selects every unlocked, visible drawing inside the rubber band (SelecttedBorder).</summary>
+        /// <summary>Selects every unlocked, visible drawing inside the rubber band (SelecttedBorder) whose layer allows selection.</summary>
         public void MultiSelectCalc()
         {
             var band = DrawingAsset.ConvertRectToView(SelecttedBorder).ToNormalRect();
@@ -236,7 +237,7 @@ namespace BradeZo.Viewer.View
             var areas = AreaList.GetAreas(Global.Instance.AreaList, band);
             var drawings = areas.SelectMany(x => Global.Instance.AreaList.GetMapChildren(x)).Distinct()
                 .OfType<ISDrawing>()
-                .Where(x => DrawingAsset.GetValidNetwork2(x) && x.GetVisible() && band.Contains(x.Bound))
+                .Where(x => DrawingAsset.GetValidNetwork2(x) && x.GetVisible() && band.Contains(x.Bound) && x.Layer?.IsAllowSelect != false)
                 .ToList();
             if (drawings.Count == 0)
                 return;
@@ -353,6 +354,9 @@ namespace BradeZo.Viewer.View
                 return;
             textChanged = (s, a) =>
             {
+                // The text a pick from the list writes is not searched again: the new list would clear the pick.
+                if (CB_Search.SelectedItem is SearchItem picked && picked.Name == CB_Search.Text)
+                    return;
                 SearchText = (CB_Search.Text ?? "").Trim();
                 SearchTextRecordTime = DateTime.Now;
             };

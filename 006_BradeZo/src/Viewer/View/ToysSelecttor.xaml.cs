@@ -320,9 +320,9 @@ public partial class ToysSelecttor : UserControl, System.ComponentModel.INotifyP
             var bi = SelecttedAddedInfo.Toy.BindingInfo;
             if (bi != null)
             {
-                // The pair's value takes the bound property's type. The animation is linked back
-                // to both the BindingInfo and its pair.
-                var pair = new BindingInfo.BindingPair() { Value = new BindingInfo.BindingValue() { Type = bi.PInfo.PropertyType }, Animation = new BindingInfo.BindingFrameAnimation() { Parent = bi }, Parent = bi };
+                // The pair's value takes the bound property's type, or the global property's without
+                // one. The animation is linked back to both the BindingInfo and its pair.
+                var pair = new BindingInfo.BindingPair() { Value = new BindingInfo.BindingValue() { Type = bi.PInfo?.PropertyType ?? bi.GInfo.Type }, Animation = new BindingInfo.BindingFrameAnimation() { Parent = bi }, Parent = bi };
                 pair.Animation.ParentPair = pair;
                 bi.Pairs.Add(pair);
             }

@@ -19,17 +19,16 @@ namespace BradeZo.Dispatch
         }
 
         /// <summary>
-        /// Runs the action on the UI thread and returns once it has run: at once when the caller
-        /// is the UI thread (or there is none, with no application), otherwise through the
-        /// dispatcher, waiting for it.
+        /// Runs the action on the UI thread: at once when the caller is the UI thread (or there is
+        /// none, with no application), returning after it has run; from any other thread it is
+        /// queued on the dispatcher without waiting, and the task ends when it has run.
         /// </summary>
         public Task RunByUiThread(Action action)
         {
             var ui = dispatcher ?? Application.Current?.Dispatcher;
-            if (ui == null || ui.CheckAccess())
-                action();
-            else
-                ui.Invoke(action);
+            if (ui != null && !ui.CheckAccess())
+                return ui.InvokeAsync(action).Task;
+            action();
             return Task.CompletedTask;
         }
     }

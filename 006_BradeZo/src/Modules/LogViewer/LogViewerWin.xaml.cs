@@ -580,19 +580,6 @@ namespace BradeZo.Modules.LogViewer
                                     // can run ahead of the lines actually parsed.
                                     last_position = sr.BaseStream.Position;
                                     line = sr.ReadLine();
-                                    if (line == null)
-                                    {
-                                        // Reaching the end marks the load complete here, and the
-                                        // pending entry is still flushed further down in the same
-                                        // pass.
-                                        ThreadInvoker.Instance.RunByUiThread(() =>
-                                        {
-                                            Percent = 100;
-                                            TBK_Loading.Text = CoreHelper.Map("加载完成");
-                                            LoadFinished();
-
-                                        });
-                                    }
 
                                     if (line != null && line.StartsWith(head))
                                     {
@@ -648,7 +635,8 @@ namespace BradeZo.Modules.LogViewer
                                                 append.Add(line);
                                         }
                                         // At end of file the last gathered entry is parsed without
-                                        // the head check.
+                                        // the head check, and only then is the load marked complete,
+                                        // so the shown list includes it.
                                         if (line == null)// 最后一行
                                         {
                                             try
@@ -685,6 +673,13 @@ namespace BradeZo.Modules.LogViewer
                                             catch
                                             {
                                             }
+                                            ThreadInvoker.Instance.RunByUiThread(() =>
+                                            {
+                                                Percent = 100;
+                                                TBK_Loading.Text = CoreHelper.Map("加载完成");
+                                                LoadFinished();
+
+                                            });
                                         }
 
 

@@ -55,22 +55,10 @@ namespace BradeZo.Model
                     return;
                 }
 
-                CheckReentrancy();
-
-                // ObservableCollection backs Items with a List<T> in all three constructors, so
-                // the cast holds and the whole range goes in with one call.
-                var items = (List<T>)Items;
-
-                items.InsertRange(index, collection);
-
-                OnEssentialPropertiesChanged();
-
-                // Multi-item change events take an IList. A plain sequence is copied into one,
-                // which enumerates it yet again.
-                if (!(collection is IList list))
-                    list = new List<T>(collection);
-
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, list, index));
+                // A WPF collection view takes only single-item changes, so the items go in one at
+                // a time, each raising its own Add at its index.
+                foreach (var item in collection)
+                    InsertItem(index++, item);
             }
 
             public void RemoveRange(IEnumerable<T> collection)
@@ -102,41 +90,15 @@ namespace BradeZo.Model
                     return;
                 }
 
-                CheckReentrancy();
-
-                var clusters = new Dictionary<int, List<T>>();
-                var lastIndex = -1;
-                List<T> lastCluster = null;
-                // Each item is removed at its current position. Items that land at the same index
-                // one after another form one cluster. Removing b then c from [a, b, c, d] finds
-                // both at 1, giving one cluster {1: [b, c]}.
+                // Each item is removed at its current position with its own Remove event, since a
+                // WPF collection view takes only single-item changes.
                 foreach (var item in collection)
                 {
                     var index = IndexOf(item);
                     if (index < 0)
                         continue;
 
-                    Items.RemoveAt(index);
-
-                    if (lastIndex == index && lastCluster != null)
-                    {
-                        lastCluster.Add(item);
-                    }
-                    else
-                    {
-                        clusters[lastIndex = index] = lastCluster = new List<T> { item };
-                    }
-                }
-
-                OnEssentialPropertiesChanged();
-                // When the list ends up empty, a single Reset replaces the per-cluster Remove
-                // events.
-                if (Count == 0)
-                    OnCollectionReset();
-                else
-                {
-                    foreach (var cluster in clusters)
-                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, cluster.Value, cluster.Key));
+                    RemoveItem(index);
                 }
             }
 
@@ -560,7 +522,7 @@ namespace BradeZo.Model
             {
                 // Clear and AddRange take the same lock again. Monitor is reentrant, so this does
                 // not deadlock, and other locked callers never see the empty state in between.
-                // Listeners still get a Reset followed by an Add.
+                // Listeners still get a Reset followed by one Add per item.
                 lock (lockOn)
                 {
                     try

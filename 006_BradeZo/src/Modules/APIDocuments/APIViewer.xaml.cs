@@ -1103,10 +1103,11 @@ namespace BradeZo.Modules.APIDocuments
                     infoItemContainer.Members.Add(typeMember);
 
                     // Special-name methods (property accessors, event add/remove, operators) are
-                    // excluded, as is anything declared by FrameworkElement or by a type whose
-                    // full name contains "System.Windows". Sorting is by first character, then by
-                    // length, so "Add", "Abort", "AddRange" come out in that order.
-                    var methods = info.Type.GetMethods(BindingFlags.Public | BindingFlags.Instance | System.Reflection.BindingFlags.Static).Where(x => !x.IsSpecialName && x.DeclaringType.Name != "FrameworkElement" && !x.DeclaringType.FullName.Contains("System.Windows")).OrderBy(x => x.Name[0]).ThenBy(x => x.Name.Length).ToList(); //"System.Windows" if need window dependency props
+                    // excluded, as is anything declared by FrameworkElement, by a type without a
+                    // full name (an inherited generic base) or by a type whose full name contains
+                    // "System.Windows". Sorting is by first character, then by length, so "Add",
+                    // "Abort", "AddRange" come out in that order.
+                    var methods = info.Type.GetMethods(BindingFlags.Public | BindingFlags.Instance | System.Reflection.BindingFlags.Static).Where(x => !x.IsSpecialName && x.DeclaringType.Name != "FrameworkElement" && x.DeclaringType.FullName != null && !x.DeclaringType.FullName.Contains("System.Windows")).OrderBy(x => x.Name[0]).ThenBy(x => x.Name.Length).ToList(); //"System.Windows" if need window dependency props
                     // Properties and events get no declaring-type filter, so inherited ones from
                     // any base type are listed.
                     var props = info.Type.GetProperties(BindingFlags.Public | BindingFlags.Instance | System.Reflection.BindingFlags.Static).OrderBy(x => x.Name[0]).ThenBy(x => x.Name.Length);
@@ -1245,7 +1246,7 @@ namespace BradeZo.Modules.APIDocuments
                 foreach (APIGlobal.APIInfo info in normals)
                 {
                     types.Add(info.Type);
-                    var methods1 = info.Type.GetMethods(BindingFlags.Public | BindingFlags.Instance | System.Reflection.BindingFlags.Static).Where(x => !x.IsSpecialName && x.DeclaringType.Name != "FrameworkElement" && !x.DeclaringType.FullName.Contains("System.Windows")).OrderBy(x => x.Name[0]).ThenBy(x => x.Name.Length).ToList(); //"System.Windows" if need window dependency props
+                    var methods1 = info.Type.GetMethods(BindingFlags.Public | BindingFlags.Instance | System.Reflection.BindingFlags.Static).Where(x => !x.IsSpecialName && x.DeclaringType.Name != "FrameworkElement" && x.DeclaringType.FullName != null && !x.DeclaringType.FullName.Contains("System.Windows")).OrderBy(x => x.Name[0]).ThenBy(x => x.Name.Length).ToList(); //"System.Windows" if need window dependency props
                     var props1 = info.Type.GetProperties(BindingFlags.Public | BindingFlags.Instance | System.Reflection.BindingFlags.Static).OrderBy(x => x.Name[0]).ThenBy(x => x.Name.Length);
                     var events1 = info.Type.GetEvents(BindingFlags.Public | BindingFlags.Instance | System.Reflection.BindingFlags.Static).OrderBy(x => x.Name[0]).ThenBy(x => x.Name.Length);
 

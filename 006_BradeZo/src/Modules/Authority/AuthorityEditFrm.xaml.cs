@@ -117,7 +117,7 @@ namespace BradeZo.Modules.Authority
             {
                 foreach (KeyValuePair<MainOperateEnum, List<AuthorityLevelInfo>> kv in Global.AuthorityDefaultSwitchList)
                 {
-                    MainOperateEnum name = kv.Key;
+                    string name = Enum_Untity.GetDescriptionByName<MainOperateEnum>(kv.Key);
                     List<AuthorityLevelInfo> infos = kv.Value;
                     FuncList.Items.Add(name);
                 }

@@ -377,8 +377,8 @@ public class StorageView : SDrawing {
 		canvas.Restore();
 		base.Draw(canvas,from);
 	}
-	public static PropertyDetailCollection PropertyShow { get; set; }
-	public static Dictionary<string, PropertyDetail> PropertyDetail { get; set; }
+	public static PropertyDetailCollection PropertyShow { get; set; } = new PropertyDetailCollection(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
+	public static Dictionary<string, PropertyDetail> PropertyDetail { get; set; } = addPropertyDetail(PropertyShow);
 
 	public static Dictionary<string, PropertyDetail> addPropertyDetail(PropertyDetailCollection collection) {
 		SDrawing.addPropertyDetail(collection);

@@ -84,7 +84,9 @@ namespace BradeZo.Model
                     {
                         string name = Fields[i];
                         System.Reflection.PropertyInfo info = PropertyInfos[i];
-                        object value = info.GetValue(item);
+                        // An indexer needs an index to be read, so it is left empty; the other
+                        // values keep their place beside their field names.
+                        object value = info.GetIndexParameters().Length == 0 ? info.GetValue(item) : null;
                         result.Add(name, value);
                     }
                 }

@@ -147,8 +147,9 @@ namespace BradeZo.Model {
 						var innerType = itemType.GenericTypeArguments.FirstOrDefault();
 						// A non-generic item with public properties gets one column per property,
 						// in GetProperties order. string items also land here.
-						if (innerType == null && itemType.GetProperties().Length != 0) {
-							var props = itemType.GetProperties();
+						// Indexers such as string's Chars take an index, so they are no column.
+						var props = itemType.GetProperties().Where(x => x.GetIndexParameters().Length == 0).ToArray();
+						if (innerType == null && props.Length != 0) {
 							bool fisrt = false;
 							if (info.Fields == null || info.Fields?.Count == 0) {
 								info.Fields = new List<string>();

@@ -154,8 +154,8 @@ namespace BradeZo.Model.TaskInfo
 
         /// <summary>
         /// Takes effect only when the runtime type is exactly TaskValueInput&lt;T&gt; or
-        /// TaskValueOutput&lt;T&gt; for this T. Sets both Value and InitValue, so the edited value
-        /// is also what gets saved.
+        /// TaskValueOutput&lt;T&gt; for this T, or is TaskValueInput&lt;object&gt;. Sets both Value
+        /// and InitValue, so the edited value is also what gets saved.
         /// </summary>
         public void EditorValueInput<T>(T value, Type valueType = null)
         {
@@ -170,6 +170,11 @@ namespace BradeZo.Model.TaskInfo
                         TaskValueInput<T> x = (TaskValueInput<T>)this;
                         x.Value = (T)value;
                         x.InitValue = value;
+                    }
+                    else if (this is TaskValueInput<object> o)
+                    {
+                        o.Value = value;
+                        o.InitValue = value;
                     }
                 }
             }

@@ -83,7 +83,7 @@ namespace BradeZo.Items
                                     if (!BradeZo.Model.API.IsEmpty((ICargoAreaOwner)pick))
                                     {
                                         bool pass = false;
-                                        var frame = view._3DModule.Frames.Where(x => x.Name == view.PickCargoAction)?.FirstOrDefault();
+                                        var frame = view._3DModule?.Frames.Where(x => x.Name == view.PickCargoAction)?.FirstOrDefault();
                                         // With no action name or no matching frame, the animation
                                         // is skipped and loading happens on this tick.
                                         if (!string.IsNullOrEmpty(view.PickCargoAction) && frame != null)
@@ -130,7 +130,7 @@ namespace BradeZo.Items
                                     if (BradeZo.Model.API.IsEmpty((ICargoAreaOwner)drop))
                                     {
                                         bool pass = false;
-                                        var frame = view._3DModule.Frames.Where(x => x.Name == view.DropCargoAction)?.FirstOrDefault();
+                                        var frame = view._3DModule?.Frames.Where(x => x.Name == view.DropCargoAction)?.FirstOrDefault();
                                         if (!string.IsNullOrEmpty(view.DropCargoAction) && frame != null)
                                         {
                                             if (frame != null && frame.Items.Count > 0)

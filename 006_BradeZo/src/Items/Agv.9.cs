@@ -408,6 +408,11 @@ namespace BradeZo.Items {
                     DockingInfoEntity["TaskFinishedEvent"].Trigger = true;
                 }
             }
+            SafeRun(() => {
+                // Raised before anything below releases the routes, locks and resources the
+                // vehicle holds, so its handlers still see them.
+                TaskFinishedEvent?.Invoke(this, new BradeZo.Model.Interface.TaskFinishedEventArgs(task, e.FinishedReason));
+            }, true);
 
             // Push tasks are not counted as valid tasks. FinishedTaskAdd also leaves them out of
             // the finished list.

@@ -149,12 +149,13 @@ namespace BradeZo.Model.TaskInfo
                     agvobj.SendActionFinish = false;
                     var deststa = MarkPointHelper.FindStation(target);
                     // When the vehicle already stands on a mark of the destination station, an
-                    // empty Route is output and the step succeeds without planning.
+                    // empty Route marked as fully travelled is output and the step succeeds
+                    // without planning, so the move step ends at once.
                     if (agvobj?.Location?.OnMarkPoint != null && agvobj?.Location?.OnMarkPoint?.RelationSta == deststa)
                     {
                         task.WithAgv = agvobj;
                         agvobj.TaskAttach(task);
-                        TaskValueIOHelper.ToObject<IRoute>(outputs["路径"]).Value = new Route();
+                        TaskValueIOHelper.ToObject<IRoute>(outputs["路径"]).Value = new Route() { Radio = 1.0d, Finished = true };
                         TaskValueIOHelper.ToObject<bool?>(outputs["完成"]).Value = true;
                         TaskValueIOHelper.ToObject<bool?>(outputs["错误"]).Value = false;
                         return null;

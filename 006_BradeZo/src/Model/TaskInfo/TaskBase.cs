@@ -882,7 +882,7 @@ namespace BradeZo.Model.TaskInfo
                     // next item is found. The global lists and the vehicle's lists are updated
                     // together.
                     Model.Global.Instance.SuspendTask.Remove(this);
-                    Model.Global.Instance.RunningTask.Insert(0, this);
+                    if (Model.Global.Instance.RunningTask.IndexOf(this) == -1) Model.Global.Instance.RunningTask.Insert(0, this);
                     if (WithAgv != null) (WithAgv as Agv).SuspendTaskRemove(this);
                     if (WithAgv != null) (WithAgv as Agv).RunningTaskAdd(this);
                     CurrentTaskItem.StartTime = DateTime.Now;

@@ -82,9 +82,11 @@ namespace BradeZo.Model {
                     foreach (var task in unallocationTasks) {
                         // Each task picks the nearest free vehicle, allocated drop-off and
                         // unallocated drop-off to its pickup by Manhattan distance. Under the lock
-                        // it removes only one of them, in that order of preference.
+                        // it removes only one of them, in that order of preference. Its candidates
+                        // are then scored into CacheRatios from copies of the lists as it read them.
                         var t1 = Task.Run(async () => {
                             await Task.Delay(10); // 任务启动延迟
+                            var cache = new RefreshCacheUsing() { freeAgvs = freeAgvs.ToList(), moreAgvType = moreAgvType, allocationTasks = allocationTasks.ToList(), unallocationTasks = tasks.ToList() };
                             var freeAgv = freeAgvs.MinBy(x => x.agv.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
                             var oldTasks = allocationTasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
                             var ts = tasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
@@ -99,6 +101,7 @@ namespace BradeZo.Model {
                                     tasks.Remove(ts);
                                 }
                             }
+                            await CalcCacheRatios(task, cache);
                         });
                         ts.Add(t1);
                         // Staggers the start of the per-task work by 5 ms.

@@ -86,11 +86,12 @@ namespace BradeZo.Model {
                         // are then scored into CacheRatios from copies of the lists as it read them.
                         var t1 = Task.Run(async () => {
                             await Task.Delay(10); // 任务启动延迟
-                            var cache = new RefreshCacheUsing() { freeAgvs = freeAgvs.ToList(), moreAgvType = moreAgvType, allocationTasks = allocationTasks.ToList(), unallocationTasks = tasks.ToList() };
+                            RefreshCacheUsing cache;
                             var freeAgv = freeAgvs.MinBy(x => x.agv.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
                             var oldTasks = allocationTasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
                             var ts = tasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
                             lock (freeAgvs) {
+                                cache = new RefreshCacheUsing() { freeAgvs = freeAgvs.ToList(), moreAgvType = moreAgvType, allocationTasks = allocationTasks.ToList(), unallocationTasks = tasks.ToList() };
                                 if (freeAgv is not null) {
                                     freeAgvs.Remove(freeAgv);
                                 }

@@ -45,10 +45,9 @@ namespace BradeZo.Dispatch.LowCode
         public static NodeSort MainType { get; set; } = new NormalNodeType();
 
         /// <summary>
-        /// 节点是否可用
-        /// 弃用了, 使用节点工厂中的属性
+        /// 节点是否可用, 未自行声明 CanUse 的节点都列在功能块菜单中
         /// </summary>
-        public static bool CanUse { get; set; } = false;
+        public static bool CanUse { get; set; } = true;
 
         /// <summary>
         /// 节点排序顺序(用于显示的时候的先后顺序如编辑器)

@@ -127,8 +127,8 @@ namespace BradeZo.Dispatch.LowCode.Controls
 
             }
 
-            // These four kinds go only into NodesInfoList2, never into a category, so they never
-            // appear in the palette and GetNodesFromName never finds them.
+            // These four kinds go into NodesInfoList2 for their endpoint icons. Of them only the
+            // state machine, scanned above from Nodes.Logic, also has a category.
             classTypes.Clear();
 
             classTypes.Add(typeof(GroupNode));

@@ -490,7 +490,9 @@ namespace BradeZo.Viewer.View
             //载入低代码
             if (jobj["LowCodes"] != null)
                 Global.Instance.LowCodes.Deserialize(null, jobj["LowCodes"] as JObject);
-            Dispatch.LowCode.Global.Instance.CurrentNetwork = Global.Instance.LowCodes.FirstOrDefault();
+            // With no design the editor gets a fresh registered network, as at its start.
+            Dispatch.LowCode.Global.Instance.CurrentNetwork = Global.Instance.LowCodes.FirstOrDefault() ?? new Dispatch.LowCode.Network();
+            Dispatch.LowCode.Global.NetworksAdd(Dispatch.LowCode.Global.Instance.CurrentNetwork);
             Dispatch.LowCode.Global.Instance.Root = Dispatch.LowCode.Global.Instance.CurrentNetwork;
             DWarningHelper.WarningFactory(WarningTypeEnum.Info, CoreHelper.Map("打开文件成功"), CoreHelper.Map("系统"), CoreHelper.Map("打开文件成功"));
 

@@ -350,9 +350,10 @@ namespace BradeZo.Viewer.View
                 Global.Instance.InitAllData();
 
                 if (json["LowCodes"] != null) Global.Instance.LowCodes.Deserialize(null, json["LowCodes"] as JObject);
-                // With no LowCodes, FirstOrDefault gives null, so both CurrentNetwork and Root
-                // become null.
-                Dispatch.LowCode.Global.Instance.CurrentNetwork = Global.Instance.LowCodes.FirstOrDefault();
+                // With no LowCodes, CurrentNetwork and Root get a fresh registered network, as the
+                // editor makes at its start.
+                Dispatch.LowCode.Global.Instance.CurrentNetwork = Global.Instance.LowCodes.FirstOrDefault() ?? new Dispatch.LowCode.Network();
+                Dispatch.LowCode.Global.NetworksAdd(Dispatch.LowCode.Global.Instance.CurrentNetwork);
                 Dispatch.LowCode.Global.Instance.Root = Dispatch.LowCode.Global.Instance.CurrentNetwork;
                 DWarningHelper.WarningFactory(WarningTypeEnum.Info, CoreHelper.Map("打开文件成功"), CoreHelper.Map("系统"), CoreHelper.Map("打开文件成功"));
  

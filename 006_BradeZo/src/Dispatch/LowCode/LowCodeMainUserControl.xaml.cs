@@ -551,6 +551,7 @@ namespace BradeZo.Dispatch.LowCode
         private void Btn_AddDesign_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             Global.Instance.CurrentNetwork = new Network();
+            Global.NetworksAdd(Global.Instance.CurrentNetwork);
             Model.Global.Instance.LowCodes.Add(Global.Instance.CurrentNetwork);
 
             // The new network is added to LowCodes first because the bound ListView can only

@@ -50,8 +50,8 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
         private ObservableCollection<ConsoleItem> consoleOutput = new ObservableCollection<ConsoleItem>() { new ConsoleItem("空...") };
         
         /// <summary>
-        /// This holds the rows SearchNext has already jumped to, so each Enter moves on to the next
-        /// match. It is emptied on new items, a reset, or a new search term.
+        /// This holds the rows SearchNext has already jumped to, so each Enter or 搜索 click moves on
+        /// to the next match. It is emptied on new items, a reset, or a new search term.
         /// </summary>
         List<ConsoleItem> skipIdx = new List<ConsoleItem>();
 

@@ -285,8 +285,8 @@ namespace BradeZo.Model.Commu
                             temp.Deserialize(null, jitem as JObject);
                             obj.Add(temp);
                         }
-                        SetValue(obj);
                     }
+                    SetValue(obj);
                     ValueSerialize = null;
                 }
             }
@@ -358,8 +358,8 @@ namespace BradeZo.Model.Commu
                                     temp.Deserialize(null, jitem as JObject);
                                     m1.Invoke(obj, new object[] { temp });
                                 }
-                                SetValue(obj);
                             }
+                            SetValue(obj);
                         }
                     }
                     ValueSerialize = null;

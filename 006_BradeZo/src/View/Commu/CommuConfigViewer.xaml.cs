@@ -280,7 +280,8 @@ namespace BradeZo.View.Commu
                 selecttedCommu.Protocol = protocolType == null ? null : ProtocolHelper.CreateLocalProtocol(protocolType, selecttedCommu);
             }
             selecttedCommu.Enable = CB_Enable.IsChecked.Value;
-            Model.Global.Instance.CommuEntitys.Add(selecttedCommu);
+            if (!Model.Global.Instance.CommuEntitys.Contains(selecttedCommu))
+                Model.Global.Instance.CommuEntitys.Add(selecttedCommu);
             selecttedCommu.OnPropertyChanged("Name");
             selecttedCommu.OnPropertyChanged("Description");
             selecttedCommu.OnPropertyChanged("CommuTypeName");

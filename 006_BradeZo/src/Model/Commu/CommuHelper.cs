@@ -50,8 +50,10 @@ namespace BradeZo.Model.Commu
             {
                 if (dev == null) continue;
                 dev.Commu = media;
-                if (dev.Dev?.Commus != null && !dev.Dev.Commus.Contains(media))
-                    dev.Dev.Commus.Add(media);
+                if (dev.Dev?.Commus == null) continue;
+                // A channel already listed is taken out first, so the add registers the device again.
+                dev.Dev.Commus.Remove(media);
+                dev.Dev.Commus.Add(media);
             }
         }
 

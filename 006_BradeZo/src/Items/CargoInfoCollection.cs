@@ -287,6 +287,21 @@ namespace BradeZo.Items
                     }
                 }
 
+                // A saved ID comes back unless an earlier row took it. The items' areas were rebuilt with
+                // fresh IDs, so an area holding a saved ID moves on and takes its own when its row comes.
+                List<int> savedIds = new List<int>();
+                int RestoreID(int id)
+                {
+                    int newid = CargoAreaInfo.AddID(id);
+                    if (newid != id && !savedIds.Contains(id))
+                    {
+                        CargoArea holder = CargoAreas.Where(x => x.ID == id).FirstOrDefault();
+                        if (holder != null) holder.ID = newid;
+                        newid = id;
+                    }
+                    savedIds.Add(newid);
+                    return newid;
+                }
                 queryResult = MainDataCenter.Query("CargoAreas", "", "", "");
                 if (queryResult != null && queryResult.Count > 0)
                 {
@@ -301,7 +316,7 @@ namespace BradeZo.Items
                         }
                         else
                         {
-                            int newid = CargoAreaInfo.AddID(id);
+                            int newid = RestoreID(id);
                             if (newid != id) idchange = true;
                             id = newid;
                         }
@@ -352,7 +367,7 @@ namespace BradeZo.Items
                         }
                         else
                         {
-                            int newid = CargoAreaInfo.AddID(id);
+                            int newid = RestoreID(id);
                             if (newid != id) idchange = true;
                             id = newid;
                         }

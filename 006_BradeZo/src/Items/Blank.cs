@@ -141,8 +141,8 @@ namespace BradeZo.Items
             // The type is stored in the file as its name string.
             p = SavePropertyDetailHelper.PropertyAdd<Blank, IBlankType>(collection, c => c.ChildType, "绑定子对象", SavePropertyDetail.SerializeModeEnum.FileSystem);
             p.ValueConverterType = typeof(string);
-            // Loading rebuilds the child: the matching type creates it at the key point and binds
-            // it. An unknown name yields null and no child.
+            // Loading rebuilds the child: the matching type creates it and binds it, and the view
+            // puts it at the key point once Center is read. An unknown name yields null and no child.
             p.ValueConverter += (obj, val) =>
             {
                 Blank blank = obj as Blank;

@@ -112,6 +112,14 @@ namespace BradeZo.Viewer.View.Controls
         #endregion
 
         #region Geometry
+        /// <summary>The child is built while the model loads, before Center is read, so it is put at the blank here.</summary>
+        public override void Loaded()
+        {
+            base.Loaded();
+            Child?.Move(Center);
+            CalcBound();
+        }
+
         /// <summary>Puts the key point at pos; the child is placed around the same point.</summary>
         public override void Move(Point pos, bool manualMove = false, double ignoreValue = -1)
         {

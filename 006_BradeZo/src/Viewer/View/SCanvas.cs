@@ -116,7 +116,10 @@ namespace BradeZo.Viewer.View
         public void EnableQA(bool enable = true)
         {
             if (enable)
+            {
                 Btn_QA.Visibility = Visibility.Visible;
+                QACenterFrm.GetUnviewAndReply();
+            }
             else
                 Btn_QA.Visibility = Visibility.Collapsed;
         }

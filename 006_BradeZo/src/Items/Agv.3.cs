@@ -1112,6 +1112,7 @@ namespace BradeZo.Items
                 }
             }
 #endif
+            await OnLetterArrive(sender, e);
         }
         #region 可控制AGV装载从站台取回的Pallet【现暂时只考虑只有一个工作区域的情况】
         public void ResourceManagersAdd(IResourceOwner owner, IStation prepare, IStation request, IStation release, int idx)

@@ -490,6 +490,7 @@ namespace BradeZo.Model.Interface
                 this.Position = jobj["Position"].ToObject<System.Windows.Point>();
             if (jobj["ID"] != null)
                 this.ID = jobj["ID"].ToObject<int>();
+            BradeZo.Model.Rule.Global.RecordID(this.ID);
 
             if (jobj["Inputs"] != null)
             {
@@ -584,6 +585,7 @@ namespace BradeZo.Model.Interface
                 this.Position = jobj["Position"].ToObject<System.Windows.Point>();
             if(jobj["ID"] != null)
                 this.ID = jobj["ID"].ToObject<int>();
+            BradeZo.Model.Rule.Global.RecordID(this.ID);
             var jparas = jobj["Paras"];
             // Paras are loaded before IOs.
             this.Paras.Deserialize(null, (JObject)jparas);

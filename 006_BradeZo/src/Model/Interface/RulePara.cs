@@ -212,7 +212,10 @@ namespace BradeZo.Model.Interface
                             });
                     }
                     else
+                    {
+                        SetValue(va);
                         ValueSerialize = null;
+                    }
                 }
             }
         }

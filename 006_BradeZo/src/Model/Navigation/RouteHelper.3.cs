@@ -455,7 +455,7 @@ namespace BradeZo.Model.Navigation
                     return reason;
                 }
 
-                IStation? trfficSta = null;
+                IStation? trfficSta = route.Stations.Select(x => API.ManualTrafficCollection.Instance.GetControlPointFromCheckFunc(x, route)).Where(x => x != null).MinBy(x => route.Stations.IndexOf(x));
                 // not built: written against ICentralLine, IView, IBradeZoView, IPicture, BindUtil and IStation.Parent that exist nowhere (README)
 #if UNBUILT_MODEL
                 List<IStation> subStas = new List<IStation>();

@@ -149,6 +149,11 @@ namespace BradeZo.View.Rule
             {
                 IRuleTriggerN trigger = logic.Clone();
                 this.Model.Triggers.Add(trigger);
+                trigger.Parent = this.Model;
+                foreach (var paraIn in trigger.Inputs.IOs)
+                {
+                    paraIn.WhenAnyValue("Value").Subscribe(trigger.Subscribe, false);
+                }
             }
         }
 

@@ -322,6 +322,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
                             LowCodeNode node = Activator.CreateInstance(type) as LowCodeNode;
                             // Position must be set by the caller before the menu is used.
                             node.Position = Position;
+                            node.Init();
                             node.Inited = true;
                             Global.Instance.CurrentNetwork.AddNode(node);
                         }
@@ -357,6 +358,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
                 var type = res.Item4;
                 LowCodeNode node = Activator.CreateInstance(type) as LowCodeNode;
                 node.Position = Position;
+                node.Init();
                 node.Inited = true;
                 Global.Instance.CurrentNetwork.AddNode(node);
             }

@@ -184,7 +184,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             };
             Method.Editor.Items.Add("Get");
             Method.Editor.Items.Add("Post");
-            // Defaults to 0, which is GET.
+            // Defaults to 0, which is GET, in both the editor and the value.
+            Method.Editor.Value = 0;
             Method.Value = 0;
 
             SendFlag = new ValueNodeInput<bool?>()

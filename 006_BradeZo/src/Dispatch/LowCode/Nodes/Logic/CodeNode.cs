@@ -123,7 +123,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 Name = name,
                 Editor = null
             };
-            InputsAdd(input);
+            // Pins are added on the UI thread, where the node view builds their views; the wait
+            // keeps the name checks above in step with the list.
+            ThreadInvoker.Instance.RunByUiThread(() => InputsAdd(input)).Wait();
             // Only inputs created here re-run the script when their value changes.
             input.WhenAnyValue(x => x.Value).Subscribe(actionSelf, true);
             return true;
@@ -149,7 +151,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 Name = name,
                 Editor = null
             };
-            OutputsAdd(input);
+            ThreadInvoker.Instance.RunByUiThread(() => OutputsAdd(input)).Wait();
             return true;
         }
         /// <summary>
@@ -164,14 +166,14 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 if (input == Code || input == Imports || input == Define || input == UserName)
                     continue;
                 input.WhenAnyValue("Value").UnSubscribe(actionSelf);
-                InputsRemove(input);
+                ThreadInvoker.Instance.RunByUiThread(() => InputsRemove(input)).Wait();
             }
             var outputs = Outputs.ToList();
             foreach (var output in outputs)
             {
                 if (output == Trace)
                     continue;
-                OutputsRemove(output);
+                ThreadInvoker.Instance.RunByUiThread(() => OutputsRemove(output)).Wait();
             }
         }
         public CodeNode()

@@ -36,6 +36,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 Editor = new EditorTextBoxVM(),
                 Helper = Assist.Append(new(), "触发的时间 = 触发时间*分频系数").ToString()
             };
+            this.Divider.Editor.Value = 1;
             this.Divider.Value = 1;
             this.Output = new ValueNodeOutput<bool?>()
             {

@@ -601,7 +601,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     return false;
                 }
                 int startIndex = 0;
-                if (PacketCheck_StartIdx.Value != "")
+                if (!string.IsNullOrEmpty(PacketCheck_StartIdx.Value))
                 {
                     startIndex = CalcIndex(length, PacketCheck_StartIdx.Value,out _);
                     if (startIndex < 0 || startIndex >= length)
@@ -611,7 +611,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     }
                 }
                 int endIndex = length - 1;
-                if (PacketCheck_EndIdx.Value != "")
+                if (!string.IsNullOrEmpty(PacketCheck_EndIdx.Value))
                 {
                     endIndex = CalcIndex(length, PacketCheck_EndIdx.Value, out _);
                     if (endIndex < 0 || endIndex >= length || endIndex< startIndex)

@@ -398,6 +398,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                     if (cacheMethod != null)
                                     {
                                         object result = cacheMethod.Invoke(Object.Value, objs.ToArray());
+                                        // The return pin is the only output endpoint in IOEx.
+                                        IOEx.FirstOrDefault(x => x is OutputEndpoint)?.SetValue(result);
                                     }
                                 }
                                 catch

@@ -147,7 +147,11 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     // is updated either way.
                     if (objectType != selectPrev)
                     {
-                        System.Type type = null;
+                        // The index follows the ObjectType items: 1 AGV, 2 站点, 3 路径, 4 图元.
+                        System.Type type = objectType == 1 ? typeof(BradeZo.Items.Agv)
+                            : objectType == 2 ? typeof(BradeZo.Items.Station)
+                            : objectType == 3 ? typeof(BradeZo.Viewer.View.IPath)
+                            : objectType == 4 ? typeof(BradeZo.Viewer.View.SDrawing) : null;
                         if (type != null)
                         {
                             // Static properties are included. For those, GetValue and SetValue

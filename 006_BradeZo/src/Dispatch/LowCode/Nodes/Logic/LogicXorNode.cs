@@ -73,7 +73,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     val1 = val2;
                     val2 = temp;
                 }
-                else
+                else if (LogicAndNode.IntegerTypeBigger(val1, val2) == null)
                 {
                     Output.Value = null;
                     return;

@@ -102,8 +102,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                     {
                                         // Distance is looked up between the index of the markpoint
                                         // the AGV currently stands on and the index of the
-                                        // station's markpoint.
-                                        double dis = MapAnalysisInfo.Instance.GetKnownDistance((agv.Location.GetAgvOn() as IMarkPoint).GetCurrentIndex(), station.MarkPoint.GetCurrentIndex());
+                                        // station's markpoint. An AGV on a path or nowhere is left out.
+                                        if (agv.Location.GetAgvOn() is not IMarkPoint on) continue;
+                                        double dis = MapAnalysisInfo.Instance.GetKnownDistance(on.GetCurrentIndex(), station.MarkPoint.GetCurrentIndex());
                                         agvtimes.Add((agv, dis));
                                     }
                                     // OrderBy is a stable sort, so on equal distances the AGV that

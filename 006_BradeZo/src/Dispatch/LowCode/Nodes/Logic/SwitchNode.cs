@@ -196,8 +196,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 }
                 else if (obj == Enable)
                 {
-                    // In modes 1 to 3, changes on Enable are ignored.
-                    if (Mode.Value.HasValue && Mode.Value.Value == 0) Output.Value = Input1.Value;
+                    // In modes 1 to 3, changes on Enable are ignored. In mode 0 only a true Enable
+                    // passes the input; val is used because Enable.Value is stored after this runs.
+                    if (Mode.Value.HasValue && Mode.Value.Value == 0 && (bool?)val == true) Output.Value = Input1.Value;
                 }
             };
             Input1.WhenAnyValue(x => x.Value).Subscribe(action, true);

@@ -454,6 +454,8 @@ public class Item : IItem, ISimpleSerialize, ISystemObj, ICommuOwner, INotifyPro
                     if (pd.DetailType == DetailTypeEnum.PInfo)
                     {
                         var prop_info = pd.PropertyInfo;
+                        if (prop_info.DeclaringType.GetInterface("IBlankChild") != null && (this as Blank).Child == null)
+                            continue;
                         if(prop_info.DeclaringType.GetInterface("IBlankChild") != null)
                             value = prop_info.GetValue((this as Blank).Child, null);
                         else

@@ -424,7 +424,9 @@ namespace BradeZo.Viewer.View
                     return;
                 object value = null;
                 // Properties declared on a type that implements IBlankChild are read from the
-                // Blank's Child, so the item must then be an Items.Blank.
+                // Blank's Child, so the item must then be an Items.Blank; a blank with no child skips them.
+                if (info.DeclaringType.GetInterface("IBlankChild") != null && (item as Items.Blank).Child == null)
+                    return;
                 if(info.DeclaringType.GetInterface("IBlankChild")!=null)
                     value = info.GetValue((item as Items.Blank).Child);
                 else

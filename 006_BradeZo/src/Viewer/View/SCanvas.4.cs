@@ -712,6 +712,13 @@ namespace BradeZo.Viewer.View
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE797");
                         MenuItem.Click += LockMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
+                        // A single station also gets its match-point window.
+                        if (ItemSelecttion.Count == 1 && ItemSelecttion[0] is StationView)
+                        {
+                            MenuItem = new MenuItem { Header = CoreHelper.Map("站点识别点") };
+                            MenuItem.Click += LockMenuItem_Click;
+                            ContextMenuMain.Items.Add(MenuItem);
+                        }
                     }
                 }
 

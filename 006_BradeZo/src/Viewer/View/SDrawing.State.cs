@@ -218,6 +218,7 @@ namespace BradeZo.Viewer.View
             pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.Title);
             pd = collection.PropertyAdd<SDrawing, string>(c => c.LayerName, CoreHelper.Map("图层"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
             pd.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ComboBox);
+            pd.ComboBoxValueType = BradeZo.Dispatch.PPT.PropertyDetail.ComboBoxValueTypeEnum.String;
             pd.ComboListBindingAction = (item, detail) =>
             {
                 if (detail != null)

@@ -60,7 +60,7 @@ namespace BradeZo.Viewer.View.Controls
         public override bool MultiSelectable { get; set; } = true;
 
         /// <summary>The child bound to the blank item, if any.</summary>
-        public IBlankChild Child => (Model as Blank)?.Child;
+        public IBlankChild BlankChild => (Model as Blank)?.Child;
 
         private static readonly SKPaint framePaint = new SKPaint
         {
@@ -116,7 +116,7 @@ namespace BradeZo.Viewer.View.Controls
         public override void Loaded()
         {
             base.Loaded();
-            Child?.Move(Center);
+            BlankChild?.Move(Center);
             CalcBound();
         }
 
@@ -127,13 +127,13 @@ namespace BradeZo.Viewer.View.Controls
                 return;
             Center = pos;
             ManualMove = manualMove;
-            Child?.Move(pos);
+            BlankChild?.Move(pos);
             CalcBound();
         }
 
         public override void Resize(Size size, bool manualMove = false)
         {
-            Child?.Resize(size);
+            BlankChild?.Resize(size);
             ManualMove = manualMove;
             CalcBound();
         }
@@ -141,7 +141,7 @@ namespace BradeZo.Viewer.View.Controls
         public override void Rotate(double radian, bool manualMove = false)
         {
             Radian = radian;
-            Child?.Rotate(radian);
+            BlankChild?.Rotate(radian);
             ManualMove = manualMove;
             CalcBound();
         }
@@ -151,7 +151,7 @@ namespace BradeZo.Viewer.View.Controls
             if (GetIsLock())
                 return;
             Center += vector;
-            Child?.Move(Center);
+            BlankChild?.Move(Center);
             CalcBound();
         }
 
@@ -161,8 +161,8 @@ namespace BradeZo.Viewer.View.Controls
                 return;
             Center = center.GetRotatePoint(Center, radian);
             Radian += radian;
-            Child?.Move(Center);
-            Child?.Rotate(Radian);
+            BlankChild?.Move(Center);
+            BlankChild?.Rotate(Radian);
             CalcBound();
         }
 
@@ -177,7 +177,7 @@ namespace BradeZo.Viewer.View.Controls
         private Rect Frame()
         {
             var frame = new Rect(Center.X - EmptyHalfSize, Center.Y - EmptyHalfSize, EmptyHalfSize * 2, EmptyHalfSize * 2);
-            var child = Child;
+            var child = BlankChild;
             if (child != null)
             {
                 try
@@ -234,7 +234,7 @@ namespace BradeZo.Viewer.View.Controls
             DrawingAsset.DrawLine(canvas, new Point(SCenter.X - arm, SCenter.Y), new Point(SCenter.X + arm, SCenter.Y), DrawingAsset.ConvertWithScale(1), GetStrokeColor());
             DrawingAsset.DrawLine(canvas, new Point(SCenter.X, SCenter.Y - arm), new Point(SCenter.X, SCenter.Y + arm), DrawingAsset.ConvertWithScale(1), GetStrokeColor());
 
-            Child?.Draw(this, canvas);
+            BlankChild?.Draw(this, canvas);
             base.Draw(canvas, from);
         }
 

@@ -193,14 +193,11 @@ namespace BradeZo.Viewer.View.Controls
 
         public void Finished()
         {
-            // The selection is moved by P2 - P1 only when a line is bound and something is
-            // selected. The tool is removed in every case.
-            if (BindingDrawing != null)
+            // Every selected item is moved by P2 - P1 when something is selected. The tool is
+            // removed in every case.
+            if (Global.Canvas.ItemSelecttion.Count > 0)
             {
-                if (Global.Canvas.ItemSelecttion.Count > 0)
-                {
-                    Global.Canvas.MoveMultiSelectted(P2 - P1);
-                }
+                Global.Canvas.MoveMultiSelectted(P2 - P1);
             }
             Global.Canvas.DeleteDrawingItem(this);
         }

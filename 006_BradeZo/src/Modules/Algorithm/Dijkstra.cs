@@ -1077,12 +1077,13 @@ public class Dijkstra
         IPathDir? pathDir1 = null;
         var startInfo = path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.StartPoint).FirstOrDefault();
         if (startInfo == null) return null;
-        // The cache is keyed by the start station's Mark and the path.
-        if (startInfo?.StationModel?.Mark != null && Model.Global.Instance.PathDirCacheGlobal != null && Model.Global.Instance.PathDirCacheGlobal.TryGetRecord(startInfo?.StationModel?.Mark, path, out var cache))
+        var endInfo = path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.EndPoint).FirstOrDefault();
+        // The cache is keyed by the src station's Mark and the path.
+        var srcMark = src == startInfo?.StationModel?.CurrentIdx ? startInfo?.StationModel?.Mark : src == endInfo?.StationModel?.CurrentIdx ? endInfo?.StationModel?.Mark : null;
+        if (srcMark != null && Model.Global.Instance.PathDirCacheGlobal != null && Model.Global.Instance.PathDirCacheGlobal.TryGetRecord(srcMark, path, out var cache))
             pathDir1 = cache;
         else
         {
-            var endInfo = path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.EndPoint).FirstOrDefault();
             if (endInfo == null)
             {
                 return null;
@@ -1096,8 +1097,8 @@ public class Dijkstra
             {
                 pathDir1 = new PathDir(InFromEnum.End, path);
             }
-            if (pathDir1 != null && (startInfo?.StationModel?.Mark) != null)
-                Global.Instance.PathDirCacheGlobal?.Add(startInfo?.StationModel?.Mark, path, pathDir1);
+            if (pathDir1 != null && srcMark != null)
+                Global.Instance.PathDirCacheGlobal?.Add(srcMark, path, pathDir1);
         }
         return pathDir1;
 

@@ -489,8 +489,15 @@ namespace BradeZo.Modules.Solar
                             var p = res.Item1;
                             var ps = res.Item2;
                             var paths = p.Split(BradeZo.Viewer.View.ViewPairHelper.SimpleSide(ps, 0.01));
+                            // Each piece keeps p's lock and saving, and joins the cutting p is
+                            // drawn for, so it dashes with 当前切轨 as p did.
+                            var cutting = track.CuttingPaths.FirstOrDefault(x => x.Item2 == p).Item1;
                             foreach (var path in paths)
                             {
+                                path.IsLock = p.IsLock;
+                                path.DontSave = p.DontSave;
+                                if (cutting != null)
+                                    track.CuttingPaths.Add((cutting, path));
                                 Paths.Add((track,path));
                             }
                         }

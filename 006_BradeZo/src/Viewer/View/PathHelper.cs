@@ -529,6 +529,7 @@ namespace BradeZo.Viewer.View
             pd = collection.PropertyAdd<IPath, double>(c => c.GunTongRadius, "GunTongRadius", SavePropertyDetail.SerializeModeEnum.FileSystem);
             pd = collection.PropertyAdd<IPath, double>(c => c.SideBoardHeight, "SideBoardHeight", SavePropertyDetail.SerializeModeEnum.FileSystem);
             pd = collection.PropertyAdd<IPath, double>(c => c.DistWithGround, "DistWithGround", SavePropertyDetail.SerializeModeEnum.FileSystem);
+            pd = collection.PropertyAdd<IPath, double>(c => c.ConveyorWidth, "ConveyorWidth", SavePropertyDetail.SerializeModeEnum.FileSystem);
             pd = collection.PropertyAdd<IPath, bool>(c => c.CutOtherConveyor, "CutOtherConveyor", SavePropertyDetail.SerializeModeEnum.FileSystem);
             pd = collection.PropertyAdd<IPath, System.Windows.Media.Color>(c => c.DeskLegColor, "DeskLegColor", SavePropertyDetail.SerializeModeEnum.FileSystem);
             pd = collection.PropertyAdd<IPath, System.Windows.Media.Color>(c => c.SideColor, "SideColor", SavePropertyDetail.SerializeModeEnum.FileSystem);

@@ -283,6 +283,7 @@ namespace BradeZo.Viewer.View.Controls
             collection.PropertyAdd<ArcView, Point>(c => c.P2, "P2", SavePropertyDetail.SerializeModeEnum.FileSystem);
             collection.PropertyAdd<ArcView, Point>(c => c.Center, "ArcCenter", SavePropertyDetail.SerializeModeEnum.FileSystem);
             collection.PropertyAdd<ArcView, double>(c => c.Radius, "Radius", SavePropertyDetail.SerializeModeEnum.FileSystem);
+            collection.PropertyAdd<ArcView, DirectionEnum>(c => c.Direction, "Direction", SavePropertyDetail.SerializeModeEnum.FileSystem);
             return collection.Map;
         }
 

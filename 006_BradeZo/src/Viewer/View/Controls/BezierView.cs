@@ -261,6 +261,7 @@ namespace BradeZo.Viewer.View.Controls
             collection.PropertyAdd<BezierView, Point>(c => c.C1, "C1", SavePropertyDetail.SerializeModeEnum.FileSystem);
             collection.PropertyAdd<BezierView, Point>(c => c.C2, "C2", SavePropertyDetail.SerializeModeEnum.FileSystem);
             collection.PropertyAdd<BezierView, bool>(c => c.IsG2Continuous, "IsG2Continuous", SavePropertyDetail.SerializeModeEnum.FileSystem);
+            collection.PropertyAdd<BezierView, DirectionEnum>(c => c.Direction, "Direction", SavePropertyDetail.SerializeModeEnum.FileSystem);
             return collection.Map;
         }
 

@@ -278,6 +278,7 @@ namespace BradeZo.Viewer.View.Controls
             PathHelper.addSavePropertyDetail(collection);
             collection.PropertyAdd<LineView, Point>(c => c.P1, "P1", SavePropertyDetail.SerializeModeEnum.FileSystem);
             collection.PropertyAdd<LineView, Point>(c => c.P2, "P2", SavePropertyDetail.SerializeModeEnum.FileSystem);
+            collection.PropertyAdd<LineView, DirectionEnum>(c => c.Direction, "Direction", SavePropertyDetail.SerializeModeEnum.FileSystem);
             return collection.Map;
         }
 

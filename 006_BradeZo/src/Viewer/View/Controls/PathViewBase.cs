@@ -35,18 +35,18 @@ namespace BradeZo.Viewer.View.Controls
         #region State
         public bool Unavailable { get; set; } = false;
         public bool NeedRestrictionCache { get; set; } = false;
-        [Copiable(true, true)]
+        [Copiable(true)]
         public bool RouteEnable { get; set; } = true;
         /// <summary>False while an end of the path lies on a disabled station.</summary>
         public bool RouteDisableByStaDisable { get; set; } = true;
-        [Copiable(true, true)]
+        [Copiable(true)]
         public bool IsVirtual { get; set; } = false;
         [Copiable(true, true)]
         public string Name { get; set; } = "";
         public virtual string DefaultName => GetType().Name.Replace("View", "");
         public override bool IsPath { get; set; } = true;
         public bool IsSketch { get; set; } = false;
-        [Copiable(true, true)]
+        [Copiable(true)]
         public DirectionEnum Direction { get; set; } = DirectionEnum.Both;
         public bool SelecttedFlag1 { get; set; } = false;
         public Global.SafeList<IAgv> ForbiddenAgvs { get; set; } = new Global.SafeList<IAgv>();
@@ -77,47 +77,47 @@ namespace BradeZo.Viewer.View.Controls
         #endregion
 
         #region Conveyor, wall, door, window, rail and net looks
-        [Copiable(true, true)] public bool IsConveyor { get; set; } = false;
-        [Copiable(true, true)] public ConveyorTypeEnum ConveyorType { get; set; }
-        [Copiable(true, true)] public double GunTongSpace { get; set; } = 10;
-        [Copiable(true, true)] public bool CutOtherConveyor { get; set; } = false;
-        [Copiable(true, true)] public Color DeskLegColor { get; set; } = IPath.DeskLegColorStatic;
-        [Copiable(true, true)] public Color SideColor { get; set; } = IPath.SideColorStatic;
-        [Copiable(true, true)] public Color BottomBoardColor { get; set; } = IPath.BottomBoardColorStatic;
-        [Copiable(true, true)] public double GunTongRadius { get; set; } = 3;
-        [Copiable(true, true)] public double SideBoardHeight { get; set; } = 5;
-        [Copiable(true, true)] public double DistWithGround { get; set; } = 50;
-        [Copiable(true, true)] public double ConveyorWidth { get; set; } = 60;
-        [Copiable(true, true)] public bool AsWall { get; set; } = false;
-        [Copiable(true, true)] public bool AsDoor { get; set; } = false;
-        [Copiable(true, true)] public double DoorHeight { get; set; } = 200;
-        [Copiable(true, true)] public IPath.DoorTypeEnum DoorType { get; set; } = IPath.DoorTypeEnum.None;
-        [Copiable(true, true)] public bool AsWindow { get; set; } = false;
-        [Copiable(true, true)] public double WindowHeight { get; set; } = 100;
-        [Copiable(true, true)] public double WindowDistGround { get; set; } = 80;
-        [Copiable(true, true)] public IPath.WindowTypeEnum WindowType { get; set; } = IPath.WindowTypeEnum.None;
-        [Copiable(true, true)] public Color WindowFrameColor { get; set; } = IPath.SideColorStatic;
-        [Copiable(true, true)] public bool AsRail { get; set; } = false;
-        [Copiable(true, true)] public double RailDistGround { get; set; } = 0;
-        [Copiable(true, true)] public double RotationAngle { get; set; } = 0;
-        [Copiable(true, true)] public string RailFromModule { get; set; } = "";
-        [Copiable(true, true)] public double RailWidth { get; set; } = 5;
-        [Copiable(true, true)] public double RailHeight { get; set; } = 5;
-        [Copiable(true, true)] public bool AsGroundLine { get; set; } = false;
-        [Copiable(true, true)] public double GroundLineThickness { get; set; } = 2;
-        [Copiable(true, true)] public Color GroundLineColor { get; set; } = IPath.MainColorStatic;
-        [Copiable(true, true)] public double DoorStatus { get; set; } = 0;
-        [Copiable(true, true)] public double WallHeight { get; set; } = 250;
-        [Copiable(true, true)] public double WallThickness { get; set; } = 20;
-        [Copiable(true, true)] public double NetUnitWidth { get; set; } = 50;
-        [Copiable(true, true)] public double NetUnitHeight { get; set; } = 50;
-        [Copiable(true, true)] public int NetBarInterval { get; set; } = 5;
-        [Copiable(true, true)] public double NetDistGround { get; set; } = 0;
-        [Copiable(true, true)] public double WallAlpha { get; set; } = 1;
-        [Copiable(true, true)] public Color MainColor { get; set; } = IPath.MainColorStatic;
-        [Copiable(true, true)] public Color BarColor { get; set; } = IPath.SideColorStatic;
-        [Copiable(true, true)] public Color WallBottomColor { get; set; } = IPath.WallBottomColorStatic;
-        [Copiable(true, true)] public IPath.AsWallTypeEnum AsWallType { get; set; } = IPath.AsWallTypeEnum.Wall;
+        [Copiable(true)] public bool IsConveyor { get; set; } = false;
+        [Copiable(true)] public ConveyorTypeEnum ConveyorType { get; set; }
+        [Copiable(true)] public double GunTongSpace { get; set; } = 10;
+        [Copiable(true)] public bool CutOtherConveyor { get; set; } = false;
+        [Copiable(true)] public Color DeskLegColor { get; set; } = IPath.DeskLegColorStatic;
+        [Copiable(true)] public Color SideColor { get; set; } = IPath.SideColorStatic;
+        [Copiable(true)] public Color BottomBoardColor { get; set; } = IPath.BottomBoardColorStatic;
+        [Copiable(true)] public double GunTongRadius { get; set; } = 3;
+        [Copiable(true)] public double SideBoardHeight { get; set; } = 5;
+        [Copiable(true)] public double DistWithGround { get; set; } = 50;
+        [Copiable(true)] public double ConveyorWidth { get; set; } = 60;
+        [Copiable(true)] public bool AsWall { get; set; } = false;
+        [Copiable(true)] public bool AsDoor { get; set; } = false;
+        [Copiable(true)] public double DoorHeight { get; set; } = 200;
+        [Copiable(true)] public IPath.DoorTypeEnum DoorType { get; set; } = IPath.DoorTypeEnum.None;
+        [Copiable(true)] public bool AsWindow { get; set; } = false;
+        [Copiable(true)] public double WindowHeight { get; set; } = 100;
+        [Copiable(true)] public double WindowDistGround { get; set; } = 80;
+        [Copiable(true)] public IPath.WindowTypeEnum WindowType { get; set; } = IPath.WindowTypeEnum.None;
+        [Copiable(true)] public Color WindowFrameColor { get; set; } = IPath.SideColorStatic;
+        [Copiable(true)] public bool AsRail { get; set; } = false;
+        [Copiable(true)] public double RailDistGround { get; set; } = 0;
+        [Copiable(true)] public double RotationAngle { get; set; } = 0;
+        [Copiable(true)] public string RailFromModule { get; set; } = "";
+        [Copiable(true)] public double RailWidth { get; set; } = 5;
+        [Copiable(true)] public double RailHeight { get; set; } = 5;
+        [Copiable(true)] public bool AsGroundLine { get; set; } = false;
+        [Copiable(true)] public double GroundLineThickness { get; set; } = 2;
+        [Copiable(true)] public Color GroundLineColor { get; set; } = IPath.MainColorStatic;
+        [Copiable(true)] public double DoorStatus { get; set; } = 0;
+        [Copiable(true)] public double WallHeight { get; set; } = 250;
+        [Copiable(true)] public double WallThickness { get; set; } = 20;
+        [Copiable(true)] public double NetUnitWidth { get; set; } = 50;
+        [Copiable(true)] public double NetUnitHeight { get; set; } = 50;
+        [Copiable(true)] public int NetBarInterval { get; set; } = 5;
+        [Copiable(true)] public double NetDistGround { get; set; } = 0;
+        [Copiable(true)] public double WallAlpha { get; set; } = 1;
+        [Copiable(true)] public Color MainColor { get; set; } = IPath.MainColorStatic;
+        [Copiable(true)] public Color BarColor { get; set; } = IPath.SideColorStatic;
+        [Copiable(true)] public Color WallBottomColor { get; set; } = IPath.WallBottomColorStatic;
+        [Copiable(true)] public IPath.AsWallTypeEnum AsWallType { get; set; } = IPath.AsWallTypeEnum.Wall;
         #endregion
 
         #region Conveyor cargo

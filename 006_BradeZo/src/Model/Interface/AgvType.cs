@@ -111,8 +111,7 @@ namespace BradeZo.Model.Interface
 
         public double SpeedGain { get; set; } = 1;
         /// <summary>
-        /// Key names here must match the ones Deserialize reads. CanBePush is not part of the saved
-        /// form, so a reload keeps the default true.
+        /// Key names here must match the ones Deserialize reads.
         /// </summary>
         public JObject Serialize()
         {
@@ -132,6 +131,7 @@ namespace BradeZo.Model.Interface
 
             jobj.Add(new JProperty("Width", Width));
             jobj.Add(new JProperty("Height", Height));
+            jobj.Add(new JProperty("CanBePush", CanBePush));
 
             jobj.Add(new JProperty("SpeedGain", SpeedGain));
 
@@ -179,6 +179,7 @@ namespace BradeZo.Model.Interface
             // areas for existing vehicles of this type.
             if (jobj["Width"] != null) Width = jobj["Width"].ToObject<double>();
             if (jobj["Height"] != null) Height = jobj["Height"].ToObject<double>();
+            if (jobj["CanBePush"] != null) CanBePush = jobj["CanBePush"].ToObject<bool>();
             if (jobj["SpeedGain"] != null) SpeedGain = jobj["SpeedGain"].ToObject<double>();
             if (jobj["NavigateDepth"] != null) NavigateDepth = jobj["NavigateDepth"].ToObject<int>();
             if (jobj["MaxNavigateTime"] != null) MaxNavigateTime = jobj["MaxNavigateTime"].ToObject<double>();

@@ -164,7 +164,7 @@ namespace BradeZo.View.Configs
                     // A suffix that is not all digits makes the conversion throw. The catch then
                     // returns the input unchanged.
                     int index = Convert.ToInt32(data.LastOrDefault());
-                    return BradeZo.Viewer.View.CoreHelper.Map("未命名") + (index + 1).ToString();
+                    return BradeZo.Viewer.View.CoreHelper.Map("M未命名") + (index + 1).ToString();
                 }
                 catch
                 {

@@ -125,7 +125,7 @@ namespace BradeZo.Modules.UserDefineWindow
             {
                 var ip = MainWindow.GetLocalIpAddress();
                 IP = ip;
-                string url = string.Format("http://{1}:10001/{0}", ProjectName, ip);
+                string url = string.Format("http://{1}:10001/{0}", ProjectName.Replace('\\', '/').TrimStart('/'), ip);
                 URL = url;//URL赋值
                 this.webView.Source = new Uri(url);
                 TBK_Title.Text = ProjectName;

@@ -277,7 +277,9 @@ namespace BradeZo.PublicAPI.WebHttp
                     }
                     jPoly.Add("sp", polygonChild.Path.StartPoint.Point.convertToString());
                     jPoly.Add("ep", polygonChild.Path.EndPoint.Point.convertToString());
+                    jarr.Add(jPoly);
                 });
+                jobj.Add("polygons", jarr);
 
             }
 

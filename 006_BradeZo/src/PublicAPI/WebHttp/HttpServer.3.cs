@@ -130,20 +130,22 @@ namespace BradeZo.PublicAPI.WebHttp
                     else if (polygonChild.VerbType == PolygonInfo.VerbTypeEnum.Cubic)
                     {
                         jPolygon.Add(new JProperty("type", "bezier"));
-                        jobj.Add(new JProperty("c1", ((polygonChild.Path as CubicClip).C1.Point.convertToString())));
-                        jobj.Add(new JProperty("c2", ((polygonChild.Path as CubicClip).C2.Point.convertToString())));
+                        jPolygon.Add(new JProperty("c1", ((polygonChild.Path as CubicClip).C1.Point.convertToString())));
+                        jPolygon.Add(new JProperty("c2", ((polygonChild.Path as CubicClip).C2.Point.convertToString())));
                     }
                     else if (polygonChild.VerbType == PolygonInfo.VerbTypeEnum.Arc)
                     {
                         jPolygon.Add(new JProperty("type", "arc"));
-                        jobj.Add(new JProperty("center", ((polygonChild.Path as ArcClip).Center.convertToString())));
-                        jobj.Add(new JProperty("radius", (polygonChild.Path as ArcClip).Radius));
-                        jobj.Add(new JProperty("p1Angle", (polygonChild.Path as ArcClip).RadianOriginP1));
-                        jobj.Add(new JProperty("p2Angle", (polygonChild.Path as ArcClip).RadianOriginP2));
+                        jPolygon.Add(new JProperty("center", ((polygonChild.Path as ArcClip).Center.convertToString())));
+                        jPolygon.Add(new JProperty("radius", (polygonChild.Path as ArcClip).Radius));
+                        jPolygon.Add(new JProperty("p1Angle", (polygonChild.Path as ArcClip).RadianOriginP1));
+                        jPolygon.Add(new JProperty("p2Angle", (polygonChild.Path as ArcClip).RadianOriginP2));
                     }
                     jPolygon.Add(new JProperty("sp", polygonChild.Path.StartPoint.Point.convertToString()));
                     jPolygon.Add(new JProperty("ep", polygonChild.Path.EndPoint.Point.convertToString()));
+                    jarr.Add(jPolygon);
                 });
+                jobj.Add(new JProperty("polygons", jarr));
             }
             // True when any station on the path has a nonzero warehouse row or column. A path with
             // no stations gives false.

@@ -243,13 +243,13 @@ namespace BradeZo.Dispatch.LowCode {
                 OutputEndpoint output = tuple.Item1;
                 InputEndpoint[] inputs = tuple.Item2;
                 var outConnections = inputs.Select(input => new Connection(input, output, false));
-                parentNetwork.Connections.AddRange(outConnections);
+                foreach (Connection connection in outConnections) parentNetwork.AddConnection(connection);
             }
             foreach (var tuple in groupWithMultipleOutputData) {
                 OutputEndpoint[] outputs = tuple.Item2;
                 InputEndpoint input = tuple.Item1;
                 var inputConnections = outputs.Select(output => new Connection(input, output, false));
-                parentNetwork.Connections.AddRange(inputConnections);
+                foreach (Connection connection in inputConnections) parentNetwork.AddConnection(connection);
             }
 
             foreach (LowCodeNode node in nodes) {

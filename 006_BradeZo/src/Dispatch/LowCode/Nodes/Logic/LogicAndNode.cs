@@ -252,6 +252,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         /// 处理所有事件
         /// </summary>
         private Action<object, object> action = null;
+        private int sumPrev = -1;
         public override void Load()
         {
             // Kept in a field so the same delegate can be subscribed to, and unsubscribed from,
@@ -301,11 +302,20 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     // A null Sum leaves the inputs as they are.
                     if (val is int sum)
                     {
+                        // The same Sum again (Load re-subscribing after 组合 / 解组) keeps the
+                        // extras and their links; they only take the current handler.
+                        if (sum == sumPrev)
+                        {
+                            foreach (var item in IOEx)
+                                if (item is ValueNodeInput<object> extra) Assist.Subscribe(Assist.WhenAnyValue(extra, x => x.Value), action, false);
+                            return;
+                        }
+                        sumPrev = sum;
                         //ui添加
                         ThreadInvoker.Instance.RunByUiThread(() =>
                         {
                             // The extras are rebuilt, not adjusted, so values held by earlier
-                            // extras are dropped. Sum 4 always produces a fresh A3 and A4.
+                            // extras are dropped. Changing Sum to 4 produces a fresh A3 and A4.
                             foreach (var item in IOEx)
                             {
                                 if (item is ValueNodeInput<object> input)

@@ -74,6 +74,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         /// them when they are rebuilt.
         /// </summary>
         Action<object, object> action = null;
+        int sumPrev = -1;
 
         public LogicOrNode() : base()
         {
@@ -266,6 +267,15 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     if (((int?)val).HasValue)
                     {
                         int sum = (int)val;
+                        // The same count again (Load re-subscribing after 组合 / 解组) keeps the
+                        // extras and their links; they only take the current handler.
+                        if (sum == sumPrev)
+                        {
+                            foreach (var item in IOEx)
+                                if (item is ValueNodeInput<object> extra) extra.WhenAnyValue(x => x.Value).Subscribe(action, false);
+                            return;
+                        }
+                        sumPrev = sum;
                         // Endpoints are removed and added on the UI thread.
                         ThreadInvoker.Instance.RunByUiThread(() =>
                         {

@@ -111,6 +111,10 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                             SG.Value = sg;
                             //事件订阅
                             sg.NewSignalEvent += Sg_NewSignalEvent;
+                            // The same generator again (Load re-subscribing after 组合 / 解组)
+                            // keeps its signal outputs and their links.
+                            if (sg == sgPrev)
+                                return;
                             //清空上个SG的端点
                             ThreadInvoker.Instance.RunByUiThread(() =>
                             {

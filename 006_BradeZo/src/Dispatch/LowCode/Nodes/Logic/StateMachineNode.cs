@@ -7,6 +7,7 @@ using BradeZo.Dispatch.LowCode.Editor;
 using BradeZo.Viewer.View;
 using Newtonsoft.Json.Linq;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Reflection;
 
 using Microsoft.CodeAnalysis.Emit;
@@ -906,6 +907,17 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             {
                 output.WhenAnyValue("Value").Subscribe(actionSelfOutput, false);
             }
+            // Outputs added later (a transition dropped on 添加状态) are subscribed as they come.
+            // The handler is detached first, so a repeated Load hooks it only once.
+            Outputs.CollectionChanged -= Outputs_CollectionChanged;
+            Outputs.CollectionChanged += Outputs_CollectionChanged;
+        }
+
+        private void Outputs_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Add)
+                foreach (OutputEndpoint output in e.NewItems)
+                    output.WhenAnyValue("Value").Subscribe(actionSelfOutput, false);
         }
 
         public override void Dispose()

@@ -284,32 +284,32 @@ namespace BradeZo.Items
             obj.Add(new JProperty("Record_Location", Record_Location.toString()));
             obj.Add(new JProperty("Record_CommuQuality", Record_CommuQuality));
             obj.Add(new JProperty("Record_AgvStatus", (int)Record_AgvStatus));
-            // src, dest and routes go out when the cached route differs from the last snapshot's,
+            // src, dest and routes go out when the cached route is not the last snapshot's,
             // curRoute whenever there is a current item, and adds / removes with the cells this
             // vehicle's area locks gained and lost since the last snapshot, as RecordPlayer reads them.
             var route = CacheRoute;
-            var routes = new JArray(route?.Routes?.Select(x => new JObject(
-                new JProperty("In", x.InStation?.MarkPointValueMirror),
-                new JProperty("Out", x.OutStation?.MarkPointValueMirror),
-                new JProperty("Ratio", x.RouteRatio),
-                new JProperty("WA", x.Decision.WorkAngle ?? double.NaN),
-                new JProperty("RA", x.Decision.RotateAngle),
-                new JProperty("BA", x.Decision.BranchAngle),
-                new JProperty("Act", (int)x.Decision.Action),
-                new JProperty("NR", x.Decision.NeedRotate),
-                new JProperty("Name", x.Path?.DefaultName),
-                new JProperty("PIA", x.Decision.Info.PathInAngle),
-                new JProperty("POA", x.Decision.Info.PathOutAngle),
-                new JProperty("TA", x.Decision.TargetAgvAngle),
-                new JProperty("CA", x.Decision.Info.CurAgvAngle),
-                new JProperty("MIA", x.Decision.MergeIntoAngle ?? 0),
-                new JProperty("InfoString", x.Decision.GetInfoStringEx()))) ?? Enumerable.Empty<JObject>());
-            if (!JToken.DeepEquals(routes, record_RoutesPrev))
+            if (route != record_RoutePrev)
             {
+                var routes = new JArray(route?.Routes?.Select(x => new JObject(
+                    new JProperty("In", x.InStation?.MarkPointValueMirror),
+                    new JProperty("Out", x.OutStation?.MarkPointValueMirror),
+                    new JProperty("Ratio", x.RouteRatio),
+                    new JProperty("WA", x.Decision.WorkAngle ?? double.NaN),
+                    new JProperty("RA", x.Decision.RotateAngle),
+                    new JProperty("BA", x.Decision.BranchAngle),
+                    new JProperty("Act", (int)x.Decision.Action),
+                    new JProperty("NR", x.Decision.NeedRotate),
+                    new JProperty("Name", x.Path?.DefaultName),
+                    new JProperty("PIA", x.Decision.Info.PathInAngle),
+                    new JProperty("POA", x.Decision.Info.PathOutAngle),
+                    new JProperty("TA", x.Decision.TargetAgvAngle),
+                    new JProperty("CA", x.Decision.Info.CurAgvAngle),
+                    new JProperty("MIA", x.Decision.MergeIntoAngle ?? 0),
+                    new JProperty("InfoString", x.Decision.GetInfoStringEx()))) ?? Enumerable.Empty<JObject>());
                 obj.Add(new JProperty("src", route?.FromSta?.MarkPointValueMirror));
                 obj.Add(new JProperty("dest", route?.ToSta?.MarkPointValueMirror));
                 obj.Add(new JProperty("routes", routes));
-                record_RoutesPrev = routes;
+                record_RoutePrev = route;
             }
             var cur = CurRouteItem;
             if (cur != null)
@@ -328,17 +328,12 @@ namespace BradeZo.Items
         }
 
         /// <summary>
-        /// The routes written in the last snapshot (areaLocks keeps its cells).
-        /// </summary>
-        JArray record_RoutesPrev = null;
-
-        /// <summary>
         /// A new record starts with nothing written, so its first snapshot carries the whole route
         /// and every locked cell.
         /// </summary>
         public override void StartRecord()
         {
-            record_RoutesPrev = null;
+            record_RoutePrev = null;
             areaLocks.Clear();
             base.StartRecord();
         }

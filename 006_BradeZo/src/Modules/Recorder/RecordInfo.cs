@@ -104,6 +104,9 @@ namespace BradeZo.Modules.Recorder
             var doors = Global.Instance.Doors.ToList();
             var stations = Global.Instance.Stations.ToList();
             var elevators = Global.Instance.Elevators.ToList();
+            // Each vehicle and station starts this record from nothing written.
+            agvs.ForEach(x => x.StartRecord());
+            stations.ForEach(x => x.StartRecord());
 
             // 首行信息
             JObject jobjMain = new JObject();

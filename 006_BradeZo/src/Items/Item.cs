@@ -454,10 +454,13 @@ public class Item : IItem, ISimpleSerialize, ISystemObj, ICommuOwner, INotifyPro
                     if (pd.DetailType == DetailTypeEnum.PInfo)
                     {
                         var prop_info = pd.PropertyInfo;
-                        if (prop_info.DeclaringType.GetInterface("IBlankChild") != null && (this as Blank).Child == null)
-                            continue;
+                        // A blank with no child skips its child's rows.
                         if(prop_info.DeclaringType.GetInterface("IBlankChild") != null)
+                        {
+                            if ((this as Blank).Child == null)
+                                continue;
                             value = prop_info.GetValue((this as Blank).Child, null);
+                        }
                         else
                             value = prop_info.GetValue(this);
                     }

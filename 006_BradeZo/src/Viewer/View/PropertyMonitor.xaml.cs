@@ -425,10 +425,12 @@ namespace BradeZo.Viewer.View
                 object value = null;
                 // Properties declared on a type that implements IBlankChild are read from the
                 // Blank's Child, so the item must then be an Items.Blank; a blank with no child skips them.
-                if (info.DeclaringType.GetInterface("IBlankChild") != null && (item as Items.Blank).Child == null)
-                    return;
                 if(info.DeclaringType.GetInterface("IBlankChild")!=null)
+                {
+                    if ((item as Items.Blank).Child == null)
+                        return;
                     value = info.GetValue((item as Items.Blank).Child);
+                }
                 else
                     value = info.GetValue(item);
                 try

@@ -9,7 +9,7 @@ namespace DalmeTo
 	{
 		public void Dispose()
 		{
-			PathInfos.Clear();
+			PathInfos?.Clear();
 			Routes.Clear();
 			InfoCache1.Clear();
 			Parent = null;
@@ -289,7 +289,7 @@ namespace DalmeTo
 			}
 
 			if (path?.ForbiddenAgvs?.Count > 0 && path.ForbiddenAgvs.IndexOf(agv) != -1) return false;
-			if (agv.TemporaryForbiddenPath?.IndexOf(path) != -1) return false;
+			if ((agv.TemporaryForbiddenPath?.IndexOf(path) ?? -1) != -1) return false;
 			if (!(path?.RouteEnable ?? false)) return false;
 			if (path == null) return false;
 			if (double.IsNaN(path.PathLength)) return false;

@@ -15,9 +15,12 @@ namespace DalmeTo.Cache
         private readonly object _lock = new object();
         public List<(int, int)> GetRecord(Point Position, double Width, double Length, double Radian, double WorkRadian, double SensorOffsetH, double SensorOffsetV)
         {
-            if (Records.TryGetValue((Position, Width, Length, Radian, WorkRadian, SensorOffsetH, SensorOffsetV), out var areas))
-                return areas;
-            return null;
+            lock (_lock)
+            {
+                if (Records.TryGetValue((Position, Width, Length, Radian, WorkRadian, SensorOffsetH, SensorOffsetV), out var areas))
+                    return areas;
+                return null;
+            }
         }
         public void Add(Point Position, double Width, double Length, double Radian, double WorkRadian, double SensorOffsetH, double SensorOffsetV, List<(int, int)> areas)
         {

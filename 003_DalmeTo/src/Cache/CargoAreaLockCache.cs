@@ -14,9 +14,12 @@ namespace DalmeTo.Cache
         private readonly object _lock = new object();
         public List<(int, int)> GetRecord(IAgv agv, double tangent, Point posPath)
         {
-            if (Records.TryGetValue((agv, tangent, posPath), out var areas))
-                return areas;
-            return null;
+            lock (_lock)
+            {
+                if (Records.TryGetValue((agv, tangent, posPath), out var areas))
+                    return areas;
+                return null;
+            }
         }
         public void Add(IAgv agv, double tangent, Point posPath, List<(int, int)> areas)
         {

@@ -14,9 +14,12 @@ namespace DalmeTo.Cache
         private readonly object _lock = new object();
         public double? GetRecord(IAgv agv, IAgv pushAgv, IPath path, IPath prevPath, bool haveCargo, int src)
         {
-            if (Records.TryGetValue((agv, pushAgv, path, prevPath, haveCargo, src), out var ratio))
-                return ratio;
-            return null;
+            lock (_lock)
+            {
+                if (Records.TryGetValue((agv, pushAgv, path, prevPath, haveCargo, src), out var ratio))
+                    return ratio;
+                return null;
+            }
         }
         public void Add(IAgv agv, IAgv pushAgv, IPath path, IPath prevPath, bool haveCargo, int src, double? ratio)
         {

@@ -5,7 +5,7 @@ using Node = DalmeTo.IStation;
 namespace DalmeTo.Cache
 {
     /// <summary>
-    /// Plain Dictionary; writes take the lock, but GetRecord reads without it, so a read can
+    /// Plain Dictionary; reads and writes take the lock, so a read cannot
     /// overlap a write.
     /// </summary>
     public class RatiosCache : IDisposable
@@ -19,11 +19,14 @@ namespace DalmeTo.Cache
         /// </summary>
         public double? GetRecord(IAgv agv, IPathDir pathDir, double? curAgvAngle, double? workAngle, double? rotateAngle, bool needRotate, double? curPalletAngle, double palletRotate)
         {
-            if (Records.TryGetValue((agv, pathDir?.InStation, pathDir?.OutStation, needRotate, curAgvAngle, workAngle, rotateAngle, (curPalletAngle, palletRotate)), out var value))
+            lock (_lock)
             {
-                return value;
+                if (Records.TryGetValue((agv, pathDir?.InStation, pathDir?.OutStation, needRotate, curAgvAngle, workAngle, rotateAngle, (curPalletAngle, palletRotate)), out var value))
+                {
+                    return value;
+                }
+                return null;
             }
-            return null;
         }
         /// <summary>
         /// The key holds exact double values, so angles differing by rounding noise produce

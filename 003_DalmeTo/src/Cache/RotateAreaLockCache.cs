@@ -5,8 +5,8 @@ using System.Windows;
 namespace DalmeTo.Cache
 {
     /// <summary>
-    /// Caches rotation lock cells keyed by every geometry input. Reads run outside the lock while
-    /// writes hold it.
+    /// Caches rotation lock cells keyed by every geometry input. Reads and writes both hold the
+    /// lock.
     /// </summary>
     public class RotateAreaLockCache : IDisposable
     {
@@ -19,11 +19,14 @@ namespace DalmeTo.Cache
         public List<(int, int)> GetRecord(double palletRadian, bool rotate, Point center, double width, double height, double radian, GeometryHelper.AngleRelation relation, double rotateRadian, double radianWork, double offsetH, double offsetV)
         {
             var info = new Info(palletRadian, rotate, center, width, height, radian, relation, rotateRadian, radianWork, offsetH, offsetV);
-            if (Records.TryGetValue(info, out var value))
+            lock (_lock)
             {
-                return value;
+                if (Records.TryGetValue(info, out var value))
+                {
+                    return value;
+                }
+                return null;
             }
-            return null;
         }
 
         public void Add(double palletRadian, bool rotate, Point center, double width, double height, double radian, GeometryHelper.AngleRelation relation, double rotateRadian, double radianWork, double offsetH, double offsetV, List<(int, int)> areas)

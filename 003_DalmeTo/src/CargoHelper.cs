@@ -38,6 +38,7 @@ namespace DalmeTo
         /// </summary>
         public static void GetAllChildren(this IContainer container, ref List<IChild> allCargos)
         {
+            if (container.Children == null) return;
             foreach (var child in container.Children)
             {
                 if (child is ICargo) allCargos.Add(child);

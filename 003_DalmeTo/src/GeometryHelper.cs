@@ -686,7 +686,7 @@ namespace DalmeTo
             // the multiple below (y) or above (Y). Example: srcRadian 1.60, radian π/2 ≈ 1.5708
             // and allowance 0.05 give y ≈ 0.029, so the result is 1.5708. With allowance 0.02 the
             // input comes back unchanged.
-            double y = srcRadian % radian;
+            double y = srcRadian - Math.Floor(srcRadian / radian) * radian;
             double Y = radian - y;
             double m = Math.Round(srcRadian / radian);
 
@@ -849,8 +849,8 @@ namespace DalmeTo
             double k = (end.Y * end.Y - start.Y * start.Y + end.X * end.X - start.X * start.X) / ((end.X - start.X) * 2);
             double h = (end.Y - start.Y) / (end.X - start.X);
             double a = h * h + 1;
-            double b = 2 * k * start.X - k * k - 2 * start.Y;
-            double c = start.X * start.X - 2 * start.X * k + k * k + start.Y * start.Y + radius * radius;
+            double b = 2 * h * start.X - 2 * h * k - 2 * start.Y;
+            double c = start.X * start.X - 2 * start.X * k + k * k + start.Y * start.Y - radius * radius;
             double x1 = (-1 * b + Math.Sqrt(b * b - 4 * a * c)) / (2 * a);
             return new Point(k - h * x1, x1);
         }
@@ -1530,7 +1530,7 @@ namespace DalmeTo
             // Traces each cargo area's outline at the pose (posPath, tangent) without writing
             // positions onto the areas. Areas with no children are skipped.
             var cargoAreaRes = new List<(int, int)>();
-            if (agv.CargoAreas?.Count == 0)
+            if (agv.CargoAreas == null || agv.CargoAreas.Count == 0)
                 return cargoAreaRes;
             foreach (var c in agv.CargoAreas)
             {

@@ -85,6 +85,7 @@ namespace DalmeTo
                     ChangeCapacity(capacity * 2);//容量扩充
                 }
 
+                Arrangement();
                 //右移一位为置空
                 for (int i = Count; i >= idx; i--)
                 {
@@ -177,7 +178,7 @@ namespace DalmeTo
         public int Capacity
         {
             get { return capacity; }
-            set { capacity = value; }
+            set { if (value > origin.Length) ChangeCapacity(value); else capacity = value; }
         }
         /// <summary>
         /// 实际数量
@@ -347,16 +348,19 @@ namespace DalmeTo
             // A null predicate removes nothing and raises no event.
             if (predicate == null) return;
             var items = new List<T>();
-            // Runs without taking _lock.
-            for (int i = 0; i < capacity; i++)
+            // Runs while holding _lock.
+            lock (_lock)
             {
-                if (origin[i] != null)
+                for (int i = 0; i < capacity; i++)
                 {
-                    if (predicate(origin[i]))
+                    if (origin[i] != null)
                     {
-                        items.Add(origin[i]);
-                        origin[i] = default(T);
-                        _realCount--;
+                        if (predicate(origin[i]))
+                        {
+                            items.Add(origin[i]);
+                            origin[i] = default(T);
+                            _realCount--;
+                        }
                     }
                 }
             }
@@ -497,14 +501,14 @@ namespace DalmeTo
         /// </summary>
         public void Clear()
         {
-            // Slots are wiped before the lock is taken, so a reader on another thread can see a
-            // partly cleared array.
-            for (int i = 0; i < capacity; i++)
-            {
-                origin[i] = default(T);
-            }
+            // Slots are wiped while the lock is held; a reader on another thread that takes no
+            // lock can still see a partly cleared array.
             lock (_lock)
             {
+                for (int i = 0; i < capacity; i++)
+                {
+                    origin[i] = default(T);
+                }
                 _realCount = 0;
             }
 
@@ -552,9 +556,8 @@ namespace DalmeTo
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            // The non-generic enumerator returns the raw array, holes and capacity padding
-            // included.
-            return origin.GetEnumerator();
+            // The non-generic enumerator yields the same live items as the generic one.
+            return GetEnumerator();
         }
 
         public JObject Serialize()
@@ -615,6 +618,7 @@ namespace DalmeTo
                                 generic = Type.GetType(item["Type"].ToString());//获取类型
                             }
                         }
+                        if (generic == null || !typeof(T).IsAssignableFrom(generic)) continue;
                         // Needs a public parameterless constructor on the type being created.
                         var t = Activator.CreateInstance(generic);
                         (t as ISerialize).Deserialize(this, (JObject)item);

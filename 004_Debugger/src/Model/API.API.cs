@@ -122,7 +122,7 @@ namespace Debugger.Model
             Task task = Task.Run(async () =>
             {
                 await Task.Delay(ms);
-                if (action != null) action(taskControl);
+                if (action != null && !taskControl.Break) action(taskControl);
             }, taskControl.Cts.Token).ContinueWith(task =>
             {
             }, TaskContinuationOptions.NotOnCanceled);
@@ -1294,7 +1294,7 @@ namespace Debugger.Model
             public void Dispose()
             {
                 // With SkipInit, no application was built, so there is nothing to dispose.
-                if (!SkipInit) this.App?.DisposeAsync();
+                if (!SkipInit) this.App?.DisposeAsync().AsTask().Wait();
             }
         }
 

@@ -245,6 +245,8 @@ namespace Debugger.Model.Commu.Low
                 }
                 catch
                 {
+                    clientTest?.Dispose();
+                    clientTest = null;
                 }
             }
         }
@@ -263,8 +265,8 @@ namespace Debugger.Model.Commu.Low
 
                 // The connected event passes the socket as sender, not this object. The disconnect
                 // events below do the same, while RecvDataEvent passes this.
-                ClientConnecttedEvent?.Invoke(client, new ClientConnecttedEventArgs(((IPEndPoint)client.RemoteEndPoint).Address.ToString(), ((IPEndPoint)client.RemoteEndPoint).Port));
                 this.Client = client;
+                ClientConnecttedEvent?.Invoke(client, new ClientConnecttedEventArgs(((IPEndPoint)client.RemoteEndPoint).Address.ToString(), ((IPEndPoint)client.RemoteEndPoint).Port));
 
                 // Only one receive is outstanding at a time, and each completion posts the next
                 // one into the same RecvBuf.
@@ -338,8 +340,8 @@ namespace Debugger.Model.Commu.Low
                 }
                 catch (SocketException ex)
                 {
-                    // 10054 is the Winsock connection-reset code. Only this code reports and
-                    // closes; other socket errors are swallowed and no further receive is posted.
+                    // 10054 is the Winsock connection-reset code. Other socket errors also report
+                    // and close, with the configured remote address.
                     if (10054 == ex.ErrorCode)
                     {
                         // 关闭客户端，并回调
@@ -347,11 +349,16 @@ namespace Debugger.Model.Commu.Low
                         this.Close();
                         return;
                     }
+                    ClientDisconnecttedEvent?.Invoke(client, new ClientDisconnecttedEventArgs(RemoteIP, RemotePort));
+                    this.Close();
+                    return;
                 }
                 catch (ObjectDisposedException ex)
                 {
-                    // Thrown when Close disposed the socket while a receive was pending.
-                    ClientDisconnecttedEvent?.Invoke(client, new ClientDisconnecttedEventArgs(((IPEndPoint)client.RemoteEndPoint).Address.ToString(), ((IPEndPoint)client.RemoteEndPoint).Port));
+                    // Thrown when Close disposed the socket while a receive was pending. The
+                    // disposed socket's endpoint can no longer be read, so the configured remote
+                    // address is reported.
+                    ClientDisconnecttedEvent?.Invoke(client, new ClientDisconnecttedEventArgs(RemoteIP, RemotePort));
                     this.Close();
                 }
             }

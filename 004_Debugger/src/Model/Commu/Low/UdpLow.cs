@@ -93,13 +93,12 @@ namespace Debugger.Model.Commu.Low
             if (remoteEP == null)
                 return false;
 
-            // An empty array is not sent and still reports true. The whole array goes out whatever
-            // len is.
+            // An empty array is not sent and still reports true. Only the first len bytes go out.
             if (data.Length != 0)
             {
                 try
                 {
-                    await Client.SendToAsync(data, SocketFlags.None, remoteEP, cancellationTokenSource.Token);
+                    await Client.SendToAsync(data.AsMemory(0, len), SocketFlags.None, remoteEP, cancellationTokenSource.Token);
                 }
                 catch
                 {
@@ -165,8 +164,8 @@ namespace Debugger.Model.Commu.Low
             var buffer = GC.AllocateArray<byte>(0xFFFF - 8, true);
             var bufferMem = buffer.AsMemory();
             // Cancellation is checked only between datagrams; a pending receive ends when Close
-            // disposes the socket. A SocketException breaks the loop, and other exceptions leave
-            // it and are logged in Connect.
+            // disposes the socket. A SocketException breaks the loop, and other exceptions are
+            // logged and the loop keeps receiving.
             while (!cancelToken.IsCancellationRequested)
             {
                 try
@@ -187,6 +186,14 @@ namespace Debugger.Model.Commu.Low
                 catch (SocketException ex)
                 {
                     break;
+                }
+                catch (ObjectDisposedException)
+                {
+                    break;
+                }
+                catch (Exception ex)
+                {
+                    Debug.WriteLine(ex.ToString());
                 }
             }
         }

@@ -814,15 +814,14 @@ namespace Debugger.Modules.APIDocuments
                             // In an int-based enum the only Int32-typed field is the instance
                             // field value__, while the members are typed as the enum. This
                             // therefore skips value__.
-                            if (fi.FieldType.Name.Contains("Int32"))
+                            if (fi.FieldType.Name.Contains("Int32") || !fi.IsStatic)
                             {
 
                             }
                             else
                             {
-                                // The field is static, so the object argument is ignored. The
-                                // boxed enum unboxes to int when its underlying type is int.
-                                var fint = (int)fi.GetValue(fi.Name);
+                                // The raw constant is boxed as the enum's underlying type.
+                                var fint = fi.GetRawConstantValue();
                                 strEum.Add("   " + fi.Name + " = " + fint.ToString() + ",\r\n");
                             }
 
@@ -852,7 +851,7 @@ namespace Debugger.Modules.APIDocuments
                 string classname = "";
                 if (ci.DeclaringType.FullName != null) classname = ci.DeclaringType.FullName.Replace("+",".");
                 else classname = ci.DeclaringType.Name;
-                SearchWholeElements(xdoc.Root, typexe, string.Format("{0}:{1}.{2}", ttype, classname, ci.Name));
+                SearchWholeElements(xdoc.Root, typexe, string.Format("{0}:{1}.{2}", ttype, classname, ci.Name.Replace(".", "#")));
 
 
                 if (typexe.Count >0)
@@ -881,6 +880,7 @@ namespace Debugger.Modules.APIDocuments
                                         strName = strlisttmp[0].Substring(2);
                                     }
                                     var minfo = ci;
+                                    if ((strlisttmp.Length > 1 ? strlisttmp[1].TrimEnd(')') : "") != string.Join(",", minfo.GetParameters().Select(p => GetDocIdTypeName(p.ParameterType)))) continue;
                                     mxiTmp.ConstructorInfo = minfo;
                                     mxiTmp.MI = minfo;
                                     
@@ -949,13 +949,13 @@ namespace Debugger.Modules.APIDocuments
                             strEum.Add("public enum " + prop.Name + "\r\n{\r\n");
                             foreach (var fi in prop.DeclaredFields)
                             {
-                                if (fi.FieldType.Name.Contains("Int32"))
+                                if (fi.FieldType.Name.Contains("Int32") || !fi.IsStatic)
                                 {
 
                                 }
                                 else
                                 {
-                                    var fint = (int)fi.GetValue(fi.Name);
+                                    var fint = fi.GetRawConstantValue();
                                     strEum.Add("   " + fi.Name + " = " + fint.ToString() + ",\r\n");
                                 }
 
@@ -1026,6 +1026,7 @@ namespace Debugger.Modules.APIDocuments
                                         strName = strlisttmp[0].Substring(2);
                                     }
                                     var minfo = mi as MethodInfo;
+                                    if (strName.Split('`')[0] != mi.Name || (strlisttmp.Length > 1 ? strlisttmp[1].TrimEnd(')') : "") != string.Join(",", minfo.GetParameters().Select(p => GetDocIdTypeName(p.ParameterType)))) continue;
                                     mxiTmp.MethodInfo = minfo;
                                     mxiTmp.MI = minfo;
                                     mxiTmp.ReturnType = minfo.ReturnType;
@@ -1051,7 +1052,7 @@ namespace Debugger.Modules.APIDocuments
                                                 SearchWholeElements(xdoc.Root, xeletmp, string.Format("{0}:{1}", "T", mpara.ParameterType.FullName));
                                                 // Each event parameter type is itself expanded by a
                                                 // recursive call.
-                                                mxiTmpArr = GetTypeXmlInfo(xdoc, mpara.ParameterType);
+                                                mxiTmpArr = mpara.ParameterType == classType ? listTmp : GetTypeXmlInfo(xdoc, mpara.ParameterType);
                                                 mxiTmp.EventParaInfoList.Add(new MemberXmlInfo.EventParaInfo() { ParaType = mpara.ParameterType, ParaName = mpara.Name, ParaComment = xeletmp.Count > 0 ? xeletmp[0] : null , ParaMemberInfo = mxiTmpArr });
                                             }
                                         }
@@ -1112,7 +1113,7 @@ namespace Debugger.Modules.APIDocuments
                                 foreach (var mpara in meth.GetParameters())
                                 {
                                     SearchWholeElements(xdoc.Root, xeletmp, string.Format("{0}:{1}", "T", mpara.ParameterType.FullName));
-                                    mxiTmpArr = GetTypeXmlInfo(xdoc, mpara.ParameterType);
+                                    mxiTmpArr = mpara.ParameterType == classType ? listTmp : GetTypeXmlInfo(xdoc, mpara.ParameterType);
                                     mxiTmp.EventParaInfoList.Add(new MemberXmlInfo.EventParaInfo() { ParaType = mpara.ParameterType, ParaName = mpara.Name, ParaComment = xeletmp.Count > 0 ? xeletmp[0] : null ,ParaMemberInfo = mxiTmpArr});
                                 }
                             }
@@ -1136,6 +1137,22 @@ namespace Debugger.Modules.APIDocuments
 
 
 
+
+        /// <summary>
+        /// Writes a parameter type the way XML doc IDs do.
+        /// </summary>
+        private static string GetDocIdTypeName(Type t)
+        {
+            if (t.IsByRef) return GetDocIdTypeName(t.GetElementType()) + "@";
+            if (t.IsPointer) return GetDocIdTypeName(t.GetElementType()) + "*";
+            if (t.IsArray) return GetDocIdTypeName(t.GetElementType()) + "[]";
+            if (t.IsGenericParameter) return (t.DeclaringMethod != null ? "``" : "`") + t.GenericParameterPosition;
+            string name = t.Name.Contains("`") ? t.Name.Substring(0, t.Name.IndexOf("`")) : t.Name;
+            if (t.IsNested) name = GetDocIdTypeName(t.DeclaringType) + "." + name;
+            else if (!string.IsNullOrEmpty(t.Namespace)) name = t.Namespace + "." + name;
+            if (t.IsGenericType) name += "{" + string.Join(",", t.GetGenericArguments().Select(a => GetDocIdTypeName(a))) + "}";
+            return name;
+        }
 
         /// <summary>
         /// Shorthand for GetTypeXmlInfo(xdoc, typeof(T)).

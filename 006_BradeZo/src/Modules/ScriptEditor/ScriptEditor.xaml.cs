@@ -84,8 +84,10 @@ namespace BradeZo.Modules.ScriptEditor
                 SizeChanged -= ScriptEditor_SizeChanged;
             // Clearing the globals on unload means the next constructor finds no old editor to
             // close.
-            Model.Global.Instance.ScriptEditor = null;
-            Model.Global.Instance.ScriptTreeView = null;
+            if (ReferenceEquals(Model.Global.Instance.ScriptEditor, this))
+                Model.Global.Instance.ScriptEditor = null;
+            if (ReferenceEquals(Model.Global.Instance.ScriptTreeView, ScriptTreeViewCtrl))
+                Model.Global.Instance.ScriptTreeView = null;
         }
 
         private void Border_MouseUp(object sender, MouseButtonEventArgs e)

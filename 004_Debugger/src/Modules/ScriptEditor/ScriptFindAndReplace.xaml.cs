@@ -349,10 +349,13 @@ public partial class ScriptFindAndReplace : Window, INotifyPropertyChanged, Edit
                 }
 
                 FindResultControl findResultControl;
-                // Every file on disk under ProjectPath is walked, not the CurProjConfig.Files list
-                // that Find All uses, and ".git" paths are not skipped here.
-                foreach (string documentPath in Directory.GetFiles(Editor?.ScriptEditorCtrl?.CurProjConfig.ProjectPath, "*.*", SearchOption.AllDirectories))
+                // The CurProjConfig.Files list is walked, as in Find All, and ".git" paths are skipped.
+                foreach (string documentPath in Editor?.ScriptEditorCtrl?.CurProjConfig.Files ?? Enumerable.Empty<string>())
                 {
+                    if (documentPath.Contains(".git"))
+                    {
+                        continue;
+                    }
                     if (documentPath == "")
                     {
                         continue;

@@ -135,7 +135,7 @@ namespace Debugger.Modules.ScriptEditor
                 // that root and is skipped. Only deeper entries reach the prompt.
                 if (!path.EndsWith(projPath))//欲删除的是文件非目录
                 {
-                    if (!Directory.Exists(projPath2)) return;
+                    if (!Directory.Exists(projPath2) || Directory.Exists(path)) return;
                     // File.Delete bypasses the recycle bin, so it acts only after an explicit Yes.
                     if (MessageBox.Show(CoreHelper.Map("确定要删除该文件嘛请注意不可恢复"), CoreHelper.Map("严重警告"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
@@ -408,7 +408,7 @@ namespace Debugger.Modules.ScriptEditor
             win.Init();
             win.DockItemCloseEvent += delegate (object a, EventArgs c)
             {
-                if (currentSelecttedRootPath == null) return;
+                if (string.IsNullOrEmpty(currentSelecttedRootPath)) return;
                 if (win.CloseType == Windows.DockUserControl.CloseTypeEnum.Yes)
                 {
                     // The root folder name picks the template and the base type written into

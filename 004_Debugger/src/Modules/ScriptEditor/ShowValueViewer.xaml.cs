@@ -130,7 +130,7 @@ namespace Debugger.Modules.ScriptEditor
 
             // Lists whose first entry starts with '[' keep their incoming order so elements stay
             // in index order. Everything else is sorted by its text.
-            if (Datas.FirstOrDefault().TrimStart(' ').FirstOrDefault() != '[')
+            if ((Datas.FirstOrDefault() ?? "").TrimStart(' ').FirstOrDefault() != '[')
             {
                 Datas = Datas.OrderBy(x => x).ThenBy(x => x.Length).ToList();
             }

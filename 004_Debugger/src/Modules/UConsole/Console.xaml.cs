@@ -344,7 +344,7 @@ namespace Debugger.Modules.UConsole
                     TB_Console.SelectedItem = finded;
                     TB_Console.ScrollIntoView(finded);
                 }
-                finder_Rptr++;
+                finder_Rptr = 1;
             }
         }
 
@@ -365,7 +365,9 @@ namespace Debugger.Modules.UConsole
             foundList = TB_Console.Items.Cast<ConsoleTextInfo>().Skip(curidx).Where(x => x.Text.Contains(finder)).ToList();
             var _founList = TB_Console.Items.Cast<ConsoleTextInfo>().Take(curidx).Where(x => x.Text.Contains(finder)).ToList();
             foundList.AddRange(_founList);
-            if (finder_Rptr < 0 && foundList.Count > 0) finder_Rptr = foundList.Count - 1;
+            // Stepping back takes the last entry of the rotated list, the nearest earlier match,
+            // and wraps to the end when none precede.
+            if (foundList.Count > 0) finder_Rptr = foundList.Count - 1;
             if (finder_Rptr >= 0 && finder_Rptr < foundList.Count)
             {
                 var finded = foundList[finder_Rptr];
@@ -374,8 +376,7 @@ namespace Debugger.Modules.UConsole
                     TB_Console.SelectedItem = finded;
                     TB_Console.ScrollIntoView(finded);
                 }
-                // Stepping back stops at index 0 of the rotated list and does not wrap.
-                if (finder_Rptr > 0) finder_Rptr--;
+                finder_Rptr = 1;
             }
         }
 

@@ -113,6 +113,7 @@ namespace Debugger.PublicAPI {
                                 PropertyDataInfo pdi = new PropertyDataInfo();
                                 pdi.PropertyName = propertyName;
                                 pdi.PropertyType = dataType;
+                                pdi.DeepCopyFlag = deepCopy;
                                 if (dataType != PropertyTypeEnum.OBJECT)
                                     pdi.PropertyValue = propertyValue;
                                 else {
@@ -153,6 +154,7 @@ namespace Debugger.PublicAPI {
                             PropertyDataInfo pdi = new PropertyDataInfo();
                             pdi.PropertyName = propertyName;
                             pdi.PropertyType = dataType;
+                            pdi.DeepCopyFlag = deepCopy;
                             if (dataType != PropertyTypeEnum.OBJECT)
                                 pdi.PropertyValue = propertyValue;
                             else {
@@ -171,6 +173,7 @@ namespace Debugger.PublicAPI {
                         PropertyDataInfo pdi = new PropertyDataInfo();
                         pdi.PropertyName = propertyName;
                         pdi.PropertyType = dataType;
+                        pdi.DeepCopyFlag = deepCopy;
                         if (dataType != PropertyTypeEnum.OBJECT)
                             pdi.PropertyValue = propertyValue;
                         else {
@@ -693,9 +696,6 @@ namespace Debugger.PublicAPI {
                                     string[] arr = output.ToString().Split(splitFlagArray, StringSplitOptions.RemoveEmptyEntries);
                                     try {
                                         foreach (var line in arr) {
-                                            if (Global.Instance.Record) {
-                                                Record_NewLines.Add(line);
-                                            }
                                             // 数据线的值
                                             if (line.Contains(splitIndexFlagArray[0])) {
                                                 string lineTrim = line.TrimEnd('\r', '\n');
@@ -737,9 +737,6 @@ namespace Debugger.PublicAPI {
                                     string[] arr = output.ToString().Split(splitFlagArray, StringSplitOptions.RemoveEmptyEntries);
                                     try {
                                         foreach (var line in arr) {
-                                            if (Global.Instance.Record) {
-                                                Record_NewLines.Add(line);
-                                            }
                                             // 数据线的值
                                             if (line.Contains(splitIndexFlagArray[0])) {
                                                 string lineTrim = line.TrimEnd('\r', '\n');

@@ -66,7 +66,7 @@ namespace BradeZo
                 }, 5000);
             }
             //半成品生产库1
-            if (!API.IsEmpty(Sta_半成品生产) && API.HaveCargo(Sta_半成品生产, "原料1"))
+            if (!API.IsEmpty(Sta_半成品生产) && API.HaveCargo(Sta_半成品生产, "原料1") && GlobalPropertyHelper.GetValue(Sta_半成品生产, "状态") != "半成品生产中...")
             {
                 GlobalPropertyHelper.SetValue(Sta_半成品生产, "状态", "半成品生产中...");
                 API.SetTimeout(tc =>
@@ -120,9 +120,10 @@ namespace BradeZo
                 {
                     var agvTmep = obj as IAgv;
                     API.LockerSet(agvTmep, "叉臂状态", val as string);
-                    // The lookup needs every AGV in agvForkMapping, which is only filled by the
-                    // loop below, so the setter must not fire before that loop has run.
-                    var vFork = agvForkMapping[agvTmep];
+                    // agvForkMapping is only filled by the loop below, so before that loop has run
+                    // only the stored value is written.
+                    if (!agvForkMapping.TryGetValue(agvTmep, out var vFork))
+                        return;
                     if (val.ToString() == "抬高")
                         vFork.Status = VirtualFork.StatusEnum.Upper;
                     else if (val.ToString() == "放下")

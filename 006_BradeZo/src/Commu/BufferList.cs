@@ -445,7 +445,7 @@ public class BufferList<T> : IList<T>
 
                 // arrayIndex picks the first source item in the stored sequence. Items are written
                 // from array[0], and if the array is too short nothing is copied.
-                if (arrayIndex >= startPosition && !isIndex)
+                if (arrayIndex >= startPosition && arrayIndex < endPosition && !isIndex)
                 {
                     isIndex = true;
                     int startIndex = arrayIndex - startPosition;
@@ -483,7 +483,7 @@ public class BufferList<T> : IList<T>
 
     public IEnumerator<T> GetEnumerator()
     {
-        var list = Buffers.SelectMany(x => x.List).AsEnumerable();
+        var list = ToList();
         return list.GetEnumerator();
     }
 

@@ -962,13 +962,24 @@ namespace BradeZo.Dispatch.LowCode
             // The AutoResetEvent starts signalled, so the first call passes straight through.
             // Later calls for the same subscription wait until the one in progress calls Set,
             // which keeps a subscriber from running twice at once, even when it is called both
-            // inline and from the task buffer.
-            subscribeInfo.Sem.WaitOne();
-            if (subscribeInfo.ActionWithArgsWithValueSender != null)
-                subscribeInfo.ActionWithArgsWithValueSender(valueSender, param1, param2);
-            else if (subscribeInfo.ActionWithArgs != null)
-                subscribeInfo.ActionWithArgs(param1, param2);
-            subscribeInfo.Sem.Set();
+            // inline and from the task buffer. A nested call on the same thread runs without
+            // waiting.
+            bool nested = System.Threading.Monitor.IsEntered(subscribeInfo);
+            if (!nested) subscribeInfo.Sem.WaitOne();
+            try
+            {
+                lock (subscribeInfo)
+                {
+                    if (subscribeInfo.ActionWithArgsWithValueSender != null)
+                        subscribeInfo.ActionWithArgsWithValueSender(valueSender, param1, param2);
+                    else if (subscribeInfo.ActionWithArgs != null)
+                        subscribeInfo.ActionWithArgs(param1, param2);
+                }
+            }
+            finally
+            {
+                if (!nested) subscribeInfo.Sem.Set();
+            }
         }
 
         public class NotifyChangedObject
@@ -1003,8 +1014,8 @@ namespace BradeZo.Dispatch.LowCode
                 NotifyChanged?.Invoke(this, new NotifyChangedEventArgs(propertyName, (object)newvalue, endpoint));
             }
             /// <summary>
-            /// The handler is attached only when NotifyChanged has no handler yet, so this path
-            /// never attaches more than one handler to an object. Because the handler looks up its
+            /// The handler is attached only while NotifyChanged has none, so this path never
+            /// attaches more than one handler to an object. Because the handler looks up its
             /// tables by e.PropertyName, the first handler attached serves every property of the
             /// object.
             /// </summary>
@@ -1489,6 +1500,7 @@ namespace BradeZo.Dispatch.LowCode
             // The binding is recorded only after the initial push, so the change raised by that
             // push is not sent back through this binding.
             info.AcceptDestPropertyName = destName;
+            notifyInfo.Notify.AddHander(notifyInfo.Handler);
             notifyInfo.Notify.CreatePropertyBindInfo(notifyInfo.PropertyName, notifyInfo.NotifyProperty, info);
             notifyInfo.AcceptInfoListAdd(info);
         }
@@ -1563,8 +1575,14 @@ namespace BradeZo.Dispatch.LowCode
             )
         {
             // Only two-argument subscriptions are matched, by delegate equality. Three-argument
-            // subscriptions are not removed here.
-            notifyInfo.Notify.SubscribeInfoListRemove(action);
+            // subscriptions are not removed here. Only this property's entry on the object loses it.
+            var subscribeTmp = notifyInfo.SubscribeInfoListExist(action);
+            notifyInfo.Notify.SafetyActionSubscribeInfoList((obj) =>
+            {
+                var entry = obj.GetPropertyBindSubscribeInfo(notifyInfo.PropertyName);
+                if (entry != null && subscribeTmp != null && entry.Item3.Remove(subscribeTmp) && entry.Item3.Count == 0)
+                    obj.SubscribeInfoList.Remove(entry);
+            });
             notifyInfo.SubscribeInfoListRemove(action);
             if (notifyInfo.Notify.AcceptInfoList.Count == 0 &&
                 notifyInfo.Notify.SubscribeInfoList.Count == 0)
@@ -1630,7 +1648,7 @@ namespace BradeZo.Dispatch.LowCode
                 }
             }
             info.ActionWithArgs = action;
-
+            notifyInfo.Notify.AddHander(notifyInfo.Handler);
             notifyInfo.Notify.CreatePropertyBindSubscribeInfo(notifyInfo.PropertyName, notifyInfo.NotifyProperty, info);
             notifyInfo.SubscribeInfoListAdd(info);
         }
@@ -1661,7 +1679,7 @@ namespace BradeZo.Dispatch.LowCode
                 }
             }
             info.ActionWithArgsWithValueSender = action;
-
+            notifyInfo.Notify.AddHander(notifyInfo.Handler);
             notifyInfo.Notify.CreatePropertyBindSubscribeInfo(notifyInfo.PropertyName, notifyInfo.NotifyProperty, info);
             notifyInfo.SubscribeInfoListAdd(info);
         }

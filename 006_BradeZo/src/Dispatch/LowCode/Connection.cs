@@ -26,10 +26,10 @@ namespace BradeZo.Dispatch.LowCode {
 			ConnectionPolyline polyline = new ConnectionPolyline(connection.Input, connection.Output, connection.Handlers, true);
 			polyline.Parent = connection.Parent;
 			connection.Parent.RemoveConnection(connection);
-			if (Input != null)
-				Input.ConnectionsAdd(polyline);
-			if (Output != null)
-				Output.ConnectionsAdd(polyline);
+			if (connection.Input != null)
+				connection.Input.ConnectionsAdd(polyline);
+			if (connection.Output != null)
+				connection.Output.ConnectionsAdd(polyline);
 			polyline.Parent.AddConnection(polyline);
 			return polyline;
 		}
@@ -130,16 +130,16 @@ namespace BradeZo.Dispatch.LowCode {
 
 		/// <summary>
 		/// Rebuilds a wire from JSON. It returns null when the network is not found or either
-		/// endpoint cannot be resolved. ParentID, InputNodeId, InputNodeName, OutputNodeId and
-		/// OutputNodeName must be present; Type, InputID, OutputID and Handlers are optional.
+		/// endpoint cannot be resolved. ParentID must be present; InputNodeId, InputNodeName,
+		/// OutputNodeId, OutputNodeName, Type, InputID, OutputID and Handlers are optional.
 		/// </summary>
 		public static Connection Deserialize(JToken connection) {
 
 			long networkID = connection["ParentID"].ToObject<long>();
-			long inputNodeID = connection["InputNodeId"].ToObject<long>();
-			string inputNodeName = connection["InputNodeName"].ToString();
-			long outputNodeID = connection["OutputNodeId"].ToObject<long>();
-			string outputNodeName = connection["OutputNodeName"].ToString();
+			long inputNodeID = connection["InputNodeId"]?.ToObject<long>() ?? -1;
+			string inputNodeName = connection["InputNodeName"]?.ToString() ?? "";
+			long outputNodeID = connection["OutputNodeId"]?.ToObject<long>() ?? -1;
+			string outputNodeName = connection["OutputNodeName"]?.ToString() ?? "";
 			JArray handlers = null;
 			// Files without Type load as Bezier.
 			Connection.ConnectionTypeEnum type = Connection.ConnectionTypeEnum.Bezier;

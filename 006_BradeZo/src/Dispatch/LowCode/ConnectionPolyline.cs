@@ -101,10 +101,10 @@ namespace BradeZo.Dispatch.LowCode {
 			}
 			connection.Parent = polyline.Parent;
 			polyline.Parent.RemoveConnection(polyline);
-			if (Input != null)
-				Input.ConnectionsAdd(connection);
-			if (Output != null)
-				Output.ConnectionsAdd(connection);
+			if (polyline.Input != null)
+				polyline.Input.ConnectionsAdd(connection);
+			if (polyline.Output != null)
+				polyline.Output.ConnectionsAdd(connection);
 			connection.Parent.AddConnection(connection);
 			return connection;
 		}

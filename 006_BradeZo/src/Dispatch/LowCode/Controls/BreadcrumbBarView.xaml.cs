@@ -61,8 +61,17 @@ namespace BradeZo.Dispatch.LowCode.Controls
         {
             InitializeComponent();
             // The handler is attached to the collection present now. A collection assigned later
-            // through the setter is shown by the list but does not update ActiveItem.
+            // through the setter gets the handler moved to it.
             list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("ActivePath") { Source = this, Mode = BindingMode.OneWay });
+            ActivePath.CollectionChanged += ActivePath_CollectionChanged;
+            Loaded += BreadcrumbBarView_Loaded;
+        }
+
+        private void BreadcrumbBarView_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (ActivePath == null)
+                return;
+            ActivePath.CollectionChanged -= ActivePath_CollectionChanged;
             ActivePath.CollectionChanged += ActivePath_CollectionChanged;
         }
 
@@ -85,7 +94,11 @@ namespace BradeZo.Dispatch.LowCode.Controls
             get { return _activePath; }
             set
             {
+                if (_activePath != null)
+                    _activePath.CollectionChanged -= ActivePath_CollectionChanged;
                 _activePath = value;
+                if (_activePath != null)
+                    _activePath.CollectionChanged += ActivePath_CollectionChanged;
                 OnPropertyChanged("ActivePath");
             }
         }
@@ -139,8 +152,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
         }
 
         /// <summary>
-        /// The handler is attached only in the constructor, so a control that is loaded again no
-        /// longer tracks ActiveItem.
+        /// The handler is detached here and attached again when the control is loaded again.
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {

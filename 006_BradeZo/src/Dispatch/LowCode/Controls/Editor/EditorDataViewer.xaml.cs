@@ -222,7 +222,7 @@ public partial class EditorDataViewer : UserControl, INotifyPropertyChanged, IEd
                 string password = Assist.To<string>(paras[4]);
                 if (dbName != null && url != null && user != null && password != null)
                 {
-                    if (dataCenter != null)
+                    if (dataCenter != null && dataCenter != BradeZo.Model.Global.Instance.LowCodeDataCenter)
                     {
                         dataCenter?.Dispose();
                     }
@@ -325,7 +325,11 @@ public partial class EditorDataViewer : UserControl, INotifyPropertyChanged, IEd
                         query.Item1);
                         LoadPage();
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, CoreHelper.Map("警告！"));
+                        LoadPage();
+                    }
                 }
             }
         }
@@ -537,7 +541,7 @@ public partial class EditorDataViewer : UserControl, INotifyPropertyChanged, IEd
                                 var res = dataCenter?.QueryPage(Table.Name, i, 1000, "", "", "");
                                 if (res != null)
                                 {
-                                    if (i == 1)
+                                    if (i == 0)
                                     {
                                         foreach (var row in res)
                                         {

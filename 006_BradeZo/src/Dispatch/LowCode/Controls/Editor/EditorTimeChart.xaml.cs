@@ -343,8 +343,10 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
             }
             else if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                // Forgets all line objects, so the next value for any name creates a fresh series.
+                // Forgets all line objects and their series, so the next value for any name creates a fresh series.
                 LineSeriesCollectionsClear();
+                PlotModel.Series.Clear();
+                if (!Pause) plot1.InvalidatePlot(true);
             }
         }
 

@@ -41,6 +41,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
         private UserControl? EditorView { get; set; }
 
         private Point _position = new Point();
+        private bool _unloaded = false;
 
         public InputEndpointView(InputEndpoint input)
         {
@@ -49,6 +50,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
             Model = input;
             Model.View = this;
             Init();
+            Loaded += InputEndpointView_Loaded;
         }
 
         /// <summary>
@@ -152,7 +154,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
         public void Init()
         {
             //创建编辑器视图
-            if (Model.Editor != null)
+            if (Model.Editor != null && EditorView == null)
             {
                 var type = Model.Editor.ViewType;
                 // ViewType must have a constructor that takes the endpoint model.
@@ -443,7 +445,18 @@ namespace BradeZo.Dispatch.LowCode.Controls
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            _unloaded = true;
             Dispose();
+        }
+
+        private void InputEndpointView_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!_unloaded) return;
+            _unloaded = false;
+            // The editor let go of its model when it was unloaded, so a new one takes its place.
+            if (EditorView != null) MainGrid.Children.Remove(EditorView);
+            EditorView = null;
+            Init();
         }
 
         /// <summary>
@@ -451,6 +464,8 @@ namespace BradeZo.Dispatch.LowCode.Controls
         /// </summary>
         private void FIcon_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            //如果是预览模式
+            if (Model?.Parent?.NodeView?.InPreview ?? false) return;
             //如果节点锁定
             if (Model?.Parent?.LockFlag ?? false) return;
             //如果没有起始端点，拖动连接

@@ -56,6 +56,21 @@ namespace BradeZo.Dispatch.LowCode.Controls
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            if (disposed)
+            {
+                disposed = false;
+                foreach (var (dp, b) in mainBorderBindings)
+                    if (b != null)
+                        mainBorder.SetBinding(dp, b);
+                Model.Inputs.CollectionChanged += Inputs_CollectionChanged;
+                Model.Outputs.CollectionChanged += Outputs_CollectionChanged;
+                Model.PositionChanged += Model_PositionChanged;
+                if (Model is GroupNode || Model is GroupIONode)
+                    GroupAndIOInit();
+                else if (Model is StateIONode || Model is StateMachineNode)
+                    StateAndIOInit();
+                RefreshEndpointPositionDelay();
+            }
             TBK_MarkId.SetBinding(TextBlock.VisibilityProperty, new Binding()
             {
                 Source = Model,
@@ -99,6 +114,8 @@ namespace BradeZo.Dispatch.LowCode.Controls
         public bool InPreview { get; set; }
 
         private bool refreshIOFlag = false;
+        private bool disposed = false;
+        private List<(DependencyProperty, BindingBase)> mainBorderBindings = new List<(DependencyProperty, BindingBase)>();
         private bool mousedown = false;
         Point prevPosition = new Point(double.MinValue, double.MinValue);
         bool moveEveryone = false;
@@ -1197,6 +1214,10 @@ namespace BradeZo.Dispatch.LowCode.Controls
             Global.Instance.CurrentNetworkView.PendingConnectionTrigger -= CurrentNetworkView_PendingConnectionTrigger;
             Global.Instance.CurrentNetworkView.PendingConnectionTrigger -= CurrentNetworkView_PendingConnectionTrigger1;
 
+            if (!disposed)
+                mainBorderBindings = new[] { Border.BackgroundProperty, Border.BorderBrushProperty, Border.OpacityProperty }
+                    .Select(p => (p, BindingOperations.GetBindingBase(mainBorder, p))).ToList();
+            disposed = true;
             BindingOperations.ClearAllBindings(mainBorder);
         }
 

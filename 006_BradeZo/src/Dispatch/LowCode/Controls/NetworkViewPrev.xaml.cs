@@ -99,6 +99,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
             // the clip.
             _viewportBinding = BindingOperations.SetBinding(clippingGeometry, RectangleGeometry.RectProperty, binding);
             dragCanvas.Focus();
+            Loaded += self_Loaded;
         }
 
         public GroupPreview GroupPreview { get; set; } // 组预览
@@ -111,7 +112,12 @@ namespace BradeZo.Dispatch.LowCode.Controls
         public void LoadModel(Network network)
         {
             // Clears the previous network's back-reference so it no longer points at this preview.
-            if (prevNet!=null) prevNet.ViewPrev = null;
+            if (prevNet!=null)
+            {
+                prevNet.ViewPrev = null;
+                prevNet.Nodes.CollectionChanged -= Nodes_CollectionChanged;
+                prevNet.Connections.CollectionChanged -= Connections_CollectionChanged;
+            }
             if (network != null) network.ViewPrev = this;
             curNet = network;
             // Each old view is disposed and its model's reference cleared, so no model keeps a
@@ -157,10 +163,17 @@ namespace BradeZo.Dispatch.LowCode.Controls
                 // Bounds come from node positions. nodeWidthHeight is added to cover the last
                 // node's extent, and padding goes on both sides. Example: X from 200 to 600 gives
                 // 400 + 100 + 2 * 50 = 600 wide.
-                minX = network.Nodes.Min(n => n.Position.X);
-                minY = network.Nodes.Min(n => n.Position.Y);
-                maxX = network.Nodes.Max(n => n.Position.X);
-                maxY = network.Nodes.Max(n => n.Position.Y);
+                if (network.Nodes.Any())
+                {
+                    minX = network.Nodes.Min(n => n.Position.X);
+                    minY = network.Nodes.Min(n => n.Position.Y);
+                    maxX = network.Nodes.Max(n => n.Position.X);
+                    maxY = network.Nodes.Max(n => n.Position.Y);
+                }
+                else
+                {
+                    minX = minY = maxX = maxY = 0;
+                }
                 double width = maxX - minX + nodeWidthHeight + 2 * padding;
                 double height = maxY - minY + nodeWidthHeight + 2 * padding;
                 // Shifts content so the leftmost and topmost node sits at the padding. Example:
@@ -261,11 +274,23 @@ namespace BradeZo.Dispatch.LowCode.Controls
             }
         }
 
+        private bool unloaded = false;
+        /// <summary>
+        /// After an unload, LoadModel rebuilds the views and subscribes to the network again.
+        /// </summary>
+        private void self_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!unloaded) return;
+            unloaded = false;
+            LoadModel(curNet);
+        }
+
         /// <summary>
         /// Detaches from the collections so the network's events no longer reference this control.
         /// </summary>
         private void self_Unloaded(object sender, RoutedEventArgs e)
         {
+            unloaded = true;
             if (curNet == null) return;
             curNet.Nodes.CollectionChanged -= Nodes_CollectionChanged;
             curNet.Connections.CollectionChanged -= Connections_CollectionChanged;

@@ -23,12 +23,14 @@ namespace BradeZo.Dispatch.LowCode.Controls
         UserControl EditorView { get; set; } = null;
         public EndpointType Type { get; set; } = EndpointType.Output;
         Point _position = new();
+        bool _unloaded = false;
         public OutputEndpointView(OutputEndpoint output)
         {
             InitializeComponent();
             Model = output;
             Model.View = this;
             Init();
+            Loaded += OutputEndpointView_Loaded;
         }        
         public Point Position
         {
@@ -105,7 +107,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
         }
         public void Init()
         {
-            if (Model.Editor != null)
+            if (Model.Editor != null && EditorView == null)
             {
                 var type = Model.Editor.ViewType;
 
@@ -332,11 +334,23 @@ namespace BradeZo.Dispatch.LowCode.Controls
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            _unloaded = true;
             Dispose();
+        }
+
+        private void OutputEndpointView_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!_unloaded) return;
+            _unloaded = false;
+            // The editor let go of its model when it was unloaded, so a new one takes its place.
+            if (EditorView != null) MainGrid.Children.Remove(EditorView);
+            EditorView = null;
+            Init();
         }
 
         private void FIcon_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (Model?.Parent?.NodeView?.InPreview == true) return;
             if (Model?.Parent?.LockFlag == true) return;
             // A release with no pending connection starts a Polyline connection instead. A release
             // on another endpoint finishes the pending one.

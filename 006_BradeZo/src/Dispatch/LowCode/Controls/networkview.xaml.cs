@@ -217,8 +217,9 @@ namespace BradeZo.Dispatch.LowCode.Controls
             // zoom or a layout pass.
             this._viewportBinding = BindingOperations.SetBinding(this.clippingGeometry, RectangleGeometry.RectProperty, viewportBinding);
 
-            // Removed again in self_Unloaded.
+            // Removed again in self_Unloaded, and added back in self_Loaded.
             Global.Instance.PropertyChanged += Instance_PropertyChanged;
+            Loaded += self_Loaded;
 
             this.dragCanvas.Focus();
 
@@ -599,8 +600,22 @@ namespace BradeZo.Dispatch.LowCode.Controls
             Global.Instance.ConnectionsSum = Global.Networks.Sum(x => x.Connections.Count);
         }
 
+        private bool unloaded = false;
+        /// <summary>
+        /// After an unload, the handlers come back and the canvas is rebuilt for the current
+        /// network, which may have changed or gained items while this view was away.
+        /// </summary>
+        private void self_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!unloaded) return;
+            unloaded = false;
+            Global.Instance.PropertyChanged += Instance_PropertyChanged;
+            LoadModel(Global.Instance.CurrentNetwork);
+        }
+
         private void self_Unloaded(object sender, RoutedEventArgs e)
         {
+            unloaded = true;
             // Global.Instance outlives this control, and its event would otherwise keep calling
             // LoadModel here. prevNet and curNet are usually the same network, and removing a
             // handler that is not attached has no effect.
@@ -1666,7 +1681,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
                     string os = "";
                     if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
-                        // A failed write is ignored, and CurrentProject keeps its old value
+                        // A failed write is reported, and CurrentProject keeps its old value
                         // because it is set only after the write succeeds.
                         try
                         {
@@ -1676,8 +1691,9 @@ namespace BradeZo.Dispatch.LowCode.Controls
                             os = saveFileDialog.FileName;
                             Global.Instance.CurrentProject = path;
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            System.Windows.MessageBox.Show(ex.Message, "警告".Map());
                         }
                     }
                 }
@@ -1696,10 +1712,17 @@ namespace BradeZo.Dispatch.LowCode.Controls
                         openFileDialog.AddExtension = true;
                         if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                         {
-                            string path = openFileDialog.FileName;
-                            string file = File.ReadAllText(path);
-                            Global.Instance.Load(file);
-                            Global.Instance.CurrentProject = path;
+                            try
+                            {
+                                string path = openFileDialog.FileName;
+                                string file = File.ReadAllText(path);
+                                Global.Instance.Load(file);
+                                Global.Instance.CurrentProject = path;
+                            }
+                            catch (Exception ex)
+                            {
+                                System.Windows.MessageBox.Show(ex.Message, "警告".Map());
+                            }
                         }
                     }
                 }

@@ -553,7 +553,7 @@ namespace BradeZo.Dispatch.LowCode
             {
                 for (var j = 0; j < Connections.Count; j++)
                 {
-                    var cpo = Connections[j].Output.GetType();
+                    var cpo = Connections[j].Output.ValueType;
                     if (cpo != null && CoreHelper.IsNumber(cpo))
                         return true;
                 }

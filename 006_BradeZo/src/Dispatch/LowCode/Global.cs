@@ -379,10 +379,11 @@ public class Global : INotifyPropertyChanged
     /// <summary>
     /// Same Max plus one scheme as GetId, with 1 seeded when empty. It then skips upward past any
     /// NetID already used by a listed network. For example, with recorded {1, 2} and a network
-    /// holding NetID 3, it returns 4. lockNetworks is taken while lock_network_id is held.
+    /// holding NetID 3, it returns 4. lockNetworks is taken before lock_network_id.
     /// </summary>
     public long GetNetworkId()
     {
+        lock (lockNetworks)
         lock (lock_network_id)
         {
             if (global_Network_id.Count == 0)
@@ -637,9 +638,9 @@ public class Global : INotifyPropertyChanged
             Instance.Root = network;
             MainWin?.SetBreadCrumbPath("Main", network);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-
+            Global.ShowMessage("打开项目失败: " + ex.Message, "#f0f0f0");
         }
         Global.Instance.Loading = false;
     }

@@ -29,6 +29,7 @@ namespace BradeZo.Dispatch.LowCode {
             List<Connection> inSelectedConnections, inOutSelectedConnections, outSelectedConnections;
 
             if (nodes == null || nodes.Count == 0) {
+                network.RemoveNode(groupNode);
                 return null;
             }
 

@@ -145,9 +145,12 @@ namespace BradeZo.Dispatch.LowCode
         {
             lock (lockValue)
             {
-                // Matches by reference identity and removes only the first match. With no match,
+                // Matches by reference identity (by value equality when T is a value type) and
+                // removes only the first match. With no match,
                 // null is passed to Remove and the list stays unchanged.
-                var tmp = Value.Where(x => (object)x.Item2 == (object)value).FirstOrDefault();
+                var tmp = Value.Where(x => typeof(T).IsValueType
+                    ? EqualityComparer<T>.Default.Equals(x.Item2, value)
+                    : (object)x.Item2 == (object)value).FirstOrDefault();
                 Value.Remove(tmp);
             }
         }

@@ -136,6 +136,14 @@ namespace BradeZo.Dispatch.LowCode
             Model.Global.Instance.ActiveTabNameChangedEvent -= Instance_ActiveTabNameChangedEvent;
         }
 
+        private void SubscribeHandlers()
+        {
+            breadCrumb.ActiveItemChanged -= BreadCrumb_ActiveItemChanged;
+            breadCrumb.ActiveItemChanged += BreadCrumb_ActiveItemChanged;
+            Model.Global.Instance.ActiveTabNameChangedEvent -= Instance_ActiveTabNameChangedEvent;
+            Model.Global.Instance.ActiveTabNameChangedEvent += Instance_ActiveTabNameChangedEvent;
+        }
+
         #region 菜单
         private void CreateProjectMenuBtn_Click(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -152,13 +160,20 @@ namespace BradeZo.Dispatch.LowCode
             };
             if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                var filePath = openFileDialog.FileName;
-                var str = System.IO.File.ReadAllText(filePath);
-                // Load runs before the save path and CurrentProject are updated, so a load that
-                // throws leaves both pointing at the previous project.
-                Global.Instance.Load(str);
-                Model.DataModel.model.LowCodeFileSavePath = openFileDialog.FileName;
-                Global.Instance.CurrentProject = filePath;
+                try
+                {
+                    var filePath = openFileDialog.FileName;
+                    var str = System.IO.File.ReadAllText(filePath);
+                    // Load runs before the save path and CurrentProject are updated, so a load that
+                    // throws leaves both pointing at the previous project.
+                    Global.Instance.Load(str);
+                    Model.DataModel.model.LowCodeFileSavePath = openFileDialog.FileName;
+                    Global.Instance.CurrentProject = filePath;
+                }
+                catch (System.Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.Message);
+                }
             }
         }
 
@@ -184,7 +199,10 @@ namespace BradeZo.Dispatch.LowCode
                     Model.DataModel.model.LowCodeFileSavePath = path;
                     Global.Instance.CurrentProject = filePath;
                 }
-                catch { }
+                catch (System.Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.Message);
+                }
             }
         }
 
@@ -199,12 +217,11 @@ namespace BradeZo.Dispatch.LowCode
             if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 var filePath = openFileDialog.FileName;
-                var str = System.IO.File.ReadAllText(filePath);
 
                 try
                 {
-                    // Malformed JSON or a failed deserialization is caught here, but the file read
-                    // above is outside the try.
+                    // A failed file read, malformed JSON or a failed deserialization is caught here.
+                    var str = System.IO.File.ReadAllText(filePath);
                     var obj = Newtonsoft.Json.Linq.JObject.Parse(str);
                     var node = LowCodeNode.Deserialize(obj);
                     if (node != null)
@@ -567,6 +584,20 @@ namespace BradeZo.Dispatch.LowCode
 
             Model.Global.Instance.LowCodes.Remove(selecttedNetwork);
             selecttedNetwork.Delete();
+            selecttedNetwork = null;
+            var next = Model.Global.Instance.LowCodes.FirstOrDefault();
+            if (next != null)
+            {
+                LV_MyDesign.SelectedItem = next;
+            }
+            else
+            {
+                var net = new Network();
+                Global.NetworksAdd(net);
+                Global.Instance.Root = net;
+                Global.Instance.CurrentNetwork = net;
+                this.SetBreadCrumbPath("Main", net);
+            }
         }
 
         private void Apply_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -578,6 +609,7 @@ namespace BradeZo.Dispatch.LowCode
 
         private void self_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            SubscribeHandlers();
             LV_MyDesign.SetBinding(System.Windows.Controls.ListView.ItemsSourceProperty, new System.Windows.Data.Binding() { Source = Model.Global.Instance, Path = new System.Windows.PropertyPath("LowCodes"), Mode = System.Windows.Data.BindingMode.OneWay });
             // The first saved design, if any, opens on load. With none, the network set up in the
             // constructor stays current.

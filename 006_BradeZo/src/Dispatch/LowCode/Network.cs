@@ -243,6 +243,7 @@ namespace BradeZo.Dispatch.LowCode
                 if (nodejs["Name"].ToString() == "状态机") continue;
 
                 LowCodeNode node = LowCodeNode.Deserialize(nodejs);
+                if (node == null) continue;
                 node.Init();
                 node.Inited = true;
                 //添加结点
@@ -271,6 +272,7 @@ namespace BradeZo.Dispatch.LowCode
                 if (nodejs["Name"].ToString() != "分组" && nodejs["Name"].ToString() != "状态机") continue;
 
                 LowCodeNode node = LowCodeNode.Deserialize(nodejs);
+                if (node == null) continue;
                 //添加结点
                 if (node != null)
                 {
@@ -347,6 +349,7 @@ namespace BradeZo.Dispatch.LowCode
                 if (nodejs["Name"].ToString() == "状态机") continue;
 
                 LowCodeNode node1 = LowCodeNode.Deserialize(nodejs);
+                if (node1 == null) continue;
                 node1.Init();
                 node1.Inited = true;
                 //添加结点
@@ -371,6 +374,7 @@ namespace BradeZo.Dispatch.LowCode
                 if (nodejs["Name"].ToString() != "分组" && nodejs["Name"].ToString() != "状态机") continue;
 
                 LowCodeNode node1 = LowCodeNode.Deserialize(nodejs);
+                if (node1 == null) continue;
                 //添加结点
                 if (node1 != null)
                 {
@@ -484,8 +488,10 @@ namespace BradeZo.Dispatch.LowCode
                 {
                     node.Delete();
                     node.Parent = null;
+                    Global.Instance.NodeMapInfoListRemove(node);
                 }
                 Nodes.Clear();
+                NodeIDList.Clear();
             }
             lock (lockConnections)
             {
@@ -791,6 +797,8 @@ namespace BradeZo.Dispatch.LowCode
                         {
                             Connections.Add(connection);
                             connection.Parent = this;
+                            if (connection?.Input?.Parent != null) connection.Input.Parent.ConnectCallBack(connection.Input, connection.Output);
+                            if (connection?.Output?.Parent != null) connection.Output.Parent.ConnectCallBack(connection.Output, connection.Input);
                         }
                     }
                 }

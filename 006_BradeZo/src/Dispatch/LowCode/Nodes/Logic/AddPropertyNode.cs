@@ -78,9 +78,11 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         /// </summary>
         public void Recreate()
         {
-            // Without a name and a value type, nothing is deleted or created.
-            if (string.IsNullOrEmpty(gpropertyName) || gpropertyType == null || objectType == null)
+            // Without a name, a value type and an owner type, nothing is deleted or created.
+            if (string.IsNullOrEmpty(gpropertyName) || gpropertyType == null || string.IsNullOrEmpty(objectType))
                 return;
+            if (prevGProperty != null && prevGProperty.Name != gpropertyName && GlobalPropertyHelper.Exist(prevGProperty.Name) == prevGProperty)
+                GlobalPropertyHelper.GPropertyDelete(prevGProperty);
             var res = GlobalPropertyHelper.Exist(gpropertyName);
             if (res != null)
             {

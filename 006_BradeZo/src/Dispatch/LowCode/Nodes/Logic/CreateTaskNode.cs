@@ -145,6 +145,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                             {
                                 Success.Value = true;
                                 Error.Value = "";
+                                TaskFinished.Value = false;
                                 Task.Value = res.Entity;
                                 res.Entity.TaskFinishedEvent += Entity_TaskFinishedEvent;
                                 prevTask = res.Entity;

@@ -206,9 +206,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     SaveMysqlUser.Data = user;
                     SaveMysqlPassword.Data = password;
 
-                    // Any earlier data center held by this node is disposed before the new one
-                    // replaces it.
-                    if (dataCenter != null)
+                    // Any earlier data center held by this node, other than the shared one, is
+                    // disposed before the new one replaces it.
+                    if (dataCenter != null && dataCenter != BradeZo.Model.Global.Instance.LowCodeDataCenter)
                         DataCenterHelper.Dispose(dataCenter);
 
                     dataCenter = DataCenterHelper.DataCenterFactory<DBMySql>(dbName, db =>
@@ -625,7 +625,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     // written again.
                     if ((bool?)val == true)
                     {
-                        if (TableName.Value != null && FieldDefine.Value != null && DictionaryInput.Value != null && DictionaryInput.Value is IDictionary)
+                        if (dataCenter != null && TableName.Value != null && FieldDefine.Value != null && DictionaryInput.Value != null && DictionaryInput.Value is IDictionary)
                         {
                             var fields = FieldDefine.Value as ObservableCollection<DatabaseFieldType>;
                             var tableNow = dataCenter[TableName.Value];

@@ -51,10 +51,10 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 {
                     // A non-bool value yields null here, and that null is written to Output.
                     var activated = val as bool?;
-                    var delay = DelayTime.Value.Value;
+                    var delay = Math.Max(0, DelayTime.Value.Value);
                     // Wait blocks the thread that raised the change for the whole delay, so 500
-                    // holds it 500 ms. Task.Delay waits forever on -1 and throws on other negative
-                    // values.
+                    // holds it 500 ms. A negative delay is treated as zero, since Task.Delay
+                    // waits forever on -1 and throws on other negative values.
                     Task.Delay(delay).Wait();
                     Output.Value = activated;
                 }

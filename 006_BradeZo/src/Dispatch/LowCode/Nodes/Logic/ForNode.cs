@@ -134,7 +134,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         {
             if (curIdx >= (length - 1))
             {
-                curIdx = 0;//最大值迭代完后，循环结束，自动重置到初始索引值
+                curIdx = -1;//最大值迭代完后，循环结束，自动重置到初始索引值
                 TriggerOut.Value = false;
                 Finished.Value = true;
                 return;
@@ -198,7 +198,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     // alone does nothing further.
                     if (val as bool? == false)
                     {
-                        curIdx = 0;//恢复索引到初始
+                        curIdx = -1;//恢复索引到初始
                         Item.Value = null;
                         TriggerOut.Value = false;
                         Finished.Value = false;

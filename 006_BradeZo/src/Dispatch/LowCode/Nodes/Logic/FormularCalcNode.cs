@@ -18,6 +18,7 @@ using System.CodeDom.Compiler;
 using System.ComponentModel.Design.Serialization;
 using BradeZo.Modules.ScriptEditor;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 {
@@ -425,12 +426,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 } 
             }
             dicConverter.Add("pi", "Math.PI");
-            foreach (var key in dicConverter.Keys)
-            {
-                // Replacement is by plain substring over the whole text, so formulas must not
-                // write the Math prefix themselves, as the input's label says.
-                code = code.Replace(key, dicConverter[key]);
-            }
+            // Replacement is by whole word, skipping declared variables, so formulas must not
+            // write the Math prefix themselves, as the input's label says.
+            code = Regex.Replace(code, @"\w+", m => !variableNames.Contains(m.Value) && dicConverter.ContainsKey(m.Value) ? dicConverter[m.Value] : m.Value);
             if (!IsFormulaExpression(code, variableNames))
             {
                 resultMessage = "计算公式不合法";

@@ -258,11 +258,11 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                 int sIndex = ByteStartIndex.Value ?? -1;
                                 int eIndex = ByteEndIndex.Value ?? -1;
                                 int sType = ByteRangeMode.Value ?? -1;
-                                // An eIndex below 8 caps the range at 8 bytes, the width of a
-                                // long. sIndex < eIndex requires at least two bytes. If the check
-                                // fails nothing is written and the outputs keep their previous
-                                // values.
-                                if (sIndex >= 0 && sIndex < eIndex && eIndex < 8 && eIndex < inputData.Count)
+                                // An eIndex - sIndex below 8 caps the range at 8 bytes, the width
+                                // of a long. sIndex < eIndex requires at least two bytes. If the
+                                // check fails nothing is written and the outputs keep their
+                                // previous values.
+                                if (sIndex >= 0 && sIndex < eIndex && eIndex - sIndex < 8 && eIndex < inputData.Count)
                                 {
                                     // The bit settings are ignored for a byte range.
                                     BitStatusOutput.Value = null;

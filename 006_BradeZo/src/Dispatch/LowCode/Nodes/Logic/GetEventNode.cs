@@ -262,7 +262,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             if (prevEventInfo != null && prevHandler != null && prevObject != null)
                 //移除
                 prevEventInfo.RemoveEventHandler(prevObject, prevHandler);
-            if (cacheEvent != null)
+            if (cacheEvent != null && (cacheEvent.AddMethod?.IsStatic == true
+                || cacheEvent.DeclaringType?.IsInstanceOfType(Object.Value) == true))
             {
                 var (handler, properties)
                     = GetHandlerFor(this, cacheEvent);

@@ -284,17 +284,13 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 // 处理JsonObject (JObject)
                 else if (obj is JObject jObject)
                 {
-                    // A missing key leaves obj unchanged, so the next segment is applied to the
-                    // same object. With {"a":{"b":1}}, the path "x.a.b" skips "x" and still yields
-                    // 1.
-                    if (jObject[item] != null)
-                        obj = jObject[item];
+                    // A missing key sets obj to null, which ends the walk with a null output.
+                    obj = jObject[item];
                 }
                 // 处理JsonArray (JArray)
                 else if (obj is JArray jArray)
                 {
-                    int idx = Convert.ToInt32(item);
-                    if (idx >= 0 && idx < jArray.Count)
+                    if (int.TryParse(item, out int idx) && idx >= 0 && idx < jArray.Count)
                         obj = jArray[idx];
                     else
                         obj = null;
@@ -302,8 +298,15 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 // 处理JsonElement
                 else if (obj is JToken jToken)
                 {
-                    if (jToken[(string)item] != null)
-                        obj = jToken[(string)item];
+                    try
+                    {
+                        if (jToken[(string)item] != null)
+                            obj = jToken[(string)item];
+                    }
+                    catch
+                    {
+                        obj = null;
+                    }
                 }
                 // 处理IList
                 else if (obj is IList list2)
@@ -326,8 +329,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     JObject jObjectFromStr = TryParseJObject(str);
                     if (jObjectFromStr != null)
                     {
-                        if (jObjectFromStr[item] != null)
-                            obj = jObjectFromStr[item];
+                        obj = jObjectFromStr[item];
                         // The parsed value replaces obj, so the next segment indexes into the
                         // parsed token rather than the text.
                         continue;
@@ -336,8 +338,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     JArray jArrayFromStr = TryParseJArray(str);
                     if (jArrayFromStr != null)
                     {
-                        int idx = Convert.ToInt32(item);
-                        if (idx >= 0 && idx < jArrayFromStr.Count)
+                        if (int.TryParse(item, out int idx) && idx >= 0 && idx < jArrayFromStr.Count)
                             obj = jArrayFromStr[idx];
                         else
                             obj = null;

@@ -209,7 +209,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 
                     // 1.获取标记属性
                     var methodattr = ((List<(MethodInfo, LowCodeMethodAttribute)>)methodAttrs).
-                        Where(x => x.Item1.Name == cacheMethod.Name).FirstOrDefault();
+                        Where(x => x.Item1.Equals(cacheMethod)).FirstOrDefault();
 
 
 
@@ -336,6 +336,11 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                     var comb = string.Format(comment == "" ? "{0}" : "{0} [{1}]", name, comment);
                                     editor.Items.Add(comb);
                                 }
+                                // The old index refers to the previous list, so the selection is
+                                // cleared and chosen again by the saved name in the new list.
+                                MethodName.Value = -1;
+                                if (MethodSelectted.Data != null)
+                                    MethodName.Value = editor.Items.IndexOf(editor.Items.Where(x => x.StartsWith(MethodSelectted.Data.ToString())).FirstOrDefault());
 
                             });
                         }

@@ -108,7 +108,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     if (val as bool? == true)
                     {
 
-                        if (cacheProperty != null)
+                        if (cacheProperty != null && cacheProperty.DeclaringType.IsInstanceOfType(Object.Value))
                             PropertyValue.Value = cacheProperty.GetValue(Object.Value);
                         else
                             PropertyValue.Value = null;

@@ -268,6 +268,15 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                         string text = string.Format(comments == "" ? "{0}" : "{0} [{1}]", name, comments);
                                         Object.Items.Add(text);
                                     }
+                                    // The old index refers to the previous list, so the selection is
+                                    // cleared and chosen again by the saved name in the new list.
+                                    cacheProperty_Prev = null;
+                                    PropertyName.Value = -1;
+                                    if (PropertySelectted.Data != null)
+                                    {
+                                        var content = Object.Items.Where(x => (x as string).StartsWith(PropertySelectted.Data.ToString())).FirstOrDefault();
+                                        PropertyName.Value = Object.Items.IndexOf(content);
+                                    }
                                 });
                             }
                         }

@@ -111,9 +111,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 }
                 else if (obj == Interval && Interval.Value.HasValue)
                 {
-                    // Milliseconds times 1000, floored, e.g. 2.5 ms gives 2500. Fractions below
-                    // one thousandth of a millisecond are dropped.
-                    microTimer.Interval = (long)Math.Floor(Interval.Value.Value * 1000.0);
+                    // Milliseconds, raised to at least 10, times 1000, floored, e.g. 12.5 ms gives
+                    // 12500. Fractions below one thousandth of a millisecond are dropped.
+                    microTimer.Interval = (long)Math.Floor(Math.Max(Interval.Value.Value, 10.0) * 1000.0);
                 }
             };
             Assist.Subscribe(Assist.WhenAnyValue(Interval, x => x.Value), action, true);

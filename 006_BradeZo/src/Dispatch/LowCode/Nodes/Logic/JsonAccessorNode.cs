@@ -54,9 +54,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             // A path made only of dots, such as "..", splits to an empty list and writes nothing.
             if (accessList == null || accessList.Count == 0)
                 return;
-            // Walks one segment at a time from the root. A segment that finds nothing is skipped
-            // and the walk stays at the current level. For "a.x.b" with no "x", the result equals
-            // "a.b". If no segment matches, the root data itself is output.
+            // Walks one segment at a time from the root. A segment that finds nothing ends the
+            // walk and Value is not written.
             object tmpData = Data.Value;
             foreach (string access in accessList)
             {
@@ -66,20 +65,22 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     {
                         tmpData = data[access];
                     }
+                    else return;
                 }
                 else if (tmpData is Newtonsoft.Json.Linq.JArray data1)
                 {
                     try
                     {
                         // A non-numeric segment or an index outside the array throws and is
-                        // swallowed, so the segment is skipped as above.
+                        // swallowed, so the walk ends as above.
                         int index = Convert.ToInt32(access);
                         if (data1[index] != null)
                         {
                             tmpData = data1[index];
                         }
+                        else return;
                     }
-                    catch { }
+                    catch { return; }
                 }
                 else if (tmpData is Newtonsoft.Json.Linq.JToken data2)
                 {
@@ -89,6 +90,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     {
                         tmpData = data2[access];
                     }
+                    else return;
                 }
                 else
                 {
@@ -105,12 +107,13 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                             {
                                 tmpData = data4[access];
                             }
+                            else return;
                         }
+                        else return;
                     }
                 }
             }
-            // Value is written once after the walk, so a path that only partly matches still
-            // outputs the level it stopped at.
+            // Value is written once after the walk, and only when every segment matched.
             Value.Value = tmpData;
         }
         bool triggerPrev = false;
@@ -152,7 +155,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                             try
                             {
                                 // A missing single name leaves Value unchanged. The path walk
-                                // instead outputs the level it stopped at.
+                                // does the same for a missing segment.
                                 if (list == null)
                                 {
                                     if (Data.Value is Newtonsoft.Json.Linq.JObject data)

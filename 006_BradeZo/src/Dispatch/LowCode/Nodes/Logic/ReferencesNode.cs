@@ -59,7 +59,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 var inputValue = this.Input.Value;
                 // Output starts at 0. If it is ever set to null, null + 1 stays null and counting
                 // stops.
-                if (inputValue != prevValue)
+                if (!object.Equals(inputValue, prevValue))
                 {
                     this.Output.Value = this.Output.Value + 1;
                 }

@@ -40,6 +40,15 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 
         List<IRestriction> prevRestrictions = new List<IRestriction>();
 
+        private System.Threading.CancellationTokenSource waitRelease = new System.Threading.CancellationTokenSource();
+
+        private void ReleaseWaiting()
+        {
+            var old = waitRelease;
+            waitRelease = new System.Threading.CancellationTokenSource();
+            old.Cancel();
+        }
+
         //节点分类
         public static NodeSort MainType { get; set; } = new OperateNodeType();
         //节点名称
@@ -95,11 +104,12 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         }
 
         /// <summary>
-        /// Runs on the thread that raises TestRoutingEvent and blocks it in WaitOne with no timeout
-        /// until Accomplish becomes true.
+        /// Runs on the thread that raises TestRoutingEvent and blocks it with no timeout until
+        /// Accomplish becomes true or the hooks are rebuilt or disposed.
         /// </summary>
         private bool Restriction_TestRoutingEvent(object sender, TestRoutingEventArgs e)
         {
+            var release = waitRelease.Token;
             SourceMark.Value = e.SourceMark;
             DestMark.Value = e.DestMark;
             PrevMark.Value = e.PrevMark;
@@ -113,7 +123,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             TO.Value = true;
             TO.Value = false;
 
-            Sem.WaitOne();
+            System.Threading.WaitHandle.WaitAny(new System.Threading.WaitHandle[] { Sem, release.WaitHandle });
             // Only a boxed true enables. Null, false or any non-bool value returns false.
             if (Enable.Value == null) return false;
             else if (Enable.Value is bool || Enable.Value is bool?)
@@ -135,6 +145,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         public void Refresh()
         {
             RemoveAllHandlers();
+            ReleaseWaiting();
             // All three settings must be present. Otherwise the node stays with no hooks after the
             // removal above.
             if (restrictionName != "" && type != null && objectsName != null && objectsName.Count > 0)
@@ -221,9 +232,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 
         public override void Dispose()
         {
-            // Dispose only detaches the handlers. It does not Set the event, so a test already
-            // waiting stays blocked.
+            // Dispose detaches the handlers and releases any test already waiting.
             RemoveAllHandlers();
+            ReleaseWaiting();
             base.Dispose();
         }
     }

@@ -163,9 +163,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         {
             if (sg == null)
                 return;
-            // Idx must lie in 0 to Count-1, but it is then matched against Number, not used as a
-            // position. With 4 signals, Idx 4 is ignored even if a signal has Number 4.
-            if (e.Idx >= 0 && e.Idx < sg.Signals.Count)
+            // Idx is matched against Number, not used as a position, so it is not bounded by
+            // the signal count.
+            if (e.Idx >= 0)
             {
                 SignalGenerator.SignalType signal = sg.Signals.Where(x => x.Number == e.Idx).FirstOrDefault();
                 if (signal != null)

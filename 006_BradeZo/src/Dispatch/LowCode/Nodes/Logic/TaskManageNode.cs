@@ -138,17 +138,17 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 }
                 else if (obj == Pause)
                 {
-                    // The input's value is not checked, so any change of Pause, whether true or
-                    // false, calls Pause. The same holds for Resume and Abort.
-                    if (prevTask != null) prevTask.Pause();
+                    // Pause is called only when the input changes to true. The same holds for
+                    // Resume and Abort.
+                    if (prevTask != null && true.Equals(val)) prevTask.Pause();
                 }
                 else if (obj == Resume)
                 {
-                    if (prevTask != null) prevTask.Resume();
+                    if (prevTask != null && true.Equals(val)) prevTask.Resume();
                 }
                 else if (obj == Abort)
                 {
-                    if (prevTask != null) prevTask.Kill();
+                    if (prevTask != null && true.Equals(val)) prevTask.Kill();
                 }
 
             });

@@ -48,11 +48,11 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
         {
             if (val == null) return null;
             List<byte> inputData = null;
-            // A List<byte> is returned as the same instance, not a copy, so ValidConvert writes
-            // the check bytes into the caller's list.
+            // A List<byte> is copied, so ValidConvert never writes the check bytes into the
+            // caller's list.
             if (val is List<byte> list)
             {
-                inputData = list;
+                inputData = new List<byte>(list);
             }
             else if (val is byte[] bytes)
             {

@@ -111,6 +111,11 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                     ErrorText.Value = ex.Message;
                                 }
                             }
+                            else
+                            {
+                                Item.Value = new List<object[]>();
+                                ErrorText.Value = "";
+                            }
                         }
                     }
                     TO.Value = (bool?)val;

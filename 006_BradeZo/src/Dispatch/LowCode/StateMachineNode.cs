@@ -192,6 +192,7 @@ namespace BradeZo.Dispatch.LowCode
         {
             if (MainState == null)
                 return;
+            lock (lockStates)
             lock (lockActiveItem)
             {
                 try

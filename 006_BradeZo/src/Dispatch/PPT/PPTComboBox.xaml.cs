@@ -81,6 +81,8 @@ public partial class PPTComboBox : PPTBaseControl
         if (IsReadonly)
         {
             comboBox.IsReadOnly = true;
+            comboBox.IsHitTestVisible = false;
+            comboBox.Focusable = false;
             comboBox.Opacity = 0.65;
         }
 

@@ -140,8 +140,8 @@ public partial class PPTLedArray : PPTBaseControl
     }
     /// <summary>
     /// Before the first layout actualWidth is 0, so the call from initDetail builds nothing. The
-    /// first SizeChanged then builds the grid from OldValue. Once the width is known, the LEDs are
-    /// added to the existing grid using the same 30 px column rule as the resize handler.
+    /// first SizeChanged then builds the grid from OldValue. Once the width is known, the grid is
+    /// cleared and rebuilt using the same 30 px column rule as the resize handler.
     /// </summary>
     public override object refreshValue()
     {
@@ -149,6 +149,9 @@ public partial class PPTLedArray : PPTBaseControl
         object ret = GetValue(ItemOrDataModel);
         if (actualWidth != 0)
         {
+            grid.Children.Clear();
+            grid.ColumnDefinitions.Clear();
+            grid.RowDefinitions.Clear();
             firstCreate = false;
             double colCount = actualWidth / 30;
             int objCount = 0;

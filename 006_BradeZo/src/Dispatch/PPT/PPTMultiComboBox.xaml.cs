@@ -124,6 +124,7 @@ namespace BradeZo.Dispatch.PPT
                     // it was.
                     if (value is List<string> strList)
                     {
+                        comboBox.SelectedItems.Clear();
                         foreach (var item in strList)
                         {
                             comboBox.SelectedItems.Add(item);

@@ -133,7 +133,7 @@ namespace BradeZo.Dispatch.PPT
             // A non-numeric value leaves the slider where it was, but it is still returned.
             if (CoreHelper.IsNumber(value))
             {
-                this.slider.Value = (double)value;
+                this.slider.Value = Convert.ToDouble(value);
             }
 
             return value;

@@ -103,7 +103,7 @@ namespace BradeZo.Dispatch.PPT
                 // 1500.
                 if (CoreHelper.IsNumber(value) && Detail.NumberInputScale != 1)
                 {
-                    double db = (double)value;
+                    double db = Convert.ToDouble(value);
                     value = db * Detail.NumberInputScale;
                 }
                 if (CoreHelper.IsNumber(value))
@@ -215,8 +215,8 @@ namespace BradeZo.Dispatch.PPT
                       || value is uint || value is ushort || value is ulong
                       || value is float || value is double || value is decimal)
                     {
-                        if ((double)value < detail.Double_min) value = detail.Double_min;
-                        if ((double)value > detail.Double_max) value = detail.Double_max;
+                        if (Convert.ToDouble(value) < detail.Double_min) value = detail.Double_min;
+                        if (Convert.ToDouble(value) > detail.Double_max) value = detail.Double_max;
                     }
                 }
                 
@@ -226,7 +226,7 @@ namespace BradeZo.Dispatch.PPT
             // as 1.5.
             if (isNumber && detail.NumberOutputScale != 1)
             {
-                double db = (double)value;
+                double db = Convert.ToDouble(value);
                 db *= detail.NumberOutputScale;
                 value = db;
             }

@@ -59,7 +59,7 @@ namespace BradeZo.Items
                 mustCrossStations = mustCrossStations.Distinct().ToList();
                 runtime.Add("必须经过某些站点RT", mustCrossStations);
                 //去重其中的站点
-                MustCrossStations = MustCrossStations.Distinct().ToList();
+                MustCrossStations = MustCrossStations?.Distinct().ToList();
 
 
                 // LastRouteTime is refreshed whenever the route call returns a result, even one

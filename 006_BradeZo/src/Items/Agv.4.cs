@@ -478,6 +478,8 @@ namespace BradeZo.Items
             }
             IStation parkingStation = null;
             searching = true;
+            try
+            {
             var src = agv.Location.OnMarkPoint.RelationSta;
             List<IStation> PosiblityPoint = new List<IStation>();
             List<IStation> avoidStations = new List<IStation>();
@@ -500,7 +502,11 @@ namespace BradeZo.Items
             if (PosiblityPoint.Count > 0)
                 parkingStation = ViVi.SearchParkingPoint(agv, pushAgv, PosiblityPoint).GetAwaiter().GetResult();
 
-            searching = false;
+            }
+            finally
+            {
+                searching = false;
+            }
             return parkingStation;
         }
 

@@ -122,7 +122,7 @@ public partial class Agv : Item
                     // without duplicates.
                     bypassStr = bypassStr.Distinct().ToList();
                     rt.Add("必须经过某些站点RT", bypassStr);
-                    MustCrossStations = MustCrossStations.Distinct().ToList();
+                    MustCrossStations = MustCrossStations?.Distinct().ToList();
                     route = await ViVi.Route(rt, MapAnalysisInfo.Instance, src.GetCurrentIndex(), dst.GetCurrentIndex(), NavigateMaxDepth);
                     if (route != null)
                         LastRouteTime = DateTime.Now;

@@ -168,7 +168,7 @@ namespace BradeZo.Items
             public async Task GetAndSend(string pickMark, string dropMark, Action<string> callback, string pickAction = "取货",
                string dropAction = "放货")
             {
-                PickAndDrop(pickMark, dropMark, callback, pickAction, "放货");
+                await PickAndDrop(pickMark, dropMark, callback, pickAction, dropAction);
             }
 
             public async Task PickAndDrop(string pickMark, string dropMark, Action<string> callback, string pickAction = "取货",

@@ -234,7 +234,7 @@ public partial class Agv : IAgv
                 }
                 else
                 {
-                    var currentRouteFirst = currentRouteTmp.Routes.FirstOrDefault();
+                    var currentRouteFirst = currentRouteTmp?.Routes?.FirstOrDefault();
                     // The first item is already used past the ratio it may run to, so the cut
                     // stretch is treated like an empty one.
                     if (currentRouteFirst?.CanRunRatio != null && currentRouteFirst.UseRatio >= currentRouteFirst.CanRunRatio) prepare = true;
@@ -254,7 +254,7 @@ public partial class Agv : IAgv
                         foreach (var blockAgv in blockAgvs) BlockAgvs.TryAdd(blockAgv, blockAgv.API.On);
                     }
 
-                    if (currentRouteTmp.Count != 0 && !prepare)
+                    if (currentRouteTmp != null && currentRouteTmp.Count != 0 && !prepare)
                     {
                         TemporaryForbiddenPath.Clear();
                         RenavigateRecordTime = DateTime.Now;
@@ -327,6 +327,7 @@ public partial class Agv : IAgv
         if (GenerateNewRouteFlag) return;
 
         GenerateNewRouteFlag = true;
+        try
         {
             Waiting = false;
             SplitRouteFinished = false;
@@ -360,6 +361,9 @@ public partial class Agv : IAgv
             StatusCollectionHelper.Active(Status[MasterStatusEnum.Moving]);
 
             RefreshView();
+        }
+        finally
+        {
             GenerateNewRouteFlag = false;
         }
     }

@@ -60,17 +60,14 @@ namespace BradeZo.Items
         /// </summary>
         public new StationType StationType { 
             get => stationType;
-            // Setting null removes this path from the previously assigned type's Paths; setting a
-            // value adds it to that type's Paths.
+            // Assigning a different type removes this path from the previously assigned type's
+            // Paths and, for a non-null value, adds it to that type's Paths.
             set
             {
                 stationType = value;
-                if(stationType == null)
-                {
-                    if(stationTypePrev != null)
-                        stationTypePrev.Paths.Remove(this);
-                }
-                else
+                if(stationTypePrev != null && stationTypePrev != stationType)
+                    stationTypePrev.Paths.Remove(this);
+                if(stationType != null && stationTypePrev != stationType)
                     stationType.Paths.Add(this);
                 stationTypePrev = stationType;
             }

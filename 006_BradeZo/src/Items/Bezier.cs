@@ -55,15 +55,12 @@ namespace BradeZo.Items
             get => stationType;
             set
             {
-                // A null value takes this path out of the last assigned type's Paths; a non-null
-                // value adds it to that type's Paths.
+                // Any value takes this path out of the last assigned type's Paths; a non-null
+                // value then adds it to that type's Paths.
                 stationType = value;
-                if (stationType == null)
-                {
-                    if (stationTypePrev != null)
-                        stationTypePrev.Paths.Remove(this);
-                }
-                else
+                if (stationTypePrev != null)
+                    stationTypePrev.Paths.Remove(this);
+                if (stationType != null)
                     stationType.Paths.Add(this);
                 stationTypePrev = stationType;
             }

@@ -13,7 +13,7 @@ namespace BradeZo.Items
 {
     public class Cargo : ICargo
     {
-        private static string typeName = typeof(Container).Name;
+        private static string typeName = typeof(Cargo).Name;
         private double quanlity = 0;
 
         [DataProtectItem(System.Data.SqlDbType.Text)]

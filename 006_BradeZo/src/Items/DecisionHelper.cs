@@ -320,7 +320,7 @@ namespace BradeZo.Items
                                 continue;
                             }
                         }
-                        if (decisionClone != null) decisionClone?.Dispose();
+                        if (decisionClone != null && !decisions.Contains(decisionClone)) decisionClone?.Dispose();
                         decisionClone = decision.Clone();
                         // 仓库的电梯间不支持侧移   只允许正逆移动
                         bool enableWork = false;
@@ -506,7 +506,7 @@ namespace BradeZo.Items
                                             // positive.
                                             if (decisionClone.PassMovements[0].Ratio > 0)
                                                 decisionClone.RatioMovement += decisionClone.PassMovements[0].Ratio;
-                                            if (decision?.PalletRotateMovement != null) decisionClone.RatioMovement += decisionClone.PalletRotateMovement.Ratio;
+                                            if (decisionClone.PalletRotateMovement != null) decisionClone.RatioMovement += decisionClone.PalletRotateMovement.Ratio;
                                             // Any swing adds a flat 10 to SwingsRatio, apart from
                                             // the movement ratios.
                                             if (decisionClone.Swings?.Count > 0) decisionClone.SwingsRatio += 10;
@@ -542,13 +542,21 @@ namespace BradeZo.Items
                                 decisionClone.WorkAngle = 0;
                                 decisionClone.TargetAgvAngle = decisionClone.Info.CurAgvAngle;
                                 decisionClone.TargetPalletAngle = decisionClone.Info.CurPalletAngle;
-                                nextItem.Calc(nextCollection, null, curPathDir, decisionClone, nextItem.LastIndex, nextItem.Index);
-                                decisionClone.PassMovements.Add(item);
-                                decisionClone.CanRoute = true;
-                                VirtualPathProcess(decisionClone, nextItem.PathInfos);
-                                decisions.Add(decisionClone);
-                                nextCollection.Add(nextItem);
-                                nextCollection.GenerateNumber++;
+                                bool calced = nextItem.Calc(nextCollection, null, curPathDir, decisionClone, nextItem.LastIndex, nextItem.Index);
+                                if (calced)
+                                {
+                                    decisionClone.PassMovements.Add(item);
+                                    decisionClone.CanRoute = true;
+                                    VirtualPathProcess(decisionClone, nextItem.PathInfos);
+                                    decisions.Add(decisionClone);
+                                    nextCollection.Add(nextItem);
+                                    nextCollection.GenerateNumber++;
+                                }
+                                else
+                                {
+                                    decisionClone?.Dispose();
+                                    decisionClone = null;
+                                }
                             }
                         }
                     }

@@ -156,10 +156,12 @@ namespace BradeZo.Items
 
         public override void Init()
         {
-            Global.Instance.ResourceOwners.Add(this);
+            if (task == null)
+                Global.Instance.ResourceOwners.Add(this);
             // The resource point grants passage only once the door reports Opened. Until then,
             // each request or prefetch sends an open command and answers false, so the caller has
             // to ask again.
+            if (task == null)
             ResourcePoints.Add(new ResourcePoint(this, 2, (res, user, para) =>
                 {
                     if (res.Capacity <= 0)

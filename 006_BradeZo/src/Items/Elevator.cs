@@ -65,6 +65,7 @@ namespace BradeZo.Items
 
         ElevatorConfigType elevatorConfig = null;
         ElevatorFloor elevatorFloor = null;
+        bool floorUnbound = false;
 
         /// <summary>
         /// 使用系统控制电梯的进出入
@@ -100,7 +101,8 @@ namespace BradeZo.Items
         {
             // Registered as a resource owner before base initialisation. The location handler
             // keeps the floor path segments following this view.
-            Global.Instance.ResourceOwners.Add(this);
+            if (!Global.Instance.ResourceOwners.Contains(this))
+                Global.Instance.ResourceOwners.Add(this);
             base.Init();
             View.LocationEvent += View_LocationEvent;
         }
@@ -167,7 +169,7 @@ namespace BradeZo.Items
             set
             {
                 elevatorConfig = value;
-                if (elevatorConfig != null) ElevatorConfigName = elevatorConfig.Name;
+                ElevatorConfigName = elevatorConfig?.Name;
             }
         }
 
@@ -180,7 +182,7 @@ namespace BradeZo.Items
             get
             {
                 _ = ElevatorFloorDouble;
-                if (ElevatorConfig != null && elevatorFloor == null)
+                if (ElevatorConfig != null && elevatorFloor == null && !floorUnbound)
                 {
                     // Floor numbers are compared as doubles with exact equality.
                     var res = ElevatorConfig.Floors.Where(x => x.FloorNumber == ElevatorFloorDouble).FirstOrDefault();
@@ -200,6 +202,7 @@ namespace BradeZo.Items
                 // copied so it can be saved.
                 if (elevatorFloor != null) DeleteFloor();
                 elevatorFloor = value;
+                floorUnbound = value == null;
                 if (elevatorFloor != null)
                 {
                     elevatorFloor.BindingElevator = this;
@@ -219,6 +222,8 @@ namespace BradeZo.Items
         {
             if (elevatorFloor == null) return;
             if (BelongPathPrev != null) Global.Instance.DeleteItem(BelongPathPrev);
+            BelongPathPrev = null;
+            if (elevatorFloor.BindingElevator == this) elevatorFloor.BindingElevator = null;
         }
 
         /// <summary>

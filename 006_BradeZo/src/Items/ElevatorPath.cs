@@ -100,8 +100,8 @@ namespace BradeZo.Items
         {
             get { return stationType; }
 
-            // stationTypePrev remembers the last value so that setting null can remove this path
-            // from the station type it was added to.
+            // stationTypePrev remembers the last value so that setting null or another type can
+            // remove this path from the station type it was added to.
             set
             {
                 stationType = value;
@@ -110,8 +110,12 @@ namespace BradeZo.Items
                     if (stationTypePrev != null)
                         stationTypePrev.Paths.Remove(this);
                 }
-                else
+                else if (!ReferenceEquals(stationType, stationTypePrev))
+                {
+                    if (stationTypePrev != null)
+                        stationTypePrev.Paths.Remove(this);
                     stationType.Paths.Add(this);
+                }
 
                 stationTypePrev = stationType;
             }

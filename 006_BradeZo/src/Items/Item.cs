@@ -428,6 +428,7 @@ public class Item : IItem, ISimpleSerialize, ISystemObj, ICommuOwner, INotifyPro
         if (prop != null)
         {
             SavePropertyDetailCollection coll = prop.GetValue(null) as SavePropertyDetailCollection;
+            IEnumerable<KeyValuePair<string, SavePropertyDetail>> entries = coll?.Map;
             PropertyInfo propchild = type.GetProperty("Child", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             if (propchild != null)
             {
@@ -440,14 +441,14 @@ public class Item : IItem, ISimpleSerialize, ISystemObj, ICommuOwner, INotifyPro
                     {
                         SavePropertyDetailCollection coll_ = propchild_.GetValue(null) as SavePropertyDetailCollection;
                         if (coll_ != null && coll_.Map.Count != 0)
-                            coll.Combine(coll_);
+                            entries = coll.Map.Concat(coll_.Map.Where(x => !coll.Map.ContainsKey(x.Key)));
                     }
                 }
             }
             if (coll != null)
             {
                 node.Add("Type", type.Name);
-                foreach (var prop_ in coll.Map)
+                foreach (var prop_ in entries)
                 {
                     var pd = prop_.Value;
                     object value = null;

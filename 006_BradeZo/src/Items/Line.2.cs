@@ -80,17 +80,16 @@ namespace BradeZo.Items
         public StationType StationType
         {
             get => stationType;
-            // A non-null value adds this line to that type's Paths. Null removes it from the type
-            // assigned last.
+            // A new non-null value adds this line to that type's Paths. Any change removes it from
+            // the type assigned last.
             set
             {
                 stationType = value;
-                if (stationType == null)
+                if (stationTypePrev != stationType)
                 {
                     if (stationTypePrev != null) stationTypePrev.Paths.Remove(this);
-
+                    if (stationType != null) stationType.Paths.Add(this);
                 }
-                else stationType.Paths.Add(this);
                 stationTypePrev = stationType;
             }
         }

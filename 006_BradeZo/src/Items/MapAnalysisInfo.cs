@@ -34,13 +34,14 @@ namespace BradeZo.Items
 
             breakFlag = false;
             cancellationTokenSource = new CancellationTokenSource();
+            var token = cancellationTokenSource.Token;
 
             keepTask = Task.Run(async () =>
             {
                 // One list is reused for every pass and cleared at the top, so each pass removes
                 // only the entries it found expired.
                 var removes = new List<INavigationIgnore>();
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     removes.Clear();
                     // Expired entries are collected first and removed afterwards, so the
@@ -63,7 +64,7 @@ namespace BradeZo.Items
 
                     // The flag is checked only after a pruning pass, and passes are a second
                     // apart, so an entry can outlive its 10 s by up to about a second.
-                    if (breakFlag)
+                    if (breakFlag || token.IsCancellationRequested)
                     {
                         break;
                     }
@@ -130,9 +131,9 @@ namespace BradeZo.Items
         /// </summary>
         public void Simplify(bool force = false)
         {
-            if (force) ConvStationMap.Clear();
             lock (_lock)
             {
+                if (force) ConvStationMap.Clear();
                 if (ConvStationMap.Count == 0)
                 {
                     //交叉站
@@ -361,6 +362,8 @@ namespace BradeZo.Items
                 if(distance== double.MaxValue)
                 {
                     var newdis = Dijkstra.DijkstraAlgorithm(Instance, startIdx, endIdx);
+                    newdis = double.IsNaN(newdis) ? double.MaxValue : newdis;
+                    exist.Distance = newdis;
                     return newdis;
                 }
                 else

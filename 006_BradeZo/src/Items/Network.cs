@@ -78,6 +78,7 @@ namespace BradeZo.Items
 
         public Network(Guid guid)
         {
+            ID = GetID();
             GUID = guid;
         }
 

@@ -52,13 +52,12 @@ public class Polygon : Item, IPathModel, INeedAckItem
 		get => stationType;
 		set
 		{
+			if (stationType == value)
+				return;
+			if (stationTypePrev != null)
+				stationTypePrev.Paths.Remove(this);
 			stationType = value;
-			if(stationType == null)
-			{
-				if (stationTypePrev != null)
-					stationTypePrev.Paths.Remove(this);
-			}
-			else
+			if(stationType != null)
 				stationType.Paths.Add(this);
 			stationTypePrev = stationType;
 		}

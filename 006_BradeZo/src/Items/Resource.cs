@@ -174,14 +174,14 @@ namespace BradeZo.Items
                 // A null user is refused before the user list is checked.
                 if (user == null)
                     return false;
-                if (Users.Count > MaxCapacity)
+                if (Users.Count >= MaxCapacity && Users.IndexOf(user) == -1)
                 {
                     return false;
                 }
                 bool success = true;
                 // The callback can veto. On false the user is not added, and false is returned.
-                if (RequestFunc != null)
-                    success = RequestFunc.Invoke(this, user, para);
+                if (PrepareFunc != null)
+                    success = PrepareFunc.Invoke(this, user, para);
                 if (success)
                 {
                     // A user who is already listed returns true and is not added a second time, so
@@ -209,7 +209,7 @@ namespace BradeZo.Items
             {
                     if (user == null)
                     return false;
-                if (Users.Count > MaxCapacity)
+                if (Users.Count >= MaxCapacity && Users.IndexOf(user) == -1)
                 {
                     return false;
                 }

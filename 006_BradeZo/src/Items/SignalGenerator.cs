@@ -353,7 +353,7 @@ namespace BradeZo.Items
                     if (now != null) now.RelationSignalGenerator = this;
                 }
                 IAgv agv2 = API.GetAgv(relationAgv);
-                if (agv2 != null) relationAgvObj = agv2;
+                relationAgvObj = agv2;
                 relationAgvPrev = relationAgv;
             }
         }

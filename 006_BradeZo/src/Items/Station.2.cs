@@ -74,7 +74,7 @@ namespace BradeZo.Items
                         .ToList();
                     foreach (var produceInfo in produceInfos)
                     {
-                        var area = CargoAreas
+                        var area = station.CargoAreas
                             .Where(x => x.Name == produceInfo.PlaceArea)
                             .FirstOrDefault();
 

@@ -154,9 +154,9 @@ namespace BradeZo.Items
         public List<Station> GetNextWorkStas()
         {
             var nexts = new List<string>();
-            // The text is split only when it contains ';'. Otherwise it is used whole, so "A,B" is
-            // one index while "A;B,C" gives A, B and C.
-            if (Sim_NextWorkIndex.IndexOf(";") != -1)
+            // The text is split when it contains ';', '；' or ','. Otherwise it is used whole, so
+            // "A,B" gives A and B, and "A;B,C" gives A, B and C.
+            if (Sim_NextWorkIndex.IndexOfAny(new char[] { ';', '；', ',' }) != -1)
             {
                 var tmp = Sim_NextWorkIndex.Split(new char[] { ';', '；', ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var item in tmp)
@@ -185,11 +185,11 @@ namespace BradeZo.Items
         {
             List<IAgv> retAvgs = new List<IAgv>();
             // Candidates come from vehicle type names and from vehicle names. Both use the same
-            // ';'-only split rule as GetNextWorkStas.
+            // split rule as GetNextWorkStas.
             if (!string.IsNullOrEmpty(Sim_CallAgvProperty))
             {
                 var nexts = new List<string>();
-                if (Sim_CallAgvProperty.IndexOf(";") != -1)
+                if (Sim_CallAgvProperty.IndexOfAny(new char[] { ';', '；', ',' }) != -1)
                 {
                     var tmp = Sim_CallAgvProperty.Split(new char[] { ';', '；', ',' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var item in tmp)
@@ -207,7 +207,7 @@ namespace BradeZo.Items
             }
             if (!string.IsNullOrEmpty(Sim_CallAgvs))
             {
-                if (Sim_CallAgvs.IndexOf(";") != -1)
+                if (Sim_CallAgvs.IndexOfAny(new char[] { ';', '；', ',' }) != -1)
                 {
                     var tmp = Sim_CallAgvs.Split(new char[] { ';', '；', ',' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var item in tmp)

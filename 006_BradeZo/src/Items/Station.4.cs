@@ -129,13 +129,10 @@ namespace BradeZo.Items
             get => stationType;
             set
             {
-                // A station is removed from its previous type only when the type is set to null.
+                // A station is removed from its previous type before it is added to the new one.
                 stationType = value;
-                if (stationType == null)
-                {
-                    if (stationTypePrev != null) stationTypePrev.Stations.Remove(this);
-                }
-                else stationType.Stations.Add(this);
+                if (stationTypePrev != null) stationTypePrev.Stations.Remove(this);
+                if (stationType != null) stationType.Stations.Add(this);
                 stationTypePrev = stationType;
             }
         }
@@ -386,7 +383,7 @@ namespace BradeZo.Items
             }
             AreaLocksBound = AreaList.GetBound2(AreaLocks);
             if (!(bound.Width == 0 || bound.Height == 0))
-                AreaLocksBound.Combine(bound);
+                AreaLocksBound = AreaLocksBound.Combine(bound);
         }
 
         public bool PushLock { get; set; }

@@ -128,7 +128,7 @@ namespace BradeZo.Items
                 }
                 //如果评估概率值没有差异，就走搬去次数最少
                 return Enumerable.Max(ers, x => x.Item1) is var max && max == Enumerable.Min(ers, x => x.Item1) ?
-                    rs.OrderBy(x => x.Sim_Data_AgvSuccessReachCnt).FirstOrDefault() : ers.OrderBy(x => x.Item1).ThenBy(x => x.Item2.Sim_Data_AgvSuccessReachCnt).Last().Item2;
+                    rs.OrderBy(x => x.Sim_Data_AgvSuccessReachCnt).FirstOrDefault() : ers.OrderBy(x => x.Item1).ThenByDescending(x => x.Item2.Sim_Data_AgvSuccessReachCnt).Last().Item2;
             }
             else
                 return rs.OrderBy(x => x.Sim_Data_AgvSuccessReachCnt).FirstOrDefault();

@@ -380,8 +380,8 @@ namespace BradeZo.Items
                     {
                         var tuple = item.Key;
                         var usu = item.Value;
-                        // Disabled slots are not written, so after loading, their coordinates are
-                        // absent from Units and StorageStatus.
+                        // Disabled slots are not written; loading recreates their coordinates as
+                        // disabled slots in Units and StorageStatus.
                         if (!usu.Enable) continue;
                         JObject storageObj = usu.Serialize();
 
@@ -440,6 +440,23 @@ namespace BradeZo.Items
                         catch
                         {
 
+                        }
+                    }
+                }
+                for (int i = 0; i < xcnt; i++)
+                {
+                    for (int j = 0; j < ycnt; j++)
+                    {
+                        for (int k = 0; k < zcnt; k++)
+                        {
+                            var key = new Tuple<int, int, int>(i, j, k);
+                            if (StorageStatus.ContainsKey(key)) continue;
+                            StorageUnit unit = new StorageUnit(i, j, k, model) { Enable = false };
+                            unit.AreaID = BradeZo.Items.CargoAreaInfo.GetCargoAreaID();
+                            Units.Add(unit);
+                            StorageStatus.Add(key, unit);
+                            CargoArea area = new CargoArea(CargoAreaInfo, unit) { ID = unit.AreaID };
+                            CargoInfoCollection.Instance.CargoAreaAdd(area, unit);
                         }
                     }
                 }

@@ -367,7 +367,7 @@ namespace BradeZo.Items
             // After this step and the next, routeRealTime always equals agv.UseViViRoute.
             if (agv.CargoAreas?.Count > 0 || agv.UseViViRoute)
             {
-                if (agv.CargoAreas.Where(x => x.Children?.Count > 0).Any() || agv.UseViViRoute)
+                if (agv.CargoAreas?.Where(x => x.Children?.Count > 0).Any() == true || agv.UseViViRoute)
                     routeRealTime = true;
             }
 
@@ -396,6 +396,15 @@ namespace BradeZo.Items
                 // HopeDistance also weighs it.
                 IViViItem existSpecial = await RouteInner2(runtimes, collection, graph, testStaIdxes, vivis, src, dest, agv, maxDepth);
                 sim = existSpecial;
+            }
+            else
+            {
+                sim = vivis.FirstOrDefault();
+                sim?.PathInfos.ForEach(path =>
+                {
+                    if (path.Item3 != null)
+                        path.Item3.MaybeBranchMode = DecisionHelper.GetBranchAngle(path.Item3);
+                });
             }
 
             if (sim == null)
@@ -524,8 +533,15 @@ namespace BradeZo.Items
 
                         var shortest = routesTmp.Where(x => x.Item2 != null).OrderBy(x => x.Item2.GetRatioDistance(out _)).FirstOrDefault();
                         // The default tuple means no remaining must-visit station was reachable.
+                        // They are skipped: with no leg yet the plain route below is used, else
+                        // the route goes on from the last reached one to dest.
                         if (shortest.Item1 == 0 && shortest.Item2 == null)
-                            break;
+                        {
+                            if (result.Count == 0)
+                                break;
+                            IViViItem resLast = await RouteInner(runtimes, graph, curSrc, dest, maxDepth);
+                            return resLast == null ? null : result.Append(resLast).ToList().Merge();
+                        }
 
                         stations.Remove(stations.Where(x => MapAnalysisInfo.IndexOfStation(x.Model as IStation) == shortest.Item1).FirstOrDefault());
 
@@ -724,14 +740,16 @@ namespace BradeZo.Items
             // Waits, polling every 100 ms, while more than MaxNavigateCount searches are running.
             while (true)
             {
-                if (RouteCount <= MaxNavigateCount)
+                if (Interlocked.Increment(ref RouteCount) <= MaxNavigateCount + 1)
                 {
                     break;
                 }
                 else
+                {
+                    Interlocked.Decrement(ref RouteCount);
                     await Task.Delay(100);
+                }
             }
-            RouteCount++;
             bool retry = false;
 
             List<IViViItem> originViVi = collection.ViVis.ToList();
@@ -983,7 +1001,7 @@ namespace BradeZo.Items
                 retry = true;
             }
 
-            RouteCount--;
+            Interlocked.Decrement(ref RouteCount);
 
             if (dest != -1)
                 if (Founds != null)

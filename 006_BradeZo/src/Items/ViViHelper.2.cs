@@ -414,7 +414,7 @@ namespace BradeZo.Items
             }
             //碰撞判断 (不支持部分forbidden，只支持整体forbidden)
             if (path?.ForbiddenAgvs?.Count > 0) { if (path?.ForbiddenAgvs.IndexOf(agv) != -1) return false; }
-            if (agv.TemporaryForbiddenPath?.IndexOf(path) != -1) return false;
+            if ((agv.TemporaryForbiddenPath?.IndexOf(path) ?? -1) != -1) return false;
             if (path != null && path.RouteEnable == false) return false;
             if (path == null) return false;
             if (double.IsNaN(path.PathLength)) return false;
@@ -605,7 +605,7 @@ namespace BradeZo.Items
                 // bits 0 to 15. For example, idx 5, angle 90 and pangle 180 give 21474836480 +
                 // 5898240 + 180 = 21480734900.
                 long val = (long)idx << 32;
-                val |= (ushort)angle << 16;
+                val |= (long)(ushort)angle << 16;
                 val |= (ushort)pangle;
                 return val;
             }

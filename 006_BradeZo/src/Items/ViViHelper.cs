@@ -17,7 +17,7 @@ namespace BradeZo.Items
             if (item.Routes.Count > 0 && other.Routes.Count > 0)
             {
                 if (item.Routes.Last() == other.Routes.First())
-                    item.Routes.Remove(item.Routes.Last());
+                    item.Routes.RemoveAt(item.Routes.Count - 1);
             }
             item.LastIndexCache = item.Routes?.Count == 0 ? -1 : item.Routes.Last();
             if (item.Routes.Count > 0)

@@ -190,7 +190,10 @@ namespace BradeZo.Model
                     cn.Open();
                     using (var tran = cn.BeginTransaction())
                     {
-                        await DataCenter.InsertManyInternalEx(cn, tran, "DataLockerData", (DValueList l) => 
+                        var queued = new List<DataLockerItem>();
+                        try
+                        {
+                        if (!await DataCenter.InsertManyInternalEx(cn, tran, "DataLockerData", (DValueList l) => 
                         {
                             foreach (var item in this.Items)
                             {
@@ -212,10 +215,19 @@ namespace BradeZo.Model
                                             f["String"] = item.Value;
                                     });
                                     item.NeedWrite = false;
+                                    queued.Add(item);
                                 }
                             }
-                        });
+                        }))
+                            throw new Exception("DataLockerData");
                         await tran.CommitAsync();
+                        }
+                        catch
+                        {
+                            foreach (var item in queued)
+                                item.NeedWrite = true;
+                            throw;
+                        }
                     }
                 }
             }
@@ -534,12 +546,13 @@ namespace BradeZo.Model
             }
 
             /// <summary>
-            /// When SkipInit is set the app is not disposed here, even if one was assigned.
+            /// When SkipInit is set and Init was not called, the app is not disposed here, even if
+            /// one was assigned.
             /// </summary>
             public void Dispose()
             {
-                if(!SkipInit)
-                    this.App?.DisposeAsync();
+                if(!SkipInit || builder != null)
+                    this.App?.DisposeAsync().AsTask().Wait();
             }
         }
         /// <summary>

@@ -181,10 +181,10 @@ namespace BradeZo.Model
                     //判断PCD文件的存储类型
                     if (headstr.Contains("DATA binary"))
                     {
-                        // The +1 steps over the one line-break byte after the marker, so datArry
-                        // starts at the first byte of point data. The marker is only searched for
-                        // within the first 2048 bytes.
-                        int pindex = headstr.IndexOf("DATA binary") + "DATA binary".Length + 1;
+                        // The payload begins after the line feed that ends the marker line, so
+                        // datArry starts at the first byte of point data. The marker is only
+                        // searched for within the first 2048 bytes.
+                        int pindex = headstr.IndexOf('\n', headstr.IndexOf("DATA binary")) + 1;
                         datArry = arry.Skip(pindex).ToArray();
                         isBinaryType = true;
                     }
@@ -327,11 +327,11 @@ namespace BradeZo.Model
                                             var count = pcd.CountConv[i];
                                             var size = pcd.SizeConv[i];
                                             var type = pcd.TypeConv[i];
-                                            // The byte offset is the running field counter times
-                                            // the current field's size. For fields x y z with SIZE
-                                            // 4 4 4, the second point's y is counter 4, at offset
-                                            // 16.
-                                            var val2 = datArry.Skip(index2 * size).Take(size).ToArray();
+                                            // The byte offset is the running sum of SIZE times
+                                            // COUNT of all earlier fields. For fields x y z with
+                                            // SIZE 4 4 4 and COUNT 1 1 1, the second point's y is
+                                            // at offset 16.
+                                            var val2 = datArry.Skip(index2).Take(size).ToArray();
                                             if (type.ToUpper() == "F")
                                             {
                                                 float val3 = BitConverter.ToSingle(val2, 0);
@@ -408,7 +408,7 @@ namespace BradeZo.Model
                                                     });
                                                 }
                                             }
-                                            index2++;
+                                            index2 += size * count;
                                         }
                                         item.Init();
                                         pocount++;
@@ -863,7 +863,7 @@ namespace BradeZo.Model
                         ThreadInvoker.Instance.RunByUiThread(() =>
                         {
                             var btn = Global.MainWin.IconButtonContainer.Children.OfType<BradeZo.UControl.FButton>()
-                                          .Where(x => x.Name == this.ShowListInfo.Name).FirstOrDefault();
+                                          .Where(x => (x.Tag as string) == this.ShowListInfo.Name).FirstOrDefault();
                             if (btn != null)
                             {
                                 btn.Click -= Btn_Click;

@@ -45,7 +45,7 @@ namespace BradeZo.Model
             else
                 task.SelfRatio = 1000000;
 
-            var freeAgvOrdered = cache.freeAgvs.OrderBy(x => ManhattanDist(x.agv.View.KeyPoint, task.FromSta.View.KeyPoint)).ToList();
+            var freeAgvOrdered = cache.freeAgvs.Where(x => x.agv != null).OrderBy(x => ManhattanDist(x.agv.View.KeyPoint, task.FromSta.View.KeyPoint)).ToList();
             int i = 0;
             //找一个空闲车
             foreach (var freeAgv in freeAgvOrdered)
@@ -60,7 +60,7 @@ namespace BradeZo.Model
                 // Skips vehicles already carrying more than 1.5x the average relation count. For
                 // example, with an average of 2 a vehicle with 4 is skipped (4 > 3) and one with 3
                 // is kept.
-                if ((t1 != null && ((t1.Task2s.Count > (1.5 * avgt12)) && avgt12.HasValue)))
+                if ((t1 != null && ((t1.Task2s?.Count > (1.5 * avgt12)) && avgt12.HasValue)))
                     continue;
                 t = CalcSrcToDestRatio(freeAgv.current, FromMark, freeAgv.agv, null);
                 task.CacheRatios.Add((Task2PickFromEnum.IdleAgv, freeAgv.agv, null, t));
@@ -82,7 +82,7 @@ namespace BradeZo.Model
             {
                 var tt1 = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == runningTask.Agv).FirstOrDefault();
                 var avgtt12 = Task2Infos.Instance.TaskRelation.Average(x => x.Task2s?.Count);
-                if ((tt1 != null && ((tt1.Task2s.Count > (1.5 * avgtt12)) && avgtt12.HasValue)))
+                if ((tt1 != null && ((tt1.Task2s?.Count > (1.5 * avgtt12)) && avgtt12.HasValue)))
                     continue;
                 t = CalcSrcToDestRatio(runningTask.ToMark, FromMark, runningTask.Agv, null);
                 task.CacheRatios.Add((Task2PickFromEnum.AllocationTask,

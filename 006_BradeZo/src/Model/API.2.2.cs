@@ -28,7 +28,7 @@ namespace BradeZo.Model {
 				var befor = ShowListInfos.Where(x => x.Name == listName).FirstOrDefault();
 				if (befor != null) {
 					ThreadInvoker.Instance.RunByUiThread(() => {
-						var btn = Global.MainWin.IconButtonContainer.Children.OfType<FButton>().Where(x => x.Name == listName).FirstOrDefault();
+						var btn = Global.MainWin.IconButtonContainer.Children.OfType<FButton>().Where(x => (x.Tag as string) == listName).FirstOrDefault();
 						if (btn != null) {
 							// The handler is detached so the removed button no longer opens a
 							// list.
@@ -71,8 +71,7 @@ namespace BradeZo.Model {
 					var btn = new FButton();
 					btn.Style = Application.Current.FindResource("小工具栏按钮") as Style;
 					btn.FIcon3 = "\uE6D2";
-					// Btn_Click finds the entry by this Name, so it must equal the list name.
-					btn.Name = listName;
+					// Btn_Click finds the entry by Tag, which holds the list name.
 					btn.SetResourceReference(Control.ForegroundProperty, "地图编辑器绘图工具栏前景色");
 					btn.SetResourceReference(FrameworkElement.WidthProperty, "地图编辑器图标尺寸");
 					btn.SetResourceReference(FrameworkElement.HeightProperty, "地图编辑器图标尺寸");
@@ -104,7 +103,7 @@ namespace BradeZo.Model {
 				var befor = ShowListInfos.Where(x => x.Name == listName).FirstOrDefault();
 				if (befor != null) {
 					ThreadInvoker.Instance.RunByUiThread(() => {
-						var btn = Global.MainWin.IconButtonContainer.Children.OfType<FButton>().Where(x => x.Name == listName).FirstOrDefault();
+						var btn = Global.MainWin.IconButtonContainer.Children.OfType<FButton>().Where(x => (x.Tag as string) == listName).FirstOrDefault();
 						if (btn != null) {
 							btn.Click -= Btn_Click;
 							Global.MainWin.IconButtonContainer.Children.Remove(btn);
@@ -181,7 +180,6 @@ namespace BradeZo.Model {
 					var btn = new FButton();
 					btn.Style = Application.Current.FindResource("小工具栏按钮") as Style;
 					btn.FIcon3 = "\uE6D2";
-					btn.Name = listName;
 					btn.SetResourceReference(Control.ForegroundProperty, "地图编辑器绘图工具栏前景色");
 					btn.SetResourceReference(FrameworkElement.WidthProperty, "地图编辑器图标尺寸");
 					btn.SetResourceReference(FrameworkElement.HeightProperty, "地图编辑器图标尺寸");
@@ -204,9 +202,9 @@ namespace BradeZo.Model {
 		}
 
 		private static void Btn_Click(object sender, RoutedEventArgs e) {
-			// Buttons are matched by Name. Tag holds the same value.
+			// Buttons are matched by Tag, which holds the list name.
 			var btn = sender as FButton;
-			var listName = btn.Name;
+			var listName = btn.Tag as string;
 			var info = ShowListInfos.Where(x => x.Name == listName).FirstOrDefault();
 			if (info != null)
 				Show(info);

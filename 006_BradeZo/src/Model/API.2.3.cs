@@ -74,6 +74,11 @@ namespace BradeZo.Model
 
             request.GetRequestStreamAsync().ContinueWith(t =>
             {
+                if (t.Exception != null)
+                {
+                    error?.Invoke(t.Exception.Message, null);
+                    return;
+                }
                 var reqStream = t.Result;
 
 

@@ -57,16 +57,18 @@ namespace BradeZo.Model
                }
            }).ContinueWith((task) =>
            {
-               // Cancels the token of any previous collector before replacing it. The loop itself
-               // leaves only through breakFlag2, because the token is only passed to Task.Run.
+               // Cancels the token of any previous collector before replacing it. The loop leaves
+               // through breakFlag2, or ends cancelled when its own token is cancelled.
                if (task2 != null) cancellationTokenSource2.Cancel();
                cancellationTokenSource2 = new CancellationTokenSource();
+               var token = cancellationTokenSource2.Token;
                task2 = Task.Run(async () =>
                {
                    LHelper.Write<string>("AgvList", string.Join(",", Global.Instance.Agvs.Select(x => x.Name).ToList()), "Agv列表");
                    LHelper.Write<string>("StationList", string.Join(",", Global.Instance.Stations.Select(x => x.MarkPointValueMirror).ToList()), "站点列表");
                    while (true)
                    {
+                       token.ThrowIfCancellationRequested();
                        try
                        {
                            // Slow block. The counter starts at 0 and is incremented after this
@@ -276,6 +278,10 @@ namespace BradeZo.Model
                            // After a failure the loop waits a full interval before retrying, so a
                            // repeating exception does not spin the loop.
                            await Task.Delay((int)(BaseInterval * 1000));
+                           if (breakFlag2)
+                           {
+                               break;
+                           }
                        }
                    }
                }, cancellationTokenSource2.Token).ContinueWith(y =>

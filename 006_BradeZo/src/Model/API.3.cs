@@ -318,7 +318,7 @@ namespace BradeZo.Model
                             var roads = await BradeZo.Items.ViVi.Route((RunTimeInfoCollection)runtimes, BradeZo.Items.MapAnalysisInfo.Instance, agvIdx.Value, station.MarkPoint.GetCurrentIndex(),
                                 agv.NavigateMaxDepth);
 
-                            if (roads == null || roads.Routes.Count == 0) { Result?.Invoke(double.NaN); }
+                            if (roads == null || roads.Routes.Count == 0) { Result?.Invoke(long.MaxValue); return; }
 
                             // A null route set reports long.MaxValue, widened to double, so it
                             // sorts after any real distance.
@@ -550,6 +550,7 @@ namespace BradeZo.Model
                             continue;
                         }
                         var maybeRoutes = BradeZo.Modules.Algorithm.Dijkstra.DijkstraAlgorithmToRoutes(false, false, false, false, BradeZo.Items.MapAnalysisInfo.Instance, agv, byPassIdx, src, dest, null);
+                        if (!(maybeRoutes?.Count >= 2)) continue;
                         double dist = 0d;
                         if (maybeRoutes?.Count >= 2)
                         {
@@ -652,7 +653,7 @@ namespace BradeZo.Model
             if (dot.BelongDot?.YAxisInvert ?? false) positive = !positive;
             if (dot.BelongDot?.XAxisInvert ?? false) positive = !positive;
             // With ReferenceAngle 30 and angle 70 without a flip: 70 + 30 = 100.
-            return positive ? angle + dot.BelongDot.ReferenceAngle : -angle + dot.BelongDot.ReferenceAngle;
+            return positive ? angle + dot.BelongDot.ReferenceAngle : -angle - dot.BelongDot.ReferenceAngle;
         }
 
         /// <summary>

@@ -239,14 +239,15 @@ namespace BradeZo.Model
             if(owner == null) return null;
 
             List<IContainerChild> allCargos = new List<IContainerChild>();
-            // For an AGV with two loaded areas the count rises by 3: one here, then one in each
-            // area.TakeAll call, because each call still sees the other area's cargo before it is
-            // cleared.
+            // For an AGV with loaded areas the count rises by 1 here. Each area.TakeAll call
+            // counts again on the same test, so that increment is taken back before the call.
             if (owner is IAgv && !owner.CargoAreas.IsEmpty())
                 Global.Instance.CarryCount++;
 
             owner.CargoAreas.Foreach(area =>
             {
+                if (area.Owner is IAgv && !area.Owner.CargoAreas.IsEmpty())
+                    Global.Instance.CarryCount--;
                 allCargos.AddRange(area.TakeAll());
             });
             return allCargos;
@@ -930,12 +931,10 @@ namespace BradeZo.Model
             if (list == null) return new List<T>();
             if (list.Count == 0) return new List<T>();
             var tmp = list.Select(x => x.Item1).ToList();
-            // Only the first owner's type is tested. If it is T, every owner is cast, and a later
-            // non-T owner throws InvalidCastException. If it isn't T, the result is empty even
-            // when later owners are T.
-            if (tmp[0] is T)
+            // Only the owners that are T are kept; owners of other types are skipped.
+            if (tmp.Any(x => x is T))
             {
-                return tmp.Cast<T>().ToList();
+                return tmp.OfType<T>().ToList();
             }
             return new List<T>();
         }

@@ -324,7 +324,7 @@ import '../Resources/Plugins/dtree/layui/css/layui.css';
             // Areas already marked with this notContains value are left out. The pick is then
             // marked with it, so repeated calls with the same marker return different areas. A
             // null marker filters nothing and clears the pick's mark.
-            if (notContains != null) list = list.Where(x => x.Tag != notContains).ToList();
+            if (notContains != null) list = list.Where(x => !Equals(x.Tag, notContains)).ToList();
             if (list.Count == 0) return null;
             Random rand1 = new Random();
             int randi1 = rand1.Next(list.Count);
@@ -339,7 +339,7 @@ import '../Resources/Plugins/dtree/layui/css/layui.css';
             if (cargoAreas == null) return null;
             var list = cargoAreas.Where(x => x.Children.Count() != 0).ToList();
             // Same marking rule as for empty areas.
-            if (notContains != null) list = list.Where(x => x.Tag != notContains).ToList();
+            if (notContains != null) list = list.Where(x => !Equals(x.Tag, notContains)).ToList();
             if (list.Count == 0) return null;
             Random rand1 = new Random();
             int randi1 = rand1.Next(list.Count);

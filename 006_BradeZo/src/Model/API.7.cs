@@ -134,11 +134,12 @@ namespace BradeZo.Model
                     try
                     {
                         var requestStream = streamTask.Result;
-                        requestStream.WriteAsync(bytes, 0, bytes.Length).ContinueWith((i) =>
+                        return requestStream.WriteAsync(bytes, 0, bytes.Length).ContinueWith((i) =>
                         {
                             try
                             {
-                                request.GetResponseAsync().ContinueWith((rsp) =>
+                                i.GetAwaiter().GetResult();
+                                return request.GetResponseAsync().ContinueWith((rsp) =>
                                 {
                                     try
                                     {
@@ -157,14 +158,16 @@ namespace BradeZo.Model
                             catch (Exception ex)
                             {
                                 error?.Invoke(ex.Message, null);
+                                return Task.CompletedTask;
                             }
-                        });
+                        }).Unwrap();
                     }
                     catch (Exception ex)
                     {
                         error?.Invoke(ex.Message, null);
+                        return Task.CompletedTask;
                     }
-                });
+                }).Unwrap();
             }
             else
             {

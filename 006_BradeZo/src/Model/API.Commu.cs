@@ -45,6 +45,8 @@ namespace BradeZo.Model
 
             public List<string> Topics { get; set; } = new List<string>();
 
+            private readonly CancellationTokenSource retryLoopCts = new CancellationTokenSource();
+
             public MQTTClient(
                 // 基础参数
                 string serverIP, 
@@ -95,12 +97,12 @@ namespace BradeZo.Model
                 Client.ConnectedAsync += MqttClient_ConnectedAsync;
                 Client.ApplicationMessageReceivedAsync += MqttClient_ApplicationMessageReceivedAsync;
 
-                // This loop has no exit condition. Every 500 ms it tries to connect, but only
+                // This loop runs until Dispose cancels it. Every 500 ms it tries to connect, but only
                 // while Connectted is false. The Disconnected handler clears that flag, so the
                 // same loop also does the reconnecting.
                 Task.Run(async () =>
                 {
-                    while (true)
+                    while (!retryLoopCts.IsCancellationRequested)
                     {
                         if (!Connectted)
                             await Client.ConnectAsync(Options, CancellationToken.None).ContinueWith(t =>
@@ -126,10 +128,10 @@ namespace BradeZo.Model
             {
                 if (Client != null && Connectted)
                 {
-                    // No QoS is set on the message, so the builder default applies. The QOS
-                    // property only feeds the will QoS in Init.
+                    // The message is sent with the configured QOS.
                     var applicationMessage = new MqttApplicationMessageBuilder()
                                             .WithTopic(topic)             // Topic 名称
+                                            .WithQualityOfServiceLevel(QOS)
                                             .WithPayload(data)   // 消息内容
                                             .Build();
                     await Client.PublishAsync(applicationMessage);
@@ -152,6 +154,7 @@ namespace BradeZo.Model
                         WithTopicFilter(f =>
                         {
                             f.WithTopic(topic);
+                            f.WithQualityOfServiceLevel(QOS);
                         }).Build();
                     await Client.SubscribeAsync(mqttSubscribeOptions, CancellationToken.None);
                 }
@@ -213,6 +216,7 @@ namespace BradeZo.Model
             /// </summary>
             public void Dispose()
             {
+                retryLoopCts.Cancel();
                 Task.Run(() =>
                 {
                     UnsubscribeTopic();
@@ -267,9 +271,9 @@ namespace BradeZo.Model
                 Server.ClientSubscribedTopicAsync += Server_ClientSubscribedTopicAsync;
                 Server.ClientUnsubscribedTopicAsync += Server_ClientUnsubscribedTopicAsync;
                 Server.ValidatingConnectionAsync += Server_ValidatingConnectionAsync;
-                // Not awaited, so the constructor returns before the broker is listening, and
-                // startup errors do not surface here.
-                Server.StartAsync();
+                // Waited on here, so the constructor returns once the broker is listening, and
+                // startup errors surface to the caller.
+                Task.Run(() => Server.StartAsync()).GetAwaiter().GetResult();
             }
 
             private async Task Server_ValidatingConnectionAsync(ValidatingConnectionEventArgs arg)

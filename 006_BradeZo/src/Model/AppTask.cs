@@ -328,7 +328,8 @@ namespace BradeZo.Model
                 //校验需要创建的对象和f是否为同一个
                 if (f.DBType == AppTask.DBTypeEnum.Mysql)
                 {
-                    var db = f.DataCenter.Database as DBMySql;
+                    var db = f.DataCenter?.Database as DBMySql;
+                    if (f.DataCenter == null) f = null;
                     if (db != null)
                     {
                         if (param.Length == 4)

@@ -165,6 +165,8 @@ namespace BradeZo.Model
                     p.StartInfo.RedirectStandardError = true;
                     p.StartInfo.CreateNoWindow = true;
                     p.Start();
+                    p.BeginOutputReadLine();
+                    p.BeginErrorReadLine();
                     p.StandardInput.AutoFlush = true;
                     ExProcess = p;
                     Task.Run(async () =>
@@ -439,10 +441,13 @@ namespace BradeZo.Model
                     staConv.PathInfosList = new List<DalmeTo.OnPathInfo>();
                     sta.PathInfos.Foreach((info) =>
                     {
+                        ulong pathIdx;
+                        if (!dicPaths.TryGetValue(info.Path, out pathIdx))
+                            return;
                         var onPathInfoConv = new DalmeTo.OnPathInfo();
                         onPathInfoConv.PathID = info.Path.ID.ToString();
                         onPathInfoConv.RelationType = info.RelationType;
-                        onPathInfoConv.UIdx = dicPaths[info.Path];
+                        onPathInfoConv.UIdx = pathIdx;
                         staConv.PathInfosList.Add(onPathInfoConv);
                     });
                     info.Stations.Add(staConv);

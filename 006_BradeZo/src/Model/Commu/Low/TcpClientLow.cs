@@ -190,7 +190,11 @@ namespace BradeZo.Model.Commu.Low
                         clientTest.BeginConnect(point, new AsyncCallback(ConnectedCallback), clientTest);
                     }
                 }
-                catch {; }
+                catch
+                {
+                    clientTest?.Close();
+                    clientTest = null;
+                }
             }
         }
 
@@ -201,12 +205,12 @@ namespace BradeZo.Model.Commu.Low
             try
             {
                 client.EndConnect(iar);
-                // Connectted is set and ClientConnecttedEvent raised before Client is assigned and
-                // before receiving starts.
+                // Client is assigned, Connectted set and ClientConnecttedEvent raised before
+                // receiving starts.
+                Client = client;
                 Connectted = true;
                 ClientConnecttedEvent?.Invoke(client, new ClientConnecttedEventArgs(((client.RemoteEndPoint as IPEndPoint)).Address.ToString(),
                       (client.RemoteEndPoint as IPEndPoint).Port));
-                Client = client;
 
                 // Starts the receive chain. Each completion posts the next receive in
                 // ReceiveDataCallback.
@@ -279,8 +283,8 @@ namespace BradeZo.Model.Commu.Low
                 }
                 catch (SocketException se)
                 {
-                    // 10054 is a connection reset by the peer. Other socket error codes end the
-                    // receive chain here without an event or Close.
+                    // 10054 is a connection reset by the peer. Other socket error codes also end
+                    // the connection, reporting the configured remote address.
                     if (10054 == se.ErrorCode)
                     {
                         ClientDisconnecttedEvent?.Invoke(client, new ClientDisconnecttedEventArgs(((client.RemoteEndPoint as IPEndPoint))
@@ -288,6 +292,9 @@ namespace BradeZo.Model.Commu.Low
                         Close();
                         return;
                     }
+                    ClientDisconnecttedEvent?.Invoke(client, new ClientDisconnecttedEventArgs(RemoteIP, RemotePort));
+                    Close();
+                    return;
                 }
                 catch (ObjectDisposedException ose)
                 {

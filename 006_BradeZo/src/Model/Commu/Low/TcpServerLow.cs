@@ -86,11 +86,12 @@ namespace BradeZo.Model.Commu.Low
                 Server.Listen(256);
                 // Only one accept is outstanding at a time. AcceptConnectCallback posts the next
                 // one.
-                Server.BeginAccept(new AsyncCallback((asyc) => { AcceptConnectCallback(asyc); }), Server);
                 Listening = true;
+                Server.BeginAccept(new AsyncCallback((asyc) => { AcceptConnectCallback(asyc); }), Server);
             }
             catch (SocketException se)
             {
+                Listening = false;
                 Server.Close();
                 Server = null;
                 // 10048 means the address is already in use. Start still returns true, but
@@ -124,8 +125,9 @@ namespace BradeZo.Model.Commu.Low
                 //创建会话对象
                 if (clientCnt >= MaxClient)
                 {
-                    // ServerFull carries no session, and the accepted socket is not added to
-                    // Sessions.
+                    // ServerFull carries no session, and the accepted socket is closed, not added
+                    // to Sessions.
+                    client.Close();
                     this.ServerFull?.Invoke(this, new ServerNetEventArgs(null));
                 }
                 else
@@ -209,8 +211,8 @@ namespace BradeZo.Model.Commu.Low
             }
             catch (SocketException se)
             {
-                // 10054 is a connection reset and 10060 a timeout; both close the session. Other
-                // codes leave the session listed with no receive pending.
+                // 10054 is a connection reset and 10060 a timeout; these and any other code close
+                // the session.
                 if (10054 == se.ErrorCode)
                 {
                     try
@@ -222,7 +224,7 @@ namespace BradeZo.Model.Commu.Low
                     {
                     }
                 }
-                if (10060 == se.ErrorCode)
+                else
                 {
                     try
                     {
@@ -290,6 +292,15 @@ namespace BradeZo.Model.Commu.Low
         protected virtual void SendDataEndCallback(IAsyncResult iar)
         {
             Socket client = (Socket)iar.AsyncState;
+            try
+            {
+                client.EndSend(iar);
+            }
+            catch (Exception ex)
+            {
+                SLogHelper.SLogCreate($"Tcp服务器 发送失败:{ex.Message}", SLogTypeEnum.Warning, SLogSourceEnum.Commu);
+                return;
+            }
             Session session = FindSession(client);
             // session can be null if the client was removed before the send completed.
             SendDataEvent?.Invoke(client, new ServerNetEventArgs(session));
@@ -365,6 +376,7 @@ namespace BradeZo.Model.Commu.Low
                 session.Data.Dispose();
             });
             Sessions.Clear();
+            clientCnt = 0;
         }
 
         public void Dispose()

@@ -91,7 +91,7 @@ namespace BradeZo.Model.Commu.Low
                 try
                 {
 
-                    await Client.SendToAsync(data, SocketFlags.None, remoteEP, cancellationTokenSource.Token);
+                    await Client.SendToAsync(data.AsMemory(0, len), SocketFlags.None, remoteEP, cancellationTokenSource.Token);
                 }
                 catch (Exception)
                 {
@@ -192,9 +192,17 @@ namespace BradeZo.Model.Commu.Low
                 }
                 catch(SocketException)
                 {
-                    // Any SocketException ends the loop for good. Other exception types leave
-                    // through Connect's catch.
+                    // Any SocketException ends the loop for good. Other exceptions are logged
+                    // below and the loop keeps receiving.
                     break;
+                }
+                catch (ObjectDisposedException)
+                {
+                    break;
+                }
+                catch (Exception ex)
+                {
+                    SLogHelper.SLogCreate($"Udp接收异常: {ex.Message}", SLogTypeEnum.Warning, SLogSourceEnum.Commu);
                 }
 
             }

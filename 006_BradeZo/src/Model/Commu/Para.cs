@@ -432,7 +432,7 @@ namespace BradeZo.Model.Commu
             clone.Parent = parent;
             Paras.Foreach(para =>
             {
-                clone.Add(para.Clone(this));
+                clone.Add(para.Clone(clone));
             });
             return clone;
         }

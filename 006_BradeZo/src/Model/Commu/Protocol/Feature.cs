@@ -38,9 +38,9 @@ namespace BradeZo.Model.Commu.Protocol
             if (typeof(T) == typeof(byte?) || typeof(T) == typeof(byte?))
                 return (T)(object)CommuHelper.ToByte(bytes, CommuHelper.EndianMode.BigEndian);
             else if (typeof(T) == typeof(short?) || typeof(T) == typeof(ushort?))
-                return (T)(object)CommuHelper.ToUShort(bytes, CommuHelper.EndianMode.BigEndian);
+                return typeof(T) == typeof(short?) ? (T)(object)unchecked((short)CommuHelper.ToUShort(bytes, CommuHelper.EndianMode.BigEndian)) : (T)(object)CommuHelper.ToUShort(bytes, CommuHelper.EndianMode.BigEndian);
             else if (typeof(T) == typeof(int?) || typeof(T) == typeof(uint?))
-                return (T)(object)CommuHelper.ToUInt(bytes, CommuHelper.EndianMode.BigEndian);
+                return typeof(T) == typeof(int?) ? (T)(object)unchecked((int)CommuHelper.ToUInt(bytes, CommuHelper.EndianMode.BigEndian)) : (T)(object)CommuHelper.ToUInt(bytes, CommuHelper.EndianMode.BigEndian);
             else
                 return default(T);
 

@@ -244,10 +244,12 @@ namespace BradeZo.Model.Commu.Stream
             {
                 try
                 {
-                    // The stop is not awaited. The next Connect may build a new app while the old
-                    // one is still shutting down.
-                    app.StopAsync();
+                    // The stop is waited for and the app is disposed, so the port is released
+                    // before the next Connect builds a new app.
+                    var oldApp = app;
                     app = null;
+                    oldApp.StopAsync().GetAwaiter().GetResult();
+                    ((IDisposable)oldApp).Dispose();
                 }
                 catch
                 {
@@ -293,6 +295,8 @@ namespace BradeZo.Model.Commu.Stream
             var pitem = ProtocolInitCollection.Instance[ProtocolScript];
             if (pitem != null)
                 ProtocolInitEntity = pitem.Clone(this);
+            else
+                ProtocolInitEntity = null;
 
             if (ProtocolInitEntity != null)
             {

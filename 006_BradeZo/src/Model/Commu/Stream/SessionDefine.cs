@@ -79,12 +79,11 @@ namespace BradeZo.Model.Commu.Stream
         public int RemotePort => RemoteEndPoint == null ? -1 : RemoteEndPoint.Port;
 
         /// <summary>
-        /// Needs Client to be set. A session made from an endpoint, or one already closed, has no
-        /// socket handle.
+        /// Stable for the life of the session, whether or not it has a socket.
         /// </summary>
         public override int GetHashCode()
         {
-            int hashCode = (int)Client.Handle;
+            int hashCode = base.GetHashCode();
             return hashCode;
         }
 

@@ -175,6 +175,16 @@ namespace BradeZo.Model.Commu.Stream
         protected virtual void SendDateEndCallback(IAsyncResult iar)
         {
             Socket client = (Socket)iar.AsyncState;
+            try
+            {
+                client.EndSend(iar);
+            }
+            catch (Exception e)
+            {
+                DisconnecttedEvent?.Invoke(this, new NetEventArgs() { ExitType = ExitTypeEnum.Exception, Message = e.Message });
+                Close();
+                return;
+            }
             SendDataEvent?.Invoke(this, new NetEventArgs() { });
         }
         public bool ConnecttedDetect
@@ -296,6 +306,8 @@ namespace BradeZo.Model.Commu.Stream
                 }
                 catch
                 {
+                    clientTest?.Close();
+                    clientTest = null;
                 }
             }
 
@@ -313,13 +325,12 @@ namespace BradeZo.Model.Commu.Stream
                 CommuInfo.ConnectCount++;
 
                 t_client.EndConnect(iar);
+                // Client is set only after EndConnect succeeds, so Send rejects data until then.
+                Client = t_client;
                 Connectted = true;
                 Dev?.Dev?.ConnecttedCallback(Dev?.Dev, this);
 
                 ConnecttedEvent?.Invoke(this, new NetEventArgs() { });
-
-                // Client is set only after EndConnect succeeds, so Send rejects data until then.
-                Client = t_client;
 
                 t_client.BeginReceive(RecvBuf, 0, RecvBuf.Length, SocketFlags.None,
                         new AsyncCallback(ReceiveDataCallback), t_client);
@@ -413,12 +424,9 @@ namespace BradeZo.Model.Commu.Stream
                 }
                 catch (SocketException e)
                 {
-                    if ((int)SocketError.ConnectionReset == e.ErrorCode)
-                    {
-                        DisconnecttedEvent?.Invoke(this, new NetEventArgs() { ExitType = ExitTypeEnum.Exception, Message = e.Message });
-                        Close();
-                        return;
-                    }
+                    // A reset or any other socket error ends the connection.
+                    DisconnecttedEvent?.Invoke(this, new NetEventArgs() { ExitType = ExitTypeEnum.Exception, Message = e.Message });
+                    Close();
                 }
                 catch (ObjectDisposedException e)
                 {
@@ -491,6 +499,8 @@ namespace BradeZo.Model.Commu.Stream
             // init entity, a local protocol type is created instead.
             if (entity != null)
                 ProtocolInitEntity = entity.Clone(this);
+            else
+                ProtocolInitEntity = null;
 
             if (ProtocolInitEntity != null)
             {

@@ -195,11 +195,12 @@ namespace BradeZo.Model.Commu.Stream
                 // limits the sessions kept.
                 Server.Listen(256);
 
-                Server.BeginAccept(AcceptConnectCallback, Server);
                 Listening = true;
+                Server.BeginAccept(AcceptConnectCallback, Server);
             }
             catch (SocketException e)
             {
+                Listening = false;
                 Server.Close();
                 Server = null;
 
@@ -239,7 +240,9 @@ namespace BradeZo.Model.Commu.Stream
                         if (remote.Address != null && remote.Address.Equals(ipeClient?.Address)) return true;
                         else return false;
                     });
-                    if (find != null)
+                    if (find is Session old)
+                        CloseSession(old);
+                    else if (find != null)
                         Sessions.Remove(find);
                 }
 
@@ -249,6 +252,7 @@ namespace BradeZo.Model.Commu.Stream
                 if (clientCnt >= MaxClient)
                 {
                     ServerFull?.Invoke(this, new ServerNetEventArgs(null));
+                    client.Close();
                 }
                 else
                 {
@@ -361,7 +365,7 @@ namespace BradeZo.Model.Commu.Stream
             }
             catch (SocketException e)
             {
-                // Only codes 10054 and 10060 close the session. They report an Exception exit with
+                // Any socket error closes the session. It reports an Exception exit with
                 // the socket's message.
                 if (10054 == e.ErrorCode)
                 {
@@ -372,7 +376,7 @@ namespace BradeZo.Model.Commu.Stream
                     }
                     catch (Exception) { }
                 }
-                if (10060 == e.ErrorCode)
+                else
                 {
                     try
                     {
@@ -421,6 +425,15 @@ namespace BradeZo.Model.Commu.Stream
         protected virtual void SendDataEndCallback(IAsyncResult iar)
         {
             var client = (Socket)iar.AsyncState!;
+            try
+            {
+                client.EndSend(iar);
+            }
+            catch (Exception e)
+            {
+                SLogHelper.SLogCreate($"Tcp服务器 {Name} 发送失败:{e.Message}", SLogTypeEnum.Warning, SLogSourceEnum.Commu);
+                return;
+            }
             Session? sendSession = FindSession(client);
             SendDataEvent?.Invoke(client, new ServerNetEventArgs(sendSession));
         }
@@ -484,9 +497,10 @@ namespace BradeZo.Model.Commu.Stream
             }
 
             var initentity = Modules.Commu.ProtocolInitCollection.Instance[ProtocolScript];
-            // The shared init entity is cloned per server. If the script lookup fails, an entity
-            // left from an earlier Init is loaded again.
+            // The shared init entity is cloned per server. If the script lookup fails, a local
+            // protocol type is created instead.
             if (initentity != null) ProtocolInitEntity = initentity.Clone(this);
+            else ProtocolInitEntity = null;
             if (ProtocolInitEntity != null)
             {
                 ProtocolInitEntity.Load(this);
@@ -563,6 +577,7 @@ namespace BradeZo.Model.Commu.Stream
             });
 
             Sessions.Clear();
+            clientCnt = 0;
             Working = false;
             CommuHelper.UnbindingDevs(this, ClientDevs);
         }

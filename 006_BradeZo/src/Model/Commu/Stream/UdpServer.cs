@@ -337,8 +337,16 @@ namespace BradeZo.Model.Commu.Stream
                 }
                 catch (SocketException)
                 {
-                    // Any other exception leaves the loop too, through the empty catch in Start.
+                    // Other exceptions are logged below and the loop keeps receiving.
                     break;
+                }
+                catch (ObjectDisposedException)
+                {
+                    break;
+                }
+                catch (Exception ex)
+                {
+                    SLogHelper.SLogCreate($"Udp服务器接收异常: {ex.Message}", SLogTypeEnum.Warning, SLogSourceEnum.Commu);
                 }
             }
         }
@@ -474,9 +482,9 @@ namespace BradeZo.Model.Commu.Stream
                 CommuInfo.CommuSendDataCount += len;
                 try
                 {
-                    // The whole array is sent; len only feeds the counter. After ShutDown the
-                    // token source is null, so sends return false until Start runs again.
-                    await Server.SendToAsync(data, SocketFlags.None, session.RemoteEndPoint, cancellationTokenSource.Token);
+                    // Only the first len bytes are sent. After ShutDown the token source is null,
+                    // so sends return false until Start runs again.
+                    await Server.SendToAsync(data.AsMemory(0, len), SocketFlags.None, session.RemoteEndPoint, cancellationTokenSource.Token);
                 }
                 catch (Exception) { return false; }
             }
@@ -540,6 +548,8 @@ namespace BradeZo.Model.Commu.Stream
 
             if (protocolInitEntity is not null)
                 ProtocolInitEntity = protocolInitEntity.Clone(this);
+            else
+                ProtocolInitEntity = null;
 
             if (ProtocolInitEntity is not null)
             {
@@ -560,7 +570,7 @@ namespace BradeZo.Model.Commu.Stream
             foreach (DevWithIpInfo x in ClientDevs) { x?.TryDeserialize(); x.Commu = this; }
             CommuHelper.BindingDevs(this, ClientDevs);
             // Not awaited. Init returns at the first pending receive while the loop keeps running.
-            Start();  // LocalIP can be null, -> ignoreValue
+            Start().ContinueWith(t => SLogHelper.SLogCreate($"Udp服务器启动失败: {t.Exception?.GetBaseException().Message}", SLogTypeEnum.Warning, SLogSourceEnum.Commu), TaskContinuationOptions.OnlyOnFaulted);  // LocalIP can be null, -> ignoreValue
         }
 
         public void ShutDown()

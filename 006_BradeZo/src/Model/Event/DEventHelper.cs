@@ -30,6 +30,7 @@ namespace BradeZo.Model.Event
             item.AddAction(_event =>
             {
             });
+            list.DEvents.Add(item);
 
 
         }

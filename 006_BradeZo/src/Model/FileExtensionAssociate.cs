@@ -148,7 +148,7 @@ namespace BradeZo.Model
                     {
                         GetWindowThreadProcessId(hWnd, out uint pid);
                         // Only windows of this process are checked, and only those of the standard
-                        // dialog class whose title contains the temp file name.
+                        // dialog class whose title contains the temp file name without its extension.
                         if (pid == currentId)
                         {
                             var className = new StringBuilder(MAX_PATH);
@@ -159,7 +159,7 @@ namespace BradeZo.Model
                                     var windowText = new StringBuilder(MAX_PATH);
                                     if (GetWindowText(hWnd, windowText, windowText.Capacity) != 0)
                                     {
-                                        if (windowText.ToString().Contains(fileName))
+                                        if (windowText.ToString().Contains(System.IO.Path.GetFileNameWithoutExtension(fileName)))
                                         {
                                             found = true;
 

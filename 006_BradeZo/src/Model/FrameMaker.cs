@@ -53,6 +53,7 @@ namespace BradeZo.Model
             ByteUnit clone = new ByteUnit(Name, parent);
             clone.BytesCount = BytesCount;
             clone.KeyUnit = KeyUnit;
+            clone.InvertBits = InvertBits;
             clone.DefaultValue = DefaultValue;
             Units.Foreach(bitUnit =>
             {
@@ -691,11 +692,10 @@ namespace BradeZo.Model
                     {
                         for (int i = 0; i < lengthFeature.Length; i++) lengthBytes.Add(bytes[bytes.Length + lengthFeature.Position + i]);
                     }
-                    // The raw field value is taken as the frame length; MatchValue is not
-                    // subtracted.
-                    length = EndianMode == EndianModeEnum.BigEndian ?
+                    // The field value minus MatchValue is taken as the frame length.
+                    length = (uint)((EndianMode == EndianModeEnum.BigEndian ?
                         lengthBytes.ToUInt(CommuHelper.EndianMode.BigEndian).Value :
-                        lengthBytes.ToUInt(CommuHelper.EndianMode.SmallEndian).Value;
+                        lengthBytes.ToUInt(CommuHelper.EndianMode.SmallEndian).Value) - lengthFeature.MatchValue);
                 }
             }
             frameMakerTmp.Features.Foreach(feature =>
@@ -755,7 +755,9 @@ namespace BradeZo.Model
                     }
                 }
                 catch
-                { }
+                {
+                    if (feature.Feature == FeatureEnum.End) pass = false;
+                }
                 if (!pass) return true;
                 return false;
             });

@@ -378,6 +378,8 @@ public partial class Global : INotifyPropertyChanged, IDisposable, ITaskOwner, I
             {
                 while (true)
                 {
+                    try
+                    {
                     // Handlers are attached only once per run of the loop, guarded by the Prev
                     // flag. They go only on items already in the current and warehouse networks at
                     // that moment.
@@ -421,6 +423,11 @@ public partial class Global : INotifyPropertyChanged, IDisposable, ITaskOwner, I
                     // example, 120 items in the current network and 30 and 50 in two warehouse
                     // networks give 200.
                     ViewsCount = networks.Sum((x) => x.Items.Count);
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Debug.WriteLine(ex);
+                    }
                     await Task.Delay(500);
                     // breakFlag is read only after the delay, so setting it takes up to about 500
                     // ms plus the time of one pass to end the loop.

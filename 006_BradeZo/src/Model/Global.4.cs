@@ -479,6 +479,7 @@ namespace BradeZo.Model
             else if (item is Text text) Texts.Remove(text);
             else if (item is PointCloud pointCloud) PointClouds.Remove(pointCloud);
             else if (item is Storage storage) Storages.Remove(storage);
+            else if (item is Door door) Doors.Remove(door);
 
             // 当修改的元素从画布中删除的时候，是不需要记录的，只记录delete
             if (NeedRecordAddDeleteItems)

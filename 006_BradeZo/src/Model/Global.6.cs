@@ -310,11 +310,11 @@ namespace BradeZo.Model
                     RouteHelper.VirtualAreaLockCollections.Clear();
                     Instance.Agvs.Foreach(agv =>
                     {
-                        // In this handler each vehicle's locks are cleared and recalculated in the
-                        // same pass, one vehicle at a time.
+                        // Every vehicle's locks are cleared in a full pass before any
+                        // recalculation starts.
                         agv.AreaLocks.Clear();
-                        agv.CalcLockAreas(true);
                     });
+                    Instance.Agvs.Foreach(agv => agv.CalcLockAreas(true));
                 };
             }
             {

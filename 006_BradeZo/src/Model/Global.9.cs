@@ -146,7 +146,7 @@ namespace BradeZo.Model
 			{
 				lock (lockOn)
 				{
-					return base.GetEnumerator();
+					return ToList().GetEnumerator();
 				}
 			}
 
@@ -196,7 +196,7 @@ namespace BradeZo.Model
 							if (isInterface && token["Type"] != null)
 							{
 								var namedType = Type.GetType(token["Type"].ToString());
-								if (namedType != null && !baseType.IsAssignableFrom(namedType)) continue;
+								if (namedType == null || !baseType.IsAssignableFrom(namedType)) continue;
 								itemType = namedType;
 							}
 
@@ -724,7 +724,7 @@ namespace BradeZo.Model
 			{
 				lock (lockOn)
 				{
-					return Objects.GetEnumerator();
+					return Objects.ToList().GetEnumerator();
 				}
 			}
 
@@ -776,7 +776,7 @@ namespace BradeZo.Model
 							if (isInterface && token["Type"] != null)
 							{
 								var namedType = Type.GetType(token["Type"].ToString());
-								if (namedType != null && !baseType.IsAssignableFrom(namedType)) continue;
+								if (namedType == null || !baseType.IsAssignableFrom(namedType)) continue;
 								itemType = namedType;
 							}
 

@@ -1131,7 +1131,7 @@ namespace BradeZo.Model
                                 stations.Add((Interface.IStation)other.StationModel);
                         });
                         var closedStation = stations.MinBy(x => GeometryHelper.Dist(station.View.KeyPoint, x.View.KeyPoint));
-                        if (Math.Abs(closedStation.View.KeyPoint.X - point.X) <= attachMinDis)
+                        if (closedStation != null && Math.Abs(closedStation.View.KeyPoint.X - point.X) <= attachMinDis)
                         {
                             attach_out = true;
                             attachPos_out = new Point(closedStation.View.KeyPoint.X, point.Y);
@@ -1141,7 +1141,7 @@ namespace BradeZo.Model
                             return attachPos_world_out;
 
                         }
-                        else if (Math.Abs(closedStation.View.KeyPoint.Y - point.Y) <= attachMinDis)
+                        else if (closedStation != null && Math.Abs(closedStation.View.KeyPoint.Y - point.Y) <= attachMinDis)
                         {
                             attach_out = true;
                             attachPos_out = new Point(point.X, closedStation.View.KeyPoint.Y);

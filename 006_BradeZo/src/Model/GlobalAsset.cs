@@ -46,26 +46,18 @@ namespace BradeZo.Model
             {
                 foreach (var item in properties)
                 {
-                    if (src is ICopiable)
+                    object data = item.GetValue(src);
+                    if (data is ICopiable)
                     {
-                        ICopiable clone = ((ICopiable)src).IClone(target);
-                        if (item.CanWrite) item.SetValue(target, clone);
+                        data = ((ICopiable)data).IClone(target);
                     }
-                    else
+                    // If writing one property fails, the error is ignored and the remaining
+                    // properties are still copied.
+                    try
                     {
-                        object data = item.GetValue(src);
-                        if (data is ICopiable)
-                        {
-                            data = ((ICopiable)data).IClone(target);
-                        }
-                        // If writing one property fails, the error is ignored and the remaining
-                        // properties are still copied.
-                        try
-                        {
-                            if (item.CanWrite) item.SetValue(target, data);
-                        }
-                        catch (Exception) { }
+                        if (item.CanWrite) item.SetValue(target, data);
                     }
+                    catch (Exception) { }
                 }
             }
             catch (Exception)

@@ -95,7 +95,7 @@ namespace BradeZo.Model.Interface
             // additions above.
             if (oldOnPath != null)
             { 
-                if(oldOnPath != OnPath)
+                if(oldOnPath != OnPath && !(OnMarkPoint?.RelationSta?.PathInfos?.Any(p => p.Path == oldOnPath) ?? false))
                     oldOnPath?.AgvOns?.Remove(BelongAgv);
             }
             if (oldOnPoint != null)
@@ -104,7 +104,8 @@ namespace BradeZo.Model.Interface
                 {
                     oldOnPoint?.RelationSta?.PathInfos?.Foreach(pInfo =>
                     {
-                        pInfo.Path?.AgvOns?.Remove(BelongAgv);
+                        if (pInfo.Path != OnPath)
+                            pInfo.Path?.AgvOns?.Remove(BelongAgv);
                     });
 
 

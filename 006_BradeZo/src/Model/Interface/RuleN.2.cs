@@ -31,7 +31,7 @@ namespace BradeZo.Model.Interface
         {
             // The end node is cloned from the registry so this entity never wires the shared
             // template into its graph.
-            Triggers.Triggers.Add(BradeZo.Model.Rule.Global.Instance.TriggerLogics.Where(x => x.Name == "输出").FirstOrDefault().Clone());
+            if (Triggers.Count == 0) Triggers.Triggers.Add(BradeZo.Model.Rule.Global.Instance.TriggerLogics.Where(x => x.Name == "输出").FirstOrDefault().Clone());
         }
         private readonly object lockSelf = new object();
         public RuleN Rule {   get; set; }

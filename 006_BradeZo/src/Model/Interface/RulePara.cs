@@ -109,7 +109,7 @@ namespace BradeZo.Model.Interface
                 {
                     jObject.Add(new JProperty("Value", (bool)val));
                 }
-                else if (GenericType.GetGenericTypeDefinition() == typeof(List<>))
+                else if (GenericType.IsGenericType && GenericType.GetGenericTypeDefinition() == typeof(List<>))
                 {
                     if (GenericType.GenericTypeArguments[0].GetInterfaces().Contains(typeof(ISimpleSerialize)))
                     {

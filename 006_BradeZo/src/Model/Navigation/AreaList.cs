@@ -308,20 +308,17 @@ namespace BradeZo.Model.Navigation
             {
                 foreach (var item in addGroup)
                 {
-                    if (Map.ContainsKey(item))
+                    lock (lockMap)
                     {
-                        var tmpSet = Map[item];
-                        if (tmpSet != null)
+                        if (Map.ContainsKey(item))
                         {
-                            lock (lockMap)
+                            var tmpSet = Map[item];
+                            if (tmpSet != null)
                             {
                                 tmpSet.Remove(drawing);
-                            }
 
-                            // An emptied cell is dropped, keeping Map free of empty sets.
-                            if (tmpSet.Count == 0)
-                            {
-                                lock (lockMap)
+                                // An emptied cell is dropped, keeping Map free of empty sets.
+                                if (tmpSet.Count == 0)
                                 {
                                     Map.Remove(item);
                                 }
@@ -332,16 +329,13 @@ namespace BradeZo.Model.Navigation
 
                 foreach (var item in deleteGroup)
                 {
-                    if (!Map.ContainsKey(item))
+                    lock (lockMap)
                     {
-                        lock (lockMap)
+                        if (!Map.ContainsKey(item))
                         {
                             Map.Add(item, new HashSet<IRenderThing>());
                         }
-                    }
 
-                    lock (lockMap)
-                    {
                         Map[item].Add(drawing);
                     }
                 }
@@ -363,25 +357,27 @@ namespace BradeZo.Model.Navigation
             {
                 foreach (var item in drawing.InArea)
                 {
-                    if (Map.ContainsKey(item))
+                    lock (lockMap)
                     {
-                        var tmpSet = Map[item];
-                        if (tmpSet != null && tmpSet.Count > 0)
+                        if (Map.ContainsKey(item))
                         {
-                            lock (lockMap)
+                            var tmpSet = Map[item];
+                            if (tmpSet != null && tmpSet.Count > 0)
                             {
                                 tmpSet.Remove(drawing);
-                            }
 
-                            if (tmpSet.Count == 0)
-                            {
-                                lock (lockMap)
+                                if (tmpSet.Count == 0)
                                 {
                                     Map.Remove(item);
                                 }
                             }
                         }
                     }
+                }
+
+                lock (drawing.lockInArea)
+                {
+                    drawing.InArea = new HashSet<(int, int)>();
                 }
             }
         }

@@ -775,9 +775,13 @@ namespace BradeZo.Model.Navigation
                     if (lastIndex != -1)
                         _prevRouteItems.AddRange(Routes.Take(lastIndex + 1));
                 }
-                // lastIndex counts Routes items, and the same number of leading PathInfos is kept.
+                // lastIndex counts Routes items including swings, so only the kept items that have
+                // their own PathInfos entry decide how many leading PathInfos are kept.
                 if (lastIndex != -1)
-                    _prevPaths.AddRange(ViVi.PathInfos.Take(lastIndex + 1));
+                {
+                    var keepCount = Routes.Take(lastIndex + 1).Count(x => ViVi.PathInfos.Any(p => p.Item3 == x.Decision && p.Item2 == x.PathDir));
+                    _prevPaths.AddRange(ViVi.PathInfos.Take(keepCount));
+                }
             }
 
             Routes.Clear(); //清理旧路线

@@ -19,7 +19,7 @@ namespace BradeZo.Model.Navigation
                 return false;
 
             // 获取空闲或者无线路的 AGV
-            var agvs = _agvOns.Where(x => x != agv && ((x != null && x.Idle) || x?.CurRoute == null));
+            var agvs = _agvOns.Where(x => x != agv && x != null && (x.Idle || x.CurRoute == null));
             if (agvs.Count() < 1)
                 return false;
 
@@ -134,6 +134,9 @@ namespace BradeZo.Model.Navigation
                 ResPoint = first.ResPoint,
                 Network = first.RouteItem?.Path?.Model.Network
             };
+
+            if (first.RouteItem == null)
+                return alc;
 
             if (isALC)
             {

@@ -59,7 +59,10 @@ namespace BradeZo.Model.Navigation
 
             public double? GetRecord(IAgv agv, IAgv pushAgv, IPath path, IPath prevPath, bool haveCargo, int src)
             {
-                if (Records.TryGetValue((agv, pushAgv, path,prevPath,haveCargo,src), out var record)) return record;
+                lock (_lock)
+                {
+                    if (Records.TryGetValue((agv, pushAgv, path,prevPath,haveCargo,src), out var record)) return record;
+                }
                 return null;
             }
 
@@ -98,7 +101,10 @@ namespace BradeZo.Model.Navigation
             {
                 // A null pathDir keys on null stations, so it shares one entry with every other
                 // call that has a null pathDir and otherwise equal values.
-                if (Records.TryGetValue((agv, pathDir?.InStation, pathDir?.OutStation, needRotate, curAgvAngle, workAngle, rotateAngle, (curPalletAngle, palletRotate)), out var record)) return record;
+                lock (_lock)
+                {
+                    if (Records.TryGetValue((agv, pathDir?.InStation, pathDir?.OutStation, needRotate, curAgvAngle, workAngle, rotateAngle, (curPalletAngle, palletRotate)), out var record)) return record;
+                }
                 return null;
             }
 
@@ -135,7 +141,10 @@ namespace BradeZo.Model.Navigation
 
             public List<(int, int)> GetRecord(Point Position, double Width, double Height, double Radian, double WorkRadian, double SensorOffsetH, double SensorOffsetV)
             {
-                if (Records.TryGetValue((Position, Width, Height, Radian, WorkRadian, SensorOffsetH, SensorOffsetV), out var record)) return record;
+                lock (_lock)
+                {
+                    if (Records.TryGetValue((Position, Width, Height, Radian, WorkRadian, SensorOffsetH, SensorOffsetV), out var record)) return record;
+                }
                 return null;
             }
 
@@ -171,7 +180,10 @@ namespace BradeZo.Model.Navigation
 
             public List<(int, int)> GetRecord(IAgv agv, double tangent, Point posPath)
             {
-                if (Records.TryGetValue((agv, tangent, posPath), out var record)) return record;
+                lock (_lock)
+                {
+                    if (Records.TryGetValue((agv, tangent, posPath), out var record)) return record;
+                }
                 return null;
             }
 
@@ -239,7 +251,10 @@ namespace BradeZo.Model.Navigation
             public List<(int, int)> GetRecord(double palletRadian, bool rotate, Point center, double width, double height, double radian, AngleRelation relation, double rotateRadian, double radianWork, double offsetH, double offsetV)
             {
                 Info info = new Info(palletRadian, rotate, center, width, height, radian, relation, rotateRadian, radianWork, offsetH, offsetV);
-                if (Records.TryGetValue(info, out var record)) return record;
+                lock (_lock)
+                {
+                    if (Records.TryGetValue(info, out var record)) return record;
+                }
                 return null;
             }
 
@@ -513,6 +528,10 @@ namespace BradeZo.Model.Navigation
 
                 lock (_lock)
                 {
+                    // Holes are closed first, so no item lies past slot Count. idx is a raw slot
+                    // and moves down by the holes before it.
+                    idx -= origin.Take(idx).Count(x => x == null);
+                    Arrangement();
                     // Growth happens while at most one slot is free, so the shift below, which
                     // writes to i + 1, stays inside the array. For example, 32 slots holding 31
                     // items grow to 64.
@@ -737,15 +756,18 @@ namespace BradeZo.Model.Navigation
             {
                 if (predicate == null) return;
                 List<T> list = new List<T>();
-                for (int i = 0; i < capacity; i++)
+                lock (_lock)
                 {
-                    if (origin[i] != null)
+                    for (int i = 0; i < capacity; i++)
                     {
-                        if (predicate(origin[i]))
+                        if (origin[i] != null)
                         {
-                            list.Add(origin[i]);
-                            origin[i] = default;
-                            _realCount--;
+                            if (predicate(origin[i]))
+                            {
+                                list.Add(origin[i]);
+                                origin[i] = default;
+                                _realCount--;
+                            }
                         }
                     }
                 }

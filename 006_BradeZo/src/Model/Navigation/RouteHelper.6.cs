@@ -234,7 +234,7 @@ namespace BradeZo.Model.Navigation
                             {
                                 // A locker that is idle with no cached route is reported as ByAgv.
                                 // Any other locker is reported as ByResPointOccupy.
-                                if ((InStation.ResPoint.LockAgv.CacheRoute == null || InStation.ResPoint.LockAgv.CacheRoute.Empty) && InStation.ResPoint.LockAgv?.Idle == true)
+                                if ((InStation.ResPoint.LockAgv?.CacheRoute == null || InStation.ResPoint.LockAgv?.CacheRoute?.Empty == true) && InStation.ResPoint.LockAgv?.Idle == true)
 
                                 {
                                     return sth.reason.SetSuppose(Suppose.ByAgv)

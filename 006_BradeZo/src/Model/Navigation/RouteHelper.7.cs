@@ -52,7 +52,7 @@ namespace BradeZo.Model.Navigation
                 if (!res)
                 {
                     // 1. Const Distance Mode
-                    if (routeItem?.NearestStation != null)
+                    if (routeItem?.NearestStation != null && otherAgv?.NaviControl?.CurrentRouteItem?.RouteAreaLocks != null)
                     {
                         foreach (var areaLock in otherAgv?.NaviControl?.CurrentRouteItem?.RouteAreaLocks)
                         {
@@ -342,9 +342,9 @@ namespace BradeZo.Model.Navigation
                     return false;
                 }
                 int idx = route.Routes.IndexOf(routeItem);
-                // Only items whose position in route.Routes lies from flowControlIdx through
-                // reasonIdx, both ends included, are released.
-                if (idx < flowControlIdx || idx > reasonIdx)
+                // Only items whose position in route.Routes lies from reasonIdx through
+                // flowControlIdx, both ends included, are released.
+                if (idx < reasonIdx || idx > flowControlIdx)
                 {
                     return false;
                 }

@@ -189,10 +189,10 @@ namespace BradeZo.Model.Navigation
                                 {
                                     var agvOtherTargetIdx = pocketLines.OrderStations.IndexOf(agvOther?.CacheRoute?.TargetStation);
                                     // Route stations that are not on this pocket line index as -1
-                                    // and sort first, so the smallest index is compared with the
-                                    // other vehicle's target.
+                                    // and are dropped, so the smallest index on the line is compared
+                                    // with the other vehicle's target.
                                     List<int> routeItemTargetIdxs = route.Stations.Select(x =>
-                                           pocketLines.OrderStations.IndexOf(x)).OrderBy(x => x).ToList();
+                                           pocketLines.OrderStations.IndexOf(x)).Where(x => x >= 0).OrderBy(x => x).ToList();
                                     if (routeItemTargetIdxs?.Count > 0 && routeItemTargetIdxs[0] <= agvOtherTargetIdx)
                                         sendToPushAgv = true;
                                     //后方agv目的站点在目前routeitem之前 发送消息

@@ -115,9 +115,9 @@ namespace BradeZo.Model.Navigation
 
                                                 var json = new JObject();
                                                 json.Add(new JProperty("ID", owner.ID));
-                                                json.Add(new JProperty("Prepare", resPointPrepaprePos.MarkPointValueMirror));
-                                                json.Add(new JProperty("Request", resPointRequestPos.MarkPointValueMirror));
-                                                json.Add(new JProperty("Release", resPointConstantlyPos.MarkPointValueMirror));
+                                                json.Add(new JProperty("Prepare", resPointPrepaprePos?.MarkPointValueMirror));
+                                                json.Add(new JProperty("Request", resPointRequestPos?.MarkPointValueMirror));
+                                                json.Add(new JProperty("Release", resPointConstantlyPos?.MarkPointValueMirror));
                                                 json.Add(new JProperty("Index", owner.ResourcePoints.IndexOf(resPoint)));
 
                                                 // The letter goes from the agv to itself, and its
@@ -645,7 +645,7 @@ namespace BradeZo.Model.Navigation
             var have = false;
             Global.Instance.Agvs.Foreach(agvTmp =>
             {
-                if (agvTmp.Network != agv) return false;
+                if (agvTmp.Network != agv.Network) return false;
                 if (agvTmp == agv) return false;
                 if (station.Position.PointEquals(agvTmp.Position, 1))
                 {

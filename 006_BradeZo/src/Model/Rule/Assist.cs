@@ -860,15 +860,26 @@ namespace BradeZo.Model.Rule
         {
             // The event starts signalled, so the first call passes. WaitOne and Set around the
             // call let only one thread at a time run this subscription's action, and callers on
-            // other threads block until it returns.
-            subscribeInfo.Sem.WaitOne();
-            // The three-argument form wins when both are set. Its arguments are (valueSender,
-            // source object, new value); the two-argument form gets (source object, new value).
-            if (subscribeInfo.ActionWithArgsWithValueSender != null)
-                subscribeInfo.ActionWithArgsWithValueSender.Invoke(valueSender, param1, param2);
-            else if (subscribeInfo.ActionWithArgs != null)
-                subscribeInfo.ActionWithArgs.Invoke(param1, param2);
-            subscribeInfo.Sem.Set();
+            // other threads block until it returns. A nested call on the same thread runs
+            // without waiting.
+            bool nested = System.Threading.Monitor.IsEntered(subscribeInfo);
+            if (!nested) subscribeInfo.Sem.WaitOne();
+            try
+            {
+                lock (subscribeInfo)
+                {
+                    // The three-argument form wins when both are set. Its arguments are (valueSender,
+                    // source object, new value); the two-argument form gets (source object, new value).
+                    if (subscribeInfo.ActionWithArgsWithValueSender != null)
+                        subscribeInfo.ActionWithArgsWithValueSender.Invoke(valueSender, param1, param2);
+                    else if (subscribeInfo.ActionWithArgs != null)
+                        subscribeInfo.ActionWithArgs.Invoke(param1, param2);
+                }
+            }
+            finally
+            {
+                if (!nested) subscribeInfo.Sem.Set();
+            }
         }
 
 
@@ -952,6 +963,7 @@ namespace BradeZo.Model.Rule
             // The binding is recorded in two places: on the source object per property, for the
             // event handler, and on the NotifyInfo, for ClearBindTo and duplicate checks. Both
             // must be updated together.
+            notifyInfo.Notify.AddHander(notifyInfo.Handler);
             notifyInfo.Notify.CreatePropertyBindInfo(notifyInfo.PropertyName, notifyInfo.NotifyProperty, acceptInfo);
             notifyInfo.AcceptInfoListAdd(acceptInfo);
             var obj = accept;
@@ -1046,7 +1058,13 @@ namespace BradeZo.Model.Rule
         public static void UnSubscribe(this NotifyInfo notifyInfo, Action<object, object> action)
         {
 
-            notifyInfo.Notify.SubscribeInfoListRemove(action);
+            var subscribeTmp = notifyInfo.SubscribeInfoListExist(action);
+            notifyInfo.Notify.SafetyActionSubscribeInfoList((NotifyChangedObject obj) =>
+            {
+                var entry = obj.GetPropertyBindSubscribeInfo(notifyInfo.PropertyName);
+                if (entry != null && subscribeTmp != null && entry.Item3.Remove(subscribeTmp) && entry.Item3.Count == 0)
+                    obj.SubscribeInfoList.Remove(entry);
+            });
             notifyInfo.SubscribeInfoListRemove(action);
             if (notifyInfo.Notify.AcceptInfoList.Count == 0 && notifyInfo.Notify.SubscribeInfoList.Count == 0)
             {
@@ -1117,6 +1135,7 @@ namespace BradeZo.Model.Rule
                 }
             }
             subscribeInfo.ActionWithArgs = action;
+            notifyInfo.Notify.AddHander(notifyInfo.Handler);
             // As in BindTo, the object's per-property table drives events and the NotifyInfo list
             // drives lookups and removal.
             notifyInfo.Notify.CreatePropertyBindSubscribeInfo(notifyInfo.PropertyName, notifyInfo.NotifyProperty, subscribeInfo);
@@ -1150,6 +1169,7 @@ namespace BradeZo.Model.Rule
                 }
             }
             subscribeInfo.ActionWithArgsWithValueSender = action;
+            notifyInfo.Notify.AddHander(notifyInfo.Handler);
             notifyInfo.Notify.CreatePropertyBindSubscribeInfo(notifyInfo.PropertyName, notifyInfo.NotifyProperty, subscribeInfo);
             notifyInfo.SubscribeInfoListAdd(subscribeInfo);
 
@@ -1285,8 +1305,8 @@ namespace BradeZo.Model.Rule
             /// <param name="handler"></param>
             public void AddHander(NotifyChangedEventHandler handler)
             {
-                // Only the first handler is ever attached to an object, and later calls are
-                // ignored. Each handler looks up the binding and subscription tables by
+                // A handler is attached only while none is, and calls made while one is attached
+                // are ignored. Each handler looks up the binding and subscription tables by
                 // e.PropertyName, so the one attached handler routes changes for every watched
                 // property of this object.
                 if (NotifyChanged == null)

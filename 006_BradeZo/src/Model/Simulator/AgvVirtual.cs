@@ -428,6 +428,7 @@ namespace BradeZo.Model.Simulator
                     this.Action = ActionEnum.PalletRotate;
                     this.Motor.GetIntervalDistance();
                 }
+                else this.LastPalletRotateRadian = null;
             }
             else
             {
@@ -822,6 +823,7 @@ namespace BradeZo.Model.Simulator
                                 {
                                     this.Motor.GetIntervalDistance();
                                     this.NeedRotateAngle = null;
+                                    this.CurrentAngle = this.TargetAgvAngle;
                                     // The final frame uses half the tick time and places the
                                     // heading, and the pallet when it turns along, exactly on
                                     // target. Driving then resumes.
@@ -874,7 +876,7 @@ namespace BradeZo.Model.Simulator
                                 {
                                     moveDistance = 0;
                                     this.Motor.GetIntervalDistance();
-                                    // Each tick moves the pallet 30 degrees, so the rotation
+                                    // Each tick moves the pallet up to 30 degrees, so the rotation
                                     // counts as done once the remainder is within 6 degrees. The
                                     // pallet angle is then set exactly to the target.
                                     if (Math.Abs(this.PalletRotateRadian.Value) <= 6)
@@ -888,7 +890,7 @@ namespace BradeZo.Model.Simulator
                                         agvTmp.View.SafeInvalidate();
                                         agvTmp.SafeCalcLockAreas();
                                         this.PalletRotateRadian = null;
-                                        this.LastPalletRotateRadian = null;
+                                        if (this.CacheDecision == null) this.LastPalletRotateRadian = null;
                                         // A turn that was cached while the pallet rotated on its
                                         // own is carried out now, either by driving on or by
                                         // starting the vehicle rotation.
@@ -930,7 +932,7 @@ namespace BradeZo.Model.Simulator
                                             this.CrashStop();
                                         }
                                     }
-                                    // Steps the pallet animation 30 degrees toward the target
+                                    // Steps the pallet animation up to 30 degrees toward the target
                                     // while the pallet angle is more than 1 degree away.
                                     // Completion above sets the angle to the target, so no extra
                                     // step follows on that tick.
@@ -943,14 +945,16 @@ namespace BradeZo.Model.Simulator
                                         this.Motor.RotationRate = 0;
                                         if (this.PalletRotateRadian > 0)
                                         {
-                                            PalletRotateAgvInitAngle += 30;
-                                            this.PalletRotateRadian -= 30;
+                                            var step = Math.Min(30, this.PalletRotateRadian.Value);
+                                            PalletRotateAgvInitAngle += step;
+                                            this.PalletRotateRadian -= step;
                                             (AgvObj as Items.Agv).PalletAnimateMove((this.AgvObj.View.KeyPoint, this.PalletRotateAgvInitAngle.AngleToRadian(), interval / Global.Instance.SimulatorRate));
                                         }
                                         else if (this.PalletRotateRadian < 0)
                                         {
-                                            PalletRotateAgvInitAngle -= 30;
-                                            this.PalletRotateRadian += 30;
+                                            var step = Math.Min(30, -this.PalletRotateRadian.Value);
+                                            PalletRotateAgvInitAngle -= step;
+                                            this.PalletRotateRadian += step;
                                             (AgvObj as Items.Agv).PalletAnimateMove((this.AgvObj.View.KeyPoint, this.PalletRotateAgvInitAngle.AngleToRadian(), interval / Global.Instance.SimulatorRate));
                                         }
                                     }

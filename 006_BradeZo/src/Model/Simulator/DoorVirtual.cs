@@ -85,6 +85,7 @@ namespace BradeZo.Model.Simulator
             }
 
             cancellationTokenSource = new System.Threading.CancellationTokenSource();
+            var token = cancellationTokenSource.Token;
             keepTask = Task.Run(async () =>
             {
                 int cnt = 0;
@@ -126,7 +127,7 @@ namespace BradeZo.Model.Simulator
                     }
                     cnt++;
 
-                    if (breakFlag)
+                    if (breakFlag || token.IsCancellationRequested)
                     {
                         break;
                     }
@@ -161,8 +162,7 @@ namespace BradeZo.Model.Simulator
         }
 
         /// <summary>
-        /// The loop never reads the token, so breakFlag is what ends it. Cancel only prevents a
-        /// task that has not started yet.
+        /// The loop checks both breakFlag and its token each tick, so either one ends it.
         /// </summary>
         public void Dispose()
         {

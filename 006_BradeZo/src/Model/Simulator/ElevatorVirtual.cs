@@ -145,6 +145,7 @@ namespace BradeZo.Model.Simulator
             }
 
             cancellationTokenSource = new System.Threading.CancellationTokenSource();
+            var token = cancellationTokenSource.Token;
             keepTask = Task.Run(async () =>
             {
                 int cnt = 0;
@@ -240,7 +241,7 @@ namespace BradeZo.Model.Simulator
                     }
                     cnt++;
 
-                    if (breakFlag)
+                    if (breakFlag || token.IsCancellationRequested)
                     {
                         break;
                     }
@@ -252,8 +253,8 @@ namespace BradeZo.Model.Simulator
 
         /// <summary>
         /// Travel starts only from Stopped, and a target equal to the current floor leaves the car
-        /// Stopped. In any other state only the target is replaced, and direction is not
-        /// re-evaluated.
+        /// Stopped. In any other state the target is replaced, and a moving car reverses when the
+        /// target lies behind it.
         /// </summary>
         public void GoToFloor(double floor)
         {
@@ -268,6 +269,10 @@ namespace BradeZo.Model.Simulator
             else
             {
                 targetFloor = floor;
+                if (Status == ElevatorStatusEnum.Up && floor * FloorHeight < curFloorHeight)
+                    Status = ElevatorStatusEnum.Down;
+                else if (Status == ElevatorStatusEnum.Down && floor * FloorHeight > curFloorHeight)
+                    Status = ElevatorStatusEnum.Up;
             }
         }
 

@@ -140,9 +140,10 @@ namespace BradeZo.Model.Simulator
                 cancellationTokenSource.Cancel();
 
             cancellationTokenSource = new System.Threading.CancellationTokenSource();
+            CancellationToken token = cancellationTokenSource.Token;
             keepTask = Task.Run(async () =>
             {
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     // This forces Stopped but leaves the rates alone, so the branches below can
                     // replace it in the same tick.

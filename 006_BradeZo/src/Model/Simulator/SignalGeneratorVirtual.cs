@@ -29,7 +29,7 @@ namespace BradeZo.Model.Simulator
         /// Runs until breakFlag is set. Frame delays count down on every pass of about 50 ms, and
         /// light states are reported on every second pass.
         /// </summary>
-        async Task doRunAsync()
+        async Task doRunAsync(CancellationToken token)
         {
             int cnt = 0;
             while (true)
@@ -126,10 +126,9 @@ namespace BradeZo.Model.Simulator
                     }
                 });
                 cnt++;
-                // This flag is the only exit, because the token given to Task.Run is not read
-                // inside the loop. It is checked before the delay, so Dispose stops the loop
-                // within one pass.
-                if (breakFlag)
+                // The flag and the token of this run are the exits. They are checked before the
+                // delay, so Dispose stops the loop within one pass.
+                if (breakFlag || token.IsCancellationRequested)
                     break;
                 await Task.Delay(50);
             }
@@ -153,6 +152,7 @@ namespace BradeZo.Model.Simulator
         }
         public void Init()
         {
+            bool wasRunning = keepTask != null && !breakFlag;
             breakFlag = false;
             if (keepTask != null)
                 cancellationTokenSource.Cancel();
@@ -161,12 +161,15 @@ namespace BradeZo.Model.Simulator
                 var map = Commu.Commu.GetEventMap<ISignalGeneratorVirtual>();
                 if(map != null)
                 {
+                    if (wasRunning)
+                        map.Unregister?.Invoke(this);
                     map.InnerRegister(this);
                 }
             }
            
             cancellationTokenSource = new CancellationTokenSource();
-            keepTask = Task.Run(doRunAsync, cancellationTokenSource.Token);
+            var token = cancellationTokenSource.Token;
+            keepTask = Task.Run(() => doRunAsync(token), token);
         }
 
         public event ISignalGeneratorVirtual.UpdateStatusEventHandler UpdateStatusEvent;

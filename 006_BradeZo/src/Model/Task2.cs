@@ -558,6 +558,7 @@ namespace BradeZo.Model
                                 }
                             }
                         }
+                        if (!flowCached)
                         {
                             // ToSta is occupied before the vehicle is sent.
                             Task2Infos.Instance.StationOccupyFunc(ToSta, Agv);

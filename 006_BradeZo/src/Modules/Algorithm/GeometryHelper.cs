@@ -451,7 +451,7 @@ public static class GeometryHelper
         // left is the remainder past the last multiple of radian, and right is the gap to the next
         // one. Example: radian 1.5708, src 1.55, allowance 0.05 gives right 0.0208, so the result
         // snaps to 1.5708.
-        var left = srcRadian % radian;
+        var left = srcRadian - Math.Floor(srcRadian / radian) * radian;
         var right = radian - left;
         var num = Math.Round(srcRadian / radian);
         if(left < allowance || right < allowance ) radianRe = num * radian;
@@ -562,8 +562,8 @@ public static class GeometryHelper
             double c = (end.Y * end.Y - start.Y * start.Y + end.X * end.X - start.X * start.X) / ((end.X - start.X) * 2);
             double k = (end.Y - start.Y) / (end.X - start.X);
             double A = k * k + 1;
-            double B = 2 * c * start.X - c * c - 2 * start.Y;
-            double C = start.X * start.X - 2 * start.X * c + c * c + start.Y * start.Y + radius * radius;
+            double B = 2 * k * start.X - 2 * k * c - 2 * start.Y;
+            double C = start.X * start.X - 2 * start.X * c + c * c + start.Y * start.Y - radius * radius;
             // Of the two possible centres, only the +sqrt root is returned. A negative
             // discriminant gives NaN.
             double y = (-1 * B + Math.Sqrt(B * B - 4 * A * C)) / (2 * A);

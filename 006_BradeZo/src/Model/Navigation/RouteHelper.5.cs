@@ -131,11 +131,14 @@ namespace BradeZo.Model.Navigation
             /// </summary>
             public void Clear()
             {
-                // Only the count update is locked here; SafeClear holds the lock over the whole
-                // wipe.
-                for (int i = 0; i < capacity; i++)
-                    origin[i] = default;
-                lock (_lock) _realCount = 0;
+                // The wipe and the count update hold the lock, so a deferred compaction cannot
+                // bring cleared items back.
+                lock (_lock)
+                {
+                    for (int i = 0; i < capacity; i++)
+                        origin[i] = default;
+                    _realCount = 0;
+                }
                 CollectionChanged?.Invoke(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
             }
             /// <summary>
@@ -182,9 +185,8 @@ namespace BradeZo.Model.Navigation
             /// </summary>
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
             {
-                // The non-generic enumerator walks the raw array, empty slots included, unlike the
-                // generic one.
-                return origin.GetEnumerator();
+                // The non-generic enumerator yields the same occupied slots as the generic one.
+                return GetEnumerator();
             }
 
             public Newtonsoft.Json.Linq.JObject Serialize()

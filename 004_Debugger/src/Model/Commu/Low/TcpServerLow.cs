@@ -126,11 +126,12 @@ namespace Debugger.Model.Commu.Low
                 Server.Bind(localEP);
                 // Up to 256 pending connections may queue before being accepted.
                 Server.Listen(256);
-                Server.BeginAccept(new AsyncCallback(AcceptConnectCallback), Server);
                 Listening = true;
+                Server.BeginAccept(new AsyncCallback(AcceptConnectCallback), Server);
             }
             catch (SocketException ex)
             {
+                Listening = false;
                 Server.Close();
                 Server = null;
                 // 10048 is the Winsock address-in-use code. Start still returns true in that case,
@@ -163,10 +164,11 @@ namespace Debugger.Model.Commu.Low
                 var oldSession = Sessions.WhereFirstOrDefault(x => object.ReferenceEquals(x.Client,client));
                 Sessions.Remove(oldSession);
 
-                // When full, the accepted socket gets no session and no receive, and ServerFull
-                // carries a null session.
+                // When full, the accepted socket gets no session and no receive and is closed, and
+                // ServerFull carries a null session.
                 if (clientCnt >= MaxClient)  // 超过服务器接收上限，丢弃客户端
                 {
+                    client.Close();
                     ServerFull?.Invoke(this, new ServerNetEventArgs(null));
                 }
                 else
@@ -266,9 +268,8 @@ namespace Debugger.Model.Commu.Low
                 }
                 catch (SocketException ex)
                 {
-                    // 10054 is connection reset and 10060 is timed out; both close the session and
-                    // raise the disconnect event. Other socket errors end this session's receive
-                    // chain with no event.
+                    // 10054 is connection reset and 10060 is timed out; these and any other socket
+                    // error close the session and raise the disconnect event.
                     if (10054 == ex.ErrorCode)
                     {
                         try
@@ -280,7 +281,7 @@ namespace Debugger.Model.Commu.Low
                         {
                         }
                     }
-                    if (10060 == ex.ErrorCode)
+                    else
                     {
                         try
                         {
@@ -362,6 +363,14 @@ namespace Debugger.Model.Commu.Low
         protected virtual void SendDataEndCallback(IAsyncResult iar)
         {
             Socket client = (Socket)iar.AsyncState;
+            try
+            {
+                client.EndSend(iar);
+            }
+            catch
+            {
+                return;
+            }
             // The session may already be closed, in which case the event carries a null session.
             var session = FindSession(client);
             SendDataEvent?.Invoke(client, new ServerNetEventArgs(session));
@@ -452,6 +461,7 @@ namespace Debugger.Model.Commu.Low
                 session.Data.Dispose();
             });
             Sessions.Clear();
+            clientCnt = 0;
         }
 
         /// <summary>

@@ -912,14 +912,12 @@ namespace BradeZo.Modules.APIDocuments
                         foreach (FieldInfo fi in t.DeclaredFields)
                         {
                             // An enum's declared fields include the instance field holding its
-                            // value, whose type is the underlying type. For int-based enums the
-                            // name test drops it and keeps the static members, whose type is the
-                            // enum itself.
-                            if (!fi.FieldType.Name.Contains("Int32"))
+                            // value, whose type is the underlying type. The static test drops it
+                            // and keeps the static members, whose type is the enum itself.
+                            if (!fi.FieldType.Name.Contains("Int32") && fi.IsStatic)
                             {
-                                // GetValue ignores its argument for a static field. The boxed enum
-                                // value unboxes to int because int is its underlying type.
-                                int foo = (int)fi.GetValue(fi.Name);
+                                // The raw constant is boxed as the enum's underlying type.
+                                var foo = fi.GetRawConstantValue();
                                 enumStrList.Add("   " + fi.Name + " = " + foo + ",\r\n");
                             }
                         }
@@ -951,7 +949,7 @@ namespace BradeZo.Modules.APIDocuments
                 else
                     tmpStr = ci.DeclaringType.Name;
 
-                CodeAnalysis_Parser.SearchWholeElements(xdoc.Root, selems, $"{str}:{tmpStr + "." + ci.Name}");
+                CodeAnalysis_Parser.SearchWholeElements(xdoc.Root, selems, $"{str}:{tmpStr + "." + ci.Name.Replace(".", "#")}");
                 if (selems.Count > 0)
                 {
                     foreach (XElement selemsTmp in selems)
@@ -963,6 +961,8 @@ namespace BradeZo.Modules.APIDocuments
                             {
                                 if (str == "M")
                                 {
+                                    string[] strArrayTmp = selemsTmp.FirstAttribute.Value.Split('(');
+                                    if ((strArrayTmp.Length > 1 ? strArrayTmp[1].TrimEnd(')') : "") != string.Join(",", ci.GetParameters().Select(p => GetDocIdTypeName(p.ParameterType)))) continue;
                                     ConstructorInfo fieldInfo = ci;
                                     mxiTmp.ConstructorInfo = fieldInfo;
                                     mxiTmp.MI = fieldInfo;
@@ -1055,9 +1055,9 @@ namespace BradeZo.Modules.APIDocuments
 
                             foreach (FieldInfo fi in t.DeclaredFields)
                             {
-                                if (!fi.FieldType.Name.Contains("Int32"))
+                                if (!fi.FieldType.Name.Contains("Int32") && fi.IsStatic)
                                 {
-                                    int foo = (int)fi.GetValue(fi.Name);
+                                    var foo = fi.GetRawConstantValue();
                                     enumStrList.Add("   " + fi.Name + " = " + foo + ",\r\n");
                                 }
                             }
@@ -1118,7 +1118,9 @@ namespace BradeZo.Modules.APIDocuments
                                 }
                                 else if (str == "M")
                                 {
+                                    string[] strArrayTmp = selemsTmp.FirstAttribute.Value.Split('(');
                                     MethodInfo fieldInfo = mi as MethodInfo;
+                                    if (strArrayTmp[0].Substring(strArrayTmp[0].LastIndexOf(".") + 1).Split('`')[0] != mi.Name || (strArrayTmp.Length > 1 ? strArrayTmp[1].TrimEnd(')') : "") != string.Join(",", fieldInfo.GetParameters().Select(p => GetDocIdTypeName(p.ParameterType)))) continue;
                                     mxiTmp.MethodInfo = fieldInfo;
                                     mxiTmp.MI = fieldInfo;
                                     mxiTmp.ReturnType = fieldInfo.ReturnType;
@@ -1151,7 +1153,7 @@ namespace BradeZo.Modules.APIDocuments
                                                     "T:" + pi.ParameterType.FullName);
 
                                                 /// mark 注意， EventPara里面可能包含直接的Type值，需要分情况处理下。
-                                                paraXmlInfo = GetTypeXmlInfo(xdoc, pi.ParameterType);
+                                                paraXmlInfo = pi.ParameterType == classType ? list : GetTypeXmlInfo(xdoc, pi.ParameterType);
                                                 /// 获取事件的所有参数
                                                 mxiTmp.EventParaInfoList.Add(new CodeAnalysis_Parser.MemberXmlInfo.EventParaInfo()
                                                 {
@@ -1235,7 +1237,7 @@ namespace BradeZo.Modules.APIDocuments
                                         "T:" + pi.ParameterType.FullName);
 
                                     /// mark 注意， EventPara里面可能包含直接的Type值，需要分情况处理下。
-                                    paraXmlInfo = GetTypeXmlInfo(xdoc, pi.ParameterType);
+                                    paraXmlInfo = pi.ParameterType == classType ? list : GetTypeXmlInfo(xdoc, pi.ParameterType);
                                     /// 获取事件的所有参数
                                     mxiTmp.EventParaInfoList.Add(new CodeAnalysis_Parser.MemberXmlInfo.EventParaInfo()
                                     {
@@ -1267,6 +1269,22 @@ namespace BradeZo.Modules.APIDocuments
                 .ThenBy(x => x.Type == "T").ToList();
 
             return lst;
+        }
+
+        /// <summary>
+        /// Writes a parameter type the way XML doc IDs do.
+        /// </summary>
+        internal static string GetDocIdTypeName(Type t)
+        {
+            if (t.IsByRef) return GetDocIdTypeName(t.GetElementType()) + "@";
+            if (t.IsPointer) return GetDocIdTypeName(t.GetElementType()) + "*";
+            if (t.IsArray) return GetDocIdTypeName(t.GetElementType()) + "[]";
+            if (t.IsGenericParameter) return (t.DeclaringMethod != null ? "``" : "`") + t.GenericParameterPosition;
+            string name = t.Name.Contains("`") ? t.Name.Substring(0, t.Name.IndexOf("`")) : t.Name;
+            if (t.IsNested) name = GetDocIdTypeName(t.DeclaringType) + "." + name;
+            else if (!string.IsNullOrEmpty(t.Namespace)) name = t.Namespace + "." + name;
+            if (t.IsGenericType) name += "{" + string.Join(",", t.GetGenericArguments().Select(a => GetDocIdTypeName(a))) + "}";
+            return name;
         }
 
         public static List<CodeAnalysis_Parser.MemberXmlInfo> GetTypeXmlInfo<T>(XDocument xdoc)

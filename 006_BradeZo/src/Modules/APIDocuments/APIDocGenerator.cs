@@ -1182,6 +1182,7 @@ namespace BradeZo.Modules.APIDocuments
 
                                     if (methodNameTmp != "" && methodNameTmp != item.Name) continue;//得到你想要的方法
                                     var tmpM = item as MethodInfo;
+                                    if ((strArrayTmp.Length > 1 ? strArrayTmp[1].TrimEnd(')') : "") != string.Join(",", tmpM.GetParameters().Select(p => RealTimeAPI.GetDocIdTypeName(p.ParameterType)))) continue;
                                     mxiTmp.MethodInfo = tmpM;
                                     mxiTmp.MI = tmpM;
                                     mxiTmp.ReturnType = tmpM.ReturnType;
@@ -1212,7 +1213,7 @@ namespace BradeZo.Modules.APIDocuments
 
                                                 // Each parameter type is documented recursively
                                                 // through GetTypeXmlInfo.
-                                                MemberInfoListTmp = GetTypeXmlInfo(paraInfo.ParameterType);
+                                                MemberInfoListTmp = paraInfo.ParameterType == classType ? mxiList : GetTypeXmlInfo(paraInfo.ParameterType);
 
                                                 mxiTmp.EventParaInfoList.Add(new EventParaInfo()
                                                 {
@@ -1302,7 +1303,7 @@ namespace BradeZo.Modules.APIDocuments
                                             string.Format("{0}:{1}", "T", paraInfo.ParameterType.FullName));
 
 
-                                        MemberInfoListTmp = GetTypeXmlInfo(paraInfo.ParameterType);
+                                        MemberInfoListTmp = paraInfo.ParameterType == classType ? mxiList : GetTypeXmlInfo(paraInfo.ParameterType);
 
 
                                         mxiTmp.EventParaInfoList.Add(new EventParaInfo()

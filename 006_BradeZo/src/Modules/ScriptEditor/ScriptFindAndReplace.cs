@@ -336,15 +336,12 @@ namespace BradeZo.Modules.ScriptEditor
                         ActiveDocument.Close();
                     }
 
-                    // This walks every file on disk under ProjectPath, not CurProjConfig.Files,
-                    // and without the empty-name-only skip being widened to the .git skip that
-                    // Find All applies.
-                    string[] files = System.IO.Directory.GetFiles(Editor?.ScriptEditorCtrl?.CurProjConfig.ProjectPath, "*.*",
-                    SearchOption.AllDirectories); // 查找当前文件夹子文件夹
+                    // This walks CurProjConfig.Files, as Find All does, with the same .git skip.
+                    string[] files = Editor?.ScriptEditorCtrl?.CurProjConfig.Files;
 
                     foreach (var fil in files)
                     {
-                        if (fil == "") continue;
+                        if (fil == "" || fil.Contains(".git")) continue;
                         //当前面板
                         if (CB_SearchReplaceMode.SelectedIndex == 1)
                             if (originFilePath != fil) continue;

@@ -162,7 +162,7 @@ namespace BradeZo.Modules.ScriptEditor
                 // itself, is never deleted.
                 if (!treeViewSelection.FileSystemInfo.FullName.EndsWith(rootdir))
                 {
-                    if (!System.IO.Directory.Exists(pathtext))
+                    if (!System.IO.Directory.Exists(pathtext) || System.IO.Directory.Exists(treeViewSelection.FileSystemInfo.FullName))
                         return;
 
                     if (MessageBox.Show(BradeZo.Viewer.View.CoreHelper.Map("确定要删除该文件嘛请注意不可恢复"), BradeZo.Viewer.View.CoreHelper.Map("严重警告"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
@@ -559,7 +559,7 @@ namespace BradeZo.Modules.ScriptEditor
             win.DockItemCloseEvent += (a, b) =>
             {
                 // The parent folder is the root last resolved from a selection of a root node.
-                if (currentSelecttedRootPath != null)
+                if (!string.IsNullOrEmpty(currentSelecttedRootPath))
                 {
                     if (win.CloseType == Windows.DockUserControl.CloseTypeEnum.Yes)
                     {

@@ -327,8 +327,9 @@ namespace BradeZo.Modules.UConsole
 
             if (finder_Rptr >= foundList.Count)
                 finder_Rptr = 0;
-            // SelectedItem is set before the increment, so the SelectionChanged check sees the
-            // match and keeps the pointer.
+            // SelectedItem is set before the pointer moves, so the SelectionChanged check sees the
+            // match and keeps the pointer. The list starts at the new selection, so 1 is the next
+            // match.
             if (finder_Rptr >= 0 && finder_Rptr < foundList.Count)
             {
                 var info = foundList[finder_Rptr];
@@ -338,14 +339,14 @@ namespace BradeZo.Modules.UConsole
                     this.TB_Console.ScrollIntoView(info);
 
                 }
-                finder_Rptr++;
+                finder_Rptr = 1;
 
             }
         }
 
         /// <summary>
-        /// Builds the same wrapped list as FindNext and steps the pointer down, stopping at the
-        /// first entry.
+        /// Builds the same wrapped list as FindNext and takes its last entry, the nearest earlier
+        /// match, wrapping to the end when none precede.
         /// </summary>
         private void Click_FindPrev(object sender, RoutedEventArgs e)
         {
@@ -373,7 +374,7 @@ namespace BradeZo.Modules.UConsole
                .Where(x => x.Text.Contains(finder)).ToList();
             foundList.AddRange(temp);
 
-            if (finder_Rptr < 0 && foundList.Count > 0)
+            if (foundList.Count > 0)
                 finder_Rptr = foundList.Count - 1;
             if (finder_Rptr >= 0 && finder_Rptr < foundList.Count)
             {
@@ -384,8 +385,7 @@ namespace BradeZo.Modules.UConsole
                     this.TB_Console.ScrollIntoView(info);
 
                 }
-                if (finder_Rptr > 0)
-                    finder_Rptr--;
+                finder_Rptr = 1;
 
             }
         }

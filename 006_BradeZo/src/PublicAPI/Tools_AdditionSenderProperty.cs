@@ -51,6 +51,7 @@ namespace BradeZo.PublicAPI
                                 PropertyDataInfo info = new PropertyDataInfo();
                                 info.PropertyName = propertyName;
                                 info.PropertyType = dataType;
+                                info.DeepCopyFlag = deepCopy;
                                 // deepCopy is honoured only for OBJECT. Every other type stores
                                 // the given value as is.
                                 if (dataType == PropertyTypeEnum.OBJECT)
@@ -101,6 +102,7 @@ namespace BradeZo.PublicAPI
                             PropertyDataInfo info = new PropertyDataInfo();
                             info.PropertyName = propertyName;
                             info.PropertyType = dataType;
+                            info.DeepCopyFlag = deepCopy;
                             if (dataType == PropertyTypeEnum.OBJECT)
                             {
                                 if (deepCopy)//使用深拷贝
@@ -123,6 +125,7 @@ namespace BradeZo.PublicAPI
                         PropertyDataInfo info = new PropertyDataInfo();
                         info.PropertyName = propertyName;
                         info.PropertyType = dataType;
+                        info.DeepCopyFlag = deepCopy;
                         if (dataType == PropertyTypeEnum.OBJECT)
                         {
                             if (deepCopy)//使用深拷贝

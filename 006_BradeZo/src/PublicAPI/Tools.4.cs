@@ -376,10 +376,6 @@ namespace BradeZo.PublicAPI
                                         {
                                             foreach (var newline in newLines)
                                             {
-                                                if (Model.Global.Instance.Record)
-                                                {
-                                                    Record_NewLines.Add(newline);
-                                                }
                                                 if (newline.Contains(splitIndexFlagArray[0]))
                                                 {
 
@@ -444,10 +440,6 @@ namespace BradeZo.PublicAPI
                                         {
                                             foreach (var newline in newLines)
                                             {
-                                                if (Model.Global.Instance.Record)
-                                                {
-                                                    Record_NewLines.Add(newline);
-                                                }
                                                 if (newline.Contains(splitIndexFlagArray[0]))
                                                 {
 

@@ -164,7 +164,7 @@ namespace BradeZo.PublicAPI.WebHttp
             breakFlag = true;
             cancellationTokenSource.Cancel();
             cancellationTokenSource = null;
-            app.StopAsync();
+            app.StopAsync().GetAwaiter().GetResult();
             builder = null;
         }
 

@@ -96,7 +96,7 @@ namespace Debugger.PublicAPI.WebHttp
             breakFlag = true;
             cancellationTokenSource?.Cancel();
             cancellationTokenSource = null;
-            app.StopAsync();
+            app.StopAsync().GetAwaiter().GetResult();
             builder = null;
 		}
         public void InitServerResource()

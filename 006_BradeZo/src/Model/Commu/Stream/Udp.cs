@@ -134,8 +134,8 @@ namespace BradeZo.Model.Commu.Stream
         #region ----通讯请求----
         /// <summary>
         /// Returns false until Connect has made a socket and remote endpoint. Empty data returns
-        /// true without sending. The whole array is sent; len only feeds the counter, which grows
-        /// even when the send fails.
+        /// true without sending. Only the first len bytes are sent; the counter grows by len even
+        /// when the send fails.
         /// </summary>
         public async Task<bool> Send(byte[] data, int len)
         {
@@ -148,7 +148,7 @@ namespace BradeZo.Model.Commu.Stream
                 CommuInfo.CommuSendDataCount += len;
                 try
                 {
-                    await Client.SendToAsync(data, SocketFlags.None, remoteEP, cancellationTokenSource.Token);
+                    await Client.SendToAsync(data.AsMemory(0, len), SocketFlags.None, remoteEP, cancellationTokenSource.Token);
                 }
                 catch (Exception ex)
                 {
@@ -266,8 +266,16 @@ namespace BradeZo.Model.Commu.Stream
                 catch (SocketException ex)
                 {
                     // A socket error, for example after Close, ends the loop; other exceptions
-                    // also leave it and are swallowed in Connect.
+                    // are logged below and the loop keeps receiving.
                     break;
+                }
+                catch (ObjectDisposedException)
+                {
+                    break;
+                }
+                catch (Exception ex)
+                {
+                    SLogHelper.SLogCreate($"Udp客户端接收异常: {ex.Message}", SLogTypeEnum.Warning, SLogSourceEnum.Commu);
                 }
             }
         }
@@ -336,6 +344,8 @@ namespace BradeZo.Model.Commu.Stream
             var pos = ProtocolInitCollection.Instance[ProtocolScript];
             if (pos != null)
                 ProtocolInitEntity = pos.Clone(this);
+            else
+                ProtocolInitEntity = null;
             if (ProtocolInitEntity != null)
             {
                 ProtocolInitEntity.Load(this);

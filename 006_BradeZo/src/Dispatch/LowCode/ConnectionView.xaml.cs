@@ -145,6 +145,7 @@ namespace BradeZo.Dispatch.LowCode
 
             Model = connection;
             this.Init();
+            Loaded += UserControl_Loaded;
 
             // State connections are drawn solid and thicker (3 instead of 2).
             if (Model.Input is ValueNodeInput<StateMachineNode.StateType>)
@@ -153,9 +154,19 @@ namespace BradeZo.Dispatch.LowCode
                 this.PendingPath.StrokeThickness = 3;
             }
         }
+        private bool _unloaded = false;
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            _unloaded = true;
             Dispose();
+        }
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!_unloaded) return;
+            _unloaded = false;
+            Model.Input.View.PositionChanged += View_PositionChanged;
+            Model.Output.View.PositionChanged += View_PositionChanged;
+            View_PositionChanged(this, null);
         }
         public void Init()
         {

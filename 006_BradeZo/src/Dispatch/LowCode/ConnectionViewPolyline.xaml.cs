@@ -138,6 +138,7 @@ namespace BradeZo.Dispatch.LowCode
             // accepts that type.
             ModelEntity = this.Model as ConnectionPolyline;
             this.Init();
+            Loaded += UserControl_Loaded;
 
             // State connections are drawn solid and thicker (3 instead of 2).
             if (Model.Input is ValueNodeInput<StateMachineNode.StateType>)
@@ -146,9 +147,19 @@ namespace BradeZo.Dispatch.LowCode
                 ConnectionStrokeThickness = 3;
             }
         }
+        private bool _unloaded = false;
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            _unloaded = true;
             Dispose();
+        }
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!_unloaded) return;
+            _unloaded = false;
+            ModelEntity.Input.View.PositionChanged += View_PositionChanged;
+            ModelEntity.Output.View.PositionChanged += View_PositionChanged;
+            ModelEntity.Refresh();
         }
         public void Init()
         {

@@ -173,7 +173,7 @@ namespace BradeZo.Model {
                                         // holds fewer than 1.5 times the mean. With a mean of 4, a
                                         // vehicle holding 5 passes and one holding 6 does not.
                                         var total = Task2Infos.Instance.TaskRelation.Average(x => x.Task2s?.Count);
-                                        if (taskRelation == null || taskRelation.Task2s.Count < 1.5 * total) {
+                                        if (taskRelation == null || (taskRelation.Task2s?.Count ?? 0) < 1.5 * total) {
                                             var succ = target.Next;
                                             // The empty run from this task's drop-off to the
                                             // successor's pickup must stay within
@@ -222,7 +222,7 @@ namespace BradeZo.Model {
                                     }
                                     var taskRelation = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == agv)?.FirstOrDefault();
                                     var total = Task2Infos.Instance.TaskRelation.Average(x => x.Task2s?.Count);
-                                    if (taskRelation == null || taskRelation.Task2s.Count < 1.5 * total) {
+                                    if (taskRelation == null || (taskRelation.Task2s?.Count ?? 0) < 1.5 * total) {
                                         ss.Add(target);
                                         substance.Agv = agv;
                                         target.Next = substance;

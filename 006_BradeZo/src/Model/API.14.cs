@@ -1224,8 +1224,7 @@ namespace BradeZo.Model
         {
             // A button is created only when ShowListInfos has no entry named listName.
             // Hiding removes the button only when such an entry exists, and this method never
-            // changes ShowListInfos itself. listName becomes the element's Name, so it must be a
-            // valid WPF element name, or setting Name throws.
+            // changes ShowListInfos itself. Buttons are found by Tag, which holds listName.
             if (show)
             {
                 // 查找是否已经创建按钮
@@ -1236,7 +1235,6 @@ namespace BradeZo.Model
                     {
                         Style = Application.Current.FindResource("小工具栏按钮") as Style,
                         FIcon3 = "\ue6d2",
-                        Name = listName,
                         FIcon = "",
                         BorderThickness = new Thickness(0, 0, 0, 0),
                         Background = System.Windows.Media.Brushes.Transparent,
@@ -1255,7 +1253,7 @@ namespace BradeZo.Model
                     // Btn_Click is a static handler, and the hide branch detaches it by the same
                     // reference.
                     btnTakeScreen.Click += Btn_Click;
-                    // Tag and Name both carry listName. The hide branch finds the button by Name.
+                    // Tag carries listName. The hide branch finds the button by Tag.
                     btnTakeScreen.Tag = listName;
                     // IconButtonContainer is a WPF element, so this call has to run on the UI
                     // thread.
@@ -1269,7 +1267,7 @@ namespace BradeZo.Model
                 if (exist != null)
                 {
                     // 删掉按钮
-                    var button = Global.MainWin.IconButtonContainer.Children.OfType<UControl.FButton>().Where(x => x.Name == listName).FirstOrDefault();
+                    var button = Global.MainWin.IconButtonContainer.Children.OfType<UControl.FButton>().Where(x => (x.Tag as string) == listName).FirstOrDefault();
                     if (button != null)
                     {
                         // Detaching before removal means the removed button no longer calls
@@ -1292,7 +1290,7 @@ namespace BradeZo.Model
         {
             // Same logic and resource keys as ShowListModifyIconBtnEvent_MapSeditor, including the
             // map editor's foreground and size resources. Both use the same IconButtonContainer
-            // and match buttons on Name, so either method can remove a button the other added.
+            // and match buttons on Tag, so either method can remove a button the other added.
             if (show)
             {
                 // 查找是否已经创建按钮
@@ -1303,7 +1301,6 @@ namespace BradeZo.Model
                     {
                         Style = Application.Current.FindResource("小工具栏按钮") as Style,
                         FIcon3 = "\ue6d2",
-                        Name = listName,
                         FIcon = "",
                         BorderThickness = new Thickness(0, 0, 0, 0),
                         Background = System.Windows.Media.Brushes.Transparent,
@@ -1333,7 +1330,7 @@ namespace BradeZo.Model
                 if (exist != null)
                 {
                     // 删掉按钮
-                    var button = Global.MainWin.IconButtonContainer.Children.OfType<UControl.FButton>().Where(x => x.Name == listName).FirstOrDefault();
+                    var button = Global.MainWin.IconButtonContainer.Children.OfType<UControl.FButton>().Where(x => (x.Tag as string) == listName).FirstOrDefault();
                     if (button != null)
                     {
                         // Detaching before removal means the removed button no longer calls

@@ -1243,13 +1243,24 @@ namespace BradeZo.Model.TaskInfo
         public static void SubscribeFunc(SubscribeInfo subscribeInfo,object valueSender, object param1, object param2)
         {
             // The semaphore starts signalled. It lets one call of this subscriber run at a time,
-            // whether the call came through the sync path or the queued path.
-            subscribeInfo.Sem.WaitOne();
-            if (subscribeInfo.ActionWithArgsWithValueSender != null)
-                subscribeInfo.ActionWithArgsWithValueSender(valueSender, param1, param2);
-            else if (subscribeInfo.ActionWithArgs != null)
-                subscribeInfo.ActionWithArgs(param1, param2);
-            subscribeInfo.Sem.Set();
+            // whether the call came through the sync path or the queued path. A nested call on
+            // the same thread runs without waiting.
+            bool nested = System.Threading.Monitor.IsEntered(subscribeInfo);
+            if (!nested) subscribeInfo.Sem.WaitOne();
+            try
+            {
+                lock (subscribeInfo)
+                {
+                    if (subscribeInfo.ActionWithArgsWithValueSender != null)
+                        subscribeInfo.ActionWithArgsWithValueSender(valueSender, param1, param2);
+                    else if (subscribeInfo.ActionWithArgs != null)
+                        subscribeInfo.ActionWithArgs(param1, param2);
+                }
+            }
+            finally
+            {
+                if (!nested) subscribeInfo.Sem.Set();
+            }
         }
 
         public static NotifyInfo WhenAnyValue<TSender>(this TSender notifyInner, string srcName)
@@ -1415,6 +1426,7 @@ namespace BradeZo.Model.TaskInfo
             acceptInfo.AcceptDestPropertyName = destName;
             // The binding is recorded twice: on the source object, keyed by property name, for the
             // handler, and on the NotifyInfo for duplicate checks and removal.
+            notifyInfo.Notify.AddHander(notifyInfo.Handler);
             notifyInfo.Notify.CreatePropertyBindInfo(notifyInfo.PropertyName, notifyInfo.NotifyProperty, acceptInfo);
             notifyInfo.AcceptInfoListAdd(acceptInfo);
             var existTmp = accept;
@@ -1468,7 +1480,13 @@ namespace BradeZo.Model.TaskInfo
 
         public static void UnSubscribe(this NotifyInfo notifyInfo, Action<object, object> action)
         {
-            notifyInfo.Notify.SubscribeInfoListRemove(action);
+            var subscribeTmp = notifyInfo.SubscribeInfoListExist(action);
+            notifyInfo.Notify.SafetyActionSubscribeInfoList((NotifyChangedObject obj) =>
+            {
+                var entry = obj.GetPropertyBindSubscribeInfo(notifyInfo.PropertyName);
+                if (entry != null && subscribeTmp != null && entry.Item3.Remove(subscribeTmp) && entry.Item3.Count == 0)
+                    obj.SubscribeInfoList.Remove(entry);
+            });
             notifyInfo.SubscribeInfoListRemove(action);
             // The same two-level cleanup as ClearBindTo applies: detach the handler when the
             // object has nothing left, and drop the registry entry when this NotifyInfo has
@@ -1531,6 +1549,7 @@ namespace BradeZo.Model.TaskInfo
                 }
             }
             subscribeInfo.ActionWithArgs = action;
+            notifyInfo.Notify.AddHander(notifyInfo.Handler);
             notifyInfo.Notify.CreatePropertyBindSubscribeInfo(notifyInfo.PropertyName, notifyInfo.NotifyProperty, subscribeInfo);
             notifyInfo.SubscribeInfoListAdd(subscribeInfo);
         }
@@ -1558,6 +1577,7 @@ namespace BradeZo.Model.TaskInfo
                 }
             }
             subscribeInfo.ActionWithArgsWithValueSender = action;
+            notifyInfo.Notify.AddHander(notifyInfo.Handler);
             notifyInfo.Notify.CreatePropertyBindSubscribeInfo(notifyInfo.PropertyName, notifyInfo.NotifyProperty, subscribeInfo);
             notifyInfo.SubscribeInfoListAdd(subscribeInfo);
         }

@@ -982,7 +982,7 @@ namespace Debugger.Model
             {
                 lock (lockOn)
                 {
-                    return base.GetEnumerator();
+                    return ToList().GetEnumerator();
                 }
             }
             /// <summary>
@@ -1041,7 +1041,7 @@ namespace Debugger.Model
                                 }
                             }
                             // Entries whose type cannot be stored as T are skipped.
-                            if (type != null && !typeof(T).IsAssignableFrom(type))
+                            if (type == null || !typeof(T).IsAssignableFrom(type))
                                 continue;
                             var itm = Activator.CreateInstance(type);
                             (itm as ISerialize).Deserialize(this, item);
@@ -1535,10 +1535,9 @@ namespace Debugger.Model
             {
                 lock (lockOn)
                 {
-                    // The List<T> enumerator is returned, and the lock is released before
-                    // iteration. A change made while the caller iterates makes MoveNext throw
-                    // InvalidOperationException.
-                    var result = Objects.GetEnumerator();
+                    // A copy is enumerated, so a change made while the caller iterates does not
+                    // reach it.
+                    var result = Objects.ToList().GetEnumerator();
                     return result;
                 }
             }
@@ -1591,7 +1590,7 @@ namespace Debugger.Model
                                     type = Type.GetType(item["Type"].ToString());
                                 }
                             }
-                            if (type != null && !typeof(T).IsAssignableFrom(type))
+                            if (type == null || !typeof(T).IsAssignableFrom(type))
                                 continue;
                             var itm = Activator.CreateInstance(type);
                             (itm as ISerialize).Deserialize(this, item);

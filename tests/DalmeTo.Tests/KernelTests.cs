@@ -65,6 +65,19 @@ public class KernelTests : IDisposable
         Assert.Equal(Math.PI / 2, tangent, 3);
     }
 
+    /// <summary>An insert before the removals' delayed compaction has run keeps every item.</summary>
+    [Fact]
+    public void SmartArray_InsertAfterRemovals_KeepsEveryItem()
+    {
+        var items = new SmartArray<string>();
+        foreach (var item in new[] { "a", "b", "c", "d" })
+            items.Add(item);
+        items.Remove("a");
+        items.Remove("b");
+        items.Insert(0, "x");
+        Assert.Equal(new[] { "x", "c", "d" }, items);
+    }
+
     static IAreaLockCollection Footprint(IAgv agv) => Model.Instance.AreaLockCollections.Single(x => x != null && x.Agv == agv && x.IsAgvBound);
 
     [Fact]

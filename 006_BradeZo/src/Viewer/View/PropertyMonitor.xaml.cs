@@ -251,7 +251,12 @@ namespace BradeZo.Viewer.View
                             if (info3 != null)
                             {
                                 var v0 = info3.GetValue(null) as PropertyDetailCollection;
-                                pptCombine[type].Combine(v0);
+                                // The child's rows go into a copy, so the type's shared
+                                // PropertyShow keeps only its own.
+                                var merged = new PropertyDetailCollection(pptCombine[type].TypeName);
+                                merged.Combine(pptCombine[type]);
+                                merged.Combine(v0);
+                                pptCombine[type] = merged;
                             }
                         }
                     }

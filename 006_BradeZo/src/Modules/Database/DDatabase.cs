@@ -34,6 +34,9 @@ namespace BradeZo.Modules.Database
 
         public static bool Dispose(this DataCenter dataCenter)
         {
+            // The low-code data center is shared by every block and editor, so none of them
+            // disposes it.
+            if (dataCenter == BradeZo.Model.Global.Instance.LowCodeDataCenter) return false;
             dataCenter.Database.Dispose();
             DataCenterGlobal.Instance.DataCenters.Remove(dataCenter);
             return true;

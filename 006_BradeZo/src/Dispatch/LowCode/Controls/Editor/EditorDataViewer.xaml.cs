@@ -222,7 +222,7 @@ public partial class EditorDataViewer : UserControl, INotifyPropertyChanged, IEd
                 string password = Assist.To<string>(paras[4]);
                 if (dbName != null && url != null && user != null && password != null)
                 {
-                    if (dataCenter != null && dataCenter != BradeZo.Model.Global.Instance.LowCodeDataCenter)
+                    if (dataCenter != null)
                     {
                         dataCenter?.Dispose();
                     }

@@ -82,7 +82,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                         SaveMysqlPassword.Data = password;
                         if (DataBaseType.Value == 1)
                         {
-                            if (this.dataCenter != null && !ReferenceEquals(this.dataCenter, Model.Global.Instance.LowCodeDataCenter))
+                            if (this.dataCenter != null)
                                 DataCenterHelper.Dispose(this.dataCenter);
                             this.dataCenter = DataCenterHelper.DataCenterFactory<DBMySql>(dbName, (db) =>
                             {
@@ -143,7 +143,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                 this.MysqlPort.WhenAnyValue(x => x.Value).Subscribe(this.actionSelf, true);
                                 this.MysqlUser.WhenAnyValue(x => x.Value).Subscribe(this.actionSelf, true);
                                 this.MysqlPassword.WhenAnyValue(x => x.Value).Subscribe(this.actionSelf, true);
-                                if (this.dataCenter != null && !ReferenceEquals(this.dataCenter, Model.Global.Instance.LowCodeDataCenter))
+                                if (this.dataCenter != null)
                                     DataCenterHelper.Dispose(this.dataCenter);
                                 this.dataCenter = null;
                                 string dbName = MysqlDBName.Value;

@@ -208,7 +208,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 
                     // Any earlier data center held by this node, other than the shared one, is
                     // disposed before the new one replaces it.
-                    if (dataCenter != null && dataCenter != BradeZo.Model.Global.Instance.LowCodeDataCenter)
+                    if (dataCenter != null)
                         DataCenterHelper.Dispose(dataCenter);
 
                     dataCenter = DataCenterHelper.DataCenterFactory<DBMySql>(dbName, db =>

@@ -932,11 +932,7 @@ namespace BradeZo.Model
             if (list.Count == 0) return new List<T>();
             var tmp = list.Select(x => x.Item1).ToList();
             // Only the owners that are T are kept; owners of other types are skipped.
-            if (tmp.Any(x => x is T))
-            {
-                return tmp.OfType<T>().ToList();
-            }
-            return new List<T>();
+            return tmp.OfType<T>().ToList();
         }
         #endregion
     }

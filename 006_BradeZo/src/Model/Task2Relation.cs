@@ -42,6 +42,8 @@ namespace BradeZo.Model
             {
                 while (true)
                 {
+                    try
+                    {
                     if (Task2s?.Count > 0 && RunningTask != null)
                     {
                         timeCnt = 0;
@@ -62,6 +64,11 @@ namespace BradeZo.Model
                             timeCnt = 0;
                         }
                         timeCnt++;
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        PublicAPI.Tools.trace(ex.Message + "\r\n" + ex.StackTrace);
                     }
                     if (Break)
                     {

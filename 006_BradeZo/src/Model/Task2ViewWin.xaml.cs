@@ -597,10 +597,10 @@ namespace BradeZo.Model
             else
             {
 
-                // If the window still exactly fills the work area, it falls back to 800×600
+                // If the saved bounds exactly fill the work area, it falls back to 800×600
                 // centred in it. For a 1920×1040 work area this gives Left 560 and Top 220.
                 // Otherwise the saved bounds are restored.
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

@@ -316,7 +316,7 @@ namespace BradeZo.Model.TaskInfo
                         // Progress counts finished steps plus the route fraction of the current
                         // one. With 2 of 4 steps done and Radio 0.5 this is (2/4 + 1/4*0.5)*100 =
                         // 62.5.
-                        task.Percent = ((task.FinishedTaskItemCount / (double)task.WaitableTaskCount) + ((1.0 / task.WaitableTaskCount) * route.Radio)) * 100;
+                        task.Percent = ((task.FinishedTaskItemCount / (double)task.WaitableTaskCount) + ((1.0 / task.WaitableTaskCount) * (route != null ? route.Radio : 0))) * 100;
                         TaskValueIOHelper.ToObject<bool?>(outputs["完成"]).Value = false;
                         TaskValueIOHelper.ToObject<bool?>(outputs["错误"]).Value = false;
                     }

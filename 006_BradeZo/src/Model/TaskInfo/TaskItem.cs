@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using Newtonsoft.Json;
@@ -194,8 +195,8 @@ namespace BradeZo.Model.TaskInfo
             clone.AllowRetry = this.AllowRetry;
             clone.Position = Position;
 
-            clone.Inputs.Parent = this;
-            clone.Outputs.Parent = this;
+            clone.Inputs.Parent = clone;
+            clone.Outputs.Parent = clone;
 
             Inputs.IOs.Foreach(io =>
             {
@@ -223,7 +224,7 @@ namespace BradeZo.Model.TaskInfo
         public JObject Serialize()
         {
             JObject self = new JObject();
-            self.Add(new JProperty("Position", Position.ToString()));
+            self.Add(new JProperty("Position", Position.ToString(CultureInfo.InvariantCulture)));
             self.Add(new JProperty("Func", Func.Name));
             self.Add(new JProperty("ID", ID));
             self.Add(new JProperty("AllowRetry", AllowRetry));

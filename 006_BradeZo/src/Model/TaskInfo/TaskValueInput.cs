@@ -80,7 +80,7 @@ namespace BradeZo.Model.TaskInfo
             object str = "";
             // A null InitValue is written as an empty string.
             if (InitValue != null)
-                Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), Value,ref str);
+                Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), InitValue,ref str);
             ret.Add(new JProperty("Name", Name));
             ret.Add(new JProperty("Type", Type.FullName));
             ret.Add(new JProperty("InitValue", str));

@@ -7,6 +7,7 @@ using System;
 using System.CodeDom;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
@@ -68,7 +69,7 @@ namespace BradeZo.Model
             jObject.JsonAdd("BelongId", BelongId);
             // Stored as Point's text form and read back with ToObject<Point>, so both sides must
             // agree on that format.
-            jObject.JsonAdd("DotPosition", DotPosition.ToString());
+            jObject.JsonAdd("DotPosition", DotPosition.ToString(CultureInfo.InvariantCulture));
             return jObject;
         }
 
@@ -286,16 +287,16 @@ namespace BradeZo.Model
         public static Point ConvertFromDotCoordinate(this DotInfo dot, Point pos)
         {
             if (dot == null) return pos;
-            // The same rotation matrix and flips are applied first, then the origin is added. At
+            // The flips are undone first, then the inverse rotation, then the origin is added. At
             // angle 0 with no flips and origin (10,20), (5,5) gives (15,25).
             Point v = pos;
             if (dot.BelongDot != null)
             {
                 var angle = dot.BelongDot.ReferenceAngle / 180.0 * Math.PI;
-                v = new Point(v.X * Math.Cos(angle) + v.Y * Math.Sin(angle), v.Y * Math.Cos(angle) - v.X * Math.Sin(angle));
-
                 if (dot.BelongDot.XAxisInvert == true) v = new Point(v.X * -1, v.Y);
                 if (dot.BelongDot.YAxisInvert == true) v = new Point(v.X, v.Y * -1);
+
+                v = new Point(v.X * Math.Cos(angle) - v.Y * Math.Sin(angle), v.X * Math.Sin(angle) + v.Y * Math.Cos(angle));
             }
             return new Point(v.X + dot.DotPosition.X, v.Y + dot.DotPosition.Y);
         }

@@ -55,7 +55,7 @@ namespace BradeZo.Modules.APIDocuments
 
                 if (Index != History.Count - 1)
                 {
-                    if (Index + 1 < History.Count - 1)
+                    if (Index + 1 < History.Count)
                         History.RemoveRange(Index + 1, History.Count - (Index + 1));
                 }
                 // The new entry becomes the current one.
@@ -535,7 +535,7 @@ namespace BradeZo.Modules.APIDocuments
                     nv.Refresh();
 
                     List<XElement> eleList = new List<XElement>();
-                    var fullName = t.FullName.Replace("+", ".");
+                    var fullName = t.FullName == null ? t.Namespace + "." + t.Name : t.FullName.Replace("+", ".");
                     string fullKey = $"T:{fullName}";
                     CodeAnalysis_Parser.SearchWholeElements(APIGlobal.Instance.XmlDoc.Root, eleList, fullKey);
                     var markers = Match(eleList, fullKey);
@@ -629,7 +629,7 @@ namespace BradeZo.Modules.APIDocuments
                             ThreadInvoker.Instance.RunByUiThread(() =>
                             {
                                 var arrays = responseJobj["data"] as JArray;
-                                if (arrays.Count > 0)
+                                if (arrays.Count > 0 && SP_Contaniner.Children.Contains(nv))
                                 {
                                     foreach (JToken token in arrays)
                                     {
@@ -920,9 +920,10 @@ namespace BradeZo.Modules.APIDocuments
                 cancellationTokenSource = null;
             }
             cancellationTokenSource = new CancellationTokenSource();
+            var searchToken = cancellationTokenSource.Token;
             SrearhTask = Task.Run(async () =>
             {
-                while (true)
+                while (!searchToken.IsCancellationRequested)
                 {
                     // A search needs at least 3 characters and text that differs from the last
                     // searched text. Shorter input leaves the drop-down as it was.
@@ -1046,7 +1047,7 @@ namespace BradeZo.Modules.APIDocuments
                 // A node counts as hot only when its FullName equals a stored name exactly.
                 infoItemContainer.HotFlag = Hots.Where(x => x == infoItemContainer.FullName).Any();
 
-                if (CheckManager())
+                if (CheckManager() && QueryRes != null)
                 {
                     // filter by database
                     if (QueryRes.Where(x => x.DValues.Where(y => y.Value.ToString() == infoItemContainer.FullName).Any()).Any())
@@ -1070,7 +1071,7 @@ namespace BradeZo.Modules.APIDocuments
                         Object = info.Type
                     };
                     enumMember.HotFlag = Hots.Where(x => x == enumMember.FullName).Any();
-                    if (CheckManager())
+                    if (CheckManager() && QueryRes != null)
                     {
                         // filter by database
                         if (QueryRes.Where(x => x.DValues.Where(y => y.Value.ToString() == enumMember.FullName).Any()).Any())
@@ -1093,7 +1094,7 @@ namespace BradeZo.Modules.APIDocuments
                     };
                     typeMember.HotFlag = Hots.Where(x => x == typeMember.FullName).Any();
 
-                    if (CheckManager())
+                    if (CheckManager() && QueryRes != null)
                     {
                         // filter by database
                         if (QueryRes.Where(x => x.DValues.Where(y => y.Value.ToString() == typeMember.FullName).Any()).Any())
@@ -1129,7 +1130,7 @@ namespace BradeZo.Modules.APIDocuments
                             Object = _interface
                         };
                         propertyMember.HotFlag = Hots.Where(x => x == propertyMember.FullName).Any();
-                        if (CheckManager())
+                        if (CheckManager() && QueryRes != null)
                         {
                             // filter by database
                             if (QueryRes.Where(x => x.DValues.Where(y => y.Value.ToString() == propertyMember.FullName).Any()).Any())
@@ -1150,7 +1151,7 @@ namespace BradeZo.Modules.APIDocuments
                             Object = mi
                         };
                         propertyMember.HotFlag = Hots.Where(x => x == propertyMember.FullName).Any();
-                        if (CheckManager())
+                        if (CheckManager() && QueryRes != null)
                         {
                             // filter by database
                             if (QueryRes.Where(x => x.DValues.Where(y => y.Value.ToString() == propertyMember.FullName).Any()).Any())
@@ -1171,7 +1172,7 @@ namespace BradeZo.Modules.APIDocuments
                             Object = mi
                         };
                         methodMember.HotFlag = Hots.Where(x => x == methodMember.FullName).Any();
-                        if (CheckManager())
+                        if (CheckManager() && QueryRes != null)
                         {
                             // filter by database
                             if (QueryRes.Where(x => x.DValues.Where(y => y.Value.ToString() == methodMember.FullName).Any()).Any())
@@ -1192,7 +1193,7 @@ namespace BradeZo.Modules.APIDocuments
                             Object = mi
                         };
                         eventdMember.HotFlag = Hots.Where(x => x == eventdMember.FullName).Any();
-                        if (CheckManager())
+                        if (CheckManager() && QueryRes != null)
                         {
                             // filter by database
                             if (QueryRes.Where(x => x.DValues.Where(y => y.Value.ToString() == eventdMember.FullName).Any()).Any())
@@ -1417,14 +1418,13 @@ namespace BradeZo.Modules.APIDocuments
             }
             else
             {
-                // A window still sitting exactly on the work area is restored to 800x600 centred
-                // on the work area's size. With a 1920x1040 work area that gives Left 560 and Top
-                // 220. If the window was moved since maximizing, it goes back to the saved bounds
-                // instead.
-                if (this.Left == System.Windows.SystemParameters.WorkArea.Left &&
-                    this.Top == System.Windows.SystemParameters.WorkArea.Top &&
-                    this.Height == System.Windows.SystemParameters.WorkArea.Height &&
-                    this.Width == System.Windows.SystemParameters.WorkArea.Width)
+                // Saved bounds sitting exactly on the work area give 800x600 centred on the work
+                // area's size. With a 1920x1040 work area that gives Left 560 and Top 220.
+                // Otherwise the window goes back to the saved bounds.
+                if (leftPrev == System.Windows.SystemParameters.WorkArea.Left &&
+                    topPrev == System.Windows.SystemParameters.WorkArea.Top &&
+                    heightPrev == System.Windows.SystemParameters.WorkArea.Height &&
+                    widthPrev == System.Windows.SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;
@@ -1465,6 +1465,7 @@ namespace BradeZo.Modules.APIDocuments
         private void Window_Unloaded(object sender, System.Windows.RoutedEventArgs e)
         {
             CB_Search.RemoveHandler(System.Windows.Controls.Primitives.TextBoxBase.TextChangedEvent, textChanged);
+            cancellationTokenSource?.Cancel();
         }
 
         /// <summary>

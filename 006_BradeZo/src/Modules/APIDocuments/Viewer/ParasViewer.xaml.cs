@@ -43,7 +43,7 @@ namespace BradeZo.Modules.APIDocuments.Viewer
                 if (MXI != null)
                 {
                     var myp = MXI.Param.Where(x => x.Name == para.Name).FirstOrDefault();
-                    singleParaViewer.Remarks = myp.Comment;
+                    if (myp != null) singleParaViewer.Remarks = myp.Comment;
                 }
                 this.SP_Contaniner.Children.Add(singleParaViewer);
                 singleParaViewer.Refresh();

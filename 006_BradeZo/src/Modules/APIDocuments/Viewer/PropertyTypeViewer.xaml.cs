@@ -39,7 +39,7 @@ namespace BradeZo.Modules.APIDocuments.Viewer
 
 
                 if (item.GetAccessors(true)[0].IsStatic) list.Add("static");
-                MethodInfo bmi = item.GetGetMethod(false);
+                MethodInfo bmi = item.GetGetMethod(true) ?? item.GetSetMethod(true);
 
                 // A getter whose base definition is another method overrides a base property.
                 if (bmi.GetBaseDefinition() != bmi) list.Add("override");

@@ -36,7 +36,7 @@ namespace BradeZo.Modules.APIDocuments.Viewer
         {
             List<string> tbs = new List<string>();
             tbs.Add("public");
-            if (Type.IsAbstract) tbs.Add("static");
+            if (Type.IsAbstract && Type.IsSealed) tbs.Add("static");
             tbs.Add("class");
             string typeName = APIDocGenerator.GetTypeNameAlias(Type);
             tbs.Add(typeName);

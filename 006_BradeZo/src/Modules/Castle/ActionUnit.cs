@@ -31,13 +31,13 @@ namespace BradeZo.Modules.Castle
                 Result = await GenerateBy.GenerateBy.Func.Invoke(this);
 
                 if (Parent.GenerateBy.WorkingFlow == Parent && Exception == null)
-                    GenerateBy.EntityResultString = Result.Value?.ToString();
+                    GenerateBy.EntityResultString = Result?.Value?.ToString();
                 else
                     GenerateBy.EntityResultString = Exception?.Message;
 
                 if (GenerateBy.GenerateBy.Classify.Name == "流程" || GenerateBy.GenerateBy.Classify.Name == "循环")
                 {
-                    if ((bool)Result?.Value)
+                    if (Result?.Value is true)
                     {
                         foreach (var unit in Units)
                         {

@@ -101,6 +101,7 @@ namespace BradeZo.Modules.Castle
 
         public bool Clear()
         {
+            UnitDefines.Clear();
             UnitDeinesClear?.Invoke(this, new UnitDeinesClearEventArgs());
             return true;
         }
@@ -113,7 +114,7 @@ namespace BradeZo.Modules.Castle
         public JObject Serialize()
         {
             JObject res = new JObject();
-            res.Add(new JProperty("FuncName", GenerateBy.Name));
+            res.Add(new JProperty("FuncName", GenerateBy?.Name));
             res.Add(new JProperty("ID", ID));
             res.Add(new JProperty("Enable", Enable));
             res.Add(new JProperty("Comments", Comments));
@@ -159,7 +160,7 @@ namespace BradeZo.Modules.Castle
                 var jobjTmp = item as JObject;
                 var pr = new ParaRelation();
                 pr.DefineParent = this;
-                pr.GenerateBy = funcDefine.ParasDefine.Where(x => x.Name == jobjTmp["DefineName"].ToString()).FirstOrDefault();
+                pr.GenerateBy = funcDefine?.ParasDefine.Where(x => x.Name == jobjTmp["DefineName"].ToString()).FirstOrDefault();
                 pr.Deserialize(this, jobjTmp);
                 ParaRelations.Add(pr);
             }

@@ -45,6 +45,7 @@ namespace BradeZo.Modules.Castle.Controls
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            ChildrenContainer.Children.Clear();
             foreach(var child in this.WorkFlowDefine.UnitDefines)
             {
                 var childView = new ActionUnitView();

@@ -59,9 +59,20 @@ namespace BradeZo.Modules.Castle
             Name = jobj["Name"].ToString();
             ShowName = jobj["ShowName"]?.ToString();
             if(jobj["ValueType"]!= null)
-                ValueType = Type.GetType(jobj["ValueType"].ToString());
+                ValueType = Type.GetType(jobj["ValueType"].ToString()) ?? FindLoadedType(jobj["ValueType"].ToString());
             if (ValueType != null)
                 DefaultValue = CoreHelper.fromString(jobj["DefaultValue"].ToString(), ValueType, null);
+        }
+
+        private static Type FindLoadedType(string typeName)
+        {
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = asm.GetType(typeName);
+                if (t != null)
+                    return t;
+            }
+            return null;
         }
 
         public void Dispose()

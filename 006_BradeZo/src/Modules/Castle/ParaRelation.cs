@@ -5,6 +5,7 @@ using BradeZo.Viewer.View;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace BradeZo.Modules.Castle
@@ -73,10 +74,12 @@ namespace BradeZo.Modules.Castle
         }
 
         public Func<UnitCollection, ParaCollection, object> DoExpression { get; set; }
+        private int expressionVersion = 0;
         public async Task GenerateExpression()
         {
             if (ParaType == ParaTypeEnum.Expression)
             {
+                var version = Interlocked.Increment(ref expressionVersion);
                 var expression =  RelationExpression;
                 while (true)
                 {
@@ -103,12 +106,17 @@ namespace BradeZo.Modules.Castle
                 }
                 try
                 {
-                    this.DoExpression = await Microsoft.CodeAnalysis.CSharp.Scripting.CSharpScript.EvaluateAsync<Func<UnitCollection, ParaCollection, object>>(@"(blocks,paras) => " + expression, options);
-                    ExpressionFault = false;
+                    var compiled = await Microsoft.CodeAnalysis.CSharp.Scripting.CSharpScript.EvaluateAsync<Func<UnitCollection, ParaCollection, object>>(@"(blocks,paras) => " + expression, options);
+                    if (version == Volatile.Read(ref expressionVersion))
+                    {
+                        this.DoExpression = compiled;
+                        ExpressionFault = false;
+                    }
                 }
                 catch (Exception)
                 {
-                    ExpressionFault = true;
+                    if (version == Volatile.Read(ref expressionVersion))
+                        ExpressionFault = true;
                 }
                 finally
                 {

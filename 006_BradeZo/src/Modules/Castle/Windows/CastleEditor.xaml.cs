@@ -325,9 +325,17 @@ namespace BradeZo.Modules.Castle.Windows
                 if (File.Exists(filePath))
                 {
                     string data = File.ReadAllText(filePath);
-                    JObject jo = JObject.Parse(data);
                     WorkFlowDefine workFlow = new WorkFlowDefine();
-                    workFlow.Deserialize(null, jo);
+                    try
+                    {
+                        JObject jo = JObject.Parse(data);
+                        workFlow.Deserialize(null, jo);
+                    }
+                    catch
+                    {
+                        MessageBox.Show("导入文件无法解析！", "警告");
+                        return;
+                    }
                     // Names are compared exactly, case included. On a clash nothing is added and
                     // the file is not imported.
                     var existModel = Global.Instance.WorkFlowDefines.Where(x => x.Name == workFlow.Name).FirstOrDefault();
@@ -352,10 +360,10 @@ namespace BradeZo.Modules.Castle.Windows
             string data = "";
             if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                var jo = Global.Instance.CurrentEditWorkFlow.Serialize();
                 try
                 {
                     // Serialization or write errors are caught and produce no message.
+                    var jo = Global.Instance.CurrentEditWorkFlow.Serialize();
                     string data1 = jo.ToString(Formatting.Indented);
                     string path = sfd.FileName;
                     File.WriteAllText(sfd.FileName, data1);
@@ -415,10 +423,10 @@ namespace BradeZo.Modules.Castle.Windows
             }
             else
             {
-                // If the window still exactly fills the work area, it falls back to a centered
+                // If the saved bounds exactly fill the work area, it falls back to a centered
                 // 800x600. For a 1920x1040 work area that gives Left 560 and Top 220. Otherwise
                 // the bounds saved before maximizing are restored.
-                if (Left == SystemParameters.WorkArea.Left && Top == SystemParameters.WorkArea.Top && Height == SystemParameters.WorkArea.Height && Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     Width = 800;
                     Height = 600;

@@ -194,10 +194,11 @@ namespace BradeZo.Modules.Castle.Windows
                 cmbTextBox.Focus();
                 if (!string.IsNullOrEmpty(text))
                 {
+                    int caretIndex = cmbTextBox.CaretIndex;
                     SrearhTask = Task<List<SearchItem>>.Factory.StartNew(() =>
                     {
                         var result = new List<SearchItem>();
-                        int caret = cmbTextBox.CaretIndex;
+                        int caret = caretIndex;
                         if (text != "")
                         {
                             // Segments are split on comma, equals and space, and scaret holds each

@@ -91,6 +91,7 @@ namespace BradeZo.Modules.Castle
 
         public bool Clear()
         {
+            UnitDefines.Clear();
             Blocks.Clear();
             UnitDeinesClear?.Invoke(this, new UnitDeinesClearEventArgs());
             return true;

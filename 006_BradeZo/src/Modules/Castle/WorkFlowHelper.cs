@@ -44,14 +44,14 @@ namespace BradeZo.Modules.Castle
         {
             // The innermost call runs first, so the parameters are added in the order condition,
             // atLeastOnce, interval.
-            AddParaDefine<bool>(AddParaDefine<bool>(AddParaDefine<bool>(FunctionFactory("循环", "While", true, async unit =>
+            AddParaDefine<double>(AddParaDefine<bool>(AddParaDefine<bool>(FunctionFactory("循环", "While", true, async unit =>
             {
                 return new Result();
-            }),"condition","循环条件",false),"atLeastOnce","至少执行一次",false),"interval","循环时间间隔",false);
-            AddParaDefine<bool>(AddParaDefine<bool>(AddParaDefine<bool>(FunctionFactory("循环", "For", true, async unit =>
+            }),"condition","循环条件",false),"atLeastOnce","至少执行一次",false),"interval","循环时间间隔");
+            AddParaDefine<double>(AddParaDefine<bool>(AddParaDefine<double>(FunctionFactory("循环", "For", true, async unit =>
             {
                 return new Result();
-            }),"initValue","起始值",false),"condition", "循环条件", false),"step","步进值",false);
+            }),"initValue","起始值"),"condition", "循环条件", false),"step","步进值");
 
             ///跳过后续循环体内内容,从条件判断处重新开始计算
             FunctionFactory("循环", "Continue[略过后续重新循环]", false, async unit =>
@@ -83,7 +83,7 @@ namespace BradeZo.Modules.Castle
             AddParaDefine<bool>(FunctionFactory("流程", "ELSE-IF", true, async unit =>
             {
                 ///上一个分支未满足时才进行条件判定
-                if (!(bool)unit.Prev.Result?.Value)
+                if (unit.Prev.Result?.Value is not true)
                 {
                     bool value = DDatabaseHelper.ToObject<bool>(unit["condition"]);
                     return new Result() { Value = value };
@@ -103,7 +103,7 @@ namespace BradeZo.Modules.Castle
 
             AddParaDefine<bool>(FunctionFactory("流程", "ELSE", true, async unit =>
             {
-                if (!(bool)unit.Prev.Result?.Value)
+                if (unit.Prev.Result?.Value is not true)
                     return new Result() { Value = true };
                 return new Result() { Value = false};
             }, (unit) =>

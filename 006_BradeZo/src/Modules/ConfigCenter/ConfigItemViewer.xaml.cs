@@ -80,11 +80,15 @@ namespace BradeZo.Modules.ConfigCenter
         {
             if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
             {
+                int index = e.NewStartingIndex;
                 foreach (ConfigItem item in e.NewItems.Cast<ConfigItem>())
                 {
                     ConfigItemViewer viewer = new ConfigItemViewer(ParentView);
                     viewer.Item = item;
-                    Container.Children.Add(viewer);
+                    if (index >= 0 && index <= Container.Children.Count)
+                        Container.Children.Insert(index++, viewer);
+                    else
+                        Container.Children.Add(viewer);
                 }
             }
             else

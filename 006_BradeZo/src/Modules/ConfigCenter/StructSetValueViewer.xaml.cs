@@ -58,6 +58,8 @@ namespace BradeZo.Modules.ConfigCenter
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Config must be set before the control loads.
+            SP_ColumnDefined.Children.Clear();
+            RefreshExpandEvent = null;
             RenderItem(SP_ColumnDefined, Config.Root);
         }
 

@@ -134,6 +134,7 @@ namespace BradeZo.Modules.DataParserViewer
                     button.Click -= Button_Click;
                 }
                 SP_Paras.Children.Clear();
+                this.buttonPrev = null!;
                 int i = 0;
                 foreach (var item in selectedDataParser.Roots)
                 {
@@ -160,8 +161,11 @@ namespace BradeZo.Modules.DataParserViewer
                     SP_Paras.Children.Add(button);
                     i++;
                 }
-                this.buttonPrev.Background = btnBackActive;
-                this.buttonPrev.Foreground = btnForwardActive;
+                if (this.buttonPrev != null)
+                {
+                    this.buttonPrev.Background = btnBackActive;
+                    this.buttonPrev.Foreground = btnForwardActive;
+                }
                 scrolls.ScrollToEnd();
                 ShowNormal(selectedDataParser.Roots.LastOrDefault());
             }
@@ -183,7 +187,7 @@ namespace BradeZo.Modules.DataParserViewer
             mcFlowDoc.LineHeight = 2;
             // Colouring works line by line, so the text is expected to hold one name, value or
             // bracket per line. A null FromJson shows an empty document.
-            var fromJson = root.FromJson?.ToString();
+            var fromJson = root?.FromJson?.ToString();
             if (fromJson != null)
             {
                 bool u_flag = true;

@@ -490,7 +490,7 @@ namespace BradeZo.Modules.Database
                 f["originAccount"] = e.OriginAccount;
                 f["currentAccount"] = e.CurrentAccount;
                 f["operate"] = "";
-                f["success"] = false;
+                f["success"] = true;
             });
         }
 

@@ -83,31 +83,36 @@ namespace BradeZo.Modules.Database.DB {
                 List<DValueCollection> removes = new();
                 while (true) {
                     removes.Clear();
+                    try {
                     lock (lockDValues) {
                         using MySqlConnection cn = new MySqlConnection(ConnectionString);
                         cn.Open();
+                        cn.ChangeDatabase(DbName);
                         using MySqlTransaction transaction = cn.BeginTransaction();
                         var groups = DValues.GroupBy(x => x.Table);
                         foreach (var group in groups) {
                             var inserts = group.Where(x => x.Operator == DValueCollection.OperatorEnum.Insert).ToList();
                             var updates = group.Where(x => x.Operator == DValueCollection.OperatorEnum.Update).ToList();
                             foreach (var insert in inserts) {
-                                InsertManyInternal(cn, transaction, group.Key, (l) => {
+                                if (InsertManyInternal(cn, transaction, group.Key, (l) => {
                                     l.Add(insert);
+                                }).GetAwaiter().GetResult())
                                     removes.Add(insert);
-                                });
                             }
                             foreach (var update in updates) {
-                                UpdateManyInternal(cn, transaction, group.Key, (l) => {
+                                if (UpdateManyInternal(cn, transaction, group.Key, (l) => {
                                     l.Add(update);
+                                }).GetAwaiter().GetResult())
                                     removes.Add(update);
-                                });
                             }
                         }
                         transaction.Commit();
                         foreach (var remove in removes) {
                             DValues.Remove(remove);
                         }
+                    }
+                    }
+                    catch {
                     }
                     await Task.Delay(500);
                     if(breakFlag) break;
@@ -254,7 +259,7 @@ namespace BradeZo.Modules.Database.DB {
                 cmd.CommandText = $"CREATE TABLE IF NOT EXISTS `{tbl}` ({createStr})";
                 int r1 = cmd.ExecuteNonQuery();
 
-                if (r1 != 0)
+                if (r1 >= 0)
                     return true;
 
             }

@@ -118,8 +118,10 @@ namespace BradeZo.Modules.Database.DB {
                 List<DValueCollection> removes = new List<DValueCollection>();
                 while (true) {
                     removes.Clear();
+                    try {
                     using (var cn = new SqlConnection(ConnectionString)) {
                         cn.Open();
+                        cn.ChangeDatabase(DbName);
                         using var transaction = cn.BeginTransaction();
                         List<IGrouping<string, DValueCollection>> groups;
                         lock (lockDValues) {
@@ -128,24 +130,19 @@ namespace BradeZo.Modules.Database.DB {
                         foreach (var group in groups) {
                             List<DValueCollection> inserts = group.Where(x => x.Operator == DValueCollection.OperatorEnum.Insert).ToList();
                             List<DValueCollection> updates = group.Where(x => x.Operator == DValueCollection.OperatorEnum.Update).ToList();
-                            await InsertManyInternal(cn, transaction, group.Key, l => {
-                                lock (lockDValues) {
-                                    foreach (var item in inserts) {
-                                        l.Add(item);
-                                        removes.Add(item);
-                                    }
-                                }
-                            });
-                            await UpdateManyInternal(cn, transaction, group.Key, l => {
-                                lock (lockDValues) {
-                                    foreach (var item in updates) {
-                                        l.Add(item);
-                                        removes.Add(item);
-                                    }
-                                }
-                            });
+                            foreach (var item in inserts) {
+                                if (await InsertManyInternal(cn, transaction, group.Key, l => l.Add(item)))
+                                    removes.Add(item);
+                            }
+                            foreach (var item in updates) {
+                                if (await UpdateManyInternal(cn, transaction, group.Key, l => l.Add(item)))
+                                    removes.Add(item);
+                            }
                         }
                         await transaction.CommitAsync();
+                    }
+                    } catch {
+                        removes.Clear();
                     }
                     lock (lockDValues) {
                         foreach (var item in removes) {
@@ -656,7 +653,7 @@ namespace BradeZo.Modules.Database.DB {
                     string valuesStr = string.Join(",", valuelist.Select(x => x != null ? DDatabaseHelper.AutoAddQuotation(DDatabaseHelper.ObjToString(x, fieldsConfig), fieldsConfig, x) : null));
 
                     using (var cmdTmp = cn.CreateCommand()) {
-                        cmdTmp.CommandText = string.Format("replace into {0} ({1}) values ({2})", tbl, fieldsStr, valuesStr);
+                        cmdTmp.CommandText = string.Format("insert into {0} ({1}) values ({2})", tbl, fieldsStr, valuesStr);
                         cmdTmp.Transaction = transaction;
                         await cmdTmp.ExecuteNonQueryAsync();
                     }

@@ -130,11 +130,11 @@ namespace BradeZo.Modules.Database
             }
             else if (_value.GetType() == typeof(double))
             {
-                str = ((double)_value).ToString("0.000000");
+                str = ((double)_value).ToString("0.000000", System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (_value.GetType() == typeof(float))
             {
-                str = ((float)_value).ToString("0.000000");
+                str = ((float)_value).ToString("0.000000", System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (_value.GetType() == typeof(string) || _value.GetType() == typeof(bool))
             {
@@ -142,7 +142,7 @@ namespace BradeZo.Modules.Database
             }
             else if (_value.IsNumber())
             {
-                str = _value.ToString();
+                str = Convert.ToString(_value, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (_value.GetType().IsEnum)
             {
@@ -290,10 +290,13 @@ namespace BradeZo.Modules.Database
             }
             else if (type.GetInterfaces().Contains(typeof(ISerialize)))
             {
-                var jObject = JObject.Parse(obj.ToString());
-                var baseModel = Activator.CreateInstance(type) as ISerialize;
-                baseModel.Deserialize(obj, jObject);
-                return (T)(object)baseModel;
+                if (obj.ToString() != "")
+                {
+                    var jObject = JObject.Parse(obj.ToString());
+                    var baseModel = Activator.CreateInstance(type) as ISerialize;
+                    baseModel.Deserialize(obj, jObject);
+                    return (T)(object)baseModel;
+                }
             }
             else
             {
@@ -622,13 +625,13 @@ namespace BradeZo.Modules.Database
             {
                 if (w != "" && w.IndexOf("where") == -1)
                     query = string.Format(@"select {0} from {1} where {2} {5} OFFSET {4} ROWS FETCH NEXT {3} ROWS ONLY ",
-                         select, tbl, w, startIdx + count, startIdx, order);
+                         select, tbl, w, count, startIdx, order);
                 else if (w != "" && w.IndexOf("where") != -1)
                     query = string.Format(@"select {0} from {1} {2} {5} OFFSET {4} ROWS FETCH NEXT {3} ROWS ONLY ",
-                         select, tbl, w, startIdx + count, startIdx, order);
+                         select, tbl, w, count, startIdx, order);
                 else
                     query = string.Format(@"select {0} from {1} {4} OFFSET {3} ROWS FETCH NEXT {2} ROWS ONLY ",
-                         select, tbl, startIdx + count, startIdx, order);
+                         select, tbl, count, startIdx, order);
 
             }
             else

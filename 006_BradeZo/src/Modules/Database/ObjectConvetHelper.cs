@@ -53,7 +53,7 @@ namespace BradeZo.Modules.Database
         {
             get
             {
-                var item = Converters.Where(x => x.SrcType == src && x.DestType == dest || x.SrcType == dest && x.DestType == src).FirstOrDefault();
+                var item = Converters.Where(x => x.SrcType == src && x.DestType == dest).FirstOrDefault();
                 return item;
             }
         }

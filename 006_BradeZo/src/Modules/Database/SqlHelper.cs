@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using BradeZo.Viewer.View;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 
 namespace BradeZo.Modules.Database
@@ -61,7 +62,7 @@ namespace BradeZo.Modules.Database
                  || type == typeof(decimal)
                )
             {
-                return val.ToString();
+                return Convert.ToString(val, CultureInfo.InvariantCulture);
             }
             else if (type == typeof(bool))
             {

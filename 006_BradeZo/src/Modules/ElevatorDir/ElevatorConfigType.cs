@@ -219,6 +219,8 @@ namespace BradeZo.Modules.ElevatorDir
                         return false;
                     if (para is Elevator elevator)
                     {
+                        if (CurrentFloor == null)
+                            return false;
                         // Any recorded riders are dropped before the car is called.
                         Placements.Clear();
                         // If the car is on another floor it is sent to the station's floor; if it
@@ -243,6 +245,8 @@ namespace BradeZo.Modules.ElevatorDir
                         return false;
                     if (para is Elevator elevator)
                     {
+                        if (CurrentFloor == null)
+                            return false;
                         // Succeeds only when the car is at the station's floor with its door open.
                         // Otherwise it moves the car or opens the door and returns false.
                         if (CurrentFloor.FloorNumber == elevator.ElevatorFloorDouble &&
@@ -272,7 +276,8 @@ namespace BradeZo.Modules.ElevatorDir
                 {
                     // Closes at whatever floor the car is on and clears keep-open. Always
                     // succeeds.
-                    CloseDoor(CurrentFloor.FloorNumber);
+                    if (CurrentFloor != null)
+                        CloseDoor(CurrentFloor.FloorNumber);
                     return true;
                 },
                 (res, user, para) =>
@@ -284,20 +289,23 @@ namespace BradeZo.Modules.ElevatorDir
                     {
 
                         #region 让出电梯                       
-                        if (agv.Location?.OnMarkPoint?.RelationSta is Elevator elevatorNow)
+                        if (CurrentFloor != null && agv.Location?.OnMarkPoint?.RelationSta is Elevator elevatorNow)
                         {
                             int idx = agv.CacheRoute.Stations.IndexOf(elevatorNow);
                             if (idx != -1)
                             {
                                 Elevator goEle = null;
-                                // Each match overwrites goEle, so it ends as the last Elevator
-                                // station after the current one, not the next. For route stations
-                                // [E1, A, E2, B, E3] with the vehicle at E1, goEle is E3.
+                                // goEle is the next Elevator station after the current one. For
+                                // route stations [E1, A, E2, B, E3] with the vehicle at E1, goEle
+                                // is E2.
                                 for (int i = idx + 1; i < agv.CacheRoute.Stations.Count; i++)
                                 {
                                     IStation sta = agv.CacheRoute.Stations[i];
                                     if (sta is Elevator ele2)
+                                    {
                                         goEle = ele2;
+                                        break;
+                                    }
                                 }
                                 if (goEle != null)
                                 {
@@ -308,6 +316,7 @@ namespace BradeZo.Modules.ElevatorDir
                                        CurrentFloor.Status != IElevatorType.DoorTypeStatusEnum.Closed)
                                     {                                       
                                         CloseDoor(elevatorNow.ElevatorFloorDouble);                                        
+                                        Placements.Remove(agv);
                                         AddPlacement(agv);
                                     }
                                     else
@@ -429,7 +438,8 @@ namespace BradeZo.Modules.ElevatorDir
                 if (Placements.Count > 0)
                 {
                     Placements.Foreach((placement) => {
-                        placement.Coordinate = curFloor.BindingElevator.Coordinate;
+                        if (curFloor.BindingElevator != null)
+                            placement.Coordinate = curFloor.BindingElevator.Coordinate;
                         if (placement is IItem placementItem)
                             placementItem.View.CalcBound();
                         placement.Location.SetLocation(LocationInfo.LocationTypeEnum.Unknown, null, null);

@@ -29,6 +29,7 @@ namespace BradeZo.Modules.FloorViewer
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            Panel.Children.Clear();
             foreach (INetwork fl in Global.Instance.WareHouseNetworks)
             {
                 FloorViewerItem? fi = new FloorViewerItem();

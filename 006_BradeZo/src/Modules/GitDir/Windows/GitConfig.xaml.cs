@@ -160,9 +160,9 @@ namespace BradeZo.Modules.GitDir.Windows
                         // that was just selected.
                         git.Instance.GetComments(selecttedProject.ID.ToString(), git.Instance.Branchs?.FirstOrDefault()?.name, (commits) =>
                         {
-                            git.Instance.Commits.Clear();
                             ThreadInvoker.Instance.RunByUiThread(() =>
                             {
+                                git.Instance.Commits.Clear();
                                 foreach (var c in commits)
                                 {
                                     git.Instance.Commits.Add(c);
@@ -195,6 +195,11 @@ namespace BradeZo.Modules.GitDir.Windows
             {
                 ThreadInvoker.Instance.RunByUiThread(() =>
                 {
+                    git.Instance.Commits.Clear();
+                    foreach (var c in commits)
+                    {
+                        git.Instance.Commits.Add(c);
+                    }
                     if (LV_Comments.Items?.Count>0) LV_Comments.SelectedIndex = 0;
                     LV_Comments.SelectedIndex = -1;
                     selecttedProject.CurrentCommit = null;
@@ -467,10 +472,10 @@ namespace BradeZo.Modules.GitDir.Windows
             }
             else
             {
-                // If the window still exactly fills the work area, the saved bounds would change
+                // If the saved bounds already fill the work area, restoring them would change
                 // nothing. It falls back to 800×600 centred instead: on a 1920×1040 work area that
                 // is Left 560 and Top 220.
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     // Width and Height are set before Left and Top because the centring reads
                     // this.Width and this.Height.

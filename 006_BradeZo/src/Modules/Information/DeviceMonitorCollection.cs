@@ -224,8 +224,8 @@ namespace BradeZo.Modules.Information
 
             #region 找出监视器
             // Snapshot taken before the inserts below, so the replacement entities are not removed
-            // later. Templates with this name are included too.
-            var deviceMonitorEntityToRemove = DeviceMonitors.Where(x => (x.Name == monitorName || x.Name == CoreHelper.Map(monitorName))).ToList();
+            // later. Templates with this name are included too, except the AGV template.
+            var deviceMonitorEntityToRemove = DeviceMonitors.Where(x => (x.Name == monitorName || x.Name == CoreHelper.Map(monitorName)) && x != agvMonitor).ToList();
             #endregion
             var marilList = new List<(int,DeviceMonitor)>();
 

@@ -568,7 +568,8 @@ namespace BradeZo.Modules
                             }
 
                             // A declaration line already held by any control's FunctionInfo is not
-                            // registered again; the match is against the first line of its Define.
+                            // registered again; that FunctionInfo is shared with this control. The
+                            // match is against the first line of its Define.
                             // Inherited functions reach the control later through its parent.
                             if (line.StartsWith("this.") && line.IndexOf("= function") != -1)
                             {
@@ -585,7 +586,7 @@ namespace BradeZo.Modules
                                 }
                                 else
                                 {
-
+                                    controlInfo.Functions.Add(find);
                                 }
                             }
 

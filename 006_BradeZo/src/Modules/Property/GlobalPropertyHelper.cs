@@ -79,19 +79,16 @@ namespace BradeZo.Modules.Property
             string keyName = "PropertyShow";
             var f_pro = gproperty.OwnerType.GetProperty(keyName, BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             PropertyDetailCollection pdc = f_pro?.GetValue(null) as PropertyDetailCollection;
-            // With no PropertyShow collection, nothing is removed: no save entry and no global
-            // registration.
-            if (pdc == null) return;
-            
-            pdc.Map.Remove(pdc.TypeName + gproperty.Name);
+            // With no PropertyShow collection, there is no display entry to remove.
+            if (pdc != null)
+                pdc.Map.Remove(pdc.TypeName + gproperty.Name);
 
             keyName = "PropertySave";
             f_pro = gproperty.OwnerType.GetProperty(keyName, BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             pdc = f_pro?.GetValue(null) as PropertyDetailCollection;
-            // Without a PropertySave collection, the display entry is already gone but the
-            // property stays in the global collection.
-            if (pdc == null) return;
-            pdc.Map.Remove(pdc.TypeName + gproperty.Name);
+            // Without a PropertySave collection, there is no save entry to remove.
+            if (pdc != null)
+                pdc.Map.Remove(pdc.TypeName + gproperty.Name);
 
             GlobalPropertyCollection.Instance.Remove(gproperty);
         }

@@ -63,7 +63,7 @@ namespace BradeZo.Modules.QACenter
                 // If the saved bounds already fill the work area, restoring them would change
                 // nothing. The window then falls back to 800×600, centered; for example, a
                 // 1920-wide area gives Left = 960 − 400 = 560.
-                if (Left == SystemParameters.WorkArea.Left && Top == SystemParameters.WorkArea.Top && Height == SystemParameters.WorkArea.Height && Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     Width = 800;
                     Height = 600;

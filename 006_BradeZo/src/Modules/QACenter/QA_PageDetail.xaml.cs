@@ -417,7 +417,7 @@ namespace BradeZo.Modules.QACenter
                 param.Add("SN", Global.Instance.SN);
                 param.Add("TopicId", Root["id"].ToObject<int>());
                 param.Add("Keywords", HttpUtility.UrlEncode((TB_Keywords).Text, Encoding.UTF8));
-                param.Add("TutorialRatio", Convert.ToDouble((TB_TutorialRatio).Text));
+                param.Add("TutorialRatio", double.TryParse((TB_TutorialRatio).Text, out double ratio) ? (JToken)new JValue(ratio) : Root["tutorialratio"]);
                 param.Add("Online", Convert.ToDouble((CBK_Online.IsChecked.GetValueOrDefault() ? 1 : 0)));
                 param.Add("Classifies", HttpUtility.UrlEncode(String.Join(';', clasifies)));
                 string json = JsonConvert.SerializeObject(param, Newtonsoft.Json.Formatting.Indented);

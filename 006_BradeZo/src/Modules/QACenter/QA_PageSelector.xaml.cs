@@ -64,7 +64,7 @@ namespace BradeZo.Modules.QACenter
                 Count = count;
                 SP_Number.Children.Clear();
                 if (CurrentPage < 1)
-                    CurrentPage = 0;
+                    CurrentPage = 1;
 
                 // Keeps the current page within the new total, e.g. page 9 becomes 7 when the
                 // count drops to 7.

@@ -123,6 +123,11 @@ namespace BradeZo.Modules.QACenter
                                 Dispatch.ThreadInvoker.Instance.RunByUiThread(() =>
                                 {
                                     LoadingImg.Visibility = Visibility.Collapsed;
+                                    if (t.IsFaulted || t.IsCanceled || !File.Exists(imageName))
+                                    {
+                                        BorderImage.Visibility = Visibility.Collapsed;
+                                        return;
+                                    }
                                     double actualWidth = RightGrid.ActualWidth;
                                     BorderContent.Visibility = Visibility.Collapsed;
                                     BorderImage.Width = double.NaN;

@@ -125,6 +125,11 @@ namespace BradeZo.Modules.QACenter
                                 ThreadInvoker.Instance.RunByUiThread(() =>
                                 {
                                     LoadingImg.Visibility = Visibility.Collapsed;
+                                    if (t.IsFaulted || t.IsCanceled || !File.Exists(imageName))
+                                    {
+                                        BorderImage.Visibility = Visibility.Collapsed;
+                                        return;
+                                    }
 
                                     double actImgWidth = RightGrid.ActualWidth;
                                         BorderContent.Visibility = Visibility.Collapsed;

@@ -259,10 +259,13 @@ namespace BradeZo.Modules.Recorder
             if (!breakFlag)
             {
                 breakFlag = true;
-                cancellationTokenSource?.Cancel();
                 // Closes the "infos" array opened in the loop and the header object left open
-                // after trimming its closing brace.
-                File.AppendAllText(SavePath, "]\r\n}\r\n");
+                // after trimming its closing brace, once the loop has made its last write.
+                task?.ContinueWith(t =>
+                {
+                    cancellationTokenSource?.Cancel();
+                    File.AppendAllText(SavePath, "]\r\n}\r\n");
+                });
             }
         }
     }

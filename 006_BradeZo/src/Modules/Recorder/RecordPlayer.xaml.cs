@@ -35,7 +35,7 @@ namespace BradeZo.Modules.Recorder
         public JObject Record { get; set; }
         /// <summary>
         /// Set when the window closes or unloads. The loop checks it once per snapshot, after the
-        /// progress update.
+        /// progress update, and while it waits in the pause loop.
         /// </summary>
         bool breakFlag = false;
         private Task task = null;
@@ -128,12 +128,16 @@ namespace BradeZo.Modules.Recorder
                                     // The playback task parks here while paused or while the
                                     // progress thumb is dragged. Seeking works by writing CurIdx
                                     // from the UI thread while the loop waits here. Once PlayFlag
-                                    // turns true, continue moves the loop on to CurIdx + 1.
-                                    while (!this.PlayFlag)
+                                    // turns true, the snapshot at CurIdx is read again and applied.
+                                    while (!this.PlayFlag && !this.breakFlag)
                                     {
                                         await Task.Delay((int)interval.Value);
                                     }
-                                    continue;
+                                    if (this.breakFlag)
+                                    {
+                                        break;
+                                    }
+                                    info = this.Infos[CurIdx];
                                 }
                                 // currentTime is shared with the UI callback below. It holds the
                                 // recorded time of the snapshot just applied.
@@ -813,10 +817,10 @@ namespace BradeZo.Modules.Recorder
                 // Clearing comes before the replay below so the warning list starts empty. Without
                 // it, every warning up to the seek point would be added a second time, because
                 // warnings are only ever appended.
-                Global.Instance.Delete();
-                DWarningCollection.Instance.Clear();
                 if (per > 0 && per <= 1)
                 {
+                    Global.Instance.Delete();
+                    DWarningCollection.Instance.Clear();
                     BarTrans.X = (double)p.X;
                     // t1 is the recorded time at the released fraction. Example: FirstTime
                     // 10:00:00 and LastTime 10:10:00 (600 s) with per 0.25 give ss = 150 and t1 =

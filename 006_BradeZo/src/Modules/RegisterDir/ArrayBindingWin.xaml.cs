@@ -53,7 +53,8 @@ namespace BradeZo.Modules.RegisterDir
             public ArrayInfo Parent { get; set; }
             public void Dispose()
             {
-                Object.PropertyChanged -= Object_PropertyChanged;
+                if (Object != null)
+                    Object.PropertyChanged -= Object_PropertyChanged;
             }
             public BradeZo.Viewer.View.ISDrawing Object { get; set; }
             public ArrayAnchorInfo()
@@ -242,9 +243,12 @@ namespace BradeZo.Modules.RegisterDir
                 // handlers. The drawings themselves stay in place.
                 foreach (ArrayAnchorInfo x in Anchors)
                 {
-                    x.Object.BelongArrayInfoID = Guid.Empty;
-                    x.Object.BelongArrayInfo = null;
-                    x.Object.ArrayInfoRole = ArrayInfoRoleEnum.None;
+                    if (x.Object != null)
+                    {
+                        x.Object.BelongArrayInfoID = Guid.Empty;
+                        x.Object.BelongArrayInfo = null;
+                        x.Object.ArrayInfoRole = ArrayInfoRoleEnum.None;
+                    }
                     x.Delete();
                 }
                 foreach (ArrayChildInfo x in Children)
@@ -349,6 +353,11 @@ namespace BradeZo.Modules.RegisterDir
                 {
 
                 }
+                if (Type == ArrayTypeEnum.D2 && AffineEnable)
+                {
+                    Rect = Vector2Helper.GetMinAreaFittingRectangle(Anchors.Where(x => x.Object != null).Select(x => x.Object.KeyPoint.ToVector()).ToList());
+                    Bound = Rect.CalcBound();
+                }
                 // Brings the children in line with the anchors' current positions once everything
                 // is linked.
                 Refresh();
@@ -437,7 +446,7 @@ namespace BradeZo.Modules.RegisterDir
                         {
                             #region --线性矩阵
                             // This branch does not recompute Rect. It classifies anchors against
-                            // whatever rectangle the last Generate or regular Refresh left, so the
+                            // whatever rectangle the last Generate, load or regular Refresh left, so the
                             // corner roles stay as first assigned.
                             var row1 = Anchors.OrderBy(x => BradeZo.Modules.Algorithm.GeometryHelper.Dist(x.Object.KeyPoint, Rect.SLine1.P1.ToPoint())).FirstOrDefault();
                             var row2 = Anchors.OrderBy(x => BradeZo.Modules.Algorithm.GeometryHelper.Dist(x.Object.KeyPoint, Rect.SLine1.P2.ToPoint())).FirstOrDefault();
@@ -529,10 +538,13 @@ namespace BradeZo.Modules.RegisterDir
                     // One invalidate on the first anchor stands for a redraw of the whole array.
                     if (Anchors?.Count > 0 && Anchors[0]?.Object != null)
                         Anchors[0].Object.SafeInvalidate();
-                    this.RefreshFlag = false;
                 }
                 catch (Exception)
                 {
+                }
+                finally
+                {
+                    this.RefreshFlag = false;
                 }
                 
             }

@@ -111,6 +111,7 @@ namespace BradeZo.Modules.RegisterDir
                     if (ThemeConfig.Instance.CurrentLanguage == "中文") Global.MainWin.ChangeLocalization(Associate.GetApplicationDirectory() +  "\\Localizations\\中文.xaml");
                     else if (ThemeConfig.Instance.CurrentLanguage == "英文") Global.MainWin.ChangeLocalization(Associate.GetApplicationDirectory() +  "\\Localizations\\英文.xaml");
                 }
+                ThemeConfig.Instance.Save();
                 Global.MainWin.InvalidateArrange();
 
 

@@ -83,9 +83,9 @@ namespace BradeZo.Modules.RegisterDir
             // Reinserting at the same index matters because, among merged dictionaries, the later
             // one wins on duplicate keys.
             int index = Application.Current.Resources.MergedDictionaries.IndexOf(originDic);
-            // With no match, nothing is written or reloaded; only the ThemeConfig flags below are
-            // saved.
-            if (index != -1)
+            // With no match or no target file, nothing is written or reloaded; only the
+            // ThemeConfig flags below are saved.
+            if (index != -1 && !string.IsNullOrEmpty(filename))
             {
                 Application.Current.Resources.MergedDictionaries.Remove(originDic);
                 File.WriteAllText(filename, xamlFormat);

@@ -210,9 +210,12 @@ namespace BradeZo.Modules.ScriptEditor
 
 
                         // Runs whether Main returned or threw, so Running is cleared and the UI is
-                        // told the script stopped.
+                        // told the script stopped, unless Kill already did so or a newer run owns the entity.
                         try
                         {
+                            if (AbortFlag || RunThread != System.Threading.Thread.CurrentThread)
+                                return;
+
                             Running = false;
 
 
@@ -311,10 +314,7 @@ namespace BradeZo.Modules.ScriptEditor
                                 return;
 
                             //等待线程退出
-                            if (RunThread.ThreadState == System.Threading.ThreadState.Aborted)
-                            {
-
-                            }
+                            RunThread.Join(TimeSpan.FromSeconds(2 - routeTotalTimeofSpan));
                         });
 
                         task.Wait();

@@ -15,7 +15,7 @@ namespace BradeZo.Modules.ScriptEditor
         /// <summary>
         /// Every access to the collection goes through this lock.
         /// </summary>
-        private readonly object lockReferenceAssCollection = new object();
+        private static readonly object lockReferenceAssCollection = new object();
 
         //--------------------------------------------------------
         // コレクションの追加

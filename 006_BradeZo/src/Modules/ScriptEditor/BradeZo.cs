@@ -572,8 +572,15 @@ namespace BradeZo.Modules.ScriptEditor
                         // cleanup happens on both paths.
                         if (MethinfoKill != null)
                         {
-                            MethinfoKill.Invoke(instance, null);
-                            PublicAPI.Tools.trace("Kill the script [{0}]", project);
+                            try
+                            {
+                                MethinfoKill.Invoke(instance, null);
+                                PublicAPI.Tools.trace("Kill the script [{0}]", project);
+                            }
+                            catch (Exception ke)
+                            {
+                                PublicAPI.Tools.trace(ke.InnerException?.Message ?? ke.Message, 0);
+                            }
                         }
 
                     }));
@@ -644,7 +651,7 @@ namespace BradeZo.Modules.ScriptEditor
         public string[] Allfiles { get; set; }
 
         /// <summary>
-        /// Running, or any state that carries the Background flag, counts as running. Threads
+        /// Running, or any live state that carries the Background flag, counts as running. Threads
         /// started by RunMethod always carry that flag.
         /// </summary>
         public bool IsThreadRunning
@@ -658,7 +665,7 @@ namespace BradeZo.Modules.ScriptEditor
                 {
                     return true;
                 }
-                else if ((state & ThreadState.Background) != 0)
+                else if ((state & ThreadState.Background) != 0 && (state & (ThreadState.Stopped | ThreadState.Unstarted)) == 0)
                 {
                     return true;
                 }

@@ -1120,6 +1120,8 @@ namespace BradeZo.Modules.ScriptEditor
             {
                 projectInfo = projectInfoDic[project];
             }
+            if (workspace.CurrentSolution.ContainsProject(projectInfo.Id))
+                workspace.TryApplyChanges(workspace.CurrentSolution.RemoveProject(projectInfo.Id));
             projectItem = workspace.AddProject(projectInfo);
             foreach (var item in fileNames)
             {
@@ -1161,12 +1163,12 @@ namespace BradeZo.Modules.ScriptEditor
         /// <param name="fileNames"></param>
         public void RefreshProject(string[] fileNames)
         {
-            // ClearSolution empties the static workspace that all parser instances share, so
-            // projects added by any instance are removed, not only this one. If projectInfo is
-            // null the method returns with the workspace left empty.
-            workspace.ClearSolution();
+            // Only this instance's project is removed from the static workspace that all parser
+            // instances share. If projectInfo is null the method returns without changes.
             if (projectInfo == null)
                 return;
+            if (workspace.CurrentSolution.ContainsProject(projectInfo.Id))
+                workspace.TryApplyChanges(workspace.CurrentSolution.RemoveProject(projectInfo.Id));
             // Re-adding the stored projectInfo keeps the ProjectId; every document gets a new
             // DocumentId.
             projectItem = workspace.AddProject(projectInfo);
@@ -1258,10 +1260,16 @@ namespace BradeZo.Modules.ScriptEditor
 
                             for (int i = 0; i < LocalRefAssemblies.Count; i++)
                             {
-                                // Location is used as it is here, without the loader fallback
-                                // CreateWorkspace applies to in-memory assemblies.
-                                var mrf = InsertOrGetMetadataReferenceAssemblies_Static(LocalRefAssemblies[i].Location);
-                                MetadataReferenceAssemblies.Add(mrf);
+                                // In-memory assemblies use the same loader fallback as
+                                // CreateWorkspace; one that stays unresolved gets no reference.
+                                var location = LocalRefAssemblies[i].Location;
+                                if (location == "")
+                                    location = BradeZo.Model.Global.Instance.PCLoaderGlobal.GetAssemblyPath(LocalRefAssemblies[i]);
+                                if (location != "")
+                                {
+                                    var mrf = InsertOrGetMetadataReferenceAssemblies_Static(location);
+                                    MetadataReferenceAssemblies.Add(mrf);
+                                }
                             }
                         }
                     }

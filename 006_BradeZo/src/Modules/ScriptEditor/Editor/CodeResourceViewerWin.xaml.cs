@@ -89,9 +89,8 @@ namespace BradeZo.Modules.ScriptEditor.Editor
             if (structsInfo != null)
             {
                 currentCfg = Model.Global.Instance.ScriptEditor?.ScriptEditorCtrl?.GetCurrentCfg();
-                // The tree is rebuilt only while Structs is empty. Once a non-empty list is
-                // stored, later calls leave the tree as it is.
-                if (Structs?.Count == 0)
+                // The tree is rebuilt from the passed structure list on every call.
+                if (structsInfo.HasValue)
                 {
                     Structs = structsInfo.HasValue ? structsInfo.GetValueOrDefault().Item2 : null;//代码结构
                     SyntaxTree = structsInfo.HasValue ? structsInfo.GetValueOrDefault().Item1 : null;//代码树对象

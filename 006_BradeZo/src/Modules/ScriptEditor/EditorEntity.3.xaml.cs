@@ -95,7 +95,7 @@ namespace BradeZo.Modules.ScriptEditor
             }
             else if (e.Control && e.KeyCode == System.Windows.Forms.Keys.G)
             {
-                GoTo go = new GoTo((Scintilla)sender);
+                GoTo go = new GoTo(scintillaNet ?? ActiveDocument?.Scintilla?.Scintilla);
                 go.ShowGoToDialog();
                 e.SuppressKeyPress = true;
             }
@@ -175,6 +175,7 @@ namespace BradeZo.Modules.ScriptEditor
             List<DocumentForm> allDocuments = GetAllDocuments();
             foreach (DocumentForm item in allDocuments)
             {
+                if (string.IsNullOrEmpty(item.FilePath)) continue;
                 string filePath = item.FilePath.Substring(0, 1).ToLower() + item.FilePath.Substring(1);
                 if (filePath.Contains(configPath))
                 {

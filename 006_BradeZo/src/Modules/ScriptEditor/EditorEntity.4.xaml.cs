@@ -216,6 +216,8 @@ namespace BradeZo.Modules.ScriptEditor
 
             ActiveDocument.Scintilla.IndicatorCurrent = 0;
             ActiveDocument.Scintilla.IndicatorClearRange(0, ActiveDocument.Scintilla.TextLength);
+            ActiveDocument.Scintilla.IndicatorCurrent = 8;
+            ActiveDocument.Scintilla.IndicatorClearRange(0, ActiveDocument.Scintilla.TextLength);
 
             // All annotations are cleared before the matching ones are added again, so notes from
             // an earlier result do not linger.
@@ -755,7 +757,8 @@ namespace BradeZo.Modules.ScriptEditor
 
         private void incrementalSearchMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            ActiveDocument.FindReplace.ShowIncrementalSearch();
+            if (ActiveDocument != null)
+                ActiveDocument.FindReplace.ShowIncrementalSearch();
         }
 
         private void findMenuItem_Click(object sender, RoutedEventArgs e)
@@ -778,12 +781,16 @@ namespace BradeZo.Modules.ScriptEditor
 
         private void gotoMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            if (ActiveDocument == null)
+                return;
             var go = new ScintillaNET_FindReplaceDialog.GoTo(ActiveDocument.Scintilla.Scintilla);
             go.ShowGoToDialog();
         }
 
         private void toggleBookmarkMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            if (ActiveDocument == null)
+                return;
             Line line = ActiveDocument.Scintilla.Lines[ActiveDocument.Scintilla.CurrentLine];
             // MarkerGet returns a bitmask with bit n set for each marker n on the line. Marker 2
             // is the bookmark, hence 1 << 2.
@@ -801,6 +808,8 @@ namespace BradeZo.Modules.ScriptEditor
 
         private void previousBookmarkMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            if (ActiveDocument == null)
+                return;
             // The search starts one line above the caret so a bookmark on the current line is not
             // found again; -1 means there is none.
             var prevLine = ActiveDocument.Scintilla.Lines[ActiveDocument.Scintilla.CurrentLine - 1].MarkerPrevious(1 << 2);
@@ -811,6 +820,8 @@ namespace BradeZo.Modules.ScriptEditor
 
         private void nextBookmarkMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            if (ActiveDocument == null)
+                return;
             // The search starts one line below the caret, for the same reason.
             var nextLine = ActiveDocument.Scintilla.Lines[ActiveDocument.Scintilla.CurrentLine + 1].MarkerNext(1 << 2);
 
@@ -821,17 +832,20 @@ namespace BradeZo.Modules.ScriptEditor
         private void clearBookmarksMenuItem_Click(object sender, RoutedEventArgs e)
         {
             // Removes only bookmark markers, leaving marker 3 highlights in place.
-            ActiveDocument.Scintilla.MarkerDeleteAll(2);
+            if (ActiveDocument != null)
+                ActiveDocument.Scintilla.MarkerDeleteAll(2);
         }
 
         private void makeUpperCaseMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            ActiveDocument.Scintilla.ExecuteCmd(Command.Uppercase);
+            if (ActiveDocument != null)
+                ActiveDocument.Scintilla.ExecuteCmd(Command.Uppercase);
         }
 
         private void makeLowerCaseMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            ActiveDocument.Scintilla.ExecuteCmd(Command.Lowercase);
+            if (ActiveDocument != null)
+                ActiveDocument.Scintilla.ExecuteCmd(Command.Lowercase);
         }
 
         #endregion Edit Menu

@@ -391,7 +391,7 @@ public partial class EditorEntity : UserControl, INotifyPropertyChanged
     }
 
     // 自动插入匹配字符
-    private void InsertMatchedChars(object sender, CharAddedEventArgs e)
+    private async void InsertMatchedChars(object sender, CharAddedEventArgs e)
     {
         Scintilla scintilla = sender as Scintilla;
         int pos = scintilla.CurrentPosition;
@@ -495,9 +495,9 @@ public partial class EditorEntity : UserControl, INotifyPropertyChanged
                             resultSpace = nextLine.Text.Substring(0, idx);
                         }
 
-                        // This waits synchronously for the stub lines, so the insertion happens
-                        // inside this CharAdded handler.
-                        var result = GetAutoComments(pos, scintilla).Result;
+                        // This awaits the stub lines, and the insertion happens when they are
+                        // ready, back on the UI thread.
+                        var result = await GetAutoComments(pos, scintilla);
 
                         if (result != null && result.Count > 0)
                         {

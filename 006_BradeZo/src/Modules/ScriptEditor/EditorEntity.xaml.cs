@@ -549,10 +549,10 @@ public partial class EditorEntity : UserControl,INotifyPropertyChanged
         if (ActiveDocument is null || ActiveDocument.Scintilla is null)
             return;
 
-        // When the pointer is not on the last entry, only entries from curPtr onward are kept and
-        // those before it are dropped.
+        // When the pointer is not on the last entry, only entries up to and including curPtr are
+        // kept and those after it are dropped.
         if (PositionRecordList.Count > 0 && curPtr != (PositionRecordList.Count - 1))
-            PositionRecordList = PositionRecordList.Skip(curPtr).ToList();
+            PositionRecordList = PositionRecordList.Take(curPtr + 1).ToList();
 
         // Recording the same file and line twice in a row is ignored, so repeated jumps to one
         // spot add a single entry.

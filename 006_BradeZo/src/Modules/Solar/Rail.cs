@@ -431,16 +431,17 @@ namespace BradeZo.Modules.Solar
                 if (list.Count > 0)
                 {
                     var openPaths = new System.Collections.Generic.List<BradeZo.Viewer.View.IPath> ();
-                    foreach (var addPath in addPaths)
+                    if (addPaths.Count > 0)
                     {
                         // Each track path is intersected together with every link line of this
-                        // track. All pairs are tested, so one track path and three links give six
-                        // pairs, link-to-link crossings included.
+                        // track, all in one pass. All pairs are tested except track path to track
+                        // path, so one track path and three links give six pairs, link-to-link
+                        // crossings included.
                         openPaths.Clear();
-                        openPaths.Add(addPath);
+                        openPaths.AddRange(addPaths);
                         openPaths.AddRange(list.Select (x => x.path));
 
-                        // Drawing is paused while this track path and its links are split, and
+                        // Drawing is paused while the track's paths and its links are split, and
                         // resumed after.
                         BradeZo.Model.Global.Instance.StopDrawing = true;
                         var result = new System.Collections.Generic.List<Tuple<BradeZo.Viewer.View.IPath, System.Collections.Generic.List<BradeZo.Viewer.View.ViewSide<float>>>>();
@@ -448,6 +449,8 @@ namespace BradeZo.Modules.Solar
                         {
                             for (int j = i + 1; j < openPaths.Count; j++)
                             {
+                                if (j < addPaths.Count)
+                                    continue;
                                 var leftPath = openPaths[i];
                                 var rightPath = openPaths[j];
                                 // The bound test skips the costly intersection when the two boxes

@@ -27,8 +27,8 @@ namespace BradeZo.Modules.Solar
 
 
         /// <summary>
-        /// True while selecttedTrace is an object that is not yet in the shared list, or that
-        /// replaced a list entry. Only then does Apply_Click consider adding it.
+        /// True while selecttedTrace is an object that is not yet in the shared list.
+        /// Only then does Apply_Click consider adding it.
         /// </summary>
         bool newCreate = false;
         ITrackType? selecttedTrace = null;
@@ -293,7 +293,7 @@ namespace BradeZo.Modules.Solar
                     }
                     // The replacement is inserted below, so Apply_Click later finds it already
                     // present and fills in its fields without adding it again.
-                    newCreate = true;
+                    newCreate = false;
                     // The index is taken before removal so that Insert puts the replacement back
                     // in the same slot.
                     int index = TrackTypes.Instance.Types.IndexOf(selecttedTrace);
@@ -310,7 +310,7 @@ namespace BradeZo.Modules.Solar
                         selecttedTrace.Type = TrackTypeEnum.Curve;
                     }
                     selecttedTrace.Name = Common.FindChild<TextBox>(CB_TrackName, null).Text;
-                    TrackTypes.Instance.Types.Insert(index, selecttedTrace);
+                    if (index >= 0) TrackTypes.Instance.Types.Insert(index, selecttedTrace);
                 }
 
 

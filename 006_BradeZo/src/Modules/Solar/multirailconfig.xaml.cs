@@ -63,7 +63,8 @@ namespace BradeZo.Modules.Solar
         {
             if(selecttedRailType == null)return;
             selecttedRailType.Name = CB_MultiRailName.FindChild<TextBox>().Text;
-            RailTypes.Instance.Types.Add(selecttedRailType);
+            if (!RailTypes.Instance.Types.Contains(selecttedRailType)) RailTypes.Instance.Types.Add(selecttedRailType);
+            newCreate = false;
             // Selecting the item raises LV_SelectionChanged, which rebinds the track and state
             // lists to it.
             LV.SelectedItem = selecttedRailType;
@@ -410,6 +411,8 @@ namespace BradeZo.Modules.Solar
             if (MessageBox.Show("请问是否确认删除该单轨？", "警告", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 selecttedRailType.Tracks?.Remove(selecttedTrack);
+                selecttedTrack = null;
+                RefreshCanvas();
             }
         }
 
@@ -448,9 +451,9 @@ namespace BradeZo.Modules.Solar
             if (TB_StatusName.FindChild<TextBox>().Text == "") return;
             selecttedRailCutting.Name = TB_StatusName.FindChild<TextBox>().Text;
             selecttedRailType.Cuttings.Add(selecttedRailCutting);
-            // Selecting index 0 raises LV_Status_SelectionChanged, which redraws the canvas for
-            // the first state in the list.
-            LV_Status.SelectedIndex = 0;
+            // Selecting the new state raises LV_Status_SelectionChanged, which redraws the canvas
+            // for it.
+            LV_Status.SelectedItem = selecttedRailCutting;
         }
 
         private void LV_Status_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -75,6 +75,7 @@ namespace BradeZo.Modules
             CheckMatchInfos = SelecttedStation.StationMatchInfos.Where(x => x != null).ToList();
             LV_MarkInfos.SetBinding(ListView.ItemsSourceProperty, new Binding("CheckMatchInfos") { Source = this, Mode = BindingMode.OneWay });
             SelectionMatchInfo = new StationMatchInfo();
+            newCreate = true;
 
         }
 
@@ -108,6 +109,8 @@ namespace BradeZo.Modules
             if (SelectionMatchInfo == null)
                 return;
             SelecttedStation.StationMatchInfos.Remove(SelectionMatchInfo);
+            SelectionMatchInfo = new StationMatchInfo();
+            newCreate = true;
             BindingOperations.ClearBinding(LV_MarkInfos, ListView.ItemsSourceProperty);
             CheckMatchInfos = SelecttedStation.StationMatchInfos.Where(x=>x!=null).ToList();
             LV_MarkInfos.SetBinding(ListView.ItemsSourceProperty, new Binding("CheckMatchInfos") { Source = this, Mode = BindingMode.OneWay });

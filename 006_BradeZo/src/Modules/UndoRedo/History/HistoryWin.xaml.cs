@@ -28,7 +28,8 @@ namespace BradeZo.Modules.UndoRedo.History
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-
+            UnRedo.Instance.IntervalInfos.CollectionChanged -= IntervalInfos_CollectionChanged;
+            UnRedo.Instance.PropertyChanged -= Instance_PropertyChanged;
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)
@@ -43,7 +44,12 @@ namespace BradeZo.Modules.UndoRedo.History
         /// </summary>
         private void self_Loaded(object sender, RoutedEventArgs e)
         {
-
+            lock (_lock)
+            {
+                foreach (var m in Mapping)
+                    StackList.Children.Remove(m.Item2);
+                Mapping.Clear();
+            }
             foreach (var item in UnRedo.Instance.IntervalInfos)
             {
                 Item win = new Item();
@@ -55,6 +61,8 @@ namespace BradeZo.Modules.UndoRedo.History
                 }
             }
             scrolls.ScrollToBottom();
+            UnRedo.Instance.IntervalInfos.CollectionChanged -= IntervalInfos_CollectionChanged;
+            UnRedo.Instance.PropertyChanged -= Instance_PropertyChanged;
             UnRedo.Instance.IntervalInfos.CollectionChanged += IntervalInfos_CollectionChanged;
             UnRedo.Instance.PropertyChanged += Instance_PropertyChanged;
 

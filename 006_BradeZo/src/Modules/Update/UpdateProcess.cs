@@ -249,6 +249,7 @@ public class UpdateProcess : INotifyPropertyChanged
             return;
 
         cancellationTokenSource = new CancellationTokenSource();
+        CancellationToken token = cancellationTokenSource.Token;
         updateTask = Task.Run(
                 async () =>
                 {
@@ -330,13 +331,21 @@ public class UpdateProcess : INotifyPropertyChanged
 
                     ftpOperater.GetFile(@"/update_info/Local/", "hashTable.ht", root + @"\update_info\Remote\",
                         "hashTable.ht");
+                    int hashRetryCnt = 50;
                     while (true)
                     {
                         if (File.Exists(root + @"\update_info\Remote\hashTable.ht"))
                             break;
+                        if (--hashRetryCnt <= 0)
+                        {
+                            ErrorFlag = true;
+                            return;
+                        }
+
+                        token.ThrowIfCancellationRequested();
                         ftpOperater.GetFile(@"/update_info/Local/", "hashTable.ht", root + @"\update_info\Remote\",
                             "hashTable.ht");
-                        await Task.Delay(1000);
+                        await Task.Delay(1000, token);
                     }
 
                     FileInfo fi = new FileInfo(root + @"\update_info\Remote\hashTable.ht");

@@ -11,14 +11,14 @@ namespace BradeZo.Modules.Warning
     public static class DWarningHelper
     {
         /// <summary>
-        /// True means the warning is filtered out, and no filters means nothing is hidden. Enable
-        /// is not read here, so every filter takes part.
+        /// True means the warning is filtered out, and no filters means nothing is hidden. Only
+        /// filters whose Enable is set take part.
         /// </summary>
         public static bool FilterMatch(this FilterCollection? filters, DWarning warning)
         {
             // 有Only true
             if (filters == null || filters.Filters.Count == 0) return false;
-            var onlyMatchFilters = filters.Filters.Where(x => x.OnlyMatch == true);
+            var onlyMatchFilters = filters.Filters.Where(x => x.OnlyMatch == true && x.Enable == true);
             bool onlymatch = false;
 
             foreach (var filter in onlyMatchFilters)
@@ -39,7 +39,7 @@ namespace BradeZo.Modules.Warning
             if (onlyMatchFilters.Count() > 0 && onlymatch == false) return true; //这种情况不匹配
 
 
-            var nOnlyMatchFilters = filters.Filters.Where(x => x.OnlyMatch != true);
+            var nOnlyMatchFilters = filters.Filters.Where(x => x.OnlyMatch != true && x.Enable == true);
             bool matchone = false;
             // The other filters exclude. The first one that matches hides the warning.
             foreach (var filter in nOnlyMatchFilters)

@@ -72,10 +72,11 @@ namespace BradeZo.Modules.Warning
                 cancellationTokenSource = null;
             }
             cancellationTokenSource = new CancellationTokenSource();
+            var token = cancellationTokenSource.Token;
 
             ScreenWarningTask = Task.Run(async () =>
             {
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     try
                     {

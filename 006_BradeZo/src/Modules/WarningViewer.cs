@@ -44,7 +44,7 @@ namespace BradeZo.Modules
                 DWarningCollection.Instance.Foreach((warning) =>
                 {
                     //过滤
-                    if (FilterObject != null && !warning.Source.Equals(FilterObject))
+                    if (FilterObject != null && !object.Equals(warning.Source, FilterObject))
                         return false;
 
                     // While filtering is enabled, a warning matched by the global filter set is
@@ -108,8 +108,16 @@ namespace BradeZo.Modules
             // warnings are listed.
             TBK_Sum.SetBinding(TextBlock.TextProperty, new Binding("Warnings.Count") { Source = this, Mode = BindingMode.OneWay, StringFormat = CoreHelper.Map("显示数量") + ":{0}" });
 
-            // 在 ListBoxItem 类中注册 MouseRightButtonDown 事件处理程序
-            EventManager.RegisterClassHandler(typeof(ListBoxItem), UIElement.MouseRightButtonDownEvent, new RoutedEventHandler(OnMouseRightButtonDown));
+            // 在本列表上注册 MouseRightButtonDown 事件处理程序
+            LB_Main.AddHandler(UIElement.MouseRightButtonDownEvent, new RoutedEventHandler(LB_Main_MouseRightButtonDown), true);
+        }
+
+        private void LB_Main_MouseRightButtonDown(object sender, RoutedEventArgs e)
+        {
+            var element = e.OriginalSource as DependencyObject;
+            if (element == null)
+                return;
+            OnMouseRightButtonDown(ItemsControl.ContainerFromElement(LB_Main, element), e);
         }
 
         public static WarningTypeToColorConverter WarningTypeToColorConverter { get; set; } = new WarningTypeToColorConverter();
@@ -151,7 +159,7 @@ namespace BradeZo.Modules
             if ((EnableFilter && DWarningHelper.FilterMatch(DWarningCollection.Instance.Filters, e.Warning)) || this.Pause)
                 return;
 
-            if (FilterObject != null && !e.Warning.Source.Equals(FilterObject))
+            if (FilterObject != null && !object.Equals(e.Warning.Source, FilterObject))
                 return;
             lock (lockFilters)
             {
@@ -233,8 +241,8 @@ namespace BradeZo.Modules
 
         private void OnMouseRightButtonDown(object sender, RoutedEventArgs e)
         {
-            // The class handler is registered for the ListBoxItem type, so this guard passes only
-            // when the sender is a ListBoxItem.
+            // The sender is the item container under the mouse, so this guard passes only when
+            // the sender is a ListBoxItem.
             if (sender == null || !(sender is ListBoxItem))
                 return;
 

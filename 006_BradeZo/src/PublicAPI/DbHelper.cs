@@ -256,9 +256,10 @@ namespace BradeZo.PublicAPI
         /// </summary>
         public void DisposeDB(DbOperate db)
         {
-            if (DbOperateThread.IsAlive)
-                DbOperateThread.Abort();
-            DbOperateThread = null;
+            lock (lockDbOperateList)
+            {
+                dbOperateList.Remove(db);
+            }
 
             db.Dispose();
         }

@@ -391,6 +391,7 @@ namespace BradeZo.PublicAPI
             }
         }
         private readonly object lockRecordsBuffer2 = new object();
+        private readonly object lockCurrentBuffer = new object();
         SQLiteConnectionStringBuilder connBuilder = null;
         private string connBuilderString = "";
         public string ConnBuilderString { get { return this.connBuilderString; } }
@@ -402,7 +403,8 @@ namespace BradeZo.PublicAPI
                 {
                     RecordsBuffer2.Clear();
                 }
-                currentBuffer = CurrentRecordsBuffer.Buffer2;
+                lock (lockCurrentBuffer)
+                    currentBuffer = CurrentRecordsBuffer.Buffer2;
                 // 记录Buffer1中的记录
                 try
                 {
@@ -422,7 +424,8 @@ namespace BradeZo.PublicAPI
                 {
                     RecordsBuffer1.Clear();
                 }
-                currentBuffer = CurrentRecordsBuffer.Buffer1;
+                lock (lockCurrentBuffer)
+                    currentBuffer = CurrentRecordsBuffer.Buffer1;
                 // 记录Buffer2中的记录
                 try
                 {
@@ -523,6 +526,8 @@ namespace BradeZo.PublicAPI
         }
         internal void AddToRecordsBuffer(RecordType recordType)
         {
+            lock (lockCurrentBuffer)
+            {
             if (CurrentBuffer == CurrentRecordsBuffer.Buffer1)
             {
                 lock (lockRecordsBuffer1)
@@ -596,6 +601,7 @@ namespace BradeZo.PublicAPI
                     }
                     RecordsBuffer2[recordType.TableName].Add(recordType);
                 }
+            }
             }
         }
         public FieldCollection TableDefine(string tableName, int limitRows = 1000)
@@ -1569,8 +1575,7 @@ namespace BradeZo.PublicAPI
                         else
                             cmd.CommandText = string.Format("create table '{0}' ({1})", tableName, chs);
                         var ress = cmd.ExecuteNonQuery();
-                        if (ress != 0)
-                            res = true;
+                        res = true;
                     }
                 }
             }
@@ -1594,8 +1599,7 @@ namespace BradeZo.PublicAPI
                     {
                         cmd.CommandText = string.Format("DROP TABLE {0}", tablename);
                         var ress = cmd.ExecuteNonQuery();
-                        if (ress != 0)
-                            res = true;
+                        res = true;
                     }
                 }
             }
@@ -1634,8 +1638,7 @@ namespace BradeZo.PublicAPI
                     {
                         cmd.CommandText = string.Format("ALTER TABLE {0} RENAME TO {1}", oldname, newname);
                         var ress = cmd.ExecuteNonQuery();
-                        if (ress != 0)
-                            res = true;
+                        res = true;
                     }
                 }
             }
@@ -1910,6 +1913,7 @@ namespace BradeZo.PublicAPI
             }
             catch (Exception ex)
             {
+                return false;
             }
             return true;
         }

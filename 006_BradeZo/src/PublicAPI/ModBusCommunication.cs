@@ -330,12 +330,15 @@ namespace BradeZo.PublicAPI
                
                 // A new TcpClient is built on every attempt, because a closed TcpClient cannot be
                 // connected again.
+                // Cleared before the connect is scheduled, so the status reads false during the
+                // attempt and the continuation sets it true on success.
+                connectStatus = false;
                 tcpClient = new TcpClient();
                 var connectResult = tcpClient.ConnectAsync(ipAdress, port).ContinueWith(
                     t =>
                     {
                         // A refused, unreachable or timed-out connect only frees the guard;
-                        // connectStatus keeps the false value set at the end of the method.
+                        // connectStatus keeps the false value set before the connect.
                         if (t.Exception != null)
                         {
                             ReConnectting = false;
@@ -403,10 +406,6 @@ namespace BradeZo.PublicAPI
             }
             catch
             {}
-            // Runs right after the connect is scheduled, normally before the continuation. The
-            // status therefore reads false during the attempt, and the continuation sets it true
-            // on success.
-            connectStatus = false;
         }
 
         /// <summary>
@@ -431,10 +430,10 @@ namespace BradeZo.PublicAPI
                 {
                     udpClient = new UdpClient();
                     // Bind must come before Connect, because Connect binds an OS-chosen local port
-                    // and a later Bind would throw. IPAddress.Parse needs a literal IP here; a
-                    // host name throws and the method returns false.
+                    // and a later Bind would throw. The local port is bound on all local
+                    // addresses.
                     if (bindPort > 0)
-                        udpClient.Client.Bind(new IPEndPoint(IPAddress.Parse(ipAdress), bindPort));
+                        udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, bindPort));
                     udpClient.Connect(ipAdress, port);
                     masterNet = ModbusIpMaster.CreateIp(udpClient);
                     masterNet.Transport.Retries = 0;   //不重试
@@ -447,7 +446,7 @@ namespace BradeZo.PublicAPI
                 {
                     udpClient = new UdpClient();
                     if (bindPort > 0)
-                        udpClient.Client.Bind(new IPEndPoint(IPAddress.Parse(ipAdress), bindPort));
+                        udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, bindPort));
                     udpClient.Connect(ipAdress, port);
 
                     masterSerial = ModbusSerialMaster.CreateRtu(udpClient);
@@ -462,7 +461,7 @@ namespace BradeZo.PublicAPI
                 {
                     udpClient = new UdpClient();
                     if (bindPort > 0)
-                        udpClient.Client.Bind(new IPEndPoint(IPAddress.Parse(ipAdress), bindPort));
+                        udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, bindPort));
                     udpClient.Connect(ipAdress, port);
 
                     masterSerial = ModbusSerialMaster.CreateAscii(udpClient);

@@ -731,7 +731,7 @@ namespace BradeZo.PublicAPI
                             dp.ValueTypeName = "OC";
                             Type curPropertyType = curPropertyValue.GetType();
                             System.Reflection.EventInfo ecc = null;
-                            if (curPropertyType.GetGenericTypeDefinition() == typeof(DP.DDic<,>) || curPropertyType.GetGenericTypeDefinition() == typeof(ObservableDictionary<,>))
+                            if (curPropertyType.IsGenericType && (curPropertyType.GetGenericTypeDefinition() == typeof(DP.DDic<,>) || curPropertyType.GetGenericTypeDefinition() == typeof(ObservableDictionary<,>)))
                             {
                                 dp.OcType = DPStruct.OCTypeEnum.Dictionary;
                                 Type[] gerneralType = curPropertyType.GetGenericArguments();
@@ -745,7 +745,7 @@ namespace BradeZo.PublicAPI
                                 dp.ValuePropertyInfo = types[1];
 
                             }
-                            else if (curPropertyType.GetGenericTypeDefinition() == typeof(System.Collections.ObjectModel.ObservableCollection<>) || curPropertyType.GetGenericTypeDefinition() == typeof(DP.DList<>))
+                            else if (curPropertyType.IsGenericType && (curPropertyType.GetGenericTypeDefinition() == typeof(System.Collections.ObjectModel.ObservableCollection<>) || curPropertyType.GetGenericTypeDefinition() == typeof(DP.DList<>)))
                             {
                                 dp.OcType = DPStruct.OCTypeEnum.List;
                                 Type[] gerneralType = curPropertyType.GetGenericArguments();
@@ -762,6 +762,17 @@ namespace BradeZo.PublicAPI
                             ecc = propertyInfo.PropertyType.GetEvent("CollectionChanged");
                             if (ecc != null)
                             {
+                                if (dp.OcObj != null && dp.DelegateEntityCollectionChanged != null && dp.EventCollectionChangedInfo != null)
+                                {
+                                    try
+                                    {
+                                        dp.EventCollectionChangedInfo.RemoveEventHandler(dp.OcObj, dp.DelegateEntityCollectionChanged);
+                                    }
+                                    catch
+                                    {
+
+                                    }
+                                }
                                 dp.EventCollectionChangedInfo = ecc;
                                 System.Reflection.MethodInfo methodInfoCollectionChanged = typeof(DP).GetMethod("OnCollectionChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
                                 try
@@ -807,11 +818,12 @@ namespace BradeZo.PublicAPI
                 SqlAssetInterface asset = GetSqLiteAssetFromDbName(dbName);
 
                 if (asset == null) return "找不到对应的数据库，请检查dbName是否正确";
+                string errMsg = "";
                 lock (lockDPList)
                 {
-                    try
+                    foreach (DPStruct dp in DPList)
                     {
-                        foreach (DPStruct dp in DPList)
+                        try
                         {
                             if (dp.DbName != dbName) continue;
                             if (RunFlag && dp.Mode == RecoveryModeEnum.OnceTime)        //如果restartFlag被设置，当再次运行的时候不应该被恢复
@@ -829,16 +841,16 @@ namespace BradeZo.PublicAPI
                                 }
                             }
                         }
-                    }
-                    catch
-                    {
-
+                        catch (Exception ex)
+                        {
+                            errMsg = "恢复数据失败：" + ex.Message;
+                        }
                     }
                 }
 
                 RunFlag = true;
                 while (!ReadDataFinished) ;
-                return "";
+                return errMsg;
             }
 
             /// <summary>

@@ -174,11 +174,10 @@ namespace BradeZo.PublicAPI
                                                         if (pr.DeepCopyFlag)
                                                         {
                                                             var temp = JsonConvert.SerializeObject(value);
-                                                            // With no target type, Json.NET returns a JObject,
-                                                            // JArray or plain value rather than the caller's
-                                                            // class, so a deep-copied entry reads back in that
-                                                            // form.
-                                                            var obj = JsonConvert.DeserializeObject(temp);
+                                                            // The copy is read back as the runtime type of the
+                                                            // written value, so a deep-copied entry keeps the
+                                                            // caller's class.
+                                                            var obj = JsonConvert.DeserializeObject(temp, ((object)value)?.GetType());
                                                             pr.PropertyValue = obj;
                                                         }
                                                         else

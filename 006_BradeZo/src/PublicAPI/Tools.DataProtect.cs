@@ -115,7 +115,7 @@ namespace BradeZo.PublicAPI
                     }
                     //判断是否插入到list中间
                 }
-                else if (e.Action == NotifyCollectionChangedAction.Remove)
+                else if (e.Action == NotifyCollectionChangedAction.Remove || (e.Action == NotifyCollectionChangedAction.Move && s.OcType == DPStruct.OCTypeEnum.List))
                 {
                     if (s.OcType == DPStruct.OCTypeEnum.Dictionary)
                     {
@@ -129,7 +129,7 @@ namespace BradeZo.PublicAPI
                     else if (s.OcType == DPStruct.OCTypeEnum.List)
                     {
                         IList list = sender as IList;
-                        if (e.NewStartingIndex != list.Count - 1)
+                        if (list != null)
                         {
                             s.OCOperateRecordClear();
                             s.OCOperateRecordAdd("", DPStruct.OCOperateRecordEnum.Reset, s.OcType, null);
@@ -169,7 +169,7 @@ namespace BradeZo.PublicAPI
                 //获取数据库对象
                 SqlAssetInterface sqLiteAsset = GetSqLiteAssetFromDbName(s.DbName);
                 // The records above are added even when the database is not registered. Only the
-                // queueing is skipped. A Move event adds no record but still queues the struct.
+                // queueing is skipped. A Move event re-records the whole list and queues the struct.
                 if (sqLiteAsset == null) return;
                 // Each buffer has its own lock, so producers only contend on the buffer currently
                 // selected. The same struct can be added many times between writes.

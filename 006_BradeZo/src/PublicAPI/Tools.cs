@@ -13,6 +13,7 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -473,7 +474,7 @@ namespace BradeZo.PublicAPI
                         if (s.StartsWith("'") && s.EndsWith("'"))
                             return string.Format("{0}", s);
                         else
-                            return string.Format("'{0}'", (string)val);
+                            return string.Format("'{0}'", ((string)val).Replace("'", "''"));
                     }
                     else
                     {
@@ -481,7 +482,7 @@ namespace BradeZo.PublicAPI
                         if (s.StartsWith("'") && s.EndsWith("'"))
                             return string.Format("{0}", s);
                         else
-                            return string.Format("'{0}'", s);
+                            return string.Format("'{0}'", s.Replace("'", "''"));
                     }
                 }
                 else if (type == typeof(long)
@@ -498,7 +499,7 @@ namespace BradeZo.PublicAPI
                     || type == typeof(float)
                     || type == typeof(decimal))
                 {
-                    return val.ToString();
+                    return Convert.ToString(val, CultureInfo.InvariantCulture);
                 }
                 else if (type == typeof(bool))
                 {

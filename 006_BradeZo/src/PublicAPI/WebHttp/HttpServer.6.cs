@@ -105,7 +105,7 @@ namespace BradeZo.PublicAPI.WebHttp
                                                 }
                                                 else if (pd.PropertyType == typeof(double) || pd.PropertyType == typeof(int) || pd.PropertyType == typeof(uint)
                                                     || pd.PropertyType == typeof(short) || pd.PropertyType == typeof(long) || pd.PropertyType == typeof(ulong) || pd.PropertyType == typeof(ushort)
-                                                    || pd.PropertyType == typeof(Enum))
+                                                    || typeof(Enum).IsAssignableFrom(pd.PropertyType))
                                                 {
                                                     control = PropertyDetail.PropertyCtrlEnum.TextBox;
                                                     // The list is checked here, before
@@ -184,7 +184,7 @@ namespace BradeZo.PublicAPI.WebHttp
                                                 }
                                                 else if (pd.PropertyType == typeof(double) || pd.PropertyType == typeof(int) || pd.PropertyType == typeof(uint)
                                                     || pd.PropertyType == typeof(short) || pd.PropertyType == typeof(long) || pd.PropertyType == typeof(ulong) || pd.PropertyType == typeof(ushort)
-                                                    || pd.PropertyType == typeof(Enum))
+                                                    || typeof(Enum).IsAssignableFrom(pd.PropertyType))
                                                 {
                                                     control = PropertyDetail.PropertyCtrlEnum.TextBox;
                                                     if (pd != null && pd.ComboList.Count > 0)
@@ -261,7 +261,7 @@ namespace BradeZo.PublicAPI.WebHttp
                                             }
                                             else if (pd.PropertyType == typeof(double) || pd.PropertyType == typeof(int) || pd.PropertyType == typeof(uint)
                                                 || pd.PropertyType == typeof(short) || pd.PropertyType == typeof(long) || pd.PropertyType == typeof(ulong) || pd.PropertyType == typeof(ushort)
-                                                || pd.PropertyType == typeof(Enum))
+                                                || typeof(Enum).IsAssignableFrom(pd.PropertyType))
                                             {
                                                 control = PropertyDetail.PropertyCtrlEnum.TextBox;
                                                 if (pd != null && pd.ComboList.Count > 0)

@@ -43,9 +43,9 @@ namespace BradeZo.PublicAPI.WebHttp
 		[SwaggerRequestExample(typeof(object), typeof(SetInfoRequestProvider))]
         private async Task<Microsoft.AspNetCore.Http.IResult> SetInfo([Microsoft.AspNetCore.Mvc.FromRoute] SendInfoEnum info, Microsoft.AspNetCore.Http.HttpRequest req)
         {
-            // Any exception thrown inside a case is swallowed here, such as a missing required
-            // field or a value that fails to convert. The request then gets the final OK, not an
-            // error.
+            // Any exception thrown inside a case is caught here, such as a missing required
+            // field or a value that fails to convert. The request then gets a 400 problem, not
+            // the final OK.
             try
             {
 				// 传入消息并响应
@@ -302,7 +302,7 @@ namespace BradeZo.PublicAPI.WebHttp
                             {
                                 string agvName = jobj["agvName"].ToString();
                                 // "location" is required once agvName is present; without it this
-                                // line throws and the outer catch answers OK.
+                                // line throws and the outer catch answers with a problem.
                                 Point location = jobj["location"].ToObject<Point>();
                                 IAgv agv = API.GetAgv(agvName);
                                 if (agv != null)
@@ -663,7 +663,7 @@ namespace BradeZo.PublicAPI.WebHttp
 									// Item自己对象按钮
 									IItem item = Global.Instance.CurrentNetwork.Items.Where(x => "id" + x.ID.ToString().Replace("-", "") == id).FirstOrDefault();
 									// btnName is required. Without it this line throws before the
-									// item check, and the outer catch answers OK.
+									// item check, and the outer catch answers with a problem.
 									string btnName = jobj["btnName"].ToString();
 									if (item != null)
 									{
@@ -1124,11 +1124,12 @@ namespace BradeZo.PublicAPI.WebHttp
                 }
 
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                return Results.Problem(ex.Message, "setInfo", 400, "错误");
+            }
 
-            // Reached by every case that breaks, including lookups that found nothing to change
-            // and requests whose exceptions were swallowed.
+            // Reached by every case that breaks, including lookups that found nothing to change.
             return Results.Ok();
         }
     }

@@ -115,7 +115,7 @@ namespace BradeZo.PublicAPI.WebHttp
                                 IList<IOpenApiAny> paramEnums = param.Schema.Enum;
                                 if (paramEnums != null && paramEnums.Count > 0)
                                 {
-                                    param.Description += DescribeEnum(paramEnums, apiParameterDescription.Type);
+                                    param.Description += DescribeEnum(paramEnums, enumType);
                                 }
                             }
                         }

@@ -85,7 +85,7 @@ namespace BradeZo
         /// </summary>
         public static readonly DependencyProperty FrameProperty =
             DependencyProperty.Register("Frame", typeof(SignalFrame),
-                typeof(StackPanel), new PropertyMetadata(new SignalFrame(), FrameChanged));
+                typeof(SignalGeneratorConfigFrame), new PropertyMetadata(new SignalFrame(), FrameChanged));
         /// <summary>
         /// 参数
         /// </summary>

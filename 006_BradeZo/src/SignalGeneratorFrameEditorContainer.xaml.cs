@@ -13,12 +13,13 @@ namespace BradeZo
         public SignalGeneratorFrameEditorContainer()
         {
             InitializeComponent();
+            if (FrameAnimation == null) SetCurrentValue(FrameAnimationProperty, new SignalFrameAnimation());
         }
 
 
         public static readonly DependencyProperty FrameAnimationProperty =
             DependencyProperty.Register("FrameAnimation", typeof(SignalFrameAnimation),
-                typeof(SignalGeneratorFrameEditorContainer), new PropertyMetadata(new SignalFrameAnimation(), FrameAnimationChanged));
+                typeof(SignalGeneratorFrameEditorContainer), new PropertyMetadata(null, FrameAnimationChanged));
         public SignalFrameAnimation FrameAnimation
         {
             get { return (SignalFrameAnimation)GetValue(FrameAnimationProperty); }
@@ -32,7 +33,8 @@ namespace BradeZo
         {
             // An empty frame list gets one default frame, so the editor always shows at least one
             // row.
-            if (FrameAnimation == null || FrameAnimation.Frames == null || FrameAnimation.Frames.Count == 0) FrameAnimation.Frames.Add(new SignalFrame());
+            if (FrameAnimation == null || FrameAnimation.Frames == null) return;
+            if (FrameAnimation.Frames.Count == 0) FrameAnimation.Frames.Add(new SignalFrame());
             Refresh();
         }
 

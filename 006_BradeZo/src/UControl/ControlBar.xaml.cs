@@ -349,5 +349,6 @@ public partial class ControlBar : UserControl, INotifyPropertyChanged
 
         Value = PercentRate * (ValueMax - ValueMin) + ValueMin;
         SetControlBarValue(this, Value);
+        e.Handled = true;
     }
 }

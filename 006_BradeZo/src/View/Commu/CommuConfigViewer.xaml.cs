@@ -156,6 +156,7 @@ namespace BradeZo.View.Commu
             if (!Model.Global.Instance.AuthorityAccess(MainOperateEnum.CommuConfig, AuthorityOperateEnum.Create, true)) return;
             TB_Name.Text = "";
             TB_Description.Text = "";
+            selecttedCommu = null;
             CBX_CommuType.SelectedIndex = -1;
             CBX_ProtocolScript.SelectedIndex = -1;
             CB_Enable.IsChecked = true;
@@ -223,19 +224,6 @@ namespace BradeZo.View.Commu
             if (!Model.Global.Instance.AuthorityAccess(MainOperateEnum.CommuConfig, AuthorityOperateEnum.Create, true)) return;
             if (!Model.Global.Instance.AuthorityAccess(MainOperateEnum.CommuConfig, AuthorityOperateEnum.Modify, true)) return;
             if (selecttedCommu == null) return;
-            selecttedCommu.Dispose();
-            if (oldCommu != null && selecttedCommu != null)
-            {
-                //销毁旧的实例
-                int index = Model.Global.Instance.CommuEntitys.IndexOf(oldCommu);
-                if (index != -1)
-                {
-                    Model.Global.Instance.CommuEntitys[index] = selecttedCommu;
-                    selecttedCommu = Model.Global.Instance.CommuEntitys[index];
-                    oldCommu.Dispose();
-                    oldCommu = null;
-                }
-            }
             if (string.IsNullOrEmpty(TB_Name.Text))
             {
                 MessageBox.Show("必须配置名称".Map());
@@ -244,7 +232,7 @@ namespace BradeZo.View.Commu
             else
             {
                 var name = TB_Name.Text;
-                if (Model.Global.Instance.CommuEntitys.Where((x) => x.Name == name).Count() > 0 && Model.Global.Instance.CommuEntitys.Where((x) => x == selecttedCommu).Count() == 0)
+                if (Model.Global.Instance.CommuEntitys.Where((x) => x.Name == name).Count() > 0 && Model.Global.Instance.CommuEntitys.Where((x) => x == selecttedCommu || x == oldCommu).Count() == 0)
                 {
                     MessageBox.Show("M配置名称重复请更换其他名称".Map());
                     return;
@@ -260,6 +248,19 @@ namespace BradeZo.View.Commu
                 MessageBox.Show("M请选择一个协议项目文件否则该配置无意义".Map());
                 return;
             }
+            if (oldCommu != null && selecttedCommu != null)
+            {
+                //销毁旧的实例
+                int index = Model.Global.Instance.CommuEntitys.IndexOf(oldCommu);
+                if (index != -1)
+                {
+                    Model.Global.Instance.CommuEntitys[index] = selecttedCommu;
+                    selecttedCommu = Model.Global.Instance.CommuEntitys[index];
+                    oldCommu.Dispose();
+                    oldCommu = null;
+                }
+            }
+            selecttedCommu.Dispose();
             selecttedCommu.Name = TB_Name.Text;
             selecttedCommu.Description = TB_Description.Text;
             selecttedCommu.CommuTypeName = commuTypeList.Where((x) => x.Item2 == selecttedCommu.GetType()).FirstOrDefault().Item1;

@@ -67,10 +67,9 @@ namespace BradeZo.View.Commu
                     {
                         if (info is DevWithIpInfo item)
                         {
-                            // Rows are unique by Dev. Entries with a null Dev all compare equal,
-                            // so only the first of them is shown.
+                            // Rows are unique by Dev. Entries with a null Dev are each shown.
                             var count = LV_TCPInfos.Items.Cast<DevWithIpInfo>().Where(x => x.Dev == item.Dev).Count();
-                            if (count == 0)
+                            if (count == 0 || item.Dev == null)
                                 LV_TCPInfos.Items.Add(item);
                         }
                     }
@@ -94,8 +93,10 @@ namespace BradeZo.View.Commu
                     {
                         if (info is DevWithIpInfo item)
                         {
-                            // In this branch, entries without a Dev are not listed at all.
-                            if (item.Dev != null)
+                            // In this branch, entries without a Dev are each listed; the rest are unique by Dev.
+                            if (item.Dev == null)
+                                LV_TCPInfos.Items.Add(item);
+                            else
                             {
                                 var count = LV_TCPInfos.Items.Cast<DevWithIpInfo>().Where(x => x.Dev == item.Dev).Count();
                                 if (count == 0)

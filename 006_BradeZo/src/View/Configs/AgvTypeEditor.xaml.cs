@@ -117,9 +117,9 @@ namespace BradeZo.View.Configs
                 MessageBox.Show(CoreHelper.Map("必须配置分类名称"));
                 return;
             }
-            // This only applies when an existing type's name is changed. Keeping the same name
-            // passes.
-            if (selecttedItem != null && selecttedItem.Name != Common.FindChild<TextBox>(TB_Name)!.Text && Global.Instance.AgvTypes.Where(x => x.Name == Common.FindChild<TextBox>(TB_Name)!.Text).Count() > 0)
+            // This applies to a new type and when an existing type's name is changed. Keeping the
+            // same name passes.
+            if ((selecttedItem == null || selecttedItem.Name != Common.FindChild<TextBox>(TB_Name)!.Text) && Global.Instance.AgvTypes.Where(x => x.Name == Common.FindChild<TextBox>(TB_Name)!.Text).Count() > 0)
             {
                 MessageBox.Show(CoreHelper.Map("分类名称不能相同"));
                 return;

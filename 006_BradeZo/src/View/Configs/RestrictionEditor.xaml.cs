@@ -47,6 +47,8 @@ namespace BradeZo.View.Configs
 
             // Null slots are filtered out. The query is lazy, so ItemSource is reassigned whenever
             // the collection changes to make the list re-enumerate.
+            if (RestrictionDevive.Restrictions == null)
+                RestrictionDevive.Restrictions = new SmartArray<IRestriction>();
             LV_Restrictions.ItemsSource = this.RestrictionDevive.Restrictions.Where(x => x != null);
 
             // Only public classes in that namespace whose direct base is Restriction are offered.
@@ -105,11 +107,11 @@ namespace BradeZo.View.Configs
                         selecttedType = null;
                         RestrictionDevive = deviceAttribute;
                         CBX_RestrictionType.SelectedIndex = -1;
-                        this.LV_Restrictions.ItemsSource = this.RestrictionDevive.Restrictions.Where(x => x != null);
                         // Make sure a collection exists before the change handler is attached to
                         // it.
                         if (RestrictionDevive.Restrictions == null)
                             RestrictionDevive.Restrictions = new SmartArray<IRestriction>();
+                        this.LV_Restrictions.ItemsSource = this.RestrictionDevive.Restrictions.Where(x => x != null);
                         if (RestrictionDevive.Restrictions.Count > 0)
                         {
                             LV_Restrictions.SelectedIndex = -1;
@@ -437,6 +439,7 @@ namespace BradeZo.View.Configs
                 this.CBX_RestrictionType.SelectionChanged -= CBX_RestrictionType_SelectionChanged;
                 this.CBX_RestrictionType.SelectedItem = RestrictionHelper.GetRestrictionTypeName(selecttedItem.GetType());
                 this.CBX_RestrictionType.SelectionChanged += CBX_RestrictionType_SelectionChanged;
+                this.selecttedType = selecttedItem.GetType();
                 return;
             }
             else

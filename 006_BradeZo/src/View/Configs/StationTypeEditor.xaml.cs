@@ -76,7 +76,7 @@ namespace BradeZo.View.Configs
                 return;
             }
 
-            if (selecttedItem != null && selecttedItem.Name != TB_Name.FindChild<TextBox>().Text && Global.Instance.StationTypes.Where(x => x.Name == TB_Name.FindChild<TextBox>().Text).Count() > 0)
+            if ((selecttedItem == null || selecttedItem.Name != TB_Name.FindChild<TextBox>().Text) && Global.Instance.StationTypes.Where(x => x.Name == TB_Name.FindChild<TextBox>().Text).Count() > 0)
             {
                 MessageBox.Show(CoreHelper.Map("分类名称不能相同"));
                 return;
@@ -125,6 +125,7 @@ namespace BradeZo.View.Configs
            
             if (selecttedItem == null) return;
             Global.Instance.StationTypes.Remove(selecttedItem);
+            selecttedItem = null;
         }
 
 

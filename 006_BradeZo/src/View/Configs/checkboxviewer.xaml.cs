@@ -123,14 +123,15 @@ namespace BradeZo.View.Configs
                 return;
 
             
-            // Enable is not updated by CBX_Value_Checked. It follows the box only on Unloaded or
-            // TB_Value_LostFocus, so the value saved here may lag the box.
+            // Enable is not updated by CBX_Value_Checked, so it is taken from the box here.
+            Enable = CBX_Value.IsChecked.Value;
             PropertyInfo.SetValue(Restriction, Enable);
         }
 
         public  override object GetValue()
         {
             //UI上的显示值
+            Enable = CBX_Value.IsChecked.Value;
             return Enable;
         }
 

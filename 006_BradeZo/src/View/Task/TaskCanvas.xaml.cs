@@ -194,7 +194,7 @@ namespace BradeZo.View.Task
             {
                 Source = this,
                 Path = new PropertyPath(nameof(NetworkViewportRegion)),
-                Mode = BindingMode.OneWayToSource,
+                Mode = BindingMode.OneWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
             // The binding expression is kept so the zoom and layout handlers can call UpdateTarget

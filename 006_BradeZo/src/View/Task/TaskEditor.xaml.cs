@@ -65,6 +65,7 @@ namespace BradeZo.View.Task
             Network.Items.Clear();
             Network.Connections.Clear();
             TB_TaskName.Text = "";
+            SelecttedTask = null;
             // A null selection makes LV_Tasks_SelectionChanged return early, so nothing is loaded
             // here.
             LV_Tasks.SelectedItem = null;
@@ -115,7 +116,7 @@ namespace BradeZo.View.Task
             if (!Directory.Exists(SystemTaskDirectory)) Directory.CreateDirectory(SystemTaskDirectory);//创建系统任务文件夹
             var files = Directory.GetFiles(TaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
             var systemToolFiles = Directory.GetFiles(SystemTaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
-            files.AddRange(systemToolFiles);
+            files = files.Union(systemToolFiles, System.StringComparer.OrdinalIgnoreCase).ToList();
             // AllFiles is kept for LV_Tasks_SelectionChanged to map a selected task back to its
             // file.
             AllFiles = files;

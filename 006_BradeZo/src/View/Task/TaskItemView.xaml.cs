@@ -200,9 +200,7 @@ public partial class TaskItemView : UserControl, IDisposable
     /// </summary>
     private void UserControl_Loaded(object sender, RoutedEventArgs e)
     {
-        CBK_Retry.IsChecked = Model.AllowRetry;
-        if (ModelAttach is not null)
-            CBK_Retry.IsChecked = ModelAttach.AllowRetry;
+        CBK_Retry.IsChecked = ModelAttach is not null ? ModelAttach.AllowRetry : Model.AllowRetry;
     }
     /// <summary>
     /// Endpoint positions depend on where the node is and how big it is, so this runs on resize and

@@ -94,6 +94,7 @@ namespace BradeZo.View.Widgets
             foreach (var item in recordInfos)
             {
                 var path = item.Path;
+                if (path == null) continue;
                 // Drawn from the path start when that point equals the record's in-station key
                 // point, otherwise from its end.
                 Rect rect1 = path.DrawRoute(canvas, info, new PathDirEx(path.GetStartPoint().PointEquals(item.InStation.View.KeyPoint) == true ? InFromEnum.Start : InFromEnum.End, path));
@@ -133,6 +134,7 @@ namespace BradeZo.View.Widgets
                             v = 0;
                         }
                         var path = item.Path;
+                        if (path == null) continue;
                         Rect rect1 = path.DrawRoute(canvas, info2, new PathDirEx2(path.GetStartPoint().PointEquals(item.InStation.View.KeyPoint) == true ? InFromEnum.Start : InFromEnum.End, path, v));
                         if (rect1.Width == 0 && rect1.Height == 0) { continue; }
                         if (rect1.Width == 0) rect1 = new Rect(rect1.Left, rect1.Top, 1, rect1.Height);
@@ -301,6 +303,7 @@ namespace BradeZo.View.Widgets
             foreach (var path in list)
             {
                 // Unlike DrawRoute, zero-width or zero-height rects are not padded here.
+                if (path == null) continue;
                 var next = path.GetRouteBound(null);
                 var rect1 = next.bound;
                 rects.Add(rect1);

@@ -54,6 +54,7 @@ namespace BradeZo.Viewer.View.CargoDir
                 if (areaSize.Height > 300)
                     areaSize = new Size(areaSize.Width, 300);
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(AreaRotateHandlerPosition));
             }
         }
         /// <summary>
@@ -195,10 +196,9 @@ namespace BradeZo.Viewer.View.CargoDir
                 if (!oldPos.HasValue)
                 {
                     // The first move after a press only records the anchor and does not move the
-                    // area. The anchor is the canvas point under the pointer, built from the
-                    // area's position plus the pointer's offset inside it. The start position to
+                    // area. The anchor is the canvas point under the pointer. The start position to
                     // drag from is saved with it.
-                    oldPos = AreaPosition + new Vector(mousePos.X, mousePos.Y);
+                    oldPos = newPos;
                     AreaPositionOld = AreaPosition;
                 }
                 else
@@ -280,14 +280,14 @@ namespace BradeZo.Viewer.View.CargoDir
                 {
                     double oldSelfAngle= GeometryHelper.RadianToAngle(selfAngle);
                     oldSelfAngle=oldSelfAngle+45;
-                    // Adding 45 before truncating to a multiple of 45 keeps the snapped angle on
-                    // the same offset as the free angle. A raw 30° gives 75 free and 45 snapped,
+                    // Adding 45 before truncating to a multiple of 45 matches the free angle's
+                    // offset for a square area. There a raw 30° gives 75 free and 45 snapped,
                     // and a raw -10° gives 35 free and 0 snapped.
                     AreaSelfAngle = (int)(oldSelfAngle / 45) * 45;
                 }
                 else
                 {
-                    AreaSelfAngle = GeometryHelper.RadianToAngle(selfAngle) + 45;
+                    AreaSelfAngle = GeometryHelper.RadianToAngle(selfAngle) + 360 - GeometryHelper.RadianToAngle(GeometryHelper.Radian(center, AreaPosition + new Vector(AreaSize.Width, 0), 0));
                 }
             }
         }

@@ -192,9 +192,9 @@ namespace BradeZo.Viewer.View.CargoDir
             }
             else
             {
-                // If the window still exactly fills the work area, it goes to 800x600 centred. If
-                // it was moved or resized meanwhile, the saved bounds come back.
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                // If the saved bounds also exactly fill the work area, it goes to 800x600 centred.
+                // Otherwise the saved bounds come back.
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;
@@ -366,7 +366,7 @@ namespace BradeZo.Viewer.View.CargoDir
 
             // When the layer text is empty, nothing is written, including the lock and overlap
             // settings.
-            if (!string.IsNullOrEmpty(selectted))
+            if (!string.IsNullOrEmpty(selectted) && double.TryParse(selectted, out _))
             {
                 foreach (var item in Owners)
                 {

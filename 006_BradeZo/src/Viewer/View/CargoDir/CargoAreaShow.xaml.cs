@@ -91,7 +91,7 @@ public partial class CargoAreaShow : UserControl, INotifyPropertyChanged
                     // Parents are matched by Name, and with duplicate names the first one wins. If
                     // none matches, the rectangle is still added with zero translation and
                     // rotation, at the canvas origin.
-                    var ownerCargoArea = owner.CargoAreas.Where(x => x?.Info.Name == item.Info.ParentAreaName).FirstOrDefault();
+                    var ownerCargoArea = owner.CargoAreas.Where(x => x?.Info?.Name == item.Info.ParentAreaName).FirstOrDefault();
                     if (ownerCargoArea != null)
                     {
                         // Polar offset of Distance at Angle degrees from the center. Distance 100

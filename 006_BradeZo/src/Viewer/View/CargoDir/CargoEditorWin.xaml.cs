@@ -65,8 +65,7 @@ namespace BradeZo.Viewer.View.CargoDir
                 // read the control.
                 String text = controlSearch.Text;
                 // Cancelling the token only keeps a search from starting if it has not run yet. A
-                // search that was not allowed to start ends as not successful, and its
-                // continuation clears the drop-down.
+                // continuation whose search is no longer the current one does nothing.
                 if (SrearhTask != null)
                 {
                     cancellationTokenSource?.Cancel();
@@ -101,6 +100,8 @@ namespace BradeZo.Viewer.View.CargoDir
                     {
                         try
                         {
+                            if (t != SrearhTask)
+                                return;
                             if (t.IsCompletedSuccessfully)
                             {
                                 var infos = t.Result;
@@ -319,15 +320,15 @@ namespace BradeZo.Viewer.View.CargoDir
                         if (SelecttedContainer is Container)
                         {
                             var targetContainer = (SelecttedContainer as Container);
-                            // If no container with the same name and parent is found in the linked
-                            // area, or the one found is the selection itself, func gets the
-                            // selected container.
+                            // If the one found is the selection itself, or the linked area is the
+                            // selection's own area, func gets the selected container. Other linked
+                            // areas without a match are skipped.
                             var foundContainer = FoundSameContainer(targetContainer, findArea);
                             if (foundContainer != null && foundContainer != targetContainer)
                             {
                                 func(foundContainer);
                             }
-                            else
+                            else if (object.ReferenceEquals(findArea, areaTmp))
                             {
                                 func(targetContainer);
                             }
@@ -546,7 +547,8 @@ namespace BradeZo.Viewer.View.CargoDir
                 API.ContainerTake(SelecttedContainer, container.Info as ContainerInfo);
                 FoundOwners((ICargosContainer containerTmp) =>
                 {
-                    API.ContainerTake(containerTmp, container.Info as ContainerInfo);
+                    if (containerTmp != SelecttedContainer)
+                        API.ContainerTake(containerTmp, container.Info as ContainerInfo);
                     IItem item = GetRoot(containerTmp);
                     if (item != null)
                     {
@@ -575,7 +577,8 @@ namespace BradeZo.Viewer.View.CargoDir
                 API.CargoTake(SelecttedContainer, cargo.Info, selecttedChild.Quanlity);
                 FoundOwners((ICargosContainer container) =>
                 {
-                    API.CargoTake(container, cargo.Info, selecttedChild.Quanlity);
+                    if (container != SelecttedContainer)
+                        API.CargoTake(container, cargo.Info, selecttedChild.Quanlity);
                 });
             }
             else if (containerChild is Container)
@@ -587,7 +590,8 @@ namespace BradeZo.Viewer.View.CargoDir
                 API.ContainerTake(SelecttedContainer, container.Info as ContainerInfo);
                 FoundOwners((ICargosContainer containerTmp) =>
                 {
-                    API.ContainerTake(containerTmp, container.Info as ContainerInfo);
+                    if (containerTmp != SelecttedContainer)
+                        API.ContainerTake(containerTmp, container.Info as ContainerInfo);
                 });
             }
         }
@@ -653,7 +657,8 @@ namespace BradeZo.Viewer.View.CargoDir
                 API.ContainerPlace(SelecttedContainer, containerInfo);
                 FoundOwners((ICargosContainer container) =>
                 {
-                    API.ContainerPlace(container, containerInfo);
+                    if (container != SelecttedContainer)
+                        API.ContainerPlace(container, containerInfo);
                     IItem item = GetRoot(container);
                     if (item != null)
                     {

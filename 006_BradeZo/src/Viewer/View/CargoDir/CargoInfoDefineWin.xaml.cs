@@ -203,7 +203,22 @@ namespace BradeZo.Viewer.View.CargoDir
             ShowSelectted();
             Editor.Visibility = Visibility.Visible;
             SecondGrid.ColumnDefinitions[1].Width = new GridLength(250, GridUnitType.Pixel);
+            DropPendingAdd();
             Modified = selectted;
+        }
+
+        /// <summary>
+        /// A pending add is dropped with its empty detail list, so the selection's own details are
+        /// shown and saved.
+        /// </summary>
+        private void DropPendingAdd()
+        {
+            if (Added == null) return;
+            Added = null;
+            BindingOperations.ClearAllBindings(listView);
+            InfosTmp = selectted.Infos.Clone();
+            if (InfosTmp != null)
+                listView.SetBinding(ListView.ItemsSourceProperty, new Binding("Infos") { Source = InfosTmp, Mode = BindingMode.OneWay });
         }
 
         private void Btn_Remove_Click(object sender, RoutedEventArgs e)
@@ -369,7 +384,7 @@ namespace BradeZo.Viewer.View.CargoDir
                 // If the saved bounds also filled the work area, restoring would change nothing,
                 // so an 800x600 window is centred instead. On a 1920x1040 work area this gives
                 // Left 560, Top 220.
-                if (Left == SystemParameters.WorkArea.Left && Top == SystemParameters.WorkArea.Top && Height == SystemParameters.WorkArea.Height && Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     Width = 800;
                     Height = 600;
@@ -403,6 +418,7 @@ namespace BradeZo.Viewer.View.CargoDir
             ShowSelectted();
             Editor.Visibility = Visibility.Visible;
             SecondGrid.ColumnDefinitions[1].Width = new GridLength(250, GridUnitType.Pixel);
+            DropPendingAdd();
             Modified = selectted;
         }
 

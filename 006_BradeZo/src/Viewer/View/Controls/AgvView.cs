@@ -143,6 +143,8 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
                         // A transform is bound lazily to the first mesh matrix with the same
                         // MeshName and keeps that binding afterwards.
                         if (transform.MeshMatrix == null) transform.MeshMatrix = MeshMatrix.Where(x => x.MeshName == transform.MeshName).FirstOrDefault();
+                        // A transform whose mesh is not loaded has nothing to move and counts as done.
+                        if (transform.MeshMatrix == null) { transform.NeedTrans = false; needChecks.Add(transform); return; }
                         transform.MeshMatrix.FromActionSetting = transform.FromActionSetting;
 
                         bool needTrans = false;
@@ -434,9 +436,9 @@ public class AgvView : SDrawing, IPathUser, I3DModuleOwnerInterface
         // than ignoreValue (ignoreValue ≤ 0 disables this). Manual moves always apply.
         if (!manualMove)
         {
-            if (this.PrevPosition == curUnchangedPosition) return;
+            if (this.Position == curUnchangedPosition) return;
 
-            if (ignoreValue > 0 && Math.Abs(this.PrevPosition.X - curUnchangedPosition.X) < ignoreValue && Math.Abs(this.PrevPosition.Y - curUnchangedPosition.Y) < ignoreValue)
+            if (ignoreValue > 0 && Math.Abs(this.Position.X - curUnchangedPosition.X) < ignoreValue && Math.Abs(this.Position.Y - curUnchangedPosition.Y) < ignoreValue)
             {
                 return;
             }

@@ -69,7 +69,7 @@ namespace BradeZo.Viewer.View.Controls
             // the application directory.
             if (!System.IO.File.Exists(door.ImgPathOpened))
             {
-                if (door.ImgPathOpened.Contains("Resources"))
+                if (door.ImgPathOpened.Contains("\\Resources"))
                 {
                     var path = door.ImgPathOpened.Substring(door.ImgPathOpened.IndexOf("\\Resources"));
                     door.ImgPathOpened = Associate.GetApplicationDirectory() + path;
@@ -78,7 +78,7 @@ namespace BradeZo.Viewer.View.Controls
             }
             if (!System.IO.File.Exists(door.ImgPathClosed))
             {
-                if (door.ImgPathClosed.Contains("Resources"))
+                if (door.ImgPathClosed.Contains("\\Resources"))
                 {
                     var path = door.ImgPathClosed.Substring(door.ImgPathClosed.IndexOf("\\Resources"));
                     door.ImgPathClosed = Associate.GetApplicationDirectory() + path;

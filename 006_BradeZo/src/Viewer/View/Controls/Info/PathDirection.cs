@@ -138,6 +138,7 @@ namespace BradeZo.Viewer.View.Controls.Info
         {
             // The brush follows the pointer whether or not the button is down.
             Center = p;
+            CalcBound();
             Invalidate();
             if (mouseDown)
             {

@@ -135,6 +135,9 @@ namespace BradeZo.Viewer.View.Controls
                                 transform.MeshMatrix = MeshMatrix.Where(x => x.MeshName == transform.MeshName).FirstOrDefault();
                             }
 
+                            if (transform.MeshMatrix == null)
+                                return;
+
                             var flag = false;
                             if (Math.Abs(transform.MeshMatrix.X - transform.X) > transform.StepX * 2)
                             {

@@ -67,7 +67,7 @@ namespace BradeZo.Viewer.View.Controls
                 // When the bisectors are parallel (k1 equal to k2, as with three collinear
                 // points), the result is infinite and Center and Radius keep their previous
                 // values.
-                if (!double.IsInfinity(X) && !double.IsInfinity(Y))
+                if (double.IsFinite(X) && double.IsFinite(Y))
                 {
                     Center = new System.Windows.Point(X, Y);
                     Radius = GeometryHelper.Dist(Center, P1.Point);

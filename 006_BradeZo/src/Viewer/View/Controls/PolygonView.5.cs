@@ -596,6 +596,7 @@ namespace BradeZo.Viewer.View.Controls
                             info = new PolygonInfo(PolygonInfo.VerbTypeEnum.Arc, Parent);
 
                             var clip = info.Path as ArcClip;
+                            clip.ArcOtherSide = (bool?)item["ArcOtherSide"] ?? false;
                             clip.P1 = new PointHandler { Point = CoreHelper.fromString<Point>(item["P1"], null), Parent = Parent };
                             clip.P2 = new PointHandler { Point = CoreHelper.fromString<Point>(item["P2"], null), Parent = Parent };
                             var radiusPoint = CoreHelper.fromString<Point>(item["RadiusP"], null);

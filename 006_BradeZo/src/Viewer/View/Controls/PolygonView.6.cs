@@ -361,7 +361,7 @@ namespace BradeZo.Viewer.View.Controls
                     canvas.DrawPath(path, linePaint);
 
                 fillPaint.Color = GetFillColor();
-                
+                canvas.DrawPath(path, fillPaint);
                 linePaint.Color = GetStrokeColor();
                 linePaint.StrokeWidth = (float)DrawingAsset.ConvertWithScale(GetStrokeWidth());
                 canvas.DrawPath(path, linePaint);

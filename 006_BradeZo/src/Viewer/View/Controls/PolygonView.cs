@@ -172,6 +172,10 @@ namespace BradeZo.Viewer.View.Controls
 
                     fillPaint.Color = SFillColor;
                     linePaint.Color = GetStrokeColor();
+                    if (Unavailable)
+                        linePaint.Color = unavailablePath;
+                    if (!RouteEnable || !RouteDisableByStaDisable)
+                        linePaint.Color = disablePath;
                     linePaint.StrokeWidth = (float)DrawingAsset.ConvertWithScale(GetStrokeWidth());
                     linePaint.Color = linePaint.Color.WithAlpha((byte)(linePaint.Color.Alpha * Alpha));
                     fillPaint.Color = fillPaint.Color.WithAlpha((byte)(fillPaint.Color.Alpha * Alpha));

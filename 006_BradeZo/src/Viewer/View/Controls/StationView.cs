@@ -592,8 +592,9 @@ namespace BradeZo.Viewer.View.Controls
                         var font = new SKFont(typeface, (float)prevSize, 1, 0);
 
                         SKRect rect2 = new();
-                        // Width is measured with the shared namePaint at whatever text size it
-                        // last held.
+                        // Width is measured with the shared namePaint at the current text
+                        // size.
+                        namePaint.TextSize = (float)prevSize;
                         var tt = namePaint.MeasureText(prevName, ref rect2);
                         using (var path = new SKPath())
                         {

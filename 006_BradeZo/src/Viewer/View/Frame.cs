@@ -190,7 +190,7 @@ namespace BradeZo.Viewer.View
                 // the next read.
                 if(string.IsNullOrEmpty(base64ImgData))
                 {
-                    base64ImgData = DrawingAsset.SKImageLib[ImgSrc].Base64ImgData;
+                    base64ImgData = DrawingAsset.SKImageLib[ImgSrc]?.Base64ImgData ?? "";
                 }
                 return base64ImgData;
             }
@@ -227,7 +227,7 @@ namespace BradeZo.Viewer.View
                 if (string.IsNullOrEmpty(ImgSrc))
                     return DrawingAsset.SKImageLib.NoPic.SKImageSource;
                 else
-                    return DrawingAsset.SKImageLib[ImgSrc].SKImageSource;
+                    return DrawingAsset.SKImageLib[ImgSrc]?.SKImageSource ?? DrawingAsset.SKImageLib.NoPic.SKImageSource;
             }
         }
 

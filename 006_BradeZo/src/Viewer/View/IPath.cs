@@ -1120,9 +1120,9 @@ namespace BradeZo.Viewer.View
         /// </summary>
         public static void DrawRestrictionAngle(SKCanvas canvas, double angle, SKColor fill, SKColor strokeColor, SKColor strokeColor2, Point center, float scale)
         {
-            // The image is built once and cached under this key; later calls reuse the cached
-            // bitmap.
-            var image = DrawingAsset.SKImageInfo.GetSKImage("DrawRestrictionAngle", () =>
+            // The image is built once per colour combination and cached under this key; later
+            // calls reuse the cached bitmap.
+            var image = DrawingAsset.SKImageInfo.GetSKImage($"DrawRestrictionAngle_{fill}_{strokeColor}_{strokeColor2}", () =>
             {
                 // The bitmap is radius × 2 + 4 (24 px when radius is 10), which leaves a 2 px
                 // margin so the stroke is not clipped at the edges.

@@ -223,7 +223,7 @@ namespace BradeZo.Viewer.View
                         Layer l = new Layer(layer["Name"].ToString(), network);
                         l.Index = layer["Index"].ToObject<int>();
                         l.IsLock = layer["IsLock"].ToObject<bool>();
-                        l.Alpha = layer["Alpha"].ToObject<int>();
+                        l.Alpha = layer["Alpha"].ToObject<double>();
                         l.Depth = layer["Depth"].ToObject<int>();
                         l.Color = CoreHelper.ToColor(layer["Color"].ToString());
                         l.FillColor = CoreHelper.ToColor(layer["FillColor"].ToString());

@@ -62,7 +62,7 @@ namespace BradeZo.Viewer.View
 
                     // For a reversed path the entry is the EndPoint station. The first match wins
                     // if several share a relation type.
-                    inStation = RelationType == RelationTypeEnum.StartPoint ? Path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.StartPoint).FirstOrDefault()?.StationModel : Path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.EndPoint).FirstOrDefault()?.StationModel;
+                    inStation = RelationType == RelationTypeEnum.StartPoint ? Path.StationInfos?.Where(x => x.RelationType == RelationTypeEnum.StartPoint).FirstOrDefault()?.StationModel : Path.StationInfos?.Where(x => x.RelationType == RelationTypeEnum.EndPoint).FirstOrDefault()?.StationModel;
                 }
                 return inStation;
             }
@@ -99,7 +99,7 @@ namespace BradeZo.Viewer.View
                     }
 
                     // This is the mirror of InStation: the station at the opposite end.
-                    outStation = RelationType == RelationTypeEnum.StartPoint ? Path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.EndPoint).FirstOrDefault()?.StationModel : Path.StationInfos.Where(x => x.RelationType == RelationTypeEnum.StartPoint).FirstOrDefault()?.StationModel;
+                    outStation = RelationType == RelationTypeEnum.StartPoint ? Path.StationInfos?.Where(x => x.RelationType == RelationTypeEnum.EndPoint).FirstOrDefault()?.StationModel : Path.StationInfos?.Where(x => x.RelationType == RelationTypeEnum.StartPoint).FirstOrDefault()?.StationModel;
                 }
                 return outStation;
 
@@ -135,9 +135,9 @@ namespace BradeZo.Viewer.View
             {
                 if (!outAngle.HasValue)
                 {
-                    // The end radian is used as-is only when RelationType is EndPoint. Otherwise
+                    // The end radian is used as-is only when RelationType is StartPoint. Otherwise
                     // the start radian is turned by π.
-                    outAngle = RelationType == RelationTypeEnum.EndPoint ? Path.EndPointRadian.Value.RadianToAngle() : (Path.StartPointRadian.Value + Math.PI).RadianToAngle();
+                    outAngle = RelationType == RelationTypeEnum.StartPoint ? Path.EndPointRadian.Value.RadianToAngle() : (Path.StartPointRadian.Value + Math.PI).RadianToAngle();
                 }
                 return outAngle.Value;
             }

@@ -1314,7 +1314,7 @@ namespace BradeZo.Viewer.View
                     // When both ends are the same kind (start to start, or end to end), the two
                     // paths run in opposite directions. The other path's outline side is therefore
                     // flipped, so it lines up with the outline of this path.
-                    if (item.ConnectType == otherInfo.ConnectType)  //例如起对起
+                    if (item.ConnectType == otherInfo?.ConnectType)  //例如起对起
                         simplePaths = item.Other.GetPolygonOffset(false, (item.Other.ConveyorWidth / 2d).ToPixelSize());
                     else
                         simplePaths = item.Other.GetPolygonOffset(true, (item.Other.ConveyorWidth / 2d).ToPixelSize());
@@ -1400,7 +1400,7 @@ namespace BradeZo.Viewer.View
 
                     // Second pass: the invert choice is the reverse of the first pass, because
                     // pathsConv2 is the outline on the other side of this conveyor.
-                    if (item.ConnectType == otherInfo.ConnectType)  //例如起对起
+                    if (item.ConnectType == otherInfo?.ConnectType)  //例如起对起
                         paths = item.Other.GetPolygonOffset(true, (item.Other.ConveyorWidth / 2d).ToPixelSize());
                     else
                         paths = item.Other.GetPolygonOffset(false, (item.Other.ConveyorWidth / 2d).ToPixelSize());
@@ -1466,8 +1466,8 @@ namespace BradeZo.Viewer.View
                             continue;
                     }
 
-                    conv2Got?.Invoke(conv1, conv2);
                 }
+                conv2Got?.Invoke(conv1, conv2);
             }
         }
 
@@ -1686,11 +1686,11 @@ namespace BradeZo.Viewer.View
             }
             else
             {
-                for (int i = 0; i < paths.Count - 1; i++)
+                for (int i = 0; i < paths.Count; i++)
                 {
                     var prevPath = i >= 1 ? paths[i - 1] : null;
                     var path = paths[i];
-                    var nextPath = paths[i + 1];
+                    var nextPath = i + 1 < paths.Count ? paths[i + 1] : null;
 
                     var tmp = GetPathConv(prevPath, path, nextPath, invert, _dist);
 

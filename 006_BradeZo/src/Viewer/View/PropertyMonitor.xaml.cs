@@ -170,7 +170,6 @@ namespace BradeZo.Viewer.View
         private void Timer_Tick(object sender,EventArgs e)
         {
             ItemChangedTimer.Stop();
-            Models.Clear();
             lock (lockPptDic)
             {
                 pptDic.Clear();
@@ -184,6 +183,7 @@ namespace BradeZo.Viewer.View
                 IPPTBase ippt = item as IPPTBase;
                 ippt.RemoveSelf();
             }
+            Models.Clear();
             int maxItemsCount = 0;
             KeyValuePair<object, int> mxkl = new KeyValuePair<object, int>();
             Dictionary<Type, PropertyDetailCollection> pptCombine = new Dictionary<Type, PropertyDetailCollection>();
@@ -915,7 +915,7 @@ namespace BradeZo.Viewer.View
                         else
                             k = ov;
 
-                        propertyChanged.Add((nit as ISDrawing, i.Info, k, valTemp));
+                        propertyChanged.Add((nit, i.Info, k, valTemp));
                         // A drawing's bound is recalculated after the write, because the property
                         // may change its geometry.
                         i.SetValue(nit, valTemp);

@@ -346,6 +346,7 @@ namespace BradeZo.Viewer.View
                 /// </summary>
                 public ConnType? GetPointType(PathRelationItem item)
                 {
+                    if (item == null) return null;
                     if (SSConn.Contains(item.Src)) return ConnType.SS;
                     if (SEConn.Contains(item.Src)) return ConnType.SE;
                     if (ESConn.Contains(item.Src)) return ConnType.ES;

@@ -26,7 +26,8 @@ namespace BradeZo.Viewer.View
 
             public int GetHashCode(Point obj)
             {
-                return (obj.X.GetHashCode() ^ obj.Y.GetHashCode());
+                // Equality is tolerance-based, so only a constant hash stays consistent with Equals.
+                return 0;
             }
         }
     }

@@ -484,7 +484,9 @@ namespace BradeZo.Viewer.View
             #region
             if (ItemSelecttion.Count > 0)
             {
-                if (Global.Instance.AuthorityAccess(MainOperateEnum.MapOperate, AuthorityOperateEnum.Modify))
+                if (Global.Instance.AuthorityAccess(MainOperateEnum.MapOperate, AuthorityOperateEnum.Create)
+                    || Global.Instance.AuthorityAccess(MainOperateEnum.MapOperate, AuthorityOperateEnum.Modify)
+                    || Global.Instance.AuthorityAccess(MainOperateEnum.MapOperate, AuthorityOperateEnum.Delete))
                 {
                     MenuItem menu = new MenuItem
                     {
@@ -506,7 +508,7 @@ namespace BradeZo.Viewer.View
                     ControlAttachProperty.SetFIcon(createPlate, "\uE7BC");
                     createPlate.Click += LockMenuItem_Click;
                     // These three sub-entries attach to MenuItem as it stands here. It refers to
-                    // the 子分类 entry only when the Modify check just above passed.
+                    // the 子分类 entry whenever any of the three rights passed.
                     MenuItem.Items.Add(createPlate);
                 }
                 if (Global.Instance.AuthorityAccess(MainOperateEnum.MapOperate, AuthorityOperateEnum.Modify))

@@ -262,8 +262,8 @@ namespace BradeZo.Viewer.View
             catch (Exception e)
             {
                 // Fallback when the streamed copy throws: it retries File.Copy with overwrite up
-                // to 10 times, 100 ms apart, blocking the caller. After the tenth failure it stops
-                // without throwing, so the caller cannot tell the copy failed.
+                // to 10 times, 100 ms apart, blocking the caller. After the tenth failure the last
+                // error is thrown to the caller.
                 Task.Run(async () =>
                 {
                     int testCnt = 0;
@@ -281,6 +281,7 @@ namespace BradeZo.Viewer.View
                                 await Task.Delay(100);
                                 continue;
                             }
+                            throw;
                         }
                         break;
                     }

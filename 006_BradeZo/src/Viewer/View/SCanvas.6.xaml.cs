@@ -34,8 +34,8 @@ namespace BradeZo.Viewer.View {
 
                 CADLayerLoader uc = null;
 
-                // Any failure in either run, in the JSON or from a missing key is swallowed. Items
-                // added before the failure stay on the canvas.
+                // Any failure in either run, in the JSON or from a missing key is reported in a
+                // message box. Items added before the failure stay on the canvas.
                 try {
                     // The converter runs twice: first in Layer mode to list the layer names, then
                     // in GetItems mode with the chosen layers passed as JSON.
@@ -306,7 +306,8 @@ namespace BradeZo.Viewer.View {
 
                     }
                 }
-                catch {
+                catch (Exception ex) {
+                    MessageBox.Show(ex.Message);
                 }
             }
         }

@@ -537,7 +537,7 @@ namespace BradeZo.Viewer.View
             //加载模板与组的关联
             if (jobj["TempleteCollection"] != null)
                 TempleteCollection.Instance.Deserialize(this, jobj["TempleteCollection"] as JObject);
-            globalInnerDepth = Global.Instance.Items.Max((x) => Math.Abs(x.View.InnerDepth));
+            globalInnerDepth = Global.Instance.Items.Select((x) => Math.Abs(x.View.InnerDepth)).DefaultIfEmpty(0).Max();
             Groups.Foreach((group) =>
             {
                 ISGroupView view = group.View as ISGroupView;

@@ -347,7 +347,8 @@ namespace BradeZo.Viewer.View
                     // formatting. Example: 1 waiting of 3 gives 33, shown as "33.0%".
                     Model.Global.Instance.TrafficRatio = string.Format("{0:0.0}%", 100 * Model.Global.Instance.Agvs.Where<Agv>((x) => x.Waiting).Count() / Model.Global.Instance.Agvs.Count<Agv>());
                     Model.Global.Instance.DevUseage = string.Format("{0:0.0}%", 100 * Model.Global.Instance.Agvs.Where<Agv>((x) => x.Tasks.Count > 0).Count() / Model.Global.Instance.Agvs.Count<Agv>());
-                    Model.Global.Instance.AverageSpeed = string.Format("{0:0.0}m/s", Model.Global.Instance.Agvs.Sum<Agv>((x) => x.API.Speed) / Model.Global.Instance.Agvs.Where<Agv>((x) => x.Tasks.Count > 0 && x.Waiting == false).Count());
+                    int movingCount = Model.Global.Instance.Agvs.Where<Agv>((x) => x.Tasks.Count > 0 && x.Waiting == false).Count();
+                    Model.Global.Instance.AverageSpeed = string.Format("{0:0.0}m/s", movingCount > 0 ? Model.Global.Instance.Agvs.Sum<Agv>((x) => x.API.Speed) / movingCount : 0);
                     Model.Global.Instance.AverageBattery = string.Format("{0:0.0}%", Model.Global.Instance.Agvs.Sum<Agv>((x) => x.Battery) / Model.Global.Instance.Agvs.Count<Agv>());
                     Model.Global.Instance.AverageCarryCount = string.Format("{0}", Model.Global.Instance.GetCarryCountRate());
                     if (Model.Global.Instance.CarryCount > 0)
@@ -395,9 +396,9 @@ namespace BradeZo.Viewer.View
                                         for (int i = 0; i < length; i++)
                                         {
                                             int h = curHour + i + 1;
-                                            // Any hour past 23 is written as 0.
+                                            // Any hour past 23 wraps to the next day.
                                             if (h >= 24)
-                                                h = 0;
+                                                h -= 24;
                                             carryInHours.Add((h, 0));
                                         }
                                     }

@@ -438,6 +438,7 @@ namespace BradeZo.Viewer.View
             foreach (var network in networks)
             {
                 var paths = network.Items.ToList().Select(x => x.View).OfType<IPath>().ToList();
+                temp.Clear();
 
                 // A temporary line from p1 to p2 is added to the network so it can be intersected
                 // like any path. It is deleted at the end of each network pass.

@@ -536,7 +536,8 @@ namespace BradeZo.Viewer.View
             var layer = Global.Instance.GetLayerFromName(layerName);
             // This runs before the clone, so the caller's jobj loses its PInfo keys. UnparsedJObj
             // keeps only GInfo keys and any key that was not applied.
-            DeserializeEntity(jobj, view);
+            if (view != null)
+                DeserializeEntity(jobj, view);
             if (view != null)
                 (view as SDrawing).UnparsedJObj = jobj.DeepClone();
             return view;

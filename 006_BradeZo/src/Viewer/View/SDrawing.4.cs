@@ -284,16 +284,15 @@ namespace BradeZo.Viewer.View
 
         public virtual void Move(Point pos, bool manualMove = false, double ignoreValue = -1)
         {
-            // This compares against the position before the last change, not the current one.
-            // Repeating the same target once more still assigns Position, and only the next repeat
-            // returns early.
-            if (PrevPosition == pos)
+            // This compares against the current position, so repeating the same target returns
+            // early.
+            if (Position == pos)
                 return;
 
             // A positive ignoreValue drops moves that are smaller than it on both axes. With
-            // ignoreValue 2 and previous (0,0), a move to (1.5,1.9) is dropped, while (1.5,2.1)
+            // ignoreValue 2 and current (0,0), a move to (1.5,1.9) is dropped, while (1.5,2.1)
             // goes through. A value of zero or less disables the check.
-            if (ignoreValue > 0 && Math.Abs(PrevPosition.X - pos.X) < ignoreValue && Math.Abs(PrevPosition.Y - pos.Y) < ignoreValue)
+            if (ignoreValue > 0 && Math.Abs(Position.X - pos.X) < ignoreValue && Math.Abs(Position.Y - pos.Y) < ignoreValue)
                 return;
 
             // Position is assigned before ManualMove, so PositionChanged overrides still see the

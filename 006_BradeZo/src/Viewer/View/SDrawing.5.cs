@@ -181,7 +181,7 @@ public partial class SDrawing : ISDrawing
         double dafRad = agvRadian;
 
         //有可能是拖动了上一个pic而影响到下一个pic排版
-        var dragging = cargoAreas.FirstOrDefault();
+        var dragging = cargoAreas.FirstOrDefault(c => c.Info is not null && !c.Info.RigidConnection);
         List<PointV> points = new List<PointV>();
         //Draw Sticks
         foreach (ICargoArea cargoArea in cargoAreas)
@@ -199,12 +199,12 @@ public partial class SDrawing : ISDrawing
                         break;
                     }
 
-                    // Only the first area gets a drag stick. Both of its ends are created pinned,
+                    // Only the first non-rigid area with Info gets a drag stick. Both of its ends are created pinned,
                     // so UpdatePoints leaves them alone and they are set here directly from the
                     // vehicle pose on each call.
                     if (cargoArea == dragging)
                     {
-                        double ratio = agvSize.Width / 50d;
+                        double ratio = info.UseRealSize ? owner.Width / info.RealSize.Width : agvSize.Width / 50d;
                         if(dragging?.DragStick is not null)
                         {
                             dragging.DragStick.P0.Set(agvPos);
@@ -884,6 +884,7 @@ public partial class SDrawing : ISDrawing
             var dstms = 1000 / (Global.Instance.FPS <= 0 ? 1 : Global.Instance.FPS);
             // A rotation alone always takes 200 ms, which is 5 steps at 25 FPS.
             double sec = 200 / dstms;
+            animateFrameCount = (int)(200 / dstms);
             TargetAnimateAngle = degree;
             var unitratio = GeometryHelper.AngleToRadian(diff.Item2) / sec;
 

@@ -131,7 +131,7 @@ namespace BradeZo.Viewer.View
                     // text.
                     var valueOrder = GPropertyShowInMaps
                         .Where(x => x?.Item2 is not bool)
-                        .OrderBy(x => x?.Item2.ToString().Length).LastOrDefault()?.Item2;
+                        .OrderBy(x => x?.Item2?.ToString().Length).LastOrDefault()?.Item2;
 
                     value = valueOrder;
 
@@ -240,7 +240,7 @@ namespace BradeZo.Viewer.View
                         MeasureTextColorPaint.TextSize = DrawingAsset.ConvertWithScale(13);
                         // The 6.5 is half of size 13, putting the baseline so the text centres on
                         // the row line.
-                        canvas.DrawText(val.ToString(), DrawingAsset.ConvertPoint(centerStart + new Vector(MaxNameWidth+10, 6.5),false), MeasureTextColorPaint);
+                        canvas.DrawText(val?.ToString() ?? "", DrawingAsset.ConvertPoint(centerStart + new Vector(MaxNameWidth+10, 6.5),false), MeasureTextColorPaint);
                     }
                     else
                     {

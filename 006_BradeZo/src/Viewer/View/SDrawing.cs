@@ -478,9 +478,8 @@ public partial class SDrawing : ISDrawing, System.ComponentModel.INotifyProperty
                 double direction;
                 if (alignedToLine)
                 {
-                    // At this end the line direction is used as is; only a direction taken from C1
-                    // is turned by π.
-                    direction = radian;
+                    // The line direction is turned by π, the same as a direction taken from C1.
+                    direction = radian + Math.PI;
                 }
                 else
                 {

@@ -185,7 +185,7 @@ namespace BradeZo.Viewer.View
     {
         /// <summary>
         /// Reuses an existing sub-category with the same name or creates and registers one.
-        /// Children are appended straight to its list without a duplicate check, so repeated calls
+        /// Children are added through Add without a duplicate check, so repeated calls
         /// accumulate.
         /// </summary>
         public static SubCategory SubCategoryFactory(string name, IList<IItem> children)
@@ -199,7 +199,8 @@ namespace BradeZo.Viewer.View
                 };
                 SubCategoryCollection.Instance.Add(r);
             }
-            r.Children.AddRange(children);
+            foreach (var child in children)
+                r.Add(child);
             return r;
         }
     }

@@ -83,8 +83,9 @@ namespace BradeZo.Viewer.View
                 {
                     // "3-7", "3,7" and "[3~7]" each split into two parts and set MinValue and
                     // MaxValue. Since '-' is a separator, "-5" also splits into two parts and
-                    // takes the range path. Three or more parts change nothing.
-                    string[] range = str.Split(new char[] { ',', '-', '~' });
+                    // takes the range path unless it starts with '-', in which case it is read
+                    // as a single value. Three or more parts change nothing.
+                    string[] range = str.TrimStart().StartsWith("-") ? new string[] { str } : str.Split(new char[] { ',', '-', '~' });
                     if (range.Length == 2)
                     {
                         string str1 = range[0].Trim(new char[] { '[', ']', '(', ')', '<', '>' });
@@ -97,6 +98,8 @@ namespace BradeZo.Viewer.View
                         // Brackets are trimmed so that "[5]" parses the same as "5".
                         string str1 = str.Trim(new char[] { '[', ']', '(', ')', '<', '>' });
                         Value.Value = CoreHelper.fromString(str1, Value.Type);
+                        Value.MinValue = null;
+                        Value.MaxValue = null;
                     }
                 }
                 else if (Value.Type == typeof(bool))

@@ -178,6 +178,7 @@ namespace BradeZo.Viewer.View
                     newFrame.Items.Add(newItem);
                 });
                 newFrame.ModulePath = frame.ModulePath;
+                newFrame.ID = frame.ID;
                 newFrame.Parent = clone;
                 newFrame.Name = frame.Name;
                 clone.Frames.Add(newFrame);

@@ -36,6 +36,7 @@ namespace BradeZo.Viewer.View
 						InitializeComponent();
 						InitializeFileSystemObjects();
 						Info = info;
+						if (Info == null) Info = new _3DModuleInfo();
 						foreach ( _3DActionFrameType frameType in Info.Frames )
 						{
 								// Only frames bound to the current model get an editor.
@@ -347,10 +348,10 @@ namespace BradeZo.Viewer.View
 						}
 						else
 						{
-								// If the window still covers the work area exactly, it falls back
-								// to a centred 800x600 instead of the saved bounds. For a
+								// If the saved bounds cover the work area exactly, it falls back
+								// to a centred 800x600 instead of them. For a
 								// 1920x1040 work area that gives Left 560 and Top 220.
-								if ( this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width )
+								if ( leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width )
 								{
 										this.Width = 800;
 										this.Height = 600;

@@ -565,10 +565,10 @@ namespace BradeZo.Viewer.View
             }
             else
             {
-                // If the window still fills the work area, the saved bounds would refill it. So it
+                // If the saved bounds fill the work area, restoring them would refill it. So it
                 // falls back to 800×600, centred. On a 1920×1040 work area that gives Left = 960 −
                 // 400 = 560 and Top = 520 − 300 = 220.
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

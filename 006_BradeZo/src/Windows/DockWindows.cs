@@ -408,6 +408,7 @@ namespace BradeZo.Windows
             RestoreWidth = width;
             RestoreHeight = height;
             Title = title;
+            if (!string.IsNullOrEmpty(icon)) IconText = icon;
             // The getter builds the icon on first access, and the setter then raises
             // PropertyChanged for Icon.
             Icon = Icon;

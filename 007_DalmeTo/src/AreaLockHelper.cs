@@ -89,7 +89,7 @@ namespace DalmeTo
             {
                 //贝塞尔Path、圆弧Path和线性Path
                 //只有AreaLockCalcDist为-1才不使用，其他的情况都按正确的走
-                if (agv.AreaLockCalcDist != -1)
+                if (agv.AreaLockCalcDist != -1 && Math.Abs(agv.AreaLockCalcDist).ToPixelSize() > 0)
                     min = Math.Abs(agv.AreaLockCalcDist).ToPixelSize();
             }
             if (station == routeItem.InStation)
@@ -358,8 +358,9 @@ namespace DalmeTo
                 return;
             var agv = route.Agv;
             var areas = new HashSet<(int, int)>();
-            // A loaded vehicle always recomputes its cells; only unloaded vehicles use the cache.
-            if (!CargoHelper.IsEmpty(agv))
+            // A loaded vehicle, or a step followed by an in-place rotation, always recomputes its
+            // cells; otherwise the cache is used.
+            if (!CargoHelper.IsEmpty(agv) || (routeItem?.Decision != null && RouteHelper.Next(routeItem, false, null)?.Decision?.NeedRotate == true))
             {
                 var notCache = GetLockAreas(areas, route, routeItem, station);
                 areas = areas.SimpleAreas();

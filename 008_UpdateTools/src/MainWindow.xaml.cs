@@ -176,7 +176,17 @@ namespace UpdateTools
                     Ratio = ratioFile;
                     PercentWidth = ratioFile / 100 * OriginWidth;
                     // Overwrites existing files in the application folder.
-                    File.Copy(file, destFile, true);
+                    try
+                    {
+                        File.Copy(file, destFile, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        DisplayText = $"更新出错！无法复制文件: {destFile}";
+                        MessageBox.Show(ex.Message);
+                        finish = true;
+                        continue;
+                    }
                     rest -= 1;
                 }
                 foreach (string subDir in Directory.GetDirectories(sourcePath).ToList())

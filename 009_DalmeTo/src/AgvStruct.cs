@@ -169,6 +169,10 @@ namespace DalmeTo
         /// </summary>
         private readonly object _lockPush = new object();
         /// <summary>
+        /// Guards the test and set of the searching flag.
+        /// </summary>
+        private readonly object _lockSearching = new object();
+        /// <summary>
         /// Guards the clearing of the current and last route items.
         /// </summary>
         private readonly object lockCurrentRoutes = new object();
@@ -193,7 +197,12 @@ namespace DalmeTo
             {
                 var tmp = ModelHelper.GetStation(agvOn);
                 if (tmp != null)
+                {
+                    AgvOn = agvOn;
                     Location.OnStation = tmp;
+                    if (tmp.AgvOns?.IndexOf(this) == -1)
+                        tmp.AgvOns?.Add(this);
+                }
             }
             Init();
         }
@@ -572,15 +581,15 @@ namespace DalmeTo
         public double AdvanceCalcRouteDistance { get; set; } = 0;
         /// <summary>
         /// Rebuilds runtime state after deserialization. IDStr and NetworkGUIDStr must be valid
-        /// Guid text, and CargoAreasStrs must be a JSON array, or this throws. Without a matching
-        /// AgvType, the local fallback values of the type-backed properties apply.
+        /// Guid text, and CargoAreasStrs must be a JSON array or empty, or this throws. Without a
+        /// matching AgvType, the local fallback values of the type-backed properties apply.
         /// </summary>
         public override void PropertiesChanged()
         {
             ID = new Guid(IDStr);
             NetworkGUID = new Guid(NetworkGUIDStr);
             Position = PositionS.ToPoint();
-            var jo = JArray.Parse(CargoAreasStrs);
+            var jo = JArray.Parse(string.IsNullOrEmpty(CargoAreasStrs) ? "[]" : CargoAreasStrs);
             CargoAreas = ModelHelper.ParseCargoAreas(jo);
             Network = Model.Instance.Networks.Where(x => x.ID == NetworkGUID).FirstOrDefault() as Network;
             AgvType = Model.Instance.AgvTypes.Where(x => x.Name == AgvTypeName).FirstOrDefault();
@@ -2466,25 +2475,34 @@ namespace DalmeTo
                 return null;
             if (agv.Location?.OnStation == null)
                 return null;
-            if (searching)
-                return null;
-            IStation parkingStation = null;
-            searching = true;
-            var src = agv.Location.OnStation;
-            var avoidList = new List<IStation>();
-            if (pushAgv != null)
+            lock (_lockSearching)
             {
-                if (_avoidStations != null)
-                    avoidList.AddRange(_avoidStations);
-                if (pushAgv.CacheRoute?.Stations?.Count > 0)
-                    avoidList.AddRange(pushAgv.CacheRoute.Stations);
-                avoidList = avoidList.Distinct().ToList();
+                if (searching)
+                    return null;
+                searching = true;
             }
-            var avoidStations = GetTestParkingPoint2(agv, src, avoidList, pushAgv, avoidPockets, canUsePocket);
+            IStation parkingStation = null;
+            try
+            {
+                var src = agv.Location.OnStation;
+                var avoidList = new List<IStation>();
+                if (pushAgv != null)
+                {
+                    if (_avoidStations != null)
+                        avoidList.AddRange(_avoidStations);
+                    if (pushAgv.CacheRoute?.Stations?.Count > 0)
+                        avoidList.AddRange(pushAgv.CacheRoute.Stations);
+                    avoidList = avoidList.Distinct().ToList();
+                }
+                var avoidStations = GetTestParkingPoint2(agv, src, avoidList, pushAgv, avoidPockets, canUsePocket);
 
-            if (avoidStations.Count > 0)
-                parkingStation = Navigate.SearchParkingPoint(agv, pushAgv, avoidStations).Result;
-            searching = false;
+                if (avoidStations.Count > 0)
+                    parkingStation = Navigate.SearchParkingPoint(agv, pushAgv, avoidStations).Result;
+            }
+            finally
+            {
+                searching = false;
+            }
             return parkingStation;
         }
 

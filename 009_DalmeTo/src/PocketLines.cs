@@ -29,7 +29,7 @@ namespace DalmeTo
         public virtual bool CanOut(IStation sta, List<IStation> skips = null)
         {
             var idx      = OrderStations.IndexOf(sta);
-            int startIdx = idx;
+            int startIdx = Math.Max(idx, 0);
             while (startIdx < OrderStations.Count)
             {
                 var otherSta = OrderStations[startIdx];

@@ -198,8 +198,10 @@ namespace DalmeTo
 
                         if (subType.IsArray)
                         {
+                            typeName = subType.GetElementType().FullName;
+                            subType = subType.GetElementType();
                         }
-                        else if (typeof(IEnumerable<object>).IsAssignableFrom(subType))
+                        else if (typeof(IEnumerable<object>).IsAssignableFrom(subType) || IsGenericList(subType))
                         {
                             typeName = subType.GenericTypeArguments[0].FullName;
                             subType = subType.GenericTypeArguments[0];
@@ -345,6 +347,15 @@ namespace DalmeTo
                             var strImport = $"import \"{key}.proto\";";
                             if (!strings.Contains(strImport + NewLine)) strings.Insert(2, strImport + NewLine);
                         }
+                        else if (jArray.FirstOrDefault() is JValue arrValue)
+                        {
+                            string arrTypeName = "string";
+                            if (arrValue.Type == JTokenType.Integer) arrTypeName = "int32";
+                            else if (arrValue.Type == JTokenType.Float) arrTypeName = "double";
+                            else if (arrValue.Type == JTokenType.Boolean) arrTypeName = "bool";
+                            strOut = $"    repeated {arrTypeName} {key} = {index};";
+                            strings.Add(strOut);
+                        }
                     }
                     //继续判断Value类型
                     else
@@ -365,6 +376,7 @@ namespace DalmeTo
                             else if (jValue.Type == JTokenType.String) typeName = "string";
                             else if (jValue.Type == JTokenType.Boolean) typeName = "bool";
                             else if (jValue.Type == JTokenType.Null) typeName = "string";
+                            else typeName = "string";
                             strOut = $"    {typeName} {key} = {index};";
                             strings.Add(strOut);
                         }
@@ -469,7 +481,7 @@ namespace DalmeTo
                 foreach (var name in Enum.GetValues(typeInner))
                 {
                     var propComment = GetEnumComments(typeInner, name.ToString());
-                    strOut = $"    {name} = {index};" + (propComment == "" ? "" : " //" + propComment);
+                    strOut = $"    {name} = {Convert.ChangeType(name, Enum.GetUnderlyingType(typeInner))};" + (propComment == "" ? "" : " //" + propComment);
                     strings.Add(strOut);
                     index++;
                 }
@@ -505,6 +517,8 @@ namespace DalmeTo
                     bool repeated = false;
                     if (subType.IsArray)
                     {
+                        typeName = subType.GetElementType().FullName;
+                        subType = subType.GetElementType();
                         repeated = true;
                     }
                     else if (typeof(IEnumerable<object>).IsAssignableFrom(subType))
@@ -1417,7 +1431,7 @@ namespace DalmeTo
                     agv.ID = new Guid(agv.IDStr);
                     agv.NetworkGUID = new Guid(agv.NetworkGUIDStr);
                     agv.Position = agv.PositionS.ToPoint();
-                    var cargoAreasStr = agv.CargoAreasStrs;
+                    var cargoAreasStr = string.IsNullOrEmpty(agv.CargoAreasStrs) ? "[]" : agv.CargoAreasStrs;
                     agv.CargoAreas = ModelHelper.ParseCargoAreas(JArray.Parse(cargoAreasStr));
                     agv.Network = Model.Instance.Networks.Where(x => x.ID == agv.NetworkGUID).FirstOrDefault() as Network;
                     agv.AgvType = Model.Instance.AgvTypes.Where(x => x.Name == agv.AgvTypeName).FirstOrDefault();
@@ -1433,6 +1447,7 @@ namespace DalmeTo
                 }
                 catch
                 {
+                    return false;
                 }
                 return true;
             }

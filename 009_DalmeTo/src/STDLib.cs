@@ -370,9 +370,9 @@ namespace DalmeTo
             {
                 if (!outAngle.HasValue)
                 {
-                    // Travelling Opposite leaves along the end heading. Travelling Same leaves
+                    // Travelling Same leaves along the end heading. Travelling Opposite leaves
                     // along the start heading turned by π.
-                    outAngle = RelationType == RelationTypeEnum.Opposite ?
+                    outAngle = RelationType == RelationTypeEnum.Same ?
                      GeometryHelper.RadianToAngle((Path.EndPointRadian.Value))
                         :
                         GeometryHelper.RadianToAngle((Path.StartPointRadian.Value + Math.PI))

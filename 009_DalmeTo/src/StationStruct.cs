@@ -64,9 +64,8 @@ namespace DalmeTo
             Position = PositionS.ToPoint();
 
             //------
-            var t = CargoAreasStr;
-            // JArray.Parse throws on the default empty string, so an empty list has to be stored
-            // as "[]".
+            var t = string.IsNullOrEmpty(CargoAreasStr) ? "[]" : CargoAreasStr;
+            // JArray.Parse throws on the default empty string, so an empty value is read as "[]".
             CargoAreas = ModelHelper.ParseCargoAreas(JArray.Parse(t));
             // Leaves Network null when no network has a matching ID.
             Network = Model.Instance.Networks.Where(x => x.ID == NetworkGUID).FirstOrDefault() as Network;

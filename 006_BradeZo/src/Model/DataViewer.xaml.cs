@@ -864,10 +864,10 @@ namespace BradeZo.Model
             }
             else
             {
-                // If the window still exactly fills the work area, it falls back to 800x600
+                // If the saved bounds exactly fill the work area, it falls back to 800x600
                 // centered instead of the stored bounds.
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top &&
-                    this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top &&
+                    heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

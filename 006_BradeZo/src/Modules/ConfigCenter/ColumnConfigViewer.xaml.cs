@@ -170,10 +170,10 @@ namespace BradeZo.Modules.ConfigCenter
             }
             else
             {
-                // If the window still exactly covers the work area, it falls back to a centred
-                // 800x600 window. With a 1920x1040 work area that is Left 560, Top 220. If it was
-                // moved or resized, the saved bounds are restored instead.
-                if(this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                // If the saved bounds exactly cover the work area, it falls back to a centred
+                // 800x600 window. With a 1920x1040 work area that is Left 560, Top 220. Otherwise
+                // the saved bounds are restored.
+                if(leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

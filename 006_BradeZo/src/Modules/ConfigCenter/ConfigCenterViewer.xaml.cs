@@ -127,14 +127,14 @@ namespace BradeZo.Modules.ConfigCenter
             }
             else
             {
-                // Still filling the work area: fall back to 800 x 600 centred. On a 1920 x 1040
+                // Saved bounds filling the work area: fall back to 800 x 600 centred. On a 1920 x 1040
                 // area that gives Left 960 - 400 = 560 and Top 520 - 300 = 220. Otherwise the
                 // bounds saved before maximizing are restored.
                 if (
-                    this.Left == SystemParameters.WorkArea.Left &&
-                    this.Top == SystemParameters.WorkArea.Top &&
-                    this.Height == SystemParameters.WorkArea.Height &&
-                    this.Width == SystemParameters.WorkArea.Width)
+                    leftPrev == SystemParameters.WorkArea.Left &&
+                    topPrev == SystemParameters.WorkArea.Top &&
+                    heightPrev == SystemParameters.WorkArea.Height &&
+                    widthPrev == SystemParameters.WorkArea.Width)
                 {
                     //默认大小
                     this.Width = 800;

@@ -26,7 +26,7 @@ namespace BradeZo.Model.TaskInfo
         }
         public T InitValue { get; set; }
         /// <summary>
-        /// The current Value is saved as a string. When InitValue is null, an empty string is
+        /// InitValue is saved as a string. When InitValue is null, an empty string is
         /// written.
         /// </summary>
         public override JObject Serialize()
@@ -34,7 +34,7 @@ namespace BradeZo.Model.TaskInfo
             JObject jobj = base.Serialize();
             object val = "";
             if (InitValue != null)
-               Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), Value, ref val);
+               Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), InitValue, ref val);
             jobj.Add(new JProperty("Name", Name));
             jobj.Add(new JProperty("Type", Type.FullName));
             jobj.Add(new JProperty("InitValue", val));

@@ -49,7 +49,7 @@ public class RuleTriggerValueInput<T> : RuleTriggerIOInput, IRuleTriggerValueIO<
         var json = base.Serialize();
         object initValue = "";
         if (InitValue != null)
-            Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), Value, ref initValue);
+            Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), InitValue, ref initValue);
 
         json.Add(new JProperty("Name", Name));
         json.Add(new JProperty("Type", Type.FullName));

@@ -37,7 +37,7 @@ public class RuleTriggerValueOutput<T> : RuleTriggerIOOutput, IRuleTriggerValueI
         var json = base.Serialize();
         object initValue = "";
         if (InitValue != null)
-            Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), Value, ref initValue);
+            Assist.ConvertTo<string>(typeof(string), InitValue.GetType(), InitValue, ref initValue);
 
         json.Add(new JProperty("Name", Name));
         json.Add(new JProperty("Type", Type.FullName));

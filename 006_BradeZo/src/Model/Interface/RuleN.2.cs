@@ -466,7 +466,7 @@ namespace BradeZo.Model.Interface
             jobj.Add(new JProperty("ID", this.ID));
             // Position is stored as Point.ToString text and read back through Point's type
             // conversion.
-            jobj.Add(new JProperty("Position", this.Position.ToString()));
+            jobj.Add(new JProperty("Position", this.Position.ToString(System.Globalization.CultureInfo.InvariantCulture)));
             jobj.Add(new JProperty("Type", this.GetType().FullName));
             JArray jarr = new JArray();
             this.Inputs.IOs.Foreach((io) =>
@@ -560,7 +560,7 @@ namespace BradeZo.Model.Interface
             JObject jobj = new JObject();
             jobj.Add(new JProperty("Name", this.Name));
             jobj.Add(new JProperty("ID",this.ID));
-            jobj.Add(new JProperty("Position", this.Position.ToString()));
+            jobj.Add(new JProperty("Position", this.Position.ToString(System.Globalization.CultureInfo.InvariantCulture)));
             jobj.Add(new JProperty("Type", this.GetType().FullName));
             JArray jarr = new JArray();
             this.Inputs.IOs.Foreach((io) =>

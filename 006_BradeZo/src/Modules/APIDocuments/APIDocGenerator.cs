@@ -1208,6 +1208,7 @@ namespace BradeZo.Modules.APIDocuments
 
                                             foreach (ParameterInfo paraInfo in method.GetParameters())
                                             {
+                                                xElementsTmp.Clear();
                                                 BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser.SearchWholeElements(XmlDoc.Root, xElementsTmp,
                                                     string.Format("{0}:{1}", "T", paraInfo.ParameterType.FullName));
 
@@ -1299,6 +1300,7 @@ namespace BradeZo.Modules.APIDocuments
 
                                     foreach (ParameterInfo paraInfo in method.GetParameters())
                                     {
+                                        xElementsTmp.Clear();
                                         BradeZo.Modules.ScriptEditor.CodeAnalysis_Parser.SearchWholeElements(XmlDoc.Root, xElementsTmp,
                                             string.Format("{0}:{1}", "T", paraInfo.ParameterType.FullName));
 

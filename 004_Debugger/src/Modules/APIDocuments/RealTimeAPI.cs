@@ -1049,6 +1049,7 @@ namespace Debugger.Modules.APIDocuments
                                             List<MemberXmlInfo> mxiTmpArr = null;
                                             foreach (var mpara in meth.GetParameters())
                                             {
+                                                xeletmp.Clear();
                                                 SearchWholeElements(xdoc.Root, xeletmp, string.Format("{0}:{1}", "T", mpara.ParameterType.FullName));
                                                 // Each event parameter type is itself expanded by a
                                                 // recursive call.
@@ -1112,6 +1113,7 @@ namespace Debugger.Modules.APIDocuments
                                 List<MemberXmlInfo> mxiTmpArr = null;
                                 foreach (var mpara in meth.GetParameters())
                                 {
+                                    xeletmp.Clear();
                                     SearchWholeElements(xdoc.Root, xeletmp, string.Format("{0}:{1}", "T", mpara.ParameterType.FullName));
                                     mxiTmpArr = mpara.ParameterType == classType ? listTmp : GetTypeXmlInfo(xdoc, mpara.ParameterType);
                                     mxiTmp.EventParaInfoList.Add(new MemberXmlInfo.EventParaInfo() { ParaType = mpara.ParameterType, ParaName = mpara.Name, ParaComment = xeletmp.Count > 0 ? xeletmp[0] : null ,ParaMemberInfo = mxiTmpArr});

@@ -89,10 +89,10 @@ namespace BradeZo.Modules.FloorViewer
             }
             else
             {
-                if (this.Left == SystemParameters.WorkArea.Left
-                    && this.Top == SystemParameters.WorkArea.Top
-                    && this.Height == SystemParameters.WorkArea.Height
-                    && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left
+                    && topPrev == SystemParameters.WorkArea.Top
+                    && heightPrev == SystemParameters.WorkArea.Height
+                    && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     // Restores to 800x600 centred, which is larger than the 300x200 in the markup.
                     // A 1920x1040 work area puts it at 560, 220.

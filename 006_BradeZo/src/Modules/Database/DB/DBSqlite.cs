@@ -54,6 +54,7 @@ namespace BradeZo.Modules.Database.DB {
                 List<DValueCollection> removes = new();
                 while (true) {
                     removes.Clear();
+                    try {
                     lock (lockDValues) {
                         if (DValues.Count > 0) {
                             using var cn = Open();
@@ -77,6 +78,9 @@ namespace BradeZo.Modules.Database.DB {
                             foreach (var remove in removes)
                                 DValues.Remove(remove);
                         }
+                    }
+                    }
+                    catch {
                     }
                     await Task.Delay(500);
                     if (breakFlag) break;

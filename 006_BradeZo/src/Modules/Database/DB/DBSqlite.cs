@@ -61,17 +61,17 @@ namespace BradeZo.Modules.Database.DB {
                             using var transaction = cn.BeginTransaction();
                             foreach (var group in DValues.GroupBy(x => x.Table)) {
                                 foreach (var item in group.ToList()) {
-                                    // A row that fails is dropped, so it cannot block the rows
-                                    // queued after it.
+                                    // A row that fails stays queued for the next pass; it does not
+                                    // block the rows queued after it.
                                     try {
                                         if (item.Operator == DValueCollection.OperatorEnum.Insert)
                                             Execute(cn, $"replace into `{group.Key}` ({string.Join(",", item.Select(x => x.Name))}) values ({Names(item)})", item, group.Key);
                                         else
                                             Execute(cn, $"update `{group.Key}` set {SetString(item)}" + (string.IsNullOrEmpty(item.WhereString) ? "" : $" where {item.WhereString}"), item, group.Key);
+                                        removes.Add(item);
                                     }
                                     catch {
                                     }
-                                    removes.Add(item);
                                 }
                             }
                             transaction.Commit();

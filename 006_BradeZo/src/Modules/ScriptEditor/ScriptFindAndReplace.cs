@@ -285,8 +285,6 @@ namespace BradeZo.Modules.ScriptEditor
 
             if (ActiveDocument != null && FindReplaceAsset != null)
             {
-                ActiveDocument.Scintilla.SelectionStart = 0;
-                ActiveDocument.Scintilla.SelectionEnd = 0;
                 var range = FindReplaceAsset.ReplaceNext(Search, Replace, searchFlags);
 
                 if (Editor?.ScriptEditorCtrl != null)

@@ -293,11 +293,6 @@ public partial class ScriptFindAndReplace : Window, INotifyPropertyChanged, Edit
 
         if (ActiveDocument != null && FindReplaceAsset != null)
         {
-            // Collapsing the selection to offset 0 means ReplaceNext does not start from the
-            // current selection.
-            ActiveDocument.Scintilla.SelectionStart = 0;
-            ActiveDocument.Scintilla.SelectionEnd = 0;
-
             CharacterRange result = FindReplaceAsset.ReplaceNext(search, replace, searchFlags);
 
             Editor?.ScriptEditorCtrl?.FocusSelecttedText(ActiveDocument.FilePath, result.cpMin);

@@ -112,6 +112,9 @@ namespace BradeZo.Modules.ScriptEditor
         //添加文件
         private void MI_AddFile(object sender, RoutedEventArgs e)
         {
+            if (treeViewSelection == null)
+                return;
+
             // Must run before the file path is built below, because that path uses
             // currentSelecttedProjectPath, which this call sets.
             var pathtext = GetProjectPathFromFileName(treeViewSelection.FileSystemInfo.FullName);
@@ -152,6 +155,9 @@ namespace BradeZo.Modules.ScriptEditor
         //删除文件
         private void MI_DeleteFile(object sender, RoutedEventArgs e)
         {
+            if (treeViewSelection == null)
+                return;
+
             string rootdir = GetDirtoryNameFromFileName(treeViewSelection.FileSystemInfo.FullName);
             // An empty rootdir means the selection is a root folder or lies outside all
             // ScriptPaths.
@@ -177,6 +183,9 @@ namespace BradeZo.Modules.ScriptEditor
         //重命名文件
         private void MI_Rename(object sender, RoutedEventArgs e)
         {
+            if (treeViewSelection == null)
+                return;
+
             // Uses the same guards as deletion: no root nodes and no project folder nodes.
             string rootdir = GetDirtoryNameFromFileName(treeViewSelection.FileSystemInfo.FullName);
             if (rootdir != "")
@@ -184,7 +193,7 @@ namespace BradeZo.Modules.ScriptEditor
                 var pathtext = GetProjectPathFromFileName(treeViewSelection.FileSystemInfo.FullName);
                 if (!treeViewSelection.FileSystemInfo.FullName.EndsWith(rootdir))
                 {
-                    if (!System.IO.Directory.Exists(pathtext))
+                    if (!System.IO.Directory.Exists(pathtext) || System.IO.Directory.Exists(treeViewSelection.FileSystemInfo.FullName))
                         return;
 
                     RenameFileViewer renameFileViewer = new RenameFileViewer();

@@ -97,6 +97,7 @@ namespace Debugger.Modules.ScriptEditor
 
         private void MI_AddFile(object sender, RoutedEventArgs e)
         {
+            if (treeViewSelection == null) return;
             var path = treeViewSelection.FileSystemInfo.FullName;
             var projPath = GetProjectPathFromFileName(path);
             if (!Directory.Exists(projPath)) return;
@@ -124,6 +125,7 @@ namespace Debugger.Modules.ScriptEditor
 
         private void MI_DeleteFile(object sender, RoutedEventArgs e)
         {
+            if (treeViewSelection == null) return;
             var path = treeViewSelection.FileSystemInfo.FullName;
             // First path segment below a root, or "" when the path is outside every root or is a
             // root itself.
@@ -149,6 +151,7 @@ namespace Debugger.Modules.ScriptEditor
 
         private void MI_Rename(object sender, RoutedEventArgs e)
         {
+            if (treeViewSelection == null) return;
             var path = treeViewSelection.FileSystemInfo.FullName;
             var projPath = GetDirtoryNameFromFileName(path);
             if (projPath != "")
@@ -156,7 +159,7 @@ namespace Debugger.Modules.ScriptEditor
                 var projPath2 = GetProjectPathFromFileName(path);
                 if (!path.EndsWith(projPath))//欲重命名的是文件非目录
                 {
-                    if (!Directory.Exists(projPath2)) return;
+                    if (!Directory.Exists(projPath2) || Directory.Exists(path)) return;
                     // The dialog is prefilled with the current name, and its Name after closing is
                     // taken as the new name.
                     var v0 = new RenameFileViewer();

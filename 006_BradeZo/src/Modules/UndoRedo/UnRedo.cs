@@ -430,11 +430,12 @@ namespace BradeZo.Modules.UndoRedo
             if (task != null)
                 cancellationTokenSource.Cancel();
             cancellationTokenSource = new CancellationTokenSource();
+            var token = cancellationTokenSource.Token;
             // Polls every 50 ms, so a step with no further changes closes roughly 0.2 to 0.25 s
-            // after it started. The loop ends only when breakFlag is set.
+            // after it started. The loop ends when breakFlag is set or its token is cancelled.
             task = Task.Run(async () =>
             {
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     lock (_lock)
                     {

@@ -58,12 +58,10 @@ namespace BradeZo.PublicAPI
                                 {
                                     if (deepCopy)//使用深拷贝
                                     {
-                                        // The copy round-trips through JSON with no target type,
-                                        // so an object comes back as a JObject (an array as a
-                                        // JArray), not as its own type, and a whole number comes
-                                        // back as a long. The value must be serializable, or this
-                                        // throws inside the lock and nothing is stored.
-                                        info.PropertyValue = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(propertyValue));//创建深拷贝属性值
+                                        // The copy round-trips through JSON as the value's own
+                                        // type. The value must be serializable, or this throws
+                                        // inside the lock and nothing is stored.
+                                        info.PropertyValue = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(propertyValue), propertyValue?.GetType());//创建深拷贝属性值
                                     }
                                     else//不使用深拷贝
                                     {
@@ -83,7 +81,7 @@ namespace BradeZo.PublicAPI
                                     {
                                         if (deepCopy)//使用深拷贝
                                         {
-                                            propertyDic[sender][iPos].PropertyValue = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(propertyValue));//创建深拷贝属性值
+                                            propertyDic[sender][iPos].PropertyValue = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(propertyValue), propertyValue?.GetType());//创建深拷贝属性值
                                         }
                                         else//不使用深拷贝
                                         {
@@ -107,7 +105,7 @@ namespace BradeZo.PublicAPI
                             {
                                 if (deepCopy)//使用深拷贝
                                 {
-                                    info.PropertyValue = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(propertyValue));//创建深拷贝属性值
+                                    info.PropertyValue = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(propertyValue), propertyValue?.GetType());//创建深拷贝属性值
                                 }
                                 else//不使用深拷贝
                                 {
@@ -130,7 +128,7 @@ namespace BradeZo.PublicAPI
                         {
                             if (deepCopy)//使用深拷贝
                             {
-                                info.PropertyValue = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(propertyValue));//创建深拷贝属性值
+                                info.PropertyValue = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(propertyValue), propertyValue?.GetType());//创建深拷贝属性值
                             }
                             else//不使用深拷贝
                             {

@@ -118,13 +118,11 @@ namespace Debugger.PublicAPI {
                                     pdi.PropertyValue = propertyValue;
                                 else {
                                     if (deepCopy) {
-                                        // A deep copy round-trips through JSON without a target
-                                        // type, so a complex value comes back as a JObject or
-                                        // JArray rather than an instance of its original type.
-                                        // Later changes to the source object do not reach the
+                                        // A deep copy round-trips through JSON as the value's own
+                                        // type. Later changes to the source object do not reach the
                                         // stored value.
                                         var str = JsonConvert.SerializeObject(propertyValue);
-                                        var val = JsonConvert.DeserializeObject(str);
+                                        var val = JsonConvert.DeserializeObject(str, propertyValue?.GetType());
                                         pdi.PropertyValue = val;
                                     } else {
                                         pdi.PropertyValue = propertyValue;
@@ -141,7 +139,7 @@ namespace Debugger.PublicAPI {
                                 else {
                                     if (deepCopy) {
                                         var str = JsonConvert.SerializeObject(propertyValue);
-                                        var val = JsonConvert.DeserializeObject(str);
+                                        var val = JsonConvert.DeserializeObject(str, propertyValue?.GetType());
                                         propertyDic[sender][idx].PropertyValue = val;
                                     } else {
                                         propertyDic[sender][idx].PropertyValue = propertyValue;
@@ -160,7 +158,7 @@ namespace Debugger.PublicAPI {
                             else {
                                 if (deepCopy) {
                                     var str = JsonConvert.SerializeObject(propertyValue);
-                                    var val = JsonConvert.DeserializeObject(str);
+                                    var val = JsonConvert.DeserializeObject(str, propertyValue?.GetType());
                                     pdi.PropertyValue = val;
                                 } else {
                                     pdi.PropertyValue = propertyValue;
@@ -179,7 +177,7 @@ namespace Debugger.PublicAPI {
                         else {
                             if (deepCopy) {
                                 var str = JsonConvert.SerializeObject(propertyValue);
-                                var val = JsonConvert.DeserializeObject(str);
+                                var val = JsonConvert.DeserializeObject(str, propertyValue?.GetType());
                                 pdi.PropertyValue = val;
                             } else {
                                 pdi.PropertyValue = propertyValue;
@@ -281,7 +279,7 @@ namespace Debugger.PublicAPI {
                                                     case PropertyTypeEnum.OBJECT:
                                                         if (item.DeepCopyFlag) {
                                                             var str = JsonConvert.SerializeObject(value);
-                                                            var val = JsonConvert.DeserializeObject(str);
+                                                            var val = JsonConvert.DeserializeObject(str, value?.GetType());
                                                             item.PropertyValue = val;
                                                         } else {
                                                             item.PropertyValue = value;

@@ -539,7 +539,7 @@ namespace Debugger.PublicAPI.WebHttp
                                 IList<Microsoft.OpenApi.Any.IOpenApiAny> list = param.Schema.Enum;
                                 if (list != null && list.Count > 0)
                                 {
-                                    param.Description += DescribeEnum(list, apiParamDes.Type);
+                                    param.Description += DescribeEnum(list, enumType);
                                 }
                             }
                         }

@@ -277,6 +277,7 @@ namespace BradeZo.View.Configs
             if (selecttedItem == null) return;
 
             Global.Instance.AgvTypes.Remove(selecttedItem);
+            selecttedItem = null;
         }
 
         /// <summary>

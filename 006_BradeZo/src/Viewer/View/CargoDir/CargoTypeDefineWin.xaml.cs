@@ -80,6 +80,15 @@ namespace BradeZo.Viewer.View.CargoDir
             if (selectted == null) return;
             ShowSelectted();
             this.Editor.Visibility = Visibility.Visible;
+            // A pending add is dropped with its empty detail list, so the selection's own
+            // details are shown and saved.
+            if (Added != null)
+            {
+                Added = null;
+                BindingOperations.ClearAllBindings(listView);
+                InfosTmp = selectted.Infos.Clone();
+                if (InfosTmp != null) this.listView.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("Infos") { Source = InfosTmp, Mode = BindingMode.OneWay });
+            }
             Modified = selectted;
         }
 
@@ -180,10 +189,10 @@ namespace BradeZo.Viewer.View.CargoDir
             }
             else
             {
-                if (this.Left == SystemParameters.WorkArea.Left &&
-                this.Top == SystemParameters.WorkArea.Top &&
-                this.Height == SystemParameters.WorkArea.Height &&
-                this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left &&
+                topPrev == SystemParameters.WorkArea.Top &&
+                heightPrev == SystemParameters.WorkArea.Height &&
+                widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

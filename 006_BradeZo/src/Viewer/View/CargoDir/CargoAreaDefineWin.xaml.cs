@@ -248,6 +248,7 @@ namespace BradeZo.Viewer.View.CargoDir
             ShowSelectted();
             Editor.Visibility = Visibility.Visible;
             SecondGrid.ColumnDefinitions[2].Width = new GridLength(280);
+            Added = null;
             Modified = selectted;
         }
 
@@ -392,11 +393,10 @@ namespace BradeZo.Viewer.View.CargoDir
             }
             else
             {
-                // If the window still fills the work area, it restores to the XAML's 800x600
-                // centred. The saved bounds are used only if the window was moved or resized after
-                // maximizing.
-                if (Left == SystemParameters.WorkArea.Left && Top == SystemParameters.WorkArea.Top &&
-                    Height == SystemParameters.WorkArea.Height && Width == SystemParameters.WorkArea.Width)
+                // If the saved bounds also filled the work area, it restores to the XAML's 800x600
+                // centred. Otherwise the saved bounds are restored.
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top &&
+                    heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     Width = 800;
                     Height = 600;

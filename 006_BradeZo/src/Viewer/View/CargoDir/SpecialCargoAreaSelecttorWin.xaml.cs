@@ -77,12 +77,12 @@ namespace BradeZo.Viewer.View.CargoDir
             }
             else
             {
-                // If the window still covers the work area exactly, it is restored to a fixed
-                // 800×600 centred in it, e.g. a 1920×1040 area gives Left 560, Top 220. Saved
-                // bounds are used only if it was moved or resized meanwhile.
-                if (Left == SystemParameters.WorkArea.Left && Top == SystemParameters.WorkArea.Top &&
-                    Height == SystemParameters.WorkArea.Height &&
-                    Width == SystemParameters.WorkArea.Width
+                // If the saved bounds also cover the work area exactly, it is restored to a fixed
+                // 800×600 centred in it, e.g. a 1920×1040 area gives Left 560, Top 220. Otherwise
+                // the saved bounds are used.
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top &&
+                    heightPrev == SystemParameters.WorkArea.Height &&
+                    widthPrev == SystemParameters.WorkArea.Width
                     )
                 {
                     Width = 800;

@@ -134,12 +134,12 @@ namespace BradeZo.Viewer.View.CargoDir
             }
             else
             {
-                // If the window still fills the work area exactly, it is centred at 800x600. For
-                // example, a 1920x1040 work area gives Left 560 and Top 220.
-                if (this.Left == SystemParameters.WorkArea.Left &&
-                this.Top == SystemParameters.WorkArea.Top &&
-                this.Height == SystemParameters.WorkArea.Height &&
-                this.Width == SystemParameters.WorkArea.Width)
+                // If the saved bounds also fill the work area exactly, it is centred at 800x600.
+                // For example, a 1920x1040 work area gives Left 560 and Top 220.
+                if (leftPrev == SystemParameters.WorkArea.Left &&
+                topPrev == SystemParameters.WorkArea.Top &&
+                heightPrev == SystemParameters.WorkArea.Height &&
+                widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

@@ -68,7 +68,7 @@ namespace DalmeTo
             bool YES_2 = true;
             //从左数
             var idx = OrderStations1.IndexOf(sta);
-            for (int i = idx; i < OrderStations1.Count; i++)
+            for (int i = Math.Max(idx, 0); i < OrderStations1.Count; i++)
             {
                 var otherSta = OrderStations1[i];
                 if (sta == otherSta)
@@ -85,7 +85,7 @@ namespace DalmeTo
             }
             //从右数
             idx = OrderStations2.IndexOf(sta);
-            for (int i = idx; i < OrderStations2.Count; i++)
+            for (int i = Math.Max(idx, 0); i < OrderStations2.Count; i++)
             {
                 var otherSta = OrderStations2[i];
                 if (sta == otherSta)

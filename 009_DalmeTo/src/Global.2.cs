@@ -143,7 +143,7 @@ namespace DalmeTo
                 // CurrentIdx is the position of the station after sorting by UIdx.
                 sta.CurrentIdx = num;
                 sta.Position = sta.PositionS.ToPoint();
-                var str2 = sta.CargoAreasStr;
+                var str2 = string.IsNullOrEmpty(sta.CargoAreasStr) ? "[]" : sta.CargoAreasStr;
                 sta.CargoAreas = ModelHelper.ParseCargoAreas(JArray.Parse(str2));
                 sta.Network = Model.Instance.Networks.Where(x => x.ID == sta.NetworkGUID).FirstOrDefault() as Network;
                 // If the stored network GUID matches nothing, the station falls back to the
@@ -244,7 +244,7 @@ namespace DalmeTo
                 // there are no networks.
                 agv.NetworkGUID = string.IsNullOrEmpty(agv.NetworkGUIDStr) ? Model.Instance.Networks.FirstOrDefault().ID : new Guid(agv.NetworkGUIDStr);
                 agv.Position = agv.PositionS.ToPoint();
-                var txt = agv.CargoAreasStrs;
+                var txt = string.IsNullOrEmpty(agv.CargoAreasStrs) ? "[]" : agv.CargoAreasStrs;
                 agv.CargoAreas = ModelHelper.ParseCargoAreas(JArray.Parse(txt));
                 agv.Network = Model.Instance.Networks.Where(x => x.ID == agv.NetworkGUID).FirstOrDefault() as Network;
                 if (agv.Network == null)

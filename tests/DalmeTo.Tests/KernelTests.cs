@@ -65,6 +65,15 @@ public class KernelTests : IDisposable
         Assert.Equal(Math.PI / 2, tangent, 3);
     }
 
+    /// <summary>Issue 47: a straight path is left along the heading it was entered on.</summary>
+    [Fact]
+    public void OnPathInfo_LineIsLeftAlongItsEntryHeading()
+    {
+        var line = Model.Instance.Paths.OfType<LinePath>().First();
+        var along = new OnPathInfo(line, RelationTypeEnum.Same);
+        Assert.Equal(along.InAngle, along.OutAngle, 3);
+    }
+
     /// <summary>An insert before the removals' delayed compaction has run keeps every item.</summary>
     [Fact]
     public void SmartArray_InsertAfterRemovals_KeepsEveryItem()

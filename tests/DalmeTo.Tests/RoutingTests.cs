@@ -267,6 +267,16 @@ public class RoutingTests : IDisposable
         Assert.Equal(("1-5-1", "3-2-1"), (Agv("14").AgvOn, Agv("16").AgvOn));
     }
 
+    /// <summary>Issue 47: a vehicle whose AreaLockCalcDist is 0 sweeps its path by its own size.</summary>
+    [Fact]
+    public async Task CreateTask_WithAreaLockCalcDistZero_PlansTheRoute()
+    {
+        Agv("14").AreaLockCalcDist = 0;
+        var id = Guid.NewGuid();
+        await client.CreateTask(TaskJson("14", "1-5-1", id));
+        Assert.Equal(new[] { "1-1-1", "1-2-1", "1-3-1", "1-4-1", "1-5-1" }, Marks(await shell.Next("GenerateNewRoute", Of(id))));
+    }
+
     [Fact]
     public async Task TaskToAnUnreachableStation_FailsWithItsReason()
     {

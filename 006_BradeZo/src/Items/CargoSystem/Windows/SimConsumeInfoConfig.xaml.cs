@@ -98,13 +98,13 @@ namespace BradeZo.Items.CargoSystem.Windows
             }
             else
             {
-                // If the window still exactly fills the work area, it falls back to 800x600
+                // If the saved bounds exactly fill the work area, it falls back to 800x600
                 // centred. On a 1920x1040 work area that gives Left 560 and Top 220. Otherwise the
                 // bounds saved before maximising are restored.
-                if (Left == SystemParameters.WorkArea.Left &&
-                    Top == SystemParameters.WorkArea.Top &&
-                    Height == SystemParameters.WorkArea.Height &&
-                    Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left &&
+                    topPrev == SystemParameters.WorkArea.Top &&
+                    heightPrev == SystemParameters.WorkArea.Height &&
+                    widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

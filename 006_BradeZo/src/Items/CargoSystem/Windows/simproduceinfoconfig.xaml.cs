@@ -108,9 +108,9 @@ namespace BradeZo.Items.CargoSystem.Windows
             else
             {
 
-                // If the bounds still fill the work area, fall back to 800x600 centred; e.g. a
+                // If the saved bounds fill the work area, fall back to 800x600 centred; e.g. a
                 // 1920x1040 work area gives Left 560 and Top 220.
-                if (Left == SystemParameters.WorkArea.Left && Top == SystemParameters.WorkArea.Top && Height == SystemParameters.WorkArea.Height && Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     Width = 800;
                     Height = 600;

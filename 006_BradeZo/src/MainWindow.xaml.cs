@@ -124,8 +124,7 @@ namespace BradeZo
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // The window is sized to the work area by hand instead of WindowState.Maximized.
-            // Btn_Max_Click compares against these exact values to tell that the window fills the
-            // screen.
+            // Btn_Max_Click's saved bounds start as these same values.
             this.Left = System.Windows.SystemParameters.WorkArea.Left;
             this.Top = System.Windows.SystemParameters.WorkArea.Top;
             this.Height = System.Windows.SystemParameters.WorkArea.Height;
@@ -1636,10 +1635,10 @@ namespace BradeZo
         /// This starts true because Window_Loaded sizes the window to the work area.
         /// </summary>
         private bool maxFlag = true;
-        private double leftPrev = 0;
-        private double topPrev = 0;
-        private double widthPrev = 800;
-        private double heightPrev = 600;
+        private double leftPrev = SystemParameters.WorkArea.Left;
+        private double topPrev = SystemParameters.WorkArea.Top;
+        private double widthPrev = SystemParameters.WorkArea.Width;
+        private double heightPrev = SystemParameters.WorkArea.Height;
         private void Btn_Max_Click(object sender, RoutedEventArgs e)
         {
             // The window is set back to Normal first, so the position and size below apply even
@@ -1659,11 +1658,11 @@ namespace BradeZo
             }
             else
             {
-                // A window that started at full work-area size has no saved bounds, so it falls
-                // back to 800 × 600 centred in the work area. Example: a 1920 × 1040 work area
+                // Saved bounds that fill the work area, as at start, fall back to 800 × 600
+                // centred in the work area. Example: a 1920 × 1040 work area
                 // gives Left 560 and Top 220.
-                if (Left == SystemParameters.WorkArea.Left && Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height &&
-                    this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height &&
+                    widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

@@ -111,13 +111,13 @@ namespace BradeZo.Modules.FrpClient.Windows
             }
             else
             {
-                // If the window has not moved since maximizing, it drops to 800x600 centred. A
+                // If the saved bounds fill the work area, it drops to 800x600 centred. A
                 // 1920x1040 work area gives Left 560 and Top 220. Otherwise the saved bounds come
                 // back.
-                if (this.Left == SystemParameters.WorkArea.Left
-                    && this.Top == SystemParameters.WorkArea.Top
-                    && this.Height == SystemParameters.WorkArea.Height
-                    && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left
+                    && topPrev == SystemParameters.WorkArea.Top
+                    && heightPrev == SystemParameters.WorkArea.Height
+                    && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

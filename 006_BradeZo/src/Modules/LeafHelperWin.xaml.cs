@@ -269,10 +269,10 @@ namespace BradeZo.Modules
       }
       else
       {
-        // If the window still covers the work area exactly, it falls back to a centred 800x600
-        // instead of the saved bounds. For a 1920x1040 work area that gives Left = 960 - 400 = 560
+        // If the saved bounds cover the work area exactly, it falls back to a centred 800x600
+        // instead of them. For a 1920x1040 work area that gives Left = 960 - 400 = 560
         // and Top = 520 - 300 = 220.
-        if (Left == SystemParameters.WorkArea.Left && Top == SystemParameters.WorkArea.Top && Height == SystemParameters.WorkArea.Height && Width == SystemParameters.WorkArea.Width)
+        if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
         {
           Width = 800;
           Height = 600;

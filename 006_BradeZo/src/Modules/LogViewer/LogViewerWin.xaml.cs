@@ -1012,10 +1012,10 @@ namespace BradeZo.Modules.LogViewer
             }
             else
             {
-                // If the window still covers the work area exactly, it is restored to 800 × 600
+                // If the saved bounds cover the work area exactly, it is restored to 800 × 600
                 // and centred. For a 1920 × 1040 work area that gives Left 560 and Top 220.
                 // Otherwise the saved bounds are used.
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

@@ -131,10 +131,10 @@ namespace BradeZo.Modules.MsgBox
             }
             else
             {
-                // If the window still fills the work area, it goes to a centred 800x600 instead of
-                // its earlier bounds. A 1920x1040 area gives Left 560, Top 220.
-                if (Left == SystemParameters.WorkArea.Left && Top == SystemParameters.WorkArea.Top
-                    && Height == SystemParameters.WorkArea.Height && Width == SystemParameters.WorkArea.Width)
+                // If the saved bounds fill the work area, it goes to a centred 800x600 instead of
+                // them. A 1920x1040 area gives Left 560, Top 220.
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top
+                    && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     Width = 800;
                     Height = 600;

@@ -125,7 +125,7 @@ namespace BradeZo.Modules.SimpleGanttDir
             }
             else
             {
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

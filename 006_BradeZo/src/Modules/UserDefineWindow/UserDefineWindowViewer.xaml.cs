@@ -56,13 +56,13 @@ namespace BradeZo.Modules.UserDefineWindow
             }
             else
             {
-                // If the bounds still equal the work area, the saved size is not used; the window
+                // If the saved bounds equal the work area, they are not used; the window
                 // gets a default 650-high size, centred. Example: a 1920×1040 work area outside
                 // edit mode gives Width 400, Left 960-200=760, Top 520-325=195.
-                if (this.Left == SystemParameters.WorkArea.Left
-                 && this.Top == SystemParameters.WorkArea.Top
-                 && this.Height == SystemParameters.WorkArea.Height
-                 && this.Width == SystemParameters.WorkArea.Width
+                if (leftPrev == SystemParameters.WorkArea.Left
+                 && topPrev == SystemParameters.WorkArea.Top
+                 && heightPrev == SystemParameters.WorkArea.Height
+                 && widthPrev == SystemParameters.WorkArea.Width
                    )
                 {
                     // Edit mode needs 1200 width to fit the 400 px view plus the editor column.

@@ -78,10 +78,10 @@ namespace BradeZo.Viewer.View
             }
             else
             {
-                // When the window still fills the work area, it goes to a centred 800x600 instead
-                // of the saved bounds. For example, a 1920x1040 work area gives Left 560 and Top
+                // When the saved bounds fill the work area, it goes to a centred 800x600 instead
+                // of them. For example, a 1920x1040 work area gives Left 560 and Top
                 // 220.
-                if (Left == SystemParameters.WorkArea.Left && Top == SystemParameters.WorkArea.Top && Height == SystemParameters.WorkArea.Height && Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     Width = 800;
                     Height = 600;

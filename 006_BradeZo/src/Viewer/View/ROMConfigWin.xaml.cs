@@ -142,10 +142,10 @@ namespace BradeZo.Viewer.View
             }
             else
             {
-                // If the window still fills the work area, it falls back to 800x600 centred. For a
+                // If the saved bounds fill the work area, it falls back to 800x600 centred. For a
                 // 1920x1040 work area that gives Left 560 and Top 220. Otherwise the bounds saved
                 // before maximising are restored.
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

@@ -75,9 +75,9 @@ namespace BradeZo.Viewer.View.SubCategoryDir
             }
             else
             {
-                // If the window still fills the work area, it falls back to 800x600 centred; e.g.
+                // If the saved bounds fill the work area, it falls back to 800x600 centred; e.g.
                 // a 1920x1040 work area gives Left 560, Top 220.
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

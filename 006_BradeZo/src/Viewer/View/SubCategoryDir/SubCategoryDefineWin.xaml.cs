@@ -94,6 +94,7 @@ namespace BradeZo.Viewer.View.SubCategoryDir
                 return;
             if (selectted == null) return;
             ShowSelectted();
+            Added = null;
             Modified = selectted;
         }
 
@@ -236,7 +237,7 @@ namespace BradeZo.Viewer.View.SubCategoryDir
             }
             else
             {
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top && this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top && heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

@@ -83,11 +83,11 @@ namespace BradeZo.Viewer.View.SubCategoryDir
             }
             else
             {
-                // If the window still exactly fills the work area, it gets an 800x600 centred
-                // size; a 1920x1040 work area gives Left 560 and Top 220. If it was moved or
-                // resized since, the saved bounds return.
-                if (this.Left == SystemParameters.WorkArea.Left && this.Top == SystemParameters.WorkArea.Top &&
-                   this.Height == SystemParameters.WorkArea.Height && this.Width == SystemParameters.WorkArea.Width)
+                // If the saved bounds exactly fill the work area, it gets an 800x600 centred
+                // size; a 1920x1040 work area gives Left 560 and Top 220. Otherwise the saved
+                // bounds return.
+                if (leftPrev == SystemParameters.WorkArea.Left && topPrev == SystemParameters.WorkArea.Top &&
+                   heightPrev == SystemParameters.WorkArea.Height && widthPrev == SystemParameters.WorkArea.Width)
                 {
                     this.Width = 800;
                     this.Height = 600;

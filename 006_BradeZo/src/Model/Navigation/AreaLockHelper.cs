@@ -205,9 +205,9 @@ namespace BradeZo.Model.Navigation {
             var lockAreaCalcStep = agvWidthPixel < agvHeightPixel ? agvWidthPixel : agvHeightPixel;
 
             if (path is BezierView or ArcView or PolygonView) {
-                // Curved paths may use a configured step instead. -1 means keep the default, and a
-                // negative value is taken as its magnitude.
-                if (agv.AreaLockCalcDist != -1) {
+                // Curved paths may use a configured step instead. -1 or 0 means keep the default,
+                // and a negative value is taken as its magnitude.
+                if (agv.AreaLockCalcDist != -1 && API.ToPixelSize(Math.Abs(agv.AreaLockCalcDist)) > 0) {
                     lockAreaCalcStep = API.ToPixelSize(Math.Abs(agv.AreaLockCalcDist));
                 }
             }

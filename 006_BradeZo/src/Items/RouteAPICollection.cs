@@ -835,15 +835,15 @@ namespace BradeZo.Items
             return smalltime;
         }
         /// <summary>
-        /// Curved paths use the vehicle's AreaLockCalcDist unless it is -1. Straight paths use the
-        /// shorter vehicle side, raised to the shorter cargo side when loaded.
+        /// Curved paths use the vehicle's AreaLockCalcDist unless it is -1 or 0. Straight paths use
+        /// the shorter vehicle side, raised to the shorter cargo side when loaded.
         /// </summary>
         public double GetMinDisStep(BradeZo.Model.Interface.IAgv agv, IPath path, bool haveCargo, double width, double height)
         {
             double dist = width < height ? width : height;
             if (path is BezierView || path is ArcView || path is PolygonView)
             {
-                if (agv.AreaLockCalcDist != -1)
+                if (agv.AreaLockCalcDist != -1 && API.ToPixelSize(Math.Abs(agv.AreaLockCalcDist)) > 0)
                     dist = API.ToPixelSize(Math.Abs(agv.AreaLockCalcDist));
             }
             else

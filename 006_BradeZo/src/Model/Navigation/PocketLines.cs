@@ -33,7 +33,7 @@ namespace BradeZo.Model.Navigation
         public virtual bool CanOut(IStation sta, List<IStation> skips = null)
         {
             var idx      = OrderStations.IndexOf(sta);
-            int startIdx = idx;
+            int startIdx = Math.Max(idx, 0);
             while (startIdx < OrderStations.Count)
             {
                 var otherSta = OrderStations[startIdx];
@@ -480,7 +480,7 @@ namespace BradeZo.Model.Navigation
             bool YES_2 = true;
             //从左数
             var idx = OrderStations1.IndexOf(sta);
-            for (int i = idx; i < OrderStations1.Count; i++)
+            for (int i = Math.Max(idx, 0); i < OrderStations1.Count; i++)
             {
                 var otherSta = OrderStations1[i];
                 if (sta == otherSta)
@@ -497,7 +497,7 @@ namespace BradeZo.Model.Navigation
             }
             //从右数
             idx = OrderStations2.IndexOf(sta);
-            for (int i = idx; i < OrderStations2.Count; i++)
+            for (int i = Math.Max(idx, 0); i < OrderStations2.Count; i++)
             {
                 var otherSta = OrderStations2[i];
                 if (sta == otherSta)

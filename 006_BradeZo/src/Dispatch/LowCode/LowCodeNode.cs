@@ -7,6 +7,7 @@ using static BradeZo.Model.Global;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Documents;
 using System.Collections.ObjectModel;
@@ -764,7 +765,7 @@ namespace BradeZo.Dispatch.LowCode
             node.Add("ID", this.ID);
             // Position is written as an "X,Y" string and read back with ToObject<Point>. Example:
             // (120, 40) becomes "120,40".
-            node.Add("Position", string.Format("{0},{1}", this.Position.X, this.Position.Y));
+            node.Add("Position", string.Format(CultureInfo.InvariantCulture, "{0},{1}", this.Position.X, this.Position.Y));
             // Parent must be set before saving, since its NetID is written without a null check.
             node.Add("Parent", this.Parent.NetID);
             node.Add("TypeName", this.GetType().Name);

@@ -290,6 +290,7 @@ namespace BradeZo.Modules.Database
         private Dictionary<string, List<RecordType>> recordsBuffer2 = new Dictionary<string, List<RecordType>>();
         private readonly object lockRecordsBuffer1 = new object();
         private readonly object lockRecordsBuffer2 = new object();
+        private readonly object lockCurrentBuffer = new object();
         static string projectName = "";
         public void DP_StatisticInit(string projName)
         {
@@ -316,7 +317,8 @@ namespace BradeZo.Modules.Database
                         {
                             RecordsBuffer2.Clear();
                         }
-                        currentBuffer = CurrentRecordsBuffer.Buffer2;
+                        lock (lockCurrentBuffer)
+                            currentBuffer = CurrentRecordsBuffer.Buffer2;
                         try
                         {
                             lock(lockRecordsBuffer1)
@@ -336,7 +338,8 @@ namespace BradeZo.Modules.Database
                         {
                             RecordsBuffer1.Clear();
                         }
-                        currentBuffer = CurrentRecordsBuffer.Buffer1;
+                        lock (lockCurrentBuffer)
+                            currentBuffer = CurrentRecordsBuffer.Buffer1;
                         try
                         {
                             lock (lockRecordsBuffer2)
@@ -356,6 +359,8 @@ namespace BradeZo.Modules.Database
         }
         public void AddToRecordsBuffer(RecordType recordType)
         {
+            lock (lockCurrentBuffer)
+            {
             if (CurrentBuffer == CurrentRecordsBuffer.Buffer1)
             {
                 lock (lockRecordsBuffer1)
@@ -450,6 +455,7 @@ namespace BradeZo.Modules.Database
 
                     RecordsBuffer2[recordType.TableName].Add(recordType);
                 }
+            }
             }
 
            
@@ -925,8 +931,7 @@ namespace BradeZo.Modules.Database
                             cmd.CommandText = String.Format("create table {0} ({1})",SqliteEscape(tableName), varStr);
 
                         int exeRst = cmd.ExecuteNonQuery();
-                        if (exeRst != 0)
-                            result = true;
+                        result = true;
                     }
                 }
             }
@@ -1085,7 +1090,7 @@ namespace BradeZo.Modules.Database
             }
             catch (Exception)
             {
-
+                return false;
             }
 
             return true;

@@ -135,8 +135,13 @@ namespace BradeZo.Viewer.View.Controls
                                 transform.MeshMatrix = MeshMatrix.Where(x => x.MeshName == transform.MeshName).FirstOrDefault();
                             }
 
+                            // A transform whose mesh is not loaded has nothing to move and counts as done.
                             if (transform.MeshMatrix == null)
+                            {
+                                transform.NeedTrans = false;
+                                needChecks.Add(transform);
                                 return;
+                            }
 
                             var flag = false;
                             if (Math.Abs(transform.MeshMatrix.X - transform.X) > transform.StepX * 2)

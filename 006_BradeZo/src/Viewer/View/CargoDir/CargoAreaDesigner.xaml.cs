@@ -279,10 +279,10 @@ namespace BradeZo.Viewer.View.CargoDir
                 if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
                 {
                     double oldSelfAngle= GeometryHelper.RadianToAngle(selfAngle);
-                    oldSelfAngle=oldSelfAngle+45;
-                    // Adding 45 before truncating to a multiple of 45 matches the free angle's
-                    // offset for a square area. There a raw 30° gives 75 free and 45 snapped,
-                    // and a raw -10° gives 35 free and 0 snapped.
+                    oldSelfAngle=oldSelfAngle + 360 - GeometryHelper.RadianToAngle(GeometryHelper.Radian(center, AreaPosition + new Vector(AreaSize.Width, 0), 0));
+                    // The free angle's corner offset is added before truncating to a multiple of
+                    // 45. For a square area, a raw 30° gives 75 free and 45 snapped, and a raw
+                    // -10° gives 35 free and 0 snapped.
                     AreaSelfAngle = (int)(oldSelfAngle / 45) * 45;
                 }
                 else

@@ -123,21 +123,18 @@ namespace BradeZo.View.Configs
                 return;
 
             
-            // Enable is not updated by CBX_Value_Checked, so it is taken from the box here.
-            Enable = CBX_Value.IsChecked.Value;
             PropertyInfo.SetValue(Restriction, Enable);
         }
 
         public  override object GetValue()
         {
             //UI上的显示值
-            Enable = CBX_Value.IsChecked.Value;
             return Enable;
         }
 
         private void CBX_Value_Checked(object sender, RoutedEventArgs e)
         {
-
+            Enable = CBX_Value.IsChecked.Value;
         }
     }
 }

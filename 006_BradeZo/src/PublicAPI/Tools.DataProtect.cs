@@ -169,7 +169,7 @@ namespace BradeZo.PublicAPI
                 //获取数据库对象
                 SqlAssetInterface sqLiteAsset = GetSqLiteAssetFromDbName(s.DbName);
                 // The records above are added even when the database is not registered. Only the
-                // queueing is skipped. A Move event re-records the whole list and queues the struct.
+                // queueing is skipped. A Move on a list re-records the whole list and queues the struct.
                 if (sqLiteAsset == null) return;
                 // Each buffer has its own lock, so producers only contend on the buffer currently
                 // selected. The same struct can be added many times between writes.

@@ -64,7 +64,6 @@ namespace BradeZo.Modules.Solar
             if(selecttedRailType == null)return;
             selecttedRailType.Name = CB_MultiRailName.FindChild<TextBox>().Text;
             if (!RailTypes.Instance.Types.Contains(selecttedRailType)) RailTypes.Instance.Types.Add(selecttedRailType);
-            newCreate = false;
             // Selecting the item raises LV_SelectionChanged, which rebinds the track and state
             // lists to it.
             LV.SelectedItem = selecttedRailType;

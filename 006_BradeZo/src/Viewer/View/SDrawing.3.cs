@@ -537,9 +537,10 @@ namespace BradeZo.Viewer.View
             // This runs before the clone, so the caller's jobj loses its PInfo keys. UnparsedJObj
             // keeps only GInfo keys and any key that was not applied.
             if (view != null)
+            {
                 DeserializeEntity(jobj, view);
-            if (view != null)
                 (view as SDrawing).UnparsedJObj = jobj.DeepClone();
+            }
             return view;
         }
         //Json 지원 함수 끝

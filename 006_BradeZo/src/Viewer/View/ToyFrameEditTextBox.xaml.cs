@@ -82,9 +82,8 @@ namespace BradeZo.Viewer.View
                 if (CoreHelper.IsNumber(Value.Type))
                 {
                     // "3-7", "3,7" and "[3~7]" each split into two parts and set MinValue and
-                    // MaxValue. Since '-' is a separator, "-5" also splits into two parts and
-                    // takes the range path unless it starts with '-', in which case it is read
-                    // as a single value. Three or more parts change nothing.
+                    // MaxValue. Text that starts with '-', such as "-5", is read as a single
+                    // value. Three or more parts change nothing.
                     string[] range = str.TrimStart().StartsWith("-") ? new string[] { str } : str.Split(new char[] { ',', '-', '~' });
                     if (range.Length == 2)
                     {

@@ -65,8 +65,6 @@ namespace BradeZo.Viewer.View
 								}
 						}
 
-						if (Info == null) Info = new _3DModuleInfo();
-
 
                         Global.Instance.CurrentModuleViewPath = Info.ModulePath;
                         Global.Instance.Current3DModuleOwner = Owner;

@@ -61,8 +61,6 @@ namespace BradeZo.Modules.UndoRedo.History
                 }
             }
             scrolls.ScrollToBottom();
-            UnRedo.Instance.IntervalInfos.CollectionChanged -= IntervalInfos_CollectionChanged;
-            UnRedo.Instance.PropertyChanged -= Instance_PropertyChanged;
             UnRedo.Instance.IntervalInfos.CollectionChanged += IntervalInfos_CollectionChanged;
             UnRedo.Instance.PropertyChanged += Instance_PropertyChanged;
 

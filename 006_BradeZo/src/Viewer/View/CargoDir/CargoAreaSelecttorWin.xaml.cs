@@ -364,8 +364,8 @@ namespace BradeZo.Viewer.View.CargoDir
 
             string selconst = CB_ConstantAreaLock.FindChild<ComboBox>().SelectedItem?.ToString();
 
-            // When the layer text is empty, nothing is written, including the lock and overlap
-            // settings.
+            // When the layer text is empty or not a number, nothing is written, including the
+            // lock and overlap settings.
             if (!string.IsNullOrEmpty(selectted) && double.TryParse(selectted, out _))
             {
                 foreach (var item in Owners)

@@ -447,10 +447,9 @@ namespace BradeZo.Modules.Solar
                         var result = new System.Collections.Generic.List<Tuple<BradeZo.Viewer.View.IPath, System.Collections.Generic.List<BradeZo.Viewer.View.ViewSide<float>>>>();
                         for (int i = 0; i < openPaths.Count; i++)
                         {
-                            for (int j = i + 1; j < openPaths.Count; j++)
+                            // Track paths are not paired with each other.
+                            for (int j = Math.Max(i + 1, addPaths.Count); j < openPaths.Count; j++)
                             {
-                                if (j < addPaths.Count)
-                                    continue;
                                 var leftPath = openPaths[i];
                                 var rightPath = openPaths[j];
                                 // The bound test skips the costly intersection when the two boxes

@@ -65,7 +65,7 @@ public class KernelTests : IDisposable
         Assert.Equal(Math.PI / 2, tangent, 3);
     }
 
-    /// <summary>Issue 47: a straight path is left along the heading it was entered on.</summary>
+    /// <summary>A straight path is left along the heading it was entered on.</summary>
     [Fact]
     public void OnPathInfo_LineIsLeftAlongItsEntryHeading()
     {

@@ -75,7 +75,7 @@ sealed class ShellSide : Program.IServerFunc
 }
 
 /// <summary>
-/// Issue 5's jobs on data/map.json (see KernelTests), through Program.ClientFunc with the shell's
+/// The kernel's routing jobs on data/map.json (see KernelTests), through Program.ClientFunc with the shell's
 /// side in place as in the running program; then the kernel program itself beside the stand-in shell.
 /// </summary>
 public class RoutingTests : IDisposable
@@ -267,7 +267,7 @@ public class RoutingTests : IDisposable
         Assert.Equal(("1-5-1", "3-2-1"), (Agv("14").AgvOn, Agv("16").AgvOn));
     }
 
-    /// <summary>Issue 47: a vehicle whose AreaLockCalcDist is 0 sweeps its path by its own size.</summary>
+    /// <summary>A vehicle whose AreaLockCalcDist is 0 sweeps its path by its own size.</summary>
     [Fact]
     public async Task CreateTask_WithAreaLockCalcDistZero_PlansTheRoute()
     {

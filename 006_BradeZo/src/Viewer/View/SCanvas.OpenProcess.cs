@@ -83,7 +83,7 @@ namespace BradeZo.Viewer.View
                         Directory.CreateDirectory($"{Associate.GetApplicationDirectory()}\\Temp\\{DataModel.model.ProjectName}");
                         string dir = $"{Associate.GetApplicationDirectory()}\\Temp\\{DataModel.model.ProjectName}";
 
-                        // The .rpjx is the temp project folder zipped by SCanvas.5.xaml.cs (ZipFile.CreateFromDirectory).
+                        // The .rpjx is the temp project folder zipped by SCanvas.MergeAndSave.cs (ZipFile.CreateFromDirectory).
                         System.IO.Compression.ZipFile.ExtractToDirectory(fn, dir, true);
                         //如果覆盖 确定是否覆盖目标目录: Images 
                         string workPath = Path.GetDirectoryName(fn);

@@ -132,7 +132,7 @@ namespace BradeZo.Viewer.View
 
     public partial class SCanvas
     {
-        // The nested types and members below serve members of SCanvas.10.xaml.cs that no part of
+        // The nested types and members below serve members of SCanvas.StationPathInfoAndDeclarations.cs that no part of
         // the program calls (MouseDownShape, SimTestTask, CheckCommand, the mouse modes, the
         // remote and 3D switches): they hold what those members read.
 

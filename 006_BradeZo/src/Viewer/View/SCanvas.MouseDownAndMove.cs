@@ -331,17 +331,17 @@ namespace BradeZo.Viewer.View
                 {
                     Draging = true;
 
-                    double num1 = currentMouseScreenPos.X - _previousMouseScreenPos.X;
-                    double num2 = currentMouseScreenPos.Y - _previousMouseScreenPos.Y;
+                    double deltaX = currentMouseScreenPos.X - _previousMouseScreenPos.X;
+                    double deltaY = currentMouseScreenPos.Y - _previousMouseScreenPos.Y;
 
-                    DragMoveEventArgs e1 = new DragMoveEventArgs(e, num1, num2);
-                    DragMove?.Invoke(this, e1);
+                    DragMoveEventArgs dragArgs = new DragMoveEventArgs(e, deltaX, deltaY);
+                    DragMove?.Invoke(this, dragArgs);
 
                     // A screen delta is divided by zoom to get view units. For example, 20 px at
                     // zoom 2 moves the view area by 10.
-                    prevPoint -= new Vector(num1 / ZoomFactor, num2 / ZoomFactor);
+                    prevPoint -= new Vector(deltaX / ZoomFactor, deltaY / ZoomFactor);
                     ViewArea = new Rect(prevPoint, prevSize);
-                    DragOffset_Fast = new Point(_previousDragOffset.X + num1, _previousDragOffset.Y + num2);
+                    DragOffset_Fast = new Point(_previousDragOffset.X + deltaX, _previousDragOffset.Y + deltaY);
                     DragOffset = DragOffset_Fast;
                     _previousMouseScreenPos = currentMouseScreenPos;
 
@@ -456,14 +456,14 @@ namespace BradeZo.Viewer.View
                                 // A station with more than one path, or a path with more than one
                                 // station, moves only while M is held. Otherwise a hint with the M
                                 // key is shown for 5000 ms.
-                                bool flag2 = true;
+                                bool canDrag = true;
                                 if (hitInfo.Item3.Parent is StationView)
                                 {
                                     var sta = (hitInfo.Item3.Parent as StationView).Model as Station;
                                     if (sta != null)
                                     {
                                         if (sta.PathInfos != null && sta.PathInfos.Count > 1)
-                                            flag2 = false;
+                                            canDrag = false;
                                     }
                                 }
                                 else if (hitInfo.Item3.Parent is IPath)
@@ -472,10 +472,10 @@ namespace BradeZo.Viewer.View
                                     if (mipath != null
                                         && mipath.StationInfos != null
                                         && mipath.StationInfos.Count > 1)
-                                        flag2 = false;
+                                        canDrag = false;
                                 }
 
-                                if (flag2 || Global.Instance.KeyPressed == Key.M)
+                                if (canDrag || Global.Instance.KeyPressed == Key.M)
                                     hitInfo.Item3.Parent.DragHandler(hitInfo.Item3, last);
                                 else Global.Canvas.SetQuickOperate(new List<string> { "M" }
                                 , CoreHelper.Map("M该元素存在多重连接关系"), 5000);

@@ -588,37 +588,37 @@ namespace BradeZo.Viewer.View
             {
                 for (int i2 = i1 + 1; i2 < len; i2++)
                 {
-                    var item1 = BradeZo.Model.Global.Instance.Stations[i1];
-                    var item2 = BradeZo.Model.Global.Instance.Stations[i2];
+                    var station1 = BradeZo.Model.Global.Instance.Stations[i1];
+                    var station2 = BradeZo.Model.Global.Instance.Stations[i2];
 
                     if (BradeZo.Model.Global.Instance.AgvMapEditorObjectNetWork != null)
                     {
                         // When the editor network is set, any pair involving it is skipped, and
                         // stations on different networks are compared with each other. Without it,
                         // only stations on the same network are compared.
-                        if (item1.Network == BradeZo.Model.Global.Instance.AgvMapEditorObjectNetWork || item2.Network == BradeZo.Model.Global.Instance.AgvMapEditorObjectNetWork)
+                        if (station1.Network == BradeZo.Model.Global.Instance.AgvMapEditorObjectNetWork || station2.Network == BradeZo.Model.Global.Instance.AgvMapEditorObjectNetWork)
                             continue;
                     }
-                    else if (item1.Network != item2.Network)
+                    else if (station1.Network != station2.Network)
                         continue;
-                    if (item1 == null || item2 == null)
+                    if (station1 == null || station2 == null)
                         continue;
-                    if (item1.MarkPointValueMirror == item2.MarkPointValueMirror)
+                    if (station1.MarkPointValueMirror == station2.MarkPointValueMirror)
                     {
                         // Only the later station of each pair is flagged, so the first of a
                         // duplicate group keeps its flag unchanged. Every matching pair adds its
                         // own warning.
-                        stationsDup.Add(item2);
-                        BradeZo.PublicAPI.Tools.Warnning($"{CoreHelper.Map("M存在相同的地标号")}:{item2.MarkPointValueMirror}", BradeZo.PublicAPI.Tools.WarnningType.Warnning);
-                        (item2.View as BradeZo.Viewer.View.Controls.StationView).IsMarkDuplicate = true;
+                        stationsDup.Add(station2);
+                        BradeZo.PublicAPI.Tools.Warnning($"{CoreHelper.Map("M存在相同的地标号")}:{station2.MarkPointValueMirror}", BradeZo.PublicAPI.Tools.WarnningType.Warnning);
+                        (station2.View as BradeZo.Viewer.View.Controls.StationView).IsMarkDuplicate = true;
                     }
                     // Stations whose key points lie within 1 unit of each other count as
                     // overlapping.
-                    if (GeometryHelper.PointEquals(item1.View.KeyPoint, item2.View.KeyPoint, 1))
+                    if (GeometryHelper.PointEquals(station1.View.KeyPoint, station2.View.KeyPoint, 1))
                     {
-                        stationsPointDup.Add(item2);
-                        BradeZo.PublicAPI.Tools.Warnning($"{CoreHelper.Map("M存在重叠的地标")}:{item2.MarkPointValueMirror}", BradeZo.PublicAPI.Tools.WarnningType.Warnning);
-                        (item2.View as BradeZo.Viewer.View.Controls.StationView).IsPointDuplicate = true;
+                        stationsPointDup.Add(station2);
+                        BradeZo.PublicAPI.Tools.Warnning($"{CoreHelper.Map("M存在重叠的地标")}:{station2.MarkPointValueMirror}", BradeZo.PublicAPI.Tools.WarnningType.Warnning);
+                        (station2.View as BradeZo.Viewer.View.Controls.StationView).IsPointDuplicate = true;
                     }
                 }
             }

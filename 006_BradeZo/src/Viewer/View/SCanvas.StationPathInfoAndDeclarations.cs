@@ -249,35 +249,35 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                         var p2 = keyPoint1 + new Vector(80 * Math.Cos(45 * Math.PI / 180), 80 * Math.Sin(45 * Math.PI / 180));
 
                         var path = new Bezier();
-                        var item2 = path.View as BezierView;
+                        var bezierView = path.View as BezierView;
                         // The path is not saved and is skipped by the automatic station
                         // calculation. Its links are added by hand below.
-                        item2.DontSave = true;
-                        item2.DontCalcStationInfo = true;
-                        item2.P1 = keyPoint;
-                        item2.P2 = keyPoint1;
-                        item2.C1 = p1;
-                        item2.C2 = p2;
-                        item2.SpecialStrokeWidthFlag = true;
-                        item2.SpecialStrokeWidth = 0.5f;
-                        item2.SpecialFillColorFlag = true;
-                        item2.SpecialFillColor = VirtualPathFillColor;
-                        item2.IsLock = true;
+                        bezierView.DontSave = true;
+                        bezierView.DontCalcStationInfo = true;
+                        bezierView.P1 = keyPoint;
+                        bezierView.P2 = keyPoint1;
+                        bezierView.C1 = p1;
+                        bezierView.C2 = p2;
+                        bezierView.SpecialStrokeWidthFlag = true;
+                        bezierView.SpecialStrokeWidth = 0.5f;
+                        bezierView.SpecialFillColorFlag = true;
+                        bezierView.SpecialFillColor = VirtualPathFillColor;
+                        bezierView.IsLock = true;
                         path.View.CalcBound();
                         // The path is added to VirtualNetwork so the next run's cleanup finds and
                         // deletes it.
                         Global.Instance.AddItems(path, Global.Instance.CurrentLayer, Global.Instance.VirtualNetwork);
-                        item2.StationInfos.Add(new WithStationInfo(station.View as StationView, RelationTypeEnum.StartPoint));
-                        item2.StationInfos.Add(new WithStationInfo(station1.View as StationView, RelationTypeEnum.EndPoint));
-                        station.PathInfos.Add(new OnPathInfo(item2, RelationTypeEnum.StartPoint));
-                        station1.PathInfos.Add(new OnPathInfo(item2, RelationTypeEnum.EndPoint));
+                        bezierView.StationInfos.Add(new WithStationInfo(station.View as StationView, RelationTypeEnum.StartPoint));
+                        bezierView.StationInfos.Add(new WithStationInfo(station1.View as StationView, RelationTypeEnum.EndPoint));
+                        station.PathInfos.Add(new OnPathInfo(bezierView, RelationTypeEnum.StartPoint));
+                        station1.PathInfos.Add(new OnPathInfo(bezierView, RelationTypeEnum.EndPoint));
                         #region 将多余的键值对删除
 
                         // Keeps one entry per station model and relation type.
-                        item2.StationInfos.Replace(item2.StationInfos.DistinctBy(x => new { P1 = x.StationModel, P2 = x.RelationType }).ToList());
+                        bezierView.StationInfos.Replace(bezierView.StationInfos.DistinctBy(x => new { P1 = x.StationModel, P2 = x.RelationType }).ToList());
 
-                        item2.StartStation = null;
-                        item2.EndStation = null;
+                        bezierView.StartStation = null;
+                        bezierView.EndStation = null;
 
                         #endregion
                     }

@@ -261,9 +261,9 @@ namespace BradeZo.Viewer.View
             var item = (obj.Object as ICanGetViewPosition);
             if (item != null)
                 Global.Canvas.SetDrawOffset(item.GetViewPosition());
-            var item2 = obj.Object as IItem;
-            if (item2 != null && item2.View != null)
-                Global.Canvas.SetDrawOffset(item2.View.GetViewPosition());
+            var mapItem = obj.Object as IItem;
+            if (mapItem != null && mapItem.View != null)
+                Global.Canvas.SetDrawOffset(mapItem.View.GetViewPosition());
 
             var cargoInfo = obj.Object as ICargoInfo;
             if (cargoInfo != null)
@@ -276,15 +276,15 @@ namespace BradeZo.Viewer.View
                     if (parent != null && parent is ICargoArea)
                     {
                         var theOwner = (parent as ICargoArea).Owner;
-                        var item3 = theOwner as IItem;
-                        if (item3 != null)
+                        var ownerItem = theOwner as IItem;
+                        if (ownerItem != null)
                         {
-                            var iitem = (item3.View as ICanGetViewPosition);
+                            var iitem = (ownerItem.View as ICanGetViewPosition);
                             if (iitem != null)
                             {
                                 Point cg = iitem.GetViewPosition();
                                 iitem.Focus = true;
-                                item3.View.SafeInvalidate();
+                                ownerItem.View.SafeInvalidate();
                             }
                         }
                     }

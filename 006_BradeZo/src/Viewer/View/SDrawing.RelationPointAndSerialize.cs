@@ -40,8 +40,8 @@ namespace BradeZo.Viewer.View
                     // When no LineView is joined, FirstOrDefault yields the default tuple. A null
                     // path with a null value and Start is treated as that empty result, and the
                     // first joined entry of any kind is used instead.
-                    var (item1, item2, item3) = lineFind;
-                    if (!(item1 == null && item2 == null && item3 == RadianTypeEnum.Start))
+                    var (linePath, lineRadian, lineRadianType) = lineFind;
+                    if (!(linePath == null && lineRadian == null && lineRadianType == RadianTypeEnum.Start))
                         otherPath = lineFind;
                     else
                         otherPath = search.FirstOrDefault();

@@ -190,7 +190,7 @@ namespace BradeZo.Viewer.View.Controls
         public void SplitChild(ViewSide<float> item,List<PrepareSplitInfo> prepares , float prevClipRatio, float curClipRatio,int group)
         {
             if (prevClipRatio == curClipRatio) return;
-            Item item1 = null;
+            Item cutItem = null;
             if (item.Clip is LineClip line)
             {
                 Vector2 p1 = item.PathS.Position(prevClipRatio); 
@@ -201,8 +201,8 @@ namespace BradeZo.Viewer.View.Controls
                     prevClipRatio.Nearly(0, 0.005f) && curClipRatio.Nearly(0, 0.005f) ||
                     prevClipRatio.Nearly(1, 0.005f) && curClipRatio.Nearly(1, 0.005f)) return;
                 if (GeometryHelper.Dist(p1.ToPoint(), p2.ToPoint()) < 5) return;
-                item1 = new BradeZo.Items.Line();
-                var v = item1.View as LineView;
+                cutItem = new BradeZo.Items.Line();
+                var v = cutItem.View as LineView;
                 v.P1 = p1.ToPoint();
                 v.P2 = p2.ToPoint();
                 v.CalcBound();
@@ -215,8 +215,8 @@ namespace BradeZo.Viewer.View.Controls
                     prevClipRatio.Nearly(0, 0.005f) && curClipRatio.Nearly(0, 0.005f) ||
                     prevClipRatio.Nearly(1, 0.005f) && curClipRatio.Nearly(1, 0.005f)) return;
                 if (GeometryHelper.Dist(p1.ToPoint(), p2.ToPoint()) < 5) return;
-                item1 = new BradeZo.Items.Arc();
-                var v = item1.View as ArcView;
+                cutItem = new BradeZo.Items.Arc();
+                var v = cutItem.View as ArcView;
                 v.P1 = p1.ToPoint();
                 v.P2 = p2.ToPoint();
                 v.Radius = arc.Radius;
@@ -231,8 +231,8 @@ namespace BradeZo.Viewer.View.Controls
                     prevClipRatio.Nearly(1, 0.005f) && curClipRatio.Nearly(1, 0.005f)) return;
                 var v = s.Split(prevClipRatio, curClipRatio);
                 if (v.Length < 5) return;
-                item1 = new BradeZo.Items.Bezier();
-                var t = item1.View as BezierView;
+                cutItem = new BradeZo.Items.Bezier();
+                var t = cutItem.View as BezierView;
                 // Cubic Bezier point order: 0 start, 1 and 2 control points, 3 end.
                 t.P1 = v.Points[0].ToPoint();
                 t.P2 = v.Points[3].ToPoint();
@@ -251,7 +251,7 @@ namespace BradeZo.Viewer.View.Controls
                 info.Items.ForEach(e => e.Item.View.Delete(false));
                 info.Items.Clear();
             }
-            info.Items.Add(new ItemWithGroup(item1,group));
+            info.Items.Add(new ItemWithGroup(cutItem,group));
         }
         
         /// <summary>
@@ -482,16 +482,16 @@ namespace BradeZo.Viewer.View.Controls
         {
             SDrawing.addPropertyDetail(collection);
             PathHelper.addPropertyDetail(collection);
-            var v1 = PPTHelper.PropertyAdd<PolygonView,Color>(collection, c => c.FillColor, CoreHelper.Map("填充颜色"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
-            v1.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ColorPicker);
+            var fillColorProperty = PPTHelper.PropertyAdd<PolygonView,Color>(collection, c => c.FillColor, CoreHelper.Map("填充颜色"), BradeZo.Dispatch.PPT.PropertyDetail.WorkSystemModeEnum.EditMode);
+            fillColorProperty.SetControlType(BradeZo.Dispatch.PPT.PropertyDetail.PropertyCtrlEnum.ColorPicker);
             return collection.Map;
         }
         static new public Dictionary<string, SavePropertyDetail> addSavePropertyDetail(SavePropertyDetailCollection collection)
         {
             SDrawing.addSavePropertyDetail(collection);
-            var v2 = SavePropertyDetailHelper.PropertyAdd<PolygonView, PolygonCollection>(collection, c => c.Polygons, "Polygons", SavePropertyDetail.SerializeModeEnum.FileSystem);
-            v2 = SavePropertyDetailHelper.PropertyAdd<PolygonView, DirectionEnum>(collection, c => c.Direction, "Direction", SavePropertyDetail.SerializeModeEnum.FileSystem);
-            v2 = SavePropertyDetailHelper.PropertyAdd<PolygonView, Color>(collection, c => c.FillColor, "FillColor", SavePropertyDetail.SerializeModeEnum.FileSystem);
+            SavePropertyDetailHelper.PropertyAdd<PolygonView, PolygonCollection>(collection, c => c.Polygons, "Polygons", SavePropertyDetail.SerializeModeEnum.FileSystem);
+            SavePropertyDetailHelper.PropertyAdd<PolygonView, DirectionEnum>(collection, c => c.Direction, "Direction", SavePropertyDetail.SerializeModeEnum.FileSystem);
+            SavePropertyDetailHelper.PropertyAdd<PolygonView, Color>(collection, c => c.FillColor, "FillColor", SavePropertyDetail.SerializeModeEnum.FileSystem);
             PathHelper.addSavePropertyDetail(collection);
             return collection.Map;
         }

@@ -564,10 +564,10 @@ namespace BradeZo.Viewer.View.Controls
                             clip.StartPoint = clip.P1;
                             clip.EndPoint = clip.P2;
 
-                            if (info.Path is LineClip c1)
+                            if (info.Path is LineClip lineClip)
                             {
-                                PointsAdd(c1.P1);
-                                PointsAdd(c1.P2);
+                                PointsAdd(lineClip.P1);
+                                PointsAdd(lineClip.P2);
                             }
                             Polygons.Add(info);
                         }
@@ -584,10 +584,10 @@ namespace BradeZo.Viewer.View.Controls
                             clip.StartPoint = clip.P1;
                             clip.EndPoint = clip.P2;
 
-                            if (info.Path is CubicClip c1)
+                            if (info.Path is CubicClip cubicClip)
                             {
-                                PointsAdd(c1.P1);
-                                PointsAdd(c1.P2);
+                                PointsAdd(cubicClip.P1);
+                                PointsAdd(cubicClip.P2);
                             }
                             Polygons.Add(info);
                         }
@@ -608,19 +608,19 @@ namespace BradeZo.Viewer.View.Controls
                             clip.StartPoint = clip.P1;
                             clip.EndPoint = clip.P2;
 
-                            if (info.Path is ArcClip c1)
+                            if (info.Path is ArcClip arcClip)
                             {
-                                if (!c1.ArcOtherSide)
+                                if (!arcClip.ArcOtherSide)
                                 {
-                                    PointsAdd(c1.P1);
-                                    PointsAdd(c1.P2);
+                                    PointsAdd(arcClip.P1);
+                                    PointsAdd(arcClip.P2);
                                 }
                                 else
                                 {
-                                    PointsAdd(c1.P2);
-                                    PointsAdd(c1.P1);
+                                    PointsAdd(arcClip.P2);
+                                    PointsAdd(arcClip.P1);
                                 }
-                                PointsAdd(c1.RadiusP);
+                                PointsAdd(arcClip.RadiusP);
                             }
                             Polygons.Add(info);
                         }

@@ -110,14 +110,14 @@ namespace BradeZo.Viewer.View.Controls
                             // The arc is swept from P1 to P2 with increasing angle. end is lifted
                             // by a full turn so the sweep is never negative.
                             if (end < start) end += 2 * Math.PI;
-                            double r1 = end - start;
+                            double sweep = end - start;
 
 
 
                             list.Add(new System.Windows.Point(Center.X + Radius * Math.Cos(start), Center.Y + Radius * Math.Sin(start)));
 
                             var st = start;
-                            var arr = r1;
+                            var arr = sweep;
                             while (!double.IsNaN(st) && !double.IsNaN(arr))
                             {
                                 // Samples every π/18 (10 degrees), and the end point is added
@@ -283,7 +283,7 @@ namespace BradeZo.Viewer.View.Controls
                 if (NeedRefreshPath || IsDrawing)
                 {
                     NeedRefreshPath = false;
-                    double r1;
+                    double sweep;
                     // Points are P1, then interior samples every 10 degrees, then P2. The ends are
                     // taken exactly rather than computed from Center and Radius.
                     list.Add(P1.Point);
@@ -295,9 +295,9 @@ namespace BradeZo.Viewer.View.Controls
                         {
                             end = end + 2 * Math.PI;
                         }
-                        r1 = end - start;
+                        sweep = end - start;
                         double st = start;
-                        double arr = r1;
+                        double arr = sweep;
                         while (!double.IsNaN(st) && !double.IsNaN(arr))
                         {
                             st += Math.PI / 18;

@@ -182,14 +182,14 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 
     #region 绘图
     int fpsCnt = 0;
-    DateTime record = DateTime.Now;
-    DateTime record2 = DateTime.Now;
-    DateTime record3 = DateTime.Now;
-    DateTime record4 = DateTime.Now;
-    DateTime record5 = DateTime.Now;
+    DateTime fpsCountStartTime = DateTime.Now;
+    DateTime statsRefreshTime = DateTime.Now;
+    DateTime ringChartRefreshTime = DateTime.Now;
+    DateTime lineChartRefreshTime = DateTime.Now;
+    DateTime carryInHourRefreshTime = DateTime.Now;
     bool breakFlag = false;
     Task task = null;
-    CancellationTokenSource cts2 = null;
+    CancellationTokenSource cpuRamCts = null;
 
     DateTime ramRecordTime = DateTime.Now;
 

@@ -272,7 +272,7 @@ namespace BradeZo.Viewer.View
         #region CPU、内存性能监控
         public void CPUAndRam()
         {
-            cts2 = new CancellationTokenSource();
+            cpuRamCts = new CancellationTokenSource();
             task = Task.Run(async () =>
             {
                 string pn = "BradeZo";
@@ -317,7 +317,7 @@ namespace BradeZo.Viewer.View
                 }
                 catch
                 { }
-            }, cts2.Token).ContinueWith(task =>
+            }, cpuRamCts.Token).ContinueWith(task =>
             {
             }, TaskContinuationOptions.NotOnCanceled);
         }
@@ -327,19 +327,19 @@ namespace BradeZo.Viewer.View
         #region FPS数据分析
         public void FPSCalc()
         {
-            TimeSpan disRate = record.Subtract(DateTime.Now);
+            TimeSpan disRate = fpsCountStartTime.Subtract(DateTime.Now);
             disRate = disRate.Duration();
             double rate = disRate.TotalSeconds;
-            disRate = record2.Subtract(DateTime.Now);
+            disRate = statsRefreshTime.Subtract(DateTime.Now);
             disRate = disRate.Duration();
-            double rate2 = disRate.TotalSeconds;
+            double statsElapsed = disRate.TotalSeconds;
             Model.Global.Instance.CoordinateInfo = DotInfoCollection.Instance.CurrentConvertPoint;
             // Each call counts one frame. Statistics refresh every 0.5 s, while the frame counter
             // and its start time reset every 2.5 s.
             fpsCnt++;
-            if (rate2 >= 0.5)
+            if (statsElapsed >= 0.5)
             {
-                record2 = DateTime.Now;
+                statsRefreshTime = DateTime.Now;
                 double rate_trafficCtrl, rate_carryIn, rate_heartbeat;
                 if (Model.Global.Instance.Agvs.Count > 0)
                 {
@@ -353,7 +353,7 @@ namespace BradeZo.Viewer.View
                     Model.Global.Instance.AverageCarryCount = string.Format("{0}", Model.Global.Instance.GetCarryCountRate());
                     if (Model.Global.Instance.CarryCount > 0)
                     {
-                        disRate = record5.Subtract(DateTime.Now);
+                        disRate = carryInHourRefreshTime.Subtract(DateTime.Now);
                         disRate = disRate.Duration();
                         rate_carryIn = disRate.TotalSeconds;
 
@@ -361,7 +361,7 @@ namespace BradeZo.Viewer.View
                         // has been carried.
                         if (rate_carryIn >= 10)
                         {
-                            record5 = DateTime.Now;
+                            carryInHourRefreshTime = DateTime.Now;
                             int curHour = DateTime.Now.Hour;
 
                             // On an hour change, the entry for the hour just ended gets its final
@@ -461,7 +461,7 @@ namespace BradeZo.Viewer.View
                 Model.Global.Canvas.ViewModelFPS.WriteData(Model.Global.Instance.FPS);
                 Model.Global.Canvas.ViewModelCPU.WriteData(Model.Global.Instance.CPU);
 
-                disRate = record4.Subtract(DateTime.Now);
+                disRate = lineChartRefreshTime.Subtract(DateTime.Now);
                 disRate = disRate.Duration();
                 rate_heartbeat = disRate.TotalSeconds;
 
@@ -469,7 +469,7 @@ namespace BradeZo.Viewer.View
                 // skipped when there are no AGVs or every battery reads 0.
                 if (rate_heartbeat >= 30)
                 {
-                    record4 = DateTime.Now;
+                    lineChartRefreshTime = DateTime.Now;
                     if (Model.Global.Instance.Agvs.Count > 0 && Model.Global.Instance.Agvs.Sum(x => x.Battery) > 0)
                         Model.Global.Canvas.ViewModelBattery.WriteData(Model.Global.Instance.Agvs.Sum(x => x.Battery) / Model.Global.Instance.Agvs.Count());
                     if (Model.Global.Instance.CarryCount > 0)
@@ -479,14 +479,14 @@ namespace BradeZo.Viewer.View
                 #endregion
 
                 #region 环线图
-                disRate = record3.Subtract(DateTime.Now);
+                disRate = ringChartRefreshTime.Subtract(DateTime.Now);
                 disRate = disRate.Duration();
                 rate_trafficCtrl = disRate.TotalSeconds;
                 // The RAM ring and traffic ring refresh every 5 s. With no AGVs, traffic is
                 // written as 0/0 to avoid dividing by zero.
                 if (rate_trafficCtrl >= 5)
                 {
-                    record3 = DateTime.Now;
+                    ringChartRefreshTime = DateTime.Now;
                     Model.Global.Canvas.ViewModelRAM.WriteData(Model.Global.Instance.RAM);
                     if (Model.Global.Instance.Agvs.Count > 0)
                     {
@@ -508,7 +508,7 @@ namespace BradeZo.Viewer.View
             }
             if (rate >= 2.5)
             {
-                record = DateTime.Now;
+                fpsCountStartTime = DateTime.Now;
                 fpsCnt = 0;
             }
             #endregion

@@ -271,12 +271,12 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
     /// <summary>
     /// 多选变化延迟任务
     /// </summary>
-    DelayTask delayTask3 = new DelayTask(500, false);
+    DelayTask sameMarkCheckDelayTask = new DelayTask(500, false);
 
     /// <summary>
     /// 网格重绘延迟任务
     /// </summary>
-    DelayTask delayTask2 = new DelayTask(500, false);
+    DelayTask pocketLinesDelayTask = new DelayTask(500, false);
 
     public class MultiTranslateInfo
     {

@@ -569,7 +569,7 @@ namespace BradeZo.Viewer.View
 
         public void DelaySameMarkCheck()
         {
-            delayTask3.Action(() =>
+            sameMarkCheckDelayTask.Action(() =>
             {
                 SameMarkCheck();
             });
@@ -631,7 +631,7 @@ namespace BradeZo.Viewer.View
 
         public void DelayAnalysisPocketLines()
         {
-            delayTask2.Action(() =>
+            pocketLinesDelayTask.Action(() =>
             {
                 AnalysisPocketLines();
             });

@@ -553,7 +553,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
             );
             if (prop != null)
             {
-                var sv1 = prop.GetValue(null) as SDrawingInfo;
+                var drawingInfo = prop.GetValue(null) as SDrawingInfo;
             }
         }
 
@@ -578,8 +578,8 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                 );
                 if (prop != null)
                 {
-                    var sv1 = prop.GetValue(null) as SDrawingInfo;
-                    if (sv1.AllowShow) infos.Add(sv1);
+                    var drawingInfo = prop.GetValue(null) as SDrawingInfo;
+                    if (drawingInfo.AllowShow) infos.Add(drawingInfo);
                 }
             }
 

@@ -231,8 +231,8 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
     List<SKPoint> FrontPBSPoints = new List<SKPoint>();
     List<SKPoint> VALPoints = new List<SKPoint>();
 
-    List<IGrouping<AType, LineView>> groups = null;
-    List<IGrouping<AType2, StationView>> groups2 = null;
+    List<IGrouping<AType, LineView>> lineGroups = null;
+    List<IGrouping<AType2, StationView>> stationGroups = null;
 
     /// <summary>
     /// 用来统计渲染时间

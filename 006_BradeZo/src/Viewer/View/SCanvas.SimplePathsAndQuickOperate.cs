@@ -33,15 +33,15 @@ namespace BradeZo.Viewer.View
             {
                 // The grouped lines are cached and rebuilt only when RecordTimeCount differs from
                 // Global.Instance.RenderTimeCount.
-                if (groups == null || RecordTimeCount != Global.Instance.RenderTimeCount)
+                if (lineGroups == null || RecordTimeCount != Global.Instance.RenderTimeCount)
                 {
-                    groups = API.Paths
+                    lineGroups = API.Paths
                         .Where(v => v is LineView line && DrawingAsset.GetValidNetwork(line, null) && line.GetVisible())
                         .Cast<LineView>()
                         .GroupBy(v=>new AType() { Layer = v.Layer }).ToList();
                 }
 
-                foreach (var item in groups)
+                foreach (var item in lineGroups)
                 {
                     if (item?.Count() == 0)
                         continue;
@@ -109,10 +109,10 @@ namespace BradeZo.Viewer.View
                 }
                 // The stations are cached on the same condition as the lines and grouped by icon,
                 // style, size and fill so each group shares one paint.
-                if(groups2 == null || RecordTimeCount != Global.Instance.RenderTimeCount)
-                    groups2 = API.Stations.Where(x =>  DrawingAsset.GetValidNetwork(x.View, null)).Select(x=>x.View as StationView)
+                if(stationGroups == null || RecordTimeCount != Global.Instance.RenderTimeCount)
+                    stationGroups = API.Stations.Where(x =>  DrawingAsset.GetValidNetwork(x.View, null)).Select(x=>x.View as StationView)
                         .GroupBy(v => new AType2() { SimpleIcon=v.SimpleIcon,StationViewStyle=v.StationViewStyle,Size=v.Size,FillColor=v.FillColor  }).ToList();
-                foreach (var item in groups2)
+                foreach (var item in stationGroups)
                 {
                     if (item?.Count() == 0)
                         continue;

@@ -161,8 +161,8 @@ namespace BradeZo.Viewer.View
             jarr = new JArray();
             Global.Instance.LayersForeach(layer =>
             {
-                var jo1 = layer.Serialize();
-                jarr.Add(jo1);
+                var layerJson = layer.Serialize();
+                jarr.Add(layerJson);
             });
             jo.Add(new JProperty("Layers", jarr));
             jarr = new JArray();
@@ -170,8 +170,8 @@ namespace BradeZo.Viewer.View
             // "ItemsInNet" therefore line up by index with those in "Networks".
             Global.Instance.NetworkForeach(network =>
             {
-                JObject jo1 = network.Serialize();
-                jarr.Add(jo1);
+                JObject networkJson = network.Serialize();
+                jarr.Add(networkJson);
             });
             jo.Add(new JProperty("ItemsInNet", jarr));
             jarr = new JArray();

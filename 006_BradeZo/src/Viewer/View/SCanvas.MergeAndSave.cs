@@ -372,20 +372,20 @@ namespace BradeZo.Viewer.View
                         CopyDirectoryFile(Associate.GetApplicationDirectory() + "\\DataBase\\" + DataModel.model.ProjectName, Associate.GetApplicationDirectory() + "\\ProjectTemp\\" + DataModel.model.ProjectName + "\\DataBase\\" + DataModel.model.ProjectName);
                         foreach (var file in Directory.GetFiles(Associate.GetApplicationDirectory() + "\\LikeRedis", "*.*", SearchOption.AllDirectories))
                         {
-                            var tt = Path.GetFileNameWithoutExtension(file);
-                            var tt1 = Path.GetFileName(file);
+                            var fileStem = Path.GetFileNameWithoutExtension(file);
+                            var fileName = Path.GetFileName(file);
                             // Only files whose name starts with "<ProjectName>_lredis" are
                             // bundled, from any subfolder. They land flat in LikeRedis, because
                             // only the file name is kept.
-                            if (tt.StartsWith(DataModel.model.ProjectName + "_lredis"))
-                                File.Copy(file, Associate.GetApplicationDirectory() + "\\ProjectTemp\\" + DataModel.model.ProjectName + "\\LikeRedis\\" + tt1, true);
+                            if (fileStem.StartsWith(DataModel.model.ProjectName + "_lredis"))
+                                File.Copy(file, Associate.GetApplicationDirectory() + "\\ProjectTemp\\" + DataModel.model.ProjectName + "\\LikeRedis\\" + fileName, true);
                         }
-                        string tempPath1 = Path.GetDirectoryName(sfd.FileName);
-                        string tempPath2 = tempPath1 + "\\" + $"{DataModel.model.ProjectName}.rpjx";
+                        string projectDir = Path.GetDirectoryName(sfd.FileName);
+                        string archivePath = projectDir + "\\" + $"{DataModel.model.ProjectName}.rpjx";
                         // ZipFile.CreateFromDirectory throws when the target already exists, so an
                         // old .rpjx beside the project is deleted first.
-                        if (File.Exists(tempPath2))
-                            File.Delete(tempPath2);
+                        if (File.Exists(archivePath))
+                            File.Delete(archivePath);
 
                         // 复制AppTask工程文件夹到缓存路径
                         var payloadPath = Associate.GetApplicationDirectory() + "\\AppTask\\" + DataModel.model.ProjectName;
@@ -394,7 +394,7 @@ namespace BradeZo.Viewer.View
 
                         // The archive holds the contents of the temp project folder, not the
                         // folder itself.
-                        ZipFile.CreateFromDirectory(Associate.GetApplicationDirectory() + "\\ProjectTemp\\" + DataModel.model.ProjectName, tempPath2);
+                        ZipFile.CreateFromDirectory(Associate.GetApplicationDirectory() + "\\ProjectTemp\\" + DataModel.model.ProjectName, archivePath);
                     }
                     ConfigModel.Instance.Save();
                     // Updated last, so only a save that got this far changes the current project

@@ -135,28 +135,28 @@ namespace BradeZo.Viewer.View
                 //while drawing, can not select other items
                 if (IsDrawing)
                 {
-                    Point position2;
-                    position2 = default;
+                    Point drawPoint;
+                    drawPoint = default;
                     Point mouseDownPoint = TransPointToView(MouseDownPoint);
-                    position2 = mouseDownPoint;
+                    drawPoint = mouseDownPoint;
                     // AttachPointCalc returns a world point, which is converted to view
                     // coordinates before it is passed to Create or NextStep.
-                    position2 = Global.AttachPointCalc(null, MouseDownPoint, out var isAttach, out var attachPoint);
+                    drawPoint = Global.AttachPointCalc(null, MouseDownPoint, out var isAttach, out var attachPoint);
                     if (isAttach)
                         AttachPointPosition = attachPoint;
                     else
                         AttachPointPosition = new Point(double.MinValue, double.MinValue);
-                    position2 = TransPointToView(position2);
+                    drawPoint = TransPointToView(drawPoint);
                     bool walkable = true;
                     // The first press creates the item and selects it. Each later press feeds
                     // NextStep, which returns true once the shape is complete.
                     if (DrawingItem == null)
                     {
                         DrawingItem = Activator.CreateInstance(DrawingItemInfo.ItemType) as Item;
-                        DrawingItem.View.Create(position2, walkable);
+                        DrawingItem.View.Create(drawPoint, walkable);
                         ItemSelecttion.Set(DrawingItem.View);
                     }
-                    else if (DrawingItem.View.NextStep(position2))
+                    else if (DrawingItem.View.NextStep(drawPoint))
                     {
                         Modules.UndoRedo.UnRedo.UnRedoInfo unRedoInfo = new Modules.UndoRedo.UnRedo.UnRedoInfo()
                         {
@@ -536,14 +536,14 @@ namespace BradeZo.Viewer.View
             {
                 if (IsDrawing)
                 {
-                    Point last2;
-                    last2 = default;
+                    Point drawPoint;
+                    drawPoint = default;
                     Point mouse = TransPointToView(position);
-                    last2 = mouse;
+                    drawPoint = mouse;
                     bool IsUseAttach;
                     // The preview is positioned the same way as a drawing click: attach point,
                     // then alignment, then conversion to view.
-                    last2 = Global.AttachPointCalc(null, position, out IsUseAttach, out Point p);
+                    drawPoint = Global.AttachPointCalc(null, position, out IsUseAttach, out Point p);
                     if (IsUseAttach)
                         AttachPointPosition = p;
                     else
@@ -554,12 +554,12 @@ namespace BradeZo.Viewer.View
                         else
                         {
                             AttachPointPosition = attach.Value;
-                            last2 = TransPointToWolrd(attach.Value);
+                            drawPoint = TransPointToWolrd(attach.Value);
                         }
                     }
-                    last2 = TransPointToView(last2);
+                    drawPoint = TransPointToView(drawPoint);
                     // This moves the preview of the unfinished item to the pointer.
-                    ISDrawing isd = DrawingItem?.View.Drawing(last2);
+                    ISDrawing isd = DrawingItem?.View.Drawing(drawPoint);
                 }
             }
             // Alignment guides are cleared once nothing is being drawn and nothing is selected.

@@ -701,8 +701,8 @@ namespace BradeZo.Viewer.View
                 }
                 // The extra-configuration entry needs every selected object to be a path, station
                 // or door.
-                var items1 = ItemSelecttion.Selections.Where(x => x is IPath || x is StationView || x is DoorView).ToList();
-                if (items1.Count == ItemSelecttion.Count)
+                var extraConfigSelections = ItemSelecttion.Selections.Where(x => x is IPath || x is StationView || x is DoorView).ToList();
+                if (extraConfigSelections.Count == ItemSelecttion.Count)
                 {
                     if (Global.Instance.AuthorityAccess(MainOperateEnum.MapOperate, AuthorityOperateEnum.Modify))
                     {

@@ -567,23 +567,23 @@ namespace BradeZo.Viewer.View
                         // rest.
                         try
                         {
-                            string[] arr1 = t.Split(new char[] { '$' }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] fields = t.Split(new char[] { '$' }, StringSplitOptions.RemoveEmptyEntries);
                             // Only records with at least 11 fields are read, using fields 5, 6, 7,
                             // 9 and 10. Shorter records are skipped without notice.
-                            if (arr1.Length > 10)
+                            if (fields.Length > 10)
                             {
-                                string targetIP = arr1[5];
+                                string targetIP = fields[5];
 
-                                string targetPort = arr1[6];
+                                string targetPort = fields[6];
 
-                                string serIP = arr1[7];
-
-
+                                string serIP = fields[7];
 
 
 
-                                string ifSerRun1 = arr1[9];
-                                string ifMachine2 = arr1[10];
+
+
+                                string ifSerRun1 = fields[9];
+                                string ifMachine2 = fields[10];
                                
                             }
 

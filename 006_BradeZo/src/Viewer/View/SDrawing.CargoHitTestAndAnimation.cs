@@ -800,12 +800,12 @@ public partial class SDrawing : ISDrawing
 
             foreach (AnimateFrame frame in AnimateFrames)
             {
-                JObject json2 = new JObject();
-                json2.Add(new JProperty("X", frame.Position.X.ToString("0.0")));
-                json2.Add(new JProperty("Y", frame.Position.Y.ToString("0.0")));
-                json2.Add(new JProperty("A", frame.Angle.ToString("0.0")));
-                json2.Add(new JProperty("I", frame.ID));
-                json.Add(json2);
+                JObject frameJson = new JObject();
+                frameJson.Add(new JProperty("X", frame.Position.X.ToString("0.0")));
+                frameJson.Add(new JProperty("Y", frame.Position.Y.ToString("0.0")));
+                frameJson.Add(new JProperty("A", frame.Angle.ToString("0.0")));
+                frameJson.Add(new JProperty("I", frame.ID));
+                json.Add(frameJson);
             }
 
             return json.ToString();

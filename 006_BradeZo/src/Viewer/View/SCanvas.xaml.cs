@@ -312,13 +312,13 @@ namespace BradeZo.Viewer.View
                 // always pass and only grouping and ShowDetect decide.
                 if (Global.Instance.AllDirty)
             {
-                bool needDoDraw1 = true;
+                bool drawWithoutAreaIndex = true;
                 if (Global.Instance.AreaList != null && Global.Instance.AgvMapEditorObject == null)
                 {
                     //当前区域比较小时，根据区域取值，否则全部循环
                     if (ViewAreaConvert.Width * ViewAreaConvert.Height < 40000000)
                     {
-                        needDoDraw1 = false;
+                        drawWithoutAreaIndex = false;
                         //求当前区域跨越的区块
                         var overlapAreas = AreaList.GetAreas(Global.Instance.AreaList, ViewAreaConvert);
                         //查找对应的元素
@@ -427,7 +427,7 @@ namespace BradeZo.Viewer.View
                 }
 
                 //使用传统的方法对元素进行绘制
-                if (needDoDraw1)
+                if (drawWithoutAreaIndex)
                 {
                     //原来逻辑，图纸编辑界面中正常创建的地图元素
                     if (Global.Instance.AgvMapEditorObject == null)

@@ -45,7 +45,6 @@ namespace BradeZo.Viewer.View
                         var selections = ItemSelecttion.Selections.Where(x => x is StationView || x is StorageView).ToList();
                         if (selections.Count > 0)
                         {
-                            int c1 = selections.Count;
                             // Only stations with at least one cargo area are kept, so
                             // CargoAreas.FirstOrDefault() below always finds an area.
                             var stations = selections.Where(x => x is StationView && ((x as ISDrawing).Model as Station).CargoAreas.Count > 0).Cast<StationView>().ToList();

@@ -1560,8 +1560,8 @@ namespace BradeZo.Viewer.View.Controls
                 }
                 else
                 {
-                    var f2 = station.CargoAreas.Where(x => x.Contains<BradeZo.Items.IContainer>()).Any();
-                    if (f2)
+                    var hasContainer = station.CargoAreas.Where(x => x.Contains<BradeZo.Items.IContainer>()).Any();
+                    if (hasContainer)
                         SimpleIcon = SimpleIconEnum.WithContainer;
                     else
                         SimpleIcon = SimpleIconEnum.WithArea;

@@ -250,12 +250,12 @@ namespace BradeZo.Viewer.View
                             PropertyInfo info3 = type0.GetProperty("PropertyShow", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                             if (info3 != null)
                             {
-                                var v0 = info3.GetValue(null) as PropertyDetailCollection;
+                                var childPropertyShow = info3.GetValue(null) as PropertyDetailCollection;
                                 // The child's rows go into a copy, so the type's shared
                                 // PropertyShow keeps only its own.
                                 var merged = new PropertyDetailCollection(pptCombine[type].TypeName);
                                 merged.Combine(pptCombine[type]);
-                                merged.Combine(v0);
+                                merged.Combine(childPropertyShow);
                                 pptCombine[type] = merged;
                             }
                         }

@@ -256,8 +256,8 @@ namespace BradeZo.Viewer.View.CargoDir
             var t = CB_Search?.FindChild<ComboBox>()?.Text;
             if (!string.IsNullOrEmpty(t))
             {
-                var t2 = TB_Number?.FindChild<TextBox>()?.Text;
-                if (!string.IsNullOrEmpty(t2))
+                var numberText = TB_Number?.FindChild<TextBox>()?.Text;
+                if (!string.IsNullOrEmpty(numberText))
                 {
                     if (TB_Number?.FindChild<TextBox>()?.Text.isNumber() == false)
                     {

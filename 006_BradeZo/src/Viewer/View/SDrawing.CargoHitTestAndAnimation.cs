@@ -993,20 +993,20 @@ public partial class SDrawing : ISDrawing
                 if (!(DecisionHelper.RadianIsEqual(this.Radian, yaw)))
                 {
                     var diff = GeometryHelper.StdDiff2Angle(GeometryHelper.RadianToAngle(this.Radian), TargetAnimateAngle);
-                    var diff2 = GeometryHelper.StdDiff2Angle(GeometryHelper.RadianToAngle(this.Radian + animateUnitRadian), TargetAnimateAngle);
+                    var diffAfterStep = GeometryHelper.StdDiff2Angle(GeometryHelper.RadianToAngle(this.Radian + animateUnitRadian), TargetAnimateAngle);
 
-                    var yyy = this.Radian + animateUnitRadian;
+                    var nextRadian = this.Radian + animateUnitRadian;
 
                     // The exact target replaces the step when the heading is within 1° of it, or
                     // when the step would cross to the other side, so the turn does not pass the
                     // target.
                     if (Math.Abs(diff.Item2) <= 1)
-                        yyy = yaw;
+                        nextRadian = yaw;
 
-                    if (diff.Item1 != diff2.Item1)
-                        yyy = yaw;
+                    if (diff.Item1 != diffAfterStep.Item1)
+                        nextRadian = yaw;
 
-                    this.Radian = yyy;
+                    this.Radian = nextRadian;
                 }
                 else
                     this.Radian = yaw;

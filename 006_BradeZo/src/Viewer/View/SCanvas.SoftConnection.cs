@@ -117,8 +117,8 @@ namespace BradeZo.Viewer.View
                 // unchanged.
                 if (g2Points?.Count == 8)
                 {
-                    Point p_1 = (Point)g2Points[0];
-                    Point p_8 = (Point)g2Points[4];
+                    Point p_1 = g2Points[0];
+                    Point p_8 = g2Points[4];
                     bool line1InsideP_1 = line1.PointIsInside(p_1, 0.5).Item1 != -1;
                     bool line1InsideP_8 = line1.PointIsInside(p_8, 0.5).Item1 != -1;
 

@@ -117,18 +117,18 @@ namespace BradeZo.Viewer.View
                 // unchanged.
                 if (g2Points?.Count == 8)
                 {
-                    Point p_1 = g2Points[0];
-                    Point p_8 = g2Points[4];
-                    bool line1InsideP_1 = line1.PointIsInside(p_1, 0.5).Item1 != -1;
-                    bool line1InsideP_8 = line1.PointIsInside(p_8, 0.5).Item1 != -1;
+                    Point curveEnd1 = g2Points[0];
+                    Point curveEnd2 = g2Points[4];
+                    bool line1InsideEnd1 = line1.PointIsInside(curveEnd1, 0.5).Item1 != -1;
+                    bool line1InsideEnd2 = line1.PointIsInside(curveEnd2, 0.5).Item1 != -1;
 
-                    bool line2InsideP_1 = line2.PointIsInside(p_1, 0.5).Item1 != -1;
-                    bool line2InsideP_8 = line2.PointIsInside(p_8, 0.5).Item1 != -1;
+                    bool line2InsideEnd1 = line2.PointIsInside(curveEnd1, 0.5).Item1 != -1;
+                    bool line2InsideEnd2 = line2.PointIsInside(curveEnd2, 0.5).Item1 != -1;
 
                     // If either curve end lies on neither segment within 0.5, the required radius
                     // would push the curve past the segments. In that case only the warning is
                     // shown and no path changes.
-                    if (!line1InsideP_1 && !line2InsideP_1 || (!line1InsideP_8 && !line2InsideP_8))
+                    if (!line1InsideEnd1 && !line2InsideEnd1 || (!line1InsideEnd2 && !line2InsideEnd2))
                     {
                         MessageBox.Show("路径不满足最小曲率半径要求，一旦强行满足，曲线端点将超出两条线段，无法柔性连接");
                     }
@@ -143,8 +143,8 @@ namespace BradeZo.Viewer.View
                             List<IPath> selected = new List<IPath>();
                             // Use the Bezier piece whose end lies on line1, so the split cuts
                             // line1 at that end.
-                            if (line1InsideP_1) paraln = (BezierView)newBezierRelations[0];
-                            else if (line1InsideP_8) paraln = (BezierView)newBezierRelations[1];
+                            if (line1InsideEnd1) paraln = (BezierView)newBezierRelations[0];
+                            else if (line1InsideEnd2) paraln = (BezierView)newBezierRelations[1];
                             selected.Add((IPath)line1);
                             selected.Add(paraln);
                             List<IPath> splits = SplitSelecttedPaths(selected);
@@ -173,8 +173,8 @@ namespace BradeZo.Viewer.View
 
 
                             selected = new List<IPath>();
-                            if (line2InsideP_1) paraln = (BezierView)newBezierRelations[0];
-                            else if (line2InsideP_8) paraln = (BezierView)newBezierRelations[1];
+                            if (line2InsideEnd1) paraln = (BezierView)newBezierRelations[0];
+                            else if (line2InsideEnd2) paraln = (BezierView)newBezierRelations[1];
                             selected.Add((IPath)line2);
                             selected.Add(paraln);
                             splits = SplitSelecttedPaths(selected);

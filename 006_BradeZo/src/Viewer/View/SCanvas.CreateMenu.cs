@@ -41,7 +41,7 @@ namespace BradeZo.Viewer.View
 		    /// <summary>
 		    /// Rebuilds the whole context menu for the current selection and the user's rights,
 		    /// then opens it. Apart from the plug-in entries, every clickable entry shares
-		    /// LockMenuItem_Click, so that handler has to tell entries apart from the clicked item
+		    /// ContextMenuItem_Click, so that handler has to tell entries apart from the clicked item
 		    /// itself. Entry order follows the order of the blocks below.
 		    /// </summary>
 		    public void CreateMenu()
@@ -74,7 +74,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE7C6");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
             }
@@ -88,7 +88,7 @@ namespace BradeZo.Viewer.View
                         Icon = "\uE615",
                     };
                     MenuItem = menu;
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
             }
@@ -107,7 +107,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE751");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                     MenuItem menu2 = new MenuItem
                     {
@@ -115,7 +115,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu2;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE720");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
 
                     MenuItem menu3 = new MenuItem
@@ -124,7 +124,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu3;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE871");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
             }
@@ -140,7 +140,7 @@ namespace BradeZo.Viewer.View
                 };
                 MenuItem = menu;
                 ControlAttachProperty.SetFIcon(MenuItem, "\uE64F");
-                MenuItem.Click += LockMenuItem_Click;
+                MenuItem.Click += ContextMenuItem_Click;
                 ContextMenuMain.Items.Add(MenuItem);
             }
             #endregion
@@ -157,7 +157,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE6AA");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                     MenuItem menu2 = new MenuItem
                     {
@@ -165,7 +165,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu2;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE79E");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
             }
@@ -184,7 +184,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE72B");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
 
@@ -199,7 +199,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE72B");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
 
                     }
@@ -215,7 +215,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uEDDC");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
                 }
@@ -229,7 +229,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE73A");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
                 #endregion
@@ -245,21 +245,21 @@ namespace BradeZo.Viewer.View
                 // v is reused for each child, but each child gets its own Click subscription
                 // before being added.
                 MenuItem v = new MenuItem { Header = CoreHelper.Map("所有AGV") };
-                ControlAttachProperty.SetFIcon(v, ""); v.Click += LockMenuItem_Click; MenuItem.Items.Add(v);
+                ControlAttachProperty.SetFIcon(v, ""); v.Click += ContextMenuItem_Click; MenuItem.Items.Add(v);
                 v = new MenuItem { Header = CoreHelper.Map("所有路径") };
-                ControlAttachProperty.SetFIcon(v, ""); v.Click += LockMenuItem_Click; MenuItem.Items.Add(v);
+                ControlAttachProperty.SetFIcon(v, ""); v.Click += ContextMenuItem_Click; MenuItem.Items.Add(v);
                 v = new MenuItem { Header = CoreHelper.Map("所有竖直路径") };
-                ControlAttachProperty.SetFIcon(v, ""); v.Click += LockMenuItem_Click; MenuItem.Items.Add(v);
+                ControlAttachProperty.SetFIcon(v, ""); v.Click += ContextMenuItem_Click; MenuItem.Items.Add(v);
                 v = new MenuItem { Header = CoreHelper.Map("所有水平路径") };
-                ControlAttachProperty.SetFIcon(v, ""); v.Click += LockMenuItem_Click; MenuItem.Items.Add(v);
+                ControlAttachProperty.SetFIcon(v, ""); v.Click += ContextMenuItem_Click; MenuItem.Items.Add(v);
                 v = new MenuItem { Header = CoreHelper.Map("所有图元") };
-                ControlAttachProperty.SetFIcon(v, ""); v.Click += LockMenuItem_Click; MenuItem.Items.Add(v);
+                ControlAttachProperty.SetFIcon(v, ""); v.Click += ContextMenuItem_Click; MenuItem.Items.Add(v);
                 v = new MenuItem { Header = CoreHelper.Map("所有文本") };
-                ControlAttachProperty.SetFIcon(v, ""); v.Click += LockMenuItem_Click; MenuItem.Items.Add(v);
+                ControlAttachProperty.SetFIcon(v, ""); v.Click += ContextMenuItem_Click; MenuItem.Items.Add(v);
                 v = new MenuItem { Header = CoreHelper.Map("所有站点") };
-                ControlAttachProperty.SetFIcon(v, ""); v.Click += LockMenuItem_Click; MenuItem.Items.Add(v);
+                ControlAttachProperty.SetFIcon(v, ""); v.Click += ContextMenuItem_Click; MenuItem.Items.Add(v);
                 v = new MenuItem { Header = CoreHelper.Map("所有曲线") };
-                ControlAttachProperty.SetFIcon(v, ""); v.Click += LockMenuItem_Click; MenuItem.Items.Add(v);
+                ControlAttachProperty.SetFIcon(v, ""); v.Click += ContextMenuItem_Click; MenuItem.Items.Add(v);
 
 
                 if (Global.Instance.AuthorityAccess(MainOperateEnum.MapOperate, AuthorityOperateEnum.Modify))
@@ -274,25 +274,25 @@ namespace BradeZo.Viewer.View
 
                     #region 对齐
                     MenuItem leftMenu = new MenuItem { Header = CoreHelper.Map("左对齐") };
-                    ControlAttachProperty.SetFIcon(leftMenu, "\uE7C8"); leftMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(leftMenu);
+                    ControlAttachProperty.SetFIcon(leftMenu, "\uE7C8"); leftMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(leftMenu);
                     MenuItem rightMenu = new MenuItem { Header = CoreHelper.Map("右对齐") };
-                    ControlAttachProperty.SetFIcon(rightMenu, "\uE7C7"); rightMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(rightMenu);
+                    ControlAttachProperty.SetFIcon(rightMenu, "\uE7C7"); rightMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(rightMenu);
                     MenuItem topMenu = new MenuItem { Header = CoreHelper.Map("上对齐") };
-                    ControlAttachProperty.SetFIcon(topMenu, "\uE7CB"); topMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(topMenu);
+                    ControlAttachProperty.SetFIcon(topMenu, "\uE7CB"); topMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(topMenu);
                     MenuItem downMenu = new MenuItem { Header = CoreHelper.Map("下对齐") };
-                    ControlAttachProperty.SetFIcon(downMenu, "\uE7CF"); downMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(downMenu);
+                    ControlAttachProperty.SetFIcon(downMenu, "\uE7CF"); downMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(downMenu);
                     MenuItem hcenterMenu = new MenuItem { Header = CoreHelper.Map("水平居中") };
-                    ControlAttachProperty.SetFIcon(hcenterMenu, "\uE7CD"); hcenterMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(hcenterMenu);
+                    ControlAttachProperty.SetFIcon(hcenterMenu, "\uE7CD"); hcenterMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(hcenterMenu);
                     MenuItem vcenterMenu = new MenuItem { Header = CoreHelper.Map("垂直居中") };
-                    ControlAttachProperty.SetFIcon(vcenterMenu, "\uE7C9"); vcenterMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(vcenterMenu);
+                    ControlAttachProperty.SetFIcon(vcenterMenu, "\uE7C9"); vcenterMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(vcenterMenu);
                     MenuItem hdenDistributeMenu = new MenuItem { Header = CoreHelper.Map("水平均分") };
-                    ControlAttachProperty.SetFIcon(hdenDistributeMenu, "\uE7CA"); hdenDistributeMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(hdenDistributeMenu);
+                    ControlAttachProperty.SetFIcon(hdenDistributeMenu, "\uE7CA"); hdenDistributeMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(hdenDistributeMenu);
                     MenuItem vdenDistributeMenu = new MenuItem { Header = CoreHelper.Map("垂直均分") };
-                    ControlAttachProperty.SetFIcon(vdenDistributeMenu, "\uE7CE"); vdenDistributeMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(vdenDistributeMenu);
+                    ControlAttachProperty.SetFIcon(vdenDistributeMenu, "\uE7CE"); vdenDistributeMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(vdenDistributeMenu);
                     MenuItem hMenu = new MenuItem { Header = CoreHelper.Map("水平镜像") };
-                    ControlAttachProperty.SetFIcon(hMenu, ""); hMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(hMenu);
+                    ControlAttachProperty.SetFIcon(hMenu, ""); hMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(hMenu);
                     MenuItem vMenu = new MenuItem { Header = CoreHelper.Map("垂直镜像") };
-                    ControlAttachProperty.SetFIcon(vMenu, ""); vMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(vMenu);
+                    ControlAttachProperty.SetFIcon(vMenu, ""); vMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(vMenu);
                     #endregion
                 }
             }
@@ -309,9 +309,9 @@ namespace BradeZo.Viewer.View
                     ContextMenuMain.Items.Add(MenuItem);
 
                     MenuItem hMenu = new MenuItem { Header = CoreHelper.Map("水平镜像") };
-                    ControlAttachProperty.SetFIcon(hMenu, ""); hMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(hMenu);
+                    ControlAttachProperty.SetFIcon(hMenu, ""); hMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(hMenu);
                     MenuItem vMenu = new MenuItem { Header = CoreHelper.Map("垂直镜像") };
-                    ControlAttachProperty.SetFIcon(vMenu, ""); vMenu.Click += LockMenuItem_Click; EqualOutMenuItem.Items.Add(vMenu);
+                    ControlAttachProperty.SetFIcon(vMenu, ""); vMenu.Click += ContextMenuItem_Click; EqualOutMenuItem.Items.Add(vMenu);
                 }
             }
             #endregion
@@ -330,7 +330,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE73A");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
 
@@ -346,7 +346,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE6FB");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
             }
@@ -366,7 +366,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uEDDC");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
 
@@ -397,7 +397,7 @@ namespace BradeZo.Viewer.View
                                     };
                                     MenuItem = menu;
                                     ControlAttachProperty.SetFIcon(MenuItem, "\uEC54");
-                                    MenuItem.Click += LockMenuItem_Click;
+                                    MenuItem.Click += ContextMenuItem_Click;
                                     ContextMenuMain.Items.Add(MenuItem);
                                 }
 
@@ -418,7 +418,7 @@ namespace BradeZo.Viewer.View
                             };
                             MenuItem = menu;
                             ControlAttachProperty.SetFIcon(MenuItem, "\uEC13");
-                            MenuItem.Click += LockMenuItem_Click;
+                            MenuItem.Click += ContextMenuItem_Click;
                             ContextMenuMain.Items.Add(MenuItem);
                         }
 
@@ -437,7 +437,7 @@ namespace BradeZo.Viewer.View
                                 };
                                 MenuItem = menu;
                                 ControlAttachProperty.SetFIcon(MenuItem, "\uEC54");
-                                MenuItem.Click += LockMenuItem_Click;
+                                MenuItem.Click += ContextMenuItem_Click;
                                 ContextMenuMain.Items.Add(MenuItem);
                             }
                             // Cargo moving is limited to one selected owner that has children. The
@@ -459,12 +459,12 @@ namespace BradeZo.Viewer.View
                                                 };
                                                 MenuItem = menu;
                                                 ControlAttachProperty.SetFIcon(MenuItem, "\uE6D5");
-                                                MenuItem.Click += LockMenuItem_Click;
+                                                MenuItem.Click += ContextMenuItem_Click;
                                                 ContextMenuMain.Items.Add(MenuItem);
                                                 MenuItem allMove = new MenuItem { Header = CoreHelper.Map("全部移动") };
-                                                ControlAttachProperty.SetFIcon(allMove, "\uE7BC"); allMove.Click += LockMenuItem_Click; MenuItem.Items.Add(allMove);
+                                                ControlAttachProperty.SetFIcon(allMove, "\uE7BC"); allMove.Click += ContextMenuItem_Click; MenuItem.Items.Add(allMove);
                                                 MenuItem areaMove = new MenuItem { Header = CoreHelper.Map("按照区域移动") };
-                                                ControlAttachProperty.SetFIcon(areaMove, "\uE7BC"); areaMove.Click += LockMenuItem_Click; MenuItem.Items.Add(areaMove);
+                                                ControlAttachProperty.SetFIcon(areaMove, "\uE7BC"); areaMove.Click += ContextMenuItem_Click; MenuItem.Items.Add(areaMove);
 
                                             }
 
@@ -494,7 +494,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE7BC");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
                 // The three sub-classification actions use different rights: creating needs
@@ -506,7 +506,7 @@ namespace BradeZo.Viewer.View
                         Header = CoreHelper.Map("建立新的子分类"),
                     };
                     ControlAttachProperty.SetFIcon(createPlate, "\uE7BC");
-                    createPlate.Click += LockMenuItem_Click;
+                    createPlate.Click += ContextMenuItem_Click;
                     // These three sub-entries attach to MenuItem as it stands here. It refers to
                     // the 子分类 entry whenever any of the three rights passed.
                     MenuItem.Items.Add(createPlate);
@@ -518,7 +518,7 @@ namespace BradeZo.Viewer.View
                         Header = CoreHelper.Map("加入某个子分类"),
                     };
                     ControlAttachProperty.SetFIcon(addplateMenu, "\uE6E3");
-                    addplateMenu.Click += LockMenuItem_Click;
+                    addplateMenu.Click += ContextMenuItem_Click;
                     MenuItem.Items.Add(addplateMenu);
                 }
                 if (Global.Instance.AuthorityAccess(MainOperateEnum.MapOperate, AuthorityOperateEnum.Delete))
@@ -528,7 +528,7 @@ namespace BradeZo.Viewer.View
                         Header = CoreHelper.Map("从某个子分类中移除"),
                     };
                     ControlAttachProperty.SetFIcon(reduceMenu, "\uE739");
-                    reduceMenu.Click += LockMenuItem_Click;
+                    reduceMenu.Click += ContextMenuItem_Click;
                     MenuItem.Items.Add(reduceMenu);
                 }
             }
@@ -541,7 +541,7 @@ namespace BradeZo.Viewer.View
                 };
                 MenuItem = menu;
                 ControlAttachProperty.SetFIcon(MenuItem, "\uE6E8");
-                MenuItem.Click += LockMenuItem_Click;
+                MenuItem.Click += ContextMenuItem_Click;
                 ContextMenuMain.Items.Add(MenuItem);
             }
             #endregion
@@ -557,7 +557,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE71E");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
 
@@ -573,7 +573,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE7C5");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
                 if (Global.Instance.AuthorityAccess(MainOperateEnum.MapOperate, AuthorityOperateEnum.Modify))
@@ -584,7 +584,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE6C4");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
 
@@ -604,7 +604,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE780");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
             }
@@ -672,7 +672,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE71D");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
 
@@ -694,7 +694,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE6C7");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
 
@@ -712,13 +712,13 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE797");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                         // A single station also gets its match-point window.
                         if (ItemSelecttion.Count == 1 && ItemSelecttion[0] is StationView)
                         {
                             MenuItem = new MenuItem { Header = CoreHelper.Map("站点识别点") };
-                            MenuItem.Click += LockMenuItem_Click;
+                            MenuItem.Click += ContextMenuItem_Click;
                             ContextMenuMain.Items.Add(MenuItem);
                         }
                     }
@@ -738,7 +738,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = autoGeneStorage;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE7E6");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                         MenuItem ToStorageAreaMenu = new MenuItem
                         {
@@ -746,7 +746,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = ToStorageAreaMenu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE79A");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                         MenuItem ToCanvasMenu = new MenuItem
                         {
@@ -754,7 +754,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = ToCanvasMenu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE996");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
                     // Row and column generation is offered when at least one station is selected,
@@ -767,7 +767,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu2;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uEC56");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                         MenuItem autoGene = new MenuItem
                         {
@@ -775,7 +775,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = autoGene;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE727");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
                 }
@@ -792,7 +792,7 @@ namespace BradeZo.Viewer.View
             };
             MenuItem = attributeMenu;
             ControlAttachProperty.SetFIcon(MenuItem, "\uE776");
-            MenuItem.Click += LockMenuItem_Click;
+            MenuItem.Click += ContextMenuItem_Click;
             ContextMenuMain.Items.Add(MenuItem);
 
             #region 提取属性
@@ -805,7 +805,7 @@ namespace BradeZo.Viewer.View
                 };
                 MenuItem = copyAttributeMenu;
                 ControlAttachProperty.SetFIcon(MenuItem, "\uE73E");
-                MenuItem.Click += LockMenuItem_Click;
+                MenuItem.Click += ContextMenuItem_Click;
                 ContextMenuMain.Items.Add(MenuItem);
             }
             if (ItemSelecttion.Count >= 1)
@@ -816,7 +816,7 @@ namespace BradeZo.Viewer.View
                 };
                 MenuItem = pasteAttributeMenu;
                 ControlAttachProperty.SetFIcon(MenuItem, "\uE74D");
-                MenuItem.Click += LockMenuItem_Click;
+                MenuItem.Click += ContextMenuItem_Click;
                 ContextMenuMain.Items.Add(MenuItem);
             }
 
@@ -837,7 +837,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = toTop;
                         ControlAttachProperty.SetFIcon(MenuItem, "");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                         MenuItem toUp = new MenuItem
                         {
@@ -845,7 +845,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = toUp;
                         ControlAttachProperty.SetFIcon(MenuItem, "");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                         MenuItem downMenu = new MenuItem
                         {
@@ -853,7 +853,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = downMenu;
                         ControlAttachProperty.SetFIcon(MenuItem, "");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                         MenuItem toDown = new MenuItem
                         {
@@ -861,7 +861,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = toDown;
                         ControlAttachProperty.SetFIcon(MenuItem, "");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                         MenuItem openDoor = new MenuItem
                         {
@@ -869,7 +869,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = openDoor;
                         ControlAttachProperty.SetFIcon(MenuItem, "");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                         MenuItem closeDoor = new MenuItem
                         {
@@ -877,7 +877,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = closeDoor;
                         ControlAttachProperty.SetFIcon(MenuItem, "");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
                 }
@@ -902,7 +902,7 @@ namespace BradeZo.Viewer.View
                             };
                             MenuItem = menu;
                             ControlAttachProperty.SetFIcon(MenuItem, "\uEC57");
-                            MenuItem.Click += LockMenuItem_Click;
+                            MenuItem.Click += ContextMenuItem_Click;
                             ContextMenuMain.Items.Add(MenuItem);
                         }
                     }
@@ -926,7 +926,7 @@ namespace BradeZo.Viewer.View
                             };
                             MenuItem = menu;
                             ControlAttachProperty.SetFIcon(MenuItem, "\uE739");
-                            MenuItem.Click += LockMenuItem_Click;
+                            MenuItem.Click += ContextMenuItem_Click;
                             ContextMenuMain.Items.Add(MenuItem);
                         }
                     }
@@ -952,7 +952,7 @@ namespace BradeZo.Viewer.View
                             };
                             MenuItem = menu;
                             ControlAttachProperty.SetFIcon(MenuItem, "\uEC5A");
-                            MenuItem.Click += LockMenuItem_Click;
+                            MenuItem.Click += ContextMenuItem_Click;
                             ContextMenuMain.Items.Add(MenuItem);
                         }
                         MenuItem showTasks = new MenuItem
@@ -961,7 +961,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = showTasks;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE7B3");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
                 }
@@ -986,7 +986,7 @@ namespace BradeZo.Viewer.View
                                 };
                                 MenuItem = menu;
                                 ControlAttachProperty.SetFIcon(MenuItem, "\uE76E");
-                                MenuItem.Click += LockMenuItem_Click;
+                                MenuItem.Click += ContextMenuItem_Click;
                                 ContextMenuMain.Items.Add(MenuItem);
                             }
 
@@ -1000,7 +1000,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = toTop;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE70C");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                     MenuItem toDown = new MenuItem
                     {
@@ -1008,7 +1008,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = toDown;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE722");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
             }
@@ -1036,7 +1036,7 @@ namespace BradeZo.Viewer.View
                                     };
                                     MenuItem = menu;
                                     ControlAttachProperty.SetFIcon(MenuItem, "");
-                                    MenuItem.Click += LockMenuItem_Click;
+                                    MenuItem.Click += ContextMenuItem_Click;
                                     // Floors are numbered from 1 in both the header and the check.
                                     // CurrentFloor must hold that number as plain decimal text:
                                     // loop index 0 gives the header suffix 1 and is checked only
@@ -1052,7 +1052,7 @@ namespace BradeZo.Viewer.View
                             };
                             MenuItem = copyMenu;
                             ControlAttachProperty.SetFIcon(MenuItem, "\uE73E");
-                            MenuItem.Click += LockMenuItem_Click;
+                            MenuItem.Click += ContextMenuItem_Click;
                             ContextMenuMain.Items.Add(MenuItem);
                             MenuItem relateMenu = new MenuItem
                             {
@@ -1060,7 +1060,7 @@ namespace BradeZo.Viewer.View
                             };
                             MenuItem = relateMenu;
                             ControlAttachProperty.SetFIcon(MenuItem, "");
-                            MenuItem.Click += LockMenuItem_Click;
+                            MenuItem.Click += ContextMenuItem_Click;
                             ContextMenuMain.Items.Add(MenuItem);
                         }
                     }
@@ -1078,7 +1078,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
             }
@@ -1101,7 +1101,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE7C9");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
 
@@ -1122,7 +1122,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE61E");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
 
@@ -1144,7 +1144,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = openDoor;
                         ControlAttachProperty.SetFIcon(MenuItem, "");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                         MenuItem closeDoor = new MenuItem
                         {
@@ -1152,7 +1152,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = closeDoor;
                         ControlAttachProperty.SetFIcon(MenuItem, "");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
                 }
@@ -1169,7 +1169,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = menu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE687");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
                 if (Global.Instance.AuthorityAccess(MainOperateEnum.Task, AuthorityOperateEnum.Create))
@@ -1180,7 +1180,7 @@ namespace BradeZo.Viewer.View
                     };
                     MenuItem = ToWorkMenu;
                     ControlAttachProperty.SetFIcon(MenuItem, "\uE683");
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
                 var agv = AgvView.Model as Items.Agv;
@@ -1198,7 +1198,7 @@ namespace BradeZo.Viewer.View
                             };
                             MenuItem = cancelMenu;
                             ControlAttachProperty.SetFIcon(MenuItem, "\uE69C");
-                            MenuItem.Click += LockMenuItem_Click;
+                            MenuItem.Click += ContextMenuItem_Click;
                             ContextMenuMain.Items.Add(MenuItem);
                         }
 
@@ -1217,7 +1217,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE69C");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
 
@@ -1238,7 +1238,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE687");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
                 }
@@ -1264,7 +1264,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE610");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
                     else
@@ -1275,7 +1275,7 @@ namespace BradeZo.Viewer.View
                         };
                         MenuItem = menu;
                         ControlAttachProperty.SetFIcon(MenuItem, "\uE71A");
-                        MenuItem.Click += LockMenuItem_Click;
+                        MenuItem.Click += ContextMenuItem_Click;
                         ContextMenuMain.Items.Add(MenuItem);
                     }
                 }
@@ -1289,7 +1289,7 @@ namespace BradeZo.Viewer.View
                 {
                     MenuItem xzMenuItem = new MenuItem() { Header = menu.Header };
                     MenuItem = xzMenuItem;
-                    MenuItem.Click += LockMenuItem_Click;
+                    MenuItem.Click += ContextMenuItem_Click;
                     ContextMenuMain.Items.Add(MenuItem);
                 }
             }

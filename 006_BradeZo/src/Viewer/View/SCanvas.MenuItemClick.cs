@@ -45,7 +45,7 @@ namespace BradeZo.Viewer.View
     {
 
         /*Mouse Event 全局右键菜单的绑定点击*/
-        private void LockMenuItem_Click(object sender, RoutedEventArgs e)
+        private void ContextMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem menuItem = (MenuItem)sender;
 

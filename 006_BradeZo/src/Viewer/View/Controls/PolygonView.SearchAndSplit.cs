@@ -365,42 +365,42 @@ namespace BradeZo.Viewer.View.Controls
             if (preItemSide != null)
                 SplitChild(preItemSide, prepares, startT, 1, groupDefault);
 
-            List<ItemWithGroup> cs = new List<ItemWithGroup>();
-            foreach(var ct in prepares)
+            List<ItemWithGroup> splitItems = new List<ItemWithGroup>();
+            foreach(var prepare in prepares)
             {
-                foreach (var dt in ct.Items)
+                foreach (var item in prepare.Items)
                 {
-                    cs.Add(dt);
+                    splitItems.Add(item);
                 }
             }
             // Whole-piece copies still in group -1 join the group of the next grouped item after
-            // them in cs. If none follows, they join the last grouped item. So a piece with no cut
+            // them in splitItems. If none follows, they join the last grouped item. So a piece with no cut
             // is merged with a neighbouring cut segment.
-            foreach (var c in cs)
+            foreach (var c in splitItems)
             {
                 try
                 {
                     if (c.Group == -1)
                     {
-                        int index = cs.IndexOf(c);
-                        if (index + 1 < cs.Count)
+                        int index = splitItems.IndexOf(c);
+                        if (index + 1 < splitItems.Count)
                         {
-                            var ds = cs.Skip(index + 1);
-                            var e = ds.FirstOrDefault(x => x.Group != -1);
+                            var laterItems = splitItems.Skip(index + 1);
+                            var e = laterItems.FirstOrDefault(x => x.Group != -1);
                             if (e != null)
                             {
                                 c.Group = e.Group;
                             }
                             else
                             {
-                                var dd = cs.LastOrDefault(x => x.Group != -1);
-                                if (dd != null) c.Group = dd.Group;
+                                var lastGrouped = splitItems.LastOrDefault(x => x.Group != -1);
+                                if (lastGrouped != null) c.Group = lastGrouped.Group;
                             }
                         }
                         else
                         {
-                            var dd = cs.LastOrDefault(x => x.Group != -1);
-                            if (dd != null) c.Group = dd.Group;
+                            var lastGrouped = splitItems.LastOrDefault(x => x.Group != -1);
+                            if (lastGrouped != null) c.Group = lastGrouped.Group;
                         }
                     }
                 }
@@ -419,7 +419,7 @@ namespace BradeZo.Viewer.View.Controls
             }
             // Groups with more than one item become one new composite path; single items stay on
             // their own.
-            var groupfill = cs.GroupBy(x => x.Group)
+            var groupfill = splitItems.GroupBy(x => x.Group)
                 .ToList();
             foreach (var f in groupfill)
             {

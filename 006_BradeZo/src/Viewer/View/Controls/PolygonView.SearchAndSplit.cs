@@ -99,8 +99,7 @@ namespace BradeZo.Viewer.View.Controls
         /// </summary>
         public Tuple<float, IPathClip> PointIsInside(Point p, double delta = 0.5)
         {
-            var ct = SearchPoint(p, delta);
-            return ct;
+            return SearchPoint(p, delta);
         }
 
         /// <summary>

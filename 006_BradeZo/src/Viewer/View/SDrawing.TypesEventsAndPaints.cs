@@ -135,8 +135,7 @@ namespace BradeZo.Viewer.View
         {
             get
             {
-                var result = Paras.Where(x => x.RelativeStep == step && x.ParaStep == paraStep).FirstOrDefault();
-                return result;
+                return Paras.Where(x => x.RelativeStep == step && x.ParaStep == paraStep).FirstOrDefault();
             }
         }
         /// <summary>

@@ -550,8 +550,7 @@ namespace BradeZo.Viewer.View.Controls
             {
                 lock (lockPolygons)
                 {
-                    var idx = Polygons.Select(x => x.Path).ToList().IndexOf(clip);
-                    return idx;
+                    return Polygons.Select(x => x.Path).ToList().IndexOf(clip);
                 }
             }
 
@@ -586,8 +585,7 @@ namespace BradeZo.Viewer.View.Controls
                 var idx = IndexOf(clip);
                 var prevLen = PrevLength(clip);
                 var len = clipRatio * clip.PathLength + prevLen;
-                var ratio = len / PathLength;
-                return ratio;
+                return len / PathLength;
             }
 
             /// <summary>

@@ -874,7 +874,7 @@ namespace BradeZo.Viewer.View
                     {
                         // Plain Space rotates by a quarter turn (π/2) without marking the key
                         // handled, so RotateRecalc is what triggers the block below.
-                        Rotate(Radian + Math.PI / 2, true);
+                        Rotate(Radian + HALF_PI, true);
                         RotateRecalc = true;
                     }
                 }

@@ -1,4 +1,4 @@
-// Left out of the build (BradeZo.csproj): Agv.10.cs's uncalled methods, written against a location
+// Left out of the build (BradeZo.csproj): Agv.StartNavigation.cs's uncalled methods, written against a location
 // and resource model (LocationStation, LocationState, ResourceAllocation, MapRelease …) that exists nowhere.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -187,18 +187,18 @@ namespace BradeZo.Items
 
                 if (decision.ForbiddenBackward) return false;
 
-                if(decision.Info.Dev is IAgv dc)
+                if(decision.Info.Dev is IAgv agv)
                 {
                     // Vehicles that prefer forward running and can rotate or drift only reverse
                     // with a reason. Either backwards is explicitly allowed and the heading fits,
                     // or a work-angle restriction points about 180 degrees from the path entry.
-                    if(dc.TryFrontRun && (dc.SupportRotate || dc.SupportOffset))
+                    if(agv.TryFrontRun && (agv.SupportRotate || agv.SupportOffset))
                     {
-                        var d1 = false;
+                        var canReverse = false;
                         if (decision.AllowBackward)
                         {
                             if (Math.Abs(diffAngle) < decision.Info.Dev.MaxTurnAngle && (!decision.Info.Dev.OneDirectionDev || decision.Info.Dev.OneDirectionDev && decision.AllowBackward))
-                                d1 = true;
+                                canReverse = true;
                         }
                         else
                         {
@@ -209,11 +209,11 @@ namespace BradeZo.Items
                                 // in-angle 90 and restriction angle 270 give 180, which is
                                 // accepted.
                                 if (DecisionHelper.AngleIsEqual(GeometryHelper.AngleStd(decision.Info.PathInAngle - decision.WorkTrueAngleRestriction.WorkTrueAngle), 180, resolutionDegree))
-                                    d1 = true;
+                                    canReverse = true;
                             }
                         }
 
-                        if (!d1)
+                        if (!canReverse)
                             return false;
                     }
                 }
@@ -441,11 +441,11 @@ namespace BradeZo.Items
                     // Otherwise, the rotation needed to reach work angle 0, or failing that 180,
                     // must be within MaxTurnAngle of 90. Example: a rotation of 95 with
                     // MaxTurnAngle 30 leaves 5, which is accepted.
-                    if (DecisionHelper.GetRotateAngle(decision, 0) is double aa
-                        && Math.Abs(aa - 90) < decision.Info.Dev.MaxTurnAngle)
+                    if (DecisionHelper.GetRotateAngle(decision, 0) is double rotateTo0
+                        && Math.Abs(rotateTo0 - 90) < decision.Info.Dev.MaxTurnAngle)
                         return true;
-                    else if (DecisionHelper.GetRotateAngle(decision, 180) is double aa2
-                        && Math.Abs(aa2 - 90) < decision.Info.Dev.MaxTurnAngle)
+                    else if (DecisionHelper.GetRotateAngle(decision, 180) is double rotateTo180
+                        && Math.Abs(rotateTo180 - 90) < decision.Info.Dev.MaxTurnAngle)
                         return true;
                     return false;
                 }
@@ -490,14 +490,14 @@ namespace BradeZo.Items
                 {
                     // Offset devices accepted by the shortcut in the check also land here. If
                     // neither rotation fits, WorkAngle and the rotation stay as they were.
-                    if (DecisionHelper.GetRotateAngle(decision, 0) is double aa
-                        && Math.Abs(aa - 90) < decision.Info.Dev.MaxTurnAngle)
+                    if (DecisionHelper.GetRotateAngle(decision, 0) is double rotateTo0
+                        && Math.Abs(rotateTo0 - 90) < decision.Info.Dev.MaxTurnAngle)
                     {
                         decision.WorkAngle = 0;
                         DecisionHelper.GetRotate(decision, 0, BaseItem.RotateDirectionEnum.Auto);
                     }
-                    else if (DecisionHelper.GetRotateAngle(decision, 180) is double aa2
-                        && Math.Abs(aa2 - 90) < decision.Info.Dev.MaxTurnAngle)
+                    else if (DecisionHelper.GetRotateAngle(decision, 180) is double rotateTo180
+                        && Math.Abs(rotateTo180 - 90) < decision.Info.Dev.MaxTurnAngle)
                     {
                         decision.WorkAngle = 180;
                         DecisionHelper.GetRotate(decision, 180, BaseItem.RotateDirectionEnum.Auto);
@@ -580,11 +580,11 @@ namespace BradeZo.Items
                             return true;
                     // Here the rotation plus 90 is normalised before the limit test. Example: -85
                     // gives 5.
-                    if (DecisionHelper.GetRotateAngle(decision, 0) is double aa 
-                        && Math.Abs(DecisionHelper.AngleStd2(aa + 90)) < decision.Info.Dev.MaxTurnAngle)
+                    if (DecisionHelper.GetRotateAngle(decision, 0) is double rotateTo0 
+                        && Math.Abs(DecisionHelper.AngleStd2(rotateTo0 + 90)) < decision.Info.Dev.MaxTurnAngle)
                         return true;
-                    else if (DecisionHelper.GetRotateAngle(decision, 180) is double aa2 
-                        && Math.Abs(DecisionHelper.AngleStd2(aa2 + 90)) < decision.Info.Dev.MaxTurnAngle)
+                    else if (DecisionHelper.GetRotateAngle(decision, 180) is double rotateTo180 
+                        && Math.Abs(DecisionHelper.AngleStd2(rotateTo180 + 90)) < decision.Info.Dev.MaxTurnAngle)
                         return true;
                     return false;
                 }
@@ -623,14 +623,14 @@ namespace BradeZo.Items
                 }
                 else if (decision.TargetWorkAngle == null || DecisionHelper.AngleIsEqual(decision.TargetWorkAngle, 0, 1))
                 {
-                    if (DecisionHelper.GetRotateAngle(decision, 0) is double aa 
-                        && Math.Abs(DecisionHelper.AngleStd2(aa + 90)) < decision.Info.Dev.MaxTurnAngle)
+                    if (DecisionHelper.GetRotateAngle(decision, 0) is double rotateTo0 
+                        && Math.Abs(DecisionHelper.AngleStd2(rotateTo0 + 90)) < decision.Info.Dev.MaxTurnAngle)
                     {
                         decision.WorkAngle = 0;
                         DecisionHelper.GetRotate(decision, 0, BaseItem.RotateDirectionEnum.Auto);
                     }
-                    else if (DecisionHelper.GetRotateAngle(decision, 180) is double aa2 
-                        && Math.Abs(DecisionHelper.AngleStd2(aa2 + 90)) < decision.Info.Dev.MaxTurnAngle)
+                    else if (DecisionHelper.GetRotateAngle(decision, 180) is double rotateTo180 
+                        && Math.Abs(DecisionHelper.AngleStd2(rotateTo180 + 90)) < decision.Info.Dev.MaxTurnAngle)
                     {
                         decision.WorkAngle = 180;
                         DecisionHelper.GetRotate(decision, 180, BaseItem.RotateDirectionEnum.Auto);
@@ -1100,7 +1100,7 @@ namespace BradeZo.Items
             {
                 #region 随动执行规则
 
-                if (decision.Info.Dev is IAgv aa)
+                if (decision.Info.Dev is IAgv agv)
                 {
                     // Restrictions come from GetRestriction here, while the execution and the
                     // other pallet rules read GetRestrictionFromInStation.
@@ -1128,18 +1128,18 @@ namespace BradeZo.Items
                         }
                     }
 
-                    if (aa.CargoAreas?.Count > 0 && aa.CargoAreas.Where(x => x.Children?.Count > 0).Any())
+                    if (agv.CargoAreas?.Count > 0 && agv.CargoAreas.Where(x => x.Children?.Count > 0).Any())
                     {
                         // Example: a rotation of 90 gives |90 - 180| = 90 > 5 and follows; 178
                         // gives 2 and does not follow by this test.
                         if (decision.NeedRotate && decision.RotateAngle != 0 && Math.Abs(Math.Abs(DecisionHelper.AngleStd2(decision.RotateAngle)) - 180) > 5) //旋转角度减去180度为正常为且不等于180度，说明需要托盘随动
                             return true;//无限制需求的正常随动条件，要有需求托盘旋转，有托盘，托盘旋转角度不等0的情况
 
-                        if (decision.Info.Dev is IAgv aaa)
+                        if (decision.Info.Dev is IAgv devAgv)
                         {
                             // With detection disabled, any nonzero rotation follows, half turns
                             // included.
-                            if (aaa.EnablePalletRotateWithDetect == false)
+                            if (devAgv.EnablePalletRotateWithDetect == false)
                             {
                                 if (decision.NeedRotate && decision.RotateAngle != 0)
                                     return true;//无检测相关的情况下的开启随动情况
@@ -1197,7 +1197,7 @@ namespace BradeZo.Items
             DecisionHelper.AddCalc(DecisionHelper.MovementModuleFactory("不随动", 14, ActionMode.PalletRotate, (decision) =>
             {
                 #region 不随动执行规则
-                if (decision.Info.Dev is IAgv aa)
+                if (decision.Info.Dev is IAgv agv)
                 {
                     // A MustWithRotate restriction on the entry station leaves the pallet to 随动.
                     var restrictList = DecisionHelper.GetRestrictionFromInStation(decision).Where(x => DecisionHelper.CheckRestriction(decision, x)).ToList();
@@ -1213,7 +1213,7 @@ namespace BradeZo.Items
 
 
                     // Applies when carrying and a nonzero rotation is planned.
-                    if (aa.CargoAreas?.Count > 0 && aa.CargoAreas.Where(x => x.Children?.Count > 0).Any()
+                    if (agv.CargoAreas?.Count > 0 && agv.CargoAreas.Where(x => x.Children?.Count > 0).Any()
                         && decision.NeedRotate && decision.RotateAngle != 0)
                     {
                         return true;
@@ -1262,11 +1262,11 @@ namespace BradeZo.Items
                 }
 
 
-                if (decision.Info.Dev is IAgv aa)
+                if (decision.Info.Dev is IAgv agv)
                 {
                     // Applies only when carrying and no rotation is planned; the target then comes
                     // from PalletAngleCalc.
-                    if (aa.CargoAreas?.Count > 0 && aa.CargoAreas.Where(x => x.Children?.Count > 0).Any()
+                    if (agv.CargoAreas?.Count > 0 && agv.CargoAreas.Where(x => x.Children?.Count > 0).Any()
                         && !decision.NeedRotate)
                     {
                         return true;
@@ -1299,11 +1299,11 @@ namespace BradeZo.Items
 
                 // Apart from the restriction veto, it only needs a pallet on board. 托盘反方向90度 uses
                 // the same test.
-                if (decision.Info.Dev is IAgv aa)
+                if (decision.Info.Dev is IAgv agv)
                 {
-                    if (aa.CargoAreas?.Count > 0)
+                    if (agv.CargoAreas?.Count > 0)
                     {
-                        if (aa.CargoAreas.Where(x => x.Children?.Count > 0).Any())
+                        if (agv.CargoAreas.Where(x => x.Children?.Count > 0).Any())
                             return true;
                     }
                 }
@@ -1340,9 +1340,9 @@ namespace BradeZo.Items
                     }
                 }
 
-                if (decision.Info.Dev is IAgv aa)
+                if (decision.Info.Dev is IAgv agv)
                 {
-                    if (aa.CargoAreas?.Count > 0 && aa.CargoAreas.Where(x => x.Children?.Count > 0).Any())
+                    if (agv.CargoAreas?.Count > 0 && agv.CargoAreas.Where(x => x.Children?.Count > 0).Any())
                             return true;
                     
                 }

@@ -117,13 +117,13 @@ namespace BradeZo.Items
                 {
                     if (list.Count > 0)
                     {
-                        List<AgvView> Agvs = Global.Canvas.ItemSelecttion.Selections.OfType<AgvView>().ToList();
-                        foreach (var _agv in Agvs)
+                        List<AgvView> agvViews = Global.Canvas.ItemSelecttion.Selections.OfType<AgvView>().ToList();
+                        foreach (var agvView in agvViews)
                         {
-                            var agv1 = _agv.Model as IAgv;
+                            var selectedAgv = agvView.Model as IAgv;
                             // Only the first picked path is used, even when several images are
                             // returned.
-                            agv1.ImgPath = list[0];
+                            selectedAgv.ImgPath = list[0];
                         }
                     }
                 };

@@ -43,13 +43,13 @@ namespace BradeZo.Items
             // error or getNavigateRouteCallback is called per normal run.
             return Task.Run(async () =>
             {
-                var target = startSta.MarkPoint;
-                var target1 = endSta.MarkPoint;
+                var startMark = startSta.MarkPoint;
+                var endMark = endSta.MarkPoint;
                 var runtime = new Model.Interface.RunTimeInfoCollection();
 
                 runtime.Add<IAgv>(this);
-                runtime.Add("起始点", target.GetCurrentIndex());
-                runtime.Add("目标点", target1.GetCurrentIndex());
+                runtime.Add("起始点", startMark.GetCurrentIndex());
+                runtime.Add("目标点", endMark.GetCurrentIndex());
                 var mustCrossStations = new List<string>();
                 if (MustCrossStations?.Count > 0)
                     mustCrossStations.AddRange(MustCrossStations);
@@ -64,7 +64,7 @@ namespace BradeZo.Items
 
                 // LastRouteTime is refreshed whenever the route call returns a result, even one
                 // with no paths.
-                var viviResult = await ViVi.Route(runtime, MapAnalysisInfo.Instance, target.GetCurrentIndex(), target1.GetCurrentIndex(), NavigateMaxDepth);
+                var viviResult = await ViVi.Route(runtime, MapAnalysisInfo.Instance, startMark.GetCurrentIndex(), endMark.GetCurrentIndex(), NavigateMaxDepth);
                 //生成路径
                 if (viviResult != null)
                     LastRouteTime = DateTime.Now;//将规划路径时间设置为最新时间

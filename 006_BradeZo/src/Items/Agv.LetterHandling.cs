@@ -389,11 +389,11 @@ namespace BradeZo.Items
                 // ID and Index must be present. A missing one throws, while Prepare, Request and
                 // Release may be absent.
                 var owner = Global.Instance.ResourceOwners.WhereFirstOrDefault(x => x.ID == jobj["ID"].ToObject<Guid>());
-                var sta1 = Global.Instance.GetStation(jobj["Prepare"]?.ToString());
-                var sta2 = Global.Instance.GetStation(jobj["Request"]?.ToString());
-                var sta3 = Global.Instance.GetStation(jobj["Release"]?.ToString());
+                var prepareStation = Global.Instance.GetStation(jobj["Prepare"]?.ToString());
+                var requestStation = Global.Instance.GetStation(jobj["Request"]?.ToString());
+                var releaseStation = Global.Instance.GetStation(jobj["Release"]?.ToString());
                 var index = jobj["Index"].ToObject<int>();
-                ResourceManagersAdd(owner, sta1, sta2, sta3, index);
+                ResourceManagersAdd(owner, prepareStation, requestStation, releaseStation, index);
             }
         }
 

@@ -183,7 +183,7 @@ namespace BradeZo.Items
         }
         public List<IAgv> GetSimAgvs()
         {
-            List<IAgv> retAvgs = new List<IAgv>();
+            List<IAgv> simAgvs = new List<IAgv>();
             // Candidates come from vehicle type names and from vehicle names. Both use the same
             // split rule as GetNextWorkStas.
             if (!string.IsNullOrEmpty(Sim_CallAgvProperty))
@@ -202,7 +202,7 @@ namespace BradeZo.Items
                 foreach(var agvProperty in nexts)
                 {
                     var callAgvs = Model.API.Agvs.Where(x => x?.AgvType != null && x.AgvType.Name == agvProperty).ToList();
-                    retAvgs.AddRange(callAgvs);
+                    simAgvs.AddRange(callAgvs);
                 }
             }
             if (!string.IsNullOrEmpty(Sim_CallAgvs))
@@ -212,23 +212,23 @@ namespace BradeZo.Items
                     var tmp = Sim_CallAgvs.Split(new char[] { ';', '；', ',' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var item in tmp)
                     {
-                        var item2 = Model.API.GetAgv(item);
-                        if(item2 != null)
-                            retAvgs.Add(item2);
+                        var agv = Model.API.GetAgv(item);
+                        if(agv != null)
+                            simAgvs.Add(agv);
                     }
                 }
                 else
                 {
-                    var item2 = Model.API.GetAgv(Sim_CallAgvs);
-                    if (item2 != null)
-                        retAvgs.Add(item2);
+                    var agv = Model.API.GetAgv(Sim_CallAgvs);
+                    if (agv != null)
+                        simAgvs.Add(agv);
                 }
             }
             // Keeps only idle vehicles outside a critical section that have zero tasks and empty
             // cargo areas. A null task list or null cargo-area list fails the "== 0" or "== false"
             // test and drops the vehicle. Distinct removes vehicles listed both by type and by
             // name.
-            retAvgs = retAvgs.Where(x => {
+            simAgvs = simAgvs.Where(x => {
                 bool ret = false;
                 if (x.Idle && x.CriticalSection == false)
                 {
@@ -244,10 +244,10 @@ namespace BradeZo.Items
                 }
                 return ret;
             }).Distinct().ToList();
-            if (retAvgs.Count > 0)
+            if (simAgvs.Count > 0)
             {
-                List<IAgv> mark = new List<IAgv>();
-                foreach (var item in retAvgs)
+                List<IAgv> dropped = new List<IAgv>();
+                foreach (var item in simAgvs)
                 {
                     // Vehicles not on a mark point, or on one with no related item, are kept.
                     if (item.Location.OnMarkPoint?.RelationSta != null)
@@ -257,7 +257,7 @@ namespace BradeZo.Items
                         {
                             // A vehicle is dropped when its mark point is tied to something other
                             // than a Station.
-                            mark.Add(item);
+                            dropped.Add(item);
                         }
                         else
                         {
@@ -269,17 +269,17 @@ namespace BradeZo.Items
                                 if (targetSta != null && targetSta.Sim_ProduceCargoInfos?.Infos?.Any(x => x.ProduceInfos?.Count > 0) == true)
                                 {
                                     if (item.CargoAreas.SelectMany(x => x.GetAllCargos()).Count() > 0)
-                                        mark.Add(item);
+                                        dropped.Add(item);
                                 }
                                 else
-                                    mark.Add(item);
+                                    dropped.Add(item);
                             }
                         }
                     }
                 }
-                retAvgs = retAvgs.Except(mark).ToList();
+                simAgvs = simAgvs.Except(dropped).ToList();
             }
-            return retAvgs;
+            return simAgvs;
         }
         /// <summary>
         /// 触发库位取货事件

@@ -103,13 +103,13 @@ namespace BradeZo.Items
                                         var container = cargoResult as IContainer;
                                         if (container != null)
                                         {
-                                            var area3 = agv.CargoAreas?.FirstOrDefault();
-                                            area3?.ContainerPlace(container as Container);
+                                            var agvArea = agv.CargoAreas?.FirstOrDefault();
+                                            agvArea?.ContainerPlace(container as Container);
                                         }
                                         else
                                         {
-                                            var area3 = agv.CargoAreas?.FirstOrDefault();
-                                            area3?.CargoPlace((string)cargoResult.Info.Name, (double)cargoResult.Quanlity);
+                                            var agvArea = agv.CargoAreas?.FirstOrDefault();
+                                            agvArea?.CargoPlace((string)cargoResult.Info.Name, (double)cargoResult.Quanlity);
                                         }
                                     }
                                     // Checked after every item, so the station's pallet angle is
@@ -145,13 +145,13 @@ namespace BradeZo.Items
                                     var container = result as IContainer;
                                     if (container != null)
                                     {
-                                        var area3 = agv.CargoAreas?.FirstOrDefault();
-                                        area3?.ContainerPlace(container as Container);
+                                        var agvArea = agv.CargoAreas?.FirstOrDefault();
+                                        agvArea?.ContainerPlace(container as Container);
                                     }
                                     else
                                     {
-                                        var area3 = agv.CargoAreas?.FirstOrDefault();
-                                        area3?.CargoPlace((string)result.Info.Name, (double)result.Quanlity);
+                                        var agvArea = agv.CargoAreas?.FirstOrDefault();
+                                        agvArea?.CargoPlace((string)result.Info.Name, (double)result.Quanlity);
                                     }
                                 }
                                 if (agv.CargoAreas.IsEmpty())

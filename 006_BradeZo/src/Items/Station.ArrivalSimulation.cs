@@ -92,12 +92,11 @@ namespace BradeZo.Items
                                 // taken, whatever their quantity.
                                 if (cargo.Quanlity > 0 || (cargo is IContainer))
                                 {
-                                    var area2 = area;
                                     var name = (string)cargo.Info.Name;
                                     // Asks for the whole quantity by name. The result may be a
                                     // container or bulk cargo, so it is placed by its own name and
                                     // quantity.
-                                    dynamic cargoResult = API.CargoTakeInner(area2, name, (double)cargo.Quanlity);
+                                    dynamic cargoResult = API.CargoTakeInner(area, name, (double)cargo.Quanlity);
                                     if (cargoResult != null)
                                     {
                                         var container = cargoResult as IContainer;
@@ -137,9 +136,8 @@ namespace BradeZo.Items
                         {
                             if (dics.Contains(cargo.Info.Name) == false && (cargo.Quanlity > 0 || cargo is IContainer))
                             {
-                                var area2 = area;
                                 var name = (string)cargo.Info.Name;
-                                dynamic result = API.CargoTakeInner(area2, name, (double)cargo.Quanlity);
+                                dynamic result = API.CargoTakeInner(area, name, (double)cargo.Quanlity);
                                 if (result != null)
                                 {
                                     var container = result as IContainer;

@@ -799,14 +799,14 @@ namespace BradeZo.Items
 
             // The timeout is in seconds and shrinks with the simulator speed. For example, 30 s at
             // rate 3 becomes 10 s.
-            var suppose = RenavigateTimeout;
+            var timeout = RenavigateTimeout;
             if (Global.Instance.SimulatorEnable)
-                suppose /= Global.Instance.SimulatorRate;
+                timeout /= Global.Instance.SimulatorRate;
             // RenavigateRecordTime is not reset in this method, so the elapsed time counts from
             // whatever last set it.
             var dt = RenavigateRecordTime.Subtract(DateTime.Now).Duration().TotalSeconds;
 
-            if (dt >= suppose ||
+            if (dt >= timeout ||
                 CacheRoute?.Count == 0 ||
                 SplitRouteFinished ||
                 !EnableRenavigateCondition)
@@ -819,16 +819,16 @@ namespace BradeZo.Items
                     if (!EnableRenavigateCondition)
                     {
                         var dt1 = RenavigateRecordTime2.Subtract(DateTime.Now).Duration().TotalSeconds;
-                        bool mbool = true;
+                        bool notAllBlockersMoving = true;
                         // If every blocking vehicle is moving and has a route, no re-planning is
                         // requested, because the way ahead is expected to clear.
                         if (blockagv != null && blockagv.Count > 0)
                         {
-                            var blockgv1= blockagv.Where(x => x != null && x.Waiting == false && x.CacheRoute != null).ToList();
-                            if (blockgv1.Count == blockagv.Count)
-                                mbool = false;
+                            var movingBlockAgvs= blockagv.Where(x => x != null && x.Waiting == false && x.CacheRoute != null).ToList();
+                            if (movingBlockAgvs.Count == blockagv.Count)
+                                notAllBlockersMoving = false;
                         }
-                        if (mbool && (dt1 >= 5d || SplitRouteFinished))
+                        if (notAllBlockersMoving && (dt1 >= 5d || SplitRouteFinished))
                         {
                             RenavigateRecordTime2 = DateTime.Now;
                             return true;

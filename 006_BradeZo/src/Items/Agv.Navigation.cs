@@ -958,28 +958,28 @@ namespace BradeZo.Items
                         else
                         if (lockResRef.LastCanRouteStation != null)
                         {
-                            var dist2 = (int)BradeZo.Model.API.ManhattanDist(lockResRef.LastCanRouteStation.View.KeyPoint, View.KeyPoint);
-                            var dist1 = (int)BradeZo.Model.API.ManhattanDist(lockResRefBlock.LastCanRouteStation.View.KeyPoint, View.KeyPoint);
+                            var newReachDist = (int)BradeZo.Model.API.ManhattanDist(lockResRef.LastCanRouteStation.View.KeyPoint, View.KeyPoint);
+                            var oldReachDist = (int)BradeZo.Model.API.ManhattanDist(lockResRefBlock.LastCanRouteStation.View.KeyPoint, View.KeyPoint);
 
-                            int ratiodis = Int32.MaxValue; double ratiodis1 = 0;
+                            int curRatioDist = Int32.MaxValue; double newRatioDist = 0;
                             if (CacheRoute?.ViVi?.Parent != null)
                             {
                                 if (CacheRoute != null && CacheRoute.Empty == false)
-                                    ratiodis = (int)CacheRoute.GetRatioDist(); //比较繁琐，可以取route对应路径缓存的RatioDist
-                                ratiodis1 = roads.RatioDistanceTemp;
+                                    curRatioDist = (int)CacheRoute.GetRatioDist(); //比较繁琐，可以取route对应路径缓存的RatioDist
+                                newRatioDist = roads.RatioDistanceTemp;
                             }
 
-                            if (dist1 == 0 && dist2 > 0)
+                            if (oldReachDist == 0 && newReachDist > 0)
                                 respGo = true;
-                            else if (dist2 > dist1)
+                            else if (newReachDist > oldReachDist)
                                 respGo = true;
                             else
                             {
                                 // Otherwise the new route is accepted only if its ratio distance
                                 // is at most 1.5 times the current one. For example, a current
                                 // value of 100 accepts up to 150. Without a displayed cached route
-                                // ratiodis1 stays 0, so this test never accepts.
-                                if (ratiodis1 != 0 && ratiodis1 <= ratiodis * 1.5)
+                                // newRatioDist stays 0, so this test never accepts.
+                                if (newRatioDist != 0 && newRatioDist <= curRatioDist * 1.5)
                                     respGo = true;
                             }
                         }

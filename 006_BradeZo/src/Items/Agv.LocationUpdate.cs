@@ -329,13 +329,13 @@ namespace BradeZo.Items
                             else
                                 angle = GeometryHelper.AngleToRadian(CurRouteItem.Decision.WorkAngle!.Value + info.Item2);
                             SafeCalcLockAreas();
-                            bool calc2 = false;
+                            bool dontCalcStationInfo = false;
                             if (CurRouteItem?.Path?.DontCalcStationInfo == true)
                             {
-                                calc2 = true;
+                                dontCalcStationInfo = true;
                             }
 
-                            if (!calc2)
+                            if (!dontCalcStationInfo)
                             {
                                 View.AnimateMove((View.KeyPoint, info.Item1, angle, AnimateFrameRate));
 
@@ -373,20 +373,20 @@ namespace BradeZo.Items
         {
             if (PrivateMapNetwork != null)
             {
-                var itemStation1 = PrivateMapNetwork.Items.Where(x => (x as IStation)?.MarkPointValueMirror == item.InStation.MarkPointValueMirror).FirstOrDefault() as IStation;
-                var itemStation2 = PrivateMapNetwork.Items.Where(x => (x as IStation)?.MarkPointValueMirror == item.OutStation.MarkPointValueMirror).FirstOrDefault() as IStation;
+                var privateInStation = PrivateMapNetwork.Items.Where(x => (x as IStation)?.MarkPointValueMirror == item.InStation.MarkPointValueMirror).FirstOrDefault() as IStation;
+                var privateOutStation = PrivateMapNetwork.Items.Where(x => (x as IStation)?.MarkPointValueMirror == item.OutStation.MarkPointValueMirror).FirstOrDefault() as IStation;
 
-                var itemPath = PrivateMapNetwork.Items.Where(x =>
+                var privatePathModel = PrivateMapNetwork.Items.Where(x =>
                 {
                     if (x is IPathModel p)
                     {
                         var path = (p as IItem).View as IPath;
 
-                        Station n = path.StationInfos?.Select(b => b?.StationModel).Where(f => f?.MarkPointValueMirror == item.InStation.MarkPointValueMirror).FirstOrDefault();
-                        Station m = path.StationInfos?.Select(b => b?.StationModel).Where(f => f?.MarkPointValueMirror == item.OutStation.MarkPointValueMirror).FirstOrDefault();
+                        Station pathInStation = path.StationInfos?.Select(b => b?.StationModel).Where(f => f?.MarkPointValueMirror == item.InStation.MarkPointValueMirror).FirstOrDefault();
+                        Station pathOutStation = path.StationInfos?.Select(b => b?.StationModel).Where(f => f?.MarkPointValueMirror == item.OutStation.MarkPointValueMirror).FirstOrDefault();
 
-                        if (n != null)
-                            if (m != null)
+                        if (pathInStation != null)
+                            if (pathOutStation != null)
                                 return true;
                     }
 
@@ -394,11 +394,11 @@ namespace BradeZo.Items
                 }).FirstOrDefault() as IPathModel;
 
 
-                if (itemStation1 != null && itemStation2 != null)
+                if (privateInStation != null && privateOutStation != null)
                 {
-                    var itemPath2 = itemPath == null ? null : (itemPath as IItem).View as IPath;
-                    if (itemPath2 != null)
-                        return (itemPath2, itemStation1, itemStation2);
+                    var privatePath = privatePathModel == null ? null : (privatePathModel as IItem).View as IPath;
+                    if (privatePath != null)
+                        return (privatePath, privateInStation, privateOutStation);
                 }
 
             }

@@ -412,9 +412,9 @@ namespace BradeZo.Items
         {
             if (PrivateMapNetwork != null)
             {
-                var itemStation1 = PrivateMapNetwork.Items.Where(x => (x as IStation)?.MarkPointValueMirror == item.MarkPointValueMirror).FirstOrDefault() as IStation;
-                if (itemStation1 != null)
-                    return itemStation1 as Station;
+                var privateStation = PrivateMapNetwork.Items.Where(x => (x as IStation)?.MarkPointValueMirror == item.MarkPointValueMirror).FirstOrDefault() as IStation;
+                if (privateStation != null)
+                    return privateStation as Station;
             }
             return item as Station;
         }
@@ -427,32 +427,32 @@ namespace BradeZo.Items
         {
             if (PrivateMapNetwork != null)
             {
-                var itemStation1 = item.StationInfos?.FirstOrDefault()?.StationModel;
-                var itemStation2 = item.StationInfos?.LastOrDefault()?.StationModel;
+                var firstStation = item.StationInfos?.FirstOrDefault()?.StationModel;
+                var lastStation = item.StationInfos?.LastOrDefault()?.StationModel;
 
-                if (itemStation1 == null || itemStation2 == null)
+                if (firstStation == null || lastStation == null)
                     return item;
 
-                var itemPath = PrivateMapNetwork.Items.Where(x =>
+                var privatePathModel = PrivateMapNetwork.Items.Where(x =>
                 {
                     if (x is IPathModel p)
                     {
                         var path = (p as IItem).View as IPath;
 
-                        Station n = path.StationInfos?.Select(a => a.StationModel)?.Where(c => c.MarkPointValueMirror == itemStation1.MarkPointValueMirror)?.FirstOrDefault();
-                        Station m = path.StationInfos?.Select(d => d.StationModel)?.Where(h => h.MarkPointValueMirror == itemStation2.MarkPointValueMirror).FirstOrDefault();
+                        Station pathFirstStation = path.StationInfos?.Select(a => a.StationModel)?.Where(c => c.MarkPointValueMirror == firstStation.MarkPointValueMirror)?.FirstOrDefault();
+                        Station pathLastStation = path.StationInfos?.Select(d => d.StationModel)?.Where(h => h.MarkPointValueMirror == lastStation.MarkPointValueMirror).FirstOrDefault();
 
-                        if (n != null)
-                            if (m != null)
+                        if (pathFirstStation != null)
+                            if (pathLastStation != null)
                                 return true;
                     }
 
                     return false;
                 }).FirstOrDefault() as IPathModel;
 
-                var itemPath2 = itemPath == null ? null : (itemPath as IItem).View as IPath;
-                if (itemPath2 != null)
-                    return (itemPath2);
+                var privatePath = privatePathModel == null ? null : (privatePathModel as IItem).View as IPath;
+                if (privatePath != null)
+                    return (privatePath);
             }
             return item;
         }

@@ -201,18 +201,18 @@ namespace BradeZo.Items
                         //关联的站点
                         var pathStations = station.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != station).Distinct().ToList();
                         // The station was taken from a node stored under that same station, so
-                        // item1 is always found.
-                        ConvStationMap.TryGetValue(station, out var item1);
+                        // stationNode is always found.
+                        ConvStationMap.TryGetValue(station, out var stationNode);
                         foreach (var i in pathStations)
                         {
-                            ConvStationMap.TryGetValue(i, out var item2);
+                            ConvStationMap.TryGetValue(i, out var neighbourNode);
                             // A neighbour that belongs to no node is skipped. A neighbour inside a
                             // line resolves to the whole line node.
-                            if (item2 == null) continue;
+                            if (neighbourNode == null) continue;
 
-                            //item1 item2 关联
-                            item1.Relations.Add(item2);
-                            item2.Relations.Add(item1);
+                            //stationNode neighbourNode 关联
+                            stationNode.Relations.Add(neighbourNode);
+                            neighbourNode.Relations.Add(stationNode);
                         }
                     }
 
@@ -229,52 +229,52 @@ namespace BradeZo.Items
                             if (value.BelongPocket is IPassageWays Passage)
                             {
                                 //获取关口站的关系路径
-                                var item1 = Passage.OrderStations1[Passage.OrderStations1.Count - 2];
+                                var gateStation1 = Passage.OrderStations1[Passage.OrderStations1.Count - 2];
                                 // Uses the second-to-last station of each ordered list. Each list
                                 // needs at least two stations, or the index throws.
-                                var item2 = Passage.OrderStations2[Passage.OrderStations2.Count - 2];
+                                var gateStation2 = Passage.OrderStations2[Passage.OrderStations2.Count - 2];
                                 //关联的站点
-                                var pathStations1 = item1.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != item1).Distinct().ToList();
-                                var pathStations2 = item2.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != item2).Distinct().ToList();
+                                var pathStations1 = gateStation1.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != gateStation1).Distinct().ToList();
+                                var pathStations2 = gateStation2.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != gateStation2).Distinct().ToList();
 
                                 foreach (var i in pathStations1)
                                 {
-                                    ConvStationMap.TryGetValue(i, out var item1_);
+                                    ConvStationMap.TryGetValue(i, out var gate1NeighbourNode);
                                     // Skipping the node itself keeps a node from listing itself as
                                     // related.
-                                    if (item1_ == null || item1_ == value) continue;
-                                    //item1 value 关联
-                                    item1_.Relations.Add(value);
-                                    value.Relations.Add(item1_);
+                                    if (gate1NeighbourNode == null || gate1NeighbourNode == value) continue;
+                                    //gate1NeighbourNode value 关联
+                                    gate1NeighbourNode.Relations.Add(value);
+                                    value.Relations.Add(gate1NeighbourNode);
                                 }
 
                                 foreach (var i in pathStations2)
                                 {
-                                    ConvStationMap.TryGetValue(i, out var item2_);
-                                    if (item2_ == null || item2_ == value) continue;
+                                    ConvStationMap.TryGetValue(i, out var gate2NeighbourNode);
+                                    if (gate2NeighbourNode == null || gate2NeighbourNode == value) continue;
 
-                                    //item2 value 关联
-                                    item2_.Relations.Add(value);
-                                    value.Relations.Add(item2_);
+                                    //gate2NeighbourNode value 关联
+                                    gate2NeighbourNode.Relations.Add(value);
+                                    value.Relations.Add(gate2NeighbourNode);
                                 }
                             }
                             //轨道处理
                             else if (value.BelongPocket is IPocketLines pocketLines)
                             {
                                 //获取关口站的关系路径
-                                var item1 = pocketLines.OrderStations[pocketLines.OrderStations.Count - 2];
+                                var gateStation = pocketLines.OrderStations[pocketLines.OrderStations.Count - 2];
 
                                 //关联的站点
-                                var pathStations = item1.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != item1).Distinct().ToList();
+                                var pathStations = gateStation.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != gateStation).Distinct().ToList();
                                 foreach (var i in pathStations)
                                 {
                                     if (i == null) continue;
-                                    ConvStationMap.TryGetValue(i, out var item1_);
-                                    if (item1_ == null || item1_ == value) continue;
+                                    ConvStationMap.TryGetValue(i, out var neighbourNode);
+                                    if (neighbourNode == null || neighbourNode == value) continue;
 
-                                    //item1 value 关联
-                                    item1_.Relations.Add(value);
-                                    value.Relations.Add(item1_);
+                                    //neighbourNode value 关联
+                                    neighbourNode.Relations.Add(value);
+                                    value.Relations.Add(neighbourNode);
                                 }
                             }
                         }

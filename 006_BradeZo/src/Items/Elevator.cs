@@ -125,11 +125,11 @@ namespace BradeZo.Items
                 ElevatorFloor ef = elevatorFloor;
                 if (i - 1 >= 0)
                 {
-                    IElevatorFloor ef2 = ElevatorConfig.Floors[i - 1];
+                    IElevatorFloor lowerFloor = ElevatorConfig.Floors[i - 1];
                     ElevatorPathView view = BelongPathPrev?.View as ElevatorPathView;
-                    if (ef2.BindingElevator != null && view != null)
+                    if (lowerFloor.BindingElevator != null && view != null)
                     {
-                        view.P1 = ef2.BindingElevator.View.KeyPoint;
+                        view.P1 = lowerFloor.BindingElevator.View.KeyPoint;
                         view.P2 = ef.BindingElevator.View.KeyPoint;
                         view.CalcBound();
                     }
@@ -137,14 +137,14 @@ namespace BradeZo.Items
 
                 if (i + 1 < ElevatorConfig.Floors.Count)
                 {
-                    IElevatorFloor ef2 = ElevatorConfig.Floors[i + 1];
+                    IElevatorFloor upperFloor = ElevatorConfig.Floors[i + 1];
                     // The segment above belongs to the upper floor's elevator, so it is reached
                     // through that elevator rather than this one.
-                    ElevatorPathView view = ef2.BindingElevator?.BelongPathPrev?.View as ElevatorPathView;
+                    ElevatorPathView view = upperFloor.BindingElevator?.BelongPathPrev?.View as ElevatorPathView;
                     if (view != null)
                     {
                         view.P1 = ef.BindingElevator.View.KeyPoint;
-                        view.P2 = ef2.BindingElevator.View.KeyPoint;
+                        view.P2 = upperFloor.BindingElevator.View.KeyPoint;
                         view.CalcBound();
                     }
                 }
@@ -242,14 +242,14 @@ namespace BradeZo.Items
                 {
                     // Deleting first keeps at most one lower segment per elevator.
                     if (BelongPathPrev != null) Global.Instance.DeleteItem(BelongPathPrev);
-                    IElevatorFloor ef2 = ElevatorConfig.Floors[i - 1];
+                    IElevatorFloor lowerFloor = ElevatorConfig.Floors[i - 1];
                     BelongPathPrev = new ElevatorPath();
                     BelongPathPrev.BelongElevator = this;
                     BelongPathPrev.ElevatorID = ID;
                     ElevatorPathView view = BelongPathPrev.View as ElevatorPathView;
-                    if (ef2.BindingElevator != null)
+                    if (lowerFloor.BindingElevator != null)
                     {
-                        view.P1 = ef2.BindingElevator.View.KeyPoint;
+                        view.P1 = lowerFloor.BindingElevator.View.KeyPoint;
                         view.P2 = ef.BindingElevator.View.KeyPoint;
                         view.CalcBound();
                     }

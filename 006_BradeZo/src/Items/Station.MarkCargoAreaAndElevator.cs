@@ -437,15 +437,15 @@ namespace BradeZo.Items
             // The candidates are elevator stations with exactly one distinct related
             // warehouse-elevator station other than themselves. Related stations must be Station
             // instances.
-            var r = ElevatorStas.Where(x => x.RelationStations.Distinct().Where(y => y != x && (y as Station).IsWareHouseElevator).Count() == 1).ToList();
-            if (r.Count == 2)
+            var candidates = ElevatorStas.Where(x => x.RelationStations.Distinct().Where(y => y != x && (y as Station).IsWareHouseElevator).Count() == 1).ToList();
+            if (candidates.Count == 2)
             {
-                var networks = r.Select(x => x.Network).ToList();
-                var r1 = Global.Instance.WareHouseNetworks.IndexOf(networks[0]);
-                var r2 = Global.Instance.WareHouseNetworks.IndexOf(networks[1]);
+                var networks = candidates.Select(x => x.Network).ToList();
+                var networkIndex0 = Global.Instance.WareHouseNetworks.IndexOf(networks[0]);
+                var networkIndex1 = Global.Instance.WareHouseNetworks.IndexOf(networks[1]);
                 // The candidate whose network comes later in WareHouseNetworks wins. For example,
-                // indexes 2 and 0 pick r[0]; equal indexes pick r[1].
-                var main = r1 > r2 ? r[0] : r[1];
+                // indexes 2 and 0 pick candidates[0]; equal indexes pick candidates[1].
+                var main = networkIndex0 > networkIndex1 ? candidates[0] : candidates[1];
                 return main as Station;
             }
             else return null;

@@ -811,9 +811,9 @@ namespace BradeZo.Items
                                 // 20 and 1.5 scores 0.5 + 5 * 0.25 = 1.75.
                                 currentList = currentList.OrderBy(x =>
                                 {
-                                    var c1 = rangeManh == 0 ? 0 : (x.LastHopeDistance - minManh) / rangeManh;
-                                    var c2 = range == 0 ? 0 : (x.RatiosAverage - minAverage) / range;
-                                    return c1 + c2 * 5;
+                                    var hopeScore = rangeManh == 0 ? 0 : (x.LastHopeDistance - minManh) / rangeManh;
+                                    var ratioScore = range == 0 ? 0 : (x.RatiosAverage - minAverage) / range;
+                                    return hopeScore + ratioScore * 5;
                                 }).Take(accCnt);
                             }
                         }

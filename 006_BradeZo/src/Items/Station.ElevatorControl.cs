@@ -43,11 +43,11 @@ public partial class Station
                 if (mainElevators.Count == 2)
                 {
                     var mainNetwork = mainElevators.Select(x => x.Network).ToList();
-                    var index11 = Global.Instance.WareHouseNetworks.IndexOf(mainNetwork[0]);
-                    var index22 = Global.Instance.WareHouseNetworks.IndexOf(mainNetwork[1]);
+                    var networkIndex0 = Global.Instance.WareHouseNetworks.IndexOf(mainNetwork[0]);
+                    var networkIndex1 = Global.Instance.WareHouseNetworks.IndexOf(mainNetwork[1]);
                     // Takes the end whose network sits later in WareHouseNetworks; on equal
                     // indexes the second end is taken.
-                    var mainSta = index11 > index22 ? mainElevators[0] : mainElevators[1];
+                    var mainSta = networkIndex0 > networkIndex1 ? mainElevators[0] : mainElevators[1];
 
                     List<Station> stas = new List<Station> { (Station)mainSta };
                     GetOrderElevatorStas(stas, mainSta);
@@ -182,11 +182,11 @@ public partial class Station
                 if (mainElevators.Count == 2)
                 {
                     var mainNetwork = mainElevators.Select(x => x.Network).ToList();
-                    var index11 = Global.Instance.WareHouseNetworks.IndexOf(mainNetwork[0]);
-                    var index22 = Global.Instance.WareHouseNetworks.IndexOf(mainNetwork[1]);
+                    var networkIndex0 = Global.Instance.WareHouseNetworks.IndexOf(mainNetwork[0]);
+                    var networkIndex1 = Global.Instance.WareHouseNetworks.IndexOf(mainNetwork[1]);
                     // Uses the same end selection as ElevatorControl, so the control station is
                     // the station the floor ordering starts from.
-                    var mainSta = index11 > index22 ? mainElevators[0] : mainElevators[1];
+                    var mainSta = networkIndex0 > networkIndex1 ? mainElevators[0] : mainElevators[1];
                     this.ControlSta = (Station)mainSta;
                 }
             }

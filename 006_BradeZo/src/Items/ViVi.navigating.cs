@@ -635,8 +635,8 @@ namespace BradeZo.Items
             List<IViViItem> keeps = new List<IViViItem>();
             foreach (var group in groups)
             {
-                var first2 = group.MinBy(x => x.RatioDistanceTemp);
-                keeps.Add(first2);
+                var shortest = group.MinBy(x => x.RatioDistanceTemp);
+                keeps.Add(shortest);
             }
             keeps = keeps.OrderBy(x => x.RatioDistanceTemp).ToList();
 

@@ -167,8 +167,8 @@ namespace BradeZo.Items
                             // This TryAdd succeeds only for a station that is still unmapped.
                             // Every other station was mapped just above, so in practice only the
                             // gate gets its own single-station node here.
-                            var temp2 = new ConvStation() { MainStation = Station };
-                            ConvStationMap.TryAdd(Station, temp2);
+                            var singleStationNode = new ConvStation() { MainStation = Station };
+                            ConvStationMap.TryAdd(Station, singleStationNode);
                         }
                         temp.Init();
                     }
@@ -186,8 +186,8 @@ namespace BradeZo.Items
                             // entry points.
                             if (Station != (item as IPassageWays).Gate1 && Station != (item as IPassageWays).Gate2) ConvStationMap.TryAdd(Station, temp);
 
-                            var temp2 = new ConvStation() { MainStation = Station };
-                            ConvStationMap.TryAdd(Station, temp2);
+                            var singleStationNode = new ConvStation() { MainStation = Station };
+                            ConvStationMap.TryAdd(Station, singleStationNode);
                         }
                         temp.Init();
                     }

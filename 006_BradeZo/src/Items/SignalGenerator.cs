@@ -352,8 +352,7 @@ namespace BradeZo.Items
                     if (prev != null) prev.RelationSignalGenerator = null;
                     if (now != null) now.RelationSignalGenerator = this;
                 }
-                IAgv agv2 = API.GetAgv(relationAgv);
-                relationAgvObj = agv2;
+                relationAgvObj = API.GetAgv(relationAgv);
                 relationAgvPrev = relationAgv;
             }
         }

@@ -713,18 +713,18 @@ namespace BradeZo.Items
                     var area = CargoAreaInfos.Where(x => x.Name == name).FirstOrDefault();
                     if (area != null)
                     {
-                        Point pos2 = i.OwnerDot + new Vector(area.PositionCache.X, area.PositionCache.Y);
-                        Point pos1 = pos2 + new Vector(i.Distance * Math.Cos(GeometryHelper.AngleToRadian(i.Angle)), i.Distance * Math.Sin(GeometryHelper.AngleToRadian(i.Angle)));
-                        i.PositionCache = pos1;
-                        i.DistanceCache = GeometryHelper.Dist(area.PositionCache, pos1);
-                        i.AngleCache = GeometryHelper.Radian(area.PositionCache, pos1, 0);
+                        Point ownerPos = i.OwnerDot + new Vector(area.PositionCache.X, area.PositionCache.Y);
+                        Point position = ownerPos + new Vector(i.Distance * Math.Cos(GeometryHelper.AngleToRadian(i.Angle)), i.Distance * Math.Sin(GeometryHelper.AngleToRadian(i.Angle)));
+                        i.PositionCache = position;
+                        i.DistanceCache = GeometryHelper.Dist(area.PositionCache, position);
+                        i.AngleCache = GeometryHelper.Radian(area.PositionCache, position, 0);
                     }
                 }
                 else
                 {
-                    Point pos2 = i.OwnerDot;
-                    Point pos1 = pos2 + new Vector(i.Distance * Math.Cos(GeometryHelper.AngleToRadian(i.Angle)), i.Distance * Math.Sin(GeometryHelper.AngleToRadian(i.Angle)));
-                    i.PositionCache = pos1;
+                    Point ownerPos = i.OwnerDot;
+                    Point position = ownerPos + new Vector(i.Distance * Math.Cos(GeometryHelper.AngleToRadian(i.Angle)), i.Distance * Math.Sin(GeometryHelper.AngleToRadian(i.Angle)));
+                    i.PositionCache = position;
                 }
             }
             if (jobj["DataType"] != null) DataType = (DataTypeEnum)(jobj["DataType"].ToObject<int>());

@@ -543,12 +543,12 @@ namespace BradeZo.Items
                                 path.GetPosAndTangent(pathDir.InStation.View.KeyPoint, i, out var pos, out var tangent);
                                 if (startpathangle == null)
                                     startpathangle = tangent;
-                                var result2 = GeometryHelper.StdDiff2Angle(GeometryHelper.RadianToAngle(startpathangle.Value), GeometryHelper.RadianToAngle(tangent));
+                                var turn = GeometryHelper.StdDiff2Angle(GeometryHelper.RadianToAngle(startpathangle.Value), GeometryHelper.RadianToAngle(tangent));
                                 // The cargo turns with the path, offset by how far the tangent has
                                 // turned since the path start, signed by the rotation direction.
                                 // Example: angle2 90 with the path turned 20 degrees, not
                                 // Anticlockwise_Left, places the cargo at 110.
-                                var relativeangle = result2.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -result2.angle : result2.angle;
+                                var relativeangle = turn.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -turn.angle : turn.angle;
 
                                 CargoAreasLockArea(vivi.Parent, areasPath, agv, GeometryHelper.AngleToRadian(angle2) + GeometryHelper.AngleToRadian(relativeangle), pos);
                                 vivi.Parent.CalcCargoAreaLockCount++;
@@ -557,13 +557,13 @@ namespace BradeZo.Items
                             }
 
                             //强制判断路径终点锁定方案
-                            path.GetPosAndTangent(pathDir.InStation.View.KeyPoint, path.PathLength, out var pos3, out var tangent3);
+                            path.GetPosAndTangent(pathDir.InStation.View.KeyPoint, path.PathLength, out var endPos, out var endTangent);
                             // startpathangle is only set inside the loop, so PathLength must be
                             // greater than 0 here.
-                            var info3 = GeometryHelper.StdDiff2Angle(GeometryHelper.RadianToAngle(startpathangle.Value), GeometryHelper.RadianToAngle(tangent3));
-                            var relativeangle3 = info3.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -info3.angle : info3.angle;
+                            var endTurn = GeometryHelper.StdDiff2Angle(GeometryHelper.RadianToAngle(startpathangle.Value), GeometryHelper.RadianToAngle(endTangent));
+                            var endRelativeAngle = endTurn.angleRelation == GeometryHelper.AngleRelation.Anticlockwise_Left ? -endTurn.angle : endTurn.angle;
 
-                            CargoAreasLockArea(vivi.Parent, areasPath, agv, GeometryHelper.AngleToRadian(angle2) + GeometryHelper.AngleToRadian(relativeangle3), pos3);
+                            CargoAreasLockArea(vivi.Parent, areasPath, agv, GeometryHelper.AngleToRadian(angle2) + GeometryHelper.AngleToRadian(endRelativeAngle), endPos);
                             vivi.Parent.CalcCargoAreaLockCount++;
                             vivi.Parent.CalcAreaLockCount++;
                         }

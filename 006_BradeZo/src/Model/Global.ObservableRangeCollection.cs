@@ -514,7 +514,7 @@ namespace BradeZo.Model
 
         /// <summary>
         /// SafeListObserverable's whole-list replace and locked lookup (moved here from 004_Debugger's
-        /// Global.cs; the rest of the class is in Global.9.cs).
+        /// Global.cs; the rest of the class is in Global.SafeLists.cs).
         /// </summary>
         public partial class SafeListObserverable<T>
         {

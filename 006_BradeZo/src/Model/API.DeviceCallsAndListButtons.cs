@@ -83,7 +83,7 @@ namespace BradeZo.Model
                                 // 读取
                                 exist.ModBus
                                     .ReadHoldingRegistersAsync(addr, 1)
-                                    .ContinueWith(t2 =>
+                                    .ContinueWith(readTask =>
                                     {
                                         // t is the write task, not the read. A faulted write is
                                         // only traced, and neither callback runs, whatever the
@@ -98,10 +98,10 @@ namespace BradeZo.Model
                                             {
                                                 // A null result, an empty array or a different value
                                                 // all report "Write failed". If the read task
-                                                // faulted, t2.Result throws an AggregateException,
+                                                // faulted, readTask.Result throws an AggregateException,
                                                 // which the catch below traces without calling
                                                 // either callback.
-                                                if (t2.Result != null && t2.Result.Length > 0 && t2.Result[0] == value)
+                                                if (readTask.Result != null && readTask.Result.Length > 0 && readTask.Result[0] == value)
                                                 {
                                                     // An exception thrown by either callback lands in
                                                     // the catch below and is only traced.
@@ -177,7 +177,7 @@ namespace BradeZo.Model
                                 // 读取
                                 exist.ModBus
                                     .ReadHoldingRegistersAsync(addr, 1)
-                                    .ContinueWith(t2 =>
+                                    .ContinueWith(readTask =>
                                     {
                                         // A faulted write is traced here and neither callback
                                         // runs.
@@ -190,8 +190,8 @@ namespace BradeZo.Model
                                             try
                                             {
                                                 // Same comparison as above. A faulted read throws
-                                                // from t2.Result into the catch below.
-                                                if (t2.Result != null && t2.Result.Length > 0 && t2.Result[0] == value)
+                                                // from readTask.Result into the catch below.
+                                                if (readTask.Result != null && readTask.Result.Length > 0 && readTask.Result[0] == value)
                                                 {
                                                     writeCallback?.Invoke();
                                                 }
@@ -272,7 +272,7 @@ namespace BradeZo.Model
                                 // 读取
                                 exist.ModBus
                                     .ReadCoilsAsync(addr, 1)
-                                    .ContinueWith(t2 =>
+                                    .ContinueWith(readTask =>
                                     {
                                         // The write task's fault decides this branch. A faulted
                                         // write is traced and neither callback runs.
@@ -285,9 +285,9 @@ namespace BradeZo.Model
                                             try
                                             {
                                                 // The first returned coil must equal value. A
-                                                // faulted read throws from t2.Result and lands in
+                                                // faulted read throws from readTask.Result and lands in
                                                 // the catch.
-                                                if (t2.Result != null && t2.Result.Length > 0 && t2.Result[0] == value)
+                                                if (readTask.Result != null && readTask.Result.Length > 0 && readTask.Result[0] == value)
                                                 {
                                                     writeCallback?.Invoke();
                                                 }
@@ -356,7 +356,7 @@ namespace BradeZo.Model
                                 // 读取
                                 exist.ModBus
                                     .ReadCoilsAsync(addr, 1)
-                                    .ContinueWith(t2 =>
+                                    .ContinueWith(readTask =>
                                     {
                                         // A faulted write is traced only.
                                         if (t.Exception != null)
@@ -368,7 +368,7 @@ namespace BradeZo.Model
                                             try
                                             {
                                                 // Same single-coil comparison as above.
-                                                if (t2.Result != null && t2.Result.Length > 0 && t2.Result[0] == value)
+                                                if (readTask.Result != null && readTask.Result.Length > 0 && readTask.Result[0] == value)
                                                 {
                                                     writeCallback?.Invoke();
                                                 }
@@ -453,7 +453,7 @@ namespace BradeZo.Model
                                 // then runs past the result into the catch.
                                 exist.ModBus
                                     .ReadHoldingRegistersAsync(addr, (ushort)cnt)
-                                    .ContinueWith(t2 =>
+                                    .ContinueWith(readTask =>
                                     {
                                         // The write task's fault is checked here, not the read's.
                                         // A faulted write is traced and neither callback runs.
@@ -472,9 +472,9 @@ namespace BradeZo.Model
                                                 for (int i = 0; i < cnt; i++)
                                                 {
                                                     // A null result counts as a failed write. A faulted
-                                                    // read instead throws from t2.Result into the catch
+                                                    // read instead throws from readTask.Result into the catch
                                                     // below.
-                                                    if (t2?.Result == null)
+                                                    if (readTask?.Result == null)
                                                     {
                                                         flag = false;
                                                         break;
@@ -482,7 +482,7 @@ namespace BradeZo.Model
                                                     // A result shorter than value throws
                                                     // IndexOutOfRangeException here, which the catch
                                                     // traces without calling either callback.
-                                                    if (t2.Result[i] != value[i])
+                                                    if (readTask.Result[i] != value[i])
                                                     {
                                                         flag = false;
                                                         break;
@@ -559,7 +559,7 @@ namespace BradeZo.Model
                                 // Same ushort cast on the count as above.
                                 exist.ModBus
                                     .ReadHoldingRegistersAsync(addr, (ushort)cnt)
-                                    .ContinueWith(t2 =>
+                                    .ContinueWith(readTask =>
                                     {
                                         if (t.Exception != null)
                                         {
@@ -574,13 +574,13 @@ namespace BradeZo.Model
                                                 bool flag = true;
                                                 for (int i = 0; i < cnt; i++)
                                                 {
-                                                    if (t2?.Result == null)
+                                                    if (readTask?.Result == null)
                                                     {
                                                         flag = false;
                                                         break;
                                                     }
                                                     // A short result throws here and is only traced.
-                                                    if (t2.Result[i] != value[i])
+                                                    if (readTask.Result[i] != value[i])
                                                     {
                                                         flag = false;
                                                         break;
@@ -669,7 +669,7 @@ namespace BradeZo.Model
                                 // register version.
                                 exist.ModBus
                                     .ReadCoilsAsync(addr, (ushort)cnt)
-                                    .ContinueWith(t2 =>
+                                    .ContinueWith(readTask =>
                                     {
                                         // A faulted write is traced and neither callback runs.
                                         if (t.Exception != null)
@@ -685,14 +685,14 @@ namespace BradeZo.Model
                                                 bool flag = true;
                                                 for (int i = 0; i < cnt; i++)
                                                 {
-                                                    if (t2?.Result == null)
+                                                    if (readTask?.Result == null)
                                                     {
                                                         flag = false;
                                                         break;
                                                     }
                                                     // Fewer coils returned than written throws here, and
                                                     // the catch only traces it.
-                                                    if (t2.Result[i] != value[i])
+                                                    if (readTask.Result[i] != value[i])
                                                     {
                                                         flag = false;
                                                         break;
@@ -768,7 +768,7 @@ namespace BradeZo.Model
                                 var cnt = value.Length;
                                 exist.ModBus
                                     .ReadCoilsAsync(addr, (ushort)cnt)
-                                    .ContinueWith(t2 =>
+                                    .ContinueWith(readTask =>
                                     {
                                         if (t.Exception != null)
                                         {
@@ -783,12 +783,12 @@ namespace BradeZo.Model
                                                 bool flag = true;
                                                 for (int i = 0; i < cnt; i++)
                                                 {
-                                                    if (t2?.Result == null)
+                                                    if (readTask?.Result == null)
                                                     {
                                                         flag = false;
                                                         break;
                                                     }
-                                                    if (t2.Result[i] != value[i])
+                                                    if (readTask.Result[i] != value[i])
                                                     {
                                                         flag = false;
                                                         break;

@@ -20,16 +20,16 @@ namespace BradeZo.Model
             // Returns at once. Both callbacks run later in a ContinueWith continuation, not on the
             // caller's thread, so UI work inside them must be marshalled to the UI thread.
             var request = WebRequest.CreateHttp(url);
-            request.GetResponseAsync().ContinueWith((t2) =>
+            request.GetResponseAsync().ContinueWith((responseTask) =>
             {
-                if (t2.Exception != null)
+                if (responseTask.Exception != null)
                 {
                     // On a transport failure, error receives the exception message and a null
                     // response.
-                    error?.Invoke(t2.Exception.Message, null);
+                    error?.Invoke(responseTask.Exception.Message, null);
                     return;
                 }
-                var response = t2.Result as HttpWebResponse;
+                var response = responseTask.Result as HttpWebResponse;
                 // HttpWebRequest raises most failure statuses as exceptions. This branch catches
                 // other statuses that are not 200, such as 201 or 204, and error still receives
                 // the response.
@@ -88,14 +88,14 @@ namespace BradeZo.Model
 
                 // The response is requested only after the body has been written and the stream
                 // closed.
-                request.GetResponseAsync().ContinueWith((t2) =>
+                request.GetResponseAsync().ContinueWith((responseTask) =>
                 {
-                    if (t2.Exception != null)
+                    if (responseTask.Exception != null)
                     {
-                        error?.Invoke(t2.Exception.Message, null);
+                        error?.Invoke(responseTask.Exception.Message, null);
                         return;
                     }
-                    var response = t2.Result as HttpWebResponse;
+                    var response = responseTask.Result as HttpWebResponse;
                     if (response.StatusCode != HttpStatusCode.OK)
                     {
                         string msg = string.Format("请求数据失败. 返回的 HTTP 状态码：{0}", response.StatusCode);

@@ -199,33 +199,33 @@ namespace BradeZo.Model
                     area1.MoveToOtherArea(area2);
             }
 
-            if (owner1 is IItem item1)
+            if (owner1 is IItem sourceItem)
             {
                 // Lock recalculation failures are swallowed. The repaint sits outside the try, so
                 // it still runs.
                 try
                 {
-                    if (item1 is IAgv)
-                        ((IAgv)item1).SafeCalcLockAreas();
+                    if (sourceItem is IAgv)
+                        ((IAgv)sourceItem).SafeCalcLockAreas();
                     else
-                        item1.View.CalcAreaLocks();
+                        sourceItem.View.CalcAreaLocks();
                 }
                 catch
                 { }
-                item1.View.SafeInvalidate();
+                sourceItem.View.SafeInvalidate();
             }
-            if (owner2 is IItem item2)
+            if (owner2 is IItem targetItem)
             {
                 try
                 {
-                    if (item2 is IAgv)
-                        ((IAgv)item2).SafeCalcLockAreas();
+                    if (targetItem is IAgv)
+                        ((IAgv)targetItem).SafeCalcLockAreas();
                     else
-                        item2.View.CalcAreaLocks();
+                        targetItem.View.CalcAreaLocks();
                 }
                 catch
                 { }
-                item2.View.SafeInvalidate();
+                targetItem.View.SafeInvalidate();
             }
         }
 
@@ -327,31 +327,31 @@ namespace BradeZo.Model
 
             area1.MoveToOtherArea(area2);
 
-            if (owner1 is IItem item1)
+            if (owner1 is IItem sourceItem)
             {
                 try
                 {
-                    if (item1 is IAgv)
-                        ((IAgv)item1).SafeCalcLockAreas();
+                    if (sourceItem is IAgv)
+                        ((IAgv)sourceItem).SafeCalcLockAreas();
                     else
-                        item1.View.CalcAreaLocks();
+                        sourceItem.View.CalcAreaLocks();
                 }
                 catch
                 { }
-                item1.View.SafeInvalidate();
+                sourceItem.View.SafeInvalidate();
             }
-            if (owner2 is IItem item2)
+            if (owner2 is IItem targetItem)
             {
                 try
                 {
-                    if (item2 is IAgv)
-                        ((IAgv)item2).SafeCalcLockAreas();
+                    if (targetItem is IAgv)
+                        ((IAgv)targetItem).SafeCalcLockAreas();
                     else
-                        item2.View.CalcAreaLocks();
+                        targetItem.View.CalcAreaLocks();
                 }
                 catch
                 { }
-                item2.View.SafeInvalidate();
+                targetItem.View.SafeInvalidate();
             }
         }
 
@@ -410,31 +410,31 @@ namespace BradeZo.Model
 
             owner2?.CargoPlaceEventTrigger(new CargoPlaceEventArgs(1, null, null));
 
-            if (owner1 is IItem item1)
+            if (owner1 is IItem sourceItem)
             {
                 try
                 {
-                    if (item1 is IAgv)
-                        ((IAgv)item1).SafeCalcLockAreas();
+                    if (sourceItem is IAgv)
+                        ((IAgv)sourceItem).SafeCalcLockAreas();
                     else
-                        item1.View.CalcAreaLocks();
+                        sourceItem.View.CalcAreaLocks();
                 }
                 catch
                 { }
-                item1.View.SafeInvalidate();
+                sourceItem.View.SafeInvalidate();
             }
-            if (owner2 is IItem item2)
+            if (owner2 is IItem targetItem)
             {
                 try
                 {
-                    if (item2 is IAgv)
-                        ((IAgv)item2).SafeCalcLockAreas();
+                    if (targetItem is IAgv)
+                        ((IAgv)targetItem).SafeCalcLockAreas();
                     else
-                        item2.View.CalcAreaLocks();
+                        targetItem.View.CalcAreaLocks();
                 }
                 catch
                 { }
-                item2.View.SafeInvalidate();
+                targetItem.View.SafeInvalidate();
             }
         }
 

@@ -883,10 +883,10 @@ namespace BradeZo.Model
             {
                 var func = Expression.Compile();
                 var val = func();
-                if (val is System.Collections.IList obj1)
-                    ShowListInfo = API.ShowList(obj1, $"{ScriptName}_{Name}");
-                else if (val is IDictionary obj2)
-                    ShowListInfo = API.ShowList(obj2, $"{ScriptName}_{Name}");
+                if (val is System.Collections.IList list)
+                    ShowListInfo = API.ShowList(list, $"{ScriptName}_{Name}");
+                else if (val is IDictionary dictionary)
+                    ShowListInfo = API.ShowList(dictionary, $"{ScriptName}_{Name}");
                 // When the value is neither a list nor a dictionary, ShowListInfo keeps its
                 // previous value, possibly null, and that is what gets shown.
                 API.Show(ShowListInfo);

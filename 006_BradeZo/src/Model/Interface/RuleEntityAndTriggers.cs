@@ -410,11 +410,11 @@ namespace BradeZo.Model.Interface
         }
         public int ID { get; set; }
         /// <summary>
-        /// obj1 must be a RuleTriggerIO whose Parent.Parent is this logic node.
+        /// source must be a RuleTriggerIO whose Parent.Parent is this logic node.
         /// </summary>
-        public Action<object, object> Subscribe { get; set; } = (obj1, obj2) =>
+        public Action<object, object> Subscribe { get; set; } = (source, value) =>
         {
-            var o = obj1 as RuleTriggerIO;
+            var o = source as RuleTriggerIO;
             var trigger = o.Parent.Parent as TriggerLogic;
             var collection = trigger.Parent;
             trigger.Function(trigger.Inputs, trigger.Outputs);
@@ -659,9 +659,9 @@ namespace BradeZo.Model.Interface
         /// Condition nodes compute nothing on input change. Their output is written only by Check
         /// and Reset.
         /// </summary>
-        public Action<object, object> Subscribe { get; set; } = (obj1, obj2) =>
+        public Action<object, object> Subscribe { get; set; } = (source, value) =>
         {
-            var o = obj1 as RuleTriggerIO;
+            var o = source as RuleTriggerIO;
             var trigger = o.Parent.Parent as RuleTrigger;
             var collection = trigger.Parent;
         };

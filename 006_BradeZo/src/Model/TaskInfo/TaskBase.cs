@@ -721,13 +721,13 @@ namespace BradeZo.Model.TaskInfo
         }
 
         /// <summary>
-        /// This is called with the changed IO as obj1, and its Parent.Parent must be a TaskItem.
+        /// This is called with the changed IO as source, and its Parent.Parent must be a TaskItem.
         /// From here only non-waiting items start; waiting items are started through RunFunc
         /// elsewhere.
         /// </summary>
-        internal System.Action<object, object> Subscribe { get; set; } = (obj1, obj2) =>
+        internal System.Action<object, object> Subscribe { get; set; } = (source, value) =>
         {
-            TaskIO signal = (obj1 as TaskIO);
+            TaskIO signal = (source as TaskIO);
             TaskItem item = (signal.Parent.Parent as TaskItem);
             TaskEntity task = item.ParentTask;
             if (!item.Func.WaitSignal)

@@ -65,12 +65,12 @@ namespace BradeZo.Model.Interface
 
                     selected = record;
                     //生成多级字段
-                    if (me.Expression is MemberExpression me2)
+                    if (me.Expression is MemberExpression ownerAccess)
                     {
-                        var member2 = me2.Member as PropertyInfo;
+                        var ownerProperty = ownerAccess.Member as PropertyInfo;
 
-                        if (member2 != null)
-                            selected.NestProperties.Add(member2);
+                        if (ownerProperty != null)
+                            selected.NestProperties.Add(ownerProperty);
 
 
                         var nestobj = obj;
@@ -146,7 +146,7 @@ namespace BradeZo.Model.Interface
 
             var selected = CreateTime(obj, memberAccess);
 
-            var obj2 = selected.LastObj == null ? obj : selected.LastObj;
+            var target = selected.LastObj == null ? obj : selected.LastObj;
             //累加时间
 
             var timespan = DateTime.Now - selected.LastTime;
@@ -160,11 +160,11 @@ namespace BradeZo.Model.Interface
             {
                 // Unboxing needs the property to be exactly double. An int or float property
                 // throws here, the throw is swallowed, and nothing accumulates.
-                var value = (double)property.GetValue(obj2);
+                var value = (double)property.GetValue(target);
 
                 value += val;
 
-                property.SetValue(obj2, value);
+                property.SetValue(target, value);
             }
             catch
             {

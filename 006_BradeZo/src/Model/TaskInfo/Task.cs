@@ -84,10 +84,10 @@ namespace BradeZo.Model.TaskInfo
                     if (jobj["TaskItems"] != null)
                     {
                         var taskItems = jobj["TaskItems"] as JArray;
-                        foreach (var obj1 in taskItems)
+                        foreach (var itemToken in taskItems)
                         {
                             var taskItem = new TaskItem();
-                            taskItem.Deserialize(this, obj1 as JObject);
+                            taskItem.Deserialize(this, itemToken as JObject);
                             TaskItems.Add(taskItem);
                         }
                     }
@@ -95,10 +95,10 @@ namespace BradeZo.Model.TaskInfo
                     if (jobj["Connections"] != null)
                     {
                         var connections = jobj["Connections"] as JArray;
-                        foreach (var obj1 in connections)
+                        foreach (var connectionToken in connections)
                         {
                             var connection = new TaskIOConnection();
-                            connection.Deserialize(this, obj1 as JObject);
+                            connection.Deserialize(this, connectionToken as JObject);
                             Connections.Add(connection);
                         }
                     }

@@ -84,11 +84,11 @@ namespace BradeZo.Model.TaskInfo
             if (obj != null)
             {
                 Task t = obj as Task;
-                var item =  t.TaskItems.Where(x => x.ID == inputParentID).FirstOrDefault();
-                var input = item.Inputs.IOs.Where(x => x.Name == inputName).FirstOrDefault();
+                var inputItem =  t.TaskItems.Where(x => x.ID == inputParentID).FirstOrDefault();
+                var input = inputItem.Inputs.IOs.Where(x => x.Name == inputName).FirstOrDefault();
 
-                var item2 = t.TaskItems.Where(x => x.ID == outputParentID).FirstOrDefault();
-                var output = item2.Outputs.IOs.Where(x => x.Name == outputName).FirstOrDefault();
+                var outputItem = t.TaskItems.Where(x => x.ID == outputParentID).FirstOrDefault();
+                var output = outputItem.Outputs.IOs.Where(x => x.Name == outputName).FirstOrDefault();
 
                 this.Input = input;
                 this.Output = output;

@@ -49,20 +49,20 @@ namespace BradeZo.Model {
         /// allocated, then starts the head task on idle vehicles.
         /// </summary>
         static async Task Each_Task2() {
-            bool isInterrupt(Task2 task, BradeZo.Model.Interface.IAgv agv) {
+            bool isFree(Task2 task, BradeZo.Model.Interface.IAgv agv) {
                 // A null vehicle is reported as free.
                 if (agv is null) return true;
-                var outeTask = agv.Tasks.Where(x => x.TaskInfo != "推挤任务").Count();
+                var otherTaskCount = agv.Tasks.Where(x => x.TaskInfo != "推挤任务").Count();
                 // A vehicle is free when it has no task other than push tasks and GetTaskFromDev
                 // gives null. Because && binds tighter than ||, an empty collection from
                 // GetTaskFromDev counts as free whatever the vehicle's own task list holds.
-                return outeTask == 0 && Task2Infos.Instance.GetTaskFromDev(agv) is null || Task2Infos.Instance.GetTaskFromDev(agv)?.Count == 0;
+                return otherTaskCount == 0 && Task2Infos.Instance.GetTaskFromDev(agv) is null || Task2Infos.Instance.GetTaskFromDev(agv)?.Count == 0;
             }
 
             while (true) {
                 try {
                     var freeAgvs = 
-                        Agvs.Where(x => isInterrupt(null,x)) //TaskEntity中没Simple Task或Task信息不是'推挤任务'则认为没有任何外部任务
+                        Agvs.Where(x => isFree(null,x)) //TaskEntity中没Simple Task或Task信息不是'推挤任务'则认为没有任何外部任务
                             .Select(x => new aj<string, BradeZo.Items.Agv, bool>(x.Location?.OnMarkPoint?.MarkPointValueMirror, x, false))
                             .ToList();
                     // Vehicle type with the most free vehicles, used to cost empty runs. OrderBy
@@ -76,7 +76,7 @@ namespace BradeZo.Model {
                     var tasks = Task2Infos.Instance.AllTasks.Where(x => x.Status == "").Distinct().ToList();
                     var unallocationTasks = tasks.OrderBy(x => x.Time).ToList();
                     DateTime start = DateTime.Now;
-                    var ts = new List<Task>();
+                    var scoringTasks = new List<Task>();
 
                     // 遍历所有未分配的任务
                     foreach (var task in unallocationTasks) {
@@ -84,57 +84,57 @@ namespace BradeZo.Model {
                         // unallocated drop-off to its pickup by Manhattan distance. Under the lock
                         // it removes only one of them, in that order of preference. Its candidates
                         // are then scored into CacheRatios from copies of the lists as it read them.
-                        var t1 = Task.Run(async () => {
+                        var scoringTask = Task.Run(async () => {
                             await Task.Delay(10); // 任务启动延迟
                             RefreshCacheUsing cache;
-                            var freeAgv = freeAgvs.MinBy(x => x.agv.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
-                            var oldTasks = allocationTasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
-                            var ts = tasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
+                            var nearestFreeAgv = freeAgvs.MinBy(x => x.agv.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
+                            var nearestAllocatedTask = allocationTasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
+                            var nearestUnallocatedTask = tasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
                             lock (freeAgvs) {
                                 cache = new RefreshCacheUsing() { freeAgvs = freeAgvs.ToList(), moreAgvType = moreAgvType, allocationTasks = allocationTasks.ToList(), unallocationTasks = tasks.ToList() };
-                                if (freeAgv is not null) {
-                                    freeAgvs.Remove(freeAgv);
+                                if (nearestFreeAgv is not null) {
+                                    freeAgvs.Remove(nearestFreeAgv);
                                 }
-                                else if (oldTasks is not null) {
-                                    allocationTasks.Remove(oldTasks);
+                                else if (nearestAllocatedTask is not null) {
+                                    allocationTasks.Remove(nearestAllocatedTask);
                                 }
                                 else {
-                                    tasks.Remove(ts);
+                                    tasks.Remove(nearestUnallocatedTask);
                                 }
                             }
                             await CalcCacheRatios(task, cache);
                         });
-                        ts.Add(t1);
+                        scoringTasks.Add(scoringTask);
                         // Staggers the start of the per-task work by 5 ms.
                         await Task.Delay(5);
                     }
 
                     // All reservations must finish before the priority pass below.
-                    await System.Threading.Tasks.Task.WhenAll(ts);
+                    await System.Threading.Tasks.Task.WhenAll(scoringTasks);
                     // Holds tasks that already got a follower this round, so each target is
                     // extended at most once per round.
-                    var ss = new List<Task2>();
+                    var extendedTargets = new List<Task2>();
                     // 按优先级排序
                     var sortedTaskList = unallocationTasks.OrderByDescending(x => x.Priority).ThenBy(x => x.Time).ToList();
                     // Higher priority first, then oldest first.
-                    foreach (var substance in sortedTaskList) {
-                        var fromMark = substance.FromMark;
-                        var toMark = substance.ToMark;
-                        var type = substance.Type;
+                    foreach (var pendingTask in sortedTaskList) {
+                        var fromMark = pendingTask.FromMark;
+                        var toMark = pendingTask.ToMark;
+                        var type = pendingTask.Type;
 
                         // 优先级策略
-                        var ratios = substance.CacheRatios.OrderBy(x => x.Item4?.Item2 == null ? int.MaxValue : (x.Item3 == null ? x.Item4.Value.Item2.Value : x.Item4.Value.Item2.Value + x.Item3.PrevRatioSum)).ToList();
+                        var ratios = pendingTask.CacheRatios.OrderBy(x => x.Item4?.Item2 == null ? int.MaxValue : (x.Item3 == null ? x.Item4.Value.Item2.Value : x.Item4.Value.Item2.Value + x.Item3.PrevRatioSum)).ToList();
                         // Prioritised tasks re-sort candidates by how many prioritised tasks the
                         // vehicle already holds. The sort is stable, so equal counts keep the cost
                         // order.
-                        if (substance.Priority != 0) {
+                        if (pendingTask.Priority != 0) {
                             ratios = ratios.OrderBy(x => x.Item2 == null ? int.MaxValue : (Task2Infos.Instance.TaskRelation.Where(y => y.Agv == x.Item2).FirstOrDefault()?.Task2s.Where(y => y.Priority != 0).Count() ?? 0)).ToList();
                         }
 
                         // Candidates are tried in order. The first one that accepts the task ends
                         // the search.
                         foreach (var item in ratios) {
-                            if (ss.Contains(item.Item3)) continue;
+                            if (extendedTargets.Contains(item.Item3)) continue;
                             // 优先从空闲AGV中选择最佳匹配
                             if (item.Item1 == Task2PickFromEnum.IdleAgv) {
                                 var agv = item.Item2;
@@ -142,7 +142,7 @@ namespace BradeZo.Model {
                                 // Repeats the free-vehicle test at the moment of assignment.
                                 if (count == 0 && (Task2Infos.Instance.GetTaskFromDev(agv) is null || Task2Infos.Instance.GetTaskFromDev(agv)?.Count == 0)) {
 
-                                    substance.Agv = agv;
+                                    pendingTask.Agv = agv;
 
                                     // Each vehicle has at most one relation, created on first use.
                                     var taskRelation = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == agv)?.FirstOrDefault();
@@ -150,7 +150,7 @@ namespace BradeZo.Model {
                                         taskRelation = new Task2Relation() { Agv = agv };
                                         Task2Infos.Instance.TaskRelation.Add(taskRelation);
                                     }
-                                    taskRelation.Task2s.Add(substance);
+                                    taskRelation.Task2s.Add(pendingTask);
                                     break;
                                 }
                             }
@@ -160,13 +160,13 @@ namespace BradeZo.Model {
                                 var agv = target.Agv;
 
                                 // Linking two tasks already on one chain would form a cycle.
-                                if (substance.ChainContains(target) || target.ChainContains(substance)) {
+                                if (pendingTask.ChainContains(target) || target.ChainContains(pendingTask)) {
                                     continue;
                                 }
 
                                 // A nonzero priority bypasses the merge cost limit. A null cost
                                 // fails the comparison.
-                                if (item.Item4?.Item1 <= Global.Instance.MergeTaskAbsoluteValue || substance.Priority != 0) {
+                                if (item.Item4?.Item1 <= Global.Instance.MergeTaskAbsoluteValue || pendingTask.Priority != 0) {
                                     if (agv != null) {
                                         var taskRelation = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == agv)?.FirstOrDefault();
                                         // Load balance: the vehicle may take more only while it
@@ -178,33 +178,33 @@ namespace BradeZo.Model {
                                             // The empty run from this task's drop-off to the
                                             // successor's pickup must stay within
                                             // MergeTaskMostValue.
-                                            if (succ != null && succ.Type == substance.Type && target.Type != succ.Type) {
+                                            if (succ != null && succ.Type == pendingTask.Type && target.Type != succ.Type) {
 
-                                                var mergeThawRation = CalcSrcToDestRatio(substance.ToMark, succ.FromMark, null, moreAgvType);
+                                                var mergeThawRation = CalcSrcToDestRatio(pendingTask.ToMark, succ.FromMark, null, moreAgvType);
                                                 if (mergeThawRation?.Item1 > Global.Instance.MergeTaskMostValue) {
                                                     continue;
                                                 }
                                             }
 
                                             //计算空载比例
-                                            var totalFree = succ == null ? (0, 0) : CalcSrcToDestRatio(substance.ToMark, succ.FromMark, null, moreAgvType);
+                                            var totalFree = succ == null ? (0, 0) : CalcSrcToDestRatio(pendingTask.ToMark, succ.FromMark, null, moreAgvType);
                                             // With no successor the empty run counts as (0, 0).
                                             // The task must differ in type from the target it
                                             // follows.
                                             if ((succ == null || totalFree?.Item1 <= Global.Instance.MergeTaskMostValue) &&
-                                                target.Type != substance.Type) {
+                                                target.Type != pendingTask.Type) {
 
                                                 //补差
-                                                ss.Add(target);
-                                                substance.Agv = agv;
+                                                extendedTargets.Add(target);
+                                                pendingTask.Agv = agv;
 
                                                 // Splices the task between target and its successor,
                                                 // keeping Prev and Next consistent both ways.
-                                                target.Next = substance;
-                                                substance.Prev = target;
-                                                substance.Next = succ;
+                                                target.Next = pendingTask;
+                                                pendingTask.Prev = target;
+                                                pendingTask.Next = succ;
                                                 if (succ != null)
-                                                    succ.Prev = substance;
+                                                    succ.Prev = pendingTask;
                                                 break;
                                             }
                                         }
@@ -217,16 +217,16 @@ namespace BradeZo.Model {
                                 var agv = target.Agv;
                                 // Only a chain tail that already has a vehicle can take the task.
                                 if (target.Next == null && agv != null) {
-                                    if (substance.ChainContains(target) || target.ChainContains(substance)) {
+                                    if (pendingTask.ChainContains(target) || target.ChainContains(pendingTask)) {
                                         continue;
                                     }
                                     var taskRelation = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == agv)?.FirstOrDefault();
                                     var total = Task2Infos.Instance.TaskRelation.Average(x => x.Task2s?.Count);
                                     if (taskRelation == null || (taskRelation.Task2s?.Count ?? 0) < 1.5 * total) {
-                                        ss.Add(target);
-                                        substance.Agv = agv;
-                                        target.Next = substance;
-                                        substance.Prev = target;
+                                        extendedTargets.Add(target);
+                                        pendingTask.Agv = agv;
+                                        target.Next = pendingTask;
+                                        pendingTask.Prev = target;
                                         break;
                                     }
                                 }
@@ -238,26 +238,26 @@ namespace BradeZo.Model {
 
                     if (unallocationTasks.Count > 0) {
                         var unallocationTasksWithAgv = unallocationTasks.Where(x => x.Agv != null);
-                        foreach (var substance in unallocationTasksWithAgv) {
-                            var agv = substance.Agv;
-                            var fromMark = substance.FromMark;
-                            var toMark = substance.ToMark;
-                            var type = substance.Type;
+                        foreach (var pendingTask in unallocationTasksWithAgv) {
+                            var agv = pendingTask.Agv;
+                            var fromMark = pendingTask.FromMark;
+                            var toMark = pendingTask.ToMark;
+                            var type = pendingTask.Type;
 
-                            var target = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == agv).FirstOrDefault();
-                            var next = substance.Next;
+                            var agvRelation = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == agv).FirstOrDefault();
+                            var next = pendingTask.Next;
                             // Every task after this one inherits the vehicle and joins its
                             // relation once.
                             while (next != null) {
                                 next.Agv = agv;
-                                if (!target.Task2s.Contains(next))
-                                    target.Task2s.Add(next);
+                                if (!agvRelation.Task2s.Contains(next))
+                                    agvRelation.Task2s.Add(next);
                                 next = next.Next;
                             }
-                            var head = substance.GetHead();
+                            var head = pendingTask.GetHead();
 
-                            if (target.Task2s.Where(x => x.Priority != 0).Any()) {
-                                var prioritys = target.Task2s.Where(x => x.Priority != 0).OrderByDescending(x => x.Priority).ToList();
+                            if (agvRelation.Task2s.Where(x => x.Priority != 0).Any()) {
+                                var prioritys = agvRelation.Task2s.Where(x => x.Priority != 0).OrderByDescending(x => x.Priority).ToList();
                                 foreach (var item in prioritys) {
                                     var idx = item.GetIdx();
                                 }
@@ -276,8 +276,8 @@ namespace BradeZo.Model {
                                     head.Status = "已分配";
                                     head.AllocationTime = DateTime.Now;
                                     head.Parent = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == agv).FirstOrDefault();
-                                    if (!target.Task2s.Contains(head))
-                                        target.Task2s.Add(head);
+                                    if (!agvRelation.Task2s.Contains(head))
+                                        agvRelation.Task2s.Add(head);
                                 }
                                 head = head.Next;
                             }

@@ -53,14 +53,14 @@ namespace BradeZo.Model
                 if (freeAgv.used || freeAgv.agv == null) continue;
                 // A vehicle that holds any task other than "推挤任务" is not idle for this purpose.
                 if (freeAgv.agv.Tasks.Where(x => x.TaskInfo is not "推挤任务").Count() != 0) continue;
-                var t1 = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == freeAgv.agv).FirstOrDefault();
+                var agvRelation = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == freeAgv.agv).FirstOrDefault();
                 // The average is taken over relations whose Task2s is not null. It is null when
                 // TaskRelation is empty, and then no vehicle is skipped.
-                var avgt12 = Task2Infos.Instance.TaskRelation.Average(x => x.Task2s?.Count);
+                var avgTaskCount = Task2Infos.Instance.TaskRelation.Average(x => x.Task2s?.Count);
                 // Skips vehicles already carrying more than 1.5x the average relation count. For
                 // example, with an average of 2 a vehicle with 4 is skipped (4 > 3) and one with 3
                 // is kept.
-                if ((t1 != null && ((t1.Task2s?.Count > (1.5 * avgt12)) && avgt12.HasValue)))
+                if ((agvRelation != null && ((agvRelation.Task2s?.Count > (1.5 * avgTaskCount)) && avgTaskCount.HasValue)))
                     continue;
                 t = CalcSrcToDestRatio(freeAgv.current, FromMark, freeAgv.agv, null);
                 task.CacheRatios.Add((Task2PickFromEnum.IdleAgv, freeAgv.agv, null, t));
@@ -80,9 +80,9 @@ namespace BradeZo.Model
             task.FromSta.View.KeyPoint)).ToList();
             foreach (var runningTask in allocationTasks)
             {
-                var tt1 = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == runningTask.Agv).FirstOrDefault();
-                var avgtt12 = Task2Infos.Instance.TaskRelation.Average(x => x.Task2s?.Count);
-                if ((tt1 != null && ((tt1.Task2s?.Count > (1.5 * avgtt12)) && avgtt12.HasValue)))
+                var agvRelation = Task2Infos.Instance.TaskRelation.Where(x => x.Agv == runningTask.Agv).FirstOrDefault();
+                var avgTaskCount = Task2Infos.Instance.TaskRelation.Average(x => x.Task2s?.Count);
+                if ((agvRelation != null && ((agvRelation.Task2s?.Count > (1.5 * avgTaskCount)) && avgTaskCount.HasValue)))
                     continue;
                 t = CalcSrcToDestRatio(runningTask.ToMark, FromMark, runningTask.Agv, null);
                 task.CacheRatios.Add((Task2PickFromEnum.AllocationTask,

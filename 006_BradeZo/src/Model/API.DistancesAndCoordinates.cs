@@ -408,13 +408,13 @@ namespace BradeZo.Model
             // Handlers registered earlier for the same item, event and target string are removed
             // first. Repeated registration from one script therefore replaces the handler instead
             // of stacking it.
-            var t = ScriptHandler.Where(x => x.Item1 == item && x.Item2 == eventInfo && x.Item3 == target.ToString()).ToList();
-            foreach (var t1 in t)
+            var staleHandlers = ScriptHandler.Where(x => x.Item1 == item && x.Item2 == eventInfo && x.Item3 == target.ToString()).ToList();
+            foreach (var staleHandler in staleHandlers)
             {
                 try
                 {
-                    eventInfo?.RemoveEventHandler(item, t1.Item4);
-                    ScriptHandler.Remove(t1);
+                    eventInfo?.RemoveEventHandler(item, staleHandler.Item4);
+                    ScriptHandler.Remove(staleHandler);
                 }
                 catch
                 {
@@ -560,9 +560,9 @@ namespace BradeZo.Model
                             for (int i = 0; i < maybeRoutes.Count - 1; i++)
                             {
 
-                                int r1 = maybeRoutes[i];
-                                int r2 = maybeRoutes[i + 1];
-                                var length = BradeZo.Items.MapAnalysisInfo.Instance[r1, r2];
+                                int fromIndex = maybeRoutes[i];
+                                int toIndex = maybeRoutes[i + 1];
+                                var length = BradeZo.Items.MapAnalysisInfo.Instance[fromIndex, toIndex];
                                 if (!double.IsNaN(length)) dist += length;
                             }
                         }

@@ -406,20 +406,20 @@ namespace BradeZo.Model
         }
         private void ATimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            double secondsCurrent = 0, secondsCurrent2 = 0;
-            var ts = record - DateTime.Now;
-            ts = ts.Duration();
-            secondsCurrent = ts.TotalSeconds;
+            double secondsSinceTrim = 0, secondsSinceAverage = 0;
+            var sinceTrim = redrawTrimTime - DateTime.Now;
+            sinceTrim = sinceTrim.Duration();
+            secondsSinceTrim = sinceTrim.TotalSeconds;
 
-            var ts2 = record2 - DateTime.Now;
-            ts2 = ts2.Duration();
-            secondsCurrent2 = ts2.TotalSeconds;
+            var sinceAverage = redrawAverageTime - DateTime.Now;
+            sinceAverage = sinceAverage.Duration();
+            secondsSinceAverage = sinceAverage.TotalSeconds;
 
             try
             {
-                if (secondsCurrent2 >= 1)
+                if (secondsSinceAverage >= 1)
                 {
-                    record2 = DateTime.Now;
+                    redrawAverageTime = DateTime.Now;
                     if (ReDrawCountList.Count > 0 && ViewsCount > 0)
                     {
                         ReDrawCountList.Lock(list =>
@@ -429,9 +429,9 @@ namespace BradeZo.Model
                     }
                 }
 
-                if (secondsCurrent >= 5)
+                if (secondsSinceTrim >= 5)
                 {
-                    record = DateTime.Now;
+                    redrawTrimTime = DateTime.Now;
                     if (ReDrawCountList.Count > 101)
                         ReDrawCountList = ReDrawCountList.Skip(ReDrawCountList.Count - 100).ToSafeList();
                 }

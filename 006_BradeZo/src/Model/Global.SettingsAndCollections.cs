@@ -232,8 +232,8 @@ public partial class Global : INotifyPropertyChanged, IDisposable, ITaskOwner, I
     /// Ends with a backslash, so a file name can be appended directly.
     /// </summary>
     private string lowCodeDBDir = Associate.GetApplicationDirectory() + "\\LowCode\\DataBase\\";
-    private DateTime record = DateTime.Now;
-    private DateTime record2 = DateTime.Now;
+    private DateTime redrawTrimTime = DateTime.Now;
+    private DateTime redrawAverageTime = DateTime.Now;
     #endregion 低代码编辑器服务
     #region 碰撞设置
 

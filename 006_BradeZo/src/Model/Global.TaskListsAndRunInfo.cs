@@ -545,7 +545,7 @@ namespace BradeZo.Model
                 // Both marks start at the call time. The first tick's elapsed seconds and the
                 // first 30 s window count from Init.
                 DateTime recordTime = DateTime.Now;
-                DateTime recordTime2 = DateTime.Now;
+                DateTime carryCountRecordTime = DateTime.Now;
 
                 // The token only stops Task.Run from starting the loop if it is cancelled first.
                 // The loop body never checks it, so once started the loop exits only through
@@ -606,13 +606,13 @@ namespace BradeZo.Model
                         Global.Instance.RecordTCTime();// 记录Agv 积算
 
                         // 30 ｓ 统计一次
-                        double subtractTime2 = recordTime2.Subtract(DateTime.Now).Duration().TotalSeconds;
-                        // recordTime2 is reset only after a record is taken, so each
+                        double secondsSinceCarryCount = carryCountRecordTime.Subtract(DateTime.Now).Duration().TotalSeconds;
+                        // carryCountRecordTime is reset only after a record is taken, so each
                         // RecordCarryCount call is at least 30 s after the previous one.
-                        if (subtractTime2 >= 30)
+                        if (secondsSinceCarryCount >= 30)
                         {
                             Global.Instance.RecordCarryCount();//记录各个货物流转次数信息
-                            recordTime2 = DateTime.Now;
+                            carryCountRecordTime = DateTime.Now;
                         }
 
                         // The counter starts at 0 and the log fires when it reaches 6. It then

@@ -218,14 +218,14 @@ namespace BradeZo.Model
                                         var type = pcd.TypeConv[i];
                                         // Token i is read for field i, so a line with fewer tokens
                                         // than fields throws and aborts the whole read.
-                                        var val2 = splitvals[i];
+                                        var token = splitvals[i];
                                         if (type.ToUpper() == "F")
                                         {
-                                            var val3 = Convert.ToSingle(val2);
+                                            var fieldValue = Convert.ToSingle(token);
                                             item.Values.Add(new PointCloudValue()
                                             {
                                                 Name = field,
-                                                Value = val3,
+                                                Value = fieldValue,
                                                 Type = typeof(float),
                                             });
                                         }
@@ -235,31 +235,31 @@ namespace BradeZo.Model
                                             // adds no value for that column.
                                             if (size == 1)
                                             {
-                                                var val3 = Convert.ToSByte(val2);
+                                                var fieldValue = Convert.ToSByte(token);
                                                 item.Values.Add(new PointCloudValue()
                                                 {
                                                     Name = field,
-                                                    Value = val3,
+                                                    Value = fieldValue,
                                                     Type = typeof(byte),
                                                 });
                                             }
                                             else if (size == 2)
                                             {
-                                                Int16 val3 = Convert.ToInt16(val2);
+                                                Int16 fieldValue = Convert.ToInt16(token);
                                                 item.Values.Add(new PointCloudValue()
                                                 {
                                                     Name = field,
-                                                    Value = val3,
+                                                    Value = fieldValue,
                                                     Type = typeof(Int16),
                                                 });
                                             }
                                             else if (size == 4)
                                             {
-                                                Int32 val3 = Convert.ToInt32(val2);
+                                                Int32 fieldValue = Convert.ToInt32(token);
                                                 item.Values.Add(new PointCloudValue()
                                                 {
                                                     Name = field,
-                                                    Value = val3,
+                                                    Value = fieldValue,
                                                     Type = typeof(Int32),
                                                 });
                                             }
@@ -268,31 +268,31 @@ namespace BradeZo.Model
                                         {
                                             if (size == 1)
                                             {
-                                                var val3 = Convert.ToByte(val2);
+                                                var fieldValue = Convert.ToByte(token);
                                                 item.Values.Add(new PointCloudValue()
                                                 {
                                                     Name = field,
-                                                    Value = val3,
+                                                    Value = fieldValue,
                                                     Type = typeof(byte),
                                                 });
                                             }
                                             else if (size == 2)
                                             {
-                                                UInt16 val3 = Convert.ToUInt16(val2);
+                                                UInt16 fieldValue = Convert.ToUInt16(token);
                                                 item.Values.Add(new PointCloudValue()
                                                 {
                                                     Name = field,
-                                                    Value = val3,
+                                                    Value = fieldValue,
                                                     Type = typeof(UInt16),
                                                 });
                                             }
                                             else if (size == 4)
                                             {
-                                                var val3 = Convert.ToUInt32(val2);
+                                                var fieldValue = Convert.ToUInt32(token);
                                                 item.Values.Add(new PointCloudValue()
                                                 {
                                                     Name = field,
-                                                    Value = val3,
+                                                    Value = fieldValue,
                                                     Type = typeof(UInt32),
                                                 });
                                             }
@@ -307,7 +307,7 @@ namespace BradeZo.Model
                                 else if (pcd.Format == "binary") //Binary
                                 {
                                     int pocount = 0;
-                                    int index2 = 0;
+                                    int byteOffset = 0;
                                     // The whole binary payload is decoded in one pass, triggered
                                     // by the first text line after DATA. The break below then ends
                                     // the line loop so the remaining text, which is decoded
@@ -331,14 +331,14 @@ namespace BradeZo.Model
                                             // COUNT of all earlier fields. For fields x y z with
                                             // SIZE 4 4 4 and COUNT 1 1 1, the second point's y is
                                             // at offset 16.
-                                            var val2 = datArry.Skip(index2).Take(size).ToArray();
+                                            var fieldBytes = datArry.Skip(byteOffset).Take(size).ToArray();
                                             if (type.ToUpper() == "F")
                                             {
-                                                float val3 = BitConverter.ToSingle(val2, 0);
+                                                float fieldValue = BitConverter.ToSingle(fieldBytes, 0);
                                                 item.Values.Add(new PointCloudValue()
                                                 {
                                                     Name = field,
-                                                    Value = val3,
+                                                    Value = fieldValue,
                                                     Type = typeof(float),
                                                 });
                                             }
@@ -351,27 +351,27 @@ namespace BradeZo.Model
                                                     item.Values.Add(new PointCloudValue()
                                                     {
                                                         Name = field,
-                                                        Value = val2[0],
+                                                        Value = fieldBytes[0],
                                                         Type = typeof(byte),
                                                     });
                                                 }
                                                 else if (size == 2)
                                                 {
-                                                    var val3 = BitConverter.ToInt16(val2, 0);
+                                                    var fieldValue = BitConverter.ToInt16(fieldBytes, 0);
                                                     item.Values.Add(new PointCloudValue()
                                                     {
                                                         Name = field,
-                                                        Value = val3,
+                                                        Value = fieldValue,
                                                         Type = typeof(Int16),
                                                     });
                                                 }
                                                 else if (size == 4)
                                                 {
-                                                    var val3 = BitConverter.ToInt32(val2, 0);
+                                                    var fieldValue = BitConverter.ToInt32(fieldBytes, 0);
                                                     item.Values.Add(new PointCloudValue()
                                                     {
                                                         Name = field,
-                                                        Value = val3,
+                                                        Value = fieldValue,
                                                         Type = typeof(Int32),
                                                     });
                                                 }
@@ -383,32 +383,32 @@ namespace BradeZo.Model
                                                     item.Values.Add(new PointCloudValue()
                                                     {
                                                         Name = field,
-                                                        Value = val2[0],
+                                                        Value = fieldBytes[0],
                                                         Type = typeof(byte),
                                                     });
                                                 }
                                                 else if (size == 2)
                                                 {
-                                                    var val3 = BitConverter.ToUInt16(val2, 0);
+                                                    var fieldValue = BitConverter.ToUInt16(fieldBytes, 0);
                                                     item.Values.Add(new PointCloudValue()
                                                     {
                                                         Name = field,
-                                                        Value = val3,
+                                                        Value = fieldValue,
                                                         Type = typeof(UInt16),
                                                     });
                                                 }
                                                 else if (size == 4)
                                                 {
-                                                    var val3 = BitConverter.ToUInt32(val2, 0);
+                                                    var fieldValue = BitConverter.ToUInt32(fieldBytes, 0);
                                                     item.Values.Add(new PointCloudValue()
                                                     {
                                                         Name = field,
-                                                        Value = val3,
+                                                        Value = fieldValue,
                                                         Type = typeof(UInt32),
                                                     });
                                                 }
                                             }
-                                            index2 += size * count;
+                                            byteOffset += size * count;
                                         }
                                         item.Init();
                                         pocount++;

@@ -134,9 +134,9 @@ namespace BradeZo.Model
             {
                 // The new entry stays in ModbusCommus after this call, where later calls
                 // with the same four keys can find it.
-                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
-                ModbusCommus.Add(exist2);
-                exist = exist2;
+                var newCommu = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(newCommu);
+                exist = newCommu;
 
                 // A newly created entry gets 5 reconnects instead of 30. Otherwise the sequence is
                 // the same as the branch above.
@@ -317,9 +317,9 @@ namespace BradeZo.Model
             else
             {
                 // The new entry stays registered for later calls with the same key.
-                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
-                ModbusCommus.Add(exist2);
-                exist = exist2;
+                var newCommu = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(newCommu);
+                exist = newCommu;
 
                 var retryCnt = 5;
                 var retry = false;
@@ -518,9 +518,9 @@ namespace BradeZo.Model
             else
             {
                 // The new entry stays in ModbusCommus for later calls.
-                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
-                ModbusCommus.Add(exist2);
-                exist = exist2;
+                var newCommu = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(newCommu);
+                exist = newCommu;
 
                 var retryCnt = 5;
                 var retry = false;
@@ -728,9 +728,9 @@ namespace BradeZo.Model
             else
             {
                 // The new entry stays registered for later calls.
-                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
-                ModbusCommus.Add(exist2);
-                exist = exist2;
+                var newCommu = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(newCommu);
+                exist = newCommu;
 
                 var retryCnt = 5;
                 var retry = false;
@@ -909,9 +909,9 @@ namespace BradeZo.Model
             else
             {
                 // The new entry stays in ModbusCommus for later calls.
-                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
-                ModbusCommus.Add(exist2);
-                exist = exist2;
+                var newCommu = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(newCommu);
+                exist = newCommu;
 
                 var retryCnt = 5;
                 var retry = false;
@@ -1058,9 +1058,9 @@ namespace BradeZo.Model
             else
             {
                 // The new entry stays registered for later calls.
-                var exist2 = new ModbusCommu(ip, port, mode, slaveID);
-                ModbusCommus.Add(exist2);
-                exist = exist2;
+                var newCommu = new ModbusCommu(ip, port, mode, slaveID);
+                ModbusCommus.Add(newCommu);
+                exist = newCommu;
 
                 var retryCnt = 5;
                 var retry = false;

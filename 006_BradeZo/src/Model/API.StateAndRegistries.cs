@@ -336,8 +336,8 @@ namespace BradeZo.Model
                 if (!DataCenter.TableExists("DataLockerData"))
                 {
                     DataCenter.CreateTable(Table);
-                    string str2 = $"CREATE UNIQUE INDEX unique_index ON DataLockerData(GUID, Name);";
-                    DataCenter.ExecuteNonQuery(str2);
+                    string createIndexSql = $"CREATE UNIQUE INDEX unique_index ON DataLockerData(GUID, Name);";
+                    DataCenter.ExecuteNonQuery(createIndexSql);
                 }
                 else
                 {

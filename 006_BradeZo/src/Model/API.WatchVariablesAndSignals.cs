@@ -83,8 +83,8 @@ namespace BradeZo.Model {
 			if (type.Name == name)
 				return true;
 			if (type.DeclaringType != null) {
-				var result1 = GetRootScript(type.DeclaringType, name);
-				if (result1 == true)
+				var outerMatches = GetRootScript(type.DeclaringType, name);
+				if (outerMatches == true)
 					return true;
 			}
 			return false;

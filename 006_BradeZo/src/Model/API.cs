@@ -87,31 +87,31 @@ namespace BradeZo.Model
                 data.Item2?.RemoveEventHandler(data.Item1, data.Item4);
                 ScriptHandler.Remove(data);
             }
-            var releaseList2 = TaskControls.Where(x => x.Item1 == scriptName || x.Item1.EndsWith(scriptName) || x.Item1.StartsWith(scriptName)).ToList();
-            foreach (var data in releaseList2)
+            var taskControlsToRelease = TaskControls.Where(x => x.Item1 == scriptName || x.Item1.EndsWith(scriptName) || x.Item1.StartsWith(scriptName)).ToList();
+            foreach (var data in taskControlsToRelease)
             {
                 // Tasks are cancelled, not awaited. Removal does not wait for them to stop.
                 data.Item2?.Cancel();
                 TaskControls.Remove(data);
             }
 
-            var releaseList3 = MQTTClientsInfos.Where(x => x.Item1 == scriptName || x.Item1.EndsWith(scriptName) || x.Item1.StartsWith(scriptName)).ToList();
-            foreach (var data in releaseList3)
+            var mqttClientsToRelease = MQTTClientsInfos.Where(x => x.Item1 == scriptName || x.Item1.EndsWith(scriptName) || x.Item1.StartsWith(scriptName)).ToList();
+            foreach (var data in mqttClientsToRelease)
             {
                 data.Item2?.Shutdown();
                 MQTTClientsInfos.Remove(data);
             }
 
-            var releaseList4 = MQTTServersInfos.Where(x => x.Item1 == scriptName || x.Item1.EndsWith(scriptName) || x.Item1.StartsWith(scriptName)).ToList();
-            foreach (var data in releaseList4)
+            var mqttServersToRelease = MQTTServersInfos.Where(x => x.Item1 == scriptName || x.Item1.EndsWith(scriptName) || x.Item1.StartsWith(scriptName)).ToList();
+            foreach (var data in mqttServersToRelease)
             {
                 data.Item2?.Shutdown();
                 MQTTServersInfos.Remove(data);
             }
 
 
-            var releaseList5 = OPC_UA_ClientInfos.Where(x => x.Item1 == scriptName || x.Item1.EndsWith(scriptName) || x.Item1.StartsWith(scriptName)).ToList();
-            foreach (var data in releaseList5)
+            var opcUaClientsToRelease = OPC_UA_ClientInfos.Where(x => x.Item1 == scriptName || x.Item1.EndsWith(scriptName) || x.Item1.StartsWith(scriptName)).ToList();
+            foreach (var data in opcUaClientsToRelease)
             {
                 data.Item2?.Shutdown();
                 OPC_UA_ClientInfos.Remove(data);

@@ -244,9 +244,9 @@ import '../Resources/Plugins/dtree/layui/css/layui.css';
                     int randi = rand.Next(allEmpty.Count);
                     var cargoArea = allEmpty[randi];
 
-                    Random rand2 = new Random();
-                    int randi2 = rand2.Next(CargoInfoCollection.Instance.CargoInfos.Count);
-                    var cargoInfo = CargoInfoCollection.Instance.CargoInfos[randi2];
+                    Random cargoInfoRand = new Random();
+                    int cargoInfoIndex = cargoInfoRand.Next(CargoInfoCollection.Instance.CargoInfos.Count);
+                    var cargoInfo = CargoInfoCollection.Instance.CargoInfos[cargoInfoIndex];
 
                     // Skips an area drawn earlier in this pass that already holds something.
                     if (cargoArea.Children.Count == 0)
@@ -326,10 +326,10 @@ import '../Resources/Plugins/dtree/layui/css/layui.css';
             // null marker filters nothing and clears the pick's mark.
             if (notContains != null) list = list.Where(x => !Equals(x.Tag, notContains)).ToList();
             if (list.Count == 0) return null;
-            Random rand1 = new Random();
-            int randi1 = rand1.Next(list.Count);
+            Random rand = new Random();
+            int index = rand.Next(list.Count);
 
-            var selected = list[randi1];
+            var selected = list[index];
             selected.Tag = notContains;
             return selected;
         }
@@ -341,10 +341,10 @@ import '../Resources/Plugins/dtree/layui/css/layui.css';
             // Same marking rule as for empty areas.
             if (notContains != null) list = list.Where(x => !Equals(x.Tag, notContains)).ToList();
             if (list.Count == 0) return null;
-            Random rand1 = new Random();
-            int randi1 = rand1.Next(list.Count);
+            Random rand = new Random();
+            int index = rand.Next(list.Count);
 
-            var selected = list[randi1];
+            var selected = list[index];
             selected.Tag = notContains;
             return selected;
         }

@@ -38,15 +38,15 @@ namespace BradeZo.Model
                 var preOpe = nameInfo.Operate;
                 // A fresh AuthorityNameInfo carrying only Operate is returned, so callers editing
                 // the result do not change the default lists.
-                AuthorityNameInfo info1 = new AuthorityNameInfo
+                AuthorityNameInfo nameInfoCopy = new AuthorityNameInfo
                 {
                     Operate = preOpe
                 };
                 // Keys come from a Dictionary and are unique, so each operation is added once. The
-                // update delegate would only replace the value with info1.
-                value.AddOrUpdate(mOpe, info1, (MainOperateEnum key, AuthorityNameInfo value) =>
+                // update delegate would only replace the value with nameInfoCopy.
+                value.AddOrUpdate(mOpe, nameInfoCopy, (MainOperateEnum key, AuthorityNameInfo value) =>
                 {
-                    return value = info1;
+                    return value = nameInfoCopy;
                 });
             }
             // If AuthorityDefaultSwitchList is empty, or no entry matches the level, the result is

@@ -309,12 +309,12 @@ namespace BradeZo.Model
                 {
 
                     var item = Activator.CreateInstance(info.ItemType) as Item;
-                    var tpis = info.ItemType.GetProperty("PropertyShow", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+                    var itemPropertyShow = info.ItemType.GetProperty("PropertyShow", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 
 
-                    if (tpis != null)
+                    if (itemPropertyShow != null)
                     {
-                        PropertyDetailCollection pd = tpis.GetValue(null) as PropertyDetailCollection;
+                        PropertyDetailCollection pd = itemPropertyShow.GetValue(null) as PropertyDetailCollection;
                         foreach (var pair in pd.Map)
                         {
                             var pdd = pair.Value;
@@ -335,10 +335,10 @@ namespace BradeZo.Model
                             }
                         }
                     }
-                    PropertyInfo tpis2 = info.ControlType.GetProperty("PropertyShow", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (tpis2 != null)
+                    PropertyInfo controlPropertyShow = info.ControlType.GetProperty("PropertyShow", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (controlPropertyShow != null)
                     {
-                        PropertyDetailCollection pd = tpis2.GetValue(null) as PropertyDetailCollection;
+                        PropertyDetailCollection pd = controlPropertyShow.GetValue(null) as PropertyDetailCollection;
                         foreach (var pair in pd.Map)
                         {
                             var pdd = pair.Value;
@@ -484,10 +484,10 @@ namespace BradeZo.Model
             // 当修改的元素从画布中删除的时候，是不需要记录的，只记录delete
             if (NeedRecordAddDeleteItems)
             {
-                var val1 = NewAddOrModifyItems.WhereFirstOrDefault(x => x.Item1 == item);
-                var index1 = NewAddOrModifyItems.IndexOf(val1);
-                if (index1 != -1)
-                    NewAddOrModifyItems.RemoveAt(index1);
+                var recorded = NewAddOrModifyItems.WhereFirstOrDefault(x => x.Item1 == item);
+                var recordIndex = NewAddOrModifyItems.IndexOf(recorded);
+                if (recordIndex != -1)
+                    NewAddOrModifyItems.RemoveAt(recordIndex);
 
                 NewDeleteItems.Add((item, DateTime.Now)); // 由于所有的删除都会执行确保只删除一次，所以firstordefault不会出问题
             }
@@ -519,15 +519,15 @@ namespace BradeZo.Model
             }
 
             item.Network.AddItem(item);
-            Layer layer1;
+            Layer defaultLayer;
             if (layer != null) item.View.Layer = layer;
             else
             {
-                layer1 = CurrentLayer;
-                if (item is Agv) layer1 = Instance.GetLayerFromName("设备层");
-                else if (item is Station) layer1 = Instance.GetLayerFromName("站点层");
-                else if (item.View is IPath) layer1 = Instance.GetLayerFromName("线路层");
-                item.View.Layer = layer1 == null ? CurrentLayer : layer1;
+                defaultLayer = CurrentLayer;
+                if (item is Agv) defaultLayer = Instance.GetLayerFromName("设备层");
+                else if (item is Station) defaultLayer = Instance.GetLayerFromName("站点层");
+                else if (item.View is IPath) defaultLayer = Instance.GetLayerFromName("线路层");
+                item.View.Layer = defaultLayer == null ? CurrentLayer : defaultLayer;
             }
             if (item.View.Layer != null) item.View.Layer.AddChild(item.View);
             Views.Add(item.View);

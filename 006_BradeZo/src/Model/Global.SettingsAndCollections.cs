@@ -407,8 +407,8 @@ public partial class Global : INotifyPropertyChanged, IDisposable, ITaskOwner, I
                         {
                             NewAddOrModifyItems.Remove(remove);
                         }
-                        var removes2 = NewDeleteItems.WhereToList((x) => { return (x.Item2.Subtract(DateTime.Now).Duration().TotalSeconds > 5); });
-                        foreach (var remove in removes2)
+                        var staleDeletes = NewDeleteItems.WhereToList((x) => { return (x.Item2.Subtract(DateTime.Now).Duration().TotalSeconds > 5); });
+                        foreach (var remove in staleDeletes)
                         {
                             NewDeleteItems.Remove(remove);
                         }

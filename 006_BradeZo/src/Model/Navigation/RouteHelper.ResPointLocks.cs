@@ -234,36 +234,36 @@ namespace BradeZo.Model.Navigation
 
                         var _curRouteItemX = item_CurRouteItem;
 
-                        var yyy = _curRouteItemX;
+                        var stretchStart = _curRouteItemX;
 
                         // Walks our route backwards from the overlapping item while each item's
                         // combined collections still overlap one of the next five items of the
                         // other vehicle's cached route. The search resumes from the last match.
-                        // yyy ends at the earliest item of that shared stretch.
+                        // stretchStart ends at the earliest item of that shared stretch.
                         for (; _curRouteItemX != null; _curRouteItemX = _curRouteItemX.Prev())
                         {
-                            var combimes11 = _curRouteItemX.VALC;
-                            var combimes1 = Combime(combimes11, false);
+                            var ourVALCs = _curRouteItemX.VALC;
+                            var ourCombined = Combime(ourVALCs, false);
                             var idxA = 0;
-                            var same1 = false;
+                            var matched = false;
 
-                            if (combimes1 != null)
+                            if (ourCombined != null)
                             {
                                 while (_curRouteItem != null)
                                 {
                                     if (idxA >= 5) break;
                                     otherVALCs = _curRouteItem.VALC;
-                                    var combimes2 = Combime(otherVALCs, false);
+                                    var otherCombined = Combime(otherVALCs, false);
 
-                                    if (combimes2 != null)
+                                    if (otherCombined != null)
                                     {
-                                        var dd1 = combimes1.Network == combimes2.Network && combimes1.Bound.IntersectsWith(combimes2.Bound) &&
-                            combimes1.Areas.Intersect(combimes2.Areas).Any();
+                                        var overlaps = ourCombined.Network == otherCombined.Network && ourCombined.Bound.IntersectsWith(otherCombined.Bound) &&
+                            ourCombined.Areas.Intersect(otherCombined.Areas).Any();
 
-                                        if (dd1)
+                                        if (overlaps)
                                         {
                                             last = _curRouteItem;
-                                            same1 = true;
+                                            matched = true;
                                             break;
                                         }
                                     }
@@ -277,19 +277,19 @@ namespace BradeZo.Model.Navigation
                                 break;
                             }
 
-                            if (!same1) break;
+                            if (!matched) break;
 
-                            yyy = _curRouteItemX;
+                            stretchStart = _curRouteItemX;
                         }
 
-                        if (yyy != null)
+                        if (stretchStart != null)
                         {
                             // minIdx is the smallest stretch start over all other vehicles and
                             // stays int.MaxValue when none overlaps. For example, stretches
                             // starting at 7 and 4 give 4.
-                            var minIdx34 = route.Routes.IndexOf(yyy);
+                            var stretchStartIdx = route.Routes.IndexOf(stretchStart);
 
-                            minIdx = minIdx34 < minIdx ? minIdx34 : minIdx;
+                            minIdx = stretchStartIdx < minIdx ? stretchStartIdx : minIdx;
 
                             allOtherCollisionAL.Add((otherVALCs, minIdx));
                         }
@@ -298,34 +298,34 @@ namespace BradeZo.Model.Navigation
                 else
                 {
                     var curRouteItemXC = curRouteItem;
-                    var idx33 = 0;
-                    var caculatedData1 = new List<(IAgv? Agv, IRouteItem? RouteItem, IRouteItem? CachedRouteItem)>();
+                    var steps = 0;
+                    var sLockData = new List<(IAgv? Agv, IRouteItem? RouteItem, IRouteItem? CachedRouteItem)>();
                     // Without collision areas, other vehicles are found through the SLocks on each
                     // item's out-station resource point. Null entries and this vehicle are
                     // skipped, and only vehicles whose current route contains the same path are
                     // kept.
                     while (curRouteItemXC != null)
                     {
-                        if (idx33 > 2 * route.Routes.Count) break;
+                        if (steps > 2 * route.Routes.Count) break;
 
                         foreach (var item in curRouteItemXC.OutStation.ResPoint.SLocks)
                         {
                             if (item == null) continue;
                             if (item.Agv == agv) continue;
 
-                            var x44curRouteItem = item.Agv.CurRoute?.IndexOfPath(curRouteItemXC.Path);
-                            if (x44curRouteItem != null)
+                            var otherCachedItem = item.Agv.CurRoute?.IndexOfPath(curRouteItemXC.Path);
+                            if (otherCachedItem != null)
                             {
-                                x44curRouteItem = item.Agv.CacheRoute?.IndexOfPath(curRouteItemXC.Path);
-                                caculatedData1.Add((item.Agv, curRouteItemXC, x44curRouteItem));
+                                otherCachedItem = item.Agv.CacheRoute?.IndexOfPath(curRouteItemXC.Path);
+                                sLockData.Add((item.Agv, curRouteItemXC, otherCachedItem));
                             }
                         }
 
                         curRouteItemXC = curRouteItemXC.Next();
-                        idx33++;
+                        steps++;
                     }
 
-                    var agvGroups = caculatedData1.GroupBy(x => x.Agv).ToList();
+                    var agvGroups = sLockData.GroupBy(x => x.Agv).ToList();
                     if (agvGroups.Count > 0)
                     {
                         IRouteItem? cacheRouteItem = null;
@@ -333,12 +333,12 @@ namespace BradeZo.Model.Navigation
                         foreach (var agvGroup in agvGroups)
                         {
                             var toIdx = int.MaxValue;
-                            (IAgv? Agv, IRouteItem? RouteItem, IRouteItem? CachedRouteItem)? found3 = null;
+                            (IAgv? Agv, IRouteItem? RouteItem, IRouteItem? CachedRouteItem)? earliestEntry = null;
 
                             foreach (var item in agvGroup)
                             {
                                 var idx = 0;
-                                var found1 = false;
+                                var foundInCache = false;
 
                                 // Counts the items before the matching cached item in that
                                 // vehicle's cached route. The group's entry with the lowest count
@@ -347,7 +347,7 @@ namespace BradeZo.Model.Navigation
                                 {
                                     if (routeItem.EqualsWithCloneFrom(item.CachedRouteItem))
                                     {
-                                        found1 = true;
+                                        foundInCache = true;
                                         return true;
                                     }
                                     else
@@ -358,31 +358,31 @@ namespace BradeZo.Model.Navigation
                                     return false;
                                 });
 
-                                if (found1)
+                                if (foundInCache)
                                 {
                                     if (idx < toIdx)
                                     {
                                         toIdx = idx;
-                                        found3 = item;
+                                        earliestEntry = item;
                                     }
                                 }
                             }
 
-                            if (found3 == null) found3 = agvGroup.FirstOrDefault();
+                            if (earliestEntry == null) earliestEntry = agvGroup.FirstOrDefault();
 
-                            var item_CurRouteItem = found3.Value.CachedRouteItem;
+                            var item_CurRouteItem = earliestEntry.Value.CachedRouteItem;
 
                             _curRouteItem = cacheRouteItem == null ? item_CurRouteItem : cacheRouteItem;
 
-                            var _curRouteItemX = found3.Value.RouteItem;
-                            var ldx1 = _curRouteItemX;
+                            var _curRouteItemX = earliestEntry.Value.RouteItem;
+                            var stretchStart = _curRouteItemX;
 
                             // Same backward walk as in the collision-area case, but items match by
                             // equal Path instead of overlapping areas.
                             for (; _curRouteItemX != null; _curRouteItemX = _curRouteItemX.Prev())
                             {
                                 var idxA = 0;
-                                var same1 = false;
+                                var matched = false;
 
                                 while (_curRouteItem != null)
                                 {
@@ -391,7 +391,7 @@ namespace BradeZo.Model.Navigation
                                     if (_curRouteItemX.Path == _curRouteItem.Path)
                                     {
                                         cacheRouteItem = _curRouteItem;
-                                        same1 = true;
+                                        matched = true;
                                         break;
                                     }
 
@@ -399,23 +399,23 @@ namespace BradeZo.Model.Navigation
                                     idxA++;
                                 }
 
-                                if (!same1) break;
+                                if (!matched) break;
 
-                                ldx1 = _curRouteItemX;
+                                stretchStart = _curRouteItemX;
                             }
 
-                            if (ldx1 != null)
+                            if (stretchStart != null)
                             {
-                                var minIdx34 = 0;
+                                var stretchStartIdx = 0;
 
                                 // Steps back one more item so minIdxSLock points just before the
                                 // shared stretch. A stretch starting at the first route item gives
                                 // 0, and a stretch starting at index 5 gives 4.
-                                ldx1 = ldx1.Prev();
-                                if (ldx1 == null) minIdx34 = 0;
-                                else minIdx34 = route.Routes.IndexOf(ldx1);
+                                stretchStart = stretchStart.Prev();
+                                if (stretchStart == null) stretchStartIdx = 0;
+                                else stretchStartIdx = route.Routes.IndexOf(stretchStart);
 
-                                minIdxSLock = minIdx34 < minIdxSLock ? minIdx34 : minIdxSLock;
+                                minIdxSLock = stretchStartIdx < minIdxSLock ? stretchStartIdx : minIdxSLock;
                             }
                         }
                     }
@@ -821,7 +821,7 @@ namespace BradeZo.Model.Navigation
                 if (route.VirtualAreaLockPriority == -1)
                     route.VirtualAreaLockPriority = AreaLockHelper.GetAreaLockIndex();
 
-                List<IAreaLockCollection> stickCollections1 = new List<IAreaLockCollection>();
+                List<IAreaLockCollection> previousCollections = new List<IAreaLockCollection>();
 
                 if (Global.Instance.EnableCollisionArea)
                 {
@@ -830,7 +830,7 @@ namespace BradeZo.Model.Navigation
                     var thisAreaCollections = VirtualAreaLockCollections.Where(x => x != null && x.Agv == route.Agv)
                     .ToList();
 
-                    stickCollections1.AddRange(thisAreaCollections);
+                    previousCollections.AddRange(thisAreaCollections);
 
                     foreach (var item in thisAreaCollections)
                     {
@@ -850,7 +850,7 @@ namespace BradeZo.Model.Navigation
 
                 // Removes only the snapshot, so locks created by VirtualAreaCollisionLock above
                 // stay registered.
-                VirtualAreaLockCollections.RemoveRange(stickCollections1);
+                VirtualAreaLockCollections.RemoveRange(previousCollections);
             }
         }
     }

@@ -68,9 +68,9 @@ namespace BradeZo.Model.Navigation {
         public static List<long> GetCacheValue(this List<(int row, int column)> areas) {
             var l = new List<long>();
             foreach (var item in areas) {
-                long l2 = (uint)item.column;
-                l2 |= (long)item.row << 32;
-                l.AddSortedAsHash(l2);
+                long key = (uint)item.column;
+                key |= (long)item.row << 32;
+                l.AddSortedAsHash(key);
             }
             return l;
         }

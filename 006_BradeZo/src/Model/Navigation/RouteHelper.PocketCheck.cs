@@ -119,8 +119,8 @@ namespace BradeZo.Model.Navigation
                     {
                         if ((inPocket) && agv.Location?.OnMarkPoint?.RelationSta?.BelongPocketLines?.Where(x => !(x is IPassageWays))?.Intersect(outStation.BelongPocketLines.Where(x => !(x is IPassageWays)))?.Any() == true)
                         {
-                            int idx1 = pocketLines.OrderStations.IndexOf(routeItem.InStation);
-                            int idx2 = pocketLines.OrderStations.IndexOf(routeItem.OutStation);
+                            int inIdx = pocketLines.OrderStations.IndexOf(routeItem.InStation);
+                            int outIdx = pocketLines.OrderStations.IndexOf(routeItem.OutStation);
 
                             // When both end stations have exactly one path, this vehicle is
                             // skipped.
@@ -131,7 +131,7 @@ namespace BradeZo.Model.Navigation
                             }
                             // Only reverse travel through the pocket is handled; the forward
                             // direction is skipped.
-                            if (idx1 < idx2)
+                            if (inIdx < outIdx)
                             {
                                 //跳过顺向口袋操作
                                 continue;
@@ -149,7 +149,7 @@ namespace BradeZo.Model.Navigation
                                 var backAgvCount = 0;//前方AGV情况
                                 var stationAfter = 0;//口袋出入口之后站点
                                 var backOnPath = pocketLines.OrderStations.Where(
-                                    x => pocketLines.OrderStations.IndexOf(x) <= idx1 &&
+                                    x => pocketLines.OrderStations.IndexOf(x) <= inIdx &&
                                       x.AgvOns?.Count > 0).SelectMany(x => x.AgvOns)?.Where(x => x != agv)?.ToList();
                                 if (targetIdx != -1)
                                 {

@@ -110,14 +110,14 @@ namespace BradeZo.Model.Navigation
 
                     // Only the first takeover area on the OutStation is tested. The vehicle may
                     // not enter it until it is listed in HitAgvs.
-                    var controlArea2 = routeItem.OutStation.ControlAreas.FirstOrDefault(t => t.RoadRule == EnumRoadRule.接管路径);
-                    if (controlArea2 != null)
+                    var takeoverArea = routeItem.OutStation.ControlAreas.FirstOrDefault(t => t.RoadRule == EnumRoadRule.接管路径);
+                    if (takeoverArea != null)
                     {
-                        if (!controlArea2.HitAgvs.Contains(sth.agv))
+                        if (!takeoverArea.HitAgvs.Contains(sth.agv))
                         {
                             return sth.reason.SetSuppose(Suppose.ByControlArea)
                                 .SetPath(routeItem?.Path)
-                                .SetControlArea(controlArea2)
+                                .SetControlArea(takeoverArea)
                                 .SetRouteItem(routeItem)
                                 .SetLastCanRouteStation(routeItem.InStation).Result();
                         }

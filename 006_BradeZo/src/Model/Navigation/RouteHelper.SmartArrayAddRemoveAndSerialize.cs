@@ -198,15 +198,15 @@ namespace BradeZo.Model.Navigation
                 if (args.GetInterfaces().Contains(typeof(DalmeTo.ISerialize)))
                 {
                     var r = new Newtonsoft.Json.Linq.JObject();
-                    var r1 = new Newtonsoft.Json.Linq.JArray();
+                    var itemsArray = new Newtonsoft.Json.Linq.JArray();
                     var a = this.Cast<DalmeTo.ISerialize>();
                     foreach (var c in a)
                     {
-                        r1.Add(c.Serialize());
+                        itemsArray.Add(c.Serialize());
                     }
                     // The array is keyed by the element type's short Name, which Deserialize reads
                     // back.
-                    r.Add(new Newtonsoft.Json.Linq.JProperty(args.Name, r1));
+                    r.Add(new Newtonsoft.Json.Linq.JProperty(args.Name, itemsArray));
                     return r;
                 }
                 return null;

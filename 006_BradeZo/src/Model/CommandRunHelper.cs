@@ -46,9 +46,9 @@ namespace BradeZo.Model
                     var joCargo = GetCargoJObject(cargo);
                     jaChild.Add(joCargo);
                 }
-                else if (child is IContainer container1)
+                else if (child is IContainer childContainer)
                 {
-                    var joContainer = GetContainerJObject(container1);
+                    var joContainer = GetContainerJObject(childContainer);
                     jaChild.Add(joContainer);
                 }
             }

@@ -869,9 +869,9 @@ namespace BradeZo.Model
             test.AddFeature(FeatureEnum.Length, 1, 2, 0);
 
             byte[] bytes = test.Generate();
-            FrameMaker test2 = test.TryParse(bytes);
-            int startMark = test2["loop"].Index(0)["startMark"].Get<int>();
-            byte[] bytes2 = test2.Generate();
+            FrameMaker parsed = test.TryParse(bytes);
+            int startMark = parsed["loop"].Index(0)["startMark"].Get<int>();
+            byte[] regenerated = parsed.Generate();
         }
     }
 

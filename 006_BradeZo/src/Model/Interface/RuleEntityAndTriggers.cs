@@ -446,15 +446,15 @@ namespace BradeZo.Model.Interface
             clone.Function=this.Function;
             this.Inputs.IOs.Foreach((io) =>
             {
-                var clone1 = io.Clone();
-                clone1.CloneFrom = io as RuleTriggerIO;
-                clone.Inputs.Add(clone1);
+                var ioClone = io.Clone();
+                ioClone.CloneFrom = io as RuleTriggerIO;
+                clone.Inputs.Add(ioClone);
             });
             this.Outputs.IOs.Foreach((io)=>
             {
-                var clone1 = io.Clone();
-                clone1.CloneFrom = io as RuleTriggerIO;
-                clone.Outputs.Add(clone1);
+                var ioClone = io.Clone();
+                ioClone.CloneFrom = io as RuleTriggerIO;
+                clone.Outputs.Add(ioClone);
             });
             return clone;
         }
@@ -642,15 +642,15 @@ namespace BradeZo.Model.Interface
             clone.Outputs.Parent= clone;
             this.Inputs.IOs.Foreach((io) =>
             {
-                var clone1 = io.Clone();
-                clone1.CloneFrom = io as RuleTriggerIO;
-                clone.Inputs.Add(clone1);
+                var ioClone = io.Clone();
+                ioClone.CloneFrom = io as RuleTriggerIO;
+                clone.Inputs.Add(ioClone);
             });
             this.Outputs.IOs.Foreach((io) =>
             {
-                var clone1 = io.Clone();
-                clone1.CloneFrom = io as RuleTriggerIO;
-                clone.Outputs.Add(clone1);
+                var ioClone = io.Clone();
+                ioClone.CloneFrom = io as RuleTriggerIO;
+                clone.Outputs.Add(ioClone);
             });
             return clone;
         }

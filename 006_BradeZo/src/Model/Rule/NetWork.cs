@@ -148,12 +148,12 @@ namespace BradeZo.Model.Rule
                                 io.PendingValid = true;
                             io.PendingValid = false;
                         }
-                        foreach (IRuleTriggerIO io1 in first is RuleTriggerIOInput ? item.Outputs.IOs : item.Inputs.IOs)
+                        foreach (IRuleTriggerIO candidate in first is RuleTriggerIOInput ? item.Outputs.IOs : item.Inputs.IOs)
                         {
-                            if (io1 == first)
-                                io1.PendingValid = true;
-                            bool valid = View.Rule.RuleTriggerCanvas.ConnectionValidCheck(first, io1);
-                            io1.PendingValid = valid;
+                            if (candidate == first)
+                                candidate.PendingValid = true;
+                            bool valid = View.Rule.RuleTriggerCanvas.ConnectionValidCheck(first, candidate);
+                            candidate.PendingValid = valid;
                         }
                     }
                     // Set after the loops, which marked the start point false along with the rest

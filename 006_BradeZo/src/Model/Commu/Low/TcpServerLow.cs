@@ -132,20 +132,20 @@ namespace BradeZo.Model.Commu.Low
                 }
                 else
                 {
-                    Session session1 = new Session(client);
-                    Sessions.Add(session1);
+                    Session newSession = new Session(client);
+                    Sessions.Add(newSession);
                     clientCnt++;
                     try
                     {
                         // Errors starting the receive are ignored. The session stays listed and
                         // the connect event still fires.
-                        client.BeginReceive(session1.RecvBuf, 0, session1.RecvBuf.Length, SocketFlags.None, new AsyncCallback(this.ReceiveDataCallback), client);
+                        client.BeginReceive(newSession.RecvBuf, 0, newSession.RecvBuf.Length, SocketFlags.None, new AsyncCallback(this.ReceiveDataCallback), client);
                     }
                     catch (Exception ex)
                     {
                     }
-                    ClientConnecttedEvent?.Invoke(this, new ClientConnecttedEventArgs(session1.RemoteIP, session1.RemotePort));
-                    SLogHelper.SLogCreate($"Tcp服务器接收到新连接 IP:{session1.RemoteEndPoint.ToString()}", SLogTypeEnum.Info, SLogSourceEnum.Commu);
+                    ClientConnecttedEvent?.Invoke(this, new ClientConnecttedEventArgs(newSession.RemoteIP, newSession.RemotePort));
+                    SLogHelper.SLogCreate($"Tcp服务器接收到新连接 IP:{newSession.RemoteEndPoint.ToString()}", SLogTypeEnum.Info, SLogSourceEnum.Commu);
                 }
             }
             catch

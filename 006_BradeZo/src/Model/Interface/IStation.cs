@@ -425,12 +425,12 @@ namespace BradeZo.Model.Interface
 
             canvas.Restore();
 
-            var nd1 = DrawingAsset.ConvertPoint(center);
+            var skCenter = DrawingAsset.ConvertPoint(center);
             // box is built from the converted center, so it is already in screen units. The
             // canvas.Scale below still shrinks it with the rest of the path.
             float rx = (float)DrawingAsset.ConvertWithScale(radius - 3);
             float ry = (float)DrawingAsset.ConvertWithScale(radius - 3);
-            SKRect box = new SKRect(nd1.X - rx, nd1.Y - ry, nd1.X + rx, nd1.Y + ry);
+            SKRect box = new SKRect(skCenter.X - rx, skCenter.Y - ry, skCenter.X + rx, skCenter.Y + ry);
 
             // package
             using (var path = new SKPath())
@@ -495,10 +495,10 @@ namespace BradeZo.Model.Interface
 
             canvas.Restore();
 
-            var nd1 = DrawingAsset.ConvertPoint(center);
+            var skCenter = DrawingAsset.ConvertPoint(center);
             float rx = (float)DrawingAsset.ConvertWithScale(radius - 3);
             float ry = (float)DrawingAsset.ConvertWithScale(radius - 3);
-            SKRect box = new SKRect(nd1.X - rx, nd1.Y - ry, nd1.X + rx, nd1.Y + ry);
+            SKRect box = new SKRect(skCenter.X - rx, skCenter.Y - ry, skCenter.X + rx, skCenter.Y + ry);
 
             // package
             using (var path = new SKPath())
@@ -548,10 +548,10 @@ namespace BradeZo.Model.Interface
 
             canvas.Restore();
 
-            var nd1 = DrawingAsset.ConvertPoint(center);
+            var skCenter = DrawingAsset.ConvertPoint(center);
             float rx = (float)DrawingAsset.ConvertWithScale(radius - 3);
             float ry = (float)DrawingAsset.ConvertWithScale(radius - 3);
-            SKRect box = new SKRect(nd1.X - rx, nd1.Y - ry, nd1.X + rx, nd1.Y + ry);
+            SKRect box = new SKRect(skCenter.X - rx, skCenter.Y - ry, skCenter.X + rx, skCenter.Y + ry);
 
             // package
             using (var path = new SKPath())

@@ -282,8 +282,8 @@ namespace BradeZo.Model
         public static void Test()
         {
 
-            var m1 = new StateMachine("测试状态机", true);
-            m1.Add("状态1", paras =>
+            var testMachine = new StateMachine("测试状态机", true);
+            testMachine.Add("状态1", paras =>
             {
                 paras["参数1"] = 5;
                 paras["参数2"] = 6;
@@ -299,10 +299,10 @@ namespace BradeZo.Model
             {
                 var p2 = state["参数1"].ToObject<string>();
             });
-            m1.Active("状态1");
+            testMachine.Active("状态1");
 
             // TaskId does not exist yet, so this call appends a new parameter.
-            m1["状态1"]["TaskId"] = 5;
+            testMachine["状态1"]["TaskId"] = 5;
         }
     }
 }

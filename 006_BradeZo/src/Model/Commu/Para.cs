@@ -301,7 +301,7 @@ namespace BradeZo.Model.Commu
                     obj = Activator.CreateInstance(GenericType) as System.Collections.IEnumerable;
                     if (jarr.Count != 0)
                     {
-                        var m1 = GenericType.GetMethod("Add");
+                        var addMethod = GenericType.GetMethod("Add");
                         PropertyInfo cntPI = GenericType.GetProperty("Count", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                         foreach (var jitem in jarr)
                         {
@@ -314,9 +314,9 @@ namespace BradeZo.Model.Commu
                                 {
                                     try
                                     {
-                                        if (m1 != null)
+                                        if (addMethod != null)
                                         {
-                                            m1.Invoke(obj, new object[] { val });
+                                            addMethod.Invoke(obj, new object[] { val });
                                         }
                                     }
                                     catch { }
@@ -347,8 +347,8 @@ namespace BradeZo.Model.Commu
                     var obj = Activator.CreateInstance(GenericType);
                     if (obj != null)
                     {
-                        var m1 = GenericType.GetMethod("Add");
-                        if (m1 != null)
+                        var addMethod = GenericType.GetMethod("Add");
+                        if (addMethod != null)
                         {
                             if (jarr.Count != 0)
                             {
@@ -356,7 +356,7 @@ namespace BradeZo.Model.Commu
                                 {
                                     DevWithIpInfo temp = new DevWithIpInfo();
                                     temp.Deserialize(null, jitem as JObject);
-                                    m1.Invoke(obj, new object[] { temp });
+                                    addMethod.Invoke(obj, new object[] { temp });
                                 }
                             }
                             SetValue(obj);

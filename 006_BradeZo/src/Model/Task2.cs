@@ -477,7 +477,7 @@ namespace BradeZo.Model
                                     if (API.IsEmpty(FromSta.CargoAreas))
                                     {
                                         Random random = new Random();
-                                        Random random2 = new Random();
+                                        Random countRandom = new Random();
                                         Global.SafeListObserverable<CargoInfo> source = CargoInfoCollection.Instance.CargoInfos;
                                         var cargoArea = FromSta.CargoAreas.FirstOrDefault();
                                         var tray = API.ContainerPlace(cargoArea, "电动车托盘");
@@ -487,9 +487,9 @@ namespace BradeZo.Model
                                             int rdInt = random.Next(source.Count);
                                             // The upper bound is exclusive, so the count is 0 to
                                             // 5.
-                                            int rdInt2 = random2.Next(0, 6);
+                                            int cargoCount = countRandom.Next(0, 6);
                                             var cargo = source[rdInt];
-                                            API.CargoPlace(tray, cargo.Name, rdInt2);
+                                            API.CargoPlace(tray, cargo.Name, cargoCount);
                                         }
                                     }
                                     foreach (var fromArea in FromSta.CargoAreas)

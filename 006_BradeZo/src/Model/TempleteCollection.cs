@@ -347,8 +347,8 @@ namespace BradeZo.Model
                 var subGroupView = view as ISGroupView;
                 if (subGroupView != null)
                 {
-                    var jarr2 = FromInner(subGroupView);
-                    jarr.AddRange(jarr2);
+                    var subGroupItems = FromInner(subGroupView);
+                    jarr.AddRange(subGroupItems);
                 }
 
                 var jobjtmp = new JObject();

@@ -258,12 +258,12 @@ namespace BradeZo.Model.TaskInfo
         public static void DeleteTask(Task task)
         {
             var list = Directory.GetFiles(TaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
-            var list1 = Directory.GetFiles(SystemTaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
+            var systemTaskFiles = Directory.GetFiles(SystemTaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
 
-            list.AddRange(list1);
-            var list2 = list.Select(x => Path.GetFileNameWithoutExtension(x)).ToList();
+            list.AddRange(systemTaskFiles);
+            var taskNames = list.Select(x => Path.GetFileNameWithoutExtension(x)).ToList();
 
-            if (list2.Contains(task.Name))
+            if (taskNames.Contains(task.Name))
             {
                 var path = list.Where(x => Path.GetFileNameWithoutExtension(x) == task.Name).FirstOrDefault();
                 File.Delete(path);
@@ -324,10 +324,10 @@ namespace BradeZo.Model.TaskInfo
             if (!Directory.Exists(SystemTaskDirectory)) Directory.CreateDirectory(SystemTaskDirectory);
 
             var list = Directory.GetFiles(TaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
-            var list1 = Directory.GetFiles(SystemTaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
+            var systemTaskFiles = Directory.GetFiles(SystemTaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
 
-            list.AddRange(list1);
-            var list2 = list.Select(x => Path.GetFileNameWithoutExtension(x)).ToList();
+            list.AddRange(systemTaskFiles);
+            var taskNames = list.Select(x => Path.GetFileNameWithoutExtension(x)).ToList();
 
             File.WriteAllText(TaskDirectory + Path.DirectorySeparatorChar + name + ".task", text);
             task.Compile();
@@ -351,9 +351,9 @@ namespace BradeZo.Model.TaskInfo
             if (!Directory.Exists(SystemTaskDirectory)) Directory.CreateDirectory(SystemTaskDirectory);
 
             var list = Directory.GetFiles(TaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
-            var list1 = Directory.GetFiles(SystemTaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
+            var systemTaskFiles = Directory.GetFiles(SystemTaskDirectory, "*.task", SearchOption.AllDirectories).ToList();
 
-            list.AddRange(list1);
+            list.AddRange(systemTaskFiles);
 
             foreach (var path in list)
             {

@@ -49,22 +49,22 @@ namespace BradeZo.Model.Simulator.Commu
                         serverPort = Stream.StreamHelper.GetValidFreePort();
                         clientPort = Stream.StreamHelper.GetValidFreePort();
         
-                        var server1 = new Model.Commu.Stream.Udp();
-                        server1.ProtocolScript = commuMedia.ProtocolScript;
-                        server1.Paras.Get<string>("远端服务器IP").SetValue("127.0.0.1");
-                        server1.Paras.Get<int>("远端服务器端口").SetValue(clientPort);
-                        server1.Paras.Get<string>("本地服务器IP").SetValue("127.0.0.1");
-                        server1.Paras.Get<int>("本地服务器端口").SetValue(serverPort);
-                        server1.Name = CommuOwner.ShowText + "虚拟服务器";
-                        server1.IsSimulator = true;
-                        server1.Dev = new DevWithIpInfo()
+                        var virtualServer = new Model.Commu.Stream.Udp();
+                        virtualServer.ProtocolScript = commuMedia.ProtocolScript;
+                        virtualServer.Paras.Get<string>("远端服务器IP").SetValue("127.0.0.1");
+                        virtualServer.Paras.Get<int>("远端服务器端口").SetValue(clientPort);
+                        virtualServer.Paras.Get<string>("本地服务器IP").SetValue("127.0.0.1");
+                        virtualServer.Paras.Get<int>("本地服务器端口").SetValue(serverPort);
+                        virtualServer.Name = CommuOwner.ShowText + "虚拟服务器";
+                        virtualServer.IsSimulator = true;
+                        virtualServer.Dev = new DevWithIpInfo()
                         {
                             Dev = CommuOwner,
                             Connectted = true,
    
                         };
-                        Global.Instance.AllCommus.Add(server1);
-                        target = server1;
+                        Global.Instance.AllCommus.Add(virtualServer);
+                        target = virtualServer;
                     }
                     else
                     {

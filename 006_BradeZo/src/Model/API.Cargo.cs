@@ -273,15 +273,15 @@ namespace BradeZo.Model
             allCargos.AddRange(area.Children.ToList());
             // Iterates a copy, so the loop is unaffected if the removal calls change
             // area.Children.
-            foreach (var container in area.Children.ToList())
+            foreach (var child in area.Children.ToList())
             {
-                if (container is ICargo cargo)
+                if (child is ICargo cargo)
                 {
                     CargoInfoCollection.Instance.CargoRemove(cargo as Cargo, area);
                 }
-                else if (container is IContainer container1)
+                else if (child is IContainer childContainer)
                 {
-                    CargoInfoCollection.Instance.ContainerRemove(container1 as Container, area, false);
+                    CargoInfoCollection.Instance.ContainerRemove(childContainer as Container, area, false);
                 }
             }
             area.Children.Clear();
@@ -500,11 +500,11 @@ namespace BradeZo.Model
                 {
                     allCargos.Add(cargo);
                 }
-                else if (child is IContainer container1)
+                else if (child is IContainer childContainer)
                 {
-                    allCargos.Add(container1);
+                    allCargos.Add(childContainer);
 
-                    GetAllChildren(container1, ref allCargos);
+                    GetAllChildren(childContainer, ref allCargos);
                 }
             }
         }
@@ -627,15 +627,15 @@ namespace BradeZo.Model
             {
                 // 集装箱中的载具状态清空
                 var children = container.Children.ToList();
-                foreach (var child1 in children)
+                foreach (var child in children)
                 {
-                    if (child1 is ICargo cargo1)
+                    if (child is ICargo cargo)
                     {
-                        container.CargoTake(cargo1.Info, cargo1.Quanlity);
+                        container.CargoTake(cargo.Info, cargo.Quanlity);
                     }
-                    else if (child1 is IContainer container1)
+                    else if (child is IContainer childContainer)
                     {
-                        container.ContainerTake(container1.Info as ContainerInfo);
+                        container.ContainerTake(childContainer.Info as ContainerInfo);
                     }
                 }
 
@@ -698,8 +698,8 @@ namespace BradeZo.Model
             // match itself. Null when nothing matches.
             owner.CargoAreas.Foreach(area =>
             {
-                var a = area.Contains(name);
-                if (a != null)
+                var match = area.Contains(name);
+                if (match != null)
                 {
                     ret = area;
                     found = true;
@@ -743,10 +743,10 @@ namespace BradeZo.Model
                         found = true;
                         return true;
                     }
-                    var a = container.Contains(name);
-                    if (a != null)
+                    var match = container.Contains(name);
+                    if (match != null)
                     {
-                        ret = a;
+                        ret = match;
                         found = true;
                         return true;
                     }
@@ -776,18 +776,18 @@ namespace BradeZo.Model
                         return true;
                     }
                 }
-                else if (child is IContainer container1)
+                else if (child is IContainer childContainer)
                 {
-                    if (container1.Name == name)
+                    if (childContainer.Name == name)
                     {
-                        ret = container1;
+                        ret = childContainer;
                         found = true;
                         return true;
                     }
-                    var a = container1.Contains(name);
-                    if (a != null)
+                    var match = childContainer.Contains(name);
+                    if (match != null)
                     {
-                        ret = a;
+                        ret = match;
                         found = true;
                         return true;
                     }
@@ -876,8 +876,7 @@ namespace BradeZo.Model
         public static ICargoInfo GetCargoInfo(this string name)
         {
             // Exact, case-sensitive match, null when absent.
-            var c = CargoInfoCollection.Instance.CargoInfos.Where(x => x.Name == name).FirstOrDefault();
-            return c;
+            return CargoInfoCollection.Instance.CargoInfos.Where(x => x.Name == name).FirstOrDefault();
         }
 
         /// <summary>
@@ -887,8 +886,7 @@ namespace BradeZo.Model
         /// <returns>集装箱信息</returns>
         public static IContainerInfo GetContainerInfo(this string name)
         {
-            var c = CargoInfoCollection.Instance.ContainerInfos.Where(x => x.Name == name).FirstOrDefault();
-            return c;
+            return CargoInfoCollection.Instance.ContainerInfos.Where(x => x.Name == name).FirstOrDefault();
         }
 
         /// <summary>

@@ -199,10 +199,10 @@ namespace BradeZo.Model.Navigation
                 {
                     var r = new Newtonsoft.Json.Linq.JObject();
                     var itemsArray = new Newtonsoft.Json.Linq.JArray();
-                    var a = this.Cast<DalmeTo.ISerialize>();
-                    foreach (var c in a)
+                    var elements = this.Cast<DalmeTo.ISerialize>();
+                    foreach (var element in elements)
                     {
-                        itemsArray.Add(c.Serialize());
+                        itemsArray.Add(element.Serialize());
                     }
                     // The array is keyed by the element type's short Name, which Deserialize reads
                     // back.
@@ -226,30 +226,30 @@ namespace BradeZo.Model.Navigation
                 {
                     if (jobj[args.Name] != null)
                     {
-                        var a = jobj[args.Name] as Newtonsoft.Json.Linq.JArray;
-                        foreach (var b in a)
+                        var entries = jobj[args.Name] as Newtonsoft.Json.Linq.JArray;
+                        foreach (var entry in entries)
                         {
                             if (hasinterface)
                             {
                                 // For interface element types, each entry's Type string selects
                                 // the concrete class; args is not reset per entry, so an entry
                                 // without Type reuses the previous type.
-                                if (b["Type"] != null)
+                                if (entry["Type"] != null)
                                 {
-                                    var resolved = Type.GetType(b["Type"].ToString());
+                                    var resolved = Type.GetType(entry["Type"].ToString());
                                     if (resolved != null && !(elementType.IsAssignableFrom(resolved) && typeof(DalmeTo.ISerialize).IsAssignableFrom(resolved)))
                                         continue;
                                     args = resolved;
                                 }
                             }
                             // Activator.CreateInstance needs a public parameterless constructor.
-                            var c = Activator.CreateInstance(args);
-                            (c as DalmeTo.ISerialize).Deserialize(this, b as Newtonsoft.Json.Linq.JObject);
+                            var element = Activator.CreateInstance(args);
+                            (element as DalmeTo.ISerialize).Deserialize(this, entry as Newtonsoft.Json.Linq.JObject);
                             // A failing cast or Add drops the entry silently.
                             try
                             {
-                                if (!Contains((T)c))
-                                    Add((T)c);
+                                if (!Contains((T)element))
+                                    Add((T)element);
                             }
                             catch { }
                         }

@@ -1472,11 +1472,11 @@ namespace BradeZo.Model
                 && x.Port == port);
             if (exist != null)
             {
-                var b = await exist.SendAsync(data, length, default);
+                var sent = await exist.SendAsync(data, length, default);
                 // This try covers the callbacks, not the awaited send.
                 try
                 {
-                    if (b)
+                    if (sent)
                     {
                         sendCallback?.Invoke();
                     }

@@ -255,8 +255,8 @@ namespace BradeZo.Model
         {
             // Every entry in SGroups is expected to have an SGroupView as its View; any other view
             // type makes the cast null and reading Name then throws.
-            var a = SGroups.Where(x => (x.View as Viewer.View.SGroupView)!.Name == name).FirstOrDefault();
-            return a?.View as Viewer.View.SGroupView;
+            var group = SGroups.Where(x => (x.View as Viewer.View.SGroupView)!.Name == name).FirstOrDefault();
+            return group?.View as Viewer.View.SGroupView;
         }
 
         public Items.IDoor? GetDoor(string name)

@@ -155,9 +155,9 @@ namespace BradeZo.Model
         /// </summary>
         public void Add(DotInfo dot)
         {
-            var c = dot?.BelongDot?.View as CircleDotView;
-            if(c != null)
-                c.NameChanged += Viewer_NameChanged;
+            var circleView = dot?.BelongDot?.View as CircleDotView;
+            if(circleView != null)
+                circleView.NameChanged += Viewer_NameChanged;
             Dots.Add(dot);
         }
 
@@ -173,9 +173,9 @@ namespace BradeZo.Model
 
         public void Remove(DotInfo dot)
         {
-            var c = dot?.BelongDot?.View as CircleDotView;
-            if (c != null)
-                c.NameChanged -= Viewer_NameChanged;
+            var circleView = dot?.BelongDot?.View as CircleDotView;
+            if (circleView != null)
+                circleView.NameChanged -= Viewer_NameChanged;
             Dots.Remove(dot);
         }
 

@@ -188,7 +188,7 @@ public partial class Global : INotifyPropertyChanged, IDisposable, ITaskOwner, I
     /// <summary>
     /// 500 ms delay task shared by this class.
     /// </summary>
-    private DelayTask delayTask2 = new DelayTask(500, true);
+    private DelayTask delayTask = new DelayTask(500, true);
     #region PC脚本相关
     public bool NeedRefreshScripts { get; set; } = false;
     #endregion 

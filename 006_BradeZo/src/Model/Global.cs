@@ -228,9 +228,9 @@ namespace BradeZo.Model
 
         public void DistinctSS()
         {
-            // This runs through delayTask2, not inline. SimpleSerializes is then replaced by a new
+            // This runs through delayTask, not inline. SimpleSerializes is then replaced by a new
             // list, so references held to the old list do not see the result.
-            delayTask2.Action(() =>
+            delayTask.Action(() =>
             {
                 SimpleSerializes = SimpleSerializes.Distinct().ToSafeList();
             });

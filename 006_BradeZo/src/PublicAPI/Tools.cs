@@ -876,19 +876,19 @@ namespace BradeZo.PublicAPI
                 {
                     dp.SecondKeyPropertyName = "Index";
                     dp.DicListKeyStringValue = record.IdxKey;
-                    if (record.OperateObj is DPInterface dp0)
+                    if (record.OperateObj is DPInterface dpObj)
                     {
                         dp.SecondValueInt = 0;
                         dp.SecondValueDouble = 0;
-                        dp.SecondValueString = string.Format("'GUID:{0}'", dp0.GUID);
+                        dp.SecondValueString = string.Format("'GUID:{0}'", dpObj.GUID);
                     }
                     else
                     {
                         DP.toJson(record.OperateObj.GetType(), dp.DicListValTypeEnum, record.OperateObj
-                                , out int ints, out double doubles, out string strings);
-                        dp.SecondValueInt = ints;
-                        dp.SecondValueDouble = doubles;
-                        dp.SecondValueString = strings;
+                                , out int valueInt, out double valueDouble, out string valueString);
+                        dp.SecondValueInt = valueInt;
+                        dp.SecondValueDouble = valueDouble;
+                        dp.SecondValueString = valueString;
                     }
                 }
                 else if (record.OcType == DPStruct.OCTypeEnum.Dictionary)
@@ -911,11 +911,11 @@ namespace BradeZo.PublicAPI
                         else
                         {
                             DP.toJson(keyPropertyInfo.PropertyType, dp.DicListKeyValTypeEnum, key
-                                , out int int_0, out double double_0, out string string_0);
+                                , out int keyInt, out double keyDouble, out string keyString);
                             dp.SecondKeyPropertyName = "Json";
-                            dp.DicListKeyIntValue = int_0;
-                            dp.DicListKeyDoubleValue = double_0;
-                            dp.DicListKeyStringValue = string_0;
+                            dp.DicListKeyIntValue = keyInt;
+                            dp.DicListKeyDoubleValue = keyDouble;
+                            dp.DicListKeyStringValue = keyString;
                         }
                         if (value is DPInterface)
                         {
@@ -926,10 +926,10 @@ namespace BradeZo.PublicAPI
                         else
                         {
                             DP.toJson(valuePropertyInfo.PropertyType, dp.DicListValTypeEnum, value
-                                , out int int_0, out double double_0, out string string_0);
-                            dp.SecondValueInt = int_0;
-                            dp.SecondValueDouble = double_0;
-                            dp.SecondValueString = string_0;
+                                , out int valueInt, out double valueDouble, out string valueString);
+                            dp.SecondValueInt = valueInt;
+                            dp.SecondValueDouble = valueDouble;
+                            dp.SecondValueString = valueString;
                         }
                     }
                     else

@@ -434,10 +434,10 @@ namespace BradeZo.PublicAPI
                                 if (preType.GetInterfaces().Contains(typeof(DPInterface)) || preType.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(DPInterface)))
                                 {
                                     long guid = Convert.ToInt64(item["SecondValueInt"].ToString());
-                                    object dp1 = GetObjFromGUID(guid);
-                                    if (dp1 != null)
+                                    object foundObj = GetObjFromGUID(guid);
+                                    if (foundObj != null)
                                     {
-                                        retObj = dp1;
+                                        retObj = foundObj;
                                     }
                                 }
                                 else
@@ -523,10 +523,10 @@ namespace BradeZo.PublicAPI
                                 string tstring = item["DicListKeyIntValue"].ToString();
                                 if (tstring == null || tstring == "") return false;
                                 long guid = Convert.ToInt64(item["DicListKeyIntValue"].ToString());
-                                object dp1 = GetObjFromGUID(guid);
-                                if (dp1 != null)
+                                object foundObj = GetObjFromGUID(guid);
+                                if (foundObj != null)
                                 {
-                                    retObjKey = dp1;
+                                    retObjKey = foundObj;
                                 }
                                 else
                                 {
@@ -552,10 +552,10 @@ namespace BradeZo.PublicAPI
                             if (valueType.GetInterfaces().Contains(typeof(DPInterface)) || valueType.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(DPInterface)))
                             {
                                 long guid = Convert.ToInt64(item["SecondValueInt"].ToString());
-                                object dp1 = GetObjFromGUID(guid);
-                                if (dp1 != null)
+                                object foundObj = GetObjFromGUID(guid);
+                                if (foundObj != null)
                                 {
-                                    retObjValue = dp1;
+                                    retObjValue = foundObj;
                                 }
                                 else
                                 {

@@ -839,9 +839,9 @@ namespace BradeZo.PublicAPI
                     else if (type == QueryModeEnum.Between)
                     {
                         string vs = Tools.SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, value);
-                        var vs1 = vs.Split('/');
-                        var leftValue = vs1[0];
-                        var rightValue = vs1[1];
+                        var bounds = vs.Split('/');
+                        var leftValue = bounds[0];
+                        var rightValue = bounds[1];
                         if (leftValue != "")
                         {
                             if (rightValue == "")
@@ -1661,8 +1661,8 @@ namespace BradeZo.PublicAPI
         {
             if (record == null)
                 return null;
-            List<string> vs1 = new List<string>();
-            List<string> vs2 = new List<string>();
+            List<string> fieldNames = new List<string>();
+            List<string> fieldValues = new List<string>();
             foreach (var pair in record.FieldValuePair)
             {
                 var field = pair.Key;
@@ -1670,23 +1670,23 @@ namespace BradeZo.PublicAPI
                 dynamic curV = value.GetValue();
                 if (curV == null)
                     continue;
-                vs1.Add(string.Format("{0}", field.Name));
+                fieldNames.Add(string.Format("{0}", field.Name));
                 if (curV == null)
                 {
-                    vs2.Add(string.Format("{0}", Tools.SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, field.DefaultValue)));
+                    fieldValues.Add(string.Format("{0}", Tools.SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, field.DefaultValue)));
                 }
                 else
                 {
-                    vs2.Add(string.Format("{0}", Tools.SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, curV)));
+                    fieldValues.Add(string.Format("{0}", Tools.SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, curV)));
                 }
             }
 
             List<string> resCmdStrs = new List<string>();
-            for (int i = 0; i < vs1.Count; i++)
+            for (int i = 0; i < fieldNames.Count; i++)
             {
-                var item1 = vs1[i];
-                var item2 = vs2[i];
-                resCmdStrs.Add(string.Format("{0} = {1}", item1, item2));
+                var fieldName = fieldNames[i];
+                var fieldValue = fieldValues[i];
+                resCmdStrs.Add(string.Format("{0} = {1}", fieldName, fieldValue));
             }
             if (resCmdStrs.Count == 0)
                 return null;
@@ -1695,44 +1695,44 @@ namespace BradeZo.PublicAPI
         internal Tuple<string, string> GetFieldAndValueString(List<RecordType> records)
         {
             bool isPassColumn = false;
-            List<string> vs1 = new List<string>();
+            List<string> fieldNames = new List<string>();
             string fieldString = "";
-            List<List<string>> vs2 = new List<List<string>>();
+            List<List<string>> rows = new List<List<string>>();
             foreach (var record in records)
             {
                 // 一条条记录解析
-                List<string> vs2Single = new List<string>();
+                List<string> row = new List<string>();
                 foreach (var pair in record.FieldValuePair)
                 {
                     var field = pair.Key;
                     var value = pair.Value;
                     if (!isPassColumn)
                     { 
-                        vs1.Add(string.Format("'{0}'", field.Name));
+                        fieldNames.Add(string.Format("'{0}'", field.Name));
                     }
                     dynamic curV = value.GetValue();
 
                     if (curV == null)
                     {
-                        vs2Single.Add(string.Format("{0}", Tools.SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, field.DefaultValue)));
+                        row.Add(string.Format("{0}", Tools.SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, field.DefaultValue)));
                     }
                     else
                     {
-                        vs2Single.Add(string.Format("{0}", Tools.SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, curV)));
+                        row.Add(string.Format("{0}", Tools.SqlHelper.ConvertPropertyValueToDBValue(field.ObjType, curV)));
                     }
                 }
-                vs2.Add(vs2Single);
+                rows.Add(row);
                 isPassColumn = true;
             }
 
             // 统合列名
-            fieldString = "(" + string.Join(",", vs1) + ")";
+            fieldString = "(" + string.Join(",", fieldNames) + ")";
             // 统合数据库值
             List<string> valueList = new List<string>();
             // 逐条记录进行统合
-            foreach(var vs2item in vs2)
+            foreach(var row in rows)
             {
-                var value = "(" + string.Join(",", vs2item) + ")";
+                var value = "(" + string.Join(",", row) + ")";
                 valueList.Add(value);
             }
             string valueString = string.Join(",", valueList);
@@ -1894,16 +1894,16 @@ namespace BradeZo.PublicAPI
                             var records = keyValuePair.Value;
 
                             Tuple<string, string> tuple = GetFieldAndValueString(records);
-                            var t1 = tuple.Item1;
-                            var t2 = tuple.Item2;
-                            if (t1.Trim(new char[] { '(', ')', ',' }).Length == 0)
+                            var fieldString = tuple.Item1;
+                            var valueString = tuple.Item2;
+                            if (fieldString.Trim(new char[] { '(', ')', ',' }).Length == 0)
                                 return false;
-                            if (t2.Trim(new char[] { '(', ')', ',' }).Length == 0)
+                            if (valueString.Trim(new char[] { '(', ')', ',' }).Length == 0)
                                 return false;
 
                             using (SQLiteCommand cmd = conn.CreateCommand())
                             {
-                                cmd.CommandText = String.Format("insert or replace into {0} {1} values {2}", tableName, t1, t2);
+                                cmd.CommandText = String.Format("insert or replace into {0} {1} values {2}", tableName, fieldString, valueString);
                                 cmd.ExecuteNonQuery();
                             }
                         }

@@ -1023,7 +1023,7 @@ namespace BradeZo.PublicAPI
         {
             if (tableName == "")
                 return null;
-            List<Dictionary<string, object>> vs = new List<Dictionary<string, object>>();
+            List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             try
             {
                 using (SQLiteConnection conn = new SQLiteConnection(connBuilderString))
@@ -1066,12 +1066,12 @@ namespace BradeZo.PublicAPI
                             }
                             while (reader.Read())
                             {
-                                var vh = new Dictionary<string, object>();
+                                var row = new Dictionary<string, object>();
                                 for (int i = 0; i < reader.FieldCount; i++)
                                 {
-                                    vh.Add(reader.GetName(i), reader.GetValue(i));
+                                    row.Add(reader.GetName(i), reader.GetValue(i));
                                 }
-                                vs.Add(vh);
+                                rows.Add(row);
                             }
                             reader.Close();
                         }
@@ -1087,7 +1087,7 @@ namespace BradeZo.PublicAPI
             catch (Exception ex)
             {
             }
-            return vs;
+            return rows;
         }
         public List<Dictionary<string, object>> QueryTableLowLevel(string tableName, string queryStr, string sortStr = "", int startIdx = -1, int endIdx = -1)
         {
@@ -1096,7 +1096,7 @@ namespace BradeZo.PublicAPI
 
             if (!this.TableExist(tableName))
                 return null;
-            List<Dictionary<string, object>> vs = new List<Dictionary<string, object>>();
+            List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             try
             {
                 using (SQLiteConnection conn = new SQLiteConnection(connBuilderString))
@@ -1138,12 +1138,12 @@ namespace BradeZo.PublicAPI
                             }
                             while (reader.Read())
                             {
-                                var vh = new Dictionary<string, object>();
+                                var row = new Dictionary<string, object>();
                                 for (int i = 0; i < reader.FieldCount; i++)
                                 {
-                                    vh.Add(reader.GetName(i), reader.GetValue(i));
+                                    row.Add(reader.GetName(i), reader.GetValue(i));
                                 }
-                                vs.Add(vh);
+                                rows.Add(row);
                             }
                             reader.Close();
                         }
@@ -1159,13 +1159,13 @@ namespace BradeZo.PublicAPI
             catch (Exception ex)
             {
             }
-            return vs;
+            return rows;
         }
         public List<Dictionary<string, object>> QueryTableLowLevelQuery(string tableName, string queryStr)
         {
             if (tableName == "")
                 return null;
-            List<Dictionary<string, object>> vs = new List<Dictionary<string, object>>();
+            List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             try
             {
                 using (SQLiteConnection conn = new SQLiteConnection(connBuilderString))
@@ -1185,12 +1185,12 @@ namespace BradeZo.PublicAPI
                             }
                             while (reader.Read())
                             {
-                                var vh = new Dictionary<string, object>();
+                                var row = new Dictionary<string, object>();
                                 for (int i = 0; i < reader.FieldCount; i++)
                                 {
-                                    vh.Add(reader.GetName(i), reader.GetValue(i));
+                                    row.Add(reader.GetName(i), reader.GetValue(i));
                                 }
-                                vs.Add(vh);
+                                rows.Add(row);
                             }
                             reader.Close();
                         }
@@ -1206,13 +1206,13 @@ namespace BradeZo.PublicAPI
             catch (Exception ex)
             {
             }
-            return vs;
+            return rows;
         }
         public List<Dictionary<string, object>> QueryTableLowLevelLast(string tableName, string queryStr, string sort="", int limit = 1)
         {
             if (tableName == "")
                 return null;
-            List<Dictionary<string, object>> vs = new List<Dictionary<string, object>>();
+            List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             try
             {
                 using (SQLiteConnection conn = new SQLiteConnection(connBuilderString))
@@ -1243,12 +1243,12 @@ namespace BradeZo.PublicAPI
                             }
                             while (reader.Read())
                             {
-                                var vh = new Dictionary<string, object>();
+                                var row = new Dictionary<string, object>();
                                 for (int i = 0; i < reader.FieldCount; i++)
                                 {
-                                    vh.Add(reader.GetName(i), reader.GetValue(i));
+                                    row.Add(reader.GetName(i), reader.GetValue(i));
                                 }
-                                vs.Add(vh);
+                                rows.Add(row);
                             }
                             reader.Close();
                         }
@@ -1264,13 +1264,13 @@ namespace BradeZo.PublicAPI
             catch (Exception ex)
             {
             }
-            return vs;
+            return rows;
         }
         public List<Dictionary<string, object>> QueryTableLowLevelSort(string tableName, string queryStr,string sort = "", int startIdx = -1, int endIdx = -1)
         {
             if (tableName == "")
                 return null;
-            List<Dictionary<string, object>> vs = new List<Dictionary<string, object>>();
+            List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             try
             {
                 using (SQLiteConnection conn = new SQLiteConnection(connBuilderString))
@@ -1326,12 +1326,12 @@ namespace BradeZo.PublicAPI
                             }
                             while (reader.Read())
                             {
-                                var vh = new Dictionary<string, object>();
+                                var row = new Dictionary<string, object>();
                                 for (int i = 0; i < reader.FieldCount; i++)
                                 {
-                                    vh.Add(reader.GetName(i), reader.GetValue(i));
+                                    row.Add(reader.GetName(i), reader.GetValue(i));
                                 }
-                                vs.Add(vh);
+                                rows.Add(row);
                             }
                             reader.Close();
                         }
@@ -1347,7 +1347,7 @@ namespace BradeZo.PublicAPI
             catch (Exception ex)
             {
             }
-            return vs;
+            return rows;
         }
         // 条件检索数据表
         public List<Dictionary<string, object>> QueryTable(string tableName, List<Tuple<string,object,QueryModeEnum>> queryPara=null, DbOperate.QueryDirectionEnum direction = DbOperate.QueryDirectionEnum.Top2Bottom, int startIdx=-1, int endIdx = -1)

@@ -14,8 +14,7 @@ namespace BradeZo.PublicAPI.WebHttp
             // Missing session keys yield null, which is passed unchecked to GetAuthority.
             string UserName = req.HttpContext.Session.GetString("userName");
             string Password = req.HttpContext.Session.GetString("password");
-            AuthorityEntity aa = BradeZo.Model.Global.Instance.GetAuthority(UserName, Password);
-            return aa;
+            return BradeZo.Model.Global.Instance.GetAuthority(UserName, Password);
         }
     }
 }

@@ -761,12 +761,10 @@ namespace BradeZo.PublicAPI
                     conn.Open();
                     using (SQLiteCommand cmd = conn.CreateCommand())
                     {
-                        string sortStr0 = "";
-                        sortStr0 = sortStr;
                         if (queryStr == "")
-                            cmd.CommandText = String.Format("SELECT COUNT(*) FROM {0} {1}", tableName, sortStr0);
+                            cmd.CommandText = String.Format("SELECT COUNT(*) FROM {0} {1}", tableName, sortStr);
                         else
-                            cmd.CommandText = String.Format("SELECT COUNT(*) FROM {0} WHERE {1} {2}", tableName, queryStr, sortStr0);
+                            cmd.CommandText = String.Format("SELECT COUNT(*) FROM {0} WHERE {1} {2}", tableName, queryStr, sortStr);
 
                         SQLiteDataReader reader = null;
                         try
@@ -1034,7 +1032,7 @@ namespace BradeZo.PublicAPI
                         string sortStr = "";
                         if (direction == QueryDirectionEnum.Bottom2Top)
                             sortStr = "ORDER BY id DESC";
-                        string sortStr2 = "";
+                        string limitStr = "";
                         if(startIdx!=endIdx || startIdx != -1)
                         {
                             int limit = 0;
@@ -1042,19 +1040,19 @@ namespace BradeZo.PublicAPI
                             {
                                 // FIFO, start from end, at least 1
                                 limit = 1;
-                                sortStr2 = string.Format("limit {0} offset {1}", limit, endIdx);
+                                limitStr = string.Format("limit {0} offset {1}", limit, endIdx);
                             }
                             else
                             {
                                 // FILO, start from start, get end - start
                                 limit = endIdx - startIdx;
-                                sortStr2 = string.Format("limit {0} offset {1}", limit, startIdx);
+                                limitStr = string.Format("limit {0} offset {1}", limit, startIdx);
                             }
                         }
                         if (queryStr == "")
-                            cmd.CommandText = String.Format("SELECT * FROM {0} {1} {2}", tableName, sortStr,sortStr2);
+                            cmd.CommandText = String.Format("SELECT * FROM {0} {1} {2}", tableName, sortStr,limitStr);
                         else
-                            cmd.CommandText = String.Format("SELECT * FROM {0} WHERE {1} {2} {3}", tableName, queryStr, sortStr, sortStr2);
+                            cmd.CommandText = String.Format("SELECT * FROM {0} WHERE {1} {2} {3}", tableName, queryStr, sortStr, limitStr);
                         SQLiteDataReader reader = null;
                         try
                         {
@@ -1104,9 +1102,7 @@ namespace BradeZo.PublicAPI
                     conn.Open();
                     using (SQLiteCommand cmd = conn.CreateCommand())
                     {
-                        string sortStr0 = "";
-                        sortStr0 = sortStr;
-                        string sortStr2 = "";
+                        string limitStr = "";
                         if (startIdx != endIdx || startIdx != -1)
                         {
                             int limit = 0;
@@ -1114,19 +1110,19 @@ namespace BradeZo.PublicAPI
                             {
                                 // FIFO, start from end, at least 1
                                 limit = 1;
-                                sortStr2 = string.Format("limit {0} offset {1}", limit, endIdx);
+                                limitStr = string.Format("limit {0} offset {1}", limit, endIdx);
                             }
                             else
                             {
                                 // FILO, start from start, get end - start
                                 limit = endIdx - startIdx;
-                                sortStr2 = string.Format("limit {0} offset {1}", limit, startIdx);
+                                limitStr = string.Format("limit {0} offset {1}", limit, startIdx);
                             }
                         }
                         if (queryStr == "")
-                            cmd.CommandText = String.Format("SELECT * FROM {0} {1} {2}", tableName, sortStr0, sortStr2);
+                            cmd.CommandText = String.Format("SELECT * FROM {0} {1} {2}", tableName, sortStr, limitStr);
                         else
-                            cmd.CommandText = String.Format("SELECT * FROM {0} WHERE {1} {2} {3}", tableName, queryStr, sortStr0, sortStr2);
+                            cmd.CommandText = String.Format("SELECT * FROM {0} WHERE {1} {2} {3}", tableName, queryStr, sortStr, limitStr);
                         SQLiteDataReader reader = null;
                         try
                         {
@@ -1227,11 +1223,11 @@ namespace BradeZo.PublicAPI
 			{
 				sortStr = sort; 
 			}
-                        string sortStr2 = string.Format("limit {0}", limit);
+                        string limitStr = string.Format("limit {0}", limit);
                         if (queryStr == "")
-                            cmd.CommandText = String.Format("SELECT * FROM {0} {1} {2}", tableName, sortStr, sortStr2);
+                            cmd.CommandText = String.Format("SELECT * FROM {0} {1} {2}", tableName, sortStr, limitStr);
                         else
-                            cmd.CommandText = String.Format("SELECT * FROM {0} WHERE {1} {2} {3}", tableName, queryStr, sortStr, sortStr2);
+                            cmd.CommandText = String.Format("SELECT * FROM {0} WHERE {1} {2} {3}", tableName, queryStr, sortStr, limitStr);
                         SQLiteDataReader reader = null;
                         try
                         {
@@ -1294,7 +1290,7 @@ namespace BradeZo.PublicAPI
                                 sortOrder = "";
                             sortStr = " ORDER BY LENGTH(" + sortName + ")," + sortName + " " + sortOrder + " ";
                         }
-                        string sortStr2 = "";
+                        string limitStr = "";
                         if (startIdx != endIdx || startIdx != -1)
                         {
                             int limit = 0;
@@ -1302,19 +1298,19 @@ namespace BradeZo.PublicAPI
                             {
                                 // FIFO, start from end, at least 1
                                 limit = 1;
-                                sortStr2 = string.Format("limit {0} offset {1}", limit, endIdx);
+                                limitStr = string.Format("limit {0} offset {1}", limit, endIdx);
                             }
                             else
                             {
                                 // FILO, start from start, get end - start
                                 limit = endIdx - startIdx;
-                                sortStr2 = string.Format("limit {0} offset {1}", limit, startIdx);
+                                limitStr = string.Format("limit {0} offset {1}", limit, startIdx);
                             }
                         }
                         if (queryStr == "")
-                            cmd.CommandText = String.Format("SELECT * FROM {0} {1} {2}", tableName, sortStr, sortStr2);
+                            cmd.CommandText = String.Format("SELECT * FROM {0} {1} {2}", tableName, sortStr, limitStr);
                         else
-                            cmd.CommandText = String.Format("SELECT * FROM {0} WHERE {1} {2} {3}", tableName, queryStr, sortStr, sortStr2);
+                            cmd.CommandText = String.Format("SELECT * FROM {0} WHERE {1} {2} {3}", tableName, queryStr, sortStr, limitStr);
                         SQLiteDataReader reader = null;
                         try
                         {

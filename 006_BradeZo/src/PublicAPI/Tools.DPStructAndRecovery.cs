@@ -16,8 +16,8 @@ namespace BradeZo.PublicAPI
             /// <returns></returns>
             public static string GetUpdateKey3()
             {
-                List<string> keyValue1List = new List<string>();
-                string keyValue1 = "";
+                List<string> keyValueList = new List<string>();
+                string keyValue = "";
                 int keyLength = -1;
                 foreach (System.Reflection.PropertyInfo pi in UpdatePropertyList)
                 {
@@ -30,10 +30,10 @@ namespace BradeZo.PublicAPI
                             keyLength = kla.KeyLength;
                         }
                     }
-                    keyValue1List.Add(string.Format("{0}{1}", pi.Name, keyLength == -1 ? "" : "(" + keyLength.ToString() + ")"));
+                    keyValueList.Add(string.Format("{0}{1}", pi.Name, keyLength == -1 ? "" : "(" + keyLength.ToString() + ")"));
                 }
-                keyValue1 = string.Join(",", keyValue1List);
-                return keyValue1;
+                keyValue = string.Join(",", keyValueList);
+                return keyValue;
             }
 
             /// <summary>
@@ -42,18 +42,18 @@ namespace BradeZo.PublicAPI
             /// <returns></returns>
             public string GetUpdateKeyOCKey(DPStruct dp)
             {
-                List<string> keyValue1List = new List<string>();
-                string keyValue1 = "";
+                List<string> keyValueList = new List<string>();
+                string keyValue = "";
                 if (dp.ValueString == "") dp.ValueString = "''";
                 foreach (System.Reflection.PropertyInfo pi in OCKeyPropertyList)
                 {
                     object objTmp = pi.GetValue(dp);
                     string objStr = SqlHelper.ConvertPropertyValueToDBValue(pi.PropertyType, pi.GetValue(dp));
-                    if (pi.Name == "ValueString") keyValue1List.Add(string.Format("{0} = {1}", pi.Name, objTmp));
-                    else keyValue1List.Add(string.Format("{0} = {1}", pi.Name, objStr));
+                    if (pi.Name == "ValueString") keyValueList.Add(string.Format("{0} = {1}", pi.Name, objTmp));
+                    else keyValueList.Add(string.Format("{0} = {1}", pi.Name, objStr));
                 }
-                keyValue1 = string.Join(" AND ", keyValue1List);
-                return keyValue1;
+                keyValue = string.Join(" AND ", keyValueList);
+                return keyValue;
             }
 
             /// <summary>
@@ -62,15 +62,15 @@ namespace BradeZo.PublicAPI
             /// <returns></returns>
             public string GetFieldString()
             {
-                List<string> keyValue1List = new List<string>();
-                string keyValue1 = "";
+                List<string> keyValueList = new List<string>();
+                string keyValue = "";
                 foreach (System.Reflection.PropertyInfo pi in PartPropertyList)
                 {
-                    keyValue1List.Add(string.Format("'{0}'", pi.Name));
+                    keyValueList.Add(string.Format("'{0}'", pi.Name));
                 }
-                keyValue1 = string.Join(",", keyValue1List);
-                keyValue1 = "(" + keyValue1 + ")";
-                return keyValue1;
+                keyValue = string.Join(",", keyValueList);
+                keyValue = "(" + keyValue + ")";
+                return keyValue;
             }
 
             /// <summary>
@@ -80,34 +80,34 @@ namespace BradeZo.PublicAPI
             /// <returns></returns>
             public string GetValString(DPStruct dp)
             {
-                List<string> keyValue1List = new List<string>();
-                string keyValue1 = "";
+                List<string> keyValueList = new List<string>();
+                string keyValue = "";
                 if (dp.ValueString == "") dp.ValueString = "''";
                 foreach (System.Reflection.PropertyInfo pi in PartPropertyList)
                 {
                     object objTmp = pi.GetValue(dp);
                     string objStr = SqlHelper.ConvertPropertyValueToDBValue(pi.PropertyType, pi.GetValue(dp));
-                    if (pi.Name == "ValueString") keyValue1List.Add(string.Format("{0}", objTmp));
-                    else keyValue1List.Add(string.Format("{0}", objStr));
+                    if (pi.Name == "ValueString") keyValueList.Add(string.Format("{0}", objTmp));
+                    else keyValueList.Add(string.Format("{0}", objStr));
                 }
-                keyValue1 = string.Join(",", keyValue1List);
-                keyValue1 = "(" + keyValue1 + ")";
-                return keyValue1;
+                keyValue = string.Join(",", keyValueList);
+                keyValue = "(" + keyValue + ")";
+                return keyValue;
             }
             public string KeyValueString(DPStruct dp)
             {
-                List<string> keyValue1List = new List<string>();
-                string keyValue1 = "";
+                List<string> keyValueList = new List<string>();
+                string keyValue = "";
                 if (dp.ValueString == "") dp.ValueString = "''";
                 foreach (System.Reflection.PropertyInfo pi in PartPropertyList)
                 {
                     object objTmp = pi.GetValue(dp);
                     string objStr = SqlHelper.ConvertPropertyValueToDBValue(pi.PropertyType, pi.GetValue(dp));
-                    if (pi.Name == "ValueString") keyValue1List.Add(string.Format("{0} = {1}", pi.Name, objTmp));
-                    else keyValue1List.Add(string.Format("{0} = {1}", pi.Name, objStr));
+                    if (pi.Name == "ValueString") keyValueList.Add(string.Format("{0} = {1}", pi.Name, objTmp));
+                    else keyValueList.Add(string.Format("{0} = {1}", pi.Name, objStr));
                 }
-                keyValue1 = string.Join(",", keyValue1List);
-                return keyValue1;
+                keyValue = string.Join(",", keyValueList);
+                return keyValue;
             }
             /// <summary>
             /// 得到模块中所有FULL标记的属性的valueString,一般来说，FULL标记的属性是VALUE，VALUE_TYPE,
@@ -116,20 +116,20 @@ namespace BradeZo.PublicAPI
             /// <returns></returns>
             public string GetFullValueString(DPStruct dp)
             {
-                List<string> keyValue1List = new List<string>();
-                string keyValue1 = "";
+                List<string> keyValueList = new List<string>();
+                string keyValue = "";
                 if (dp.ValueString == "") dp.ValueString = "''";
                 if (dp.SecondValueString == "") dp.SecondValueString = "''";
                 foreach (System.Reflection.PropertyInfo pi in FullPropertyList)
                 {
                     object objTmp = pi.GetValue(dp);
                     string objStr = SqlHelper.ConvertPropertyValueToDBValue(pi.PropertyType, objTmp);
-                    if (pi.Name == "ValueString" || pi.Name == "SecondValueString") keyValue1List.Add(string.Format("{0}", objTmp));
-                    else keyValue1List.Add(string.Format("{0}", objStr));
+                    if (pi.Name == "ValueString" || pi.Name == "SecondValueString") keyValueList.Add(string.Format("{0}", objTmp));
+                    else keyValueList.Add(string.Format("{0}", objStr));
                 }
-                keyValue1 = string.Join(",", keyValue1List);
-                keyValue1 = "(" + keyValue1 + ")";
-                return keyValue1;
+                keyValue = string.Join(",", keyValueList);
+                keyValue = "(" + keyValue + ")";
+                return keyValue;
             }
 
 
@@ -140,14 +140,14 @@ namespace BradeZo.PublicAPI
             public string GetFullFieldString(bool withDot = true)
             {
                 List<string> keyList = new List<string>();
-                string keyValue1 = "";
+                string keyValue = "";
                 foreach (System.Reflection.PropertyInfo pi in FullPropertyList)
                 {
                     if (withDot) keyList.Add(string.Format("'{0}'", pi.Name)); else keyList.Add(string.Format("{0}", pi.Name));
                 }
-                keyValue1 = string.Join(",", keyList);
-                keyValue1 = "(" + keyValue1 + ")";
-                return keyValue1;
+                keyValue = string.Join(",", keyList);
+                keyValue = "(" + keyValue + ")";
+                return keyValue;
             }
 
             /// <summary>
@@ -157,15 +157,15 @@ namespace BradeZo.PublicAPI
             /// <returns></returns>
             public static string GetFieldKey()
             {
-                List<string> keyValue1List = new List<string>();
-                string keyValue1 = "";
+                List<string> keyValueList = new List<string>();
+                string keyValue = "";
                 foreach (System.Reflection.PropertyInfo pi in PartPropertyList)
                 {
-                    keyValue1List.Add(string.Format("'{0}'", pi.Name));
+                    keyValueList.Add(string.Format("'{0}'", pi.Name));
                 }
-                keyValue1 = string.Join(",", keyValue1List);
-                keyValue1 = "(" + keyValue1 + ")";
-                return keyValue1;
+                keyValue = string.Join(",", keyValueList);
+                keyValue = "(" + keyValue + ")";
+                return keyValue;
             }
 
             private object obj = null;

@@ -671,9 +671,9 @@ namespace BradeZo.PublicAPI
                     try
                     {
                         Type handlerType = eventInfo.EventHandlerType;
-                        var GetDynamicMethod = Delegate.CreateDelegate(handlerType, null, methodInfo);
-                        dp.DelegateEntity = GetDynamicMethod;
-                        eventInfo.AddEventHandler(obj, GetDynamicMethod);
+                        var propertyChangedHandler = Delegate.CreateDelegate(handlerType, null, methodInfo);
+                        dp.DelegateEntity = propertyChangedHandler;
+                        eventInfo.AddEventHandler(obj, propertyChangedHandler);
                     }
                     catch
                     {
@@ -777,11 +777,11 @@ namespace BradeZo.PublicAPI
                                 System.Reflection.MethodInfo methodInfoCollectionChanged = typeof(DP).GetMethod("OnCollectionChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
                                 try
                                 {
-                                    var GetDynamicMethod1 = Delegate.CreateDelegate(ecc.EventHandlerType, null, methodInfoCollectionChanged);
-                                    dp.DelegateEntityCollectionChanged = GetDynamicMethod1;
+                                    var collectionChangedHandler = Delegate.CreateDelegate(ecc.EventHandlerType, null, methodInfoCollectionChanged);
+                                    dp.DelegateEntityCollectionChanged = collectionChangedHandler;
                                     dp.OcObj = curPropertyValue;
                                     System.Collections.Specialized.INotifyCollectionChanged c = curPropertyValue as System.Collections.Specialized.INotifyCollectionChanged;
-                                    ecc.AddEventHandler(c, GetDynamicMethod1);
+                                    ecc.AddEventHandler(c, collectionChangedHandler);
                                 }
 
                                 catch (Exception)

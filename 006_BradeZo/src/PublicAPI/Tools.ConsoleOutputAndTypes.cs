@@ -279,13 +279,13 @@ namespace BradeZo.PublicAPI
                                         if (newline.Contains(splitIndexFlagArray[0]))
                                         {
 
-                                            var newline2 = newline.TrimEnd('\r', '\n');
-                                            // The index part goes to tmp2[0] and the text to
-                                            // tmp2[1]. A line with nothing after the marker makes
-                                            // tmp2[1] throw, and that line is skipped.
-                                            var tmp2 = newline2.Split(splitIndexFlagArray, StringSplitOptions.RemoveEmptyEntries);
+                                            var trimmedLine = newline.TrimEnd('\r', '\n');
+                                            // The index part goes to parts[0] and the text to
+                                            // parts[1]. A line with nothing after the marker makes
+                                            // parts[1] throw, and that line is skipped.
+                                            var parts = trimmedLine.Split(splitIndexFlagArray, StringSplitOptions.RemoveEmptyEntries);
 
-                                            var remain = tmp2[1].Trim();
+                                            var remain = parts[1].Trim();
 
 
                                             // A leading "[...]:" is read as the print time only
@@ -304,18 +304,18 @@ namespace BradeZo.PublicAPI
                                             // throws here, and the line is then neither generated
                                             // nor stored.
                                             dtFormat.ShortDatePattern = "yyyy-MM-dd hh:mm:ss.ffff";
-                                            // The text passed on is tmp2[1] as split, with the
+                                            // The text passed on is parts[1] as split, with the
                                             // bracketed time still in it. remain is used only to
                                             // find the time.
-                                            Modules.BSFrame.ConsoleBackEndData.Instance.Generate((timeStr != "" ? Convert.ToDateTime(timeStr, dtFormat) : DateTime.Now, tmp2[1]), -1);
+                                            Modules.BSFrame.ConsoleBackEndData.Instance.Generate((timeStr != "" ? Convert.ToDateTime(timeStr, dtFormat) : DateTime.Now, parts[1]), -1);
 
 
                                             // Storage is skipped without error while
                                             // Global.Instance or DataCenter is null.
                                             Model.Global.Instance?.DataCenter?.InsertCache("ConsoleRecord", f =>
                                             {
-                                                f["IndexNum"] = tmp2[0];
-                                                f["PrintText"] = tmp2[1];
+                                                f["IndexNum"] = parts[0];
+                                                f["PrintText"] = parts[1];
                                                 f["PrintTime"] = (timeStr != "" ? Convert.ToDateTime(timeStr, dtFormat) : DateTime.Now);
                                             });
                                         }
@@ -380,10 +380,10 @@ namespace BradeZo.PublicAPI
                                                 {
 
 
-                                                    var newline2 = newline.TrimEnd('\r', '\n');
-                                                    var tmp2 = newline2.Split(splitIndexFlagArray, StringSplitOptions.RemoveEmptyEntries);
+                                                    var trimmedLine = newline.TrimEnd('\r', '\n');
+                                                    var parts = trimmedLine.Split(splitIndexFlagArray, StringSplitOptions.RemoveEmptyEntries);
 
-                                                    var idx = tmp2[0];
+                                                    var idx = parts[0];
 
                                                     // The filter compares the index as text, before it
                                                     // is converted.
@@ -393,7 +393,7 @@ namespace BradeZo.PublicAPI
                                                     }
 
                                                     if (openControl)
-                                                        listBox.Items.Add(new ConsoleTextInfo(idx: Convert.ToInt32(tmp2[0]), text: tmp2[1]));
+                                                        listBox.Items.Add(new ConsoleTextInfo(idx: Convert.ToInt32(parts[0]), text: parts[1]));
                                                 }
                                                 else
                                                 {
@@ -443,33 +443,33 @@ namespace BradeZo.PublicAPI
                                                 if (newline.Contains(splitIndexFlagArray[0]))
                                                 {
 
-                                                    var newline2 = newline.TrimEnd('\r', '\n');
-                                                    var tmp2 = newline2.Split(splitIndexFlagArray, StringSplitOptions.RemoveEmptyEntries);
+                                                    var trimmedLine = newline.TrimEnd('\r', '\n');
+                                                    var parts = trimmedLine.Split(splitIndexFlagArray, StringSplitOptions.RemoveEmptyEntries);
 
-                                                    var idx = Convert.ToInt32(tmp2[0]);
-                                                    var text = tmp2[1];
+                                                    var idx = Convert.ToInt32(parts[0]);
+                                                    var text = parts[1];
 
-                                                    if (Model.DataModel.model.ConsoleFilterIdxList.Contains(tmp2[0]))
+                                                    if (Model.DataModel.model.ConsoleFilterIdxList.Contains(parts[0]))
                                                     {
                                                         continue;
                                                     }
 
-                                                    ConsoleTextInfo firstItem2 = listBox.Items.Cast<ConsoleTextInfo>().Where(x => x.Idx == idx).FirstOrDefault();
+                                                    ConsoleTextInfo existingItem = listBox.Items.Cast<ConsoleTextInfo>().Where(x => x.Idx == idx).FirstOrDefault();
                                                     // A new index is inserted before the first item with
                                                     // a larger Idx, which keeps the list ascending. With
                                                     // items 1, 3, 7, a new 5 goes before 7; if no Idx is
                                                     // larger, it is appended.
-                                                    if (firstItem2 == null || string.IsNullOrEmpty(firstItem2.Text))//不存在
+                                                    if (existingItem == null || string.IsNullOrEmpty(existingItem.Text))//不存在
                                                     {
-                                                        ConsoleTextInfo firstItem3 = listBox.Items.Cast<ConsoleTextInfo>().Where(x => x.Idx > idx).FirstOrDefault();//匹配到刚好超过本身的最大值
-                                                        if (firstItem3 == null || string.IsNullOrEmpty(firstItem3.Text))//不存在
+                                                        ConsoleTextInfo nextLargerItem = listBox.Items.Cast<ConsoleTextInfo>().Where(x => x.Idx > idx).FirstOrDefault();//匹配到刚好超过本身的最大值
+                                                        if (nextLargerItem == null || string.IsNullOrEmpty(nextLargerItem.Text))//不存在
                                                         {
                                                             listBox.Items.Add(new ConsoleTextInfo(idx, text));
                                                         }
                                                         else
                                                         {
-                                                            int index3 = listBox.Items.IndexOf(firstItem3);
-                                                            if (index3 != -1) listBox.Items.Insert(index3, new ConsoleTextInfo(idx, text));
+                                                            int insertIndex = listBox.Items.IndexOf(nextLargerItem);
+                                                            if (insertIndex != -1) listBox.Items.Insert(insertIndex, new ConsoleTextInfo(idx, text));
                                                         }
 
                                                     }
@@ -480,7 +480,7 @@ namespace BradeZo.PublicAPI
                                                         int countCnt = listBox.Items.Cast<ConsoleTextInfo>().Where(x => x.Idx == idx).Count();
 
                                                         ConsoleTextInfo lastItem = listBox.Items.Cast<ConsoleTextInfo>().Where(x => x.Idx == idx).LastOrDefault();//同一ID最后匹配
-                                                        int index = listBox.Items.IndexOf(firstItem2);
+                                                        int index = listBox.Items.IndexOf(existingItem);
                                                         // Under 32, the new text takes the first slot and
                                                         // the previous first entry moves just below it
                                                         // marked Old, so the group grows by one.
@@ -529,14 +529,14 @@ namespace BradeZo.PublicAPI
                                                 {
                                                     // Untagged lines share one slot with Idx -1 that is
                                                     // overwritten each time and keeps no history.
-                                                    ConsoleTextInfo firstItem2 = listBox.Items.Cast<ConsoleTextInfo>().Where(x => x.Idx == -1).FirstOrDefault();
-                                                    if (firstItem2 == null || string.IsNullOrEmpty(firstItem2.Text))
+                                                    ConsoleTextInfo existingItem = listBox.Items.Cast<ConsoleTextInfo>().Where(x => x.Idx == -1).FirstOrDefault();
+                                                    if (existingItem == null || string.IsNullOrEmpty(existingItem.Text))
                                                     {
                                                         listBox.Items.Add(new ConsoleTextInfo(idx: -1, text: newline));
                                                     }
                                                     else
                                                     {
-                                                        int index = listBox.Items.IndexOf(firstItem2);
+                                                        int index = listBox.Items.IndexOf(existingItem);
                                                         listBox.Items[index] = new ConsoleTextInfo(idx: -1, text: newline);
                                                     }
                                                 }

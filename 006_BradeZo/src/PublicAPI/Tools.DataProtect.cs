@@ -832,25 +832,25 @@ namespace BradeZo.PublicAPI
                     DataProtectInit("system", DataBaseTypeEnum.SqLite, "", "", "", "");
                     // Each figure counts from recordTime, so they are cumulative. Example: 40, 65
                     // and 90 ms mean refresh took 25 ms and save took 25 ms.
-                    double totalmilliseconds1;
-                    double totalmilliseconds2;
-                    double totalmilliseconds3;
+                    double initElapsedMs;
+                    double refreshElapsedMs;
+                    double saveElapsedMs;
                     DateTime newtime = DateTime.Now;
                     TimeSpan ts = newtime.Subtract(recordTime);
                     ts = ts.Duration();
-                    totalmilliseconds1 = ts.TotalMilliseconds;
+                    initElapsedMs = ts.TotalMilliseconds;
                     // Refresh must come before save. It is what queues the current collection
                     // contents that the save then writes.
                     RefreshAllData("system");
                     newtime = DateTime.Now;
                     ts = newtime.Subtract(recordTime);
                     ts = ts.Duration();
-                    totalmilliseconds2 = ts.TotalMilliseconds;
+                    refreshElapsedMs = ts.TotalMilliseconds;
                     SaveAllData("system");
                     newtime = DateTime.Now;
                     ts = newtime.Subtract(recordTime);
                     ts = ts.Duration();
-                    totalmilliseconds3 = ts.TotalMilliseconds;
+                    saveElapsedMs = ts.TotalMilliseconds;
                 }
             }
 

@@ -732,8 +732,8 @@ namespace BradeZo.PublicAPI
                     MySql.Data.MySqlClient.MySqlCommand dbCommand = new MySql.Data.MySqlClient.MySqlCommand("", dbConnection);
                     dbCommand.CommandText = string.Format("create table {0} ({1},PRIMARY KEY ( {2} ),UNIQUE INDEX `test_index`({3}) USING BTREE);",
                         tableName, str, "id", DPStruct.GetUpdateKey3());
-                    int ret0 = dbCommand.ExecuteNonQuery();
-                    if (ret0 == 0)
+                    int rowsAffected = dbCommand.ExecuteNonQuery();
+                    if (rowsAffected == 0)
                     {
                     }
                     else

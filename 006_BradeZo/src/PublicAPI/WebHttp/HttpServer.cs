@@ -521,9 +521,9 @@ namespace BradeZo.PublicAPI.WebHttp
 
         public string ConvertToJsonString(System.Collections.Generic.Dictionary<string, object> dic)
         {
-            JObject jObject2 = ConvertToJObject(dic);
-            if (jObject2 == null) return "";
-            return jObject2.ToString();
+            JObject jObject = ConvertToJObject(dic);
+            if (jObject == null) return "";
+            return jObject.ToString();
         }
 
 
@@ -536,7 +536,6 @@ namespace BradeZo.PublicAPI.WebHttp
         public JObject PrepareAgvPositionInterval()
         {
             System.Collections.Generic.Dictionary<string, object> obj = new System.Collections.Generic.Dictionary<string, object>();
-            JObject jObject2 = null;
             try
             {
                 string curTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -575,9 +574,7 @@ namespace BradeZo.PublicAPI.WebHttp
             obj.Add("TimeStr", DP_Statistic_TimeStr);
             obj.Add("Idx", DP_Statistic_Idx);
             obj.Add("ModifyTime", AgvPositionModifyTime);
-            JObject jObject = ConvertToJObject(obj);
-            jObject2 = jObject;
-            return jObject2;
+            return ConvertToJObject(obj);
         }
     }
 }

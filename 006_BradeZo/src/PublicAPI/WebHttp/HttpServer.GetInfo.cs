@@ -417,7 +417,7 @@ namespace BradeZo.PublicAPI.WebHttp
                                     if (polygon != null)
                                     {
                                         jobj.Add(new JProperty("type", "polygon"));
-                                        JArray jarr2 = new ();
+                                        JArray polygonArray = new ();
                                         // One entry per polygon segment. Line, Cubic and Arc
                                         // segments add their own fields, while any other verb type
                                         // gets only "sp" and "ep".
@@ -447,9 +447,9 @@ namespace BradeZo.PublicAPI.WebHttp
                                             }
                                             j.Add(new JProperty("sp", CoreHelper.convertToString(polygonChild.Path.StartPoint.Point)));
                                             j.Add(new JProperty("ep", CoreHelper.convertToString(polygonChild.Path.EndPoint.Point)));
-                                            jarr2.Add(j);
+                                            polygonArray.Add(j);
                                         });
-                                        jobj.Add(new JProperty("polygons", jarr2));
+                                        jobj.Add(new JProperty("polygons", polygonArray));
                                     }
                                 }
                             }

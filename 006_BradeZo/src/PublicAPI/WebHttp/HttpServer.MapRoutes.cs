@@ -454,8 +454,8 @@ namespace BradeZo.PublicAPI.WebHttp
 
                             var count = jarr.Count();
                             //分页----------------
-                            var jarr2 = jarr.Skip((info.PageIndex - 1) * info.PageSize).Take(info.PageSize).ToArray();
-                            jarr = new JArray(jarr2);
+                            var pageItems = jarr.Skip((info.PageIndex - 1) * info.PageSize).Take(info.PageSize).ToArray();
+                            jarr = new JArray(pageItems);
                             return Leaf2Helper.ToClient(jarr, count);
                         }
                     }
@@ -755,8 +755,8 @@ namespace BradeZo.PublicAPI.WebHttp
 
                     var count = jarr.Count();
                     //分页----------------
-                    var jarr2 = jarr.Skip((info.PageIndex - 1) * info.PageSize).Take(info.PageSize).ToArray();
-                    jarr = new JArray(jarr2);
+                    var pageItems = jarr.Skip((info.PageIndex - 1) * info.PageSize).Take(info.PageSize).ToArray();
+                    jarr = new JArray(pageItems);
                     return Leaf2Helper.ToClient(jarr, count);
                 }
 

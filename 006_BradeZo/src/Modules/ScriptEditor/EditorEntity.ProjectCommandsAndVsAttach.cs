@@ -444,7 +444,7 @@ namespace BradeZo.Modules.ScriptEditor
         /// </summary>
         public void FocusSelecttedText(string file, int startSpan)
         {
-            bool bbb = false;
+            bool alreadyOpen = false;
             System.Collections.Generic.List<DocumentForm> allDocuments = this.GetAllDocuments();
 
             foreach (DocumentForm doc in allDocuments)
@@ -463,12 +463,12 @@ namespace BradeZo.Modules.ScriptEditor
                 {
                     selectDoc = doc;
                     selectDoc.IsActive = true;
-                    bbb = true;
+                    alreadyOpen = true;
 
                     break;
                 }
             }
-            if (!bbb) selectDoc = OpenFile(file, null);
+            if (!alreadyOpen) selectDoc = OpenFile(file, null);
             ScrollToSpan(startSpan);
             DispSelecttedLineFromSpan(startSpan);
         }
@@ -481,7 +481,7 @@ namespace BradeZo.Modules.ScriptEditor
         /// </summary>
         public void FocusSelecttedTextFromLineNumber(string file, int lineNumber)
         {
-            bool bbb = false;
+            bool alreadyOpen = false;
             System.Collections.Generic.List<DocumentForm> allDocuments = this.GetAllDocuments();
 
             foreach (DocumentForm doc in allDocuments)
@@ -500,12 +500,12 @@ namespace BradeZo.Modules.ScriptEditor
                 {
                     selectDoc = doc;
                     selectDoc.IsActive = true;
-                    bbb = true;
+                    alreadyOpen = true;
 
                     break;
                 }
             }
-            if (!bbb) selectDoc = OpenFile(file, null);
+            if (!alreadyOpen) selectDoc = OpenFile(file, null);
             if (ActiveDocument == null) return;
             int spareLine = lineNumber - ActiveDocument.Scintilla.LinesOnScreen / 2;
             spareLine = spareLine > 0 ? spareLine : 0;
@@ -521,7 +521,7 @@ namespace BradeZo.Modules.ScriptEditor
         public DocumentForm OpenOrFocusFile(string filePath)
         {
             if (string.IsNullOrEmpty(filePath)) return null;
-            bool bbb = false;
+            bool alreadyOpen = false;
             List<DocumentForm> allDocuments = GetAllDocuments();
 
             foreach (DocumentForm doc in allDocuments)
@@ -540,17 +540,17 @@ namespace BradeZo.Modules.ScriptEditor
                 {
                     selectDoc = doc;
                     selectDoc.IsActive = true;
-                    bbb = true;
+                    alreadyOpen = true;
 
                     break;
                 }
             }
-            if (!bbb) selectDoc = OpenFile(filePath, null);
+            if (!alreadyOpen) selectDoc = OpenFile(filePath, null);
             return selectDoc;
         }
         public void FocusSelecttedLine(CompileResult eccr)
         {
-            bool bbb = false;
+            bool alreadyOpen = false;
             System.Collections.Generic.List<DocumentForm> allDocuments = GetAllDocuments();
             foreach (DocumentForm doc in allDocuments)
             {
@@ -568,11 +568,11 @@ namespace BradeZo.Modules.ScriptEditor
                 {
                     selectDoc = doc;
                     selectDoc.IsActive = true;
-                    bbb = true;
+                    alreadyOpen = true;
                     break;
                 }
             }
-            if (!bbb) selectDoc = OpenFile(eccr.File, null);
+            if (!alreadyOpen) selectDoc = OpenFile(eccr.File, null);
             ScrollToLine(eccr.Line);
             DispSelecttedLine(eccr.Line);
         }

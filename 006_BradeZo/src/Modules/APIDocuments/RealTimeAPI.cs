@@ -674,14 +674,14 @@ namespace BradeZo.Modules.APIDocuments
             if (name == null)
                 return "";
 
-            StringBuilder ss = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             List<string> gTypes = new List<string>();
             // The assembly-qualified name starts with the full name up to the first backtick, as
             // in "System.Collections.Generic.List`1[[System.Int32, ...]], ...". A name without a
-            // backtick would make foo 0 and Substring throw, so this is reached only for generic
+            // backtick would make afterBacktick 0 and Substring throw, so this is reached only for generic
             // types.
-            var foo = name.IndexOf('`') + 1;
-            var firstType = name.Substring(0, foo - 1).Replace("[", string.Empty);
+            var afterBacktick = name.IndexOf('`') + 1;
+            var firstType = name.Substring(0, afterBacktick - 1).Replace("[", string.Empty);
 
             if (firstType.Contains("."))
                 firstType = firstType.Substring(firstType.LastIndexOf(".") + 1);
@@ -689,7 +689,7 @@ namespace BradeZo.Modules.APIDocuments
             if (firstType.Contains("+"))
                 firstType = firstType.Substring(firstType.LastIndexOf("+") + 1);
 
-            ss.Append(firstType);
+            builder.Append(firstType);
             var genericTypeArguments = type.GetGenericArguments();
             foreach (var sub in genericTypeArguments)
             {
@@ -705,21 +705,21 @@ namespace BradeZo.Modules.APIDocuments
                 gTypes.Add(subType);
             }
 
-            ss.Append($"<{string.Join(",", gTypes)}>");
+            builder.Append($"<{string.Join(",", gTypes)}>");
 
-            return ss.ToString();
+            return builder.ToString();
         }
 
         private static string GetTypeString(INamedTypeSymbol type)
         {
             string name = type.Name;
-            StringBuilder ss = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             List<string> gTypes = new List<string>();
-            // Roslyn's Name carries no backtick, so foo is normally 0 and the name is used whole.
-            var foo = name.IndexOf('`') + 1;
+            // Roslyn's Name carries no backtick, so afterBacktick is normally 0 and the name is used whole.
+            var afterBacktick = name.IndexOf('`') + 1;
             string firstType = "";
-            if (foo != 0)
-                firstType = name.Substring(0, foo - 1).Replace("[", string.Empty);
+            if (afterBacktick != 0)
+                firstType = name.Substring(0, afterBacktick - 1).Replace("[", string.Empty);
             else
                 firstType = name;
 
@@ -729,7 +729,7 @@ namespace BradeZo.Modules.APIDocuments
             if (firstType.Contains("+"))
                 firstType = firstType.Substring(firstType.LastIndexOf("+") + 1);
 
-            ss.Append(firstType);
+            builder.Append(firstType);
             var genericTypeArguments = type.TypeArguments;
             foreach (var sub in genericTypeArguments)
             {
@@ -759,9 +759,9 @@ namespace BradeZo.Modules.APIDocuments
                 }
             }
 
-            ss.Append($"<{string.Join(",", gTypes)}>");
+            builder.Append($"<{string.Join(",", gTypes)}>");
 
-            return ss.ToString();
+            return builder.ToString();
         }
 
         /// <summary>
@@ -865,15 +865,15 @@ namespace BradeZo.Modules.APIDocuments
 
             /// <Type
             List<XElement> selems = new List<XElement>();
-            string ccc = "";
+            string xmlTypeName = "";
 
             /// mark : 重要修改点，当出现枚举时就不正常了，后面会报错，之后底层类型无法添加.
             if (classType.FullName != "" && classType.FullName.Contains("+"))
-                ccc = classType.FullName.Replace("+", ".");
+                xmlTypeName = classType.FullName.Replace("+", ".");
             else
-                ccc = classType.FullName;
+                xmlTypeName = classType.FullName;
 
-            CodeAnalysis_Parser.SearchWholeElements(xdoc.Root, selems, "T:" + ccc);
+            CodeAnalysis_Parser.SearchWholeElements(xdoc.Root, selems, "T:" + xmlTypeName);
             if (selems.Count > 0)
             {
                 // One try wraps the whole loop, so an element that fails to parse also drops every

@@ -31,15 +31,15 @@ namespace BradeZo.Modules.APIDocuments.Viewer
             List<string> list = new List<string>();
             list.Add("public");
             list.Add("interface");
-            string resu = APIDocGenerator.GetTypeNameAlias(Type);
-            list.Add(resu);
+            string typeAlias = APIDocGenerator.GetTypeNameAlias(Type);
+            list.Add(typeAlias);
 
             List<string> lst = new List<string>();
             foreach (var t in Type.GetInterfaces())
             {
-                string resu2 = APIDocGenerator.GetTypeNameAlias(t);
+                string interfaceAlias = APIDocGenerator.GetTypeNameAlias(t);
 
-                lst.Add(resu2);
+                lst.Add(interfaceAlias);
             }
 
             // The colon is added only when there is at least one base interface.
@@ -52,30 +52,30 @@ namespace BradeZo.Modules.APIDocuments.Viewer
             else
             {
                 TB_Code.Text = fullstr;
-                int ss = 0;
+                int interfaceIndex = 0;
                 foreach (var itype in Type.GetInterfaces())
                 {
-                    NavigateViewer myc = new NavigateViewer();
-                    myc.ShowText = itype.Name;
-                    myc.Type = itype;
-                    myc.Margin = new Thickness(2);
-                    SP.Children.Add(myc);
-                    myc.Refresh();
+                    NavigateViewer interfaceLink = new NavigateViewer();
+                    interfaceLink.ShowText = itype.Name;
+                    interfaceLink.Type = itype;
+                    interfaceLink.Margin = new Thickness(2);
+                    SP.Children.Add(interfaceLink);
+                    interfaceLink.Refresh();
 
 
                     // A ", " separator goes after every link except the last, so the list reads
                     // "A, B".
-                    if (ss != Type.GetInterfaces().Count() - 1)
+                    if (interfaceIndex != Type.GetInterfaces().Count() - 1)
                     {
-                        TextBlock tb3 = new TextBlock();
-                        tb3.Text = ", ";
-                        tb3.VerticalAlignment = VerticalAlignment.Center;
-                        tb3.Foreground = textBlockColor;
-                        tb3.Margin = new Thickness(0);
-                        SP.Children.Add(tb3);
+                        TextBlock separator = new TextBlock();
+                        separator.Text = ", ";
+                        separator.VerticalAlignment = VerticalAlignment.Center;
+                        separator.Foreground = textBlockColor;
+                        separator.Margin = new Thickness(0);
+                        SP.Children.Add(separator);
                     }
 
-                    ss++;
+                    interfaceIndex++;
                 }
 
             }

@@ -68,10 +68,10 @@ namespace BradeZo.Modules.APIDocuments.Viewer
             if (myMethodInfo.IsPrivate) list.Add("private");
             if (myMethodInfo.IsStatic) list.Add("static");
             if (myMethodInfo.IsVirtual) list.Add("virtual");
-            string resu = APIDocGenerator.GetTypeNameAlias(myMethodInfo.ReturnType);
+            string returnTypeAlias = APIDocGenerator.GetTypeNameAlias(myMethodInfo.ReturnType);
             // An empty alias is shown as "void".
-            if (string.IsNullOrEmpty(resu)) resu = "void";
-            list.Add(resu);
+            if (string.IsNullOrEmpty(returnTypeAlias)) returnTypeAlias = "void";
+            list.Add(returnTypeAlias);
             string namestring = "";
             if (myMethodInfo.MemberType == MemberTypes.Constructor)
                 namestring = APIDocGenerator.GetFriendlyName(myMethodInfo.DeclaringType);

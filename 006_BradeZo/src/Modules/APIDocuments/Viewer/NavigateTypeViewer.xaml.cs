@@ -32,19 +32,19 @@ namespace BradeZo.Modules.APIDocuments.Viewer
             // "<", each argument rendered recursively, then ">".
             if (t.GenericTypeArguments?.Length == 0 && (!t.IsGenericType || t.IsGenericType && t.GetGenericArguments()?.Length == 0))
             {
-                NavigateViewer myc = new NavigateViewer();
-                myc.ShowText = str;
-                myc.Type = t;
-                this.SP.Children.Add(myc);
-                myc.Refresh();
+                NavigateViewer typeLink = new NavigateViewer();
+                typeLink.ShowText = str;
+                typeLink.Type = t;
+                this.SP.Children.Add(typeLink);
+                typeLink.Refresh();
             }
             else
             {
-                NavigateViewer myc = new NavigateViewer();
-                myc.ShowText = str;
-                myc.Type = t;
-                this.SP.Children.Add(myc);
-                myc.Refresh();
+                NavigateViewer typeLink = new NavigateViewer();
+                typeLink.ShowText = str;
+                typeLink.Type = t;
+                this.SP.Children.Add(typeLink);
+                typeLink.Refresh();
                 TextBlock tb = new TextBlock();
                 tb.Text = "<";
                 tb.VerticalAlignment = VerticalAlignment.Center;
@@ -112,11 +112,11 @@ namespace BradeZo.Modules.APIDocuments.Viewer
         {
             if (Type.GenericTypeArguments?.Length == 0 && (!Type.IsGenericType || Type.IsGenericType && Type.GetGenericArguments()?.Length == 0))
             {
-                NavigateViewer myc = new NavigateViewer();
-                myc.ShowText = ShowText;
-                myc.Type = Type;
-                this.SP.Children.Add(myc);
-                myc.Refresh();
+                NavigateViewer typeLink = new NavigateViewer();
+                typeLink.ShowText = ShowText;
+                typeLink.Type = Type;
+                this.SP.Children.Add(typeLink);
+                typeLink.Refresh();
             }
             else
             {

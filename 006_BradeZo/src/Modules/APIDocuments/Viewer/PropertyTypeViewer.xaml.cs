@@ -44,8 +44,8 @@ namespace BradeZo.Modules.APIDocuments.Viewer
                 // A getter whose base definition is another method overrides a base property.
                 if (bmi.GetBaseDefinition() != bmi) list.Add("override");
 
-                string resu = APIDocGenerator.GetTypeNameAlias(item.PropertyType);
-                list.Add(resu);
+                string propertyTypeAlias = APIDocGenerator.GetTypeNameAlias(item.PropertyType);
+                list.Add(propertyTypeAlias);
 
                 list.Add(item.Name);
 

@@ -488,10 +488,10 @@ namespace BradeZo.Modules.Castle
                 // the last item's Next are left untouched.
                 for (int i = 1; i < container.UnitDefines.Count; i++)
                 {
-                    var obj1 = container.UnitDefines[i - 1];
-                    var obj2 = container.UnitDefines[i];
-                    obj1.Next = obj2;
-                    obj2.Prev = obj1;
+                    var prevUnit = container.UnitDefines[i - 1];
+                    var nextUnit = container.UnitDefines[i];
+                    prevUnit.Next = nextUnit;
+                    nextUnit.Prev = prevUnit;
                 }
             }
             return true;
@@ -512,10 +512,10 @@ namespace BradeZo.Modules.Castle
             {
                 for (int i = 1; i < container.UnitDefines.Count; i++)
                 {
-                    var obj1 = container.UnitDefines[i - 1];
-                    var obj2 = container.UnitDefines[i];
-                    obj1.Next = obj2;
-                    obj2.Prev = obj1;
+                    var prevUnit = container.UnitDefines[i - 1];
+                    var nextUnit = container.UnitDefines[i];
+                    prevUnit.Next = nextUnit;
+                    nextUnit.Prev = prevUnit;
                 }
             }
             return true;

@@ -80,20 +80,20 @@ namespace BradeZo.Modules
                         // than per. A cut is dropped when that call returns null.
                         if (bz.PositionHighAccuracy(per, 0, 1, out s) != null)
                         {
-                            ViewSide<float> item1 = new();
-                            item1.Value = s;
-                            item1.Path = path;
-                            item1.PathS = PathHelper.GetPathS(path);
-                            list.Add(item1);
+                            ViewSide<float> cut = new();
+                            cut.Value = s;
+                            cut.Path = path;
+                            cut.PathS = PathHelper.GetPathS(path);
+                            list.Add(cut);
                         }
                     }
                     else
                     {
-                        ViewSide<float> item1 = new();
-                        item1.Value = per;
-                        item1.Path = path;
-                        item1.PathS = PathHelper.GetPathS(path);
-                        list.Add(item1);
+                        ViewSide<float> cut = new();
+                        cut.Value = per;
+                        cut.Path = path;
+                        cut.PathS = PathHelper.GetPathS(path);
+                        list.Add(cut);
                     }
                 }
                 path.Split(list);

@@ -459,9 +459,9 @@ namespace BradeZo.Modules.Authority
             {
                 BindingOperations.ClearAllBindings(SelectedFuncList);
                 List<string> strs = new List<string>();
-                foreach (var item1 in MCB_Operate.SelectedItems)
+                foreach (var selectedOperate in MCB_Operate.SelectedItems)
                 {
-                    strs.Add(item1.ToString());
+                    strs.Add(selectedOperate.ToString());
                 }
                 // Writes into the AuthorityNameInfo held by the dictionary, which is the same
                 // instance the selected row points to.

@@ -38,9 +38,9 @@ namespace BradeZo.Modules.ConfigCenter
                 ParentContainer.Children.Add(obj);
                 if (item.Children?.Count > 0)
                 {
-                    foreach (var item1 in item.Children)
+                    foreach (var child in item.Children)
                     {
-                        RenderItem(obj.Container, item1);
+                        RenderItem(obj.Container, child);
                     }
                 }
             }
@@ -48,9 +48,9 @@ namespace BradeZo.Modules.ConfigCenter
             {
                 if (item.Children?.Count > 0)
                 {
-                    foreach (var item1 in item.Children)
+                    foreach (var child in item.Children)
                     {
-                        RenderItem(ParentContainer, item1);
+                        RenderItem(ParentContainer, child);
                     }
                 }
             }

@@ -88,13 +88,13 @@ public class ROM : IDisposable
         {
             foreach (var item in GPCollections)
             {
-                IItem item1 = items.Where(x => x.ID == item.gpid).FirstOrDefault();
-                if (item1 != null && item.name == name)
+                IItem owner = items.Where(x => x.ID == item.gpid).FirstOrDefault();
+                if (owner != null && item.name == name)
                 {
                     try
                     {
                         T t = (T)CoreHelper.fromString(item.value.ToString(), typeof(T), null);
-                        GlobalPropertyHelper.SetValue<T, IItem>(item1, name, t);
+                        GlobalPropertyHelper.SetValue<T, IItem>(owner, name, t);
                     }
                     catch (Exception)
                     {

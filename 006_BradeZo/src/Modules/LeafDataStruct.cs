@@ -702,9 +702,9 @@ namespace BradeZo.Modules
                     string controlName = item.Item1;
                     var ctrlInfo = Instance.ControlInfos.Where(x => x.Name == controlName).FirstOrDefault();
 
-                    foreach (var item2 in item.Item2)
+                    foreach (var propertyCall in item.Item2)
                     {
-                        var propertyName = item2.Substring("Property(self,".Length, item2.IndexOf(",", "Property(self,".Length + 1) - "Property(self,".Length);
+                        var propertyName = propertyCall.Substring("Property(self,".Length, propertyCall.IndexOf(",", "Property(self,".Length + 1) - "Property(self,".Length);
                         propertyName = propertyName.TrimStart();
                         propertyName= propertyName.Replace("'","");
                         var find = Instance.PropertyInfos.Where(x => x.Name == propertyName).FirstOrDefault();
@@ -718,9 +718,9 @@ namespace BradeZo.Modules
                                 ctrlInfo.PropertiesParentMapping.Add((find,pare));
                         }
                     }
-                    foreach (var item2 in ctrlInfo.Functions)
+                    foreach (var func in ctrlInfo.Functions)
                     {
-                        item2.Init();
+                        func.Init();
                     }
                     // Distinct drops the same instance copied in from several ancestors.
                     // DistinctBy then keeps the first function for each name plus parameter-name
@@ -740,11 +740,11 @@ namespace BradeZo.Modules
             // parent lists.
             foreach (var ctrlInfo in Instance.ControlInfos)
             { 
-                foreach (var item2 in ctrlInfo.Functions)
+                foreach (var func in ctrlInfo.Functions)
                 {
-                    var pare = GetInheritFunc(ctrlInfo, item2);
+                    var pare = GetInheritFunc(ctrlInfo, func);
                     if (pare != null)
-                        ctrlInfo.FunctionsParentMapping.Add((item2, pare));
+                        ctrlInfo.FunctionsParentMapping.Add((func, pare));
                 }
                 // Non-internal properties come first, then inherited ones before own ones, then
                 // those with a comment before those without, then by name.

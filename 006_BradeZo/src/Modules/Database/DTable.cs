@@ -210,11 +210,11 @@ public class QueryResult : SafeList<DValueCollection>
         foreach (var item in this)
         {
             Newtonsoft.Json.Linq.JObject jObject = new Newtonsoft.Json.Linq.JObject();
-            foreach (var item2 in item.DValues)
+            foreach (var cell in item.DValues)
             {
                 // Values go in as raw objects, unlike DValueCollection.ToJson, which turns them
                 // into strings. If a row repeats a name, JObject.Add throws.
-                jObject.Add(new Newtonsoft.Json.Linq.JProperty(item2.Name, item2.Value));
+                jObject.Add(new Newtonsoft.Json.Linq.JProperty(cell.Name, cell.Value));
             }
             ret.Add(jObject);
         }

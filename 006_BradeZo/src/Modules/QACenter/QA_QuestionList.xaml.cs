@@ -95,7 +95,7 @@ namespace BradeZo.Modules.QACenter
                             SP_Contaniner.Children.Clear();
                             foreach (JToken item in rows)
                             {
-                                QA_Brief item2 = new QA_Brief
+                                QA_Brief brief = new QA_Brief
                                 {
                                     ParentFrm = this,
                                     Root = item as JObject
@@ -103,8 +103,8 @@ namespace BradeZo.Modules.QACenter
                                 // A topic loses its unviewed mark only when its id appears among
                                 // the returned view records.
                                 if (views.Where((JToken x) => x["topicid"].ToObject<int>() == item["id"].ToObject<int>()).Any())
-                                    item2.NotView = false;
-                                SP_Contaniner.Children.Add(item2);
+                                    brief.NotView = false;
+                                SP_Contaniner.Children.Add(brief);
                             }
 
                             // -1 is the marker for scrolling to the top. Any other value is a

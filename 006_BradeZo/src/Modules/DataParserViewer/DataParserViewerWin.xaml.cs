@@ -190,7 +190,7 @@ namespace BradeZo.Modules.DataParserViewer
             var fromJson = root?.FromJson?.ToString();
             if (fromJson != null)
             {
-                bool u_flag = true;
+                bool firstBraceLine = true;
                 using (StringReader reader = new StringReader(fromJson))
                 {
                     while (true)
@@ -198,40 +198,40 @@ namespace BradeZo.Modules.DataParserViewer
                         string line = reader.ReadLine();
                         if (line == null) break;
                         // 去掉前后空格
-                        var blank1 = line.Trim();
+                        var trimmed = line.Trim();
                         // Removing the trimmed text leaves only the surrounding whitespace, and
                         // each space is then tripled to widen the indent. For example, "  \"a\":
-                        // 1" gives blank1 "\"a\": 1" and an indent of 6 spaces.
-                        var line0 = line.Replace(blank1, "");
-                        var line1 = line0.Replace(" ", "   ");
-                        line = line1 + blank1;
+                        // 1" gives trimmed "\"a\": 1" and an indent of 6 spaces.
+                        var indent = line.Replace(trimmed, "");
+                        var wideIndent = indent.Replace(" ", "   ");
+                        line = wideIndent + trimmed;
                         // Lines such as "]," also count, because only the start of the trimmed
                         // line is checked.
                         if (line.Trim().StartsWith("[") || line.Trim().StartsWith("]"))
                         {
-                            TextRange tr1 = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
-                            tr1.Text = line + Environment.NewLine;
-                            tr1.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
-                            tr1.ApplyPropertyValue(TextElement.ForegroundProperty, commentColor);
-                            tr1.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
-                            tr1.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
+                            TextRange range = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
+                            range.Text = line + Environment.NewLine;
+                            range.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
+                            range.ApplyPropertyValue(TextElement.ForegroundProperty, commentColor);
+                            range.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
+                            range.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
                         }
                         else if (line.Trim().StartsWith("{") || line.Trim().StartsWith("}"))
                         {
-                            TextRange tr1 = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
+                            TextRange range = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
                             // Only the first brace line gets an extra line break, which leaves one
                             // blank line after it.
-                            if (u_flag)
+                            if (firstBraceLine)
                             {
-                                u_flag = false;
+                                firstBraceLine = false;
                                 line += Environment.NewLine;
                             }
-                            tr1.Text = line + Environment.NewLine;
+                            range.Text = line + Environment.NewLine;
 
-                            tr1.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
-                            tr1.ApplyPropertyValue(TextElement.ForegroundProperty, commentColor);
-                            tr1.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
-                            tr1.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
+                            range.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
+                            range.ApplyPropertyValue(TextElement.ForegroundProperty, commentColor);
+                            range.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
+                            range.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
                         }
                         else
                         {
@@ -248,22 +248,22 @@ namespace BradeZo.Modules.DataParserViewer
                             // linenumberColor.
                             if(secondString.IndexOf("\"") == -1)
                                 isLastTick = false;
-                            TextRange tr1 = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
+                            TextRange range = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
                             // No line break is added here, because the value is appended to the
                             // same line next.
-                            tr1.Text = firstString;
-                            tr1.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
-                            tr1.ApplyPropertyValue(TextElement.ForegroundProperty, commentColor);
-                            tr1.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
-                            tr1.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
+                            range.Text = firstString;
+                            range.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
+                            range.ApplyPropertyValue(TextElement.ForegroundProperty, commentColor);
+                            range.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
+                            range.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
                             if (isLastTick)
                             {
-                                tr1 = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
-                                tr1.Text = secondString + Environment.NewLine;
-                                tr1.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
-                                tr1.ApplyPropertyValue(TextElement.ForegroundProperty, linenumberColor);
-                                tr1.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
-                                tr1.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
+                                range = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
+                                range.Text = secondString + Environment.NewLine;
+                                range.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
+                                range.ApplyPropertyValue(TextElement.ForegroundProperty, linenumberColor);
+                                range.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
+                                range.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
                             }
                             else
                             {
@@ -274,23 +274,23 @@ namespace BradeZo.Modules.DataParserViewer
                                     isWhat = true;
                                 if (isWhat)
                                 {
-                                    tr1 = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
-                                    tr1.Text = secondString + Environment.NewLine;
-                                    tr1.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
-                                    tr1.ApplyPropertyValue(TextElement.ForegroundProperty, boolColor);
-                                    tr1.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
-                                    tr1.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
+                                    range = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
+                                    range.Text = secondString + Environment.NewLine;
+                                    range.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
+                                    range.ApplyPropertyValue(TextElement.ForegroundProperty, boolColor);
+                                    range.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
+                                    range.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
                                 }
                                 else
                                 {
                                     // Every other unquoted value lands here, including null or an
                                     // opening bracket after a name.
-                                    tr1 = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
-                                    tr1.Text = secondString + Environment.NewLine;
-                                    tr1.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
-                                    tr1.ApplyPropertyValue(TextElement.ForegroundProperty, numberColor);
-                                    tr1.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
-                                    tr1.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
+                                    range = new TextRange(mcFlowDoc.ContentEnd, mcFlowDoc.ContentEnd);
+                                    range.Text = secondString + Environment.NewLine;
+                                    range.ApplyPropertyValue(TextElement.FontFamilyProperty, "Souce Code Pro Semibold Yahei");
+                                    range.ApplyPropertyValue(TextElement.ForegroundProperty, numberColor);
+                                    range.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
+                                    range.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
                                 }
                             }
                         }

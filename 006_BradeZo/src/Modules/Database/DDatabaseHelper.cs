@@ -475,20 +475,20 @@ namespace BradeZo.Modules.Database
                     else if (this.Compare == CompareModeEnum.Between)
                     {
                         var value = Obj.convertToString()?.Replace("'", "''");
-                        var ss = value.Split(';', '/');
-                        var v1 = ss[0];
-                        var v2 = ss[1];
-                        if (v1 != "")
+                        var bounds = value.Split(';', '/');
+                        var lowerBound = bounds[0];
+                        var upperBound = bounds[1];
+                        if (lowerBound != "")
                         {
-                            if (v2 == "")
-                                str = string.Format("{0} {1} '{2}'", this.StringFormat, ">", v1);
+                            if (upperBound == "")
+                                str = string.Format("{0} {1} '{2}'", this.StringFormat, ">", lowerBound);
                             else
-                                str = string.Format("{0} {1} '{2}' and {3} {4} '{5}'", this.StringFormat, ">", v1, this.StringFormat, "<=", v2);
+                                str = string.Format("{0} {1} '{2}' and {3} {4} '{5}'", this.StringFormat, ">", lowerBound, this.StringFormat, "<=", upperBound);
                         }
                         else
                         {
-                            if (v2 != "")
-                                str = string.Format("{0} {1} '{2}'", this.StringFormat, "<=", v2);
+                            if (upperBound != "")
+                                str = string.Format("{0} {1} '{2}'", this.StringFormat, "<=", upperBound);
                         }
                     }
                 }

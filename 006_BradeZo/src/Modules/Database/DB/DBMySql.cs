@@ -257,9 +257,9 @@ namespace BradeZo.Modules.Database.DB {
                 conn.ChangeDatabase(DbName);
                 using MySqlCommand cmd = conn.CreateCommand();
                 cmd.CommandText = $"CREATE TABLE IF NOT EXISTS `{tbl}` ({createStr})";
-                int r1 = cmd.ExecuteNonQuery();
+                int affectedRows = cmd.ExecuteNonQuery();
 
-                if (r1 >= 0)
+                if (affectedRows >= 0)
                     return true;
 
             }
@@ -702,8 +702,8 @@ namespace BradeZo.Modules.Database.DB {
                 using MySqlCommand cmd = conn.CreateCommand();
 
                 cmd.CommandText = $"insert into `{tbl}` ({fieldsStr}) values ({valuesStr}) on duplicate key update {setStr}";
-                int r1 = cmd.ExecuteNonQuery();
-                if (r1 > 0) {
+                int affectedRows = cmd.ExecuteNonQuery();
+                if (affectedRows > 0) {
                     transaction.Commit();
                     return true;
                 }

@@ -220,13 +220,13 @@ namespace BradeZo.Modules
                 // and other files are ignored. Contains is a substring test, not a prefix test.
                 if (treeViewSelection.FileSystemInfo.FullName.Contains(path))
                 {
-                    var p2 = treeViewSelection.FileSystemInfo.FullName.Replace(path, "");
-                    webView.Source = new Uri($"http://{ip}:10001/FrontEnd/Editor.html?fileName={p2}");
+                    var fileParam = treeViewSelection.FileSystemInfo.FullName.Replace(path, "");
+                    webView.Source = new Uri($"http://{ip}:10001/FrontEnd/Editor.html?fileName={fileParam}");
                 }
                 else if (treeViewSelection.FileSystemInfo.FullName.Contains(sysPath))
                 {
-                    var p2 = treeViewSelection.FileSystemInfo.FullName;
-                    webView.Source = new Uri($"http://{ip}:10001/FrontEnd/Editor.html?fileName={p2}");
+                    var fileParam = treeViewSelection.FileSystemInfo.FullName;
+                    webView.Source = new Uri($"http://{ip}:10001/FrontEnd/Editor.html?fileName={fileParam}");
 
                 }
 
@@ -335,32 +335,32 @@ namespace BradeZo.Modules
                 // The ".js" suffix is added after the folder name has been taken, so "Foo" and
                 // "Foo.js" both produce folder Foo.
                 if (!add.FileName.EndsWith(".js")) add.FileName = add.FileName + ".js";
-                string a2 = dirN + "\\" + add.FileName;
+                string relativePath = dirN + "\\" + add.FileName;
                 // Each backslash in the path relative to PagesDictionary adds one "../" level. For
                 // example, "Foo\Foo.js" has one backslash and yields "../".
-                int num = a2.Where(x => x == '\\').Count();
+                int depth = relativePath.Where(x => x == '\\').Count();
                 string backPath = "";
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < depth; i++)
                 {
                     backPath += "../";
                 }
-                string b = "/***\r\nimport '../JavaScript/bootstrap.bundle.min.js';\r\nimport '../JavaScript/bootstrap-select/bootstrap-select.min.js';\r\nimport '../Resources/Css/bootstrap_table/bootstrap-table.min.js';\r\nimport '../JavaScript/clone/clone.js';\r\nimport '../JavaScript/chartjs/chartjs.js';\r\nimport '../JavaScript/chartjs/chartjs-adapter-date-fns.bundle.min.js';\r\nimport '../JavaScript/chartjs/chartjs-plugin-zoom.min.js';\r\nimport '../JavaScript/chartjs/hammer.min.js';\r\nimport '../JavaScript/Leaf.js';\r\nimport '../JavaScript/ElementQueries.js';\r\nimport '../JavaScript/DefaultTheme.js';\r\nimport '../JavaScript/datetimepicker/moment-with-locales.min.js';\r\nimport '../JavaScript/datetimepicker/bootstrap-datetimepicker.min.js';\r\nimport '../JavaScript/dayjs.min.js';\r\nimport '../JavaScript/relativeTime.js';\r\nimport '../JavaScript/duration.js';\r\nimport '../JavaScript/fileinput/fileinput.js';\r\nimport '../JavaScript/fileinput/zh.js';\r\nimport '../Resources/Plugins/dtree/layui/layui.all.js';\r\n\r\nimport '../Resources/IconFont/website/iconfont_if10.css';\r\nimport '../Resources/Css/bootstrap2.css';\r\nimport '../Resources/Css/bootstrap-select.min.css';\r\nimport '../Resources/Css/commonPage.css';\r\nimport '../Resources/Css/bootstrap_table/bootstrap-table.min.css';\r\nimport '../Resources/Css/bootstrap_table/bootstrap-table-jumpto.css';\r\nimport '../Resources/Css/bootstrap-datetimepicker.min.css';\r\nimport '../Resources/Plugins/fileinput/fileinput.css';\r\nimport '../Resources/Plugins/dtree/layui/css/layui.css';\r\n***/";
-                var lines = b.Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+                string importHeader = "/***\r\nimport '../JavaScript/bootstrap.bundle.min.js';\r\nimport '../JavaScript/bootstrap-select/bootstrap-select.min.js';\r\nimport '../Resources/Css/bootstrap_table/bootstrap-table.min.js';\r\nimport '../JavaScript/clone/clone.js';\r\nimport '../JavaScript/chartjs/chartjs.js';\r\nimport '../JavaScript/chartjs/chartjs-adapter-date-fns.bundle.min.js';\r\nimport '../JavaScript/chartjs/chartjs-plugin-zoom.min.js';\r\nimport '../JavaScript/chartjs/hammer.min.js';\r\nimport '../JavaScript/Leaf.js';\r\nimport '../JavaScript/ElementQueries.js';\r\nimport '../JavaScript/DefaultTheme.js';\r\nimport '../JavaScript/datetimepicker/moment-with-locales.min.js';\r\nimport '../JavaScript/datetimepicker/bootstrap-datetimepicker.min.js';\r\nimport '../JavaScript/dayjs.min.js';\r\nimport '../JavaScript/relativeTime.js';\r\nimport '../JavaScript/duration.js';\r\nimport '../JavaScript/fileinput/fileinput.js';\r\nimport '../JavaScript/fileinput/zh.js';\r\nimport '../Resources/Plugins/dtree/layui/layui.all.js';\r\n\r\nimport '../Resources/IconFont/website/iconfont_if10.css';\r\nimport '../Resources/Css/bootstrap2.css';\r\nimport '../Resources/Css/bootstrap-select.min.css';\r\nimport '../Resources/Css/commonPage.css';\r\nimport '../Resources/Css/bootstrap_table/bootstrap-table.min.css';\r\nimport '../Resources/Css/bootstrap_table/bootstrap-table-jumpto.css';\r\nimport '../Resources/Css/bootstrap-datetimepicker.min.css';\r\nimport '../Resources/Plugins/fileinput/fileinput.css';\r\nimport '../Resources/Plugins/dtree/layui/css/layui.css';\r\n***/";
+                var lines = importHeader.Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
                 List<string> ls = new List<string>();
                 foreach (var line in lines)
                 {
                     if (line.Contains("import"))
                     {
                         // The insert goes just after the opening quote, in front of the existing
-                        // "../". With one backslash in a2, "import '../JavaScript/Leaf.js';"
+                        // "../". With one backslash in relativePath, "import '../JavaScript/Leaf.js';"
                         // becomes "import '../../JavaScript/Leaf.js';".
-                        int iii = line.IndexOf(" '../") + 2;
-                        string l2 = line.Insert(iii, backPath);
-                        ls.Add(l2);
+                        int insertIndex = line.IndexOf(" '../") + 2;
+                        string importLine = line.Insert(insertIndex, backPath);
+                        ls.Add(importLine);
                     }
                 }
-                string a = ($"//{add.FileName}\r\n/***\r\n" + string.Join("\r\n", ls) + "\r\n***/\r\n\r\n");
-                File.WriteAllText(path + "\\" + a2, a);
+                string scriptText = ($"//{add.FileName}\r\n/***\r\n" + string.Join("\r\n", ls) + "\r\n***/\r\n\r\n");
+                File.WriteAllText(path + "\\" + relativePath, scriptText);
                 ScriptFileSystemObjectInfo fso = null;
                 treeView.Items.Clear();
                 if (Directory.Exists(path))

@@ -59,45 +59,45 @@ namespace BradeZo.Modules.APIDocuments.Viewer
             TB_Code.Text = declare;
             if (hasBaseType)
             {
-                NavigateViewer bb = new NavigateViewer();
-                bb.ShowText = Type.BaseType.Name;
-                bb.Type = Type.BaseType;
-                bb.Margin = new Thickness(2);
-                SP.Children.Add(bb);
-                bb.Refresh();
+                NavigateViewer baseTypeLink = new NavigateViewer();
+                baseTypeLink.ShowText = Type.BaseType.Name;
+                baseTypeLink.Type = Type.BaseType;
+                baseTypeLink.Margin = new Thickness(2);
+                SP.Children.Add(baseTypeLink);
+                baseTypeLink.Refresh();
 
                 // A comma separates the base type from the first interface.
                 if (Type.GetInterfaces().Count() > 0)
                 {
-                    var tbe = new TextBlock();
-                    tbe.Text = ", ";
-                    tbe.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
-                    tbe.Foreground = textBlockColor;
-                    tbe.Margin = new Thickness(0);
-                    SP.Children.Add(tbe);
+                    var separator = new TextBlock();
+                    separator.Text = ", ";
+                    separator.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
+                    separator.Foreground = textBlockColor;
+                    separator.Margin = new Thickness(0);
+                    SP.Children.Add(separator);
                 }
             }
 
             int index = 0;
             foreach (Type it in Type.GetInterfaces())
             {
-                NavigateViewer bb = new NavigateViewer();
-                bb.ShowText = it.Name;
-                bb.Type = it;
-                bb.Margin = new Thickness(2);
-                SP.Children.Add(bb);
-                bb.Refresh();
+                NavigateViewer interfaceLink = new NavigateViewer();
+                interfaceLink.ShowText = it.Name;
+                interfaceLink.Type = it;
+                interfaceLink.Margin = new Thickness(2);
+                SP.Children.Add(interfaceLink);
+                interfaceLink.Refresh();
                 // Commas go only between interfaces: with three interfaces, two separators are
                 // added.
                 if (!(index == Type.GetInterfaces().Count() - 1))
                 {
-                    var tbe = new TextBlock();
-                    tbe.Text = ", ";
+                    var separator = new TextBlock();
+                    separator.Text = ", ";
 
-                    tbe.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
-                    tbe.Foreground = textBlockColor;
-                    tbe.Margin = new Thickness(0);
-                    SP.Children.Add(tbe);
+                    separator.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
+                    separator.Foreground = textBlockColor;
+                    separator.Margin = new Thickness(0);
+                    SP.Children.Add(separator);
                 }
 
                 index++;

@@ -69,9 +69,9 @@ namespace BradeZo.Modules.ScriptEditor
         public ObservableCollection<SearchResult> SearchResultsList { get; set; } =
             new ObservableCollection<SearchResult>();
 
-        bool aaPrev = false;
+        bool matchCasePrev = false;
         bool allWordsMatchPrev = false;
-        bool aa = false;
+        bool matchCase = false;
         bool allWordsMatch = false;
 
         public ScriptFindAndReplace()
@@ -524,13 +524,13 @@ namespace BradeZo.Modules.ScriptEditor
         public bool Aa
         {
             set {
-                aaPrev = aa;
-                aa = value;
-                if (aaPrev != aa)
+                matchCasePrev = matchCase;
+                matchCase = value;
+                if (matchCasePrev != matchCase)
                     findIdx = 0;
                 OnPropertyChanged("Aa");
             }
-            get { return this.aa; }
+            get { return this.matchCase; }
         }
 
         /// <summary>

@@ -741,11 +741,11 @@ namespace BradeZo.Modules.ScriptEditor
                 {
                     if (!string.IsNullOrEmpty(xmlPath))
                     {
-                        foreach (var iii in refPaths)
+                        foreach (var refPath in refPaths)
                         {
                             // Only the file name is kept, so "Foo.xml" is looked for directly
                             // inside each reference folder and the first one that exists wins.
-                            testPath = iii + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileName(xmlPath);
+                            testPath = refPath + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileName(xmlPath);
                             if (File.Exists(testPath))
                             {
                                 tempDoc = XDocument.Load(testPath);
@@ -783,9 +783,9 @@ namespace BradeZo.Modules.ScriptEditor
             // then gets the runtime documentation until XmlCommentsDicClear runs.
             if (tempDoc == null)
             {
-                foreach (var iii in refPaths)
+                foreach (var refPath in refPaths)
                 {
-                    var testPath = iii + System.IO.Path.DirectorySeparatorChar + "System.Runtime.xml";
+                    var testPath = refPath + System.IO.Path.DirectorySeparatorChar + "System.Runtime.xml";
                     if (File.Exists(testPath))
                     {
                         tempDoc = XDocument.Load(testPath);

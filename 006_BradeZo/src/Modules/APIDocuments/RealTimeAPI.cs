@@ -288,37 +288,37 @@ namespace BradeZo.Modules.APIDocuments
                     enumStrList.AddRange(GetEnumStringFromType(xdoc, mxiTmp.PropertyType));
                 }
 
-                string str2 = "";
+                string modifiers = "";
                 if (mxiTmp.PropertyInfo.PropertyType.IsPublic)
-                    str2 = "public ";
+                    modifiers = "public ";
 
                 try
                 {
                     // GetAccessors(true) includes non-public accessors. A property with none makes
                     // index 0 throw, and the catch leaves it shown without static.
                     bool isStatic = mxiTmp.PropertyInfo.GetAccessors(true)[0].IsStatic;
-                    if (isStatic) str2 += "static ";
+                    if (isStatic) modifiers += "static ";
                 }
                 catch
                 {
                 }
 
-                string str3 = "";
-                if (mxiTmp.PropertyInfo.CanWrite) str3 = " set;";
+                string setter = "";
+                if (mxiTmp.PropertyInfo.CanWrite) setter = " set;";
 
-                string str4 = "";
-                if (mxiTmp.PropertyInfo.CanRead) str4 = "get; ";
+                string getter = "";
+                if (mxiTmp.PropertyInfo.CanRead) getter = "get; ";
 
                 // A property without a summary gets a placeholder heading rather than an empty
                 // one.
                 str += Environment.NewLine + "# " + (string.IsNullOrEmpty(mxiTmp.Summary) ? "[ 没有查询到注释 ]" : mxiTmp.Summary) +
                        Environment.NewLine;
                 string friendlyName = GetTypeNameAlias(mxiTmp.PropertyType);
-                str += $"{str2}{friendlyName} {mxiTmp.PropertyName}";
+                str += $"{modifiers}{friendlyName} {mxiTmp.PropertyName}";
                 str += " {";
-                // Written set before get, after any prefix from str2: a read-write int property
+                // Written set before get, after any prefix from modifiers: a read-write int property
                 // Foo renders as "int Foo { set; get; }", a read-only one as "int Foo { get; }".
-                str += $"{str3} {str4}";
+                str += $"{setter} {getter}";
                 str += "}";
             }
 
@@ -511,13 +511,13 @@ namespace BradeZo.Modules.APIDocuments
                     lst.Add(GetTypeNameAlias(item.ParaType) + " " + item.ParaName);
                 }
 
-                string foo = string.Join(",", lst);
+                string parameterList = string.Join(",", lst);
                 // The numbered heading appears only when there is a summary, but index still
                 // advances, so each number stays tied to the event's position.
                 if (!string.IsNullOrEmpty(mxiTmp.Summary)) str += "# " + index + ". " + mxiTmp.Summary;
                 // This goes through CSharpCode for the leading line break. A handler taking
                 // (object sender, int e) gives "public event Handler Ev(object sender,int e);".
-                str += CSharpCode($"public event {mxiTmp.EventHandlerType.Name} {mxiTmp.EventInfo.Name}({foo});");
+                str += CSharpCode($"public event {mxiTmp.EventHandlerType.Name} {mxiTmp.EventInfo.Name}({parameterList});");
                 index++;
 
                 str += "# 事件函数参数:" + Environment.NewLine;
@@ -581,44 +581,44 @@ namespace BradeZo.Modules.APIDocuments
 
         public static string GetTypeNameAlias(Type t)
         {
-            string foo;
+            string alias;
             using (var p = new Microsoft.CSharp.CSharpCodeProvider())
             {
                 var r = new System.CodeDom.CodeTypeReference(t);
-                foo = p.GetTypeOutput(r);
+                alias = p.GetTypeOutput(r);
             }
 
             // CSharpCodeProvider writes keywords for built-in types and namespace-qualified names
             // otherwise. List<int> comes out as "System.Collections.Generic.List<int>" and goes on
             // to GetFriendlyName, which yields "List<Int32>".
-            if (!foo.Contains(".") && !foo.Contains("+") && !t.IsGenericType)
+            if (!alias.Contains(".") && !alias.Contains("+") && !t.IsGenericType)
             {
-                return foo;
+                return alias;
             }
 
-            var xx = RealTimeAPI.GetFriendlyName(t);
-            if (!string.IsNullOrEmpty(xx))
+            var friendlyName = RealTimeAPI.GetFriendlyName(t);
+            if (!string.IsNullOrEmpty(friendlyName))
             {
-                return xx;
+                return friendlyName;
             }
 
             // Reached only when GetFriendlyName returns an empty string, that is when the needed
             // FullName or AssemblyQualifiedName is null.
-            foo = RealTimeAPI.GetGenericType(t);
-            return foo;
+            alias = RealTimeAPI.GetGenericType(t);
+            return alias;
         }
 
         public static string GetTypeNameAlias(ITypeSymbol t)
         {
-            string foo = t.ToDisplayString();
+            string displayName = t.ToDisplayString();
             // ToDisplayString keeps keywords such as "int". Anything qualified is reduced by
             // GetFriendlyName.
-            if (foo.Contains(".") || foo.Contains("+"))
+            if (displayName.Contains(".") || displayName.Contains("+"))
             {
                 return RealTimeAPI.GetFriendlyName(t);
             }
 
-            return foo;
+            return displayName;
         }
 
         /// <summary>
@@ -784,7 +784,7 @@ namespace BradeZo.Modules.APIDocuments
                 str = "<" + string.Join(",", gTypes) + ">";
             }
 
-            string str2 = "";
+            string parameterList = "";
 
             List<string> paraStrs = new List<string>();
             foreach (ParameterInfo p in info.GetParameters())
@@ -798,25 +798,25 @@ namespace BradeZo.Modules.APIDocuments
                 paraStrs.Add(reslut + " " + p.Name);
             }
 
-            str2 = string.Join(",", paraStrs);
+            parameterList = string.Join(",", paraStrs);
 
-            string str3 = "";
+            string returnType = "";
             if (info is MethodInfo methodInfo)
             {
-                str3 = GetTypeNameAlias(methodInfo.ReturnType) + " ";
-                if (string.IsNullOrEmpty(str3))
-                    str3 = "void ";
+                returnType = GetTypeNameAlias(methodInfo.ReturnType) + " ";
+                if (string.IsNullOrEmpty(returnType))
+                    returnType = "void ";
             }
 
-            string str4 = "";
+            string methodName = "";
             if (info.MemberType == MemberTypes.Constructor)
-                str4 = GetFriendlyName(info.DeclaringType);
+                methodName = GetFriendlyName(info.DeclaringType);
             else
-                str4 = info.Name;
+                methodName = info.Name;
 
             // The layout is return type, name, type parameters, then parameters joined by commas
             // with no space, ending in ";", CRLF and a space.
-            str = string.Format("{0}{1}{2}({3});\r\n ", str3, str4, info.IsGenericMethod ? str : "", str2);
+            str = string.Format("{0}{1}{2}({3});\r\n ", returnType, methodName, info.IsGenericMethod ? str : "", parameterList);
             if (info.IsVirtual)
                 str = "virtual " + str;
 
@@ -902,7 +902,7 @@ namespace BradeZo.Modules.APIDocuments
                     var enumStrList = GetEnumStringFromType(xdoc, t);
 
                     /// 单独处理枚举
-                    CodeAnalysis_Parser.MemberXmlInfo cc = new CodeAnalysis_Parser.MemberXmlInfo();
+                    CodeAnalysis_Parser.MemberXmlInfo enumInfo = new CodeAnalysis_Parser.MemberXmlInfo();
                     // The table exists only when some enum field is documented. Otherwise the enum
                     // is written as a C# declaration, e.g. "public enum Mode", then "{", "   A =
                     // 0,", "   B = 1,", "}" on separate lines.
@@ -917,8 +917,8 @@ namespace BradeZo.Modules.APIDocuments
                             if (!fi.FieldType.Name.Contains("Int32") && fi.IsStatic)
                             {
                                 // The raw constant is boxed as the enum's underlying type.
-                                var foo = fi.GetRawConstantValue();
-                                enumStrList.Add("   " + fi.Name + " = " + foo + ",\r\n");
+                                var rawValue = fi.GetRawConstantValue();
+                                enumStrList.Add("   " + fi.Name + " = " + rawValue + ",\r\n");
                             }
                         }
 
@@ -927,9 +927,9 @@ namespace BradeZo.Modules.APIDocuments
 
                     // The NT entry has no name or summary and carries only the enum text. The
                     // final sort places it after the T entries.
-                    cc.Type = "NT";
-                    cc.EnumStrList = enumStrList;
-                    list.Add(cc);
+                    enumInfo.Type = "NT";
+                    enumInfo.EnumStrList = enumStrList;
+                    list.Add(enumInfo);
                 }
             }
 
@@ -1048,7 +1048,7 @@ namespace BradeZo.Modules.APIDocuments
                         var enumStrList = GetEnumStringFromType(xdoc, t);
 
                         /// 单独处理枚举
-                        CodeAnalysis_Parser.MemberXmlInfo cc = new CodeAnalysis_Parser.MemberXmlInfo();
+                        CodeAnalysis_Parser.MemberXmlInfo enumInfo = new CodeAnalysis_Parser.MemberXmlInfo();
                         if (enumStrList.Count == 0)
                         {
                             enumStrList.Add("public enum " + t.Name + "\r\n{\r\n");
@@ -1057,17 +1057,17 @@ namespace BradeZo.Modules.APIDocuments
                             {
                                 if (!fi.FieldType.Name.Contains("Int32") && fi.IsStatic)
                                 {
-                                    var foo = fi.GetRawConstantValue();
-                                    enumStrList.Add("   " + fi.Name + " = " + foo + ",\r\n");
+                                    var rawValue = fi.GetRawConstantValue();
+                                    enumStrList.Add("   " + fi.Name + " = " + rawValue + ",\r\n");
                                 }
                             }
 
                             enumStrList.Add("}\r\n" + Environment.NewLine);
                         }
 
-                        cc.Type = "NT";
-                        cc.EnumStrList = enumStrList;
-                        list.Add(cc);
+                        enumInfo.Type = "NT";
+                        enumInfo.EnumStrList = enumStrList;
+                        list.Add(enumInfo);
                         continue;
                     }
                 }

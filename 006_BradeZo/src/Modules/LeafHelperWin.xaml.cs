@@ -500,11 +500,11 @@ namespace BradeZo.Modules
         bool matchLeft = false;
         int countLeft = 0;
         int countRight = 0;
-        List<string> connectors = new List<string>();
-        List<string> connectors2 = new List<string>();
+        List<string> braceLines = new List<string>();
+        List<string> remainingLines = new List<string>();
 
-        string res = "";
-        string res2 = "";
+        string braceBlock = "";
+        string remainingText = "";
         using (StringReader sr = new StringReader(settingStr))
         {
           while (true)
@@ -525,28 +525,28 @@ namespace BradeZo.Modules
               {
                 countLeft += line.Where(x => x == '{').Count();
                 countRight += line.Where(x => x == '}').Count();
-                connectors.Add(line);
+                braceLines.Add(line);
                 if (countLeft == countRight && countLeft != 0)
                 {
                   match = true;
                   matchLeft = false;
-                  res = string.Join("\r\n", connectors);
+                  braceBlock = string.Join("\r\n", braceLines);
                 }
               }
               else
               {
-                connectors2.Add(line);
+                remainingLines.Add(line);
               }
             }
             else
             {
-              connectors2.Add(line);
+              remainingLines.Add(line);
             }
 
           }
         }
 
-        res2 = string.Join("\r\n", connectors2);
+        remainingText = string.Join("\r\n", remainingLines);
 
         //Preview
         string dir = Associate.GetApplicationDirectory() + @"\views\PagesDictionary\Sample";
@@ -642,7 +642,7 @@ import '../Resources/Plugins/dtree/layui/css/layui.css';
 }};
 
 Generate(page);
-{1}", res, res2);
+{1}", braceBlock, remainingText);
         File.WriteAllText(file, str);
 
         HttpServer.GenerateHtml(file, "PagesDictionary");

@@ -629,20 +629,20 @@ namespace BradeZo.Modules
                         find.Parent = parentControlInfo;
 
                     }
-                    var controlName2 = controlName;
+                    var ancestorName = controlName;
                     // Walks the whole base chain, copying each ancestor's functions and property
                     // statements into this control. A cycle among the recorded bases would keep
                     // this loop running forever.
-                    while (container.ContainsKey(controlName2))
+                    while (container.ContainsKey(ancestorName))
                     {
-                        var parentName = container[controlName2];
+                        var parentName = container[ancestorName];
 
                         var parentControlItem = totalJSFuncProperys.Where(x => x.Item1 == parentName).FirstOrDefault();
 
 
-                        (string temp, List<string> temps) dd = parentControlItem;
-                        var templist = dd.temps;
-                        var parentControlName = dd.temp;
+                        (string temp, List<string> temps) parentEntry = parentControlItem;
+                        var templist = parentEntry.temps;
+                        var parentControlName = parentEntry.temp;
 
                         // A base name missing from totalJSFuncProperys yields the default tuple
                         // (null, null), which this check skips.
@@ -652,7 +652,7 @@ namespace BradeZo.Modules
                             find.Functions.AddRange(parentControlInfos.Functions);
                             item.Item2.AddRange(parentControlItem.Item2);
                         }
-                        controlName2 = parentName;
+                        ancestorName = parentName;
                     }
 
                     var newList = item.Item2.Distinct().ToList();

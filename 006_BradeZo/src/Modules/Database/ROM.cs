@@ -258,8 +258,8 @@ public class ROM : IDisposable
         Type type = typeof(RomItem<>);
         // Rows are loaded after the write loop has started. Loaded items have NeedWrite false, so
         // they are not written back.
-        QueryResult ret2 = DataCenter.QueryLow("select * from KeepData");
-        foreach (var keepOriginData in ret2)
+        QueryResult keepRows = DataCenter.QueryLow("select * from KeepData");
+        foreach (var keepOriginData in keepRows)
         {
             string typename = keepOriginData["typeName"] as string;
             if (typename == null)

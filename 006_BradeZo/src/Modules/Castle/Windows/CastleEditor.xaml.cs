@@ -364,9 +364,9 @@ namespace BradeZo.Modules.Castle.Windows
                 {
                     // Serialization or write errors are caught and produce no message.
                     var jo = Global.Instance.CurrentEditWorkFlow.Serialize();
-                    string data1 = jo.ToString(Formatting.Indented);
+                    string json = jo.ToString(Formatting.Indented);
                     string path = sfd.FileName;
-                    File.WriteAllText(sfd.FileName, data1);
+                    File.WriteAllText(sfd.FileName, json);
                 }
                 catch
                 {

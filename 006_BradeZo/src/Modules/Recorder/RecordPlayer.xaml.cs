@@ -822,26 +822,26 @@ namespace BradeZo.Modules.Recorder
                     Global.Instance.Delete();
                     DWarningCollection.Instance.Clear();
                     BarTrans.X = (double)p.X;
-                    // t1 is the recorded time at the released fraction. Example: FirstTime
-                    // 10:00:00 and LastTime 10:10:00 (600 s) with per 0.25 give ss = 150 and t1 =
+                    // seekTime is the recorded time at the released fraction. Example: FirstTime
+                    // 10:00:00 and LastTime 10:10:00 (600 s) with per 0.25 give seekSeconds = 150 and seekTime =
                     // 10:02:30.
-                    double s = (FirstTime - this.LastTime).Duration().TotalSeconds;
-                    var ss = s * per;
-                    var t1 = FirstTime.AddSeconds(ss);
-                    double ds = double.MaxValue;
+                    double totalSeconds = (FirstTime - this.LastTime).Duration().TotalSeconds;
+                    var seekSeconds = totalSeconds * per;
+                    var seekTime = FirstTime.AddSeconds(seekSeconds);
+                    double nearestDiff = double.MaxValue;
                     int j = -1;
-                    // Picks the snapshot closest to t1 by absolute time difference; the strict <
+                    // Picks the snapshot closest to seekTime by absolute time difference; the strict <
                     // keeps the earliest index on a tie. j stays -1 only when Infos is empty, and
                     // CurIdx is then left unchanged.
                     for (int i = 0; i < this.Infos.Count; i++)
                     {
                         var info = Infos[i];
                         DateTime listTime = info["time"].ToObject<DateTime>();
-                        var dds = (t1 - listTime).Duration().TotalSeconds;
-                        if (dds < ds)
+                        var diff = (seekTime - listTime).Duration().TotalSeconds;
+                        if (diff < nearestDiff)
                         {
-                            dds = (t1 - listTime).Duration().TotalSeconds;
-                            ds = dds;
+                            diff = (seekTime - listTime).Duration().TotalSeconds;
+                            nearestDiff = diff;
                             j = i;
                         }
                     }

@@ -458,12 +458,12 @@ namespace BradeZo.Modules.LogViewer
                         // Hyperlink.
                         if (_str.Length == 1)
                         {
-                            var tb2 = new TextBlock();
-                            tb2.TextWrapping = TextWrapping.Wrap;
-                            tb2.Margin = new Thickness(0);
-                            tb2.Text = _str;
+                            var plainText = new TextBlock();
+                            plainText.TextWrapping = TextWrapping.Wrap;
+                            plainText.Margin = new Thickness(0);
+                            plainText.Text = _str;
                             this.FontSize = 11;
-                            tb.Inlines.Add(tb2);
+                            tb.Inlines.Add(plainText);
                             continue;
                         }
 

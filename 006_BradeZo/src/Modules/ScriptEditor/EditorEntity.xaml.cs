@@ -221,9 +221,9 @@ public partial class EditorEntity : UserControl,INotifyPropertyChanged
                     continue;
 
                 // The first character is lower-cased the same way MoveTo compares paths.
-                var fn1 = doc.FilePath.Substring(0,1).ToLower() + doc.FilePath.Substring(1);
+                var docPath = doc.FilePath.Substring(0,1).ToLower() + doc.FilePath.Substring(1);
                 
-                var o=OpenFile(fn1, 7);
+                var o=OpenFile(docPath, 7);
 
                 var dirName = ScriptTreeView.GetDirtoryNameFromFileName(doc.FilePath);
                 var projPath=ScriptTreeView.GetProjectPathFromFileName(doc.FilePath);
@@ -284,11 +284,11 @@ public partial class EditorEntity : UserControl,INotifyPropertyChanged
             // Keeps the find dialog at the top-right of the dock panel: 25 px in from the right,
             // 27 px down. With a panel 800 wide and a dialog 300 wide, x = 475 in panel
             // coordinates, then shifted by the main window's position.
-            var p1 = dockPanel.TransformToAncestor(Global.MainWin);
-            Point t1 = new Point(dockPanel.ActualWidth - form.ActualWidth - 25, 27);
-            Point t2 = p1.Transform(t1);
-            form.Left = Global.MainWin.Left + t2.X;
-            form.Top = Global.MainWin.Top + t2.Y;
+            var toMainWin = dockPanel.TransformToAncestor(Global.MainWin);
+            Point localPos = new Point(dockPanel.ActualWidth - form.ActualWidth - 25, 27);
+            Point mainWinPos = toMainWin.Transform(localPos);
+            form.Left = Global.MainWin.Left + mainWinPos.X;
+            form.Top = Global.MainWin.Top + mainWinPos.Y;
         }
     }
 
@@ -422,11 +422,11 @@ public partial class EditorEntity : UserControl,INotifyPropertyChanged
 
                     if (Editor.DockWin == null)
                     {
-                        var p1 = dockPanel.TransformToAncestor(Global.MainWin);
-                        Point t1 = new Point(dockPanel.ActualWidth - form.ActualWidth - 25, 27);
-                        Point t2 = p1.Transform(t1);
-                        form.Left = Global.MainWin.Left + t2.X;
-                        form.Top = Global.MainWin.Top + t2.Y;
+                        var toMainWin = dockPanel.TransformToAncestor(Global.MainWin);
+                        Point localPos = new Point(dockPanel.ActualWidth - form.ActualWidth - 25, 27);
+                        Point mainWinPos = toMainWin.Transform(localPos);
+                        form.Left = Global.MainWin.Left + mainWinPos.X;
+                        form.Top = Global.MainWin.Top + mainWinPos.Y;
                     }
                     else
                     {
@@ -467,11 +467,11 @@ public partial class EditorEntity : UserControl,INotifyPropertyChanged
 
                     if (Editor.DockWin == null)
                     {
-                        var p1 = dockPanel.TransformToAncestor(Global.MainWin);
-                        Point t1 = new Point(dockPanel.ActualWidth - form.ActualWidth - 25, 27);
-                        Point t2 = p1.Transform(t1);
-                        form.Left = Global.MainWin.Left + t2.X;
-                        form.Top = Global.MainWin.Top + t2.Y;
+                        var toMainWin = dockPanel.TransformToAncestor(Global.MainWin);
+                        Point localPos = new Point(dockPanel.ActualWidth - form.ActualWidth - 25, 27);
+                        Point mainWinPos = toMainWin.Transform(localPos);
+                        form.Left = Global.MainWin.Left + mainWinPos.X;
+                        form.Top = Global.MainWin.Top + mainWinPos.Y;
                     }
                     else
                     {
@@ -509,11 +509,11 @@ public partial class EditorEntity : UserControl,INotifyPropertyChanged
 
                     if (Editor.DockWin == null)
                     {
-                        var p1 = dockPanel.TransformToAncestor(Global.MainWin);
-                        Point t1 = new Point(dockPanel.ActualWidth - form.ActualWidth - 25, 27);
-                        Point t2 = p1.Transform(t1);
-                        form.Left = Global.MainWin.Left + t2.X;
-                        form.Top = Global.MainWin.Top + t2.Y;
+                        var toMainWin = dockPanel.TransformToAncestor(Global.MainWin);
+                        Point localPos = new Point(dockPanel.ActualWidth - form.ActualWidth - 25, 27);
+                        Point mainWinPos = toMainWin.Transform(localPos);
+                        form.Left = Global.MainWin.Left + mainWinPos.X;
+                        form.Top = Global.MainWin.Top + mainWinPos.Y;
                     }
                     else
                     {
@@ -584,13 +584,13 @@ public partial class EditorEntity : UserControl,INotifyPropertyChanged
 
             // Only the first character is lower-cased on both sides, so two paths differing only
             // in drive-letter case match; any other case difference does not.
-            var fn1 = doc.FilePath.Substring(0, 1).ToLower() + doc.FilePath.Substring(1);
+            var docPath = doc.FilePath.Substring(0, 1).ToLower() + doc.FilePath.Substring(1);
             if (@record.FilePath == "")
                 continue;
 
-            var fn2 = @record.FilePath.Substring(0, 1).ToLower() + @record.FilePath.Substring(1);
+            var recordPath = @record.FilePath.Substring(0, 1).ToLower() + @record.FilePath.Substring(1);
 
-            if (fn1 == fn2)
+            if (docPath == recordPath)
             {
                 selectDoc = doc;
                 // Activating the open document brings it to the front before scrolling.

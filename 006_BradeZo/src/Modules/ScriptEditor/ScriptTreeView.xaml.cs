@@ -445,34 +445,34 @@ namespace BradeZo.Modules.ScriptEditor
                             path = GetProjectPathFromFileName(fileinfo);
                             if (projName != "")
                             {
-                                var item1 = AppScriptCollection.Instance[path, projName];
-                                var item2 = SystemInitCollection.Instance[path, projName];
-                                var item3 = Commu.ProtocolInitCollection.Instance[path, projName];
-                                var item4 = SamplesScriptCollection.Instance[path, projName];
+                                var appScript = AppScriptCollection.Instance[path, projName];
+                                var initScript = SystemInitCollection.Instance[path, projName];
+                                var protocolScript = Commu.ProtocolInitCollection.Instance[path, projName];
+                                var sampleScript = SamplesScriptCollection.Instance[path, projName];
 
                                 // The first collection holding (path, projName) decides the label.
                                 // If none holds it, the compiler info's thread state is used.
-                                if (item1 != null)
+                                if (appScript != null)
                                 {
-                                    obj.IsRunning = item1.Running ? "[运行中]" : "";
+                                    obj.IsRunning = appScript.Running ? "[运行中]" : "";
                                 }
-                                else if (item2 != null)
+                                else if (initScript != null)
                                 {
-                                    obj.IsRunning = item2.Running ? "[运行中]" : "";
+                                    obj.IsRunning = initScript.Running ? "[运行中]" : "";
                                 }
-                                else if (item3 != null)
+                                else if (protocolScript != null)
                                 {
-                                    obj.IsRunning = item3.Running ? "[运行中]" : "";
+                                    obj.IsRunning = protocolScript.Running ? "[运行中]" : "";
                                 }
-                                else if (item4 != null)
+                                else if (sampleScript != null)
                                 {
-                                    obj.IsRunning = item4.Running ? "[运行中]" : "";
+                                    obj.IsRunning = sampleScript.Running ? "[运行中]" : "";
                                 }
                                 else
                                 {
-                                    var item5 = CodeCompiler.GetCompilerInfo(projName, path, true);
+                                    var compilerInfo = CodeCompiler.GetCompilerInfo(projName, path, true);
 
-                                    if (item5 != null && item5.IsThreadRunning)
+                                    if (compilerInfo != null && compilerInfo.IsThreadRunning)
                                         obj.IsRunning = "[运行中]";
                                     else
                                         obj.IsRunning = "";

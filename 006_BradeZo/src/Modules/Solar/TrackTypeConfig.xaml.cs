@@ -204,21 +204,21 @@ namespace BradeZo.Modules.Solar
 
                 // Handles stand perpendicular to the radii, +90° at the start and −90° at the end,
                 // so the curve leaves p1 and reaches p2 along the circle's tangent.
-                double arf1 = GeometryHelper.Radian(panelCenter, p1) + Math.PI / 2;
-                double arf2 = GeometryHelper.Radian(panelCenter, p2) - Math.PI / 2;
+                double handleAngle1 = GeometryHelper.Radian(panelCenter, p1) + Math.PI / 2;
+                double handleAngle2 = GeometryHelper.Radian(panelCenter, p2) - Math.PI / 2;
                 double CirclePC = 0.594;//贝塞尔圆拟合系数
                 // The handle length is a fixed share of the radius; for a 100 px radius each
                 // handle is 59.4 px.
-                double re1 = Math.Abs(radius * CirclePC) ;
-                double re2 = Math.Abs(radius * CirclePC) ;
-                var pp1 = GeometryHelper.PointOnCircle(p1, re1, arf1);
-                var pp2 = GeometryHelper.PointOnCircle(p2, re2, arf2);
+                double handleLength1 = Math.Abs(radius * CirclePC) ;
+                double handleLength2 = Math.Abs(radius * CirclePC) ;
+                var handle1 = GeometryHelper.PointOnCircle(p1, handleLength1, handleAngle1);
+                var handle2 = GeometryHelper.PointOnCircle(p2, handleLength2, handleAngle2);
                 //贝塞尔绘制 
                 Path geoPath = new Path();
                 geoPath.StrokeThickness = 10;
                 geoPath.Stroke = TraceColor;
                 PathFigure tmpPathFigure = new PathFigure { StartPoint = p1, IsClosed = false };
-                tmpPathFigure.Segments.Add(new BezierSegment(pp1, pp2, p2, true));
+                tmpPathFigure.Segments.Add(new BezierSegment(handle1, handle2, p2, true));
                 PathFigure myPathFigure = tmpPathFigure;
                 PathGeometry myPathGeometry = new PathGeometry();
                 myPathGeometry.Figures.Add(myPathFigure);

@@ -219,9 +219,8 @@ namespace BradeZo.Modules.Solar
                 geoPath.Stroke = TraceColor;
                 PathFigure tmpPathFigure = new PathFigure { StartPoint = p1, IsClosed = false };
                 tmpPathFigure.Segments.Add(new BezierSegment(handle1, handle2, p2, true));
-                PathFigure myPathFigure = tmpPathFigure;
                 PathGeometry myPathGeometry = new PathGeometry();
-                myPathGeometry.Figures.Add(myPathFigure);
+                myPathGeometry.Figures.Add(tmpPathFigure);
 
 
                 geoPath.Data = myPathGeometry;

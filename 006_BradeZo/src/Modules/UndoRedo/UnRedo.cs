@@ -494,8 +494,8 @@ namespace BradeZo.Modules.UndoRedo
                     {
                         // Each element must be an Item whose View is an ISDrawing; the casts throw
                         // otherwise.
-                        var ss = e.NewItems.Cast<BradeZo.Items.Item>().Select(x => x.View).ToList();
-                        foreach (ISDrawing item in ss)
+                        var addedViews = e.NewItems.Cast<BradeZo.Items.Item>().Select(x => x.View).ToList();
+                        foreach (ISDrawing item in addedViews)
                         {
                             // Elements with IsDrawing set are not recorded. Each remaining element
                             // gets its own entry.
@@ -520,8 +520,8 @@ namespace BradeZo.Modules.UndoRedo
                 {
                     if (e.OldItems?.Count > 0)
                     {
-                        var ss = e.OldItems.Cast<BradeZo.Items.Item>().Select(x => x.View).ToList();
-                        foreach (ISDrawing item in ss)
+                        var removedViews = e.OldItems.Cast<BradeZo.Items.Item>().Select(x => x.View).ToList();
+                        foreach (ISDrawing item in removedViews)
                         {
                             if (!item.IsDrawing)
                             {

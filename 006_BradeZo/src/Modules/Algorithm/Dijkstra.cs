@@ -1189,10 +1189,10 @@ public class Dijkstra
                         {
                             // An active ForbiddenRotateRestriction on the entry station makes the
                             // turn impossible, so the segment is rejected rather than penalised.
-                            bool flag = pathDir.InStation.Restrictions.Where(x =>
+                            bool rotateForbidden = pathDir.InStation.Restrictions.Where(x =>
                                     x is ForbiddenRotateRestriction restriction && DecisionHelper.CheckRestriction(restriction))
                                 .Any();
-                            if (flag)
+                            if (rotateForbidden)
                             {
                                 return null;
                             }

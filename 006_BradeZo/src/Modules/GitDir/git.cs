@@ -657,8 +657,8 @@ namespace BradeZo.Modules.GitDir
                         {
                             if (!firstCreate)
                             {
-                                bool flag = !Directory.EnumerateFiles(dirPath).Any();
-                                if (!flag)
+                                bool isEmpty = !Directory.EnumerateFiles(dirPath).Any();
+                                if (!isEmpty)
                                 {
                                     try
                                     {

@@ -100,7 +100,7 @@ namespace BradeZo.Modules.ScriptEditor
             }
             if (config != null)
             {
-                bool flag = false;
+                bool hasMissingRef = false;
                 List<string> missRefList = new List<string>();
                 // Replacements are collected and applied after the loop, so the collection is not
                 // changed while it is being enumerated.
@@ -121,7 +121,7 @@ namespace BradeZo.Modules.ScriptEditor
                             // config is still returned.
                             fref.Miss = true;
                             missRefList.Add(fref.FilePath);
-                            flag = true;
+                            hasMissingRef = true;
                         }
                         else
                         {
@@ -143,7 +143,7 @@ namespace BradeZo.Modules.ScriptEditor
                 }
 
                 // Reported once, with every unresolved path listed together.
-                if (flag)
+                if (hasMissingRef)
                 {
                     var filesStr = string.Join("\r\n", missRefList);
                     System.Windows.MessageBox.Show($"未能找到以下引用文件:\r\n\r\n{filesStr}" + "\r\n\r\n可能修改了引用文件夹（通常是复制项目发送给别人导致）或与系统环境有关，请尝试重新添加引用文件！");

@@ -241,10 +241,10 @@ namespace BradeZo.Modules.ScriptEditor.Editor
                                 if(propertyType.GetLeadingTrivia().Count>0)
                                 {
                                     var triviaData = propertyType.GetLeadingTrivia();
-                                    var tt = triviaData.FirstOrDefault(t => t.Kind() == SyntaxKind.SingleLineDocumentationCommentTrivia);
-                                    if(tt!=default)
+                                    var docComment = triviaData.FirstOrDefault(t => t.Kind() == SyntaxKind.SingleLineDocumentationCommentTrivia);
+                                    if(docComment!=default)
                                     {
-                                        var excu= tt.GetStructure();
+                                        var excu= docComment.GetStructure();
                                     }
                                 }
 

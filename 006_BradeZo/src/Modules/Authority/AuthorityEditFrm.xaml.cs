@@ -145,19 +145,19 @@ namespace BradeZo.Modules.Authority
         {
             Type type = typeof(AuthorityLevelEnum);
             Array values = Enum.GetValues(type);
-            bool flag = false; // 用于表示当前权限档位是否不匹配
+            bool mismatch = false; // 用于表示当前权限档位是否不匹配
 
             // Enum.GetValues returns levels in ascending numeric order and the first full match
             // wins, so if two presets grant identical rights the lower value is reported.
             foreach (object _enum in values)
             {
-                flag = false;
+                mismatch = false;
                 // 遍历所有操作与权限的映射关系
                 foreach (KeyValuePair<MainOperateEnum, List<AuthorityLevelInfo>> kv in Global.AuthorityDefaultSwitchList)
                 {
                     // Stops comparing this level once one function has disagreed; the outer loop
                     // then moves on to the next level.
-                    if (flag)
+                    if (mismatch)
                     {
                         break;
                     }
@@ -174,7 +174,7 @@ namespace BradeZo.Modules.Authority
                         // 如果当前权限配置的操作不等于当前等级的操作，标记为不符合
                         if (info.Operate != infoCompare.Operate)
                         {
-                            flag = true;
+                            mismatch = true;
                             continue;
                         }
                     }
@@ -187,12 +187,12 @@ namespace BradeZo.Modules.Authority
                         }
                         else
                         {
-                            flag = true;
+                            mismatch = true;
                             continue;
                         }
                     }
                 }
-                if (!flag)
+                if (!mismatch)
                 {
                     // 如果当前权限档位符合，则返回该权限档位
                     return (AuthorityLevelEnum)_enum;

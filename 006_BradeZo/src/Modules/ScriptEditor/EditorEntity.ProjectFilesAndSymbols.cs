@@ -652,10 +652,10 @@ namespace BradeZo.Modules.ScriptEditor
                             curDoc = curDoc.WithText(SourceText.From(originCode));
                             return null;
                         }
-                        var mm = type.GetMembers();
+                        var members = type.GetMembers();
                         // Matching is by name only and stops at the first hit, so of several
                         // overloads only the first listed member is kept.
-                        foreach (var tmp in mm)
+                        foreach (var tmp in members)
                         {
                             if (tmp.Name == needText)
                             {

@@ -127,11 +127,11 @@ namespace BradeZo.Modules.ScriptEditor
 
             // Exception marks use indicator 8 drawn as a box, while compile errors use indicator 0
             // drawn as a squiggle, so the two kinds sit in separate indicator slots.
-            ActiveDocument.Scintilla.Indicators[8].Style = IndicatorStyle.Box;
-            ActiveDocument.Scintilla.Indicators[8].ForeColor = actual_fcol;
+            ActiveDocument.Scintilla.Indicators[Indicator_Exception].Style = IndicatorStyle.Box;
+            ActiveDocument.Scintilla.Indicators[Indicator_Exception].ForeColor = actual_fcol;
             // IndicatorFillRange paints with the current indicator, so this must be set before
             // filling.
-            ActiveDocument.Scintilla.IndicatorCurrent = 8;
+            ActiveDocument.Scintilla.IndicatorCurrent = Indicator_Exception;
 
             if (line - 1 >= ActiveDocument.Scintilla.Lines.Count)
                 return;
@@ -152,9 +152,9 @@ namespace BradeZo.Modules.ScriptEditor
                                                   ((System.Windows.Media.Color)afcol).G,
                                                   ((System.Windows.Media.Color)afcol).B);
 
-            ActiveDocument.Scintilla.Indicators[0].Style = IndicatorStyle.SquiggleLow;
-            ActiveDocument.Scintilla.Indicators[0].ForeColor = actual_fcol;
-            ActiveDocument.Scintilla.IndicatorCurrent = 0;
+            ActiveDocument.Scintilla.Indicators[Indicator_ErrLine].Style = IndicatorStyle.SquiggleLow;
+            ActiveDocument.Scintilla.Indicators[Indicator_ErrLine].ForeColor = actual_fcol;
+            ActiveDocument.Scintilla.IndicatorCurrent = Indicator_ErrLine;
 
             if (line - 1 >= ActiveDocument.Scintilla.Lines.Count)
                 return;
@@ -214,9 +214,9 @@ namespace BradeZo.Modules.ScriptEditor
             // case-sensitive.
             string currentDoc = fileName.Substring(0, 1).ToLower() + fileName.Substring(1);
 
-            ActiveDocument.Scintilla.IndicatorCurrent = 0;
+            ActiveDocument.Scintilla.IndicatorCurrent = Indicator_ErrLine;
             ActiveDocument.Scintilla.IndicatorClearRange(0, ActiveDocument.Scintilla.TextLength);
-            ActiveDocument.Scintilla.IndicatorCurrent = 8;
+            ActiveDocument.Scintilla.IndicatorCurrent = Indicator_Exception;
             ActiveDocument.Scintilla.IndicatorClearRange(0, ActiveDocument.Scintilla.TextLength);
 
             // All annotations are cleared before the matching ones are added again, so notes from
@@ -264,7 +264,7 @@ namespace BradeZo.Modules.ScriptEditor
 
             string currentDoc = fileName.Substring(0, 1).ToLower() + fileName.Substring(1);
 
-            ActiveDocument.Scintilla.IndicatorCurrent = 0;
+            ActiveDocument.Scintilla.IndicatorCurrent = Indicator_ErrLine;
             ActiveDocument.Scintilla.IndicatorClearRange(0, ActiveDocument.Scintilla.TextLength);
 
             ActiveDocument.Scintilla.AnnotationVisible = Annotation.Indented;
@@ -342,7 +342,7 @@ namespace BradeZo.Modules.ScriptEditor
             {
                 Line ln = ActiveDocument.Scintilla.Lines[line];
 
-                Marker marker = ActiveDocument.Scintilla.Markers[3];
+                Marker marker = ActiveDocument.Scintilla.Markers[BOOKMARK_Select_MARKER];
                 // Background paints the whole line with the back colour.
                 marker.Symbol = MarkerSymbol.Background;
                 marker.SetBackColor(actual_fcol);
@@ -350,7 +350,7 @@ namespace BradeZo.Modules.ScriptEditor
                 // Marker 3 is shared with DispSelecttedLine. Clearing it everywhere first keeps at
                 // most one highlighted line.
                 marker.DeleteAll();
-                ln.MarkerAdd(3);
+                ln.MarkerAdd(BOOKMARK_Select_MARKER);
             }
         }
 
@@ -371,12 +371,12 @@ namespace BradeZo.Modules.ScriptEditor
 
                 Line ln = ActiveDocument.Scintilla.Lines[line - 1];
 
-                Marker marker = ActiveDocument.Scintilla.Markers[3];
+                Marker marker = ActiveDocument.Scintilla.Markers[BOOKMARK_Select_MARKER];
                 marker.Symbol = MarkerSymbol.Background;
                 marker.SetBackColor(actual_fcol);
                 marker.SetForeColor(actual_bgcol);
                 marker.DeleteAll();
-                ln.MarkerAdd(3);
+                ln.MarkerAdd(BOOKMARK_Select_MARKER);
             }
             catch
             {
@@ -795,14 +795,14 @@ namespace BradeZo.Modules.ScriptEditor
             // MarkerGet returns a bitmask with bit n set for each marker n on the line. Marker 2
             // is the bookmark, hence 1 << 2.
             uint markers = line.MarkerGet();
-            if ((markers & (1 << 2)) > 0)
+            if ((markers & (1 << BOOKMARK_MARKER)) > 0)
             {
                 // Line already has marker so clear it
-                line.MarkerDelete(2);
+                line.MarkerDelete(BOOKMARK_MARKER);
             }
             else
             {
-                line.MarkerAdd(2);
+                line.MarkerAdd(BOOKMARK_MARKER);
             }
         }
 
@@ -812,7 +812,7 @@ namespace BradeZo.Modules.ScriptEditor
                 return;
             // The search starts one line above the caret so a bookmark on the current line is not
             // found again; -1 means there is none.
-            var prevLine = ActiveDocument.Scintilla.Lines[ActiveDocument.Scintilla.CurrentLine - 1].MarkerPrevious(1 << 2);
+            var prevLine = ActiveDocument.Scintilla.Lines[ActiveDocument.Scintilla.CurrentLine - 1].MarkerPrevious(1 << BOOKMARK_MARKER);
 
             if (prevLine != -1)
                 ActiveDocument.Scintilla.Lines[prevLine].Goto();
@@ -823,7 +823,7 @@ namespace BradeZo.Modules.ScriptEditor
             if (ActiveDocument == null)
                 return;
             // The search starts one line below the caret, for the same reason.
-            var nextLine = ActiveDocument.Scintilla.Lines[ActiveDocument.Scintilla.CurrentLine + 1].MarkerNext(1 << 2);
+            var nextLine = ActiveDocument.Scintilla.Lines[ActiveDocument.Scintilla.CurrentLine + 1].MarkerNext(1 << BOOKMARK_MARKER);
 
             if (nextLine != -1)
                 ActiveDocument.Scintilla.Lines[nextLine].Goto();
@@ -833,7 +833,7 @@ namespace BradeZo.Modules.ScriptEditor
         {
             // Removes only bookmark markers, leaving marker 3 highlights in place.
             if (ActiveDocument != null)
-                ActiveDocument.Scintilla.MarkerDeleteAll(2);
+                ActiveDocument.Scintilla.MarkerDeleteAll(BOOKMARK_MARKER);
         }
 
         private void makeUpperCaseMenuItem_Click(object sender, RoutedEventArgs e)
@@ -925,9 +925,9 @@ namespace BradeZo.Modules.ScriptEditor
             foreach (DocumentForm document in Documents)
             {
                 if (lineNumbersMenuItem.IsChecked)
-                    document.Scintilla.Margins[1].Width = LINE_NUMBERS_MARGIN_WIDTH;
+                    document.Scintilla.Margins[NUMBER_MARGIN].Width = LINE_NUMBERS_MARGIN_WIDTH;
                 else
-                    document.Scintilla.Margins[1].Width = 0;
+                    document.Scintilla.Margins[NUMBER_MARGIN].Width = 0;
             }
         }
 

@@ -98,22 +98,22 @@ namespace BradeZo.Modules.ScriptEditor
         {
             if (ActiveDocument == null) return;
             ScintillaWPF scin = ActiveDocument.Scintilla;
-			if (e.Margin == 2)
+			if (e.Margin == BOOKMARK_MARGIN)
                 {
                 // Do we have a marker for this line?
                 Line line = scin.Lines[scin.LineFromPosition(e.Position)];
                 // MarkerGet returns a bitmask of every marker on the line, and bit 2 is bookmark
                 // marker 2. Only margin 2 toggles bookmarks. Margin 1 is also sensitive but
                 // ignored here, and fold clicks on margin 3 are handled by AutomaticFold.Click.
-                if ((line.MarkerGet() & (1 << 2)) > 0)
+                if ((line.MarkerGet() & (1 << BOOKMARK_MARKER)) > 0)
                 {
                     // Remove existing bookmark
-                    line.MarkerDelete(2);
+                    line.MarkerDelete(BOOKMARK_MARKER);
                 }
                 else
                 {
                     // Add bookmark
-                    line.MarkerAdd(2);
+                    line.MarkerAdd(BOOKMARK_MARKER);
                 }
 
             }
@@ -189,15 +189,15 @@ namespace BradeZo.Modules.ScriptEditor
             int BookmarkBack_SetColor = ColorConverter((System.Windows.Media.Color)Application.Current.FindResource("脚本编辑器_书签背景颜色"));
             int BookmarkFore_SetColor = ColorConverter((System.Windows.Media.Color)Application.Current.FindResource("脚本编辑器_书签前景颜色"));
 
-            Margin margin = ScintillaNet.Margins[2];
+            Margin margin = ScintillaNet.Margins[BOOKMARK_MARGIN];
             margin.Width = 20;
             margin.Sensitive = true;
             margin.Type = MarginType.Symbol;
             // This mask shows only marker 2 in this margin. It must stay in step with the marker
             // index toggled in TextArea_MarginClick.
-            margin.Mask = (1 << 2);
+            margin.Mask = (1 << BOOKMARK_MARKER);
 
-            Marker marker = ScintillaNet.Markers[2];
+            Marker marker = ScintillaNet.Markers[BOOKMARK_MARKER];
             marker.Symbol = MarkerSymbol.Circle;
             marker.SetBackColor(IntToColor(BookmarkBack_SetColor));
             marker.SetForeColor(IntToColor(BookmarkFore_SetColor));
@@ -225,10 +225,10 @@ namespace BradeZo.Modules.ScriptEditor
 
 
             // Configure the fold margin (Margin 3)
-            ScintillaNet.Margins[3].Type = MarginType.Symbol;
-            ScintillaNet.Margins[3].Mask = Marker.MaskFolders;
-            ScintillaNet.Margins[3].Sensitive = true;
-            ScintillaNet.Margins[3].Width = 20;
+            ScintillaNet.Margins[FOLDING_MARGIN].Type = MarginType.Symbol;
+            ScintillaNet.Margins[FOLDING_MARGIN].Mask = Marker.MaskFolders;
+            ScintillaNet.Margins[FOLDING_MARGIN].Sensitive = true;
+            ScintillaNet.Margins[FOLDING_MARGIN].Width = 20;
 
             // Set colors for all folding markers
             for (int i = 25; i <= 31; i++)

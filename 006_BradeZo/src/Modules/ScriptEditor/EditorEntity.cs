@@ -155,9 +155,9 @@ public partial class EditorEntity : UserControl, INotifyPropertyChanged
         ISymbol? symbol =
             await SymbolFinder.FindSymbolAtPositionAsync(model, position, parser.ProjectItem.Solution.Workspace);
 
-        string test = symbol == null ? "" : symbol.ToDisplayString();
+        string displayName = symbol == null ? "" : symbol.ToDisplayString();
         // A display string of "?" counts as unresolved, the same as no symbol.
-        if (symbol == null || test == "?")
+        if (symbol == null || displayName == "?")
         {
             try
             {
@@ -169,7 +169,7 @@ public partial class EditorEntity : UserControl, INotifyPropertyChanged
                     symbol = symbols.FirstOrDefault();
                 else
                 {
-                    if (symbol == null || test == "?")
+                    if (symbol == null || displayName == "?")
                     {
                         int pos = position;
                         int oldline = scintilla.LineFromPosition(pos);

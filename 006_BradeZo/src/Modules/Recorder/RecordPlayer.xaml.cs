@@ -821,7 +821,7 @@ namespace BradeZo.Modules.Recorder
                 {
                     Global.Instance.Delete();
                     DWarningCollection.Instance.Clear();
-                    BarTrans.X = (double)p.X;
+                    BarTrans.X = p.X;
                     // seekTime is the recorded time at the released fraction. Example: FirstTime
                     // 10:00:00 and LastTime 10:10:00 (600 s) with per 0.25 give seekSeconds = 150 and seekTime =
                     // 10:02:30.

@@ -352,8 +352,7 @@ namespace BradeZo.Modules.APIDocuments
                     var en = (Enum)Enum.Parse(enumType, v.ToString());
                     // Convert.ToInt32 throws OverflowException for an underlying value outside the
                     // int range.
-                    int matchValue = Convert.ToInt32(en);
-                    return matchValue;
+                    return Convert.ToInt32(en);
 
                 }
             }

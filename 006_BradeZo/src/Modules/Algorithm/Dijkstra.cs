@@ -785,8 +785,7 @@ public class Dijkstra
                     break;
                 }
             }
-            var resultArr = stackList.ToList();
-            return resultArr;
+            return stackList.ToList();
         }
         catch
         {

@@ -388,8 +388,7 @@ public static class GeometryHelper
             flagValue = true;
         }
         if (!flagValue || x == double.MaxValue|| maxX == double.MinValue||y == double.MaxValue || maxY == double.MinValue) return new Rect(0, 0, 0, 0);
-        Rect re = new Rect(x, y, maxX - x, maxY - y);
-        return re;
+        return new Rect(x, y, maxX - x, maxY - y);
     }
     /// <summary>
     /// An empty list gives Rect(0,0,0,0). A null list throws in foreach.
@@ -410,8 +409,7 @@ public static class GeometryHelper
             flagValue = true;
         }
         if (!flagValue || x == double.MaxValue || maxX == double.MinValue || y == double.MaxValue || maxY == double.MinValue) return new Rect(0, 0, 0, 0);
-        Rect re = new Rect(x, y, maxX - x, maxY - y);
-        return re;
+        return new Rect(x, y, maxX - x, maxY - y);
     }
     /// <summary>
     /// 圆心
@@ -796,8 +794,7 @@ public static class GeometryHelper
         var ptDirection = new Point(pt.X - ArcCenter.X, pt.Y - ArcCenter.Y);
         var tempLen = Math.Sqrt(ptDirection.X * ptDirection.X + ptDirection.Y * ptDirection.Y);
         var lenBasePoint = new Point(ptDirection.X / tempLen, ptDirection.Y / tempLen);
-        var midPtRadius = new Point(Radius * lenBasePoint.X, Radius * lenBasePoint.Y);
-        return midPtRadius;
+        return new Point(Radius * lenBasePoint.X, Radius * lenBasePoint.Y);
     }
     /// <summary>
     /// About one point per unit of length, at least one. pt0 is excluded and pt1 is included.
@@ -1280,8 +1277,7 @@ public static class GeometryHelper
 
     public static Rect Rect(this Point p1, Point p2, double delta = 5)
     {
-        var rect = CalcBoundEx(new List<Point>() { p1, p2 }, delta);
-        return rect;
+        return CalcBoundEx(new List<Point>() { p1, p2 }, delta);
     }
 
     /// <summary>

@@ -98,8 +98,7 @@ namespace BradeZo.Modules.Castle
         {
             get
             {
-                var res = Paras.Where(x => x.GenerateBy.GenerateBy.Name == name)?.FirstOrDefault()?.Value;
-                return res;
+                return Paras.Where(x => x.GenerateBy.GenerateBy.Name == name)?.FirstOrDefault()?.Value;
             }
         }
         public void Clear()
@@ -115,8 +114,7 @@ namespace BradeZo.Modules.Castle
         {
             get
             {
-                var res = Units.Where(x => x.GenerateBy.IDString == idString)?.FirstOrDefault()?.Result?.Value;
-                return res;
+                return Units.Where(x => x.GenerateBy.IDString == idString)?.FirstOrDefault()?.Result?.Value;
             }
         }
 

@@ -345,8 +345,7 @@ namespace BradeZo.Modules.Database
                 {
                     try
                     {
-                        var v = Enum.Parse(type, enumstring);
-                        return v;
+                        return Enum.Parse(type, enumstring);
                     }
                     catch
                     {

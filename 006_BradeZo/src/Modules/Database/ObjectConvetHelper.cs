@@ -53,8 +53,7 @@ namespace BradeZo.Modules.Database
         {
             get
             {
-                var item = Converters.Where(x => x.SrcType == src && x.DestType == dest).FirstOrDefault();
-                return item;
+                return Converters.Where(x => x.SrcType == src && x.DestType == dest).FirstOrDefault();
             }
         }
     }

@@ -109,8 +109,7 @@ public class ROM : IDisposable
     {
         lock (lockGUID)
         {
-            Guid guid = Guid.NewGuid();
-            return guid;
+            return Guid.NewGuid();
         }
     }
 
@@ -142,8 +141,7 @@ public class ROM : IDisposable
         {
             lock (lockROMItems)
             {
-                ROMItemBase ret = ROMItems.Where(x => x.Name == name).FirstOrDefault();
-                return ret;
+                return ROMItems.Where(x => x.Name == name).FirstOrDefault();
             }
         }
         set

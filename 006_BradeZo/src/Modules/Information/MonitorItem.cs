@@ -40,8 +40,7 @@ namespace BradeZo.Modules.Information
             {
                 if (GetValueInner != null)
                 {
-                    var value = GetValueInner(this, obj);
-                    return value;
+                    return GetValueInner(this, obj);
                 }
             }
             catch

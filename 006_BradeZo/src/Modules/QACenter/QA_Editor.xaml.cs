@@ -255,8 +255,7 @@ namespace BradeZo.Modules.QACenter
                 // own raw format.
                 image.Save(ms, mem?System.Drawing.Imaging.ImageFormat.Jpeg:image.RawFormat);
                 byte[] arr = ms.ToArray();
-                string base64 = Convert.ToBase64String(arr);
-                return base64;
+                return Convert.ToBase64String(arr);
             }
         }
         /// <summary>

@@ -38,8 +38,7 @@ namespace BradeZo.Modules.Recorder
         /// </summary>
         public static RecordInfo RecordFactory()
         {
-            RecordInfo info = new RecordInfo();
-            return info;
+            return new RecordInfo();
         }
     }
 }

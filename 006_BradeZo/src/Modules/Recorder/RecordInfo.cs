@@ -90,8 +90,7 @@ namespace BradeZo.Modules.Recorder
 
         public JObject Serialize()
         {
-            JObject jobj = new JObject();
-            return jobj;
+            return new JObject();
         }
 
         internal async Task RecordPolling()

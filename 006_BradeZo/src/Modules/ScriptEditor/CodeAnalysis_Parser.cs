@@ -1377,8 +1377,7 @@ namespace BradeZo.Modules.ScriptEditor
             // IsDefault, since enumerating it throws.
             if (_semanticModel != null && SyntaxTree.Length >= position)
             {
-                var symbols = _semanticModel.LookupSymbols(position);
-                return symbols;
+                return _semanticModel.LookupSymbols(position);
             }
             return default(ImmutableArray<ISymbol>); ;
         }

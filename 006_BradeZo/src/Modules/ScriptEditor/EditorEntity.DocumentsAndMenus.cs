@@ -103,8 +103,7 @@ namespace BradeZo.Modules.ScriptEditor
                 if (runningObjectName.Contains(name))
                 {
                     rot.GetObject(monikers[0], out object runningObjectVal);
-                    var dte = (EnvDTE.DTE)runningObjectVal;
-                    return dte;
+                    return (EnvDTE.DTE)runningObjectVal;
                 }
             }
 

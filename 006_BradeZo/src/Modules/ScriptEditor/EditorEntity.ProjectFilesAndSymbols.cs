@@ -496,8 +496,7 @@ namespace BradeZo.Modules.ScriptEditor
         }
         private async Task<List<PCAutoCompleteInfo>> PrintCompletionResultsLower(Microsoft.CodeAnalysis.Document document, int position, Scintilla scintilla)
         {
-            List<PCAutoCompleteInfo> autoC = null;
-            return autoC;
+            return null;
         }
         async Task PrintCompletionResults(Microsoft.CodeAnalysis.Document document, int position, Scintilla scintilla)
         {

@@ -533,8 +533,7 @@ namespace BradeZo.Modules.Solar
             prop.ValueConverter += (item, val) =>
             {
                 var rail = (item as BradeZo.Items.Blank).Child as Rail;
-                var cs = rail.Type.Cuttings.Where (x => x.Name == val.ToString()).FirstOrDefault();
-                return cs;
+                return rail.Type.Cuttings.Where (x => x.Name == val.ToString()).FirstOrDefault();
             };
             prop.ValueInvertConverter += (item, val) =>
             {
@@ -559,8 +558,7 @@ namespace BradeZo.Modules.Solar
             save.ValueConverter += (obj, val) =>
             {
                 var rail = (obj as BradeZo.Items.Blank).Child as Rail;
-                var cs = rail.Type.Cuttings.Where(x => x.Name == val.ToString()).FirstOrDefault();
-                return cs;
+                return rail.Type.Cuttings.Where(x => x.Name == val.ToString()).FirstOrDefault();
             };
             save.ValueInvertConverter += (agv, val) =>
             {

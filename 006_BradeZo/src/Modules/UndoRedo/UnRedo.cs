@@ -82,8 +82,7 @@ namespace BradeZo.Modules.UndoRedo
             /// </summary>
             public List<(string Name, string Icon)> GetActions()
             {
-                var list = Infos.GroupBy(x => x.Action).Select(x => x.First()).Select(x => GetName(x.Action)).ToList();
-                return list;
+                return Infos.GroupBy(x => x.Action).Select(x => x.First()).Select(x => GetName(x.Action)).ToList();
             }
 
             public static List<(ActionType ActionType, string Name, string Icon)> ActionTypeMapping = new List<(ActionType ActionType, string Name, string Icon)>() {

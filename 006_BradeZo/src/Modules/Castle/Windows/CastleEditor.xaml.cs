@@ -572,8 +572,7 @@ namespace BradeZo.Modules.Castle.Windows
         {
             lock (lockMembers)
             {
-                var f = Members.Where(x => (x == info || x.Node == info.Node)).FirstOrDefault();
-                return f;
+                return Members.Where(x => (x == info || x.Node == info.Node)).FirstOrDefault();
             }
         }
     }

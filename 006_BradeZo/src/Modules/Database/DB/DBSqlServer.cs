@@ -175,8 +175,7 @@ namespace BradeZo.Modules.Database.DB {
                     cn.ChangeDatabase(DbName);
                     using (var cmd = cn.CreateCommand()) {
                         cmd.CommandText = query;
-                        int nr = cmd.ExecuteNonQuery();
-                        return nr;
+                        return cmd.ExecuteNonQuery();
                     }
                 }
             } catch { }
@@ -335,8 +334,7 @@ namespace BradeZo.Modules.Database.DB {
                     cn.ChangeDatabase(DbName);
                     using (var cmd = cn.CreateCommand()) {
                         cmd.CommandText = strQuery;
-                        int count = int.Parse(cmd.ExecuteScalar().ToString());
-                        return count;
+                        return int.Parse(cmd.ExecuteScalar().ToString());
                     }
                 }
             } catch { }

@@ -578,9 +578,9 @@ namespace BradeZo.Dispatch.LowCode.Controls
             // The typed name is stored only while this node is the main state; otherwise the edit
             // is dropped.
             string mainStateName = StateNameTextbox.Text;
-            var bbb = this.Model as StateMachineNode;
-            if (bbb.IsMain)
-                bbb.MainStateName = mainStateName;
+            var stateNode = this.Model as StateMachineNode;
+            if (stateNode.IsMain)
+                stateNode.MainStateName = mainStateName;
         }
 
 

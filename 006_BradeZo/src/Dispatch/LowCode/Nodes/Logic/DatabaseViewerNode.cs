@@ -187,21 +187,21 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                         EditorDataViewer dataViewer = (EditorDataViewer)TableViewer.EditorView;
                         if (DataBaseType.Value != null)
                         {
-                            string ss0 = MysqlDBName.Value;
-                            string ss1 = MysqlUrl.Value;
-                            int? ss2 = MysqlPort.Value;
-                            string ss3 = MysqlUser.Value;
-                            string ss4 = MysqlPassword.Value;
+                            string dbName = MysqlDBName.Value;
+                            string url = MysqlUrl.Value;
+                            int? port = MysqlPort.Value;
+                            string user = MysqlUser.Value;
+                            string password = MysqlPassword.Value;
 
                             // Only a complete set is saved and used. A partial edit leaves the
                             // previously saved values untouched.
-                            if (ss0 != null && ss1 != null && ss2 != null && ss3 != null && ss4 != null)
+                            if (dbName != null && url != null && port != null && user != null && password != null)
                             {
-                                SaveMysqlDBName.Data = ss0;
-                                SaveMysqlUrl.Data = ss1;
-                                SaveMysqlPort.Data = ss2;
-                                SaveMysqlUser.Data = ss3;
-                                SaveMysqlPassword.Data = ss4;
+                                SaveMysqlDBName.Data = dbName;
+                                SaveMysqlUrl.Data = url;
+                                SaveMysqlPort.Data = port;
+                                SaveMysqlUser.Data = user;
+                                SaveMysqlPassword.Data = password;
 
 
                                 // Same order as in the type-switch branch; LoadDataBase receives

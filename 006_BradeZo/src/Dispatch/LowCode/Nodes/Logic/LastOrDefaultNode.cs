@@ -104,13 +104,13 @@ public class LastOrDefaultNode : LowCodeNode
                                         keyValuePairs.Add(new object[] { i });
                                     }
                                 }
-                                object obj1 = null;
+                                object result = null;
                                 // The output is the last row as a list of its fields. For example,
                                 // entries (1, "a") and (2, "b") give [2, "b"]. With no rows this
                                 // throws, and Item keeps its previous value.
-                                obj1 = keyValuePairs.LastOrDefault().ToList();
+                                result = keyValuePairs.LastOrDefault().ToList();
                                 {
-                                    Item.Value = obj1;
+                                    Item.Value = result;
                                 }
                             }
                             catch (Exception)

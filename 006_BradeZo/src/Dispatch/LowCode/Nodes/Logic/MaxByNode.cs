@@ -124,7 +124,7 @@ public class MaxByNode : LowCodeNode
                                 var idx = ItemIndex == null || ItemIndex.Value is null ? 0 : ItemIndex.Value.Value;
                                 idx = idx < 0 ? 0 : idx;
                                 var propertyName = PropertyName.Value;
-                                object obj1 = null;
+                                object result = null;
                                 // With no property name the field itself is the key. Keys must be
                                 // comparable with one another, or MaxBy throws and the output is
                                 // kept.
@@ -133,17 +133,17 @@ public class MaxByNode : LowCodeNode
                                     // The whole winning row is output, not only its key. For
                                     // example, rows (3, "x") and (5, "y") with index 0 give [5,
                                     // "y"].
-                                    obj1 = keyValuePairs.MaxBy(x => x[idx]).ToList();
+                                    result = keyValuePairs.MaxBy(x => x[idx]).ToList();
                                 }
                                 else
                                 {
                                     // The name is matched exactly on each field's runtime type,
                                     // public or not, instance or static. An unknown name or a null
                                     // field throws and leaves Item unchanged.
-                                    obj1 = keyValuePairs.MaxBy(x => x[idx].GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(x[idx])).ToList();
+                                    result = keyValuePairs.MaxBy(x => x[idx].GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(x[idx])).ToList();
                                 }
                                 {
-                                    Item.Value = obj1;
+                                    Item.Value = result;
                                 }
                             }
                             catch (Exception)

@@ -125,7 +125,7 @@ public class MinByNode : LowCodeNode
                                 var idx = ItemIndex == null || ItemIndex.Value is null ? 0 : ItemIndex.Value.Value;
                                 idx = idx < 0 ? 0 : idx;
                                 var propertyName = PropertyName.Value;
-                                object obj1 = null;
+                                object result = null;
                                 // With no property name the field itself is the key. Keys must be
                                 // comparable with one another, or MinBy throws and Item keeps its
                                 // old value.
@@ -133,17 +133,17 @@ public class MinByNode : LowCodeNode
                                 {
                                     // The whole row with the smallest key is output. For example,
                                     // rows (3, "x") and (5, "y") with index 0 give [3, "x"].
-                                    obj1 = keyValuePairs.MinBy(x => x[idx]).ToList();
+                                    result = keyValuePairs.MinBy(x => x[idx]).ToList();
                                 }
                                 else
                                 {
                                     // The property is found by exact name on each field's runtime
                                     // type, public or not, instance or static. An unknown name or
                                     // a null field throws and is caught.
-                                    obj1 = keyValuePairs.MinBy(x => x[idx].GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(x[idx])).ToList();
+                                    result = keyValuePairs.MinBy(x => x[idx].GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(x[idx])).ToList();
                                 }
                                 {
-                                    Item.Value = obj1;
+                                    Item.Value = result;
                                 }
                             }
                             catch (Exception)

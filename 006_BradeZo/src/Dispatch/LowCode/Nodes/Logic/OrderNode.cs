@@ -139,8 +139,8 @@ public class OrderNode : LowCodeNode
                                 var idx = ItemIndex == null || ItemIndex.Value is null ? 0 : ItemIndex.Value.Value;
                                 idx = idx < 0 ? 0 : idx;
                                 var propertyName = PropertyName.Value;
-                                object obj1 = null;
-                                // Any other value, including null, leaves obj1 null, so Item is
+                                object result = null;
+                                // Any other value, including null, leaves result null, so Item is
                                 // set to null.
                                 if (OrderType.Value == 0)
                                 {
@@ -148,29 +148,29 @@ public class OrderNode : LowCodeNode
                                     // must be comparable with one another. The sort is stable, so
                                     // equal keys keep their input order.
                                     if (string.IsNullOrEmpty(propertyName))
-                                        obj1 = keyValuePairs.OrderBy(x => x[idx]).ToList();
+                                        result = keyValuePairs.OrderBy(x => x[idx]).ToList();
                                     else
                                     {
                                         // The output is a list of whole rows, not a flat list. For
                                         // example, rows (2, "b") and (1, "a") by index 0 give [[1,
                                         // "a"], [2, "b"]]. An unknown property name throws and is
                                         // caught.
-                                        obj1 = keyValuePairs.OrderBy(x => x[idx].GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(x[idx])).ToList();
+                                        result = keyValuePairs.OrderBy(x => x[idx].GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(x[idx])).ToList();
                                     }
                                 }
                                 else if (OrderType.Value == 1)
                                 {
                                     if (string.IsNullOrEmpty(propertyName))
-                                        obj1 = keyValuePairs.OrderByDescending(x => x[idx]).ToList();
+                                        result = keyValuePairs.OrderByDescending(x => x[idx]).ToList();
                                     else
                                     {
                                         // The same rules as the ascending branch apply; equal keys
                                         // still keep their input order.
-                                        obj1 = keyValuePairs.OrderByDescending(x => x[idx].GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(x[idx])).ToList();
+                                        result = keyValuePairs.OrderByDescending(x => x[idx].GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(x[idx])).ToList();
                                     }
                                 }
                                 {
-                                    Item.Value = obj1;
+                                    Item.Value = result;
                                 }
                             }
                             catch (Exception)

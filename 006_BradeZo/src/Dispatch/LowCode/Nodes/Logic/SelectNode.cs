@@ -124,12 +124,12 @@ public class SelectNode : LowCodeNode
                                 var idx = ItemIndex == null || ItemIndex.Value is null ? 0 : ItemIndex.Value.Value;
                                 idx = idx < 0 ? 0 : idx;
                                 var propertyName = PropertyName.Value;
-                                object obj1 = null;
+                                object result = null;
                                 if (string.IsNullOrEmpty(propertyName))
                                 {
                                     // The output holds one value per row. For example, rows (1,
                                     // "a") and (2, "b") with index 1 give ["a", "b"].
-                                    obj1 = keyValuePairs.Select(x => x[idx]).ToList();
+                                    result = keyValuePairs.Select(x => x[idx]).ToList();
                                 }
                                 else
                                 {
@@ -137,10 +137,10 @@ public class SelectNode : LowCodeNode
                                     // type, by exact name, public or not, instance or static. A
                                     // missing property or a null field throws, and Item keeps its
                                     // old value.
-                                    obj1 = keyValuePairs.Select(x => x[idx].GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(x[idx])).ToList();
+                                    result = keyValuePairs.Select(x => x[idx].GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(x[idx])).ToList();
                                 }
                                 {
-                                    Item.Value = obj1;
+                                    Item.Value = result;
                                 }
                             }
                             catch (Exception)

@@ -188,7 +188,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                         if (KeyValuePair.Value != null && AccessorName.Value != null)
                         {
                             string name = this.AccessorName.Value;
-                            object obj2 = this.KeyValuePair.Value;
+                            object target = this.KeyValuePair.Value;
                             List<string> names = null;
                             //根据符号分离名称
                             if (name.IndexOf(".") != -1)
@@ -200,12 +200,12 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 
                             if (names == null)
                             {
-                                if (obj2 is System.Collections.IDictionary dict)
+                                if (target is System.Collections.IDictionary dict)
                                 {
                                     var valObj = dict[name];
                                     OutputValue.Value = valObj;
                                 }
-                                else if (obj2 is System.Collections.IList list)
+                                else if (target is System.Collections.IList list)
                                 {
                                     try
                                     {
@@ -221,7 +221,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                 {
                                     try
                                     {
-                                        var valObj = (obj2 as dynamic)[name];
+                                        var valObj = (target as dynamic)[name];
                                         OutputValue.Value = valObj;
                                     }
                                     catch { }
@@ -257,13 +257,13 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 
                         if (names == null)
                         {
-                            object obj2 = KeyValuePair.Value;
-                            if (obj2 is System.Collections.IDictionary dict)
+                            object target = KeyValuePair.Value;
+                            if (target is System.Collections.IDictionary dict)
                             {
                                 dict[name] = objInput;
                                 action?.Invoke(null, null);
                             }
-                            else if (obj2 is System.Collections.IList list)
+                            else if (target is System.Collections.IList list)
                             {
                                 try
                                 {
@@ -280,7 +280,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                     //手动调用该实现类中的indexer[name] = objInput修改指定属性
                                     //以下代码的含义：(obj as dynamic)[name] = objInput修改第一对象中的name对应属性值为第二个对象
                                     //(obj as dynamic)强制类型转换到dynamic类型，目的是为了获取可动态赋值的对象(可类比Javascript)
-                                    (obj2 as dynamic)[name] = objInput;
+                                    (target as dynamic)[name] = objInput;
                                     action?.Invoke(null, null);
                                 }
                                 catch { }

@@ -1495,7 +1495,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
                         // Unlocking also reaches the blocks inside a group or state machine
                         // through the INodesCollection helper; locking, enabling and disabling
                         // below do the same.
-                        if (item is INodesCollection item1) LowCodeControl.SetINodesCollectionLock(item1, false);
+                        if (item is INodesCollection collection) LowCodeControl.SetINodesCollectionLock(collection, false);
                         item.LockFlag = false;
                     }
                 }
@@ -1510,7 +1510,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
                 {
                     foreach (var item in Global.Instance.CurrentNetwork.SelecttedNodes)
                     {
-                        if (item is INodesCollection item1) LowCodeControl.SetINodesCollectionLock(item1, true);
+                        if (item is INodesCollection collection) LowCodeControl.SetINodesCollectionLock(collection, true);
                         item.LockFlag = true;
                     }
                 }
@@ -1525,7 +1525,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
                 {
                     foreach (var item in Global.Instance.CurrentNetwork.SelecttedNodes)
                     {
-                        if (item is INodesCollection item1) LowCodeControl.SetINodesCollectionDisable(item1, true);
+                        if (item is INodesCollection collection) LowCodeControl.SetINodesCollectionDisable(collection, true);
                         item.Disable = true;
                     }
                 }
@@ -1540,7 +1540,7 @@ namespace BradeZo.Dispatch.LowCode.Controls
                 {
                     foreach (var item in Global.Instance.CurrentNetwork.SelecttedNodes)
                     {
-                        if (item is INodesCollection item1) LowCodeControl.SetINodesCollectionDisable(item1, false);
+                        if (item is INodesCollection collection) LowCodeControl.SetINodesCollectionDisable(collection, false);
                         item.Disable = false;
                     }
                 }

@@ -108,9 +108,9 @@ namespace BradeZo.Dispatch.LowCode
 
             foreach (var node in nodes)
             {
-                if (node is INodesCollection collection1)
+                if (node is INodesCollection subCollection)
                 {
-                    int c = GetCollectionCount(collection1);
+                    int c = GetCollectionCount(subCollection);
                     count += c;
                 }
                 else count++;

@@ -644,12 +644,12 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                         if (key == null)
                                             continue;
 
-                                        var f1 = fields.Where(x => x.Name == key.ToString()).FirstOrDefault();
-                                        if (f1 == null)
+                                        var field = fields.Where(x => x.Name == key.ToString()).FirstOrDefault();
+                                        if (field == null)
                                             continue;
 
-                                        var val1 = dic[key];
-                                        f[f1.Name] = val1;
+                                        var fieldValue = dic[key];
+                                        f[field.Name] = fieldValue;
                                     }
                                 });
                             }

@@ -829,15 +829,15 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 // can't be mapped is dropped.
                 foreach(var connection in Subnet.Connections)
                 {
-                    var n1 = childNet.GetCopyNodeFromCopyID(connection.InputNodeID);
-                    var n2 = childNet.GetCopyNodeFromCopyID(connection.OutputNodeID);
-                    if(n1 != null && n2 != null)
+                    var inputNode = childNet.GetCopyNodeFromCopyID(connection.InputNodeID);
+                    var outputNode = childNet.GetCopyNodeFromCopyID(connection.OutputNodeID);
+                    if(inputNode != null && outputNode != null)
                     {
-                        var i1 = n1.Inputs.Where(x => x.CopyFromID == connection.InputID).FirstOrDefault();
-                        var o2 = n2.Outputs.Where(x => x.CopyFromID == connection.OutputID).FirstOrDefault();
-                        if(i1 !=null && o2 != null)
+                        var input = inputNode.Inputs.Where(x => x.CopyFromID == connection.InputID).FirstOrDefault();
+                        var output = outputNode.Outputs.Where(x => x.CopyFromID == connection.OutputID).FirstOrDefault();
+                        if(input !=null && output != null)
                         {
-                            var con = new Connection(i1, o2, false);
+                            var con = new Connection(input, output, false);
                             childNet.AddConnection(con);
                         }
                     }

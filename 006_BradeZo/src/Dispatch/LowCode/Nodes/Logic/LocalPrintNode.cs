@@ -224,17 +224,17 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                     }
                                     else
                                     {
-                                        foreach (var item1 in iList)
+                                        foreach (var element in iList)
                                         {
                                             // An array element becomes one row with one column per
                                             // item. The cast to object[] succeeds only for arrays
                                             // of reference types.
-                                            if (item1.GetType().IsArray)
+                                            if (element.GetType().IsArray)
                                             {
-                                                ls.Add((object[])item1);
+                                                ls.Add((object[])element);
                                             }
                                             else
-                                                ls.Add(new object[] { item1 });
+                                                ls.Add(new object[] { element });
                                         }
                                     }
 
@@ -242,12 +242,12 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                     {
                                         List<string> strLst = new List<string>();
                                         List<string> strs = new List<string>();
-                                        foreach (var item1 in ls)
+                                        foreach (var row in ls)
                                         {
                                             strs.Clear();
-                                            foreach (var item2 in item1)
+                                            foreach (var cell in row)
                                             {
-                                                strs.Add(GetValueString(item2));
+                                                strs.Add(GetValueString(cell));
                                             }
                                             string str = string.Join(" , ", strs);
                                             strLst.Add(str);

@@ -143,15 +143,15 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 {
                     if (Output.Value is EditorEditableFramesBox.FramesItems framesItems)
                     {
-                        if (InputBytes.Value is byte[] v1)
+                        if (InputBytes.Value is byte[] byteArray)
                         {
-                            framesItems.ParseBytes(v1.ToList());
+                            framesItems.ParseBytes(byteArray.ToList());
                         }
                         else
                         {
-                            if (InputBytes.Value is List<byte> v2)
+                            if (InputBytes.Value is List<byte> byteList)
                             {
-                                framesItems.ParseBytes(v2);
+                                framesItems.ParseBytes(byteList);
                             }
                         }
                     }

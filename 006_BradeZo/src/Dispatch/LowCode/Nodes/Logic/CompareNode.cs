@@ -185,9 +185,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             if (obj1 != null && obj2 != null)
             {
                 // case bool
-                if (obj1 is bool @bool && obj2 is bool bool2)
+                if (obj1 is bool bool1 && obj2 is bool bool2)
                 {
-                    if (@bool == bool2)
+                    if (bool1 == bool2)
                         return true;
                     else
                         return false;

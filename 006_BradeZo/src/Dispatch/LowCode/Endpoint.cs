@@ -44,9 +44,9 @@ namespace BradeZo.Dispatch.LowCode
                     {
                         using (var reader = new System.IO.StringReader(s))
                         {
-                            var ss = reader.ReadLine();
-                            if (ss != null && ss != "")
-                                ep.ValuePreview = ss + "...";
+                            var firstLine = reader.ReadLine();
+                            if (firstLine != null && firstLine != "")
+                                ep.ValuePreview = firstLine + "...";
                             else
                                 ep.ValuePreview = "";
                         }
@@ -56,9 +56,9 @@ namespace BradeZo.Dispatch.LowCode
             // This runs after the preview body finishes. If the finished task was the parked one,
             // the slot is freed. Otherwise the parked task is started, so PreviewCalcing stays
             // true until no work is left.
-            t.ContinueWith(tt =>
+            t.ContinueWith(finishedTask =>
             {
-                if (tt == ep.BufferTask)
+                if (finishedTask == ep.BufferTask)
                 {
                     ep.BufferTask = null;
                     ep.PreviewCalcing = false;

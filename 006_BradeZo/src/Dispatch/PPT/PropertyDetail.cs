@@ -248,14 +248,14 @@ namespace BradeZo.Dispatch.PPT
         public void RelationAdd<T, TValue>(int flag, Expression<Func<T, TValue>> memberAccess)
         {
             if (memberAccess == null || memberAccess.Body == null) return;
-            var cc = (MemberExpression)memberAccess.Body;
-            EnableControlList.Add(new RelationShow(flag, cc.Member.Name, this));
+            var memberExpression = (MemberExpression)memberAccess.Body;
+            EnableControlList.Add(new RelationShow(flag, memberExpression.Member.Name, this));
         }
         public void RelationAdd<T, TValue>(bool flag, Expression<Func<T, TValue>> memberAccess)
         {
             if (memberAccess == null || memberAccess.Body == null) return;
-            var cc = (MemberExpression)memberAccess.Body;
-            EnableControlList.Add(new RelationShow(flag, cc.Member.Name, this));
+            var memberExpression = (MemberExpression)memberAccess.Body;
+            EnableControlList.Add(new RelationShow(flag, memberExpression.Member.Name, this));
         }
 
         public enum DetailTypeEnum

@@ -22,11 +22,11 @@ namespace BradeZo.Dispatch.PPT
             if (memberAccess == null || memberAccess.Body == null) return null;
             PropertyInfo pf = null;
             // The body must be a direct member access, or the cast throws.
-            MemberExpression cc = (MemberExpression)memberAccess.Body;
+            MemberExpression memberExpression = (MemberExpression)memberAccess.Body;
 
             // A field, or a property already listed in Properties, leaves pf null. The detail is
             // then built without a PropertyInfo.
-            PropertyInfo info = cc.Member as PropertyInfo;
+            PropertyInfo info = memberExpression.Member as PropertyInfo;
             if (info != null && !show.Properties.Contains(info))
             {
                 pf = info;
@@ -34,7 +34,7 @@ namespace BradeZo.Dispatch.PPT
             // The member name becomes the map keyname, and _keyname becomes Name. The key is
             // therefore TypeName + member name. Because this constructor keeps an existing entry,
             // a repeated member still maps to the first detail.
-            var detail = new SavePropertyDetail(show.Map, pf, show.TypeName, cc.Member.Name, _keyname);
+            var detail = new SavePropertyDetail(show.Map, pf, show.TypeName, memberExpression.Member.Name, _keyname);
             detail.WorkMode = workMode;
             return detail;
 

@@ -289,7 +289,7 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
             public string ToFormData()
             {
                 string formData = "";
-                List<string> ss = new List<string>();
+                List<string> pairs = new List<string>();
                 int i = 0;
                 foreach (var item in Items)
                 {
@@ -300,10 +300,10 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
                     {
                         continue;
                     }
-                    ss.Add($"{i}={item.Value?.ToString()}");
+                    pairs.Add($"{i}={item.Value?.ToString()}");
                     i++;
                 }
-                formData = string.Join("&", ss);
+                formData = string.Join("&", pairs);
                 return formData;
             }
 
@@ -487,11 +487,11 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
                 if (Value is EditableItemsControl eic)
                 {
                     li.Value = eic.Clone();
-                    var eic1 = li.Value as EditableItemsControl;
-                    if (eic1 != null)
+                    var eicCopy = li.Value as EditableItemsControl;
+                    if (eicCopy != null)
                     {
                         // The nested copy keeps the original's Parent, not the new list.
-                        eic1.Parent = eic.Parent;
+                        eicCopy.Parent = eic.Parent;
                     }
                 }
                 else

@@ -262,8 +262,8 @@ public partial class EditorDataViewer : UserControl, INotifyPropertyChanged, IEd
             if (fb != null)
             {
                 var nv = new DValue() { Name = colName, Value = obj };
-                var res1 = nv.ObjToString(new List<IDField>() { fb }).AutoAddQuotation(obj);
-                strList.Add(string.Format("{0} = {1}", colName, res1));
+                var quotedValue = nv.ObjToString(new List<IDField>() { fb }).AutoAddQuotation(obj);
+                strList.Add(string.Format("{0} = {1}", colName, quotedValue));
             }
             else strList.Add(string.Format("{0} = {1}", colName, obj));
             if(colName == "id")
@@ -290,8 +290,8 @@ public partial class EditorDataViewer : UserControl, INotifyPropertyChanged, IEd
             if (fb != null)
             {
                 var nv = new DValue() { Name = colName, Value = obj };
-                var res1 = nv.ObjToString(new List<IDField>() { fb }).AutoAddQuotation(obj);
-                strList.Add(string.Format("{0} = {1}", colName, res1));
+                var quotedValue = nv.ObjToString(new List<IDField>() { fb }).AutoAddQuotation(obj);
+                strList.Add(string.Format("{0} = {1}", colName, quotedValue));
             }
             else strList.Add(string.Format("{0} = {1}", colName, obj));
             if (colName == "id")

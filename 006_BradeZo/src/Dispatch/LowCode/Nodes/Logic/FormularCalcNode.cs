@@ -417,12 +417,12 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             {
                 if (method.IsStatic && method.IsPublic)
                 {
-                    var str1 = method.Name;
-                    var str2 = str1.ToUpper();
-                    var str3 = str1.ToLower();
-                    if (!dicConverter.ContainsKey(str1)) dicConverter.Add(str1, string.Format("Math.{0}", method.Name));
-                    if (!dicConverter.ContainsKey(str2)) dicConverter.Add(str2, string.Format("Math.{0}", method.Name));
-                    if (!dicConverter.ContainsKey(str3)) dicConverter.Add(str3, string.Format("Math.{0}", method.Name));
+                    var methodName = method.Name;
+                    var upperName = methodName.ToUpper();
+                    var lowerName = methodName.ToLower();
+                    if (!dicConverter.ContainsKey(methodName)) dicConverter.Add(methodName, string.Format("Math.{0}", method.Name));
+                    if (!dicConverter.ContainsKey(upperName)) dicConverter.Add(upperName, string.Format("Math.{0}", method.Name));
+                    if (!dicConverter.ContainsKey(lowerName)) dicConverter.Add(lowerName, string.Format("Math.{0}", method.Name));
                 } 
             }
             dicConverter.Add("pi", "Math.PI");

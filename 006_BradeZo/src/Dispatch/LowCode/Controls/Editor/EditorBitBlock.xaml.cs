@@ -689,14 +689,14 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
             public BytesItem Clone()
             {
                 var temp = new BytesItem();
-                var control1 = Value as EditableItemsControl;
-                if (control1 != null)
+                var sourceControl = Value as EditableItemsControl;
+                if (sourceControl != null)
                 {
-                    temp.Value = control1.Clone();
-                    var control2 = temp.Value as EditableItemsControl;
-                    if (control2 != null)
+                    temp.Value = sourceControl.Clone();
+                    var copyControl = temp.Value as EditableItemsControl;
+                    if (copyControl != null)
                     {
-                        control2.Parent = control1.Parent;
+                        copyControl.Parent = sourceControl.Parent;
                     }
                 }
                 else

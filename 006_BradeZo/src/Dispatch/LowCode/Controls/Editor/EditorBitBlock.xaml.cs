@@ -787,7 +787,7 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
                     // matches neither form.
                     string? sValue = "";
 
-                    if (Value is not string svalue1)
+                    if (Value is not string)
                     {
                         sValue = Value?.ToString();
                     }

@@ -756,25 +756,25 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             // index equal to Count is allowed, which appends the whole field.
             if (index > listBytes.Count)
                 return false;
-            ulong value1 = 0;
+            ulong fieldValue = 0;
             // The value is truncated to the field width, so a 16-bit CRC written with count 1
             // keeps only its low byte.
             if (count == 1)
-                value1 = (byte)value;
+                fieldValue = (byte)value;
             else if (count == 2)
-                value1 = (UInt16)value;
+                fieldValue = (UInt16)value;
             else if (count == 4)
-                value1 = (UInt32)value;
+                fieldValue = (UInt32)value;
             else if (count == 8)
-                value1 = value;
+                fieldValue = value;
             if (bigEndian)
             {
                 for (int pos = 0; pos < count; pos++)
                 {
                     if (index < listBytes.Count)
-                        listBytes[index] = (byte)((value1 >> ((count - 1 - pos) * 8)) & 0xff);
+                        listBytes[index] = (byte)((fieldValue >> ((count - 1 - pos) * 8)) & 0xff);
                     else
-                        listBytes.Add((byte)((value1 >> ((count - 1 - pos) * 8)) & 0xff));
+                        listBytes.Add((byte)((fieldValue >> ((count - 1 - pos) * 8)) & 0xff));
                     index++;
                 }
             }
@@ -783,9 +783,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                 for (int pos = 0; pos < count; pos++)
                 {
                     if (index < listBytes.Count)
-                        listBytes[index] = (byte)((value1 >> (pos * 8)) & 0xff);
+                        listBytes[index] = (byte)((fieldValue >> (pos * 8)) & 0xff);
                     else
-                        listBytes.Add((byte)((value1 >> (pos * 8)) & 0xff));
+                        listBytes.Add((byte)((fieldValue >> (pos * 8)) & 0xff));
                     index++;
                 }
             }

@@ -84,7 +84,7 @@ namespace BradeZo.Dispatch.LowCode
             JArray InputsInfo = node["Inputs"] as JArray;
             JArray OutputsInfo = node["Outputs"] as JArray;
 
-            GroupIONode node1 = new GroupIONode();
+            GroupIONode ioNode = new GroupIONode();
 
             // Both flags are required keys. A missing key makes ToObject run on null and throw.
             bool IsExtrance = node["IsExtrance"].ToObject<bool>();
@@ -92,15 +92,15 @@ namespace BradeZo.Dispatch.LowCode
             Network network = Global.GetNetworkFromID(Parent);
             // The parent comes from the saved Parent ID. GroupNode.Deserialize later reassigns it
             // to the group's subnet.
-            node1.Parent = network;
-            node1.Position = (Point)Position;
+            ioNode.Parent = network;
+            ioNode.Position = (Point)Position;
             // No endpoints are built here. Their IDs are restored by the owning GroupNode's
             // deserialization.
-            node1.ID = ID;
+            ioNode.ID = ID;
             Global.Instance.IdAdd(ID);
-            node1.IsExtrance = IsExtrance;
-            node1.IsExit = IsExit;
-            return node1;
+            ioNode.IsExtrance = IsExtrance;
+            ioNode.IsExit = IsExit;
+            return ioNode;
         }
 
         /// <summary>

@@ -240,11 +240,11 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                 {
                                     byte data = inputData[sIndex];
                                     ByteValueOutput.Value = data;
-                                    int sIndex2 = BitStartIndex.Value ?? -1;
+                                    int bitStartIndex = BitStartIndex.Value ?? -1;
                                     bool range = GetBitRange.Value ?? false;
                                     int eIndex = BitEndIndex.Value ?? -1;
                                     int sType = BitRangeMode.Value ?? -1;
-                                    OutputBitValue(data, sIndex2, range, eIndex, sType);
+                                    OutputBitValue(data, bitStartIndex, range, eIndex, sType);
                                 }
                                 else
                                 {

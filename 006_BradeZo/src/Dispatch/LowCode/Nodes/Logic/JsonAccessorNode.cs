@@ -67,28 +67,28 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     }
                     else return;
                 }
-                else if (tmpData is Newtonsoft.Json.Linq.JArray data1)
+                else if (tmpData is Newtonsoft.Json.Linq.JArray dataArray)
                 {
                     try
                     {
                         // A non-numeric segment or an index outside the array throws and is
                         // swallowed, so the walk ends as above.
                         int index = Convert.ToInt32(access);
-                        if (data1[index] != null)
+                        if (dataArray[index] != null)
                         {
-                            tmpData = data1[index];
+                            tmpData = dataArray[index];
                         }
                         else return;
                     }
                     catch { return; }
                 }
-                else if (tmpData is Newtonsoft.Json.Linq.JToken data2)
+                else if (tmpData is Newtonsoft.Json.Linq.JToken dataToken)
                 {
                     // An exception from this lookup leaves GetValue and is caught by the caller,
                     // so Value is not written.
-                    if (data2[access] != null)
+                    if (dataToken[access] != null)
                     {
-                        tmpData = data2[access];
+                        tmpData = dataToken[access];
                     }
                     else return;
                 }
@@ -165,23 +165,23 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                             Value.Value = data[AccessName.Value];
                                         }
                                     }
-                                    else if (Data.Value is Newtonsoft.Json.Linq.JArray data1)
+                                    else if (Data.Value is Newtonsoft.Json.Linq.JArray dataArray)
                                     {
                                         try
                                         {
                                             int index = Convert.ToInt32(access);
-                                            if (data1[index] != null)
+                                            if (dataArray[index] != null)
                                             {
-                                                Value.Value = data1[index];
+                                                Value.Value = dataArray[index];
                                             }
                                         }
                                         catch { }
                                     }
-                                    else if (Data.Value is Newtonsoft.Json.Linq.JToken data2)
+                                    else if (Data.Value is Newtonsoft.Json.Linq.JToken dataToken)
                                     {
-                                        if (data2[AccessName.Value] != null)
+                                        if (dataToken[AccessName.Value] != null)
                                         {
-                                            Value.Value = data2[AccessName.Value];
+                                            Value.Value = dataToken[AccessName.Value];
                                         }
                                     }
                                     else
@@ -233,23 +233,23 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                         Value.Value = data[AccessName.Value];
                                     }
                                 }
-                                else if (val is Newtonsoft.Json.Linq.JArray data1)
+                                else if (val is Newtonsoft.Json.Linq.JArray dataArray)
                                 {
                                     try
                                     {
                                         int index = Convert.ToInt32(access);
-                                        if (data1[index] != null)
+                                        if (dataArray[index] != null)
                                         {
-                                            Value.Value = data1[index];
+                                            Value.Value = dataArray[index];
                                         }
                                     }
                                     catch { }
                                 }
-                                else if (val is Newtonsoft.Json.Linq.JToken data2)
+                                else if (val is Newtonsoft.Json.Linq.JToken dataToken)
                                 {
-                                    if (data2[AccessName.Value] != null)
+                                    if (dataToken[AccessName.Value] != null)
                                     {
-                                        Value.Value = data2[AccessName.Value];
+                                        Value.Value = dataToken[AccessName.Value];
                                     }
                                 }
                                 else

@@ -221,8 +221,8 @@ namespace BradeZo.View.Commu
             if (Model.GetValue() is System.Collections.IEnumerable && obj is ISimpleSerialize simpleSerialize)
             {
                 var caption = "";
-                if (obj is ElevatorView evView1)
-                    caption = CoreHelper.Map("电梯") + (evView1.Model as Elevator).ElevatorConfig?.Name;
+                if (obj is ElevatorView evView)
+                    caption = CoreHelper.Map("电梯") + (evView.Model as Elevator).ElevatorConfig?.Name;
                 else if (obj is StationView stView)
                     caption = CoreHelper.Map("站点") + (stView.Model as IStation).MarkPoint.GetValue().ToString();
                 else if (obj is AgvView agvView)

@@ -1195,19 +1195,19 @@ namespace BradeZo.Dispatch.LowCode
                     task.ContinueWith(t =>
                     {
                         //将task从任务池中移除
-                        Task task1 = PopNext(t);
+                        Task nextTask = PopNext(t);
                         //开始下一个
-                        if (task1 != null)
+                        if (nextTask != null)
                         {
                             // Both this continuation and RunTask can try to start the same head
                             // task at once. Task.Start throws InvalidOperationException on a task
                             // that has already started, so the start is guarded by locking the
                             // task and checking for Created.
-                            lock (task1)
+                            lock (nextTask)
                             {
-                                if (task1.Status == TaskStatus.Created)
+                                if (nextTask.Status == TaskStatus.Created)
                                 {
-                                    task1.Start();
+                                    nextTask.Start();
                                 }
                             }
                         }

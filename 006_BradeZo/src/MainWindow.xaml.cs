@@ -636,19 +636,19 @@ namespace BradeZo
         /// <param name="e"></param>
         private void ScriptEditor_Click(object sender, RoutedEventArgs e)
         {
-            object ff = BradeZo.Model.DataModel.mainWin.ShowWindow<Modules.ScriptEditor.ScriptEditor>();
+            BradeZo.Model.DataModel.mainWin.ShowWindow<Modules.ScriptEditor.ScriptEditor>();
         }
         #endregion
         #region 命令输出界面
         private void Console_Click(object sender, RoutedEventArgs e)
         {
-            object ff = BradeZo.Model.DataModel.mainWin.ShowWindow<Modules.UConsole.ConsoleCtrl>();
+            BradeZo.Model.DataModel.mainWin.ShowWindow<Modules.UConsole.ConsoleCtrl>();
         }
         #endregion
         #region 权限设置界面
         private void Authority_Click(object sender, RoutedEventArgs e)
         {
-            object ff = BradeZo.Model.DataModel.mainWin.ShowWindow<Modules.Authority.AuthorityEditFrm>();
+            BradeZo.Model.DataModel.mainWin.ShowWindow<Modules.Authority.AuthorityEditFrm>();
         }
         #endregion
         #region 最近任务界面
@@ -811,12 +811,12 @@ namespace BradeZo
 
         private void StatusMonitor_Click(object sender, RoutedEventArgs e)
         {
-            object ff = BradeZo.Model.DataModel.mainWin.ShowWindow<BradeZo.Modules.Information.Viewer.DeviceStatusViewer>();
+            BradeZo.Model.DataModel.mainWin.ShowWindow<BradeZo.Modules.Information.Viewer.DeviceStatusViewer>();
         }
 
         private void WarningMonitor_Click(object sender, RoutedEventArgs e)
         {
-            object ff = BradeZo.Model.DataModel.mainWin.ShowWindow<BradeZo.Modules.WarningViewer>();
+            BradeZo.Model.DataModel.mainWin.ShowWindow<BradeZo.Modules.WarningViewer>();
         }
 
         private void TaskMonitor_Click(object sender, RoutedEventArgs e)
@@ -829,7 +829,7 @@ namespace BradeZo
 
         private void AuthorityManager_Click(object sender, RoutedEventArgs e)
         {
-            object ff = BradeZo.Model.DataModel.mainWin.ShowWindow<BradeZo.Modules.Authority.AuthorityEditFrm>();
+            BradeZo.Model.DataModel.mainWin.ShowWindow<BradeZo.Modules.Authority.AuthorityEditFrm>();
         }
 
         private void SystemRegiter_Click(object sender, RoutedEventArgs e)
@@ -2363,7 +2363,7 @@ namespace BradeZo
 
         private void Web_Leaf_Click(object sender, RoutedEventArgs e)
         {
-            object ff = BradeZo.Model.DataModel.mainWin.ShowWindow<BradeZo.Modules.LeafEditorWin>();
+            BradeZo.Model.DataModel.mainWin.ShowWindow<BradeZo.Modules.LeafEditorWin>();
         }
         
 

@@ -389,10 +389,10 @@ namespace BradeZo
             foreach (System.Reflection.PropertyInfo item in DataModel.ManageWindowsPropertiesList)
             {
                 object obj = item.GetValue(DataModel.model);
-                Window win2 = obj as Window;
-                if(win2!=null)
+                Window managedWindow = obj as Window;
+                if(managedWindow!=null)
                 {
-                    if(win2==win)
+                    if(managedWindow==win)
                     {
                         item.SetValue(DataModel.model, null);
                         break;
@@ -654,9 +654,9 @@ namespace BradeZo
         #region 最近任务界面
         private void TaskViewer_Click(object sender, RoutedEventArgs e)
         {
-            var ff = BradeZo.Model.DataModel.mainWin.GetFrmFromType(typeof(BradeZo.View.Task.TaskViewer));
-            if (ff != null)
-                (ff as BradeZo.View.Task.TaskViewer).ChangeTarget(Global.Instance);
+            var openFrame = BradeZo.Model.DataModel.mainWin.GetFrmFromType(typeof(BradeZo.View.Task.TaskViewer));
+            if (openFrame != null)
+                (openFrame as BradeZo.View.Task.TaskViewer).ChangeTarget(Global.Instance);
             else BradeZo.Model.DataModel.mainWin.ShowWindow<BradeZo.View.Task.TaskViewer>(para: new object[]{Global.Instance});
         }
         #endregion
@@ -679,11 +679,11 @@ namespace BradeZo
             sp.Style = FindResource("HorizontalSeparatorStyle") as System.Windows.Style;
             ContextMenuOpen.Items.Add(sp);
 
-            MenuItem mItem2 = new MenuItem
+            MenuItem templatesMenu = new MenuItem
             {
                 Header = CoreHelper.Map("打开模板")
             };
-            mItem = mItem2;
+            mItem = templatesMenu;
             BradeZo.Core.ControlAttachProperty.SetFIcon(mItem, "\uE702");
             BradeZo.Core.ControlAttachProperty.SetFIconSize(mItem, 15);
             ContextMenuOpen.Items.Add(mItem);
@@ -701,13 +701,13 @@ namespace BradeZo
                     // x.rpj.bak also counts.
                     if (files.Where(x => x.Name.Contains(".rpj")).Any())
                     {
-                        MenuItem mItem3 = new MenuItem();
-                        mItem3.Header = Path.GetFileName(dir);
-                        mItem3.Tag = dir;
-                        mItem = mItem3;
+                        MenuItem templateItem = new MenuItem();
+                        templateItem.Header = Path.GetFileName(dir);
+                        templateItem.Tag = dir;
+                        mItem = templateItem;
                         BradeZo.Core.ControlAttachProperty.SetFIcon(mItem, "\uE7A3");
                         mItem.Click += MenuItem_OpenTemplete_Click;
-                        mItem2.Items.Add(mItem);
+                        templatesMenu.Items.Add(mItem);
                     }
                 }
             }
@@ -821,9 +821,9 @@ namespace BradeZo
 
         private void TaskMonitor_Click(object sender, RoutedEventArgs e)
         {
-            var ff = BradeZo.Model.DataModel.mainWin.GetFrmFromType(typeof(BradeZo.View.Task.TaskViewer));
-            if (ff != null)
-                (ff as BradeZo.View.Task.TaskViewer).ChangeTarget(Global.Instance);
+            var openFrame = BradeZo.Model.DataModel.mainWin.GetFrmFromType(typeof(BradeZo.View.Task.TaskViewer));
+            if (openFrame != null)
+                (openFrame as BradeZo.View.Task.TaskViewer).ChangeTarget(Global.Instance);
             else BradeZo.Model.DataModel.mainWin.ShowWindow<BradeZo.View.Task.TaskViewer>(para: new object[]{Global.Instance});
         }
 
@@ -1010,10 +1010,10 @@ namespace BradeZo
             foreach (PropertyInfo item in DataModel.ManageWindowsPropertiesList)
             {
                 object obj = item.GetValue(DataModel.model);
-                IDockItem dockWin2 = obj as IDockItem;
-                if (dockWin2 != null)
+                IDockItem managedDockItem = obj as IDockItem;
+                if (managedDockItem != null)
                 {
-                    if (dockWin2 == dockItem)
+                    if (managedDockItem == dockItem)
                     {
                         item.SetValue(DataModel.model, null);
                         break;
@@ -1552,18 +1552,18 @@ namespace BradeZo
                             }
                         }
                     }
-                    IDockItem dockItem2 = null;
-                    dockItem2 = frmObject as IDockItem;
-                    if (dockItem2 != null)
+                    IDockItem frmDockItem = null;
+                    frmDockItem = frmObject as IDockItem;
+                    if (frmDockItem != null)
                     {
-                        if (dockItem2.Mode == ModeEnum.Control)
-                            DockInSide(dockItem2);
-                        else if (dockItem2.Mode == ModeEnum.Windows)
-                            DockOutSide(dockItem2);
-                        else if (dockItem2.Mode == ModeEnum.NotDock)
-                            CreateWindows(dockItem2);
+                        if (frmDockItem.Mode == ModeEnum.Control)
+                            DockInSide(frmDockItem);
+                        else if (frmDockItem.Mode == ModeEnum.Windows)
+                            DockOutSide(frmDockItem);
+                        else if (frmDockItem.Mode == ModeEnum.NotDock)
+                            CreateWindows(frmDockItem);
 
-                        return dockItem2;
+                        return frmDockItem;
                     }
                     else
                     {
@@ -1584,20 +1584,20 @@ namespace BradeZo
             {
                 // An existing item is brought forward only when it floats. An item docked in place
                 // is returned unchanged.
-                IDockItem dockItem2 = frm as IDockItem;
-                if (dockItem2 != null)
+                IDockItem frmDockItem = frm as IDockItem;
+                if (frmDockItem != null)
                 {
-                    if (dockItem2.Mode == ModeEnum.Windows)
+                    if (frmDockItem.Mode == ModeEnum.Windows)
                     {
-                        if (dockItem2.DockWin != null)
-                            dockItem2.DockWin.FocusFront();
+                        if (frmDockItem.DockWin != null)
+                            frmDockItem.DockWin.FocusFront();
                     }
-                    else if (dockItem2.Mode == ModeEnum.NotDock)
+                    else if (frmDockItem.Mode == ModeEnum.NotDock)
                     {
-                        if (dockItem2.DockWin != null)
-                            dockItem2.DockWin.FocusFront();
+                        if (frmDockItem.DockWin != null)
+                            frmDockItem.DockWin.FocusFront();
                     }
-                    return dockItem2;
+                    return frmDockItem;
                 }
                 else
                 {
@@ -1952,11 +1952,11 @@ namespace BradeZo
                             string logo = newResource["Logo文件地址"] as string;
                             if (!string.IsNullOrEmpty(logo))
                             {
-                                string logo2 = System.IO.Path.GetFileName(logo);
-                                string logo3 = Associate.GetApplicationDirectory() + "\\" + logo2;
-                                if (System.IO.File.Exists(logo3))
+                                string logoFileName = System.IO.Path.GetFileName(logo);
+                                string logoPath = Associate.GetApplicationDirectory() + "\\" + logoFileName;
+                                if (System.IO.File.Exists(logoPath))
                                 {
-                                    System.Windows.Media.ImageSource img = Viewer.View.Controls.PictureView.PathToImageSrc(logo3);
+                                    System.Windows.Media.ImageSource img = Viewer.View.Controls.PictureView.PathToImageSrc(logoPath);
                                     SetLogImage(img);
 
                                 }
@@ -2425,8 +2425,8 @@ namespace BradeZo
 
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
-            var ss = MessageBox.Show("M请问是否立刻更新您也可以在下一次打开软件时更新".Map(), "有新的更新".Map(), MessageBoxButton.YesNo);
-            if (ss == MessageBoxResult.Yes)
+            var answer = MessageBox.Show("M请问是否立刻更新您也可以在下一次打开软件时更新".Map(), "有新的更新".Map(), MessageBoxButton.YesNo);
+            if (answer == MessageBoxResult.Yes)
             {
                 string baseFolder = Associate.GetApplicationDirectory();
                 foreach (var item in Modules.Update.UpdateProcess.Instance.Results)

@@ -146,16 +146,16 @@ namespace BradeZo
                     vFork.Status = VirtualFork.StatusEnum.Upper;
                 agvForkMapping.Add(agv, vFork);
             });
-            List<IStation> list = new List<IStation>();
-            list.Add(API.GetStation("12"));//进
-            list.Add(API.GetStation("13"));//进
-            list.Add(API.GetStation("19"));//进
-            list.Add(API.GetStation("22"));//进
-            list.Add(API.GetStation("23"));//进
-            list.Add(API.GetStation("24"));//进
+            List<IStation> entryStas = new List<IStation>();
+            entryStas.Add(API.GetStation("12"));//进
+            entryStas.Add(API.GetStation("13"));//进
+            entryStas.Add(API.GetStation("19"));//进
+            entryStas.Add(API.GetStation("22"));//进
+            entryStas.Add(API.GetStation("23"));//进
+            entryStas.Add(API.GetStation("24"));//进
 
             //自定义交通控制 仿真器只有
-            API.ManualTrafficControl(list, (route, sta) =>
+            API.ManualTrafficControl(entryStas, (route, sta) =>
             {
                 var agv = route.Agv;
                 var vFork = agvForkMapping[agv];
@@ -165,7 +165,7 @@ namespace BradeZo
                     return (false, null);
                 var state = GlobalPropertyHelper.GetValue<string>(agv, "叉臂状态");
                 var routeItem = API.GetRouteItemFromIn(route, sta);
-                var sta1 = API.GetControlPointToTargetSta(route, sta, 1);//前一个要进入的点
+                var controlSta = API.GetControlPointToTargetSta(route, sta, 1);//前一个要进入的点
                 if (routeItem != null)
                 {
                     if (sta.Mark == "12" && routeItem.InMark == "12" && routeItem.OutMark == "11") return (false, null); //跳过12点的放下指令
@@ -179,29 +179,29 @@ namespace BradeZo
                     return (false, null);
                 else
                 {
-                    if (sta1.AgvOns.FirstOrDefault() == agv)
+                    if (controlSta.AgvOns.FirstOrDefault() == agv)
                         vFork.Down();
-                    return (true, sta1);
+                    return (true, controlSta);
                 }
             });
 
             //自定义交通控制 仿真器只有
-            List<IStation> list1 = new List<IStation>();
-            list1.Add(API.GetStation("11"));//出
-            list1.Add(API.GetStation("5"));//出
-            list1.Add(API.GetStation("18"));//出
-            list1.Add(API.GetStation("21"));//出
-            list1.Add(API.GetStation("26"));//出
-            list1.Add(API.GetStation("25"));//出
+            List<IStation> exitStas = new List<IStation>();
+            exitStas.Add(API.GetStation("11"));//出
+            exitStas.Add(API.GetStation("5"));//出
+            exitStas.Add(API.GetStation("18"));//出
+            exitStas.Add(API.GetStation("21"));//出
+            exitStas.Add(API.GetStation("26"));//出
+            exitStas.Add(API.GetStation("25"));//出
 
             //自定义交通控制 仿真器只有
-            API.ManualTrafficControl(list1, (route, sta) =>
+            API.ManualTrafficControl(exitStas, (route, sta) =>
             {
                 var agv = route.Agv;
                 var vFork = agvForkMapping[agv];
                 var state = GlobalPropertyHelper.GetValue<string>(agv, "叉臂状态");
                 var routeItem = API.GetRouteItemFromIn(route, sta);
-                var sta1 = API.GetControlPointToTargetSta(route, sta, 1);//前一个要进入的点
+                var controlSta = API.GetControlPointToTargetSta(route, sta, 1);//前一个要进入的点
                 if (routeItem != null)
                 {
                     if (sta.Mark == "11" && routeItem.InMark == "11" && routeItem.OutMark == "12") return (false, null); //跳过11点的抬高指令
@@ -211,30 +211,30 @@ namespace BradeZo
                     if (sta.Mark == "26" && routeItem.InMark == "26" && routeItem.OutMark == "23") return (false, null);//跳过26点的抬高指令
                     if (sta.Mark == "25" && routeItem.InMark == "25" && routeItem.OutMark == "24") return (false, null);//跳过25点的抬高指令
                 }
-                // Mirror of the entry rule: the AGV is held at sta1 until the fork reads "抬高", and
-                // Up() is started only once this AGV is the first one on sta1.
+                // Mirror of the entry rule: the AGV is held at controlSta until the fork reads "抬高", and
+                // Up() is started only once this AGV is the first one on controlSta.
                 if (state == "抬高")
                     return (false, null);
                 else
                 {
-                    if (sta1.AgvOns.FirstOrDefault() == agv)
+                    if (controlSta.AgvOns.FirstOrDefault() == agv)
                         vFork.Up();
-                    return (true, sta1);
+                    return (true, controlSta);
                 }
             });
 
             //自定义交通控制 仿真器只有
-            List<IStation> list2 = new List<IStation>();
-            list2.Add(API.GetStation("16"));//开门点
+            List<IStation> door16Stas = new List<IStation>();
+            door16Stas.Add(API.GetStation("16"));//开门点
 
             //自定义交通控制 仿真器只有
-            API.ManualTrafficControl(list2, (route, sta) =>
+            API.ManualTrafficControl(door16Stas, (route, sta) =>
             {
                 var agv = route.Agv;
                 var routeItem = API.GetRouteItemFromIn(route, sta);
                 // The hold point is two control points back, so the 3000 ms door opening can run
                 // while the AGV waits there.
-                var sta1 = API.GetControlPointToTargetSta(route, sta, 2);//前二个要进入的点
+                var controlSta = API.GetControlPointToTargetSta(route, sta, 2);//前二个要进入的点
                 if (routeItem != null)
                 {
                     //跳过16点的开门指令
@@ -248,26 +248,26 @@ namespace BradeZo
                     return (false, null);
                 else
                 {
-                    if (sta1.AgvOns.FirstOrDefault() == agv)
+                    if (controlSta.AgvOns.FirstOrDefault() == agv)
                     {
                         door.Open();
                     }
-                    return (true, sta1);
+                    return (true, controlSta);
                 }
             });
 
             //自定义交通控制 仿真器只有
-            List<IStation> list3 = new List<IStation>();
+            List<IStation> door15Stas = new List<IStation>();
             // Point 15 is the other side of the door and follows the same rule as point 16, so the
             // door opens for travel in either direction.
-            list3.Add(API.GetStation("15"));//结束点
+            door15Stas.Add(API.GetStation("15"));//结束点
 
             //自定义交通控制 仿真器只有
-            API.ManualTrafficControl(list3, (route, sta) =>
+            API.ManualTrafficControl(door15Stas, (route, sta) =>
             {
                 var agv = route.Agv;
                 var routeItem = API.GetRouteItemFromIn(route, sta);
-                var sta1 = API.GetControlPointToTargetSta(route, sta, 2);//前二个要进入的点
+                var controlSta = API.GetControlPointToTargetSta(route, sta, 2);//前二个要进入的点
                 if (routeItem != null)
                 {
                     //跳过15点的进入指令
@@ -279,9 +279,9 @@ namespace BradeZo
                     return (false, null);
                 else
                 {
-                    if (sta1.AgvOns.FirstOrDefault() == agv)
+                    if (controlSta.AgvOns.FirstOrDefault() == agv)
                         door.Open();
-                    return (true, sta1);
+                    return (true, controlSta);
                 }
             });
 

@@ -809,8 +809,7 @@ namespace BradeZo.Dispatch.LowCode
         {
             var genericListType = typeof(List<>);
             var concreteListType = genericListType.MakeGenericType(t);
-            var obj = Activator.CreateInstance(concreteListType);
-            return obj;
+            return Activator.CreateInstance(concreteListType);
         }
         /// <summary>
         /// One NotifyInfo exists per pair of source object and property name. Asking again returns
@@ -1065,8 +1064,7 @@ namespace BradeZo.Dispatch.LowCode
             {
                 lock (lockAcceptInfoList)
                 {
-                    var exist = AcceptInfoList.Where(x => x.Item1 == name).FirstOrDefault();
-                    return exist;
+                    return AcceptInfoList.Where(x => x.Item1 == name).FirstOrDefault();
                 }
             }
             public void AcceptInfoListRemove(object Accept, string AcceptPropertyName)
@@ -1124,8 +1122,7 @@ namespace BradeZo.Dispatch.LowCode
             {
                 lock (lockSubscribeInfoList)
                 {
-                    var exist = SubscribeInfoList.Where(x => x.Item1 == name).FirstOrDefault();
-                    return exist;
+                    return SubscribeInfoList.Where(x => x.Item1 == name).FirstOrDefault();
                 }
             }
             public void SubscribeInfoListRemove(Action<object, object> action)
@@ -1282,8 +1279,7 @@ namespace BradeZo.Dispatch.LowCode
             {
                 lock (lockAcceptInfoList)
                 {
-                    var exist = AcceptInfoList.Where(x => x.Accept == accept && x.AcceptDestPropertyName == acceptPropertyName).FirstOrDefault();
-                    return exist;
+                    return AcceptInfoList.Where(x => x.Accept == accept && x.AcceptDestPropertyName == acceptPropertyName).FirstOrDefault();
                 }
 
             }
@@ -1329,8 +1325,7 @@ namespace BradeZo.Dispatch.LowCode
             {
                 lock (lockSubscribeInfoList)
                 {
-                    var exist = SubscribeInfoList.Where(x => x.ActionWithArgs == action).FirstOrDefault();
-                    return exist;
+                    return SubscribeInfoList.Where(x => x.ActionWithArgs == action).FirstOrDefault();
                 }
 
             }
@@ -1338,8 +1333,7 @@ namespace BradeZo.Dispatch.LowCode
             {
                 lock (lockSubscribeInfoList)
                 {
-                    var exist = SubscribeInfoList.Where(x => x.ActionWithArgsWithValueSender == action).FirstOrDefault();
-                    return exist;
+                    return SubscribeInfoList.Where(x => x.ActionWithArgsWithValueSender == action).FirstOrDefault();
                 }
 
             }

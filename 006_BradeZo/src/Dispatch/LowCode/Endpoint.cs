@@ -779,8 +779,7 @@ namespace BradeZo.Dispatch.LowCode
             lock (lockMembers)
             {
                 // A match is by the same entry, or by a different entry that wraps the same node.
-                var e = Members.Where(x => x == info || x.Node == info.Node).FirstOrDefault();
-                return e;
+                return Members.Where(x => x == info || x.Node == info.Node).FirstOrDefault();
             }
         }
 

@@ -823,8 +823,7 @@ public class Global : INotifyPropertyChanged
     {
         lock (lockKVItems)
         {
-            var items = KVItems.Where(x => x.ID == id).FirstOrDefault();
-            return items;
+            return KVItems.Where(x => x.ID == id).FirstOrDefault();
         }
     }
     public List<BradeZo.Dispatch.LowCode.Controls.Editor.EditorEditableListBox.LBItems> LVItems = new List<BradeZo.Dispatch.LowCode.Controls.Editor.EditorEditableListBox.LBItems>();
@@ -848,8 +847,7 @@ public class Global : INotifyPropertyChanged
     {
         lock (lockLBItems)
         {
-            var items = LVItems.Where(x => x.ID == id).FirstOrDefault();
-            return items;
+            return LVItems.Where(x => x.ID == id).FirstOrDefault();
         }
     }
 
@@ -875,8 +873,7 @@ public class Global : INotifyPropertyChanged
     {
         lock (lockBytesItems)
         {
-            var items = BytesItems.Where(x => x.ID == id).FirstOrDefault();
-            return items;
+            return BytesItems.Where(x => x.ID == id).FirstOrDefault();
         }
     }
     public List<BradeZo.Dispatch.LowCode.Controls.Editor.EditorEditableFramesBox.FramesItems> FramesItems = new List<BradeZo.Dispatch.LowCode.Controls.Editor.EditorEditableFramesBox.FramesItems>();
@@ -901,8 +898,7 @@ public class Global : INotifyPropertyChanged
     {
         lock (lockFramesItems)
         {
-            var items = FramesItems.Where(x => x.ID == id).FirstOrDefault();
-            return items;
+            return FramesItems.Where(x => x.ID == id).FirstOrDefault();
         }
     }
     public System.Collections.ObjectModel.ObservableCollection<StateMachineNode> StateNodesCollections { get; set; } = new System.Collections.ObjectModel.ObservableCollection<StateMachineNode>();
@@ -945,8 +941,7 @@ public class Global : INotifyPropertyChanged
                     sc.Name = sc.MainState.MainStateName;
                 }
             }
-            var ret = StateMachineCollections.Where(x => x.Name == name).FirstOrDefault();
-            return ret;
+            return StateMachineCollections.Where(x => x.Name == name).FirstOrDefault();
         }
     }
     public void StateMachineCollectionsAdd(StateMachineCollection stateCollections)
@@ -985,8 +980,7 @@ public class Global : INotifyPropertyChanged
     {
         lock (lockStateMachineCollections)
         {
-            var ret = StateMachineCollections.Where(x => x.StatesExist(node)).Count() > 0;
-            return ret;
+            return StateMachineCollections.Where(x => x.StatesExist(node)).Count() > 0;
         }
     }
 

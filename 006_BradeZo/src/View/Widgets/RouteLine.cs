@@ -299,8 +299,7 @@ namespace BradeZo.View.Widgets
             }
             catch { }
 
-            var rect = GeometryHelper.CombineRect(boundList);
-            return rect;
+            return GeometryHelper.CombineRect(boundList);
         }
     }
     /// <summary>

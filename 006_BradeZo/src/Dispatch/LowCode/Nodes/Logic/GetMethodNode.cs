@@ -149,8 +149,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     return null;
                 try
                 {
-                    var type = Type.GetType(serilizeData);
-                    return type;
+                    return Type.GetType(serilizeData);
                 }
                 catch
                 {

@@ -257,9 +257,9 @@ namespace BradeZo.Dispatch.LowCode
             EndpointToolkit.GetValuePreview<T>(this);
         }
 
-        public override Action<Endpoint, object> SetValueFast { get; set; } = (Endpoint input, object val) =>
+        public override Action<Endpoint, object> SetValueFast { get; set; } = (Endpoint output, object val) =>
         {
-            ((ValueNodeOutput<T>)input).Value = (T)val;
+            ((ValueNodeOutput<T>)output).Value = (T)val;
         };
     }
 }

@@ -96,7 +96,7 @@ namespace DalmeTo
             Model.Instance.Stations.AddRange(info.Stations.OrderBy(x => x.UIdx).ToList());
             Model.Instance.Agvs.AddRange(info.Agvs.ToList());
 
-            if (test2)
+            if (readWareHouseLocationFromMark)
             {
                 foreach (IStation sta in Model.Instance.Stations)
                 {

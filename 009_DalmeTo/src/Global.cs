@@ -10,7 +10,7 @@ namespace DalmeTo
 {
     public static partial class Global
     {
-        private static bool test2 = true;  //地图读取站点名称中的行列层
+        private static bool readWareHouseLocationFromMark = true;  //地图读取站点名称中的行列层
         public static void AnalysisPocketLines()
         {
             // Consumers read this flag to tell whether pocket and passageway data can be used; it
@@ -88,11 +88,11 @@ namespace DalmeTo
                         // from there, collecting the chain of paths until it reaches a junction
                         // with more than two paths.
                         IStation stationC = stationA.PathInfos.Count == 1 ? stationB : stationA;
-                        var listTmp = new List<IPath>();
-                        listTmp.Add(path);
-                        SearchPocketLines(path, stationC, listTmp);
+                        var pocketPaths = new List<IPath>();
+                        pocketPaths.Add(path);
+                        SearchPocketLines(path, stationC, pocketPaths);
                         PocketLines pocketLines = new PocketLines();
-                        foreach (IPath temp in listTmp)
+                        foreach (IPath temp in pocketPaths)
                         {
                             temp.BelongPocketLines = pocketLines;
                             PocketLineHelper.Add(pocketLines, new PocketLine(temp));
@@ -107,19 +107,19 @@ namespace DalmeTo
                     {
                         //通道
                         IStation stationTmp = stationA.PathInfos.Count > 2 ? stationB : stationA;
-                        var listTmp4 = new List<IPath>();
-                        listTmp4.Add(path);
-                        SearchPassageway(path, stationTmp, listTmp4);
+                        var passagewayPaths = new List<IPath>();
+                        passagewayPaths.Add(path);
+                        SearchPassageway(path, stationTmp, passagewayPaths);
                         // A single path with no continuing chain is not recorded as a passageway.
-                        if (listTmp4.Count > 1)
+                        if (passagewayPaths.Count > 1)
                         {
-                            var listStation = listTmp4.SelectMany(x => x.StationInfos.Select(y => y.Station)).Distinct().ToList();
+                            var listStation = passagewayPaths.SelectMany(x => x.StationInfos.Select(y => y.Station)).Distinct().ToList();
                             // A chain that reaches a dead-end station is a pocket rather than a
                             // passageway, so it is not grouped here.
                             if (!listStation.Where(x => x.PathInfos?.Count == 1).Any())//路径上是否出现站点个数等于1的情况
                             {
                                 PassageWays passageWays = new PassageWays();
-                                foreach (IPath temp in listTmp4)
+                                foreach (IPath temp in passagewayPaths)
                                 {
                                     temp.BelongPocketLines = passageWays;
                                     PocketLineHelper.Add(passageWays, new PocketLine(temp));
@@ -151,14 +151,14 @@ namespace DalmeTo
                 return;
             if (path.StationInfos.Count == 2)
             {
-                var taListTmpj = enterStation.PathInfos.Where(x => x.Path != path).ToList();
-                if (taListTmpj.Count == 1)
+                var otherPathInfos = enterStation.PathInfos.Where(x => x.Path != path).ToList();
+                if (otherPathInfos.Count == 1)
                 {
-                    IPath path2 = taListTmpj.FirstOrDefault().Path;
-                    var infoTmp = path2.StationInfos.Where(x => x.Station != enterStation).FirstOrDefault();  //如果是空,就是到尽头了
-                    mayBePaths.Add(path2);
+                    IPath nextPath = otherPathInfos.FirstOrDefault().Path;
+                    var infoTmp = nextPath.StationInfos.Where(x => x.Station != enterStation).FirstOrDefault();  //如果是空,就是到尽头了
+                    mayBePaths.Add(nextPath);
                     if (infoTmp != null)
-                        SearchPocketLines(path2, infoTmp.Station, mayBePaths);
+                        SearchPocketLines(nextPath, infoTmp.Station, mayBePaths);
                 }
             }
         }
@@ -171,14 +171,14 @@ namespace DalmeTo
                 return;
             if (path.StationInfos.Count == 2)
             {
-                var taListTmpj = enterStation.PathInfos.Where(x => x.Path != path).ToList();
-                if (taListTmpj.Count == 1)
+                var otherPathInfos = enterStation.PathInfos.Where(x => x.Path != path).ToList();
+                if (otherPathInfos.Count == 1)
                 {
-                    IPath path2 = taListTmpj.FirstOrDefault().Path;
-                    var infoTmp = path2.StationInfos.Where(x => x.Station != enterStation).FirstOrDefault();
-                    mayBePaths.Add(path2);
+                    IPath nextPath = otherPathInfos.FirstOrDefault().Path;
+                    var infoTmp = nextPath.StationInfos.Where(x => x.Station != enterStation).FirstOrDefault();
+                    mayBePaths.Add(nextPath);
                     if (infoTmp != null)
-                        SearchPassageway(path2, infoTmp.Station, mayBePaths);
+                        SearchPassageway(nextPath, infoTmp.Station, mayBePaths);
                 }
             }
         }

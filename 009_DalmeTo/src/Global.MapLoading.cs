@@ -135,16 +135,16 @@ namespace DalmeTo
                     }
                 }
             }
-            int num = 0;
+            int stationIdx = 0;
             foreach (IStation sta in Model.Instance.Stations)
             {
                 sta.ID = new Guid(sta.IDStr);
                 sta.NetworkGUID = new Guid(sta.NetworkGUIDStr);
                 // CurrentIdx is the position of the station after sorting by UIdx.
-                sta.CurrentIdx = num;
+                sta.CurrentIdx = stationIdx;
                 sta.Position = sta.PositionS.ToPoint();
-                var str2 = string.IsNullOrEmpty(sta.CargoAreasStr) ? "[]" : sta.CargoAreasStr;
-                sta.CargoAreas = ModelHelper.ParseCargoAreas(JArray.Parse(str2));
+                var cargoAreasJson = string.IsNullOrEmpty(sta.CargoAreasStr) ? "[]" : sta.CargoAreasStr;
+                sta.CargoAreas = ModelHelper.ParseCargoAreas(JArray.Parse(cargoAreasJson));
                 sta.Network = Model.Instance.Networks.Where(x => x.ID == sta.NetworkGUID).FirstOrDefault() as Network;
                 // If the stored network GUID matches nothing, the station falls back to the
                 // network for its floor. This can still be null.
@@ -152,7 +152,7 @@ namespace DalmeTo
                 {
                     sta.Network = Model.Instance.Networks.Where(x => x.WareHouseFloorNumber == sta.WareHouseFloor).FirstOrDefault();
                 }
-                num++;
+                stationIdx++;
             }
 
             Model.Instance.Paths.AddRange(info.Lines.ToList());
@@ -161,26 +161,26 @@ namespace DalmeTo
             // Paths of every kind are merged into one list and sorted by UIdx, so the BinarySearch
             // on station path references can find them.
             Model.Instance.Paths = Model.Instance.Paths.OrderBy(x => x.UIdx).ToList();
-            foreach (IPath path2 in Model.Instance.Paths)
+            foreach (IPath path in Model.Instance.Paths)
             {
-                foreach (var info2 in (path2 as PathStruct).StationInfosList)
+                foreach (var stationInfo in (path as PathStruct).StationInfosList)
                 {
-                    info2.RelationType = (RelationTypeEnum)info2.RelationTypeInt;
+                    stationInfo.RelationType = (RelationTypeEnum)stationInfo.RelationTypeInt;
                     // The result is null when no station has this UIdx.
-                    info2.Station = Model.Instance.Stations.BinarySearch(x => x.UIdx, info2.UIdx);
-                    path2.StationInfos.Add(info2);
+                    stationInfo.Station = Model.Instance.Stations.BinarySearch(x => x.UIdx, stationInfo.UIdx);
+                    path.StationInfos.Add(stationInfo);
                 }
             }
             foreach (IPath pathItem in Model.Instance.Paths)
             {
-                var str2 = pathItem.TypeStr;
-                if (str2 == "Line")
+                var typeStr = pathItem.TypeStr;
+                if (typeStr == "Line")
                 {
                     LinePath item = pathItem as LinePath;
                     item.P1 = item.P1S.ToPoint();
                     item.P2 = item.P2S.ToPoint();
                 }
-                else if (str2 == "Bezier")
+                else if (typeStr == "Bezier")
                 {
                     BezierPath item = pathItem as BezierPath;
                     item.P1 = item.P1S.ToPoint();
@@ -188,7 +188,7 @@ namespace DalmeTo
                     item.C1 = item.C1S.ToPoint();
                     item.C2 = item.C2S.ToPoint();
                 }
-                else if (str2 == "Arc")
+                else if (typeStr == "Arc")
                 {
                     ArcPath item = pathItem as ArcPath;
                     item.P1 = item.P1S.ToPoint();
@@ -202,10 +202,10 @@ namespace DalmeTo
                 pathItem.Network = Model.Instance.Networks.Where(x => x.ID == pathItem.NetworkGUID).FirstOrDefault() as Network;
                 if (pathItem.Network == null)
                     pathItem.Network = Model.Instance.Networks.FirstOrDefault();
-                var str3 = pathItem.AgvOnsStr;
-                var array2 = str3.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                var agvOnsStr = pathItem.AgvOnsStr;
+                var agvNames = agvOnsStr.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 // AGV names with no match add null entries to the list passed here.
-                pathItem.SetAgvOnsInner(array2.Select(x => ModelHelper.GetAgv(x)).ToList());
+                pathItem.SetAgvOnsInner(agvNames.Select(x => ModelHelper.GetAgv(x)).ToList());
 
                 if (pathItem is LinePath lineTmp)
                 {
@@ -244,8 +244,8 @@ namespace DalmeTo
                 // there are no networks.
                 agv.NetworkGUID = string.IsNullOrEmpty(agv.NetworkGUIDStr) ? Model.Instance.Networks.FirstOrDefault().ID : new Guid(agv.NetworkGUIDStr);
                 agv.Position = agv.PositionS.ToPoint();
-                var txt = string.IsNullOrEmpty(agv.CargoAreasStrs) ? "[]" : agv.CargoAreasStrs;
-                agv.CargoAreas = ModelHelper.ParseCargoAreas(JArray.Parse(txt));
+                var cargoAreasJson = string.IsNullOrEmpty(agv.CargoAreasStrs) ? "[]" : agv.CargoAreasStrs;
+                agv.CargoAreas = ModelHelper.ParseCargoAreas(JArray.Parse(cargoAreasJson));
                 agv.Network = Model.Instance.Networks.Where(x => x.ID == agv.NetworkGUID).FirstOrDefault() as Network;
                 if (agv.Network == null)
                     agv.Network = Model.Instance.Networks.FirstOrDefault();

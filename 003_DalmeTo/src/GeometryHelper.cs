@@ -251,7 +251,7 @@ namespace DalmeTo
             Point TR = GeometryHelper.PointOnCircle(astarCenter, radiusBig, angleTR);
             Point BR = GeometryHelper.PointOnCircle(astarCenter, radiusBig, angleBR);
             Point BL = GeometryHelper.PointOnCircle(astarCenter, radiusBig, angleBL);
-            // Each call is a zero-length segment, so num is forced to 1 and the loop runs for i =
+            // Each call is a zero-length segment, so stepCount is forced to 1 and the loop runs for i =
             // 0 and 1. Each corner's cell is therefore listed twice in res and once in total.
             res.AddRange(GetLineSegmentAreas3(total, TL, TL, addHash));
             res.AddRange(GetLineSegmentAreas3(total, TR, TR, addHash));
@@ -412,20 +412,20 @@ namespace DalmeTo
             double dist = Dist(P1, P2);
             // Sets the sample count. Once the segment is that long, samples lie at least 0.75 of a
             // cell apart, and both ends are always sampled. Example: a = 10 and a length of 30
-            // give num = 4, steps of 7.5 and five samples. A segment shorter than 7.5 still gets
-            // num = 1, so only its two ends are sampled.
-            int num = (int)(dist / (a * 0.75));
-            num = num == 0 ? 1 : num;
+            // give stepCount = 4, steps of 7.5 and five samples. A segment shorter than 7.5 still gets
+            // stepCount = 1, so only its two ends are sampled.
+            int stepCount = (int)(dist / (a * 0.75));
+            stepCount = stepCount == 0 ? 1 : stepCount;
             //求出间隔整数
-            double ch_X = expandX / num / a;
-            double ch_Y = expandY / num / a;
+            double ch_X = expandX / stepCount / a;
+            double ch_Y = expandY / stepCount / a;
 
             // Dividing by the cell size here lets the loop work in cell units, so each sample only
             // needs rounding down to give its cell index.
             double startX = P1.X / a;
             double startY = P1.Y / a;
 
-            for (int i = 0; i <= num; i++)
+            for (int i = 0; i <= stepCount; i++)
             {
                 int x = GetExpandNumber(startX + ch_X * i);
                 int y = GetExpandNumber(startY + ch_Y * i);
@@ -449,16 +449,16 @@ namespace DalmeTo
             double expandX = P2.X - P1.X;
             double expandY = P2.Y - P1.Y;
             double dist = Dist(P1, P2);
-            int num = (int)(dist / (a * 0.75));
-            num = num == 0 ? 1 : num;
+            int stepCount = (int)(dist / (a * 0.75));
+            stepCount = stepCount == 0 ? 1 : stepCount;
             //求出间隔整数
-            double ch_X = expandX / num / a;
-            double ch_Y = expandY / num / a;
+            double ch_X = expandX / stepCount / a;
+            double ch_Y = expandY / stepCount / a;
 
             double startX = P1.X / a;
             double startY = P1.Y / a;
 
-            for (int i = 0; i <= num; i++)
+            for (int i = 0; i <= stepCount; i++)
             {
                 var number_x = startX + ch_X * i;
                 var number_y = startY + ch_Y * i;
@@ -525,11 +525,11 @@ namespace DalmeTo
             }
             if (firstInBound.Count() == 0)
                 return false;
-            foreach (var item1 in firstInBound)
+            foreach (var firstCell in firstInBound)
             {
-                foreach (var item2 in self)
+                foreach (var selfCell in self)
                 {
-                    if (item1.Item1 == item2.Item1 && item1.Item2 == item2.Item2)
+                    if (firstCell.Item1 == selfCell.Item1 && firstCell.Item2 == selfCell.Item2)
                     {
                         return true;
                     }
@@ -602,7 +602,7 @@ namespace DalmeTo
             double y = double.MaxValue;
             double y2 = double.MinValue;
 
-            bool flag = false;
+            bool hasAny = false;
             foreach (var item in rects)
             {
                 // A rectangle with zero width and zero height is skipped, so a default Rect does
@@ -616,10 +616,10 @@ namespace DalmeTo
                 x2 = item.X + item.Width > x2 ? item.X + item.Width : x2;
                 y = item.Y < y ? item.Y : y;
                 y2 = item.Y + item.Height > y2 ? item.Y + item.Height : y2;
-                flag = true;
+                hasAny = true;
             }
             // Null, empty or all zero-size input gives Rect(0, 0, 0, 0).
-            if (!flag || x == double.MaxValue || x2 == double.MinValue || y == double.MaxValue || y2 == double.MinValue)
+            if (!hasAny || x == double.MaxValue || x2 == double.MinValue || y == double.MaxValue || y2 == double.MinValue)
                 return new Rect(0, 0, 0, 0);
             var res = new Rect(x, y, x2 - x, y2 - y);
             return res;
@@ -635,18 +635,18 @@ namespace DalmeTo
             double x2 = double.MinValue;
             double y = double.MaxValue;
             double y2 = double.MinValue;
-            bool flag = false;
+            bool hasAny = false;
             foreach (var item in points)
             {
                 x = item.X < x ? item.X : x;
                 x2 = item.X > x2 ? item.X : x2;
                 y = item.Y < y ? item.Y : y;
                 y2 = item.Y > y2 ? item.Y : y2;
-                flag = true;
+                hasAny = true;
             }
             // An empty list gives Rect(0, 0, 0, 0), and a single point gives a zero-size rectangle
             // at that point. A null list throws when iterated.
-            if (!flag || x == double.MaxValue || x2 == double.MinValue || y == double.MaxValue || y2 == double.MinValue)
+            if (!hasAny || x == double.MaxValue || x2 == double.MinValue || y == double.MaxValue || y2 == double.MinValue)
                 return new Rect(0, 0, 0, 0);
             var res = new Rect(x, y, x2 - x, y2 - y);
             return res;
@@ -1638,12 +1638,12 @@ namespace DalmeTo
             // not from the previous area.
             Point lastPos = agvPos;
             double lastRadian = agvRadian;
-            var item = owner as IItem;
+            var ownerItem = owner as IItem;
             var firstarea = cargoAreas.FirstOrDefault();
 
-            foreach (var item2 in cargoAreas)
+            foreach (var area in cargoAreas)
             {
-                var cargoArea = item2.Info;
+                var cargoArea = area.Info;
                 if (cargoArea == null)
                     continue;
 
@@ -1651,39 +1651,39 @@ namespace DalmeTo
                 double realWidth = 1;
                 double realLength = 1;
                 double realHeight = 1;
-                if (!item2.Info.UseRealSize)
+                if (!area.Info.UseRealSize)
                 {
                     // scale here stretches both the size and the placement against a fixed
                     // reference width of 50.
                     scale = agvSize.Width / 50;
-                    realWidth = item2.Info.Size.Width * scale;
-                    realLength = item2.Info.Size.Length * scale;
+                    realWidth = area.Info.Size.Width * scale;
+                    realLength = area.Info.Size.Length * scale;
                 }
                 else
                 {
                     // This branch reads owner as an IItem, so owner must implement it.
-                    scale = item.Width / item2.Info.Size.Width;
-                    realWidth = item2.Info.Size.Width.ToPixelSize();
-                    realLength = item2.Info.Size.Length.ToPixelSize();
+                    scale = ownerItem.Width / area.Info.Size.Width;
+                    realWidth = area.Info.Size.Width.ToPixelSize();
+                    realLength = area.Info.Size.Length.ToPixelSize();
                 }
                 //计算货区中心
                 double radius = GeometryHelper.Dist(cargoArea.OwnerDot, new Point(0, 0));
                 var angle = GeometryHelper.Radian(new Point(0, 0), cargoArea.OwnerDot, 0);
-                Point pos1 = agvPos + new Vector(radius * scale *
+                Point ownerDotPos = agvPos + new Vector(radius * scale *
                                           Math.Cos(angle + agvRadian + Math.PI / 2),
                                           radius * scale *
                                           Math.Sin(angle + agvRadian + Math.PI / 2));
-                Point pos = pos1 + new Vector(cargoArea.Distance * scale *
+                Point pos = ownerDotPos + new Vector(cargoArea.Distance * scale *
                                  Math.Cos(agvRadian + Math.PI / 2 + AngleToRadian(cargoArea.Angle)),
                                  cargoArea.Distance * scale *
                                  Math.Sin(agvRadian + Math.PI / 2 + AngleToRadian(cargoArea.Angle)));
 
                 lastPos = pos;
                 // Bound is axis-aligned and ignores Radian.
-                item2.Bound = new Rect(pos + new Vector(-realWidth / 2, -realLength / 2), new Size(realWidth, realLength));
-                item2.Position = pos;
+                area.Bound = new Rect(pos + new Vector(-realWidth / 2, -realLength / 2), new Size(realWidth, realLength));
+                area.Position = pos;
                 // Radian leaves out ChangeRadian, which the tracing code adds.
-                item2.Radian = agvRadian + AngleToRadian(cargoArea.SelfAngle);
+                area.Radian = agvRadian + AngleToRadian(cargoArea.SelfAngle);
             }
         }
         #endregion 获取区域

@@ -616,15 +616,15 @@ namespace DalmeTo
                 {
                     if (Model.Instance.MapIsReady)
                     {
-                        var v1 = AccessHelper.GetProperty<double?>(this, "MaxSegmentLength");
-                        var v2 = AccessHelper.GetProperty<int?>(this, "MaxSegmentRouteCount");
-                        var v3 = AccessHelper.GetProperty<int?>(this, "NavigateDepth");
-                        if (v1.HasValue)
-                            MaxSegmentLength = v1.Value;
-                        if (v2.HasValue)
-                            MaxSegmentRouteCount = v2.Value;
-                        if (v3.HasValue)
-                            NavigateDepth = v3.Value;
+                        var maxSegmentLength = AccessHelper.GetProperty<double?>(this, "MaxSegmentLength");
+                        var maxSegmentRouteCount = AccessHelper.GetProperty<int?>(this, "MaxSegmentRouteCount");
+                        var navigateDepth = AccessHelper.GetProperty<int?>(this, "NavigateDepth");
+                        if (maxSegmentLength.HasValue)
+                            MaxSegmentLength = maxSegmentLength.Value;
+                        if (maxSegmentRouteCount.HasValue)
+                            MaxSegmentRouteCount = maxSegmentRouteCount.Value;
+                        if (navigateDepth.HasValue)
+                            NavigateDepth = navigateDepth.Value;
                     }
                     if (processBreakFlag)
                     {
@@ -2159,10 +2159,10 @@ namespace DalmeTo
                                                 results.Add((station, viViItem));
                                             }
                                         }
-                                        var tmp2 = results.Where(x => x.Item2?.PathInfos?.Where(y => y.Item2.Path == Location.OnPath).Any() == true).ToList();
-                                        if (tmp2?.Count > 0)
+                                        var resultsOnCurrentPath = results.Where(x => x.Item2?.PathInfos?.Where(y => y.Item2.Path == Location.OnPath).Any() == true).ToList();
+                                        if (resultsOnCurrentPath?.Count > 0)
                                         {
-                                            var result = tmp2.OrderBy(x => x.Item2.Distance)?.FirstOrDefault().Item2;
+                                            var result = resultsOnCurrentPath.OrderBy(x => x.Item2.Distance)?.FirstOrDefault().Item2;
                                             return result;
                                         }
                                     }
@@ -2194,7 +2194,7 @@ namespace DalmeTo
                             // WithBypass is dropped.
                             if (Program.ServerRPCObj != null)
                             {
-                                var info1 = new Program.StatusChangedInfo
+                                var statusInfo = new Program.StatusChangedInfo
                                 {
                                     AgvName = Name,
                                     AgvOn = AgvOn,
@@ -2206,7 +2206,7 @@ namespace DalmeTo
                                     Percent = taskFrom != null ? taskFrom.Percent : 0,
                                     BlockReason = CurrentBlockReason?.ToShortString()
                                 };
-                                await Program.ServerRPCObj.CallRouteInfoChanged(JsonConvert.SerializeObject(info1));
+                                await Program.ServerRPCObj.CallRouteInfoChanged(JsonConvert.SerializeObject(statusInfo));
                             }
                             NeedPlan = true;
                             renavigateCTS = null;
@@ -2250,8 +2250,8 @@ namespace DalmeTo
                             // With an existing cache route, the result is swapped in only when it
                             // starts where the current segment's end item starts, or when the
                             // cache route is empty. Otherwise it is dropped and NeedPlan retries.
-                            bool ret = ChangeRoute(viViItem);
-                            if (!ret)
+                            bool changed = ChangeRoute(viViItem);
+                            if (!changed)
                             {
                                 renavigateCTS = null;
                                 return;
@@ -2297,22 +2297,22 @@ namespace DalmeTo
                         if (this.BypassStation == null)
                         {
                             //第一次生成绕径临时路径
-                            var blockingStationTmp = RouteHelper.LockResPoint(routeTmp, true, this);
+                            var newBlockReason = RouteHelper.LockResPoint(routeTmp, true, this);
                             // Without a bypass, the detour must improve things. The new route's
                             // last reachable station (dist1) is compared with the current reason's
                             // (dist2), both as Manhattan distance from the AGV.
-                            var blockingStationTmp2 = this.CurrentBlockReason;
-                            bool ret = false;
+                            var currentBlockReason = this.CurrentBlockReason;
+                            bool acceptDetour = false;
                             // Accepted when only the new route has a reachable end station.
-                            if (blockingStationTmp.LastCanRouteStation != null && blockingStationTmp2.LastCanRouteStation == null)
-                                ret = true;
+                            if (newBlockReason.LastCanRouteStation != null && currentBlockReason.LastCanRouteStation == null)
+                                acceptDetour = true;
                             else
                             {
                                 #region 判断锁住路径长短或绕径长短
-                                if (blockingStationTmp.LastCanRouteStation != null)
+                                if (newBlockReason.LastCanRouteStation != null)
                                 {
-                                    var dist1 = (int)ModelHelper.ManhattanDist(blockingStationTmp.LastCanRouteStation.Position, Position);
-                                    var dist2 = (int)ModelHelper.ManhattanDist(blockingStationTmp2.LastCanRouteStation.Position, Position);
+                                    var dist1 = (int)ModelHelper.ManhattanDist(newBlockReason.LastCanRouteStation.Position, Position);
+                                    var dist2 = (int)ModelHelper.ManhattanDist(currentBlockReason.LastCanRouteStation.Position, Position);
                                     var maxDist = int.MaxValue;
                                     double yetRatioDist = 0;
                                     if (CacheRoute?.ViVi?.Parent != null)
@@ -2327,21 +2327,21 @@ namespace DalmeTo
                                     // current route's. Example: with a current ratio distance of
                                     // 200, a detour of 280 passes and one of 320 fails.
                                     if (dist2 == 0 && dist1 > 0)
-                                        ret = true;
+                                        acceptDetour = true;
                                     else if (dist1 > dist2)
-                                        ret = true;
+                                        acceptDetour = true;
                                     else
                                     {
                                         //距离不能超过一定的限制
                                         if (yetRatioDist != 0 && yetRatioDist <= maxDist * 1.5)
-                                            ret = true;
+                                            acceptDetour = true;
                                     }
                                 }
                                 #endregion
                             }
 
                             // A rejected detour asks for plain replanning instead.
-                            if (!ret)
+                            if (!acceptDetour)
                             {
                                 SplitRouteFinished = false;
                                 NeedPlan = true;

@@ -314,8 +314,8 @@ public static class DecisionHelper
             }
 
             // 触发事件调用
-            var ret = x.Restriction.TestRoutingEventConnectted();
-            if (ret)
+            var handlerConnected = x.Restriction.TestRoutingEventConnectted();
+            if (handlerConnected)
             {
                 debug = x.Restriction.OnTestRouting(
                     decision?.Parent?.Parent?.Agv?.SrcMarkId,
@@ -661,8 +661,8 @@ public static class DecisionHelper
             // 如果存在摇摆列表，那么进行下一个角度的计算
             if (decision.Swings.Count > 0)
             {
-                var agv2 = decision.Info.PathInAngle - decision.AgvAngleWithSwing;
-                decision.AgvPathDiffAngleWithSwing = agv2.AngleStd2();
+                var pathDiffAngle = decision.Info.PathInAngle - decision.AgvAngleWithSwing;
+                decision.AgvPathDiffAngleWithSwing = pathDiffAngle.AngleStd2();
             }
         }
 
@@ -929,13 +929,13 @@ public static class DecisionHelper
     {
         IPath? path = null;
         // 如果支持虚拟Path，那么进行搜索
-        IPath? ret = default;
+        IPath? cachedPath = default;
         if (agvTemp != null)
         {
             // The cache is used only when a vehicle is given. A missing entry is computed and then
             // stored.
-            if (collection.Cache.PathGetterCache?.TryGetRecord(child.LastIndex, child.Index, out ret) == true)
-                path = ret;
+            if (collection.Cache.PathGetterCache?.TryGetRecord(child.LastIndex, child.Index, out cachedPath) == true)
+                path = cachedPath;
             else
             {
                 path = MapAnalysisInfo.GetPath(child.LastIndex, child.Index, MapAnalysisInfo.GetPathOrderEnum.Increase);

@@ -173,18 +173,18 @@ namespace DalmeTo
                             GeometryHelper.RectGetAreas(areas, pos2, w, l, radian2, GeometryHelper.AngleToRadian(routeItem.Decision.WorkAngle.Value), agv.SensorOffsetH, agv.SensorOffsetV);
                             if (angle2 == null)
                                 angle2 = radian2;
-                            var (Item1, angle4) = GeometryHelper.StdDiff2Angle(angle2.Value.RadianToAngle(), radian2.RadianToAngle());
-                            double angle5 = (Item1 == GeometryHelper.AngleRelation.Left) ? -angle4 : angle4;
-                            GeometryHelper.CargoAreasLockArea(areas, agv, angle1.AngleToRadian() + angle5.AngleToRadian(), pos2);
+                            var (relation, turnAngle) = GeometryHelper.StdDiff2Angle(angle2.Value.RadianToAngle(), radian2.RadianToAngle());
+                            double signedTurnAngle = (relation == GeometryHelper.AngleRelation.Left) ? -turnAngle : turnAngle;
+                            GeometryHelper.CargoAreasLockArea(areas, agv, angle1.AngleToRadian() + signedTurnAngle.AngleToRadian(), pos2);
                             index++;
                         }
                         // Requires PathLength > 0, so that the loop ran and angle2 is set. The
                         // exact end point is locked here.
                         routePath.GetPosAndTangent(routeItem.InStation.Position, routePath.PathLength, out var pos3, out var radian3);
                         GeometryHelper.RectGetAreas(areas, pos3, w, l, radian3, GeometryHelper.AngleToRadian(routeItem.Decision.WorkAngle.Value), agv.SensorOffsetH, agv.SensorOffsetV);
-                        var (Item3, angle3) = GeometryHelper.StdDiff2Angle(angle2.Value.RadianToAngle(), radian3.RadianToAngle());
-                        double angle6 = (Item3 == GeometryHelper.AngleRelation.Left) ? -angle3 : angle3;
-                        GeometryHelper.CargoAreasLockArea(areas, agv, angle1.AngleToRadian() + angle6.AngleToRadian(), pos3);
+                        var (endRelation, endTurnAngle) = GeometryHelper.StdDiff2Angle(angle2.Value.RadianToAngle(), radian3.RadianToAngle());
+                        double endSignedTurnAngle = (endRelation == GeometryHelper.AngleRelation.Left) ? -endTurnAngle : endTurnAngle;
+                        GeometryHelper.CargoAreasLockArea(areas, agv, angle1.AngleToRadian() + endSignedTurnAngle.AngleToRadian(), pos3);
                     }
                 }
             }
@@ -276,7 +276,7 @@ namespace DalmeTo
             // The bound is taken from the cells before SimpleAreas.
             var (left, right, top, buttom) = GetLockAreas(areas, route, routeItem, station);
             areas = areas.SimpleAreas();
-            var bound2 = new Rect();
+            var extensionBound = new Rect();
             //直行需要计算ExtensionPBS的区域锁
             if (routeItem?.Decision != null && agv.ExtensionPBSAreaLockOnMoving && routeItem.Decision.WorkAngle != null)
             {
@@ -298,9 +298,9 @@ namespace DalmeTo
                 {
                     AreaLockHelper.CalcExtensionPBSAL(agv, routeItem, extensionAL, 3);
                 }
-                var bound2_ = AreaList.GetBound2(extensionAL);
-                var (left2, right2, top2, bottom2) = ((int)bound2_.X, (int)(bound2_.X + bound2_.Width), (int)bound2_.Y, (int)(bound2_.Y + bound2_.Height));
-                bound2 = new Rect(left2, top2, right2 - left2, bottom2 - top2);
+                var extensionCellBound = AreaList.GetBound2(extensionAL);
+                var (left2, right2, top2, bottom2) = ((int)extensionCellBound.X, (int)(extensionCellBound.X + extensionCellBound.Width), (int)extensionCellBound.Y, (int)(extensionCellBound.Y + extensionCellBound.Height));
+                extensionBound = new Rect(left2, top2, right2 - left2, bottom2 - top2);
             }
             var bound = new Rect(left, top, right - left, buttom - top);
             //检查带有货物的AGV和没有带货物的AGV，不去检测非AGV的货物区域锁
@@ -325,7 +325,7 @@ namespace DalmeTo
                 if (agv.ExtensionPBSAreaLockOnMoving && extensionAL?.Count > 0)
                 {
                     //带有ExtensionPBS的AGV和其他AGV的碰撞，只和他agv以外的AreaLock产生碰撞。货物区域锁不产生碰撞
-                    if (x != null && x.Agv != agv && !x.IsExtensionPBSBound && x.IsAgvPocketProtectBound == false && x.OnlyWithRotate == false && !x.IsCargoAreaLock && x.Agv != null && AreaLockHelper.AreaCollision(x, bound2, extensionAL))
+                    if (x != null && x.Agv != agv && !x.IsExtensionPBSBound && x.IsAgvPocketProtectBound == false && x.OnlyWithRotate == false && !x.IsCargoAreaLock && x.Agv != null && AreaLockHelper.AreaCollision(x, extensionBound, extensionAL))
                         return true;
                 }
                 if (needCargoDetect == false)
@@ -378,13 +378,13 @@ namespace DalmeTo
                         areas = cache;
                     else
                     {
-                        var cache2 = new HashSet<(int, int)>();
-                        var notCache = GetLockAreas(cache2, route, routeItem, station);
-                        cache2 = cache2.SimpleAreas();
+                        var computedAreas = new HashSet<(int, int)>();
+                        var notCache = GetLockAreas(computedAreas, route, routeItem, station);
+                        computedAreas = computedAreas.SimpleAreas();
 
-                        NavigateCache.RouteItemAreaLockCache.Add(routeItem.Path, routeItem.InStation, station, (int)routeItem.Decision.Info.CurAgvAngle, (int)routeItem.Decision.WorkAngle.Value, routeItem.Decision.NeedRotate ? (int)routeItem.Decision.RotateAngle : 0, (int)routeItem.Decision.TargetAgvAngle, agv.AgvType.Name, cache2);
+                        NavigateCache.RouteItemAreaLockCache.Add(routeItem.Path, routeItem.InStation, station, (int)routeItem.Decision.Info.CurAgvAngle, (int)routeItem.Decision.WorkAngle.Value, routeItem.Decision.NeedRotate ? (int)routeItem.Decision.RotateAngle : 0, (int)routeItem.Decision.TargetAgvAngle, agv.AgvType.Name, computedAreas);
                         // The same set instance is stored in the cache and used by this lock.
-                        areas = cache2;
+                        areas = computedAreas;
                     }
                 }
             }

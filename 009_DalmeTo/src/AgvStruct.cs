@@ -1404,13 +1404,13 @@ namespace DalmeTo
                             // This is the block reason for the whole cache route, used in this
                             // pass only to decide about replanning. The reason kept in
                             // CurrentBlockReason is computed in PlanRouteResPoint.
-                            IBlockReason blockingStation2 = this.CacheRoute == null ? null : RouteHelper.LockResPoint(this.CacheRoute, true, this);
+                            IBlockReason blockReason = this.CacheRoute == null ? null : RouteHelper.LockResPoint(this.CacheRoute, true, this);
                             try
                             {
                                 if (Waiting)
                                 {
                                     bool planAgain = true;
-                                    var blockAgvs = blockingStation2?.GetBlockAgvs(this);
+                                    var blockAgvs = blockReason?.GetBlockAgvs(this);
                                     var usedAgvs = new List<IAgv>() { this };
                                     // Sum of real jam seconds over this AGV and the waiting AGVs
                                     // along its blocking chain; see GetTotalTrafficTime.
@@ -1420,7 +1420,7 @@ namespace DalmeTo
                                         // A Suppose.None reason suppresses escalation, and so does
                                         // a set of blockers that are all moving with tasks of
                                         // their own. In both cases the AGV just waits.
-                                        if (blockingStation2?.Suppose == Suppose.None)
+                                        if (blockReason?.Suppose == Suppose.None)
                                             planAgain = false;
                                         else
                                         {
@@ -1530,7 +1530,7 @@ namespace DalmeTo
                             {
                             }
 
-                            if (renavigate || NeedRenavigate(blockingStation2))
+                            if (renavigate || NeedRenavigate(blockReason))
                             {
                                 // A cache route whose task was killed has its task detached,
                                 // because Renavigate returns at once for a killed task.
@@ -2531,7 +2531,7 @@ namespace DalmeTo
 
                     staCanStop.AddRange(trySta);
 
-                    var tryStations1 = trySta.Where(x => x != null)
+                    var parkableStations = trySta.Where(x => x != null)
                     .Where(x => { return x.AgvOns?.Count == 0 && x.ResPoint.IsLock == false && x.StaEnable && x.ResPoint.RouteItems?.Count == 0 && x.ResPoint.AsTargetRouteItems.Count == 0; })
                     .Where(x =>
                     {
@@ -2539,7 +2539,7 @@ namespace DalmeTo
                     }
                     ).ToList();
 
-                    tryStations.AddRange(tryStations1);
+                    tryStations.AddRange(parkableStations);
                     #endregion
                 }
                 if (staCanStop.Count == 0)
@@ -2623,18 +2623,18 @@ namespace DalmeTo
             {
                 if (Model.Instance.EnableCollisionArea)
                 {
-                    HashSet<(int, int)> parTmp = new HashSet<(int, int)>();
+                    HashSet<(int, int)> turnAreas = new HashSet<(int, int)>();
                     var agvWidth = GeometryHelper.ToPixelSize(agv.Width);
                     var agvLength = GeometryHelper.ToPixelSize(agv.Length);
-                    GeometryHelper.RectRotateGetAreas(parTmp, agv, 0, true, trySta.Position, agvWidth, agvLength, 0, GeometryHelper.AngleRelation.CurrentAngleBasedMap, Math.PI * 2, 0, agv.SensorOffsetH, agv.SensorOffsetV, true);
-                    var boundTmp2 = AreaList.GetBound2(parTmp);
+                    GeometryHelper.RectRotateGetAreas(turnAreas, agv, 0, true, trySta.Position, agvWidth, agvLength, 0, GeometryHelper.AngleRelation.CurrentAngleBasedMap, Math.PI * 2, 0, agv.SensorOffsetH, agv.SensorOffsetV, true);
+                    var turnBound = AreaList.GetBound2(turnAreas);
                     foreach (var blockAgv in blockAgvs)
                     {
                         var areaLockCollections = Model.Instance.VirtualAreaLockCollections.Where(x => x != null && x.Agv == blockAgv);
                         foreach (var item in areaLockCollections)
                         {
-                            if (boundTmp2.IntersectsWith(item.Bound) &&
-                                RouteAPIHelper.Intersect(parTmp, item.AreasCache))
+                            if (turnBound.IntersectsWith(item.Bound) &&
+                                RouteAPIHelper.Intersect(turnAreas, item.AreasCache))
                                 return false;
                         }
                     }
@@ -2661,10 +2661,10 @@ namespace DalmeTo
                     usedAgvs.Add(item);
                     if (item.Waiting)
                     {
-                        var blockAgvs2 = item != null ? item.CurrentBlockReason?.GetBlockAgvs(item) : null;
-                        if (blockAgvs2 != null)
+                        var itemBlockAgvs = item != null ? item.CurrentBlockReason?.GetBlockAgvs(item) : null;
+                        if (itemBlockAgvs != null)
                         {
-                            var time = GetTotalTrafficTime(item, ref usedAgvs, blockAgvs2);
+                            var time = GetTotalTrafficTime(item, ref usedAgvs, itemBlockAgvs);
                             results += time;
                         }
                         else

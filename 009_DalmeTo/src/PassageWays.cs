@@ -49,9 +49,9 @@ namespace DalmeTo
             // Both lists are appended to, not cleared, so they hold a single copy of the order
             // only when Order runs once on this object.
             OrderStations1.AddRange(OrderStations.ToList());
-            var oo = OrderStations.ToList();
-            oo.Reverse();
-            OrderStations2.AddRange(oo);
+            var reversedStations = OrderStations.ToList();
+            reversedStations.Reverse();
+            OrderStations2.AddRange(reversedStations);
             // Gate2 is the first station of the base order, while Gate1 may lie just outside it.
             // GateParking2 holds the stations directly linked to Gate2 that are not in the lane.
             Gate2 = OrderStations2.LastOrDefault();

@@ -196,9 +196,9 @@ namespace DalmeTo
                             break;
                         }
                     }
-                    var leftPocket1 = Pockets.Where(x => x != pocket && x.Sta1 == pocket.Sta2).FirstOrDefault();
-                    var rightPocket1 = Pockets.Where(x => x != pocket && x.Sta2 == pocket.Sta2).FirstOrDefault();
-                    if (leftPocket1 == null && rightPocket1 == null)
+                    var leftPocketAtSta2 = Pockets.Where(x => x != pocket && x.Sta1 == pocket.Sta2).FirstOrDefault();
+                    var rightPocketAtSta2 = Pockets.Where(x => x != pocket && x.Sta2 == pocket.Sta2).FirstOrDefault();
+                    if (leftPocketAtSta2 == null && rightPocketAtSta2 == null)
                     {
                         if (firstSta == null)
                         {

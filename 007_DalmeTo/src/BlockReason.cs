@@ -172,24 +172,24 @@ namespace DalmeTo
         /// </summary>
         public string GetSupposeParameters()
         {
-            List<string> pmars = new();
+            List<string> parameters = new();
             if (Suppose == Suppose.NoBlock)
                 return "";
             else if (Suppose == Suppose.KeepDistanceWithTailAgv)
             {
-                pmars.Add(string.Format("Agv:{0}", Agv?.Name?.ToSafeString()));
+                parameters.Add(string.Format("Agv:{0}", Agv?.Name?.ToSafeString()));
             }
             else if (Suppose == Suppose.DesiredStationSplitPath)
             {
-                pmars.Add(string.Format("Station:{0}", Station?.Mark?.ToSafeString()));
+                parameters.Add(string.Format("Station:{0}", Station?.Mark?.ToSafeString()));
             }
             else if (Suppose == Suppose.ActiveStationSplitPathByMaxLength)
             {
-                pmars.Add(string.Format("Station:{0}", Station?.Mark?.ToSafeString()));
+                parameters.Add(string.Format("Station:{0}", Station?.Mark?.ToSafeString()));
             }
             else if (Suppose == Suppose.ActiveStationSplitPathByMaxCount)
             {
-                pmars.Add(string.Format("Station:{0}", Station?.Mark?.ToSafeString()));
+                parameters.Add(string.Format("Station:{0}", Station?.Mark?.ToSafeString()));
             }
             else if (Suppose == Suppose.AreaLocked)
             {
@@ -197,22 +197,22 @@ namespace DalmeTo
                 {
                     foreach (var item in AreaLocks)
                     {
-                        pmars.Add(string.Format("Agv:{0}", item?.Agv?.Name?.ToSafeString()));
+                        parameters.Add(string.Format("Agv:{0}", item?.Agv?.Name?.ToSafeString()));
                     }
                     // Distinct works on the formatted text, so two locks held by the same vehicle
                     // print once. A lock without a named vehicle formats as "Agv:".
-                    pmars = pmars.Distinct().ToList();
+                    parameters = parameters.Distinct().ToList();
                 }
 
             }
             else if (Suppose == Suppose.RouteBlocked)
             {
-                pmars.Add(string.Format("Agv:{0}", Agv?.Name?.ToSafeString()));
+                parameters.Add(string.Format("Agv:{0}", Agv?.Name?.ToSafeString()));
             }
             else if (Suppose == Suppose.StationOccupied)
             {
-                pmars.Add(string.Format("Agv:{0}", Agv?.Name?.ToSafeString()));
-                pmars.Add(string.Format("Station:{0}", Station?.Mark?.ToSafeString()));
+                parameters.Add(string.Format("Agv:{0}", Agv?.Name?.ToSafeString()));
+                parameters.Add(string.Format("Station:{0}", Station?.Mark?.ToSafeString()));
             }
             else if (Suppose == Suppose.SLockBlocked)
             {
@@ -220,14 +220,14 @@ namespace DalmeTo
                 {
                     foreach (var item in SLocks)
                     {
-                        pmars.Add(string.Format("Agv:{0}", item?.Agv?.Name?.ToSafeString()));
+                        parameters.Add(string.Format("Agv:{0}", item?.Agv?.Name?.ToSafeString()));
                     }
-                    pmars = pmars.Distinct().ToList();
+                    parameters = parameters.Distinct().ToList();
                 }
             }
             else if (Suppose == Suppose.PocketProtect)
             {
-                pmars.Add(string.Format("Agv:{0}", Agv?.Name?.ToSafeString()));
+                parameters.Add(string.Format("Agv:{0}", Agv?.Name?.ToSafeString()));
             }
             else if (Suppose == Suppose.VirtualAreaLocked)
             {
@@ -235,23 +235,23 @@ namespace DalmeTo
                 {
                     foreach (var item in AreaLocks)
                     {
-                        pmars.Add(string.Format("Agv:{0}", item?.Agv?.Name?.ToSafeString()));
+                        parameters.Add(string.Format("Agv:{0}", item?.Agv?.Name?.ToSafeString()));
                     }
-                    pmars = pmars.Distinct().ToList();
+                    parameters = parameters.Distinct().ToList();
                 }
             }
             else if (Suppose == Suppose.RouteTemporaryUnavailable)
             {
-                pmars.Add(string.Format("Path:{0}", Path?.DefaultName?.ToSafeString()));
+                parameters.Add(string.Format("Path:{0}", Path?.DefaultName?.ToSafeString()));
             }
             else if (Suppose == Suppose.SystemStationOccupied) { }
             else if (Suppose == Suppose.VirtualRoute)
             {
-                pmars.Add(string.Format("Object:{0}", RouteItem?.Path?.DefaultName?.ToSafeString()));
+                parameters.Add(string.Format("Object:{0}", RouteItem?.Path?.DefaultName?.ToSafeString()));
             }
             else if (Suppose == Suppose.AreaHitLock)
             {
-                pmars.Add(string.Format("ControlArea:{0}", ControlArea?.Name));
+                parameters.Add(string.Format("ControlArea:{0}", ControlArea?.Name));
             }
             else if (Suppose == Suppose.RotateAreaLocked)
             {
@@ -259,25 +259,25 @@ namespace DalmeTo
                 {
                     foreach (var item in RotateAreaLocks)
                     {
-                        pmars.Add(string.Format("Agv:{0}", item?.Agv?.Name?.ToSafeString()));
+                        parameters.Add(string.Format("Agv:{0}", item?.Agv?.Name?.ToSafeString()));
                     }
-                    pmars = pmars.Distinct().ToList();
+                    parameters = parameters.Distinct().ToList();
                 }
             }
             else if (Suppose == Suppose.TrafficControl)
             {
-                pmars.Add(string.Format("ControlArea:{0}", ControlArea?.Name));
+                parameters.Add(string.Format("ControlArea:{0}", ControlArea?.Name));
             }
             else if (Suppose == Suppose.ManualControl)
             {
-                pmars.Add(string.Format("FromSta:{0}", Station == null ? "" : Station.Mark));
+                parameters.Add(string.Format("FromSta:{0}", Station == null ? "" : Station.Mark));
             }
             else if (Suppose == Suppose.IgnoreWayBreak) { }
             // This is reached for every cause except NoBlock. The empty placeholder is removed by
             // the filter below.
-            pmars.Add(RouteItem != null ? string.Format("RouteItem:{0}", RouteItem?.ToString()) : "");
-            var ll = pmars.Where(x => x != "").ToList();
-            return string.Join(',', ll);
+            parameters.Add(RouteItem != null ? string.Format("RouteItem:{0}", RouteItem?.ToString()) : "");
+            var nonEmptyParameters = parameters.Where(x => x != "").ToList();
+            return string.Join(',', nonEmptyParameters);
         }
 
         public Suppose Suppose { get; set; } = Suppose.NoBlock;

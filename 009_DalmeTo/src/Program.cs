@@ -27,8 +27,8 @@ namespace DalmeTo
         public static IServerFunc ServerRPCObj { get; set; } = null;
         private static async Task MainAsync()
         {
-            PipeOptions po = PipeOptions.Asynchronous;
-            var stream = new NamedPipeClientStream(".", "ServerFunc", PipeDirection.InOut, po);
+            PipeOptions pipeOptions = PipeOptions.Asynchronous;
+            var stream = new NamedPipeClientStream(".", "ServerFunc", PipeDirection.InOut, pipeOptions);
             await stream.ConnectAsync();
 
             ServerRPC = JsonRpc.Attach(stream);
@@ -41,8 +41,8 @@ namespace DalmeTo
             //客户端监听
             _ = Task.Run(async () =>
             {
-                var po = PipeOptions.Asynchronous;
-                var stream = new NamedPipeServerStream("ClientFunc", PipeDirection.InOut, (int)NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, po);
+                var pipeOptions = PipeOptions.Asynchronous;
+                var stream = new NamedPipeServerStream("ClientFunc", PipeDirection.InOut, (int)NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, pipeOptions);
 
                 await stream.WaitForConnectionAsync();
 
@@ -184,17 +184,17 @@ namespace DalmeTo
                 Type subType = prop.PropertyType;
                 if (prop.CanRead)
                 {
-                    var pma = Attribute.GetCustomAttribute(prop, typeof(ProtoMemberAttribute)) as ProtoMemberAttribute;
-                    if ((pma != null) || needAbord)
+                    var protoMember = Attribute.GetCustomAttribute(prop, typeof(ProtoMemberAttribute)) as ProtoMemberAttribute;
+                    if ((protoMember != null) || needAbord)
                     {
                         string typeName = subType.FullName;
                         string varName = prop.Name;
                         int tag;
-                        if (pma == null)
+                        if (protoMember == null)
                         {
                             tag = ++index;
                         }
-                        else tag = pma.Tag;
+                        else tag = protoMember.Tag;
 
                         if (subType.IsArray)
                         {
@@ -458,15 +458,15 @@ namespace DalmeTo
 
             //添加大括号
 
-            var strXmlTest = GetTypeComments(typeInner);
+            var typeComment = GetTypeComments(typeInner);
             if (typeInner.IsEnum)
             {
-                if (strXmlTest != "") strings.Add("//" + strXmlTest + NewLine + $"enum {type.Name} " + "{");
+                if (typeComment != "") strings.Add("//" + typeComment + NewLine + $"enum {type.Name} " + "{");
                 else strings.Add($"enum {type.Name} " + "{");
             }
             else
             {
-                if (strXmlTest != "") strings.Add("//" + strXmlTest + NewLine + $"message {type.Name} " + "{");
+                if (typeComment != "") strings.Add("//" + typeComment + NewLine + $"message {type.Name} " + "{");
                 else strings.Add($"message {type.Name} " + "{");
             }
             #endregion
@@ -502,17 +502,17 @@ namespace DalmeTo
                 {
                     Type subType = prop.PropertyType;
                     if (prop.CanRead == false) continue;
-                    var pma = Attribute.GetCustomAttribute(prop, typeof(ProtoMemberAttribute)) as ProtoMemberAttribute;
-                    if ((pma == null) && !force) continue;
+                    var protoMember = Attribute.GetCustomAttribute(prop, typeof(ProtoMemberAttribute)) as ProtoMemberAttribute;
+                    if ((protoMember == null) && !force) continue;
                     string typeName = subType.FullName;
                     string varName = prop.Name;
 
                     int tag;
-                    if (pma == null)
+                    if (protoMember == null)
                     {
                         tag = ++index;
                     }
-                    else tag = pma.Tag;
+                    else tag = protoMember.Tag;
 
                     bool repeated = false;
                     if (subType.IsArray)
@@ -547,9 +547,9 @@ namespace DalmeTo
                         {
                             splitRes[splitRes.Count - 1] = "I" + splitRes[splitRes.Count - 1];
                             var strRes = string.Join(".", splitRes);
-                            foreach (var assemblyN in innerAssemblies)
+                            foreach (var assemblyName in innerAssemblies)
                             {
-                                var newType = Type.GetType(strRes + "," + assemblyN);
+                                var newType = Type.GetType(strRes + "," + assemblyName);
                                 if (newType != null)
                                 {
                                     comments = GetPropertyComments(newType, prop);
@@ -1012,8 +1012,8 @@ namespace DalmeTo
                 list = new List<XElement>();
             }
 
-            var xes = root.Elements();
-            foreach (var item in xes)
+            var children = root.Elements();
+            foreach (var item in children)
             {
                 if (item.FirstAttribute != null)
                 {
@@ -1028,8 +1028,8 @@ namespace DalmeTo
         /// </summary>
         public static XElement SearchElements(XElement ele, string name)
         {
-            var xes = ele.Elements();
-            foreach (var item in xes)
+            var children = ele.Elements();
+            foreach (var item in children)
             {
                 if (item.FirstAttribute != null)
                 {
@@ -1232,9 +1232,9 @@ namespace DalmeTo
                         if (System.IO.Path.GetFileName(file).StartsWith("Task"))
                         {
                             var curFile = file;
-                            var strTest = File.ReadAllText(curFile);
+                            var taskJson = File.ReadAllText(curFile);
                             Debug.WriteLine($"执行第{i}个任务");
-                            ClientFunc.CreateTaskStatic(strTest).GetAwaiter().GetResult();
+                            ClientFunc.CreateTaskStatic(taskJson).GetAwaiter().GetResult();
                             i++;
                         }
                     }

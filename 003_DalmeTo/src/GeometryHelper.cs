@@ -1003,11 +1003,11 @@ namespace DalmeTo
             // Works in hundredths of a degree, truncating toward zero to two decimals before
             // wrapping into [0, 360). Examples: 123.456 gives 123.45, -30 gives 330, and 720.5
             // gives 0.5.
-            int tt = (int)(angle * 100);
-            int szz = tt % 36000;
-            if (szz < 0)
-                szz += 36000;
-            return (double)szz / 100.0;
+            int hundredths = (int)(angle * 100);
+            int wrappedHundredths = hundredths % 36000;
+            if (wrappedHundredths < 0)
+                wrappedHundredths += 36000;
+            return (double)wrappedHundredths / 100.0;
         }
         /// <summary>
         /// 角度换弧度

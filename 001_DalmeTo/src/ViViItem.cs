@@ -157,14 +157,14 @@ namespace DalmeTo
 
 				var (PassMovementsRatioAdded, RatioMovement, RatioDirectionPath, SwingsRatio) = GetRatios(decision, this?.Parent?.Agv);
 
-				double retBak = 0;
+				double segmentRatioDistance = 0;
 
 				// Ratio 2, length 100, movement 1, direction 0.5, swings 1, added 10 gives
 				// 2*100*1*0.5*1+10 = 110.
 				if (pathDir != null)
-					retBak = pathDir.Ratio * pathDir.Path.PathLength * RatioMovement * RatioDirectionPath * SwingsRatio + PassMovementsRatioAdded;
+					segmentRatioDistance = pathDir.Ratio * pathDir.Path.PathLength * RatioMovement * RatioDirectionPath * SwingsRatio + PassMovementsRatioAdded;
 
-				ret += retBak;
+				ret += segmentRatioDistance;
 				// The average starts from 1, so ratios 2 and 3 over two segments give (1+5)/2 = 3.
 				endRatioAverage += pathDir.Ratio;
 				if (endStation != null &&

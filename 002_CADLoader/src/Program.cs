@@ -28,10 +28,10 @@ namespace CADLoader
         public static void Main(string[] args)
         {
             if(args.Length != 3) { return; }
-            var arg = args[0];
+            var dwgPath = args[0];
             var cmd = args[1];
-            var arg2 = args[2];
-            if (!System.IO.File.Exists(arg)) { return; }
+            var requestJson = args[2];
+            if (!System.IO.File.Exists(dwgPath)) { return; }
 
             using (Services srv = new Services())
             {
@@ -40,7 +40,7 @@ namespace CADLoader
                     CAD_DB = new Database(false, false);
                     // A drawing that cannot be read ends the program silently, so the caller sees
                     // empty output rather than an error.
-                    CAD_DB.ReadDwgFile(arg, System.IO.FileShare.Read, false, null);
+                    CAD_DB.ReadDwgFile(dwgPath, System.IO.FileShare.Read, false, null);
                 }
                 catch { return; }
                 // Prints {"Layers": [...]} with every layer name in layer-table order, including
@@ -48,7 +48,7 @@ namespace CADLoader
                 if (cmd == "Layer")
                 {
                     TransactionManager tm = CAD_DB.TransactionManager;
-                    using (Transaction myT = tm.StartTransaction())
+                    using (Transaction transaction = tm.StartTransaction())
                     {
                         LayerTable lt = tm.GetObject(CAD_DB.LayerTableId, OpenMode.ForRead) as LayerTable;
                         foreach (ObjectId item in lt)
@@ -56,7 +56,7 @@ namespace CADLoader
                             var ltr = tm.GetObject(item, OpenMode.ForRead) as LayerTableRecord;
                             Layers.Add(ltr.Name);
                         }
-                        myT.Commit();
+                        transaction.Commit();
 
                         var jArray = new JArray();
                         foreach (var str in Layers)
@@ -76,7 +76,7 @@ namespace CADLoader
                     {
                         // Expects an object such as {"Layers": ["0", "Walls"]}. Without a "Layers"
                         // key nothing is printed.
-                        JObject jo = JObject.Parse(arg2);
+                        JObject jo = JObject.Parse(requestJson);
                         if (jo["Layers"] != null)
                         {
                             var ja = jo["Layers"] as JArray;
@@ -120,19 +120,19 @@ namespace CADLoader
         {
             var res = new List<IDrawable>();
             List<Entity> cadEntityList = new List<Entity>();
-            using (var myT = CAD_DB.TransactionManager.StartTransaction())
+            using (var transaction = CAD_DB.TransactionManager.StartTransaction())
             {
-                var cui = myT.GetObject(CAD_DB.CurrentSpaceId, OpenMode.ForRead) as BlockTableRecord;
-                foreach (var item in cui)
+                var currentSpace = transaction.GetObject(CAD_DB.CurrentSpaceId, OpenMode.ForRead) as BlockTableRecord;
+                foreach (var item in currentSpace)
                 {
-                    var dbEntity = myT.GetObject(item, OpenMode.ForRead) as Entity;
+                    var dbEntity = transaction.GetObject(item, OpenMode.ForRead) as Entity;
                     // Layer names are compared exactly, so case and spacing must match the
                     // drawing.
                     if (LayerSelecttions.Contains(dbEntity.Layer))
                         cadEntityList.Add(dbEntity);
                 }
                 res.AddRange(CADEntity2IDrawable(cadEntityList, new System.Windows.Point(-100000, -100000)));
-                myT.Commit();
+                transaction.Commit();
             }
             return res;
         }
@@ -160,32 +160,32 @@ namespace CADLoader
             // unfold. If an explode fails, the whole entity is skipped without output.
             if (entity.GetType().Name == "BlockReference")
             {
-                var be = entity as BlockReference;
-                var dbojs = new DBObjectCollection();
+                var blockReference = entity as BlockReference;
+                var explodedObjects = new DBObjectCollection();
                 try
                 {
-                    be.Explode(dbojs);
-                    for (int j = 0; j < dbojs.Count; j++)
+                    blockReference.Explode(explodedObjects);
+                    for (int j = 0; j < explodedObjects.Count; j++)
                     {
-                        Entity tempBe = dbojs[j] as Entity;
-                        if (LayerSelecttions.Contains(tempBe.Layer))
-                            CADEntity2DrawBase(tempBe, baseList);
+                        Entity part = explodedObjects[j] as Entity;
+                        if (LayerSelecttions.Contains(part.Layer))
+                            CADEntity2DrawBase(part, baseList);
                     }
                 }
                 catch { }
             }
             else if (entity.GetType().Name == "RotatedDimension")
             {
-                var rd = entity as RotatedDimension;
-                var dbojs = new DBObjectCollection();
+                var dimension = entity as RotatedDimension;
+                var explodedObjects = new DBObjectCollection();
                 try
                 {
-                    rd.Explode(dbojs);
-                    for (int j = 0; j < dbojs.Count; j++)
+                    dimension.Explode(explodedObjects);
+                    for (int j = 0; j < explodedObjects.Count; j++)
                     {
-                        Entity tempBe = dbojs[j] as Entity;
-                        if (LayerSelecttions.Contains(tempBe.Layer))
-                            CADEntity2DrawBase(tempBe, baseList);
+                        Entity part = explodedObjects[j] as Entity;
+                        if (LayerSelecttions.Contains(part.Layer))
+                            CADEntity2DrawBase(part, baseList);
                     }
                 }
                 catch { }
@@ -193,15 +193,15 @@ namespace CADLoader
             else if (entity.GetType().Name == "Polyline")
             {
                 var polyline = entity as Polyline;
-                var dbojs = new DBObjectCollection();
+                var explodedObjects = new DBObjectCollection();
                 try
                 {
-                    polyline.Explode(dbojs);
-                    for (int j = 0; j < dbojs.Count; j++)
+                    polyline.Explode(explodedObjects);
+                    for (int j = 0; j < explodedObjects.Count; j++)
                     {
-                        Entity tempBe = dbojs[j] as Entity;
-                        if (LayerSelecttions.Contains(tempBe.Layer))
-                            CADEntity2DrawBase(tempBe, baseList);
+                        Entity part = explodedObjects[j] as Entity;
+                        if (LayerSelecttions.Contains(part.Layer))
+                            CADEntity2DrawBase(part, baseList);
                     }
                 }
                 catch { }

@@ -46,7 +46,7 @@ namespace UpdateTools
         }
 
         private string srcDir = "";
-        private string destDit = "";
+        private string destDir = "";
 
         private bool breakFlag = false;
 
@@ -97,14 +97,14 @@ namespace UpdateTools
                 total = FileOrDirectory(srcDir);
                 rest = total;
                 DisplayText = string.Format("更新第{0}个文件，剩余{1}文件...", 0, rest);
-                destDit = work;
+                destDir = work;
                 PercentWidth = 0 * OriginWidth/100;
                 if(rest == 0)
                 {
                     MessageBox.Show("没有要更新的文件");
                     finish = true;
                 }
-                 CopyFolder(srcDir, destDit);
+                 CopyFolder(srcDir, destDir);
                  // Polls every 100 ms until rest reaches zero or finish is set, then restarts the
                  // application after one second.
                  while (true)

@@ -433,18 +433,18 @@ public static class DecisionHelper
     public static bool PathInfoProcess(this IOnPathInfo x, IDecision decision, IStation inStation)
     {
         // 进站角度和下一个路径进入角度的差
-        double? noTurnAngle_1 = PathAngleWithEnter(x.Path, inStation);
-        double? noTurnAngle_2 = PathAngleWithExit(x.Path, inStation);
+        double? pathEnterAngle = PathAngleWithEnter(x.Path, inStation);
+        double? pathExitAngle = PathAngleWithExit(x.Path, inStation);
 
         // False when the station is not on the path or the path lacks the needed end direction.
-        if (noTurnAngle_1 == null || noTurnAngle_2 == null) return false;
+        if (pathEnterAngle == null || pathExitAngle == null) return false;
 
         // A side path is usable for a swing only if turning into it and turning back onto the
         // current path both stay under MaxTurnAngle.
-        var DiffAngle_1 = GeometryHelper.StdDiff2Angle(decision.Info.PrevPath.OutAngle, noTurnAngle_1.Value).Item2;
-        var DiffAngle_2 = GeometryHelper.StdDiff2Angle(noTurnAngle_2.Value, decision.Info.CurPath.InAngle).Item2;
+        var turnInAngle = GeometryHelper.StdDiff2Angle(decision.Info.PrevPath.OutAngle, pathEnterAngle.Value).Item2;
+        var turnBackAngle = GeometryHelper.StdDiff2Angle(pathExitAngle.Value, decision.Info.CurPath.InAngle).Item2;
 
-        return DiffAngle_1 < decision.Info.Dev.MaxTurnAngle && DiffAngle_2 < decision.Info.Dev.MaxTurnAngle;
+        return turnInAngle < decision.Info.Dev.MaxTurnAngle && turnBackAngle < decision.Info.Dev.MaxTurnAngle;
     }
 
     /// <summary>
@@ -620,11 +620,11 @@ public static class DecisionHelper
             var intoAngle = decision.Info.CurPath.InAngle; //remove 路径进入角度
             var expectAngle = item.RouteDirection; //remove 规定进入角度
             var moveAngle = expectAngle - intoAngle; //remove 期望旋转角度
-            var moveAngle2 = moveAngle.AngleStd2(); //remove 负小于180，正大于180
+            var moveAngleStd = moveAngle.AngleStd2(); //remove 负小于180，正大于180
             // The route direction is recorded only when it differs from the path's entry angle by
             // more than 90. For example, with an entry angle of 0, a direction of 135 is recorded
             // and one of 60 is not.
-            if (Math.Abs(moveAngle2) > 90)
+            if (Math.Abs(moveAngleStd) > 90)
             {
                 decision.RouteDirection = item.RouteDirection;
                 decision.RouteDirectionRatio = item.RouteDirectionRatio;
@@ -775,9 +775,9 @@ public static class DecisionHelper
                     var child = decisionClone.Parent;
                     var parent = child.Parent;
 
-                    var child2 = child.Clone();
-                    decisionClone.Parent = child2;
-                    child2.Depth = child.Depth + 1;
+                    var childClone = child.Clone();
+                    decisionClone.Parent = childClone;
+                    childClone.Depth = child.Depth + 1;
 
                     // 执行运动模块中的Calc，或者是原有decision的Calc方法
                     if (movement.Calc != null) movement.Calc.Invoke(decisionClone);
@@ -795,7 +795,7 @@ public static class DecisionHelper
                         // 获取Path（固有对象） 本次更改为参数传入
                         IPath? path = null;
                         if (agv != null)
-                            path = agv.GetCachePath(parent, child2);
+                            path = agv.GetCachePath(parent, childClone);
 
                         if (path != null)
                         {
@@ -816,8 +816,8 @@ public static class DecisionHelper
                                 decisionClone.TargetPalletAngle = decisionClone.TargetAgvAngle + 90;
                             }
 
-                            var pathDir = path.GetPathDir(child2);
-                            if (pathDir != null) pathDir.HopeDistanceCalc(child2);
+                            var pathDir = path.GetPathDir(childClone);
+                            if (pathDir != null) pathDir.HopeDistanceCalc(childClone);
 
                             // The driving movement is always added first, so PassMovements[0]
                             // below is the driving module.
@@ -834,7 +834,7 @@ public static class DecisionHelper
                             x.TargetPalletAngle == decisionClone.TargetPalletAngle && x.TargetWorkAngle == decisionClone.TargetWorkAngle && x.MaybeBranchMode == decisionClone.MaybeBranchMode && x.WorkAngle == decisionClone.WorkAngle))
                                 continue;
 
-                            if (child2.Calc(parent, null, pathDir, decisionClone, child2.LastIndex, child2.Index))
+                            if (childClone.Calc(parent, null, pathDir, decisionClone, childClone.LastIndex, childClone.Index))
                             {
                                 /// 计算代价= 拐弯 + 自旋转 + 单纯动作
 
@@ -860,7 +860,7 @@ public static class DecisionHelper
 
                                     if (v.WorkAngleChangedRatio > 0)
                                     {
-                                        var lastDecisions = child2.CloneParent?.PathInfos?.LastOrDefault();
+                                        var lastDecisions = childClone.CloneParent?.PathInfos?.LastOrDefault();
                                         if (v != null && lastDecisions != null && path != null)
                                         {
                                             if (lastDecisions != null && lastDecisions.Value.Item3.WorkAngle != null &&
@@ -895,11 +895,11 @@ public static class DecisionHelper
 
                                 // This runs after scoring, so a virtual segment inherits the
                                 // previous step's targets without changing the cost.
-                                decisionClone.VirtualPathProcess(child2.PathInfos);
+                                decisionClone.VirtualPathProcess(childClone.PathInfos);
 
                                 list.Add(decisionClone);
 
-                                parent.Add(child2);
+                                parent.Add(childClone);
                                 parent.GenerateNumber++;
                             }
                             else

@@ -1407,12 +1407,12 @@ namespace DalmeTo
         {
             // Reflects p through center, giving 2·center - p up to rounding. A p equal to center
             // returns center.
-            double dis_r = Radian(center, p, 0);
+            double radian = Radian(center, p, 0);
             double dis = Dist(center, p);
 
-            dis_r = dis_r + Math.PI;
+            radian = radian + Math.PI;
 
-            return center.PointOnCircle(dis, dis_r);
+            return center.PointOnCircle(dis, radian);
         }
         /// <summary>
         /// 计算中点
@@ -1536,38 +1536,38 @@ namespace DalmeTo
             {
                 if (c.Children?.Count == 0)
                     continue;
-                var c_info = c.Info;
+                var cargoAreaInfo = c.Info;
                 double scale = 1;
                 double realWidth = 1;
                 double realLength = 1;
                 // Without UseRealSize the configured size is used as is, with scale 1. With it,
                 // the size goes through ToPixelSize, and scale = agv.Width / Size.Width stretches
                 // OwnerDot and Distance.
-                if (!c_info.UseRealSize)
+                if (!cargoAreaInfo.UseRealSize)
                 {
-                    realWidth = c_info.Size.Width;
-                    realLength = c_info.Size.Length;
+                    realWidth = cargoAreaInfo.Size.Width;
+                    realLength = cargoAreaInfo.Size.Length;
                 }
                 else
                 {
-                    scale = agv.Width / c_info.Size.Width;
-                    realWidth = c_info.Size.Width.ToPixelSize();
-                    realLength = c_info.Size.Length.ToPixelSize();
+                    scale = agv.Width / cargoAreaInfo.Size.Width;
+                    realWidth = cargoAreaInfo.Size.Width.ToPixelSize();
+                    realLength = cargoAreaInfo.Size.Length.ToPixelSize();
                 }
 
 
                 double radian = tangent;
                 // The area center is OwnerDot turned with the heading, then moved Distance further
                 // along the heading turned by Angle degrees.
-                double radius = GeometryHelper.Dist(c_info.OwnerDot, new Point(0, 0));
-                double angle = GeometryHelper.Radian(new Point(0, 0), c_info.OwnerDot, 0);
-                Point pos1 = posPath + new Vector(radius * scale * Math.Cos(angle + radian + Math.PI / 2), radius * scale * Math.Sin(angle + radian + Math.PI / 2));
-                Point pos = pos1 + new Vector(c_info.Distance * scale * Math.Cos(radian + Math.PI / 2 + AngleToRadian(c_info.Angle)), c_info.Distance * scale * Math.Sin(radian + Math.PI / 2 + AngleToRadian(c_info.Angle)));
+                double radius = GeometryHelper.Dist(cargoAreaInfo.OwnerDot, new Point(0, 0));
+                double angle = GeometryHelper.Radian(new Point(0, 0), cargoAreaInfo.OwnerDot, 0);
+                Point ownerDotPos = posPath + new Vector(radius * scale * Math.Cos(angle + radian + Math.PI / 2), radius * scale * Math.Sin(angle + radian + Math.PI / 2));
+                Point pos = ownerDotPos + new Vector(cargoAreaInfo.Distance * scale * Math.Cos(radian + Math.PI / 2 + AngleToRadian(cargoAreaInfo.Angle)), cargoAreaInfo.Distance * scale * Math.Sin(radian + Math.PI / 2 + AngleToRadian(cargoAreaInfo.Angle)));
                 Rect areaRes = new Rect(pos + new Vector(-realWidth / 2, -realLength / 2), new Size(realWidth, realLength));
                 Point pos_c = pos;
                 // SelfAngle turns the area relative to the heading, and ChangeRadian and π/2 are
                 // added when tracing.
-                var radianToC = radian + AngleToRadian(c_info.SelfAngle);
+                var radianToC = radian + AngleToRadian(cargoAreaInfo.SelfAngle);
                 cargoAreaRes.AddRange(
                     GeometryHelper.RectGetAreas(
                         total, pos_c,

@@ -361,25 +361,25 @@ namespace DalmeTo
             // bounds null, the range becomes -1 to 0 and yields no vehicles. A vehicle on several
             // stations is returned once.
             List<IAgv> agvs = new List<IAgv>();
-            int _f = 0;
-            int _t = 0;
+            int fromIdx = 0;
+            int toIdx = 0;
             if (_from == null)
-                _f = 0;
+                fromIdx = 0;
             else
-                _f = _from.Value;
+                fromIdx = _from.Value;
             if (_to == null)
-                _t = OrderStations.Count - 1;
+                toIdx = OrderStations.Count - 1;
             else
-                _t = _to.Value;
+                toIdx = _to.Value;
 
-            if (_f > _t)
+            if (fromIdx > toIdx)
             {
-                var tmp = _f;
-                _f = _t;
-                _t = tmp;
+                var tmp = fromIdx;
+                fromIdx = toIdx;
+                toIdx = tmp;
             }
 
-            for (int i = _f; i <= _t; i++)
+            for (int i = fromIdx; i <= toIdx; i++)
             {
                 if (this[i]?.AgvOns != null && this[i].AgvOns.Count > 0)
                     agvs.AddRange(this[i]?.AgvOns);
@@ -396,14 +396,14 @@ namespace DalmeTo
             {
                 // Covers every station on the pockets' paths, not only the ordered ones, and does
                 // not take lockPockets.
-                List<IStation> _sta = new List<IStation>();
+                List<IStation> stations = new List<IStation>();
                 var paths = Pockets.Select(x => x.Path).ToList();
                 foreach (var path in paths)
                 {
                     var statList = path.StationInfos.Select(x => x.Station).ToList();
-                    _sta.AddRange(statList);
+                    stations.AddRange(statList);
                 }
-                return _sta.Distinct().ToList();
+                return stations.Distinct().ToList();
             }
         }
 

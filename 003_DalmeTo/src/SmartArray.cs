@@ -573,8 +573,8 @@ namespace DalmeTo
             {
                 JObject obj = new JObject();
                 JArray arr = new JArray();
-                IEnumerable<ISerialize> apArr = this.Cast<ISerialize>();
-                foreach (var item in apArr)
+                IEnumerable<ISerialize> serializables = this.Cast<ISerialize>();
+                foreach (var item in serializables)
                 {
                     arr.Add(item.Serialize());
                 }
@@ -604,8 +604,8 @@ namespace DalmeTo
             {
                 if (jobj[generic.Name] != null)
                 {
-                    var apArr = jobj[generic.Name] as JArray;
-                    foreach (var item in apArr)
+                    var jsonItems = jobj[generic.Name] as JArray;
+                    foreach (var item in jsonItems)
                     {
 
                         if (dynamic)

@@ -267,8 +267,7 @@ namespace DalmeTo
 		{
 			// A negative trend means this branch moved closer than its clone parent.
 			if (CloneParent == null || CloneParent.LastHopeDistance == long.MaxValue) return 0;
-			long trend = LastHopeDistance - CloneParent.LastHopeDistance;
-			return trend;
+			return LastHopeDistance - CloneParent.LastHopeDistance;
 		}
 
 		/// <summary>

@@ -621,8 +621,7 @@ namespace DalmeTo
             // Null, empty or all zero-size input gives Rect(0, 0, 0, 0).
             if (!hasAny || x == double.MaxValue || x2 == double.MinValue || y == double.MaxValue || y2 == double.MinValue)
                 return new Rect(0, 0, 0, 0);
-            var res = new Rect(x, y, x2 - x, y2 - y);
-            return res;
+            return new Rect(x, y, x2 - x, y2 - y);
         }
         /// <summary>
         /// 计算多个点形成的最小边界面积
@@ -648,8 +647,7 @@ namespace DalmeTo
             // at that point. A null list throws when iterated.
             if (!hasAny || x == double.MaxValue || x2 == double.MinValue || y == double.MaxValue || y2 == double.MinValue)
                 return new Rect(0, 0, 0, 0);
-            var res = new Rect(x, y, x2 - x, y2 - y);
-            return res;
+            return new Rect(x, y, x2 - x, y2 - y);
         }
         /// <summary>
         /// 根据方向和半径，或者圆周上的点
@@ -1445,8 +1443,7 @@ namespace DalmeTo
         public static Rect Rect(this Point p1, Point p2, double delta = 5)
         {
             // Example: (0,0) and (10,4) with delta 5 give Rect(-5, -5, 20, 14).
-            var r = CalcBoundEx(new List<Point>() { p1, p2 }, delta);
-            return r;
+            return CalcBoundEx(new List<Point>() { p1, p2 }, delta);
         }
         /// <summary>
         /// 计算出最小区域，向外

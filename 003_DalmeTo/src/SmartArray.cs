@@ -334,8 +334,7 @@ namespace DalmeTo
         /// <returns></returns>
         public IList<T> ToListUL()
         {
-            var items = this.ToList();
-            return items;
+            return this.ToList();
         }
 
         /// <summary>

@@ -51,8 +51,7 @@ namespace DalmeTo
                         // one the shell formats it in (CoreHelper.convertToString).
                         // For example, "3.5" becomes 3.5 for T = double. A null Value becomes
                         // default for reference types and throws for value types.
-                        var o = (T)Convert.ChangeType(retInfo.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
-                        return o;
+                        return (T)Convert.ChangeType(retInfo.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
                     }
                 }
 
@@ -110,8 +109,7 @@ namespace DalmeTo
                         var type = Type.GetType(retInfo.TypeFullName);
                         // The same conversion rules as the global overload apply: a string Value
                         // is parsed into T.
-                        var o = (T)Convert.ChangeType(retInfo.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
-                        return o;
+                        return (T)Convert.ChangeType(retInfo.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
                     }
                 }
 

@@ -755,8 +755,7 @@ namespace DalmeTo
         public string GetRouteString(IRoute route)
         {
             var output = GetRouteStruct(route, 0);
-            string result = output.Serialize().ToString();
-            return result;
+            return output.Serialize().ToString();
         }
 
         public event GenerateNewRouteEventHandler GenerateNewRouteEvent;
@@ -2162,8 +2161,7 @@ namespace DalmeTo
                                         var resultsOnCurrentPath = results.Where(x => x.Item2?.PathInfos?.Where(y => y.Item2.Path == Location.OnPath).Any() == true).ToList();
                                         if (resultsOnCurrentPath?.Count > 0)
                                         {
-                                            var result = resultsOnCurrentPath.OrderBy(x => x.Item2.Distance)?.FirstOrDefault().Item2;
-                                            return result;
+                                            return resultsOnCurrentPath.OrderBy(x => x.Item2.Distance)?.FirstOrDefault().Item2;
                                         }
                                     }
                                 }
@@ -3077,8 +3075,7 @@ namespace DalmeTo
                 }
             }
 
-            string result = "";
-            return result;
+            return "";
         }
         #endregion
 

@@ -384,8 +384,7 @@ namespace DalmeTo
                 if (this[i]?.AgvOns != null && this[i].AgvOns.Count > 0)
                     agvs.AddRange(this[i]?.AgvOns);
             }
-            var allAgvs = agvs.Distinct().ToList();
-            return allAgvs;
+            return agvs.Distinct().ToList();
         }
         /// <summary>
         /// 当前泊袋集关联的所有的站点

@@ -1174,8 +1174,7 @@ namespace DalmeTo
         {
             var arr = str.Split('.', StringSplitOptions.RemoveEmptyEntries);
             var strRes = arr.Select(x => new string(x.ToLower().Take(32).ToArray()));
-            var strRes2 = string.Join("_", strRes);
-            return strRes2;
+            return string.Join("_", strRes);
         }
         #endregion
         public static void Main(string[] args)
@@ -1576,8 +1575,7 @@ namespace DalmeTo
             }
             internal string GetItemPropertyTest(IItem item)
             {
-                var message = Newtonsoft.Json.JsonConvert.SerializeObject(item);
-                return message;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(item);
             }
             /// <summary>
             /// 根据位置修改Agv所在的站点

@@ -36,8 +36,7 @@ namespace DalmeTo.Cache
         /// </summary>
         public ITempletePathRatio GetRatio(IPath path, IStation inStation)
         {
-            var ratio = Ratios.Where(x => x?.Path == path && x?.InStation == inStation).FirstOrDefault();
-            return ratio;
+            return Ratios.Where(x => x?.Path == path && x?.InStation == inStation).FirstOrDefault();
         }
 
         /// <summary>

@@ -394,8 +394,7 @@ namespace CADLoader
         {
             public JObject Serialize()
             {
-                JObject jo = new JObject();
-                return jo;
+                return new JObject();
             }
         }
 
@@ -403,8 +402,7 @@ namespace CADLoader
         {
             public JObject Serialize()
             {
-                JObject jo = new JObject();
-                return jo;
+                return new JObject();
             }
         }
 

@@ -42,7 +42,7 @@ namespace DalmeTo
             _ = Task.Run(async () =>
             {
                 var pipeOptions = PipeOptions.Asynchronous;
-                var stream = new NamedPipeServerStream("ClientFunc", PipeDirection.InOut, (int)NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, pipeOptions);
+                var stream = new NamedPipeServerStream("ClientFunc", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, pipeOptions);
 
                 await stream.WaitForConnectionAsync();
 

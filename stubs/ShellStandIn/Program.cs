@@ -44,7 +44,7 @@ else
     Console.WriteLine($"kernel running, pid {running.Id}");
 _ = Task.Run(async () =>
 {
-    var stream = new NamedPipeServerStream("ServerFunc", PipeDirection.InOut, -1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+    var stream = new NamedPipeServerStream("ServerFunc", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
     await stream.WaitForConnectionAsync();
     using var rpc = JsonRpc.Attach(stream, new ServerFunc(map));
     await rpc.Completion;

@@ -64,8 +64,8 @@ namespace DalmeTo
         {
             // Leaving succeeds if either direction is clear of cargo. Each direction is checked
             // the same way as the base CanOut.
-            bool YES_1 = true;
-            bool YES_2 = true;
+            bool leftClear = true;
+            bool rightClear = true;
             //从左数
             var idx = OrderStations1.IndexOf(sta);
             for (int i = Math.Max(idx, 0); i < OrderStations1.Count; i++)
@@ -79,7 +79,7 @@ namespace DalmeTo
                     continue;
                 if (!CargoHelper.IsEmpty(otherSta.CargoAreas))
                 {
-                    YES_1 = false;
+                    leftClear = false;
                     break;
                 }
             }
@@ -96,18 +96,18 @@ namespace DalmeTo
                     continue;
                 if (!CargoHelper.IsEmpty(otherSta.CargoAreas))
                 {
-                    YES_2 = false;
+                    rightClear = false;
                     break;
                 }
             }
-            return YES_1 || YES_2;
+            return leftClear || rightClear;
         }
         public override bool CanIn(IStation sta, List<IStation> skips = null)
         {
             // Entering succeeds if the lane is empty from either end down to sta, sta included. A
             // station in skips blocks that direction.
-            bool YES_1 = true;
-            bool YES_2 = true;
+            bool leftClear = true;
+            bool rightClear = true;
             //从左数
             var idx = OrderStations1.IndexOf(sta);
             for (int i = OrderStations1.Count - 1; i >= idx; i--)
@@ -115,12 +115,12 @@ namespace DalmeTo
                 var otherSta = OrderStations1[i];
                 if (skips?.Contains(otherSta) ?? false)
                 {
-                    YES_1 = false;
+                    leftClear = false;
                     break;
                 }
                 if (!CargoHelper.IsEmpty(otherSta.CargoAreas))
                 {
-                    YES_1 = false;
+                    leftClear = false;
                     break;
                 }
             }
@@ -131,16 +131,16 @@ namespace DalmeTo
                 var otherSta = OrderStations2[i];
                 if (skips?.Contains(otherSta) ?? false)
                 {
-                    YES_2 = false;
+                    rightClear = false;
                     break;
                 }
                 if (!CargoHelper.IsEmpty(otherSta.CargoAreas))
                 {
-                    YES_2 = false;
+                    rightClear = false;
                     break;
                 }
             }
-            return YES_1 || YES_2;
+            return leftClear || rightClear;
 
         }
     }

@@ -178,14 +178,14 @@ namespace DalmeTo
         {
             var props = type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic);
             int index = 0;
-            bool needAbord = props.Where(x => Attribute.GetCustomAttribute(x, typeof(ProtoMemberAttribute)) as ProtoMemberAttribute != null).Any() == false;
+            bool noProtoMembers = props.Where(x => Attribute.GetCustomAttribute(x, typeof(ProtoMemberAttribute)) as ProtoMemberAttribute != null).Any() == false;
             foreach (PropertyInfo prop in props)
             {
                 Type subType = prop.PropertyType;
                 if (prop.CanRead)
                 {
                     var protoMember = Attribute.GetCustomAttribute(prop, typeof(ProtoMemberAttribute)) as ProtoMemberAttribute;
-                    if ((protoMember != null) || needAbord)
+                    if ((protoMember != null) || noProtoMembers)
                     {
                         string typeName = subType.FullName;
                         string varName = prop.Name;

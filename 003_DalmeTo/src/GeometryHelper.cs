@@ -975,21 +975,21 @@ namespace DalmeTo
         {
             // Steps by whole turns into [0, 2π), one pass per turn. Example: -π/2 becomes 3π/2.
             // NaN fails both tests and is returned as NaN.
-            double t_r = radian;
+            double normalized = radian;
             while (true)
             {
-                if (t_r >= Math.PI * 2)
+                if (normalized >= Math.PI * 2)
                 {
-                    t_r = t_r - Math.PI * 2;
+                    normalized = normalized - Math.PI * 2;
                 }
-                else if (t_r < 0)
+                else if (normalized < 0)
                 {
-                    t_r = t_r + Math.PI * 2;
+                    normalized = normalized + Math.PI * 2;
                 }
                 else
                     break;
             }
-            return t_r;
+            return normalized;
         }
         /// <summary>
         /// 角度强制到0-360
@@ -1314,24 +1314,24 @@ namespace DalmeTo
         public static OverLimitPos? BezierRLimitCheck(Point pt0, Point pt1, Point pt2, Point pt3, double limitR = 100)
         {
             List<(double, Point)> cantEnter = new List<(double, Point)>();
-            double t_atMinR = double.MaxValue;
-            double min_res = double.MaxValue;
+            double tAtMinRadius = double.MaxValue;
+            double minRadius = double.MaxValue;
             // Samples up to 21 values of t in steps of 0.05, taking the turning radius as 1 /
             // |curvature|. Zero curvature (straight) and NaN (zero derivative) are skipped.
             // Returns null when no sampled radius is below limitR. Example: curvature 0.02 gives
             // radius 50, which the default limit of 100 flags.
             for (double t = 0; t <= 1; t += 0.05)
             {
-                var r = BezierK(pt0, pt1, pt2, pt3, t);
-                if (r == 0 || Double.IsNaN(r))
+                var curvature = BezierK(pt0, pt1, pt2, pt3, t);
+                if (curvature == 0 || Double.IsNaN(curvature))
                     continue;
-                var res = Math.Abs(1 / r);
-                if (res < min_res)
+                var radius = Math.Abs(1 / curvature);
+                if (radius < minRadius)
                 {
-                    min_res = res;
-                    t_atMinR = t;
+                    minRadius = radius;
+                    tAtMinRadius = t;
                 }
-                if (res < limitR)
+                if (radius < limitR)
                 {
                     var X = (1 - t) * (1 - t) * (1 - t) * pt0.X + 3 * t * (1 - t) * (1 - t) * pt1.X +
                   3 * t * t * (1 - t) * pt2.X + t * t * t * pt3.X;
@@ -1341,12 +1341,12 @@ namespace DalmeTo
                 }
 
             }
-            if (min_res < limitR)
+            if (minRadius < limitR)
             {
                 return new OverLimitPos()
                 {
                     OverLimited = cantEnter,
-                    TAtMinR = t_atMinR
+                    TAtMinR = tAtMinRadius
                 };
             }
             return null;

@@ -68,8 +68,8 @@ namespace DalmeTo
 			if (froms.Count < 12)
 			{
 				froms.Add(PathInfos?.LastOrDefault().dir.OutStation);
-				var estr = froms.Select(x => x.Mark).ToList();
-				ret = string.Join(" - ", estr);
+				var marks = froms.Select(x => x.Mark).ToList();
+				ret = string.Join(" - ", marks);
 			}
 			else
 			{

@@ -323,9 +323,9 @@ namespace CADLoader
         /// </summary>
         public static bool PointIsEqual(System.Windows.Point a, System.Windows.Point b, double epsilon = 2.0)
         {
-            var xx = Math.Round(Math.Abs(a.X - b.X), 1);
-            var yy = Math.Round(Math.Abs(a.Y - b.Y), 1);
-            return xx <= epsilon && yy <= epsilon;
+            var dx = Math.Round(Math.Abs(a.X - b.X), 1);
+            var dy = Math.Round(Math.Abs(a.Y - b.Y), 1);
+            return dx <= epsilon && dy <= epsilon;
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the BradeZo shell's side of the traffic kernel's named pipes (006 Model/CommandRunHelper.cs:
+// Stand-in for the BradeZo shell's side of the traffic kernel's named pipes (BradeZo src/Model/CommandRunHelper.cs:
 // StartRPCServer and its ServerFunc), for running the kernel here, where the WPF shell does not run. Its apphost
 // is named BradeZo, as the kernel exits when no process of that name runs.
 //   BradeZo <map.json> [<kernel program>]        (default: the DalmeTo program beside this one)

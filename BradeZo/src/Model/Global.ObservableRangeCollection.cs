@@ -9,7 +9,7 @@ namespace BradeZo.Model
 {
     /// <summary>
     /// The range-capable observable collection the shell's SafeListObserverable derives from
-    /// (moved here from 004_Debugger's Global.cs).
+    /// (moved here from Debugger's Global.cs).
     /// </summary>
     public partial class Global
     {
@@ -513,7 +513,7 @@ namespace BradeZo.Model
         }
 
         /// <summary>
-        /// SafeListObserverable's whole-list replace and locked lookup (moved here from 004_Debugger's
+        /// SafeListObserverable's whole-list replace and locked lookup (moved here from Debugger's
         /// Global.cs; the rest of the class is in Global.SafeLists.cs).
         /// </summary>
         public partial class SafeListObserverable<T>

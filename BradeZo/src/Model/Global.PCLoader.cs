@@ -10,7 +10,7 @@ namespace BradeZo.Model
 {
     /// <summary>
     /// The script assembly loaders, the map analysis text and the edit-mode event arguments
-    /// (moved here from 004_Debugger's Global.cs).
+    /// (moved here from Debugger's Global.cs).
     /// </summary>
     public partial class Global
     {

@@ -832,25 +832,25 @@ namespace BradeZo.PublicAPI
                     DataProtectInit("system", DataBaseTypeEnum.SqLite, "", "", "", "");
                     // Each figure counts from recordTime, so they are cumulative. Example: 40, 65
                     // and 90 ms mean refresh took 25 ms and save took 25 ms.
-                    double initElapsedMs;
-                    double refreshElapsedMs;
-                    double saveElapsedMs;
+                    double msAfterInit;
+                    double msAfterRefresh;
+                    double msAfterSave;
                     DateTime newtime = DateTime.Now;
                     TimeSpan ts = newtime.Subtract(recordTime);
                     ts = ts.Duration();
-                    initElapsedMs = ts.TotalMilliseconds;
+                    msAfterInit = ts.TotalMilliseconds;
                     // Refresh must come before save. It is what queues the current collection
                     // contents that the save then writes.
                     RefreshAllData("system");
                     newtime = DateTime.Now;
                     ts = newtime.Subtract(recordTime);
                     ts = ts.Duration();
-                    refreshElapsedMs = ts.TotalMilliseconds;
+                    msAfterRefresh = ts.TotalMilliseconds;
                     SaveAllData("system");
                     newtime = DateTime.Now;
                     ts = newtime.Subtract(recordTime);
                     ts = ts.Duration();
-                    saveElapsedMs = ts.TotalMilliseconds;
+                    msAfterSave = ts.TotalMilliseconds;
                 }
             }
 

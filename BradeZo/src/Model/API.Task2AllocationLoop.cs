@@ -49,7 +49,7 @@ namespace BradeZo.Model {
         /// allocated, then starts the head task on idle vehicles.
         /// </summary>
         static async Task Each_Task2() {
-            bool isFree(Task2 task, BradeZo.Model.Interface.IAgv agv) {
+            bool isFreeForTask2(Task2 task, BradeZo.Model.Interface.IAgv agv) {
                 // A null vehicle is reported as free.
                 if (agv is null) return true;
                 var otherTaskCount = agv.Tasks.Where(x => x.TaskInfo != "推挤任务").Count();
@@ -62,7 +62,7 @@ namespace BradeZo.Model {
             while (true) {
                 try {
                     var freeAgvs = 
-                        Agvs.Where(x => isFree(null,x)) //TaskEntity中没Simple Task或Task信息不是'推挤任务'则认为没有任何外部任务
+                        Agvs.Where(x => isFreeForTask2(null,x)) //TaskEntity中没Simple Task或Task信息不是'推挤任务'则认为没有任何外部任务
                             .Select(x => new aj<string, BradeZo.Items.Agv, bool>(x.Location?.OnMarkPoint?.MarkPointValueMirror, x, false))
                             .ToList();
                     // Vehicle type with the most free vehicles, used to cost empty runs. OrderBy

@@ -313,11 +313,11 @@ namespace BradeZo.Model.Navigation
                             if (item == null) continue;
                             if (item.Agv == agv) continue;
 
-                            var otherCachedItem = item.Agv.CurRoute?.IndexOfPath(curRouteItemXC.Path);
-                            if (otherCachedItem != null)
+                            var otherRouteItem = item.Agv.CurRoute?.IndexOfPath(curRouteItemXC.Path);
+                            if (otherRouteItem != null)
                             {
-                                otherCachedItem = item.Agv.CacheRoute?.IndexOfPath(curRouteItemXC.Path);
-                                sLockData.Add((item.Agv, curRouteItemXC, otherCachedItem));
+                                otherRouteItem = item.Agv.CacheRoute?.IndexOfPath(curRouteItemXC.Path);
+                                sLockData.Add((item.Agv, curRouteItemXC, otherRouteItem));
                             }
                         }
 

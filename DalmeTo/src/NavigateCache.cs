@@ -40,17 +40,17 @@ namespace DalmeTo
         /// Bounds of the cells without padding, found in one pass. Width and height count cells
         /// inclusively: X from 2 to 5 gives X 2 and width 4. Null or empty input gives a zero Rect.
         /// </summary>
-        public static Rect GetBound2(List<(int X, int Y)> cells)
+        public static Rect GetBound2(List<(int X, int Y)> ret)
         {
-            if (cells?.Count == 0) return new Rect(0, 0, 0, 0);
-            if (cells != null && cells.Count > 0)
+            if (ret?.Count == 0) return new Rect(0, 0, 0, 0);
+            if (ret != null && ret.Count > 0)
             {
                 int minX = int.MaxValue;
                 int minY = int.MaxValue;
                 int maxX = int.MinValue;
                 int maxY = int.MinValue;
 
-                foreach (var item in cells)
+                foreach (var item in ret)
                 {
                     if (item.X < minX) minX = item.X;
                     if (item.Y < minY) minY = item.Y;
@@ -64,17 +64,17 @@ namespace DalmeTo
         /// <summary>
         /// Same as the list overload, but takes a set of cells.
         /// </summary>
-        public static Rect GetBound2(HashSet<(int X, int Y)> cells)
+        public static Rect GetBound2(HashSet<(int X, int Y)> ret)
         {
-            if (cells?.Count == 0) return new Rect(0, 0, 0, 0);
-            if (cells != null && cells.Count > 0)
+            if (ret?.Count == 0) return new Rect(0, 0, 0, 0);
+            if (ret != null && ret.Count > 0)
             {
                 int minX = int.MaxValue;
                 int minY = int.MaxValue;
                 int maxX = int.MinValue;
                 int maxY = int.MinValue;
 
-                foreach (var item in cells)
+                foreach (var item in ret)
                 {
                     if (item.X < minX) minX = item.X;
                     if (item.Y < minY) minY = item.Y;

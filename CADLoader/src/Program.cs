@@ -28,10 +28,10 @@ namespace CADLoader
         public static void Main(string[] args)
         {
             if(args.Length != 3) { return; }
-            var dwgPath = args[0];
+            var drawingPath = args[0];
             var cmd = args[1];
             var requestJson = args[2];
-            if (!System.IO.File.Exists(dwgPath)) { return; }
+            if (!System.IO.File.Exists(drawingPath)) { return; }
 
             using (Services srv = new Services())
             {
@@ -40,7 +40,7 @@ namespace CADLoader
                     CAD_DB = new Database(false, false);
                     // A drawing that cannot be read ends the program silently, so the caller sees
                     // empty output rather than an error.
-                    CAD_DB.ReadDwgFile(dwgPath, System.IO.FileShare.Read, false, null);
+                    CAD_DB.ReadDwgFile(drawingPath, System.IO.FileShare.Read, false, null);
                 }
                 catch { return; }
                 // Prints {"Layers": [...]} with every layer name in layer-table order, including

@@ -269,12 +269,12 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
     CancellationTokenSource globalAnalysisCancellationToken = null;
 
     /// <summary>
-    /// 多选变化延迟任务
+    /// 相同地标检查延迟任务
     /// </summary>
     DelayTask sameMarkCheckDelayTask = new DelayTask(500, false);
 
     /// <summary>
-    /// 网格重绘延迟任务
+    /// 口袋线分析延迟任务
     /// </summary>
     DelayTask pocketLinesDelayTask = new DelayTask(500, false);
 

@@ -229,13 +229,13 @@ namespace BradeZo.Items
                             if (value.BelongPocket is IPassageWays Passage)
                             {
                                 //获取关口站的关系路径
-                                var gateStation1 = Passage.OrderStations1[Passage.OrderStations1.Count - 2];
+                                var beforeGateStation1 = Passage.OrderStations1[Passage.OrderStations1.Count - 2];
                                 // Uses the second-to-last station of each ordered list. Each list
                                 // needs at least two stations, or the index throws.
-                                var gateStation2 = Passage.OrderStations2[Passage.OrderStations2.Count - 2];
+                                var beforeGateStation2 = Passage.OrderStations2[Passage.OrderStations2.Count - 2];
                                 //关联的站点
-                                var pathStations1 = gateStation1.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != gateStation1).Distinct().ToList();
-                                var pathStations2 = gateStation2.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != gateStation2).Distinct().ToList();
+                                var pathStations1 = beforeGateStation1.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != beforeGateStation1).Distinct().ToList();
+                                var pathStations2 = beforeGateStation2.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != beforeGateStation2).Distinct().ToList();
 
                                 foreach (var i in pathStations1)
                                 {
@@ -262,10 +262,10 @@ namespace BradeZo.Items
                             else if (value.BelongPocket is IPocketLines pocketLines)
                             {
                                 //获取关口站的关系路径
-                                var gateStation = pocketLines.OrderStations[pocketLines.OrderStations.Count - 2];
+                                var beforeGateStation = pocketLines.OrderStations[pocketLines.OrderStations.Count - 2];
 
                                 //关联的站点
-                                var pathStations = gateStation.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != gateStation).Distinct().ToList();
+                                var pathStations = beforeGateStation.PathInfos.SelectMany(x => new List<IStation>() { x.InStation, x.OutStation }).Where(x => x != beforeGateStation).Distinct().ToList();
                                 foreach (var i in pathStations)
                                 {
                                     if (i == null) continue;

@@ -476,8 +476,8 @@ namespace BradeZo.Model.Navigation
         {
             // Leaving succeeds if either direction is clear of cargo. Each direction is checked
             // the same way as the base CanOut.
-            bool YES_1 = true;
-            bool YES_2 = true;
+            bool leftClear = true;
+            bool rightClear = true;
             //从左数
             var idx = OrderStations1.IndexOf(sta);
             for (int i = Math.Max(idx, 0); i < OrderStations1.Count; i++)
@@ -491,7 +491,7 @@ namespace BradeZo.Model.Navigation
                     continue;
                 if (!otherSta.CargoAreas.IsEmpty())
                 {
-                    YES_1 = false;
+                    leftClear = false;
                     break;
                 }
             }
@@ -508,18 +508,18 @@ namespace BradeZo.Model.Navigation
                     continue;
                 if (!otherSta.CargoAreas.IsEmpty())
                 {
-                    YES_2 = false;
+                    rightClear = false;
                     break;
                 }
             }
-            return YES_1 || YES_2;
+            return leftClear || rightClear;
         }
         public override bool CanIn(IStation sta, List<IStation> skips = null)
         {
             // Entering succeeds if the lane is empty from either end down to sta, sta included. A
             // station in skips blocks that direction.
-            bool YES_1 = true;
-            bool YES_2 = true;
+            bool leftClear = true;
+            bool rightClear = true;
             //从左数
             var idx = OrderStations1.IndexOf(sta);
             for (int i = OrderStations1.Count - 1; i >= idx; i--)
@@ -527,12 +527,12 @@ namespace BradeZo.Model.Navigation
                 var otherSta = OrderStations1[i];
                 if (skips?.Contains(otherSta) ?? false)
                 {
-                    YES_1 = false;
+                    leftClear = false;
                     break;
                 }
                 if (!otherSta.CargoAreas.IsEmpty())
                 {
-                    YES_1 = false;
+                    leftClear = false;
                     break;
                 }
             }
@@ -543,16 +543,16 @@ namespace BradeZo.Model.Navigation
                 var otherSta = OrderStations2[i];
                 if (skips?.Contains(otherSta) ?? false)
                 {
-                    YES_2 = false;
+                    rightClear = false;
                     break;
                 }
                 if (!otherSta.CargoAreas.IsEmpty())
                 {
-                    YES_2 = false;
+                    rightClear = false;
                     break;
                 }
             }
-            return YES_1 || YES_2;
+            return leftClear || rightClear;
 
         }
     }

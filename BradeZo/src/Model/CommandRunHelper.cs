@@ -171,7 +171,7 @@ namespace BradeZo.Model
                     ExProcess = p;
                     Task.Run(async () =>
                     {
-                        NamedPipeServerStream stream = new NamedPipeServerStream("ServerFunc", PipeDirection.InOut, -1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                        NamedPipeServerStream stream = new NamedPipeServerStream("ServerFunc", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                         await stream.WaitForConnectionAsync();
                         using (var rpc = JsonRpc.Attach(stream, new ServerFunc()))
                         {
@@ -200,7 +200,7 @@ namespace BradeZo.Model
                 {
                     Task.Run(async () =>
                     {
-                        NamedPipeServerStream stream = new NamedPipeServerStream("ServerFunc", PipeDirection.InOut, -1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                        NamedPipeServerStream stream = new NamedPipeServerStream("ServerFunc", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                         await stream.WaitForConnectionAsync();
                         using (var rpc = JsonRpc.Attach(stream, new ServerFunc()))
                         {

@@ -38,9 +38,9 @@ namespace BradeZo.Model
         /// A free vehicle of an allocation round: the mark it stands on, the vehicle, and whether
         /// the round has taken it.
         /// </summary>
-        internal class aj<TCurrent, TAgv, TUsed>
+        internal class FreeAgv<TCurrent, TAgv, TUsed>
         {
-            public aj(TCurrent current, TAgv agv, TUsed used)
+            public FreeAgv(TCurrent current, TAgv agv, TUsed used)
             {
                 this.current = current;
                 this.agv = agv;
@@ -59,7 +59,7 @@ namespace BradeZo.Model
         /// </summary>
         internal class RefreshCacheUsing
         {
-            public List<aj<string, Agv, bool>> freeAgvs { get; set; } = new List<aj<string, Agv, bool>>();
+            public List<FreeAgv<string, Agv, bool>> freeAgvs { get; set; } = new List<FreeAgv<string, Agv, bool>>();
             public AgvType moreAgvType { get; set; }
             public List<Task2> allocationTasks { get; set; } = new List<Task2>();
             public List<Task2> unallocationTasks { get; set; } = new List<Task2>();

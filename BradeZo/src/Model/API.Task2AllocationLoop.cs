@@ -63,7 +63,7 @@ namespace BradeZo.Model {
                 try {
                     var freeAgvs = 
                         Agvs.Where(x => isFreeForTask2(null,x)) //TaskEntity中没Simple Task或Task信息不是'推挤任务'则认为没有任何外部任务
-                            .Select(x => new aj<string, BradeZo.Items.Agv, bool>(x.Location?.OnMarkPoint?.MarkPointValueMirror, x, false))
+                            .Select(x => new FreeAgv<string, BradeZo.Items.Agv, bool>(x.Location?.OnMarkPoint?.MarkPointValueMirror, x, false))
                             .ToList();
                     // Vehicle type with the most free vehicles, used to cost empty runs. OrderBy
                     // is stable, so on a tie the group seen last wins. It is null when no vehicle

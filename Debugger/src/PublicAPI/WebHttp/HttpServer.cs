@@ -396,11 +396,12 @@ namespace Debugger.PublicAPI.WebHttp
 		{
 			app.MapGet("/", (HttpRequest req) => 
 				{
-					if (req.Cookies.ContainsKey("userName") && req.Cookies.ContainsKey("password")) 
+					if (req.HttpContext.Session.Keys.Contains("userName") && req.HttpContext.Session.Keys.Contains("password")) 
 					{
-						string userName = req.Cookies["userName"].ToString();
-						string password = req.Cookies["password"].ToString();
-						return Jump("FrontEnd/Root.html");
+						string userName = req.HttpContext.Session.GetString("userName");
+						string password = req.HttpContext.Session.GetString("password");
+						if (Model.Global.Instance.AuthorityVerify(userName, password))
+							return Jump("FrontEnd/Root.html");
 					}
 					string indexFile = File.ReadAllText(Associate.GetApplicationDirectory() + "\\views\\index.html");
 					return Results.Extensions.Html(indexFile);

@@ -410,10 +410,11 @@ namespace Debugger.PublicAPI.WebHttp
             {
                 var userName = req.Form["userName"].ToString();
 				var password = req.Form["password"].ToString();
+                if (!Model.Global.Instance.AuthorityVerify(userName, password))
+                    return Alert("告警", "用户名或密码错误", "/");
                 Model.Commu.CommuHelper.AddSession(req, "userName", userName);
                 Model.Commu.CommuHelper.AddSession(req, "password", password);
                 Model.Commu.CommuHelper.AddCookies(req, "userName", userName);
-				Model.Commu.CommuHelper.AddCookies(req, "password", password);
                 return Jump("FrontEnd/Root.html");
             }).WithTags("系统内部");
             RefreshPages();

@@ -453,6 +453,12 @@ namespace Debugger.PublicAPI.WebHttp
                 var fn = req.Query["fn"].ToString();
                 if (fn == "WriteFile")
                 {
+                    // The editor windows post from this machine without a login; other clients need a logged-in session.
+                    var remoteIp = context.Connection.RemoteIpAddress;
+                    var fromThisMachine = remoteIp != null && (System.Net.IPAddress.IsLoopback(remoteIp) || remoteIp.Equals(context.Connection.LocalIpAddress));
+                    if (!fromThisMachine && (!context.Session.Keys.Contains("userName") || !context.Session.Keys.Contains("password")
+                        || !Model.Global.Instance.AuthorityVerify(context.Session.GetString("userName"), context.Session.GetString("password"))))
+                        return Results.Ok();
                     var fileName = req.Form["fileName"].ToString();
                     bool inSysMenu = File.Exists(fileName);
                     var file = req.Form["file"].ToString();

@@ -19,12 +19,12 @@ namespace Debugger.PublicAPI.WebHttp
 {
 	public class HttpServer
 	{
-		static HttpServer instance = new HttpServer();
 		private WebApplicationBuilder builder;
 		private WebApplication app;
 		static DateTime RunTime = DateTime.Now;
         static string pageHtml = Associate.GetApplicationDirectory() + "\\views\\PagesDictionary\\BasePage.html";
         static string pageHtmlFile = "";
+		static HttpServer instance = new HttpServer();
 
         public static HttpServer Instance { get { return instance; } }
 		public WebApplication App { get { return app; } }

@@ -643,7 +643,6 @@ namespace BradeZo.PublicAPI.WebHttp
         #endregion
 
         #region 属性/变量
-        private static HttpServer instance = new HttpServer();
         /// <summary>
         /// Captured when the type's static fields are initialized, which is not necessarily process
         /// start.
@@ -656,6 +655,7 @@ namespace BradeZo.PublicAPI.WebHttp
         private static string pageHtml = Associate.GetApplicationDirectory() + "\\views\\PagesDictionary\\BasePage.html";
 
         private static string pageHtmlFile = "";
+        private static HttpServer instance = new HttpServer();
 
 
         public class LineInfo

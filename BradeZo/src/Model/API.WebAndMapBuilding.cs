@@ -331,7 +331,9 @@ namespace BradeZo.Model
         {
             var context = (Microsoft.AspNetCore.Http.HttpContext)state;
             context.Response.Headers.Add("Access-Control-Allow-Origin", context.Request.Headers.Origin);
-            context.Response.Headers.Add("Access-Control-Allow-Credentials", "true");
+            // Credentials only for pages from this server's own host; other origins may read only responses sent without them.
+            if (Uri.TryCreate(context.Request.Headers.Origin.ToString(), UriKind.Absolute, out var origin) && string.Equals(origin.Host, context.Request.Host.Host, StringComparison.OrdinalIgnoreCase))
+                context.Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             context.Response.Headers.Add("Access-Control-Allow-Methods", string.Join(", ", new[] { context.Request.Method }.Union(context.Request.Headers.AccessControlRequestMethod.Select(v => v))));
             context.Response.Headers.Add("Access-Control-Allow-Headers", string.Join(", ", context.Request.Headers.Select(p => p.Key).Union(context.Request.Headers.AccessControlRequestHeaders.Select(v => v))));
             return Task.CompletedTask;

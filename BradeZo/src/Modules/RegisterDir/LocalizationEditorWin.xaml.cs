@@ -90,16 +90,26 @@ namespace BradeZo.Modules.RegisterDir
             {
                 // 删除原始的ResourceDictionary
                 Application.Current.Resources.MergedDictionaries.Remove(Lanzation);
-                // 将ResourceDictionary保存到文件中
-                File.WriteAllText(savePath, newText);
-                // The file just written is read back, so the merged dictionary holds exactly what
-                // was saved, not the edited in-memory instance.
-                using (FileStream fs = new FileStream(savePath, FileMode.Open))
+                try
                 {
-                    // 通过复杂的这个XamlReader也是醉了，竟然不能Lodad文件
-                    ResourceDictionary ret = (ResourceDictionary)XamlReader.Load(fs);
-                    // 以合适的方式重新放回ResourceDictionary
-                    Application.Current.Resources.MergedDictionaries.Insert(index, ret);
+                    // 将ResourceDictionary保存到文件中
+                    File.WriteAllText(savePath, newText);
+                    // The file just written is read back, so the merged dictionary holds exactly what
+                    // was saved, not the edited in-memory instance.
+                    using (FileStream fs = new FileStream(savePath, FileMode.Open))
+                    {
+                        // 通过复杂的这个XamlReader也是醉了，竟然不能Lodad文件
+                        ResourceDictionary ret = (ResourceDictionary)XamlReader.Load(fs);
+                        // 以合适的方式重新放回ResourceDictionary
+                        Application.Current.Resources.MergedDictionaries.Insert(index, ret);
+                    }
+                }
+                catch
+                {
+                    // A failed write or read-back puts the removed dictionary back, so the app keeps
+                    // its localized strings; the error still reaches the caller.
+                    Application.Current.Resources.MergedDictionaries.Insert(index, Lanzation);
+                    throw;
                 }
             }
       

@@ -646,7 +646,7 @@ namespace BradeZo.Viewer.View
                     {
                         var ip = BradeZo.MainWindow.GetLocalIpAddress();
 
-                        string url = $"http://{ip}:10001/JavaScript/_3D/ThreeDViewer.html?userName={userInfo.Name}&password={userInfo.Password}";
+                        string url = $"http://{ip}:10001/JavaScript/_3D/ThreeDViewer.html?userName={Uri.EscapeDataString(userInfo.Name ?? "")}&password={Uri.EscapeDataString(userInfo.Password ?? "")}";
                         webView.Source = new Uri(url);
                         webView?.Reload();
                     }

@@ -1,6 +1,7 @@
 using System.Data;
 using System.Diagnostics;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows;
 
 using Newtonsoft.Json.Linq;
@@ -595,6 +596,35 @@ namespace BradeZo.Modules.Database
             return list;
         }
 
+        /// <summary>
+        /// where的占位符换成参数名：'{0}'换成@ws0，{0}换成@w0，值由AddWhereParameters作为参数传入；没有para时照旧string.Format
+        /// </summary>
+        public static string WhereToParameters(string where, object?[] para)
+        {
+            if (para == null || para.Length == 0)
+                return string.Format(where, para);
+            return Regex.Replace(where, @"\{\{|\}\}|'\{(\d+)\}'|\{(\d+)\}", m => m.Groups[1].Success ? "@ws" + m.Groups[1].Value : m.Groups[2].Success ? "@w" + m.Groups[2].Value : m.Value.Substring(1));
+        }
+
+        /// <summary>
+        /// 把para作为WhereToParameters的参数加到cmd（只加CommandText用到的）：@w0为原值，@ws0为string.Format得到的文本
+        /// </summary>
+        public static void AddWhereParameters(this IDbCommand cmd, object?[] para)
+        {
+            for (int i = 0; para != null && i < para.Length; i++)
+            {
+                foreach (var (name, value) in new (string, object)[] { ("@w" + i, para[i] ?? DBNull.Value), ("@ws" + i, string.Format("{0}", para[i])) })
+                {
+                    if (!Regex.IsMatch(cmd.CommandText, name + @"\b"))
+                        continue;
+                    var p = cmd.CreateParameter();
+                    p.ParameterName = name;
+                    p.Value = value;
+                    cmd.Parameters.Add(p);
+                }
+            }
+        }
+
         public static QueryResult QueryPage(this IDDatabase db,string tbl, int pageIdx,int pageSize,  string select, string order, string where, params object?[] para)
         {
             var startIdx = pageIdx * pageSize;
@@ -608,7 +638,7 @@ namespace BradeZo.Modules.Database
             {
                 try
                 {
-                    w = string.Format(where, para);
+                    w = para != null && para.Length > 0 ? where : string.Format(where, para);
                 }
                 catch
                 {
@@ -647,7 +677,7 @@ namespace BradeZo.Modules.Database
             }
 
 
-            return db.QueryLow(query);
+            return db.QueryLow(query, para);
         }
     }
 }

@@ -220,7 +220,7 @@ namespace BradeZo.Modules.Database
                             f["double"] = saveValue;
                         else if (item.SaveType == SaveTypeEnum.Text)
                             f["string"] = saveValue;
-                    }, "name='{0}'", QuoteText(item.Name));
+                    }, "name='{0}'", item.Name);
                 }
                 else if (mode == SaveModeEnum.System)
                 {
@@ -319,7 +319,7 @@ namespace BradeZo.Modules.Database
                             f["double"] = saveValue;
                         else if (item.SaveType == SaveTypeEnum.Text)
                             f["string"] = saveValue;
-                    }, "name='{0}'", QuoteText(item.Name));
+                    }, "name='{0}'", item.Name);
                 }
                 else if (mode == SaveModeEnum.System)
                 {
@@ -355,7 +355,7 @@ namespace BradeZo.Modules.Database
                             f["double"] = saveValue;
                         else if (exist.SaveType == SaveTypeEnum.Text)
                             f["string"] = saveValue;
-                    }, "name='{0}'", QuoteText(exist.Name));
+                    }, "name='{0}'", exist.Name);
                 }
                 else if (mode == SaveModeEnum.System)
                 {
@@ -444,15 +444,7 @@ namespace BradeZo.Modules.Database
                 return;
             // The in-memory item is removed first, then its row is deleted by name.
             rom.ROMItems.Remove(exist);
-            rom.DataCenter.Delete(rom.Table.Name, "name='{0}'", QuoteText(name));
-        }
-
-        /// <summary>
-        /// Single quotes are doubled for the SQL literal, so it's becomes it''s. A null stays null.
-        /// </summary>
-        private static string QuoteText(string value)
-        {
-            return value?.Replace("'", "''");
+            rom.DataCenter.Delete(rom.Table.Name, "name='{0}'", name);
         }
     }
 }

@@ -279,7 +279,7 @@ namespace BradeZo.Modules.Database.DB {
 
             if (!string.IsNullOrEmpty(where)) {
                 try {
-                    str = string.Format(where, para);
+                    str = DDatabaseHelper.WhereToParameters(where, para);
                 }
                 catch {
                     return 0;
@@ -299,6 +299,7 @@ namespace BradeZo.Modules.Database.DB {
                 conn.ChangeDatabase(DbName);
                 using MySqlCommand cmd = conn.CreateCommand();
                 cmd.CommandText = sql;
+                cmd.AddWhereParameters(para);
 
                 int r = int.Parse(cmd.ExecuteScalar().ToString());
 
@@ -322,7 +323,7 @@ namespace BradeZo.Modules.Database.DB {
             string sql = "";
             if (para != null && para.Length != 0) {
                 try {
-                    sql = string.Format(str, para);
+                    sql = DDatabaseHelper.WhereToParameters(str, para);
                 }
                 catch {
                     return null;
@@ -340,6 +341,7 @@ namespace BradeZo.Modules.Database.DB {
             cn.ChangeDatabase(DbName);
             using MySqlCommand cmd = cn.CreateCommand();
             cmd.CommandText = sql;
+            cmd.AddWhereParameters(para);
             MySqlDataReader MySqlDataReader = null;
             try {
                 MySqlDataReader = cmd.ExecuteReader();
@@ -434,7 +436,7 @@ namespace BradeZo.Modules.Database.DB {
             string str = "";
             if (!string.IsNullOrEmpty(where)) {
                 try {
-                    str = string.Format(where, para);
+                    str = DDatabaseHelper.WhereToParameters(where, para);
                 }
                 catch {
                     return false;
@@ -460,6 +462,7 @@ namespace BradeZo.Modules.Database.DB {
                 using MySqlCommand cmd = conn.CreateCommand();
                 if (str != "") cmd.CommandText = $"update `{tbl}` set {setStr} where {str}";
                 else cmd.CommandText = $"update `{tbl}` set {setStr}";
+                cmd.AddWhereParameters(para);
                 cmd.ExecuteNonQuery();
                 transaction.Commit();
             }
@@ -530,7 +533,7 @@ namespace BradeZo.Modules.Database.DB {
             string str = "";
             if (!string.IsNullOrEmpty(where)) {
                 try {
-                    str = string.Format(where, para);
+                    str = DDatabaseHelper.WhereToParameters(where, para);
                 }
                 catch {
                     return false;
@@ -540,6 +543,7 @@ namespace BradeZo.Modules.Database.DB {
             DValueCollection values = new DValueCollection();
             values.Operator = DValueCollection.OperatorEnum.Update;
             values.WhereString = str; 
+            values.WherePara = para;
             action(values);
 
             if (values == null)
@@ -622,6 +626,7 @@ namespace BradeZo.Modules.Database.DB {
                     using MySqlCommand cmdTmp = cn.CreateCommand();
                     if (values.WhereString != "") cmdTmp.CommandText = $"update `{tbl}` set {setStr} where {values.WhereString}";
                     else cmdTmp.CommandText = $"update `{tbl}` set {setStr}";
+                    cmdTmp.AddWhereParameters(values.WherePara);
                     await cmdTmp.ExecuteNonQueryAsync();
                 }
             }
@@ -734,7 +739,7 @@ namespace BradeZo.Modules.Database.DB {
 
             string str = "";
             try {
-                str = string.Format(where, para);
+                str = DDatabaseHelper.WhereToParameters(where, para);
             }
             catch {
                 return false;
@@ -752,6 +757,7 @@ namespace BradeZo.Modules.Database.DB {
                 using MySqlCommand cmd = conn.CreateCommand();
 
                 cmd.CommandText = $"select * from {tbl} where {str} limit 1";
+                cmd.AddWhereParameters(para);
 
                 MySqlDataReader MySqlDataReader = null;
                 try {
@@ -837,7 +843,7 @@ namespace BradeZo.Modules.Database.DB {
             string str = "";
             if (!string.IsNullOrEmpty(where)) {
                 try {
-                    str = string.Format(where, para);
+                    str = DDatabaseHelper.WhereToParameters(where, para);
                 }
                 catch {
                     return false;
@@ -853,6 +859,7 @@ namespace BradeZo.Modules.Database.DB {
 
                 if (str != "") cmd.CommandText = $"delete from `{tbl}` where {str}";
                 else cmd.CommandText = $"delete from `{tbl}`";
+                cmd.AddWhereParameters(para);
 
                 cmd.ExecuteNonQuery();
                 transaction.Commit();

@@ -316,7 +316,7 @@ namespace BradeZo.Modules.Database.DB {
             string strWhere = "";
             if (!string.IsNullOrEmpty(where)) {
                 try {
-                    strWhere = string.Format(where, para);
+                    strWhere = DDatabaseHelper.WhereToParameters(where, para);
                 } catch {
                     return 0;
                 }
@@ -334,6 +334,7 @@ namespace BradeZo.Modules.Database.DB {
                     cn.ChangeDatabase(DbName);
                     using (var cmd = cn.CreateCommand()) {
                         cmd.CommandText = strQuery;
+                        cmd.AddWhereParameters(para);
                         return int.Parse(cmd.ExecuteScalar().ToString());
                     }
                 }
@@ -353,7 +354,7 @@ namespace BradeZo.Modules.Database.DB {
             string strQuery = "";
             if (para != null && para.Length > 0) {
                 try {
-                    strQuery = string.Format(str, para);
+                    strQuery = DDatabaseHelper.WhereToParameters(str, para);
                 } catch {
                     return null;
                 }
@@ -368,6 +369,7 @@ namespace BradeZo.Modules.Database.DB {
                 cn.ChangeDatabase(DbName);
                 using (var cmd = cn.CreateCommand()) {
                     cmd.CommandText = strQuery;
+                    cmd.AddWhereParameters(para);
                     SqlDataReader rd = null;
 
                     try {
@@ -458,7 +460,7 @@ namespace BradeZo.Modules.Database.DB {
             string strWhere = "";
             if (!string.IsNullOrEmpty(where)) {
                 try {
-                    strWhere = string.Format(where, para);
+                    strWhere = DDatabaseHelper.WhereToParameters(where, para);
                 } catch {
                     return false;
                 }
@@ -484,6 +486,7 @@ namespace BradeZo.Modules.Database.DB {
                             cmd.Transaction = transaction;
                             if (strWhere != "") cmd.CommandText = string.Format("update {0} set {1} where {2}", tbl, fieldSet, strWhere);
                             else cmd.CommandText = string.Format("update {0} set {1}", tbl, fieldSet);
+                            cmd.AddWhereParameters(para);
                             cmd.ExecuteNonQuery();
                         }
                         transaction.Commit();
@@ -570,7 +573,7 @@ namespace BradeZo.Modules.Database.DB {
             string strWhere = "";
             if (!string.IsNullOrEmpty(where)) {
                 try {
-                    strWhere = string.Format(where, para);
+                    strWhere = DDatabaseHelper.WhereToParameters(where, para);
                 } catch {
                     return false;
                 }
@@ -579,6 +582,7 @@ namespace BradeZo.Modules.Database.DB {
             DValueCollection updates = new DValueCollection();
             updates.Operator = DValueCollection.OperatorEnum.Update;
             updates.WhereString = strWhere;
+            updates.WherePara = para;
             action(updates);
 
             if (updates == null) return false;
@@ -690,6 +694,7 @@ namespace BradeZo.Modules.Database.DB {
                     using (var cmdTmp = cn.CreateCommand()) {
                         if (vals.WhereString != "") cmdTmp.CommandText = string.Format("update {0} set {1} where {2}", tbl, fieldSet, vals.WhereString);
                         else cmdTmp.CommandText = string.Format("update {0} set {1}", tbl, fieldSet);
+                        cmdTmp.AddWhereParameters(vals.WherePara);
                         cmdTmp.Transaction = transaction;
                         await cmdTmp.ExecuteNonQueryAsync();
                     }
@@ -801,7 +806,7 @@ namespace BradeZo.Modules.Database.DB {
 
             string strWhere = "";
             try {
-                strWhere = string.Format(where, para);
+                strWhere = DDatabaseHelper.WhereToParameters(where, para);
             } catch {
                 return false;
             }
@@ -818,6 +823,7 @@ namespace BradeZo.Modules.Database.DB {
                             cmd.Transaction = transaction;
                             //1.查询符合条件的记录是否存在，这里使用top 1，是为了提高查询速度，这里只需查是否存在即可
                             cmd.CommandText = string.Format("select top 1 * from {0} where {1}", tbl, strWhere);
+                            cmd.AddWhereParameters(para);
                             SqlDataReader rd = null;
                             try {
                                 rd = cmd.ExecuteReader();
@@ -899,7 +905,7 @@ namespace BradeZo.Modules.Database.DB {
             string strWhere = "";
             if (!string.IsNullOrEmpty(where)) {
                 try {
-                    strWhere = string.Format(where, para);
+                    strWhere = DDatabaseHelper.WhereToParameters(where, para);
                 } catch {
                     return false;
                 }
@@ -914,6 +920,7 @@ namespace BradeZo.Modules.Database.DB {
                             cmd.Transaction = transaction;
                             if (strWhere != "") cmd.CommandText = string.Format("delete from {0} where {1}", tbl, strWhere);
                             else cmd.CommandText = string.Format("delete from {0}", tbl);
+                            cmd.AddWhereParameters(para);
                             cmd.ExecuteNonQuery();
                         }
                         transaction.Commit();

@@ -67,7 +67,7 @@ namespace BradeZo.Modules.Database.DB {
                                         if (item.Operator == DValueCollection.OperatorEnum.Insert)
                                             Execute(cn, $"replace into `{group.Key}` ({string.Join(",", item.Select(x => x.Name))}) values ({Names(item)})", item, group.Key);
                                         else
-                                            Execute(cn, $"update `{group.Key}` set {SetString(item)}" + (string.IsNullOrEmpty(item.WhereString) ? "" : $" where {item.WhereString}"), item, group.Key);
+                                            Execute(cn, $"update `{group.Key}` set {SetString(item)}" + (string.IsNullOrEmpty(item.WhereString) ? "" : $" where {item.WhereString}"), item, group.Key, item.WherePara);
                                         removes.Add(item);
                                     }
                                     catch {
@@ -107,11 +107,12 @@ namespace BradeZo.Modules.Database.DB {
         }
 
         /// <summary>
-        /// 执行一条语句，values的值按顺序作为 @p0,@p1... 传入
+        /// 执行一条语句，values的值按顺序作为 @p0,@p1... 传入，where的para作为 @w0,@ws0... 传入
         /// </summary>
-        int Execute(SQLiteConnection cn, string sql, DValueCollection values, string tbl) {
+        int Execute(SQLiteConnection cn, string sql, DValueCollection values, string tbl, object[] para = null) {
             using var cmd = cn.CreateCommand();
             cmd.CommandText = sql;
+            cmd.AddWhereParameters(para);
             if (values != null) {
                 var fields = DDatabaseHelper.GetFields(this, tbl);
                 int i = 0;
@@ -137,7 +138,7 @@ namespace BradeZo.Modules.Database.DB {
 
         static string Format(string where, object[] para) {
             if (string.IsNullOrEmpty(where)) return "";
-            return para != null && para.Length > 0 ? string.Format(where, para) : where;
+            return para != null && para.Length > 0 ? DDatabaseHelper.WhereToParameters(where, para) : where;
         }
 
         public object ExecuteNonQuery(string query) {
@@ -200,6 +201,7 @@ namespace BradeZo.Modules.Database.DB {
                 using var cn = Open();
                 using var cmd = cn.CreateCommand();
                 cmd.CommandText = $"select COUNT(*) from `{tbl}` " + (str == "" ? "" : str.IndexOf("where") == -1 ? $"where {str}" : str);
+                cmd.AddWhereParameters(para);
                 return Convert.ToInt32(cmd.ExecuteScalar());
             }
             catch {
@@ -213,6 +215,7 @@ namespace BradeZo.Modules.Database.DB {
                 using var cn = Open();
                 using var cmd = cn.CreateCommand();
                 cmd.CommandText = Format(str, para);
+                cmd.AddWhereParameters(para);
                 return Read(cmd);
             }
             catch {
@@ -232,7 +235,7 @@ namespace BradeZo.Modules.Database.DB {
                 DValueCollection fields = new DValueCollection();
                 action(fields);
                 using var cn = Open();
-                Execute(cn, $"update `{tbl}` set {SetString(fields)}" + (str == "" ? "" : $" where {str}"), fields, tbl);
+                Execute(cn, $"update `{tbl}` set {SetString(fields)}" + (str == "" ? "" : $" where {str}"), fields, tbl, para);
                 return true;
             }
             catch {
@@ -288,10 +291,11 @@ namespace BradeZo.Modules.Database.DB {
                 using var transaction = cn.BeginTransaction();
                 using var cmd = cn.CreateCommand();
                 cmd.CommandText = $"select count(*) from `{tbl}` where {str}";
+                cmd.AddWhereParameters(para);
                 if (Convert.ToInt64(cmd.ExecuteScalar()) == 0)
                     Execute(cn, $"insert into `{tbl}` ({string.Join(",", values.Select(x => x.Name))}) values ({Names(values)})", values, tbl);
                 else
-                    Execute(cn, $"update `{tbl}` set {SetString(values)} where {str}", values, tbl);
+                    Execute(cn, $"update `{tbl}` set {SetString(values)} where {str}", values, tbl, para);
                 transaction.Commit();
                 return true;
             }
@@ -312,6 +316,7 @@ namespace BradeZo.Modules.Database.DB {
             DValueCollection values = new DValueCollection();
             values.Operator = DValueCollection.OperatorEnum.Update;
             values.WhereString = str;
+            values.WherePara = para;
             action(values);
             values.Table = tbl;
             lock (lockDValues) {
@@ -391,7 +396,7 @@ namespace BradeZo.Modules.Database.DB {
             try {
                 string str = Format(where, para);
                 using var cn = Open();
-                Execute(cn, $"delete from `{tbl}`" + (str == "" ? "" : $" where {str}"), null, tbl);
+                Execute(cn, $"delete from `{tbl}`" + (str == "" ? "" : $" where {str}"), null, tbl, para);
                 return true;
             }
             catch {

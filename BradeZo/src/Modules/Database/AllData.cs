@@ -386,7 +386,7 @@ namespace BradeZo.Modules.Database
                         f["source"] = " ";
                         f["status"] = "挂起";
                         f["rate"] = 0D;
-                        f["taskId"] = 0;
+                        f["taskId"] = newTask.ID;
                         f["objects"] = " ";
                     });
                 }

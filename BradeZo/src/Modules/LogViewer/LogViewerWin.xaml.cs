@@ -591,8 +591,8 @@ namespace BradeZo.Modules.LogViewer
                                                 str = string.Join(Environment.NewLine, append); ;
                                                 str = str.Trim('\r', '\n', ' ');
                                                 append.Clear();
-                                                append.Add(line);
                                             }
+                                            append.Add(line);
 
                                             if (!string.IsNullOrEmpty(str) && str.StartsWith(head))
                                             {

@@ -555,7 +555,7 @@ namespace BradeZo.Modules.LogViewer
                             List<string> append = new List<string>();
                             using (StreamReader sr = new StreamReader(fs))
                             {
-                                string? line = sr.ReadLine();
+                                string? line = "";
 
                                 // The entry prefix is built from the file name: skip four
                                 // characters, cut at the first '.', then split on '_'. The first

@@ -76,15 +76,15 @@ namespace BradeZo.Dispatch.LowCode.Controls
 
                 if (theProperty == null)
                 {
-                    // Only when the class itself declares no CanUse does the base type's static
-                    // value decide whether the kind is listed.
+                    // A class that declares no CanUse of its own takes the base type's static
+                    // value; either one decides whether the kind is listed.
                     theProperty = theClass.BaseType?.GetProperty("CanUse", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (theProperty != null)
-                    {
-                        var canUse = (bool)theProperty.GetValue(null);
-                        if (!canUse)
-                            continue;
-                    }
+                }
+                if (theProperty != null)
+                {
+                    var canUse = (bool)theProperty.GetValue(null);
+                    if (!canUse)
+                        continue;
                 }
 
 
@@ -144,12 +144,12 @@ namespace BradeZo.Dispatch.LowCode.Controls
                 if (theProperty == null)
                 {
                     theProperty = theClass.BaseType?.GetProperty("CanUse", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (theProperty != null)
-                    {
-                        var canUse = (bool)theProperty.GetValue(null);
-                        if (!canUse)
-                            continue;
-                    }
+                }
+                if (theProperty != null)
+                {
+                    var canUse = (bool)theProperty.GetValue(null);
+                    if (!canUse)
+                        continue;
                 }
 
 

@@ -223,9 +223,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     // 清除旧引脚
                     define = define.TrimEnd(' ');
                     // Pins are cleared only when the definition changed and an earlier one was
-                    // recorded. After Load, definePrev is still empty, so the first edit keeps the
-                    // restored pins, and AddInput/AddOutput return false for names that already
-                    // exist.
+                    // recorded. Load records the restored definition, so a code edit keeps the
+                    // restored pins and a definition edit rebuilds them.
                     if (define != definePrev && definePrev != "")
                         ClearAllIO();
                     definePrev = define.TrimEnd(' ');
@@ -245,6 +244,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
             string classname = "CodeNode_" + ID.ToString();
             Code.Value = (Code.Editor.Value).To<string>();
             Define.Value = (Define.Editor.Value).To<string>();
+            definePrev = (Define.Value ?? "").TrimEnd(' ');
             Imports.Value = Imports.Editor.Value;
             // A cached dll from an earlier session is reused instead of recompiling. With an empty
             // definition, it is discarded.
@@ -292,7 +292,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     }
                 }
             }
-            Code.WhenAnyValue(x => x.Value).Subscribe(action, true);
+            Define.WhenAnyValue(x => x.Value).Subscribe(action, false);
         }
 
         /// <summary>

@@ -151,7 +151,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                         System.Type type = objectType == 1 ? typeof(BradeZo.Items.Agv)
                             : objectType == 2 ? typeof(BradeZo.Items.Station)
                             : objectType == 3 ? typeof(BradeZo.Viewer.View.IPath)
-                            : objectType == 4 ? typeof(BradeZo.Viewer.View.SDrawing) : null;
+                            : objectType == 4 ? typeof(BradeZo.Items.Picture) : null;
                         if (type != null)
                         {
                             // Static properties are included. For those, GetValue and SetValue

@@ -79,17 +79,18 @@ namespace BradeZo.Modules.Castle
             }), "condition","条件",false);
 
             // Evaluates its own condition only when the previous branch's result is false;
-            // otherwise it yields false.
+            // otherwise it yields null, so its body is skipped and so are the later ELSE-IF and
+            // ELSE of the chain.
             AddParaDefine<bool>(FunctionFactory("流程", "ELSE-IF", true, async unit =>
             {
                 ///上一个分支未满足时才进行条件判定
-                if (unit.Prev.Result?.Value is not true)
+                if (unit.Prev.Result?.Value is false)
                 {
                     bool value = DDatabaseHelper.ToObject<bool>(unit["condition"]);
                     return new Result() { Value = value };
                 }
                 ///跳过该判断分支
-                return new Result() { Value = false };
+                return new Result() { Value = null };
             }, (unit) =>
             {
                 // Syntax rule: valid only directly after IF or ELSE-IF. CheckSyntax marks any
@@ -103,7 +104,7 @@ namespace BradeZo.Modules.Castle
 
             AddParaDefine<bool>(FunctionFactory("流程", "ELSE", true, async unit =>
             {
-                if (unit.Prev.Result?.Value is not true)
+                if (unit.Prev.Result?.Value is false)
                     return new Result() { Value = true };
                 return new Result() { Value = false};
             }, (unit) =>

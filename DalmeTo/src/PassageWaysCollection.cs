@@ -2,8 +2,8 @@ namespace DalmeTo
 {
     public class PassageWaysCollection
     {
-        private static PocketLinesCollection instance = new PocketLinesCollection();
-        public static PocketLinesCollection Instance
+        private static PassageWaysCollection instance = new PassageWaysCollection();
+        public static PassageWaysCollection Instance
         {
             get { return instance; }
         }

@@ -10,6 +10,10 @@ namespace DalmeTo
         {
             collection.Collections.Add(lines);
         }
+        public static void Add(this PassageWaysCollection collection, IPassageWays ways)
+        {
+            collection.Collections.Add(ways);
+        }
         public static void Remove(this PocketLinesCollection collection, IPocketLines lines)
         {
             collection.Collections.Remove(lines);

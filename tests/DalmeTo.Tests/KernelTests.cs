@@ -53,6 +53,15 @@ public class KernelTests : IDisposable
         Assert.Equal("托盘位", Sta("1-3-1").CargoAreas.Single().Info.Name);
     }
 
+    /// <summary>The passage ways singleton is a passage ways collection holding the map's passageway.</summary>
+    [Fact]
+    public void PassageWaysCollection_InstanceHoldsTheMapsPassageway()
+    {
+        object instance = PassageWaysCollection.Instance;
+        IPassageWays passage = Assert.IsType<PassageWaysCollection>(instance).Collections.Single();
+        Assert.Equal(new[] { "1-2-1", "1-4-1" }, new[] { passage.Gate1.Mark, passage.Gate2.Mark }.OrderBy(x => x));
+    }
+
     [Fact]
     public void Bezier_PathShapeRunsFromStartToEnd()
     {

@@ -40,7 +40,7 @@ namespace BradeZo.Items
                         // instead of the target.
                         if (decision.PalletRotateRadian == 0)
                             curPalletAngle = decision.Info.CurPalletAngle;
-                        if (decision.PalletRotateRadian == 0 && Math.Abs(diffAngle.angle - 0d) < 0.5 && Math.Abs(diffAngle.angle - 180d) < 0.5)
+                        if (decision.PalletRotateRadian == 0 && (Math.Abs(diffAngle.angle - 0d) < 0.5 || Math.Abs(diffAngle.angle - 180d) < 0.5))
                         {
                             return;
                         }

@@ -811,7 +811,7 @@ public class Dijkstra
         DateTime startTime = DateTime.Now;
         #region 使用Simplify优化
         // The simplified pocket-level search is tried first. A null result means no route at all.
-        if (agv.EnableShuttleCarMode || agv == null)
+        if (agv?.EnableShuttleCarMode == true || agv == null)
         {
             // Any exception in the simplified search falls back to the full station search below.
             try
@@ -821,7 +821,7 @@ public class Dijkstra
                 if (requestIdx == null) return null;
                 // A one-node result while the agv has been jammed for 10 or more is not returned.
                 // The full search below runs instead.
-                if (requestIdx.Count == 1 && agv.TrafficJamTimeReal >= 10)
+                if (requestIdx.Count == 1 && agv?.TrafficJamTimeReal >= 10)
                 {
                     //这都死等？
                 }

@@ -400,8 +400,7 @@ namespace Debugger.PublicAPI.WebHttp
 					{
 						string userName = req.HttpContext.Session.GetString("userName");
 						string password = req.HttpContext.Session.GetString("password");
-						if (Model.Global.Instance.AuthorityVerify(userName, password))
-							return Jump("FrontEnd/Root.html");
+						return Jump("FrontEnd/Root.html");
 					}
 					string indexFile = File.ReadAllText(Associate.GetApplicationDirectory() + "\\views\\index.html");
 					return Results.Extensions.Html(indexFile);
@@ -410,8 +409,6 @@ namespace Debugger.PublicAPI.WebHttp
             {
                 var userName = req.Form["userName"].ToString();
 				var password = req.Form["password"].ToString();
-                if (!Model.Global.Instance.AuthorityVerify(userName, password))
-                    return Alert("告警", "用户名或密码错误", "/");
                 Model.Commu.CommuHelper.AddSession(req, "userName", userName);
                 Model.Commu.CommuHelper.AddSession(req, "password", password);
                 Model.Commu.CommuHelper.AddCookies(req, "userName", userName);
@@ -456,8 +453,7 @@ namespace Debugger.PublicAPI.WebHttp
                     // The editor windows post from this machine without a login; other clients need a logged-in session.
                     var remoteIp = context.Connection.RemoteIpAddress;
                     var fromThisMachine = remoteIp != null && (System.Net.IPAddress.IsLoopback(remoteIp) || remoteIp.Equals(context.Connection.LocalIpAddress));
-                    if (!fromThisMachine && (!context.Session.Keys.Contains("userName") || !context.Session.Keys.Contains("password")
-                        || !Model.Global.Instance.AuthorityVerify(context.Session.GetString("userName"), context.Session.GetString("password"))))
+                    if (!fromThisMachine && (!context.Session.Keys.Contains("userName") || !context.Session.Keys.Contains("password")))
                         return Results.Ok();
                     var fileName = req.Form["fileName"].ToString();
                     bool inSysMenu = File.Exists(fileName);

@@ -104,12 +104,13 @@ namespace BradeZo.Modules.RegisterDir
                         Application.Current.Resources.MergedDictionaries.Insert(index, ret);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
                     // A failed write or read-back puts the removed dictionary back, so the app keeps
-                    // its localized strings; the error still reaches the caller.
+                    // its localized strings, and shows the error.
                     Application.Current.Resources.MergedDictionaries.Insert(index, Lanzation);
-                    throw;
+                    MessageBox.Show(ex.Message);
+                    return;
                 }
             }
       

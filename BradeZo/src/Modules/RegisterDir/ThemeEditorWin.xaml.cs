@@ -88,12 +88,21 @@ namespace BradeZo.Modules.RegisterDir
             if (index != -1 && !string.IsNullOrEmpty(filename))
             {
                 Application.Current.Resources.MergedDictionaries.Remove(originDic);
-                File.WriteAllText(filename, xamlFormat);
-                using (var fs = new System.IO.FileStream(filename, System.IO.FileMode.Open))
+                try
                 {
-                    // Reloads from disk so the running application uses exactly what was saved.
-                    var ResourceDictionary = (ResourceDictionary)XamlReader.Load(fs);
-                    Application.Current.Resources.MergedDictionaries.Insert(index, ResourceDictionary);
+                    File.WriteAllText(filename, xamlFormat);
+                    using (var fs = new System.IO.FileStream(filename, System.IO.FileMode.Open))
+                    {
+                        // Reloads from disk so the running application uses exactly what was saved.
+                        var ResourceDictionary = (ResourceDictionary)XamlReader.Load(fs);
+                        Application.Current.Resources.MergedDictionaries.Insert(index, ResourceDictionary);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A failed write or read-back puts the removed theme back, and shows the error.
+                    Application.Current.Resources.MergedDictionaries.Insert(index, originDic);
+                    MessageBox.Show(ex.Message);
                 }
                 // Lets the main window pick up resources it already resolved from the old
                 // dictionary.

@@ -616,7 +616,7 @@ namespace BradeZo.PublicAPI.WebHttp
                 else
                     return Results.Ok();
 
-                if (Global.Instance?.DataCenter != null && IsSqlName(tblName))
+                if (Global.Instance?.DataCenter != null)
                 {
                     var info = Leaf2Helper.GetTableQueryInfo(req);
                     JArray jarr = new JArray();

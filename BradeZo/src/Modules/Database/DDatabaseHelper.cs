@@ -597,31 +597,29 @@ namespace BradeZo.Modules.Database
         }
 
         /// <summary>
-        /// where的占位符换成参数名：'{0}'换成@ws0，{0}换成@w0，值由AddWhereParameters作为参数传入；没有para时照旧string.Format
+        /// where中作为整个文本值的占位符'{0}'（或N'{0}'）换成参数名@ws0，值由AddWhereParameters作为参数传入；
+        /// 其余的{0}照旧填入文本；有别的写法（如'%{0}%'、{0:格式}）或没有para时照旧string.Format
         /// </summary>
         public static string WhereToParameters(string where, object?[] para)
         {
-            if (para == null || para.Length == 0)
+            if (para == null || para.Length == 0 || Regex.Replace(where, @"\{\{|\}\}|N?'\{\d+\}'|\{\d+\}", "").Contains('{'))
                 return string.Format(where, para);
-            return Regex.Replace(where, @"\{\{|\}\}|'\{(\d+)\}'|\{(\d+)\}", m => m.Groups[1].Success ? "@ws" + m.Groups[1].Value : m.Groups[2].Success ? "@w" + m.Groups[2].Value : m.Value.Substring(1));
+            return Regex.Replace(where, @"\{\{|\}\}|N?'\{(\d+)\}'|\{(\d+)\}", m => m.Groups[1].Success ? "@ws" + m.Groups[1].Value : m.Groups[2].Success ? string.Format("{0}", para[int.Parse(m.Groups[2].Value)]) : m.Value.Substring(1));
         }
 
         /// <summary>
-        /// 把para作为WhereToParameters的参数加到cmd（只加CommandText用到的）：@w0为原值，@ws0为string.Format得到的文本
+        /// 把para作为WhereToParameters的参数加到cmd（只加CommandText用到的）：@ws0为string.Format得到的文本
         /// </summary>
         public static void AddWhereParameters(this IDbCommand cmd, object?[] para)
         {
             for (int i = 0; para != null && i < para.Length; i++)
             {
-                foreach (var (name, value) in new (string, object)[] { ("@w" + i, para[i] ?? DBNull.Value), ("@ws" + i, string.Format("{0}", para[i])) })
-                {
-                    if (!Regex.IsMatch(cmd.CommandText, name + @"\b"))
-                        continue;
-                    var p = cmd.CreateParameter();
-                    p.ParameterName = name;
-                    p.Value = value;
-                    cmd.Parameters.Add(p);
-                }
+                if (!Regex.IsMatch(cmd.CommandText, "@ws" + i + @"\b"))
+                    continue;
+                var p = cmd.CreateParameter();
+                p.ParameterName = "@ws" + i;
+                p.Value = string.Format("{0}", para[i]);
+                cmd.Parameters.Add(p);
             }
         }
 

@@ -33,7 +33,7 @@ public class DValueCollection : IEnumerable<DValue>
     public OperatorEnum Operator { get; set; } = OperatorEnum.Insert;
     //在增加更新是可不用
     public string WhereString { get; set; } = null;
-    //WhereString中参数@w0,@ws0...的值
+    //WhereString中参数@ws0,@ws1...的值
     public object[] WherePara { get; set; } = null;
     public List<DValue> DValues { get; set; } = new List<DValue>();
 

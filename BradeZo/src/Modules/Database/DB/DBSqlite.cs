@@ -107,7 +107,7 @@ namespace BradeZo.Modules.Database.DB {
         }
 
         /// <summary>
-        /// 执行一条语句，values的值按顺序作为 @p0,@p1... 传入，where的para作为 @w0,@ws0... 传入
+        /// 执行一条语句，values的值按顺序作为 @p0,@p1... 传入，where的para作为 @ws0,@ws1... 传入
         /// </summary>
         int Execute(SQLiteConnection cn, string sql, DValueCollection values, string tbl, object[] para = null) {
             using var cmd = cn.CreateCommand();

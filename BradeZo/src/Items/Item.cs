@@ -660,7 +660,9 @@ public class Item : IItem, ISimpleSerialize, ISystemObj, ICommuOwner, INotifyPro
             return (val as IDeviceMonitor).Name;
         };
         pd = collection.PropertyAdd<Item, string>(c => c.DotInfoName, "参考圆点", SavePropertyDetail.SerializeModeEnum.FileSystem);
-        pd = collection.PropertyAdd<Item, bool>(c => c.EnableAreaLocksInGlobal, "启用干涉区域", SavePropertyDetail.SerializeModeEnum.FileSystem);
+        // The key here is the result of CoreHelper.Map, so the saved key follows the current
+        // mapping, unlike the fixed keys around it.
+        pd = collection.PropertyAdd<Item, bool>(c => c.EnableAreaLocksInGlobal, CoreHelper.Map("启用干涉区域"), SavePropertyDetail.SerializeModeEnum.FileSystem);
         pd = collection.PropertyAdd<Item, bool>(c => c.OnlyCollisionWithRotate, "OnlyCollisionWithRotate", SavePropertyDetail.SerializeModeEnum.FileSystem);
         pd = collection.PropertyAdd<Item, GPropertyInMapInfo>(c => c.GPropertyInMapInfo, "GPropertyInMapInfo", SavePropertyDetail.SerializeModeEnum.FileSystem);
         return collection.Map;

@@ -106,7 +106,8 @@ namespace BradeZo.Items
             pd = collection.PropertyAdd((IPathModel c) => c.SpecialFittingThreshold, "特殊拟合容差", SavePropertyDetail.SerializeModeEnum.FileSystem);
 
             pd = collection.PropertyAdd((IPathModel c) => c.PathAdditionRatio, "特殊交管代价", SavePropertyDetail.SerializeModeEnum.FileSystem);
-            pd = collection.PropertyAdd((IPathModel c) => c.RotateDirection, "旋转控制", SavePropertyDetail.SerializeModeEnum.FileSystem);
+            // Unlike the other saved names here, this one is passed through CoreHelper.Map.
+            pd = collection.PropertyAdd((IPathModel c) => c.RotateDirection, CoreHelper.Map("旋转控制"), SavePropertyDetail.SerializeModeEnum.FileSystem);
 
             // The station type is saved as its name string and resolved on load by name.
             pd = collection.PropertyAdd((IPathModel c) => c.StationType, "站点分类", SavePropertyDetail.SerializeModeEnum.FileSystem);

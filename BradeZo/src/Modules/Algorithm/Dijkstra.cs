@@ -912,7 +912,7 @@ public class Dijkstra
                 // every typed station.
                 if (sta?.StationType != null)
                 {
-                    if (agv.SupportStationTypes == null)
+                    if (agv?.SupportStationTypes == null)
                     {
                         continue;
                     }
@@ -1111,7 +1111,7 @@ public class Dijkstra
     {
         IPathDir? pathDir = GetPathDir(path, src);
         double? res = 1;
-        AgvView? viewAgv = agv.View as AgvView;
+        AgvView? viewAgv = agv?.View as AgvView;
         var sensorX = ((viewAgv?.SensorOffsetH) ?? 0);
         var sensorY = ((viewAgv?.SensorOffsetV) ?? 0);
         // With agvNotSelf, _agv is null, so every "x.Agv != _agv" filter below also counts this
@@ -1138,7 +1138,7 @@ public class Dijkstra
                 if (pathDirPrev != null)
                 {
                     var diff = GeometryHelper.StdDiff2Angle(pathDirPrev.OutAngle, pathDir.InAngle);
-                    if (Math.Abs(diff.angle) > agv.MaxTurnAngle)
+                    if (Math.Abs(diff.angle) > agv?.MaxTurnAngle)
                     {
                         needRotate = true;
                         rotateAngle = diff.angle;
@@ -1184,7 +1184,7 @@ public class Dijkstra
                         // needRotate above uses a strict ">", while this penalty uses ">=". A turn
                         // of exactly MaxTurnAngle is therefore charged here but gets no rotation
                         // sweep in the collision areas.
-                        if (Math.Abs(diff.angle) >= agv.MaxTurnAngle)
+                        if (Math.Abs(diff.angle) >= agv?.MaxTurnAngle)
                         {
                             // An active ForbiddenRotateRestriction on the entry station makes the
                             // turn impossible, so the segment is rejected rather than penalised.

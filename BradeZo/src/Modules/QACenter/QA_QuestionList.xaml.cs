@@ -73,7 +73,7 @@ namespace BradeZo.Modules.QACenter
             HttpTool.ajax(new AJAX
             {
                 type = "POST",
-                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("https://qa.example") + "/webcommu/topicdata.php?fn=GetTopicList&XDEBUG_SESSION_START=13988",
+                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa.example") + "/webcommu/topicdata.php?fn=GetTopicList&XDEBUG_SESSION_START=13988",
                 contentType = "application/json",
                 data = serializeObject,
                 successWhole = delegate (string responseStr, HttpWebResponse response)

@@ -117,7 +117,7 @@ namespace BradeZo.Modules.QACenter
                 HttpTool.ajax(new AJAX()
                 {
                     type = "POST",
-                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("https://qa-portal.example") + "/webcommu/portaldata.php?fn=CommitQuestion&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa-portal.example") + "/webcommu/portaldata.php?fn=CommitQuestion&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = requestStr,
                     successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
@@ -159,7 +159,7 @@ namespace BradeZo.Modules.QACenter
             HttpTool.ajax(new AJAX()
             {
                 type = "POST",
-                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("https://qa-portal.example") + "/webcommu/portaldata.php?fn=CheckUserInfo&XDEBUG_SESSION_START=13988",
+                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa-portal.example") + "/webcommu/portaldata.php?fn=CheckUserInfo&XDEBUG_SESSION_START=13988",
                 contentType = "application/json",
                 data = requestStr,
                 successWhole = (string responseStr, System.Net.HttpWebResponse response) =>
@@ -219,7 +219,7 @@ namespace BradeZo.Modules.QACenter
             HttpTool.ajax(new AJAX()
             {
                 type = "POST",
-                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("https://qa-portal.example") + "/webcommu/portaldata.php?fn=QAGetUserInfo&XDEBUG_SESSION_START=13988",
+                url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa-portal.example") + "/webcommu/portaldata.php?fn=QAGetUserInfo&XDEBUG_SESSION_START=13988",
                 contentType = "application/json",
                 data = requestStr,
                 successWhole = (string responseStr, System.Net.HttpWebResponse response) =>

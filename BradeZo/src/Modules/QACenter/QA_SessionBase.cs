@@ -59,7 +59,7 @@ namespace BradeZo.Modules.QACenter
                 HttpTool.ajax(new AJAX
                 {
                     type = "POST",
-                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("https://qa.example") + $"/webcommu/data.php?fn=DeleteSession&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa.example") + $"/webcommu/data.php?fn=DeleteSession&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = JsonValue,
                     successWhole = (responseStr, response) =>
@@ -100,7 +100,7 @@ namespace BradeZo.Modules.QACenter
                 HttpTool.ajax(new AJAX
                 {
                     type = "POST",
-                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("https://qa.example") + $"/webcommu/data.php?fn=GoodSession&XDEBUG_SESSION_START=13988",
+                    url = BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa.example") + $"/webcommu/data.php?fn=GoodSession&XDEBUG_SESSION_START=13988",
                     contentType = "application/json",
                     data = JsonValue,
                     successWhole = (responseStr, response) =>
@@ -197,7 +197,7 @@ namespace BradeZo.Modules.QACenter
             {
                 try
                 {
-                    var httpWebRequest = WebRequest.Create(BradeZo.Modules.RegisterDir.ThemeConfig.Server("https://qa.example") + "/webcommu/data.php?fn=DownloadSessionImage&XDEBUG_SESSION_START=13988");
+                    var httpWebRequest = WebRequest.Create(BradeZo.Modules.RegisterDir.ThemeConfig.Server("http://qa.example") + "/webcommu/data.php?fn=DownloadSessionImage&XDEBUG_SESSION_START=13988");
                     httpWebRequest.Method = "POST";
                     httpWebRequest.ContentType = "application/x-www-form-urlencoded";
                     byte[] buffer = Encoding.ASCII.GetBytes("File=" + @file);

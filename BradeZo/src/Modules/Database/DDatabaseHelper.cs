@@ -596,15 +596,17 @@ namespace BradeZo.Modules.Database
             return list;
         }
 
+        static readonly Regex wherePlaceholder = new Regex(@"\{\{|\}\}|N?'\{(\d+)\}'|\{(\d+)\}");
+
         /// <summary>
         /// where中作为整个文本值的占位符'{0}'（或N'{0}'）换成参数名@ws0，值由AddWhereParameters作为参数传入；
         /// 其余的{0}照旧填入文本；有别的写法（如'%{0}%'、{0:格式}）或没有para时照旧string.Format
         /// </summary>
         public static string WhereToParameters(string where, object?[] para)
         {
-            if (para == null || para.Length == 0 || Regex.Replace(where, @"\{\{|\}\}|N?'\{\d+\}'|\{\d+\}", "").Contains('{'))
+            if (para == null || para.Length == 0 || wherePlaceholder.Replace(where, "").Contains('{'))
                 return string.Format(where, para);
-            return Regex.Replace(where, @"\{\{|\}\}|N?'\{(\d+)\}'|\{(\d+)\}", m => m.Groups[1].Success ? "@ws" + m.Groups[1].Value : m.Groups[2].Success ? string.Format("{0}", para[int.Parse(m.Groups[2].Value)]) : m.Value.Substring(1));
+            return wherePlaceholder.Replace(where, m => m.Groups[1].Success ? "@ws" + m.Groups[1].Value : m.Groups[2].Success ? string.Format("{0}", para[int.Parse(m.Groups[2].Value)]) : m.Value.Substring(1));
         }
 
         /// <summary>

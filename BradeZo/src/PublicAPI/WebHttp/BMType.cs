@@ -2520,9 +2520,11 @@ namespace BradeZo.PublicAPI.WebHttp
                             {
                                 // The check counts cells, not rows. With MaxInfoLength 512 and 4
                                 // header columns, the threshold is 2048 cells; an empty Header
-                                // gives 0.
+                                // gives 0. A new cell past the threshold is not written.
                                 if (TableInfo.Count < MaxInfoLength*Header.Count)
                                     TableInfo.Add(ti, "");
+                                else
+                                    return;
                             }
                             TableInfo[ti] = value;
                             try

@@ -945,9 +945,9 @@ namespace BradeZo.PublicAPI.WebHttp
                 public Action<BTextBox> TextChanged { get; set; }
 
                 /// <summary>
-                /// The text is written back to the bound member before it is stored. The periodic
-                /// refresh therefore sets the member to its own string form, so a bound member must
-                /// accept a string.
+                /// The text is written back to the bound member before it is stored. A non-string
+                /// value, as the periodic refresh reads from a numeric member, is written back as it
+                /// came, and only Text takes its string form.
                 /// </summary>
                 public override void Refresh(dynamic val)
                 {
@@ -979,14 +979,14 @@ namespace BradeZo.PublicAPI.WebHttp
                             var fInfo = BindingMemberInfo as FieldInfo;
                             if (fInfo != null)
                             {
-                                fInfo.SetValue(BindingObj, val2);
+                                fInfo.SetValue(BindingObj, val);
                             }
                             else
                             {
                                 var pInfo = BindingMemberInfo as PropertyInfo;
                                 if (pInfo != null)
                                 {
-                                    pInfo.SetValue(BindingObj, val2);
+                                    pInfo.SetValue(BindingObj, val);
                                 }
                             }
                         }

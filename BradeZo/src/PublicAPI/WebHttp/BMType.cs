@@ -1072,8 +1072,8 @@ namespace BradeZo.PublicAPI.WebHttp
                 /// <summary>
                 /// bool values pass straight through. Other values go through Convert.ToBoolean:
                 /// "True" and the integer 1 convert, while the string "1" throws FormatException,
-                /// which is swallowed and leaves Enable and the bound member unchanged. A bound
-                /// member must accept a bool.
+                /// which is swallowed and leaves Enable and the bound member unchanged. A value that
+                /// converts is written back to the bound member unconverted.
                 /// </summary>
                 public override void Refresh(dynamic val)
                 {
@@ -1107,14 +1107,14 @@ namespace BradeZo.PublicAPI.WebHttp
                                 var fInfo = BindingMemberInfo as FieldInfo;
                                 if (fInfo != null)
                                 {
-                                    fInfo.SetValue(BindingObj, val2);
+                                    fInfo.SetValue(BindingObj, val);
                                 }
                                 else
                                 {
                                     var pInfo = BindingMemberInfo as PropertyInfo;
                                     if (pInfo != null)
                                     {
-                                        pInfo.SetValue(BindingObj, val2);
+                                        pInfo.SetValue(BindingObj, val);
                                     }
                                 }
                             }
@@ -1221,14 +1221,14 @@ namespace BradeZo.PublicAPI.WebHttp
                                 var fInfo = BindingMemberInfo as FieldInfo;
                                 if (fInfo != null)
                                 {
-                                    fInfo.SetValue(BindingObj, val2);
+                                    fInfo.SetValue(BindingObj, val);
                                 }
                                 else
                                 {
                                     var pInfo = BindingMemberInfo as PropertyInfo;
                                     if (pInfo != null)
                                     {
-                                        pInfo.SetValue(BindingObj, val2);
+                                        pInfo.SetValue(BindingObj, val);
                                     }
                                 }
                             }

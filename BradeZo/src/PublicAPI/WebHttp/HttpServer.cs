@@ -548,7 +548,7 @@ namespace BradeZo.PublicAPI.WebHttp
                 BradeZo.Model.Global.Instance.Agvs.Foreach(agv =>
                 {
                     idx_list += agv.ID.ToString() + ";";
-                    string[] info = agv.MovementInfoOutput(2000);
+                    string[] info = agv.MovementInfoOutput(2000) ?? new string[4];
                     if (info != null)
                     {
                         xstr_list += info[0] + ";";

@@ -329,7 +329,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     var agvs = Global.Instance.Agvs;
                     JArray jarr = new ();
                     // No per-vehicle guard: one vehicle that throws, for example one without a
-                    // view, drops the whole list and the caller gets the empty 200.
+                    // view, drops the whole list and the caller gets the problem reply.
                     foreach (var agv in agvs)
                     {
                         JObject jobj = new ();
@@ -365,7 +365,7 @@ namespace BradeZo.PublicAPI.WebHttp
                         jobj.Add(new JProperty("workStation", station.IsWorkStation));
                         jobj.Add(new JProperty("guid", station.ID));
                         // The cast assumes every station's view is a StationView. Any other view
-                        // throws here and the whole list is replaced by the empty 200.
+                        // throws here and the whole list is replaced by the problem reply.
                         jobj.Add(new JProperty("viewType", (station.View as StationView).StationViewStyle));
                         jobj.Add(new JProperty("position", CoreHelper.convertToString(station.View.KeyPoint)));
                         jobj.Add(new JProperty("width", station.View.Size.Width));
@@ -474,10 +474,11 @@ namespace BradeZo.PublicAPI.WebHttp
                     return Results.Text(new JArray(stations.Select(x => x.MarkPointValueMirror)).ToString());
                 }
             }
-            catch { }
-            // Fallback for route values with no branch and for any exception swallowed by the
-            // outer catch. The body is empty, so callers cannot tell a failure from an empty
-            // result.
+            catch (Exception ex)
+            {
+                return Results.Problem(ex.Message, "getInfo", 400, "错误");
+            }
+            // Fallback for route values with no branch. The body is empty.
             return Results.Ok();
         }
     }

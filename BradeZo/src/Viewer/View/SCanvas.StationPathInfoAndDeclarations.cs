@@ -501,7 +501,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
     public async Task SimTestTask(bool needRefresh = false, Shape preStation = null)
     {
         await Task.Delay(1000);
-        var r = Global.Instance.NaviStations.Or(Global.Instance.Stations.SkipWhile(x => DrawingAsset.GetValidNetwork(x) == false) as IEnumerable<Items.Station>);
+        var r = Global.Instance.NaviStations.Or(Global.Instance.Stations.Where(x => DrawingAsset.GetValidNetwork(x)) as IEnumerable<Items.Station>);
         r.Foreach(iStation =>
         {
             var station = iStation;

@@ -263,6 +263,7 @@ namespace BradeZo.Items
             }
             catch (Exception)
             {
+                throw;
             }
 
         }

@@ -970,7 +970,9 @@ namespace BradeZo.Items
                             // a rotation, and reads its result as the remaining angle. A remainder
                             // under a third of MaxTurnAngle means no rotation is needed; a null
                             // result is accepted.
+                            var (relation, rotateAngle) = (decision.Relation, decision.RotateAngle);
                             var surAngle = DecisionHelper.GetRotate(decision, 0, BaseItem.RotateDirectionEnum.Clockwise);
+                            (decision.Relation, decision.RotateAngle) = (relation, rotateAngle);
                             if (surAngle != null && Math.Abs((double)surAngle) < decision.Info.Dev.MaxTurnAngle /3)
                                 return false;
                             return true;

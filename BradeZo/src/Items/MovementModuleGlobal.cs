@@ -1053,7 +1053,9 @@ namespace BradeZo.Items
                         if (decision.TargetWorkAngle == null)
                         {
 
+                            var (relation, rotateAngle) = (decision.Relation, decision.RotateAngle);
                             var surAngle = DecisionHelper.GetRotate(decision, 0, BaseItem.RotateDirectionEnum.Anticlockwise);
+                            (decision.Relation, decision.RotateAngle) = (relation, rotateAngle);
                             if (surAngle != null && Math.Abs((double)surAngle) < decision.Info.Dev.MaxTurnAngle / 3)
                                 return false;
                             return true;

@@ -151,10 +151,10 @@ namespace BradeZo.Model.Navigation
                     var _curRouteItem1 = curRouteItem;
                     var otherAgvs = new List<IAgv>();
 
-                    var curAgvRalcs = VirtualAreaLockCollections.Where(x => x.Agv == route.Agv).ToList();
+                    var curAgvRalcs = VirtualAreaLockCollections.Where(x => x.Agv == agv).ToList();
                     // not built: written against IRoute.Network, IAreaLockCollection.Paths/State, EASLockState and IAgv.CurrentPath that exist nowhere (README)
 #if UNBUILT_MODEL
-                    var spvc = AreaLockCollections.Where(x => x.Network == route.Agv.CurRoute.Network && x.Paths.Contains(route.Agv.CurrentPath) && x.State == EASLockState.Lock).ToList();
+                    var spvc = AreaLockCollections.Where(x => x.Network == agv.CurRoute.Network && x.Paths.Contains(agv.CurrentPath) && x.State == EASLockState.Lock).ToList();
 #endif
                     // Other vehicles' collections on this route's network.
                     var spvc = AreaLockCollections.Where(x => x.Network == route.Routes.FirstOrDefault()?.Path?.Model?.Network && x.Agv != route.Agv).ToList();

@@ -157,7 +157,7 @@ namespace BradeZo.Model.Navigation
                     var spvc = AreaLockCollections.Where(x => x.Network == agv.CurRoute.Network && x.Paths.Contains(agv.CurrentPath) && x.State == EASLockState.Lock).ToList();
 #endif
                     // Other vehicles' collections on this route's network.
-                    var spvc = AreaLockCollections.Where(x => x.Network == route.Routes.FirstOrDefault()?.Path?.Model?.Network && x.Agv != route.Agv).ToList();
+                    var spvc = AreaLockCollections.Where(x => x.Network == route.Routes.FirstOrDefault()?.Path?.Model?.Network && x.Agv != agv).ToList();
                     var caculatedData = new List<(IAgv Agv, IRouteItem RouteItem, IRouteItem CachedRouteItem)>();
                     var idx = 0;
 

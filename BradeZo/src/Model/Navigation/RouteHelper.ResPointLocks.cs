@@ -474,9 +474,9 @@ namespace BradeZo.Model.Navigation
                 {
                     var view11 = BindUtil.GetView();
                     if (view11.Pictures.IndexOf(camera as IPicture) == -1) return false;
-                    if (view11.Pictures.IndexOf(route!.Agv!) == -1) return false;
+                    if (view11.Pictures.IndexOf(agv!) == -1) return false;
                     var method = camera!.GetType().GetMethod("Intersects", BindingFlags.NonPublic | BindingFlags.Instance);
-                    object obj = method!.Invoke(camera, new object?[] { route.Agv })!;
+                    object obj = method!.Invoke(camera, new object?[] { agv })!;
                     if (obj is bool result)
                     {
                         return result;

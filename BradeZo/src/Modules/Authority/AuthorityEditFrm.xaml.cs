@@ -312,11 +312,11 @@ namespace BradeZo.Modules.Authority
             foreach (KeyValuePair<string, AuthorityNameInfo> kv in CurrentNameInfoDic)
             {
                 MainOperateEnum mainOperateEnum = Enum_Untity.GetEnumFromDescription<MainOperateEnum>(kv.Key);
-                // The entity receives the AuthorityNameInfo instances held by CurrentNameInfoDic,
-                // not copies.
-                ae.NameInfo.AddOrUpdate(mainOperateEnum, kv.Value, (key, value) =>
+                // The entity receives copies of the AuthorityNameInfo instances held by
+                // CurrentNameInfoDic, so later edits in this window leave it untouched.
+                ae.NameInfo.AddOrUpdate(mainOperateEnum, kv.Value.Clone(), (key, value) =>
                 {
-                    value = kv.Value;
+                    value = kv.Value.Clone();
                     return value;
                 });
             }
@@ -359,9 +359,9 @@ namespace BradeZo.Modules.Authority
             foreach (KeyValuePair<string, AuthorityNameInfo> kv in CurrentNameInfoDic)
             {
                 MainOperateEnum mainOperateEnum = Enum_Untity.GetEnumFromDescription<MainOperateEnum>(kv.Key);
-                SelectedAuth.NameInfo.AddOrUpdate(mainOperateEnum, kv.Value, (key, value) =>
+                SelectedAuth.NameInfo.AddOrUpdate(mainOperateEnum, kv.Value.Clone(), (key, value) =>
                 {
-                    value = kv.Value;
+                    value = kv.Value.Clone();
                     return value;
                 });
             }

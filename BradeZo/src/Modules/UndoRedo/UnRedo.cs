@@ -91,8 +91,8 @@ namespace BradeZo.Modules.UndoRedo
                 (ActionType.MultiTransform,CoreHelper.Map("元素移动变形操作"),"\uE696"),
                 (ActionType.ModifyProperty,CoreHelper.Map("属性修改"),"\uE69B") };
             /// <summary>
-            /// All changes recorded while this step was open, replayed in list order on both undo
-            /// and redo.
+            /// All changes recorded while this step was open, replayed in list order on redo and in
+            /// reverse order on undo.
             /// </summary>
             public SafeList<UnRedoInfo> Infos { get; set; } = new SafeList<UnRedoInfo>();
         }
@@ -142,7 +142,7 @@ namespace BradeZo.Modules.UndoRedo
                 // recorded as new history steps.
                 Global.Instance.CurrentNetwork.ItemsInner.CollectionChanged -= Items_CollectionChanged;
 
-                foreach (var item in tmpList)
+                foreach (var item in tmpList.Reverse())
                 {
                     // A failing entry is skipped and the rest of the step still replays, so the
                     // handler is attached again below.

@@ -77,11 +77,11 @@ namespace BradeZo.Modules.Database
                 }
                 catch
                 {
-                    // Non-bool values go through Int16, so 2 or "2" give "1". Anything that cannot
-                    // convert, such as "true", gives "0".
+                    // The text "true" or "false" maps to 1 or 0. Other values go through Int16, so 2
+                    // or "2" give "1". Anything that cannot convert, such as "yes", gives "0".
                     try
                     {
-                        bool v = Convert.ToBoolean(Convert.ToInt16(val));
+                        bool v = val is string s && bool.TryParse(s, out bool b) ? b : Convert.ToBoolean(Convert.ToInt16(val));
                         if (v)
                             return "1";
                         else

@@ -376,11 +376,11 @@ namespace BradeZo.Modules.UndoRedo
                             PrevAction = PrevActionEnum.Normal;
                         }
 
-                        // After Redo, Current itself goes too. Example: with 5 steps and Current
-                        // at 2, steps 2, 3 and 4 go.
+                        // After Redo, Current itself goes too, unless Redo replayed it as the last
+                        // step. Example: with 5 steps and Current at 2, steps 2, 3 and 4 go.
                         if (PrevAction == PrevActionEnum.Redo)
                         {
-                            for (int i = currentIndex; i < IntervalInfos.Count; i++)
+                            for (int i = Current == lastStep ? currentIndex + 1 : currentIndex; i < IntervalInfos.Count; i++)
                             {
                                 removeItems.Add(IntervalInfos[i]);
                             }

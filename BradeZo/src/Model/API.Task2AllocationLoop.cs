@@ -80,17 +80,17 @@ namespace BradeZo.Model {
 
                     // 遍历所有未分配的任务
                     foreach (var task in unallocationTasks) {
-                        // Each task picks the nearest free vehicle, allocated drop-off and
-                        // unallocated drop-off to its pickup by Manhattan distance. Under the lock
-                        // it removes only one of them, in that order of preference. Its candidates
+                        // Under the lock, each task picks the nearest free vehicle, allocated
+                        // drop-off and unallocated drop-off to its pickup by Manhattan distance and
+                        // removes only one of them, in that order of preference. Its candidates
                         // are then scored into CacheRatios from copies of the lists as it read them.
                         var scoringTask = Task.Run(async () => {
                             await Task.Delay(10); // 任务启动延迟
                             RefreshCacheUsing cache;
-                            var nearestFreeAgv = freeAgvs.MinBy(x => x.agv.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
-                            var nearestAllocatedTask = allocationTasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
-                            var nearestUnallocatedTask = tasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
                             lock (freeAgvs) {
+                                var nearestFreeAgv = freeAgvs.MinBy(x => x.agv.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
+                                var nearestAllocatedTask = allocationTasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
+                                var nearestUnallocatedTask = tasks.MinBy(x => x.ToSta.View.KeyPoint.ManhattanDist(task.FromSta.View.KeyPoint));
                                 cache = new RefreshCacheUsing() { freeAgvs = freeAgvs.ToList(), moreAgvType = moreAgvType, allocationTasks = allocationTasks.ToList(), unallocationTasks = tasks.ToList() };
                                 if (nearestFreeAgv is not null) {
                                     freeAgvs.Remove(nearestFreeAgv);

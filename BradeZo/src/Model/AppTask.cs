@@ -87,6 +87,14 @@ namespace BradeZo.Model
                         if (param[0] is string && param[2] is string && param[3] is string && CoreHelper.IsInteger(param[1]))
                         {
                             var dcs = DataCenterGlobal.Instance.DataCenters.FirstOrDefault(x => x.Name == "AppTask" && x.DBType == DataBaseTypeEnum.Mysql);
+                            // A shared DataCenter with other connection settings is unregistered, not
+                            // disposed, since tasks already holding it keep using it; a new one is
+                            // then made with these settings.
+                            if (dcs?.Database is DBMySql mysql && (mysql.ServerUrl != param[0] as string || mysql.ServerPort != Convert.ToInt32(param[1]) || mysql.UserName != param[2] as string || mysql.Password != param[3] as string))
+                            {
+                                DataCenterGlobal.Instance.DataCenters.Remove(dcs);
+                                dcs = null;
+                            }
                             if (dcs == null)
                             {
                                 DataCenter = DataCenterHelper.DataCenterFactory<DBMySql>("AppTask", db =>

@@ -119,6 +119,13 @@ namespace BradeZo.Model
                         if (param[0] is string && param[1] is string && param[2] is string && param[3] is string)
                         {
                             var dcs = DataCenterGlobal.Instance.DataCenters.FirstOrDefault(x => x.Name == "AppTask" && x.DBType == DataBaseTypeEnum.SqlServer);
+                            // As for MySQL, a shared DataCenter with other connection settings is
+                            // unregistered, not disposed.
+                            if (dcs?.Database is DBSqlServer sqlServer && (sqlServer.ServerName != param[0] as string || sqlServer.DatabaseName != param[1] as string || sqlServer.UserName != param[2] as string || sqlServer.Password != param[3] as string))
+                            {
+                                DataCenterGlobal.Instance.DataCenters.Remove(dcs);
+                                dcs = null;
+                            }
                             if (dcs == null)
                             {
                                 DataCenter = DataCenterHelper.DataCenterFactory<DBSqlServer>("AppTask", db =>

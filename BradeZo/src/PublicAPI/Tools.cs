@@ -514,7 +514,7 @@ namespace BradeZo.PublicAPI
                     {
                         try
                         {
-                            bool value = Convert.ToBoolean(Convert.ToInt16(val));
+                            bool value = val is string s && bool.TryParse(s, out bool b) ? b : Convert.ToBoolean(Convert.ToInt16(val));
                             if (value)
                                 return "1";
                             return "0";

@@ -364,12 +364,13 @@ namespace BradeZo.Modules.UndoRedo
                     {
                         var currentIndex = IntervalInfos.IndexOf(Current);
                         var removeItems = new List<IntervalInfo>();
-                        // After Undo, the steps after Current are removed. Example: with 5 steps
-                        // and Current at 2, steps 3 and 4 go. PrevAction is reset here, so the
-                        // Redo branch below cannot also run.
+                        // After Undo, the steps after Current are removed, and Current too when
+                        // Undo reversed it as the first step. Example: with 5 steps and Current at
+                        // 2, steps 3 and 4 go. PrevAction is reset here, so the Redo branch below
+                        // cannot also run.
                         if (PrevAction == PrevActionEnum.Undo)
                         {
-                            for (int i = currentIndex + 1; i < IntervalInfos.Count; i++)
+                            for (int i = Current == lastStep ? currentIndex : currentIndex + 1; i < IntervalInfos.Count; i++)
                             {
                                 removeItems.Add(IntervalInfos[i]);
                             }

@@ -81,8 +81,9 @@ namespace BradeZo.Model.Interface
 
         public RuleEntity Clone()
         {
-            // This entity's graph is detached first: input subscriptions are dropped and IOs
-            // deleted. The copy gets its own subscriptions in RuleTriggerCollection.Clone.
+            // This entity's graph is detached while it is copied: input subscriptions are dropped
+            // and IOs deleted, then both are attached again below. The copy gets its own
+            // subscriptions in RuleTriggerCollection.Clone.
             this.Triggers.Triggers.Foreach((trigger) =>
             {
                 foreach(var paraIn in trigger.Inputs.IOs)
@@ -96,6 +97,14 @@ namespace BradeZo.Model.Interface
             rslt.Name = this.Name;
             rslt.Triggers = this.Triggers.Clone();
             rslt.Rule = this.Rule.Clone();
+            this.Triggers.Triggers.Foreach((trigger) =>
+            {
+                foreach (var paraIn in trigger.Inputs.IOs)
+                {
+                    paraIn.WhenAnyValue("Value").Subscribe(trigger.Subscribe, false);
+                }
+            });
+            this.Triggers.Connections.Foreach((connection) => { connection.Input?.ConnectionsAdd(connection); });
             return rslt;
         }
 

@@ -271,7 +271,7 @@ namespace BradeZo.Model.Navigation
                     // notLock set, no lock is taken.
                     if (!sth.notLock)
                     {
-                        InStation.ResPoint.Lock(sth.route.Agv, sth.route);
+                        InStation.ResPoint.Lock(sth.agv, sth.route);
                     }
 
                     if (!Global.Instance.EnableCollisionArea)
@@ -430,7 +430,7 @@ namespace BradeZo.Model.Navigation
                     }
                 }
 
-                if (HaveOtherAgv(OutStation, sth.route.Agv))
+                if (HaveOtherAgv(OutStation, sth.agv))
                 {
                     var agv = GetBlockAgv(OutStation, sth.agv);
                     if (agv.Waiting) //阻挡小车是待命小车
@@ -624,7 +624,7 @@ namespace BradeZo.Model.Navigation
                 {
                     // Unlike InStation, OutStation is locked only after all of its checks have
                     // passed.
-                    OutStation.ResPoint.Lock(sth.route.Agv, sth.route);
+                    OutStation.ResPoint.Lock(sth.agv, sth.route);
                 }
             }
             

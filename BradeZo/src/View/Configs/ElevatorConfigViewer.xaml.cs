@@ -216,6 +216,7 @@ namespace BradeZo.View.Configs
             // A null selection, after a clear or a removal, leaves the current fields and
             // selection as they are.
             if (this.LV_Elevators.SelectedItem == null) return;
+            this.AddElevator = false;
 
             // The next line reads Name, so every item in the list must be an ElevatorConfigType.
             this.selecttedElevatorConfig = this.LV_Elevators.SelectedItem as ElevatorConfigType;

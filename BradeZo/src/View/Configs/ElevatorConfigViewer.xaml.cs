@@ -246,6 +246,7 @@ namespace BradeZo.View.Configs
         {
             if (!Model.Global.Instance.AuthorityAccess(MainOperateEnum.PropertyOperate, AuthorityOperateEnum.Read)) return;
             if (this.LV_Floors.SelectedItem == null) return;
+            this.AddFloor = false;
 
             this.selecttedElevatorFloor = this.LV_Floors.SelectedItem as ElevatorFloor;
             this.TB_FloorNumber.Text = this.selecttedElevatorFloor.FloorNumber.ToString();

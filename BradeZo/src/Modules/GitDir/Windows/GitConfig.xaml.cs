@@ -68,7 +68,9 @@ namespace BradeZo.Modules.GitDir.Windows
             topPrev = this.Top;
             widthPrev = this.ActualWidth;
             heightPrev = this.ActualHeight;
-            git.Instance.MyProjects.Clear();
+            // Emptying the list makes git reload it; a preselected project keeps the loaded list
+            // so its selection is not dropped.
+            if (LV_Projects.SelectedItem == null) git.Instance.MyProjects.Clear();
             this.Left = SystemParameters.WorkArea.Left;
             this.Top = SystemParameters.WorkArea.Top;
             this.Height = SystemParameters.WorkArea.Height;

@@ -132,8 +132,9 @@ namespace BradeZo.Modules.ScriptEditor
                     {
                         ///产生异常,次数需要提示编译异常
                         MessageBox.Show(info);
-                        // On a compile error no link is re-initialized, and the links keep their
-                        // previous protocol objects.
+                        // On a compile error no link is re-initialized. The links that used the
+                        // old entity were released by its Dispose above and stay without a
+                        // protocol until a compile succeeds.
                         return;
                     }
                     else

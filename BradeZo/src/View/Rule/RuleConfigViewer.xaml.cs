@@ -176,8 +176,9 @@ namespace BradeZo.View.Rule
                 // 添加入应用
                 Model.Global.Instance.RuleEntitys.Add(ent);
                 // After creation the fields refer to the entity's objects, so a second Apply
-                // updates this entity instead of adding a duplicate.
-                selecttedRule = ent.Rule;
+                // updates this entity instead of adding a duplicate. The entity takes the rule
+                // the parameter editors are bound to, so later edits reach it.
+                ent.Rule = selecttedRule;
                 selecttedRuleTriggers = ent.Triggers;
                 selecttedRuleEntity = ent;
             }

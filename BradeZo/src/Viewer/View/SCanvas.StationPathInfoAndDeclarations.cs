@@ -72,6 +72,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                 if (path.PathLength < Global.Instance.MinPathPixelLength)
                 {
                     path.Delete(true);
+                    if (network.IPathList.Count < pc) i--;
                     pc = network.IPathList.Count;
                     continue;
                 }

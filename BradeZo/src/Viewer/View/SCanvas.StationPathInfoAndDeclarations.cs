@@ -31,15 +31,16 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 
         List<INetwork> list = [];
         list.Add(Global.Instance.CurrentNetwork);
+        var additionNetwork = Global.Instance.CurrentAdditionNetwork;
         //添加的地图一并计算，转电梯站点不用提前计算
         if (all)
         {
-            if (Global.Instance.CurrentAdditionNetwork != null)
-                list.Add(Global.Instance.CurrentAdditionNetwork);
+            list.AddRange(Global.Instance.WareHouseNetworks);
         }
         else
         {
-            list.AddRange(Global.Instance.WareHouseNetworks);
+            if (Global.Instance.CurrentAdditionNetwork != null)
+                list.Add(Global.Instance.CurrentAdditionNetwork);
         }
         // Pocket lines are disposed here and rebuilt by AnalysisPocketLines after the paths are
         // regrouped.
@@ -472,7 +473,9 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 
         }
 
-        // Runs once, after all networks have been processed.
+        // Runs once, after all networks have been processed. The addition network in use before
+        // the loop is set back.
+        Global.Instance.CurrentAdditionNetwork = additionNetwork;
         Global.Instance.AnalysisText.KeepText = false;
     }
 

@@ -653,6 +653,7 @@ namespace BradeZo.PublicAPI.WebHttp
                     if (bgp != null) bgp.Items.Remove(fisrtBItem);
                     items.Remove(fisrtBItem);
                     fisrtBItem.Name = newName;
+                    fisrtBItem.GroupName = newGroupName;
                     //存在
                     if (AllBItem.ContainsKey(newGroupName))
                     {

@@ -765,15 +765,18 @@ namespace BradeZo.Modules.Database.DB {
                         string fieldTmp = string.Join(",", vals.Select(x => x.Name));
                         string valueTmp = string.Join(",", vals.Select(x => x != null ? DDatabaseHelper.AutoAddQuotation(DDatabaseHelper.ObjToString(x, fieldsConfig), fieldsConfig, x) : null));
                         List<string> temp = new List<string>();
+                        List<string> keys = new List<string>();
                         foreach (var val in vals) {
-                            temp.Add(string.Format("{0} = {1}", val.Name
+                            (fieldsConfig?.Any(f => f.FieldName == val.Name && (f.PRIMARY_KEY || f.UNIQUE)) == true ? keys : temp).Add(string.Format("{0} = {1}", val.Name
                                 , DDatabaseHelper.AutoAddQuotation(DDatabaseHelper.ObjToString(val, fieldsConfig), fieldsConfig, val)));
                         }
                         string fieldSet = string.Join(",", temp);
+                        string keyWhere = keys.Count > 0 ? string.Join(" or ", keys) : "1 = 0";
 
                         using (var cmd = cn.CreateCommand()) {
                             cmd.Transaction = transaction;
-                            cmd.CommandText = string.Format("insert into {0} ({1}) values ({2}) on duplicate key update {3}", tbl, fieldTmp, valueTmp, fieldSet);
+                            //SQL Server没有on duplicate key：按表中主键或唯一字段的值找行，没有则插入，有则更新其余字段
+                            cmd.CommandText = string.Format("if not exists (select 1 from {0} where {4}) insert into {0} ({1}) values ({2})" + (fieldSet != "" ? " else update {0} set {3} where {4}" : ""), tbl, fieldTmp, valueTmp, fieldSet, keyWhere);
                             int nr = cmd.ExecuteNonQuery();
                             if (nr > 0) {
                                 transaction.Commit();

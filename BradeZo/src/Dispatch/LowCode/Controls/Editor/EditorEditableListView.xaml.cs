@@ -279,8 +279,9 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
             }
 
             /// <summary>
-            /// Rows with blank names and nested lists are left out, and values are joined as they
-            /// are: rows a=1, b=x and one with a blank name give "a=1&amp;b=x"; no rows give "".
+            /// Rows with blank names and nested lists are left out, and names and values are
+            /// URL-encoded: rows a=1, b=x&amp;y and one with a blank name give "a=1&amp;b=x%26y"; no
+            /// rows give "".
             /// </summary>
             public string ToFormData()
             {
@@ -292,7 +293,7 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
                         continue;
                     if (item.Value is EditableItemsControl ops)
                         continue;
-                    sl.Add($"{item.Name}={item.Value}");
+                    sl.Add($"{System.Web.HttpUtility.UrlEncode(item.Name)}={System.Web.HttpUtility.UrlEncode(item.Value?.ToString())}");
                 }
                 s = string.Join("&", sl);
                 return s;

@@ -115,9 +115,9 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                 }
                                 break;
                             case "==":
-                                // Equality and inequality compare the To<string>() forms rather
-                                // than doubles. Only the four ordering cases use numeric values.
-                                if (input1.To<string>() == input2.To<string>())
+                                // Equality and inequality compare as double too, so 1.0 and 1
+                                // are equal, as ">=" and "<=" both find.
+                                if (input1.To<double>() == input2.To<double>())
                                 {
                                     this.Output.Value = true;
                                 }
@@ -147,7 +147,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                 }
                                 break;
                             case "!=":
-                                if (input1.To<string>() != input2.To<string>())
+                                if (input1.To<double>() != input2.To<double>())
                                 {
                                     this.Output.Value = true;
                                 }

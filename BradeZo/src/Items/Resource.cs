@@ -248,7 +248,7 @@ namespace BradeZo.Items
                 // While the point is shared, ReleaseFunc is not called and the result stays true.
                 if (Users.Count > 1)
                 {
-                    if (Users.IndexOf(user) == 0)
+                    if (Users.IndexOf(user) != -1)
                         Users.Remove(user);
                 }
                 else

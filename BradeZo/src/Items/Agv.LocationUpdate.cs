@@ -599,7 +599,7 @@ namespace BradeZo.Items
                                         var mtest = itemPath.PointIsInside(pointMin, 5);
 
                                         if (mtest.Item1 != -1)
-                                            itemPath.GetPosAndTangent(itemPath.GetStartPoint(), mtest.Item1, out pointMin, out tanAngle);
+                                            path.GetPosAndTangent(path.GetStartPoint(), mtest.Item1, out pointMin, out tanAngle);
                                     }
 
                                     foundPoint = pointMin;

@@ -1367,7 +1367,7 @@ public class Dijkstra
                         {
                             // A cargo lock always rejects a loaded agv. Outside shuttle mode, an
                             // unloaded agv pays the collision ratio instead.
-                            if (_agv.EnableShuttleCarMode)
+                            if (agv.EnableShuttleCarMode)
                             {
                                 if (agvNotEmpty)
                                 {

@@ -328,10 +328,9 @@ namespace BradeZo.Model.Navigation
                     var agvGroups = sLockData.GroupBy(x => x.Agv).ToList();
                     if (agvGroups.Count > 0)
                     {
-                        IRouteItem? cacheRouteItem = null;
-
                         foreach (var agvGroup in agvGroups)
                         {
+                            IRouteItem? cacheRouteItem = null;
                             var toIdx = int.MaxValue;
                             (IAgv? Agv, IRouteItem? RouteItem, IRouteItem? CachedRouteItem)? earliestEntry = null;
 

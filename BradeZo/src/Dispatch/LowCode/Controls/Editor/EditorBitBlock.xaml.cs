@@ -272,7 +272,7 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
             }
 
             /// <summary>
-            /// Unnamed fields and nested collections are left out. Example: fields a=1 and b with a
+            /// Unnamed fields and nested collections are left out; names and values are URL-encoded. Example: fields a=1 and b with a
             /// null value give "a=1&amp;b=".
             /// </summary>
             public string ToFormData()
@@ -284,7 +284,7 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
                     if (String.IsNullOrWhiteSpace(item.Name)) continue;
                     EditableItemsControl control = item.Value as EditableItemsControl;
                     if (control != null) continue;
-                    temps.Add(string.Format("{0}={1}", item.Name, item.Value?.ToString()));
+                    temps.Add(string.Format("{0}={1}", System.Web.HttpUtility.UrlEncode(item.Name), System.Web.HttpUtility.UrlEncode(item.Value?.ToString())));
                 }
                 result = String.Join("&", temps);
                 return result;

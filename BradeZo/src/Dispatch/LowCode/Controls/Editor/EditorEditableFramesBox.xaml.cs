@@ -204,8 +204,8 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
 			
 			
 			/// <summary>
-			/// Unnamed rows and nested groups are left out, and values are joined as their ToString
-			/// gives them. For example, rows a=1 and b=null give "a=1&amp;b=".
+			/// Unnamed rows and nested groups are left out, and names and values are URL-encoded
+			/// from their ToString. For example, rows a=1 and b=null give "a=1&amp;b=".
 			/// </summary>
 			public string ToFormData()
 			{
@@ -220,7 +220,7 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
 						//edic 中 跳过 各种子集合
 						continue;
 					}
-					kvs.Add(string.Format("{0}={1}",item.Name,item.Value?.ToString()));
+					kvs.Add(string.Format("{0}={1}",System.Web.HttpUtility.UrlEncode(item.Name),System.Web.HttpUtility.UrlEncode(item.Value?.ToString())));
 				}
 				str = string.Join("&",kvs);
 				return str;

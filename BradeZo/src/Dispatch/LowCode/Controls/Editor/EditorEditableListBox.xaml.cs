@@ -283,8 +283,8 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
             }
 
             /// <summary>
-            /// Null and nested-list values are skipped. The key counts only emitted entries, so
-            /// values ["a", null, "b"] give "0=a&amp;1=b". An empty list gives "".
+            /// Null and nested-list values are skipped. The key counts only emitted entries and values
+            /// are URL-encoded, so values ["a", null, "b"] give "0=a&amp;1=b". An empty list gives "".
             /// </summary>
             public string ToFormData()
             {
@@ -300,7 +300,7 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
                     {
                         continue;
                     }
-                    pairs.Add($"{i}={item.Value?.ToString()}");
+                    pairs.Add($"{i}={System.Web.HttpUtility.UrlEncode(item.Value?.ToString())}");
                     i++;
                 }
                 formData = string.Join("&", pairs);

@@ -136,14 +136,14 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                                             List<string> list = new List<string>();
 
                                             // Only dictionaries produce pairs, and any other data
-                                            // yields an empty string. For example, {a: 1, b: "x"}
-                                            // becomes "a=1&b=x".
+                                            // yields an empty string. Keys and values are URL-encoded,
+                                            // so {a: 1, b: "x&y"} becomes "a=1&b=x%26y".
                                             if (data is IDictionary dictionary)
                                             {
                                                 foreach (var item in dictionary.Keys)
                                                 {
                                                     if (item == null) continue;
-                                                    list.Add(string.Format("{0}={1}", item.ToString(), dictionary[item].ToString()));
+                                                    list.Add(string.Format("{0}={1}", System.Web.HttpUtility.UrlEncode(item.ToString()), System.Web.HttpUtility.UrlEncode(dictionary[item].ToString())));
                                                 }
                                             }
                                             Value.Value = string.Join("&", list);

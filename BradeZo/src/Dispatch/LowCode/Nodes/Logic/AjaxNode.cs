@@ -64,8 +64,8 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
 
             //判断是否为列表
             string str = "";
-            // Entries with a blank name are skipped and values are inserted as they are. For
-            // example, a=1 and b=2 give "?a=1&b=2".
+            // Entries with a blank name are skipped and names and values are URL-encoded. For
+            // example, a=1 and b=x&y give "?a=1&b=x%26y".
             if (Query.Value is EditorEditableListView.KVItems items)
             {
                 List<string> temp = new List<string>();
@@ -75,7 +75,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     {
                         continue;
                     }
-                    temp.Add($"{kv.Name}={kv.Value}");
+                    temp.Add($"{System.Web.HttpUtility.UrlEncode(kv.Name)}={System.Web.HttpUtility.UrlEncode(kv.Value?.ToString())}");
                 }
                 // If every entry is skipped the result is "?" alone. Only a null Query gives "".
                 str = "?" + string.Join("&", temp);
@@ -91,7 +91,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     {
                         continue;
                     }
-                    temp.Add($"{cnt}={item.Value}");
+                    temp.Add($"{cnt}={System.Web.HttpUtility.UrlEncode(item.Value?.ToString())}");
                     cnt++;
                 }
                 str = "?" + string.Join("&", temp);
@@ -111,7 +111,7 @@ namespace BradeZo.Dispatch.LowCode.Nodes.Logic
                     {
                         continue;
                     }
-                    temp.Add($"{x.ToString()}={thisDw[x].ToString()}");
+                    temp.Add($"{System.Web.HttpUtility.UrlEncode(x.ToString())}={System.Web.HttpUtility.UrlEncode(thisDw[x].ToString())}");
                 }
                 str = "?" + string.Join("&", temp);
             }

@@ -473,9 +473,9 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
 
         }
 
-        // Runs once, after all networks have been processed. The addition network in use before
-        // the loop is set back.
-        Global.Instance.CurrentAdditionNetwork = additionNetwork;
+        // Runs once, after all networks have been processed. A full run sets back the addition
+        // network in use before the loop; a partial run never changed it.
+        if (all) Global.Instance.CurrentAdditionNetwork = additionNetwork;
         Global.Instance.AnalysisText.KeepText = false;
     }
 

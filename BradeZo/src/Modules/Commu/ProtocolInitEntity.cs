@@ -180,7 +180,7 @@ namespace BradeZo.Modules.Commu
         public void Dispose()
         {
             //释放上一级对应的通道绑定
-            Instance.CommuEntitys.Foreach(commu =>
+            Instance.AllCommus.Foreach(commu =>
             {
                 // The null check keeps channels with no protocol from matching an entity that has
                 // no object.

@@ -205,9 +205,9 @@ public class ROM : IDisposable
                 //对于需要写的ROM，将其载入数据库中
                 if (ROMItems != null && ROMItems.Count > 0)
                 {
-                    // This query runs over a copy taken under the list's lock, so an item added or
-                    // removed meanwhile cannot throw here and end the loop. It is lazy, so it is
-                    // run again by Count and by the loop that follows.
+                    // This query runs over a copy taken under the list's lock, so an item added
+                    // meanwhile cannot throw here and end the loop. It is lazy, so it is run again
+                    // by Count and by the loop that follows.
                     var list = ROMItems.ToList().Where(x => x.NeedWrite);
                     if (list.Count() > 0)
                     {

@@ -272,8 +272,8 @@ namespace BradeZo.Dispatch.LowCode.Controls.Editor
             }
 
             /// <summary>
-            /// Unnamed fields and nested collections are left out; names and values are URL-encoded. Example: fields a=1 and b with a
-            /// null value give "a=1&amp;b=".
+            /// Unnamed fields and nested collections are left out; names and values are URL-encoded.
+            /// Example: fields a=1 and b with a null value give "a=1&amp;b=".
             /// </summary>
             public string ToFormData()
             {

@@ -22,8 +22,8 @@ namespace BradeZo.Model
 
         /// <summary>
         /// Writes one holding register, then reads the same address back and compares it with
-        /// value. Results arrive through the callbacks on task continuations. The method starts the
-        /// write and returns without waiting for it.
+        /// value. Results arrive through the callbacks on task continuations. The method waits for
+        /// the write and its reconnect retries, not for the read-back.
         /// </summary>
         public static void ModBusWrite_Holding(ModBusModeEnum mode, string ip, int port, byte slaveID, ushort addr, ushort value, Action writeCallback,
             Action<string> errorCallback, int timeoutMs = 2000)
@@ -41,8 +41,11 @@ namespace BradeZo.Model
                 var retry = false;
                 do
                 {
-                    exist.ModBus
-                        .WriteSingleRegisterAsync(addr, value)
+                    // Waited for, so the check below sees the retry the continuation sets. Task.Run
+                    // keeps the write's awaits off the caller's thread, so a wait on the UI thread
+                    // cannot deadlock.
+                    Task.Run(() => exist.ModBus
+                        .WriteSingleRegisterAsync(addr, value))
                         .ContinueWith(t =>
                         {
                             // ConnectStatus is read here, after the write task has finished.
@@ -119,7 +122,7 @@ namespace BradeZo.Model
                                         }
                                     });
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -144,8 +147,8 @@ namespace BradeZo.Model
                 var retry = false;
                 do
                 {
-                    exist.ModBus
-                        .WriteSingleRegisterAsync(addr, value)
+                    Task.Run(() => exist.ModBus
+                        .WriteSingleRegisterAsync(addr, value))
                         .ContinueWith(t =>
                         {
                             // Same reconnect rule as above, now spending the smaller budget of 5.
@@ -207,7 +210,7 @@ namespace BradeZo.Model
                                         }
                                     });
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -238,8 +241,8 @@ namespace BradeZo.Model
                 var retry = false;
                 do
                 {
-                    exist.ModBus
-                        .WriteSingleCoilAsync(addr, value)
+                    Task.Run(() => exist.ModBus
+                        .WriteSingleCoilAsync(addr, value))
                         .ContinueWith(t =>
                         {
                             // The budget is 30 for a found entry and 5 for a new one. At zero the
@@ -303,7 +306,7 @@ namespace BradeZo.Model
                                         }
                                     });
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -325,8 +328,8 @@ namespace BradeZo.Model
                 var retry = false;
                 do
                 {
-                    exist.ModBus
-                        .WriteSingleCoilAsync(addr, value)
+                    Task.Run(() => exist.ModBus
+                        .WriteSingleCoilAsync(addr, value))
                         .ContinueWith(t =>
                         {
                             // Same reconnect rule with the budget of 5.
@@ -384,7 +387,7 @@ namespace BradeZo.Model
                                         }
                                     });
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -416,8 +419,8 @@ namespace BradeZo.Model
                 var retry = false;
                 do
                 {
-                    exist.ModBus
-                        .WriteMultipleRegistersAsync(addr, value)
+                    Task.Run(() => exist.ModBus
+                        .WriteMultipleRegistersAsync(addr, value))
                         .ContinueWith(t =>
                         {
                             // Same reconnect budget rule: 30 here, 5 for a new entry.
@@ -504,7 +507,7 @@ namespace BradeZo.Model
                                         }
                                     });
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -526,8 +529,8 @@ namespace BradeZo.Model
                 var retry = false;
                 do
                 {
-                    exist.ModBus
-                        .WriteMultipleRegistersAsync(addr, value)
+                    Task.Run(() => exist.ModBus
+                        .WriteMultipleRegistersAsync(addr, value))
                         .ContinueWith(t =>
                         {
                             // Same reconnect rule with the budget of 5.
@@ -602,7 +605,7 @@ namespace BradeZo.Model
                                         }
                                     });
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -633,8 +636,8 @@ namespace BradeZo.Model
                 var retry = false;
                 do
                 {
-                    exist.ModBus
-                        .WriteMultipleCoilsAsync(addr, value)
+                    Task.Run(() => exist.ModBus
+                        .WriteMultipleCoilsAsync(addr, value))
                         .ContinueWith(t =>
                         {
                             // The reconnect budget is 30 here and 5 for a new entry.
@@ -714,7 +717,7 @@ namespace BradeZo.Model
                                         }
                                     });
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -736,8 +739,8 @@ namespace BradeZo.Model
                 var retry = false;
                 do
                 {
-                    exist.ModBus
-                        .WriteMultipleCoilsAsync(addr, value)
+                    Task.Run(() => exist.ModBus
+                        .WriteMultipleCoilsAsync(addr, value))
                         .ContinueWith(t =>
                         {
                             // Same reconnect rule with the budget of 5.
@@ -810,7 +813,7 @@ namespace BradeZo.Model
                                         }
                                     });
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -844,8 +847,8 @@ namespace BradeZo.Model
                 do
                 {
                     // 读取
-                    exist.ModBus
-                        .ReadHoldingRegistersAsync(addr, 1)
+                    Task.Run(() => exist.ModBus
+                        .ReadHoldingRegistersAsync(addr, 1))
                         .ContinueWith(t =>
                         {
                             // The budget is 30 for a found entry and 5 for a new one. At zero the
@@ -895,7 +898,7 @@ namespace BradeZo.Model
                                     }
                                 }
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -918,8 +921,8 @@ namespace BradeZo.Model
                 do
                 {
                     // 读取
-                    exist.ModBus
-                        .ReadHoldingRegistersAsync(addr, 1)
+                    Task.Run(() => exist.ModBus
+                        .ReadHoldingRegistersAsync(addr, 1))
                         .ContinueWith(t =>
                         {
                             // Same reconnect rule with the budget of 5.
@@ -963,7 +966,7 @@ namespace BradeZo.Model
                                     }
                                 }
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -994,8 +997,8 @@ namespace BradeZo.Model
                 do
                 {
                     // 读取
-                    exist.ModBus
-                        .ReadCoilsAsync(addr, 1)
+                    Task.Run(() => exist.ModBus
+                        .ReadCoilsAsync(addr, 1))
                         .ContinueWith(t =>
                         {
                             // The reconnect budget is 30 here and 5 for a new entry.
@@ -1043,7 +1046,7 @@ namespace BradeZo.Model
                                     }
                                 }
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;
@@ -1067,8 +1070,8 @@ namespace BradeZo.Model
                 do
                 {
                     // 读取
-                    exist.ModBus
-                        .ReadCoilsAsync(addr, 1)
+                    Task.Run(() => exist.ModBus
+                        .ReadCoilsAsync(addr, 1))
                         .ContinueWith(t =>
                         {
                             // Same reconnect rule with the budget of 5.
@@ -1112,7 +1115,7 @@ namespace BradeZo.Model
                                     }
                                 }
                             }
-                        });
+                        }).Wait();
                     if (retry)
                     {
                         retry = false;

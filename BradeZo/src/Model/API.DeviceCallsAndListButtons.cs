@@ -89,11 +89,19 @@ namespace BradeZo.Model
                                     .ContinueWith(readTask =>
                                     {
                                         // t is the write task, not the read. A faulted write is
-                                        // only traced, and neither callback runs, whatever the
-                                        // read returned.
+                                        // traced and reported to errorCallback, whatever the read
+                                        // returned.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
+                                            try
+                                            {
+                                                errorCallback?.Invoke(t.Exception.Message);
+                                            }
+                                            catch (Exception ec)
+                                            {
+                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                            }
                                         }
                                         else
                                         {
@@ -182,11 +190,19 @@ namespace BradeZo.Model
                                     .ReadHoldingRegistersAsync(addr, 1)
                                     .ContinueWith(readTask =>
                                     {
-                                        // A faulted write is traced here and neither callback
-                                        // runs.
+                                        // A faulted write is traced here and reported to
+                                        // errorCallback.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
+                                            try
+                                            {
+                                                errorCallback?.Invoke(t.Exception.Message);
+                                            }
+                                            catch (Exception ec)
+                                            {
+                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                            }
                                         }
                                         else
                                         {
@@ -278,10 +294,18 @@ namespace BradeZo.Model
                                     .ContinueWith(readTask =>
                                     {
                                         // The write task's fault decides this branch. A faulted
-                                        // write is traced and neither callback runs.
+                                        // write is traced and reported to errorCallback.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
+                                            try
+                                            {
+                                                errorCallback?.Invoke(t.Exception.Message);
+                                            }
+                                            catch (Exception ec)
+                                            {
+                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                            }
                                         }
                                         else
                                         {
@@ -361,10 +385,18 @@ namespace BradeZo.Model
                                     .ReadCoilsAsync(addr, 1)
                                     .ContinueWith(readTask =>
                                     {
-                                        // A faulted write is traced only.
+                                        // A faulted write is traced and reported to errorCallback.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
+                                            try
+                                            {
+                                                errorCallback?.Invoke(t.Exception.Message);
+                                            }
+                                            catch (Exception ec)
+                                            {
+                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                            }
                                         }
                                         else
                                         {
@@ -459,10 +491,18 @@ namespace BradeZo.Model
                                     .ContinueWith(readTask =>
                                     {
                                         // The write task's fault is checked here, not the read's.
-                                        // A faulted write is traced and neither callback runs.
+                                        // A faulted write is traced and reported to errorCallback.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
+                                            try
+                                            {
+                                                errorCallback?.Invoke(t.Exception.Message);
+                                            }
+                                            catch (Exception ec)
+                                            {
+                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                            }
                                         }
                                         else
                                         {
@@ -567,6 +607,14 @@ namespace BradeZo.Model
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
+                                            try
+                                            {
+                                                errorCallback?.Invoke(t.Exception.Message);
+                                            }
+                                            catch (Exception ec)
+                                            {
+                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                            }
                                         }
                                         else
                                         {
@@ -674,10 +722,18 @@ namespace BradeZo.Model
                                     .ReadCoilsAsync(addr, (ushort)cnt)
                                     .ContinueWith(readTask =>
                                     {
-                                        // A faulted write is traced and neither callback runs.
+                                        // A faulted write is traced and reported to errorCallback.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
+                                            try
+                                            {
+                                                errorCallback?.Invoke(t.Exception.Message);
+                                            }
+                                            catch (Exception ec)
+                                            {
+                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                            }
                                         }
                                         else
                                         {
@@ -776,6 +832,14 @@ namespace BradeZo.Model
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
+                                            try
+                                            {
+                                                errorCallback?.Invoke(t.Exception.Message);
+                                            }
+                                            catch (Exception ec)
+                                            {
+                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                            }
                                         }
                                         else
                                         {

@@ -942,11 +942,18 @@ namespace BradeZo.Model
                                     }
                                 }
 
-                                // A faulted read is only traced; errorCallback is not called for
-                                // it.
+                                // A faulted read is traced and reported to errorCallback.
                                 if (t.Exception != null)
                                 {
                                     Tools.trace(t.Exception.Message);
+                                    try
+                                    {
+                                        errorCallback?.Invoke(t.Exception.Message);
+                                    }
+                                    catch (Exception ec)
+                                    {
+                                        Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                    }
                                 }
                                 else
                                 {
@@ -1013,10 +1020,18 @@ namespace BradeZo.Model
                                     }
                                 }
 
-                                // A faulted read is traced only, as in the branch above.
+                                // A faulted read is traced and reported, as in the branch above.
                                 if (t.Exception != null)
                                 {
                                     Tools.trace(t.Exception.Message);
+                                    try
+                                    {
+                                        errorCallback?.Invoke(t.Exception.Message);
+                                    }
+                                    catch (Exception ec)
+                                    {
+                                        Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                    }
                                 }
                                 else
                                 {
@@ -1091,10 +1106,18 @@ namespace BradeZo.Model
                                     }
                                 }
 
-                                // A faulted read reaches neither callback and is only traced.
+                                // A faulted read is traced and reported to errorCallback.
                                 if (t.Exception != null)
                                 {
                                     Tools.trace(t.Exception.Message);
+                                    try
+                                    {
+                                        errorCallback?.Invoke(t.Exception.Message);
+                                    }
+                                    catch (Exception ec)
+                                    {
+                                        Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                    }
                                 }
                                 else
                                 {
@@ -1162,10 +1185,18 @@ namespace BradeZo.Model
                                     }
                                 }
 
-                                // A faulted read is traced only.
+                                // A faulted read is traced and reported to errorCallback.
                                 if (t.Exception != null)
                                 {
                                     Tools.trace(t.Exception.Message);
+                                    try
+                                    {
+                                        errorCallback?.Invoke(t.Exception.Message);
+                                    }
+                                    catch (Exception ec)
+                                    {
+                                        Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
+                                    }
                                 }
                                 else
                                 {

@@ -86,6 +86,8 @@ namespace BradeZo.Model
                 do
                 {
                     retry = false;
+                    // Waited for, so while (retry) sees the flag the continuation sets and the lock
+                    // is held until the write has finished.
                     Task.Run(() => {
                         exist.ModBus.WriteMultipleRegisters(addr, value);
                     }).ContinueWith(t => {
@@ -131,7 +133,7 @@ namespace BradeZo.Model
                                 }
                             }
                         }
-                    });
+                    }).Wait();
                 }
                 while (retry);
             }

@@ -165,6 +165,8 @@ namespace BradeZo.Model
                 do
                 {
                     retry = false;
+                    // Waited for, as in the write version: the retry flag is read after the
+                    // continuation sets it, and the reader lock is held until the read is done.
                     Task.Run(() => {
                         return exist.ModBus.ReadHoldingRegisters(addr, regLen);
                     }).ContinueWith(t => {
@@ -206,7 +208,7 @@ namespace BradeZo.Model
                                 }
                             }
                         }
-                    });
+                    }).Wait();
                 }
                 while (retry);
             }

@@ -16,8 +16,8 @@ namespace BradeZo.Model
              , Action<string>? errorCallback = null, Action? writeCallback = null)
         {
             // Writes registers without blocking the caller. The continuation reports success
-            // through writeCallback. Failures are only traced, and errorCallback is never called
-            // here.
+            // through writeCallback. A write that fails (WriteMultipleRegisters returns false) is
+            // traced and reported to errorCallback.
             ModbusCommu? exist;
             lock(ModbusCommusLock)
             {
@@ -29,7 +29,7 @@ namespace BradeZo.Model
             // or before the retry call.
             exist.Lock.AcquireWriterLock(Timeout.Infinite);
             Task.Run(() => {
-                    exist.ModBus.WriteMultipleRegisters(addr, value);
+                    if (!exist.ModBus.WriteMultipleRegisters(addr, value)) throw new Exception("Write failed");
             }).ContinueWith(t => {
                 ModbusCommu? g;
                 lock (ModbusCommusLock)
@@ -49,6 +49,14 @@ namespace BradeZo.Model
                 if (t.Exception != null)
                 {
                     Tools.trace(t.Exception.Message, (int)LogType.ZiDingYi);
+                    try
+                    {
+                        errorCallback?.Invoke(t.Exception.Message);
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                    }
                 }
                 else
                 {
@@ -89,7 +97,7 @@ namespace BradeZo.Model
                     // Waited for, so while (retry) sees the flag the continuation sets and the lock
                     // is held until the write has finished.
                     Task.Run(() => {
-                        exist.ModBus.WriteMultipleRegisters(addr, value);
+                        if (!exist.ModBus.WriteMultipleRegisters(addr, value)) throw new Exception("Write failed");
                     }).ContinueWith(t => {
                         // Retry branch. It is used only while the connection reports disconnected
                         // and retryCnt (starting at 5) is above zero.
@@ -119,7 +127,14 @@ namespace BradeZo.Model
                             if (t.Exception != null)
                             {
                                 Tools.trace(t.Exception.Message, 0);
-                                
+                                try
+                                {
+                                    errorCallback?.Invoke(t.Exception.Message);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                                }
                             }
                             else
                             {
@@ -315,8 +330,8 @@ namespace BradeZo.Model
             });
         }
         /// <summary>
-        /// A single attempt with no retry. Failures are only traced, and errorCallback is never
-        /// called.
+        /// A single attempt with no retry. A failed write is traced and reported to
+        /// errorCallback.
         /// </summary>
         public static void WriteMultipleRegisters(ModBusModeEnum mode, string ip, int port, byte slaveID, ushort addr, ushort[] value
         , Action<string>? errorCallback = null, Action? writeCallback = null)
@@ -330,11 +345,19 @@ namespace BradeZo.Model
             }
             exist.Lock.AcquireWriterLock(Timeout.Infinite);
             Task.Run(() => {
-                exist.ModBus.WriteMultipleRegisters(addr, value);
+                if (!exist.ModBus.WriteMultipleRegisters(addr, value)) throw new Exception("Write failed");
             }).ContinueWith(t => {
                 if (t.Exception != null)
                 {
                     Tools.trace(t.Exception.Message, (int)LogType.ZiDingYi);
+                    try
+                    {
+                        errorCallback?.Invoke(t.Exception.Message);
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                    }
                 }
                 else
                 {

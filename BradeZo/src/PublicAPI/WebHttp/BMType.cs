@@ -555,6 +555,9 @@ namespace BradeZo.PublicAPI.WebHttp
                     {
                         int Idx = items.IndexOf(fisrtBItem);
                         items[Idx] = item;
+                        // The group listing drops the old instance as well, so the widget is
+                        // listed once, at the end where the new instance was added.
+                        bgp.Items.Remove(fisrtBItem);
                     }
                     // 不存在
                     else

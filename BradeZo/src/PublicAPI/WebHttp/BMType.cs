@@ -749,8 +749,7 @@ namespace BradeZo.PublicAPI.WebHttp
             /// </summary>
             public dynamic GetValue(string groupName, string name)
             {
-                // Only null is mapped to the default group here. An empty string is looked up as
-                // given.
+                // The lookup maps a null or empty group name to the default group.
                 BItem item = GetItemFromGroupNameAndName(groupName, name);
                 if (item == null) return null;
                 return item.GetValue();
@@ -773,9 +772,8 @@ namespace BradeZo.PublicAPI.WebHttp
             /// </summary>
             internal BItem GetItemFromGroupNameAndName(string groupName, string name)
             {
-                // Only null maps to the default group here. An empty string is looked up as given,
-                // and since BBase stores "" as 全局, such a lookup finds nothing.
-                if (groupName == null) groupName = "全局";
+                // A null or empty group maps to the default group, as BBase stores "" as 全局.
+                if (groupName == null || groupName == "") groupName = "全局";
                 lock (lockAllBItem)
                 {
                     if (AllBItem.ContainsKey(groupName))

@@ -218,11 +218,10 @@ namespace BradeZo.PublicAPI.WebHttp
             /// </summary>
             internal Tuple<string, dynamic> GetFieldOrProperty<T>(Expression<Func<T>> expression)
             {
-                // Only an expression of the form () => x.Member, with x held as a constant in the
-                // tree, yields a result; () => this.Field is the usual case. For () =>
-                // local.Member, the instance is itself a member access, the cast to
-                // ConstantExpression throws, and null comes back. A static member has no instance
-                // expression, reading Value throws, and null comes back as well.
+                // Only an expression of the form () => x.Member yields a result; () => this.Field
+                // is the usual case. A constant x is used as it is, and any other x, such as the
+                // local in () => local.Member, is evaluated once here. A static member has no
+                // instance expression, evaluating it throws, and null comes back.
                 try
                 {
                     string name = "";
@@ -234,19 +233,17 @@ namespace BradeZo.PublicAPI.WebHttp
                     if ((expression.Body as MemberExpression).Member is PropertyInfo pInfo)
                     {
                         name = pInfo.Name;
-                        var prop = (ConstantExpression)mbExpression.Expression;
-                        // The instance is taken from the constant, not found by evaluating the
-                        // expression. For () => local alone, that is the closure object capturing
-                        // the variable, so later refreshes read and write the captured variable.
-                        obj = prop.Value;
+                        // For () => local alone, the instance is the closure object capturing the
+                        // variable, so later refreshes read and write the captured variable. For
+                        // () => local.Member, it is the object the local held at this call.
+                        obj = mbExpression.Expression is ConstantExpression prop ? prop.Value : Expression.Lambda(mbExpression.Expression).Compile().DynamicInvoke();
                     }
 
                     //System.Linq.Expressions.FieldExpression ==> System.Reflection.FieldInfo
                     if ((expression.Body as MemberExpression).Member is FieldInfo fInfo)
                     {
                         name = fInfo.Name;
-                        var prop = (ConstantExpression)mbExpression.Expression;
-                        obj = prop.Value;
+                        obj = mbExpression.Expression is ConstantExpression prop ? prop.Value : Expression.Lambda(mbExpression.Expression).Compile().DynamicInvoke();
                     }
 
                     // name becomes BindingName. BindingProcess later searches the instance's type

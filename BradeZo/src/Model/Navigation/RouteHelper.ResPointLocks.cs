@@ -492,9 +492,10 @@ namespace BradeZo.Model.Navigation
 
                 // not built: written against AreaLockHelper.AreaCollisionLock that exists nowhere (README)
 #if UNBUILT_MODEL
-                // Always returns false, so every unfinished item is visited and reason keeps the
-                // values of the last item processed. Items already listed as in-route items on
-                // their out station's resource point are skipped.
+                // Stops at the first unfinished item that is blocked, so reason keeps that item's
+                // values; when none is blocked it keeps those of the last item processed. Items
+                // already listed as in-route items on their out station's resource point are
+                // skipped.
                 route.Routes.Foreach(routeItem1 =>
                 {
                     if (routeItem1.Completed) return false;
@@ -509,7 +510,7 @@ namespace BradeZo.Model.Navigation
                         .LastCanRouteStation = routeItem1.InStation;
                     }
 
-                    return false;
+                    return reason.Suppose != Suppose.None;
                 });
 #endif
 

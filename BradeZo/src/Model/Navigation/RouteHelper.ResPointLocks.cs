@@ -635,18 +635,22 @@ namespace BradeZo.Model.Navigation
                                 {
                                     // Releases every locked collection touching any area of the
                                     // collected items before the block is moved back to
-                                    // passRouteItem's in-station.
-                                    foreach (var _routeItem in srcRouteItems)
+                                    // passRouteItem's in-station, under the shared lock the checks
+                                    // above take when they read and register area locks.
+                                    lock (lockRouteSplitLock)
                                     {
-                                        var _jZhongs = AreaLockCollections.Where(x => x.Areas.Intersect(_routeItem.Cube2d.SrcGiveAreaIds).Any()
-                                        || x.Areas.Intersect(_routeItem.Cube2d.DstGiveAreaIds).Any()
-                                        || x.Areas.Intersect(_routeItem.Cube2d.CurGiveAreaIds).Any()
-                                        || x.Areas.Intersect(_routeItem.Cube2d.Id2d).Any()
-                                        || x.Areas.Intersect(_routeItem.Cube2d.Id2dSrc).Any()
-                                        || x.Areas.Intersect(_routeItem.Cube2d.Id2dDst).Any()
-                                        || x.Areas.Intersect(_routeItem.Cube2d.targetOrient_2).Any()).ToList();
+                                        foreach (var _routeItem in srcRouteItems)
+                                        {
+                                            var _jZhongs = AreaLockCollections.Where(x => x.Areas.Intersect(_routeItem.Cube2d.SrcGiveAreaIds).Any()
+                                            || x.Areas.Intersect(_routeItem.Cube2d.DstGiveAreaIds).Any()
+                                            || x.Areas.Intersect(_routeItem.Cube2d.CurGiveAreaIds).Any()
+                                            || x.Areas.Intersect(_routeItem.Cube2d.Id2d).Any()
+                                            || x.Areas.Intersect(_routeItem.Cube2d.Id2dSrc).Any()
+                                            || x.Areas.Intersect(_routeItem.Cube2d.Id2dDst).Any()
+                                            || x.Areas.Intersect(_routeItem.Cube2d.targetOrient_2).Any()).ToList();
 
-                                        AreaLockCollections.RemoveRange(_jZhongs);
+                                            AreaLockCollections.RemoveRange(_jZhongs);
+                                        }
                                     }
                                 }
 

@@ -738,7 +738,7 @@ public class Dijkstra
                 int curIdx = minPos;
                 int nextIdx = near.Key;
                 int nextWeight = near.Value;
-                double? ratio = Double.MaxValue;
+                double? ratio = near.Value;
                 IConvStation? prevConv = overPrev == -1 ? null : graph.ConvStations[overPrev];
                 IConvStation nextConv = graph.ConvStations[nextIdx];
 
@@ -754,8 +754,9 @@ public class Dijkstra
                     continue;
                 }
                 // The ratio from GetRatioBySimplity already includes segment length, so it
-                // replaces near.Value as the edge weight instead of scaling it. The cast
-                // truncates: a ratio of 251.9 becomes a weight of 251.
+                // replaces near.Value as the edge weight instead of scaling it; with skipRatio
+                // it stays near.Value. The cast truncates: a ratio of 251.9 becomes a weight of
+                // 251.
                 nextWeight = (int)(ratio.Value);
                 if (nextIdx >= 0 && distance[curIdx] + nextWeight < distance[nextIdx])
                 {

@@ -133,8 +133,7 @@ namespace BradeZo.Items
                 try
                 {
                     // The request is sent when the algorithm file is absent or an RPC client
-                    // exists. Any exception in this branch, including a null taskFrom below, is
-                    // swallowed by the empty catch.
+                    // exists. Any exception in this branch is swallowed by the empty catch.
                     if (!File.Exists(Global.Instance.ExNavigateAlgorithm) || CommandRunHelper.ClientRPCObj != null)
                     {
                         IMarkPoint targetMarkPoint = null;
@@ -162,15 +161,14 @@ namespace BradeZo.Items
                         mustTmp = mustTmp.Distinct().ToList();
                         JObject cmd = new JObject();
                         cmd.Add(new JProperty("cmd", "route"));
-                        // taskFrom is dereferenced from here on, so this path needs a task even
-                        // when a target is passed.
-                        cmd.Add(new JProperty("id", taskFrom.UUID));
+                        // Without a task the request carries Guid.Empty as its id and no task info.
+                        cmd.Add(new JProperty("id", taskFrom?.UUID ?? Guid.Empty));
                         cmd.Add(new JProperty("agv", Name));
                         cmd.Add(new JProperty("datetime", DateTime.Now));
                         cmd.Add(new JProperty("dest", targetMarkPoint.MarkPointValueMirror));
                         cmd.Add(new JProperty("throughStas", string.Join(",", mustTmp)));
                         cmd.Add(new JProperty("bypassStas", string.Join(",", new List<string>())));
-                        cmd.Add(new JProperty("TaskInfo", taskFrom.TaskInfo));
+                        cmd.Add(new JProperty("TaskInfo", taskFrom?.TaskInfo));
                         // The RPC client takes priority and gets a typed payload without the "cmd"
                         // and "datetime" fields. Otherwise the static client receives the JSON
                         // command.
@@ -179,11 +177,11 @@ namespace BradeZo.Items
                             var iinfo = new CreateTaskInfo
                             {
                                 agv = Name,
-                                id = taskFrom.UUID.ToString(),
+                                id = (taskFrom?.UUID ?? Guid.Empty).ToString(),
                                 dest = targetMarkPoint.MarkPointValueMirror,
                                 throughStas = string.Join(",", mustTmp),
                                 bypassStas = string.Join(",", new List<string>()),
-                                TaskInfo = taskFrom.TaskInfo?.ToString(),
+                                TaskInfo = taskFrom?.TaskInfo?.ToString(),
                             };
                             await CommandRunHelper.ClientRPCObj?.CreateTask(JsonConvert.SerializeObject(iinfo));
                         }

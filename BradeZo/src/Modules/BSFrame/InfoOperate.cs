@@ -144,7 +144,7 @@ namespace BradeZo.Modules.BSFrame
             // objects.
             InfoOperateHelper.InfoOperateFactory<Station>("切入", InfoOperateControl.Button, (name, obj) =>
             {
-                var agv = obj as Agv;
+                var station = obj as Station;
             },
                 (obj) =>
                 {
@@ -155,7 +155,7 @@ namespace BradeZo.Modules.BSFrame
 
             InfoOperateHelper.InfoOperateFactory<Station>("切出", InfoOperateControl.Button, (name, obj) =>
             {
-                var agv = obj as Agv;
+                var station = obj as Station;
             },
                 (obj) =>
                 {

@@ -208,6 +208,17 @@ namespace BradeZo.View.Task
 
             SelectionRectangleInfo = new Rect(0,0,0,0);
 
+            // Views are built for the items and connections already in the network, since
+            // self_Unloaded clears them; items first, as a connection view reads its ports' views.
+            foreach (var i in Network.Items)
+            {
+                var itemView = new TaskItemView(i);
+                itemView.Network = Network;
+                itemsControl.Items.Add(itemView);
+            }
+            foreach (var i in Network.Connections)
+                connectionsControl.Items.Add(new ConnectionView(i, Network));
+
             // Network must be set before the control loads, since it is dereferenced here. These
             // subscriptions are removed again in self_Unloaded.
             Network.Items.CollectionChanged += Items_CollectionChanged;
@@ -305,8 +316,9 @@ namespace BradeZo.View.Task
 
         private void self_Unloaded(object sender, RoutedEventArgs e)
         {
+            // The views unload and dispose themselves; self_Loaded builds them again.
             itemsControl.Items.Clear();
-            contentContainer.Children.Clear();
+            connectionsControl.Items.Clear();
             // Unhooking here stops the network's collections from keeping this unloaded control
             // alive.
             Network.Connections.CollectionChanged -= Connections_CollectionChanged;

@@ -556,17 +556,18 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                 return true;
             }
         }
-        var c = viewModels[0];
+        // With no view model, c is null and the mouse-down location itself is the click point.
+        var c = viewModels?.FirstOrDefault();
         var nLoca = MouseDownLocation;
-        var ClickPoint = c.View.SelectPoint(nLoca);//判断当前鼠标坐标点所击中图形坐标位置
-        var CachePoint = c.View.DefaultSelectPoint();//左上角坐标
-        var point = c.View.SelectPoint(new System.Windows.Point(LastMousePosition.X, LastMousePosition.Y));
+        var ClickPoint = c?.View.SelectPoint(nLoca) ?? nLoca;//判断当前鼠标坐标点所击中图形坐标位置
+        var CachePoint = c?.View.DefaultSelectPoint() ?? nLoca;//左上角坐标
+        var point = c?.View.SelectPoint(new System.Windows.Point(LastMousePosition.X, LastMousePosition.Y)) ?? LastMousePosition;
         double x;
         double y;
         bool isBusy;
         // The shape type is passed only when it matches the clicked view model; otherwise an empty
         // string is passed.
-        if (c.DrawTypeName == type)
+        if (c?.DrawTypeName == type)
         {
             CalcHelper.GetViewLocationFromViewModel(type, ClickPoint, CachePoint, point, BrushList.Last(), out x, out y, out isBusy, Factory?.CanWH, Factory?.CanWY, viewWidth, viewHeight);
         }
@@ -582,7 +583,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
             {
                 // An unselected station with sim infos only restarts simulations. A selected one
                 // is also clicked and passed as preStation.
-                if (!c.IsSelected)
+                if (c?.IsSelected != true)
                 {
                     if (c is StationView view && view.simInfos?.Count != 0)
                     {
@@ -609,7 +610,7 @@ public partial class SCanvas : UserControl, INotifyPropertyChanged, ISCanvas
                 }
             }
 
-            c.Model.MouseClick(null, new Location2(x, y), CurrentStationGroup);
+            c?.Model.MouseClick(null, new Location2(x, y), CurrentStationGroup);
         }
         else
         {

@@ -490,19 +490,15 @@ namespace BradeZo.Viewer.View
                     var p2 = arc.P2;
 
 
-                    // Both control points equal the endpoints, so the imported curve is drawn as a
-                    // straight segment from P1 to P2. The file's Radius value does not shape it.
-                    var c1 = p1;
-                    var c2 = p2;
-                    Items.Bezier itemBezier = new Items.Bezier();
-                    itemBezier.AgvSpeed = arc.SpeedInLine;
-                    (itemBezier.View as BezierView).P1 = p1;
-                    (itemBezier.View as BezierView).P2 = p2;
-                    (itemBezier.View as BezierView).C1 = c1;
-                    (itemBezier.View as BezierView).C2 = c2;
+                    // As when an arc is drawn: a half circle over P1P2 first, then bent through the
+                    // file's Radius, the arc's radius point (a point it runs through, like
+                    // ArcView's RadiusPoint handle), which sets its centre, radius and side.
+                    Items.Arc itemArc = new Items.Arc(p1, p2, new Point((p1.X + p2.X) / 2, (p1.Y + p2.Y) / 2), (p2 - p1).Length / 2);
+                    itemArc.AgvSpeed = arc.SpeedInLine;
+                    (itemArc.View as ArcView).ThroughPoint(arc.Radius);
 
-                    itemBezier.View.CalcBound();
-                    Global.Instance.AddItems(itemBezier, Global.Instance.CurrentLayer, Global.Instance.CurrentNetwork);
+                    itemArc.View.CalcBound();
+                    Global.Instance.AddItems(itemArc, Global.Instance.CurrentLayer, Global.Instance.CurrentNetwork);
 
                 }
 

@@ -134,8 +134,8 @@ namespace BradeZo.Modules.LogViewer
             this.CB_SearchMode.SelectedItem = CoreHelper.Map("与关系");
 
             // The log folder is <project file directory>\<PureString(ProjectName)>\Logs. With no
-            // project path or name, the file list starts empty and only dropped files can be
-            // opened.
+            // project path or name, or before the log writer has made the folder, the file list
+            // starts empty and only dropped files can be opened.
             if (!string.IsNullOrEmpty(Global.Instance.CurrentProjectPath) &&
                 !string.IsNullOrEmpty(DataModel.model.ProjectName))
             {
@@ -144,11 +144,12 @@ namespace BradeZo.Modules.LogViewer
                     SCanvas.PureString(DataModel.model.ProjectName) + "\\Logs";
                 // 获取目录中的文件
                 var d = new DirectoryInfo(path);
-                foreach (FileInfo f in d.EnumerateFiles())
-                {
-                    this.LV.Items.Add(f);
-                    Files.Add(f);
-                }
+                if (d.Exists)
+                    foreach (FileInfo f in d.EnumerateFiles())
+                    {
+                        this.LV.Items.Add(f);
+                        Files.Add(f);
+                    }
 
             }
 

@@ -277,9 +277,9 @@ namespace BradeZo.Modules.Solar
             else if (CurrentCutting == cutting)
                 return true;
 
-            // Status stays Cutting until CuttingChanged sets it back to Idle, so further Cutting
-            // calls return false until then. This method does not set CurrentCutting;
-            // CuttingChanged does.
+            // Status stays Cutting until CuttingChanged sets it back to Idle, or until func throws,
+            // so further Cutting calls return false until then. This method does not set
+            // CurrentCutting; CuttingChanged does.
             Status = IRail.StatusEnum.Cutting;
 
             if (this.task != null)
@@ -295,6 +295,8 @@ namespace BradeZo.Modules.Solar
                     func.Invoke (this, cutting.Name);
             }, cancellationTokenSource.Token).ContinueWith(task =>
             {
+                if (task.IsFaulted)
+                    Status = IRail.StatusEnum.Idle;
             }, System.Threading.Tasks.TaskContinuationOptions.NotOnCanceled);
             return true;
         }

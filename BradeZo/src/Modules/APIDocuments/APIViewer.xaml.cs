@@ -1296,7 +1296,7 @@ namespace BradeZo.Modules.APIDocuments
             {
                 JObject o = new JObject();
                 o.Add("name", item.Name);
-                o.Add("fullname", item.DeclaringType?.FullName + ":" + item.Name);
+                o.Add("fullname", item.FullName);
                 o.Add("belongtype", item.DeclaringType?.FullName == null ? "" : item.DeclaringType?.FullName);
                 interfaceArr.Add(o);
             }

@@ -356,7 +356,10 @@ namespace BradeZo.Modules.Settings
                                     {
                                         using (Stream stream = _response.GetResponseStream())
                                         {
-                                            qrCode = System.Drawing.Image.FromStream(stream);
+                                            MemoryStream buffer = new MemoryStream();
+                                            stream.CopyTo(buffer);
+                                            buffer.Position = 0;
+                                            qrCode = System.Drawing.Image.FromStream(buffer);
                                         }
                                     }
                                     ThreadInvoker.Instance.RunByUiThread(() =>

@@ -236,8 +236,9 @@ namespace BradeZo.Modules.Settings
                                             if (result["result"] != null)
                                             {
                                                 string r = result["result"].ToString();
-                                                if (r == "您还未绑定微信，请先注册或绑定微信")
+                                                if (r == "您还未绑定微信，请先注册或绑定微信" && registing == false)
                                                 {
+                                                    registing = true;
                                                     MessageBox.Show(r);
                                                     this.GenerateQRCode(true, "register");
                                                 }

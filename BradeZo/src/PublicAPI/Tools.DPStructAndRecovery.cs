@@ -180,7 +180,7 @@ namespace BradeZo.PublicAPI
             /// <summary>
             /// 如果ObservableCollection是一个List,那么KeyInt是List的序号,如果是Dictionary,那么KeyInt是Dictionary的Key,如果Key不是整型，那么KeyString=Key.ToString()
             /// </summary>
-            private int secondKeyIntValue = 0;
+            private long secondKeyIntValue = 0;
 
             /// <summary>
             /// 一般用于Dictionary的KeyInt不等于整数的情况
@@ -198,12 +198,12 @@ namespace BradeZo.PublicAPI
 
             private string valueString = "";
             private double valueDouble = 0;
-            private int valueInt = 0;
+            private long valueInt = 0;
 
             
             private string secondValueString = "";
             private double secondValueDouble = 0;
-            private int secondValueInt = 0;
+            private long secondValueInt = 0;
 
             private DP.DBDataTypeEnum secondKeyValTypeEnum = DP.DBDataTypeEnum.INTEGER;
             private DP.DBDataTypeEnum secondValTypeEnum = DP.DBDataTypeEnum.INTEGER;
@@ -385,7 +385,7 @@ namespace BradeZo.PublicAPI
             ///int类型简要信息
             [Dispatch.Full_PROPERTY]
             [Dispatch.Part_PROPERTY]
-            public int ValueInt { get => valueInt; set => valueInt = value; }
+            public long ValueInt { get => valueInt; set => valueInt = value; }
 
             //-------------PartParam结束-------
 
@@ -404,7 +404,7 @@ namespace BradeZo.PublicAPI
             [Dispatch.Update_PROPERTY]
             [Dispatch.Part_PROPERTY]
             [Dispatch.KeyLength(-1)]
-            public int DicListKeyIntValue { get => secondKeyIntValue; set => secondKeyIntValue = value; }
+            public long DicListKeyIntValue { get => secondKeyIntValue; set => secondKeyIntValue = value; }
             [Dispatch.Full_PROPERTY]
             [Dispatch.Update_PROPERTY]
             [Dispatch.Part_PROPERTY]
@@ -432,7 +432,7 @@ namespace BradeZo.PublicAPI
             public double SecondValueDouble { get => secondValueDouble; set => secondValueDouble = value; }
             [Dispatch.Full_PROPERTY]
             [Dispatch.Part_PROPERTY]
-            public int SecondValueInt { get => secondValueInt; set => secondValueInt = value; }
+            public long SecondValueInt { get => secondValueInt; set => secondValueInt = value; }
 
 
             public string DbName { get => dbName; set => dbName = value; }

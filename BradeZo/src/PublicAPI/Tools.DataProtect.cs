@@ -658,11 +658,11 @@ namespace BradeZo.PublicAPI
 
             /// <summary>
             /// Splits one value into the three column forms. Only the output matching typeString is
-            /// filled, and the others keep 0, 0 and "". Integer types go through Convert.ToInt32,
-            /// so a long or ulong beyond the int range throws OverflowException.
+            /// filled, and the others keep 0, 0 and "". Integer types go through Convert.ToInt64,
+            /// so only a ulong beyond the long range throws OverflowException.
             /// </summary>
             internal static void toJson(Type ptype, DBDataTypeEnum typeString, object val,
-                out int valueInt, out double valueDouble, out string valueString)
+                out long valueInt, out double valueDouble, out string valueString)
             {
                 valueInt = 0;
                 valueDouble = 0;
@@ -671,7 +671,7 @@ namespace BradeZo.PublicAPI
                 {
                     if (ptype == typeof(int) || ptype == typeof(long) || ptype == typeof(ulong) || ptype == typeof(short) || ptype == typeof(byte) || ptype == typeof(uint) || ptype == typeof(ushort))
                     {
-                        valueInt = Convert.ToInt32(val);
+                        valueInt = Convert.ToInt64(val);
                     }
                     else if (ptype == typeof(bool))
                     {
@@ -781,7 +781,7 @@ namespace BradeZo.PublicAPI
                         {
                             // A null value leaves ValueInt unchanged, while a null bool writes 0.
                             if (val != null)
-                                dp.ValueInt = Convert.ToInt32(val);
+                                dp.ValueInt = Convert.ToInt64(val);
                         }
                         else if (ptype == typeof(bool))
                         {

@@ -885,7 +885,7 @@ namespace BradeZo.PublicAPI
                     else
                     {
                         DP.toJson(record.OperateObj.GetType(), dp.DicListValTypeEnum, record.OperateObj
-                                , out int valueInt, out double valueDouble, out string valueString);
+                                , out long valueInt, out double valueDouble, out string valueString);
                         dp.SecondValueInt = valueInt;
                         dp.SecondValueDouble = valueDouble;
                         dp.SecondValueString = valueString;
@@ -911,7 +911,7 @@ namespace BradeZo.PublicAPI
                         else
                         {
                             DP.toJson(keyPropertyInfo.PropertyType, dp.DicListKeyValTypeEnum, key
-                                , out int keyInt, out double keyDouble, out string keyString);
+                                , out long keyInt, out double keyDouble, out string keyString);
                             dp.SecondKeyPropertyName = "Json";
                             dp.DicListKeyIntValue = keyInt;
                             dp.DicListKeyDoubleValue = keyDouble;
@@ -926,7 +926,7 @@ namespace BradeZo.PublicAPI
                         else
                         {
                             DP.toJson(valuePropertyInfo.PropertyType, dp.DicListValTypeEnum, value
-                                , out int valueInt, out double valueDouble, out string valueString);
+                                , out long valueInt, out double valueDouble, out string valueString);
                             dp.SecondValueInt = valueInt;
                             dp.SecondValueDouble = valueDouble;
                             dp.SecondValueString = valueString;

@@ -74,7 +74,7 @@ namespace BradeZo.PublicAPI
                     }
                     else
                     {
-                        Tools.DP.toJson(obj.GetType(), dp.DicListValTypeEnum, obj, out int intValue, out double doubleValue, out string strcopy);
+                        Tools.DP.toJson(obj.GetType(), dp.DicListValTypeEnum, obj, out long intValue, out double doubleValue, out string strcopy);
                         dp.SecondValueInt = intValue;
                         dp.SecondValueDouble = doubleValue;
                         dp.SecondValueString = strcopy;
@@ -104,7 +104,7 @@ namespace BradeZo.PublicAPI
                         }
                         else
                         {
-                            Tools.DP.toJson(propInfo_Key.PropertyType, dp.DicListKeyValTypeEnum, obj, out int intValue, out double doubleValue, out string strcopy);
+                            Tools.DP.toJson(propInfo_Key.PropertyType, dp.DicListKeyValTypeEnum, obj, out long intValue, out double doubleValue, out string strcopy);
                             dp.SecondKeyPropertyName = "Json";
                             dp.DicListKeyIntValue = intValue;
                             dp.DicListKeyDoubleValue = doubleValue;
@@ -122,7 +122,7 @@ namespace BradeZo.PublicAPI
                         }
                         else
                         {
-                            Tools.DP.toJson(propInfo_Val.PropertyType, dp.DicListValTypeEnum, obj, out int intValue, out double doubleValue, out string strcopy);
+                            Tools.DP.toJson(propInfo_Val.PropertyType, dp.DicListValTypeEnum, obj, out long intValue, out double doubleValue, out string strcopy);
                             dp.SecondValueInt = intValue;
                             dp.SecondValueDouble = doubleValue;
                             dp.SecondValueString = strcopy;
@@ -520,7 +520,7 @@ namespace BradeZo.PublicAPI
                     }
                     else
                     {
-                        Tools.DP.toJson(obj.GetType(), dp.DicListValTypeEnum, obj, out int intValue, out double doubleValue, out string strcopy);
+                        Tools.DP.toJson(obj.GetType(), dp.DicListValTypeEnum, obj, out long intValue, out double doubleValue, out string strcopy);
                         dp.SecondValueInt = intValue;
                         dp.SecondValueDouble = doubleValue;
                         dp.SecondValueString = strcopy;
@@ -550,7 +550,7 @@ namespace BradeZo.PublicAPI
                         }
                         else
                         {
-                            Tools.DP.toJson(propInfo_Key.PropertyType, dp.DicListKeyValTypeEnum, obj, out int intValue, out double doubleValue, out string strcopy);
+                            Tools.DP.toJson(propInfo_Key.PropertyType, dp.DicListKeyValTypeEnum, obj, out long intValue, out double doubleValue, out string strcopy);
                             dp.SecondKeyPropertyName = "Json";
                             dp.DicListKeyIntValue = intValue;
                             dp.DicListKeyDoubleValue = doubleValue;
@@ -568,7 +568,7 @@ namespace BradeZo.PublicAPI
                         }
                         else
                         {
-                            Tools.DP.toJson(propInfo_Val.PropertyType, dp.DicListValTypeEnum, obj, out int intValue, out double doubleValue, out string strcopy);
+                            Tools.DP.toJson(propInfo_Val.PropertyType, dp.DicListValTypeEnum, obj, out long intValue, out double doubleValue, out string strcopy);
                             dp.SecondValueInt = intValue;
                             dp.SecondValueDouble = doubleValue;
                             dp.SecondValueString = strcopy;
@@ -655,7 +655,7 @@ namespace BradeZo.PublicAPI
                     }
                     else
                     {
-                        Tools.DP.toJson(obj.GetType(), dp.DicListValTypeEnum, obj, out int intValue, out double doubleValue, out string strcopy);
+                        Tools.DP.toJson(obj.GetType(), dp.DicListValTypeEnum, obj, out long intValue, out double doubleValue, out string strcopy);
                         dp.SecondValueInt = intValue;
                         dp.SecondValueDouble = doubleValue;
                         dp.SecondValueString = strcopy;
@@ -685,7 +685,7 @@ namespace BradeZo.PublicAPI
                         }
                         else
                         {
-                            Tools.DP.toJson(propInfo_Key.PropertyType, dp.DicListKeyValTypeEnum, obj, out int intValue, out double doubleValue, out string strcopy);
+                            Tools.DP.toJson(propInfo_Key.PropertyType, dp.DicListKeyValTypeEnum, obj, out long intValue, out double doubleValue, out string strcopy);
                             dp.SecondKeyPropertyName = "Json";
                             dp.DicListKeyIntValue = intValue;
                             dp.DicListKeyDoubleValue = doubleValue;
@@ -703,7 +703,7 @@ namespace BradeZo.PublicAPI
                         }
                         else
                         {
-                            Tools.DP.toJson(propInfo_Val.PropertyType, dp.DicListValTypeEnum, obj, out int intValue, out double doubleValue, out string strcopy);
+                            Tools.DP.toJson(propInfo_Val.PropertyType, dp.DicListValTypeEnum, obj, out long intValue, out double doubleValue, out string strcopy);
                             dp.SecondValueInt = intValue;
                             dp.SecondValueDouble = doubleValue;
                             dp.SecondValueString = strcopy;

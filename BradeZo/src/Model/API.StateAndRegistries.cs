@@ -616,7 +616,7 @@ namespace BradeZo.Model
             public CommuLock Lock { get; } = new CommuLock();
 
             /// <summary>
-            /// A reader/writer lock tied to no thread: the calls in API.ModbusRetry.cs take it on the
+            /// A reader/writer lock tied to no thread: most calls in API.ModbusRetry.cs take it on the
             /// caller's thread and release it in their continuation, on a pool thread, which a
             /// ReaderWriterLock refuses. Every call site waits with Timeout.Infinite.
             /// </summary>

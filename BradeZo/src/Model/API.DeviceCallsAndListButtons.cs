@@ -42,8 +42,8 @@ namespace BradeZo.Model
                 do
                 {
                     // Waited for, so the check below sees the retry the continuation sets. Task.Run
-                    // keeps the write's awaits off the caller's thread, so a wait on the UI thread
-                    // cannot deadlock.
+                    // keeps the write's awaits off the caller's context; the callbacks the
+                    // continuation calls run while the caller waits.
                     Task.Run(() => exist.ModBus
                         .WriteSingleRegisterAsync(addr, value))
                         .ContinueWith(t =>

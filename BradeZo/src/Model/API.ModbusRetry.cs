@@ -210,6 +210,14 @@ namespace BradeZo.Model
                             if (t.Exception != null)
                             {
                                 Tools.trace(t.Exception.Message, (int)LogType.ZiDingYi);
+                                try
+                                {
+                                    errorCallback?.Invoke(t.Exception.Message);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Tools.trace($"{ex.Message}\r\n{ex.StackTrace}", 0);
+                                }
                             }
                             else
                             {

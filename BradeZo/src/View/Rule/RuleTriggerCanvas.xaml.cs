@@ -342,7 +342,7 @@ namespace BradeZo.View.Rule
         private void self_Unloaded(object sender, RoutedEventArgs e)
         {
             this.itemsControl.Items.Clear();
-            this.contentContainer.Children.Clear();
+            this.connectionsControl.Items.Clear();
 
             this.Network.Connections.CollectionChanged -= Connections_CollectionChanged;
             this.Network.Items.CollectionChanged -= Items_CollectionChanged;

@@ -89,19 +89,11 @@ namespace BradeZo.Model
                                     .ContinueWith(readTask =>
                                     {
                                         // t is the write task, not the read. A faulted write is
-                                        // traced and reported to errorCallback, whatever the read
-                                        // returned.
+                                        // only traced, and neither callback runs, whatever the
+                                        // read returned.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
-                                            try
-                                            {
-                                                errorCallback?.Invoke(t.Exception.Message);
-                                            }
-                                            catch (Exception ec)
-                                            {
-                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
-                                            }
                                         }
                                         else
                                         {
@@ -190,19 +182,11 @@ namespace BradeZo.Model
                                     .ReadHoldingRegistersAsync(addr, 1)
                                     .ContinueWith(readTask =>
                                     {
-                                        // A faulted write is traced here and reported to
-                                        // errorCallback.
+                                        // A faulted write is traced here and neither callback
+                                        // runs.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
-                                            try
-                                            {
-                                                errorCallback?.Invoke(t.Exception.Message);
-                                            }
-                                            catch (Exception ec)
-                                            {
-                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
-                                            }
                                         }
                                         else
                                         {
@@ -294,18 +278,10 @@ namespace BradeZo.Model
                                     .ContinueWith(readTask =>
                                     {
                                         // The write task's fault decides this branch. A faulted
-                                        // write is traced and reported to errorCallback.
+                                        // write is traced and neither callback runs.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
-                                            try
-                                            {
-                                                errorCallback?.Invoke(t.Exception.Message);
-                                            }
-                                            catch (Exception ec)
-                                            {
-                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
-                                            }
                                         }
                                         else
                                         {
@@ -385,18 +361,10 @@ namespace BradeZo.Model
                                     .ReadCoilsAsync(addr, 1)
                                     .ContinueWith(readTask =>
                                     {
-                                        // A faulted write is traced and reported to errorCallback.
+                                        // A faulted write is traced only.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
-                                            try
-                                            {
-                                                errorCallback?.Invoke(t.Exception.Message);
-                                            }
-                                            catch (Exception ec)
-                                            {
-                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
-                                            }
                                         }
                                         else
                                         {
@@ -491,18 +459,10 @@ namespace BradeZo.Model
                                     .ContinueWith(readTask =>
                                     {
                                         // The write task's fault is checked here, not the read's.
-                                        // A faulted write is traced and reported to errorCallback.
+                                        // A faulted write is traced and neither callback runs.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
-                                            try
-                                            {
-                                                errorCallback?.Invoke(t.Exception.Message);
-                                            }
-                                            catch (Exception ec)
-                                            {
-                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
-                                            }
                                         }
                                         else
                                         {
@@ -607,14 +567,6 @@ namespace BradeZo.Model
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
-                                            try
-                                            {
-                                                errorCallback?.Invoke(t.Exception.Message);
-                                            }
-                                            catch (Exception ec)
-                                            {
-                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
-                                            }
                                         }
                                         else
                                         {
@@ -722,18 +674,10 @@ namespace BradeZo.Model
                                     .ReadCoilsAsync(addr, (ushort)cnt)
                                     .ContinueWith(readTask =>
                                     {
-                                        // A faulted write is traced and reported to errorCallback.
+                                        // A faulted write is traced and neither callback runs.
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
-                                            try
-                                            {
-                                                errorCallback?.Invoke(t.Exception.Message);
-                                            }
-                                            catch (Exception ec)
-                                            {
-                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
-                                            }
                                         }
                                         else
                                         {
@@ -832,14 +776,6 @@ namespace BradeZo.Model
                                         if (t.Exception != null)
                                         {
                                             Tools.trace(t.Exception.Message);
-                                            try
-                                            {
-                                                errorCallback?.Invoke(t.Exception.Message);
-                                            }
-                                            catch (Exception ec)
-                                            {
-                                                Tools.trace(ec.Message + "\r\n" + ec.StackTrace, 0);
-                                            }
                                         }
                                         else
                                         {

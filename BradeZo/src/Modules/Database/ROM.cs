@@ -207,8 +207,9 @@ public class ROM : IDisposable
                 {
                     // This query runs over a copy taken under the list's lock, so an item added
                     // meanwhile cannot throw here and end the loop. It is lazy, so it is run again
-                    // by Count and by the loop that follows.
-                    var list = ROMItems.ToList().Where(x => x.NeedWrite);
+                    // by Count and by the loop that follows, over the same copy.
+                    var items = ROMItems.ToList();
+                    var list = items.Where(x => x.NeedWrite);
                     if (list.Count() > 0)
                     {
                         DataCenter.InsertMany(Table.Name, l =>
